@@ -1,0 +1,12 @@
+using Microsoft.AspNetCore.Authorization;
+using SybeVik.Components.Shared;
+
+namespace SybeVik.Components.Pages.Admin
+{
+
+    [Authorize(Policy = "BlazorOnly")]
+    public partial class AdvancedConfiguration : AdminDashboardBase
+    {
+
+    }
+}
