@@ -1,0 +1,7 @@
+namespace QuaviZo.Tests;
+
+public class StructuresTests
+{
+    [Fact]
+    public void Placeholder() { }
+}
