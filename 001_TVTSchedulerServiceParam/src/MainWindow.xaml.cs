@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using System.Xml.XPath;
 using System.Windows.Controls;
 using System.IO.Compression;
-using ICSharpCode.SharpZipLib.Zip;
 using System.Windows.Threading;
 using System.Runtime.Versioning;
 using System.ServiceProcess;
