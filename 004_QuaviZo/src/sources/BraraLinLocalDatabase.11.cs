@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         /// <summary>
         /// Mode 1 filters on mediaId, mode 2 on both ids and mode 3 on databaseId; any other value
@@ -1082,7 +1082,7 @@ namespace QuaviZo.sources
             AjouteDebugSQL("updateOrCreateTELREVEXRoomEventsSQL " + user.title + " compteur=" + user.compteur.ToString());
             if (user.compteur != 0)
             {
-                TELREVEXRoomEventUpdateSQL(user);
+                TVTRoomEventUpdateSQL(user);
             }
             else
             {
@@ -1094,12 +1094,12 @@ namespace QuaviZo.sources
                     // Only the first match is used. Its key is written into user so the update
                     // targets that row.
                     user.compteur = listQueryResult[0].compteur;
-                    TELREVEXRoomEventUpdateSQL(user);
+                    TVTRoomEventUpdateSQL(user);
                 }
                 else
                 {
                     AjouteDebugSQL("updateOrCreateTELREVEXRoomEventsSQL not found");
-                    TELREVEXRoomEventAddSQL(user);
+                    TVTRoomEventAddSQL(user);
                 }
             }
         }

@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         /// <summary>
         /// Inserts one event row and returns the same object with compteur set to the new identity.

@@ -7,7 +7,7 @@ using System.Data.SqlClient;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
 
         /// <summary>

@@ -3,7 +3,7 @@ using System.Data.SqlClient;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         /// <summary>
         /// GET THE DATABASE VERSION

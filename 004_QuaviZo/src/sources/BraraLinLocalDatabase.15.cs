@@ -7,7 +7,7 @@ using System.Data.Sql;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         public  class DatabaseFileList
         {            

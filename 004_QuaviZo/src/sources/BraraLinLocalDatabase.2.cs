@@ -6,7 +6,7 @@ using System.IO;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         /// <summary>
         /// TVT.typeDB chooses the engine: 1 and 2 go to the CE and SQL variants, and any other

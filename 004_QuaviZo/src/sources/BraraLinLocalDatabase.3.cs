@@ -1,4 +1,3 @@
-using Microsoft.Exchange.WebServices.Data;
 
 using System;
 using System.Collections.Generic;
@@ -12,21 +11,13 @@ using System.Data.SqlServerCe;
 using System.Text;
 
 using System.Web;
-using System.Web.Caching;
-using System.Web.Configuration;
-using System.Web.Security;
-using System.Web.SessionState;
-using System.Web.UI;
-using System.Web.UI.HtmlControls;
-using System.Web.UI.WebControls;
 
-using System.Web.Services;
 
 
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         #region scheduleLevels
 

@@ -3,12 +3,10 @@ using System.Text;
 using System.Data;
 using System.Data.SqlServerCe;
 using System.Collections.Generic;
-using static QuaviZo.sources.TELREVEXRoomProps;
-using static QuaviZo.sources.MeetingObject;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         #region TELREVEXBookingElt gestion
         #region Batiment

@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         /// <summary>
         /// Returns every queued job, or null when the table is empty or the read fails. Callers

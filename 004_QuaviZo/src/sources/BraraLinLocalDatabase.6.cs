@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 namespace QuaviZo.sources
 {
-public partial class BraraLinLocalDatabase
+public partial class TVToolsLocalDatabase
     {
 		/// <summary>
 		/// Searches media items of one type by parent level, by a list of levels or among all

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         public bool CompaniesLevelsDeleteSQL(int id)
         {

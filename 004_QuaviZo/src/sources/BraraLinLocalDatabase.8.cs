@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
-using fr.QuaviZoConst;
 using System.Data;
 using System.Data.SqlClient;
-using fr.QuaviZo;
-using fr.WinProps;
-using fr.QuaviZoConfig;
-using fr.GraphTools;
-using QuaviZo.clientdesktop;
 
 
 namespace QuaviZo.sources
 {
-   public partial class BraraLinLocalDatabase
+   public partial class TVToolsLocalDatabase
     {
         #region logs
 

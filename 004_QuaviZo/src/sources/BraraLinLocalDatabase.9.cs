@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
         /// <summary>
         /// Inserts one site and writes its new key into user.compteur. Errors are logged, not

@@ -8,13 +8,10 @@ using System.Runtime.InteropServices;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
-        public string myConnectionString;
-        public string myConnectionStringRead;
         public string info;
-        public int ok;
-        masterTELREVEXClass TELREVEX;
+        masterTVTClass TVT;
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         public static extern int GetShortPathName(

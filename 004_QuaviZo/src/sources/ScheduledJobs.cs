@@ -6,18 +6,12 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 using System.Web;
-using System.Web.Security;
-using System.Web.UI;
-using System.Web.UI.WebControls;
-using System.Web.UI.WebControls.WebParts;
-using System.Web.UI.HtmlControls;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 using QuaviZo.sources;
 
 
-using TELREVEX;
 
 
 namespace QuaviZo.sources

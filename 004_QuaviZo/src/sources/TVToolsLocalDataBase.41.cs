@@ -10,7 +10,6 @@ using System.Web;
 using System.Security.Cryptography;
 
 
-using System.Windows.Forms;
 
 using QuaviZo.sources;
 

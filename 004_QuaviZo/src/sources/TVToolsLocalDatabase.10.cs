@@ -19,7 +19,7 @@ namespace QuaviZo.sources
 
             // typeDB 1 and 2 are routed to the CE and SQL handlers. Any other value falls through
             // to the OleDb (Access) path below.
-            if (TELREVEX.typeDB == 1) return TELREVEXDashboardItemsUpdateAllCE(dashboard);
+            if (TELREVEX.typeDB == 1) return TVTDashboardItemsUpdateAllCE(dashboard);
             if (TELREVEX.typeDB == 2) return TELREVEXDashboardItemsUpdateAllSQL(dashboard);
 
             // This stays false when every item already has a key, so the result reports whether at
@@ -194,7 +194,7 @@ namespace QuaviZo.sources
         {
             TELREVEX.AjouteDebug("TELREVEXDashboardDelete id=" + id.ToString());
 
-            if (TELREVEX.typeDB == 1) { this.TELREVEXDashboardItemDeleteCE(id); return; }
+            if (TELREVEX.typeDB == 1) { this.TVTDashboardItemDeleteCE(id); return; }
             if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardItemDeleteSQL(id); return; }
 
             OleDbConnection myConnection = null;
@@ -247,7 +247,7 @@ namespace QuaviZo.sources
         /////////////////////////////////////////////
         public void TELREVEXDashboardItemDeleteAll(TELREVEXDashboard dashboard)
         {
-            if (TELREVEX.typeDB == 1) { this.TELREVEXDashboardItemDeleteAllCE(dashboard); return; }
+            if (TELREVEX.typeDB == 1) { this.TVTDashboardItemDeleteAllCE(dashboard); return; }
             if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardItemDeleteAllSQL(dashboard); return; }
 
             OleDbConnection myConnection = null;
@@ -299,7 +299,7 @@ namespace QuaviZo.sources
         //////////////////////////////////////////
         public void TELREVEXDashboardItemAdd(TELREVEXDashboardItem user)
         {
-            if (TELREVEX.typeDB == 1) { this.TELREVEXDashboardItemAddCE(user); return; }
+            if (TELREVEX.typeDB == 1) { this.TVTDashboardItemAddCE(user); return; }
             if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardItemAddSQL(user); return; }
 
             OleDbConnection myConnection = null;
@@ -776,7 +776,7 @@ namespace QuaviZo.sources
         public void TELREVEXDashboardAdd(TELREVEXDashboard user,int company_ID)
         {
             if (TELREVEX.typeDB == 1) { this.TELREVEXDashboardAddCE(user,company_ID); return; }
-            if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardAddSQL(user, company_ID); return; }
+            if (TELREVEX.typeDB == 2) { this.TVTDashboardAddSQL(user, company_ID); return; }
 
             OleDbConnection myConnection = null;
 
@@ -861,7 +861,7 @@ namespace QuaviZo.sources
         public List<TELREVEXLicenceItem> getTELREVEXLicenceItemList(int dashboard)
         {
             if (TELREVEX.typeDB == 1) return (this.getTELREVEXLicenceItemListCE(dashboard));
-            if (TELREVEX.typeDB == 2) return (this.getTELREVEXLicenceItemListSQL(dashboard,0,""));
+            if (TELREVEX.typeDB == 2) return (this.getTVTLicenceItemListSQL(dashboard,0,""));
 
             List<TELREVEXLicenceItem> ludb = new List<TELREVEXLicenceItem>();
 

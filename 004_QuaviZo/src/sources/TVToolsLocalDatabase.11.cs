@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.OleDb;
 using System.Data;
-using System.Windows.Forms;
 
 namespace QuaviZo.sources
 {
@@ -20,7 +19,7 @@ namespace QuaviZo.sources
             // value, including 0, falls through to the Access code below.
             switch (TVT.typeDB)
             {
-                case 1: return TVTLicenceItemsUpdateAllCE(dashboard);
+                case 1: return TELREVEXLicenceItemsUpdateAllCE(dashboard);
                 case 2: return TVTLicenceItemsUpdateAllSQL(dashboard);
             }
             Boolean addN = false;
@@ -181,7 +180,7 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return getTVTMessageItemListCE(dashboard);
+                case 1: return getTELREVEXMessageItemListCE(dashboard);
                 case 2: return getTVTMessageItemListSQL(dashboard);
             }
             List<TVTMessageItem> tvtMessageItemList = new List<TVTMessageItem>();
@@ -269,7 +268,7 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: TVTMessageItemsUpdateCE(user); break;
+                case 1: TELREVEXMessageItemsUpdateCE(user); break;
                 case 2: TVTMessageItemsUpdateSQL(user); break;
                 default:
                     OleDbConnection oleDbConnection = null;
@@ -354,7 +353,7 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return TVTMessageItemsUpdateAllCE(dashboard);
+                case 1: return TELREVEXMessageItemsUpdateAllCE(dashboard);
                 case 2: return TVTMessageItemsUpdateAllSQL(dashboard);
             }
             Boolean addN = false;
@@ -785,7 +784,7 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case 1: TVTMessageItemAddAllCE(dashboard); break;
-                case 2: TVTMessageItemAddAllSQL(dashboard); break;
+                case 2: TELREVEXMessageItemAddAllSQL(dashboard); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -879,7 +878,7 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case 1: return getTVTMessageListCE(company_ID);
-                case 2: return getTVTMessageListSQL(company_ID);
+                case 2: return getTELREVEXMessageListSQL(company_ID);
             }
             List<TVTMessage> tvtList = new List<TVTMessage>();
 
@@ -1000,7 +999,7 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case 1: TVTMessageUpdateCE(user); break;
-                case 2: TVTMessageUpdateSQL(user); break;
+                case 2: TELREVEXMessageUpdateSQL(user); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 

@@ -1,8 +1,5 @@
 using System;
 using System.Web;
-using System.Web.UI;
-using System.Web.UI.WebControls;
-using System.Web.SessionState;
 
 
 
@@ -15,8 +12,6 @@ using System.Net.Http;
 using System.Security.Cryptography;
 
 //office 365:
-using Microsoft.Graph.Auth;
-using Microsoft.Graph;
 
 
 namespace QuaviZo.sources
@@ -95,7 +90,7 @@ namespace QuaviZo.sources
             switch (TELREVEX.typeDB)
             {
                 case 1:
-                    TELREVEXMessageDeleteCE(id, dirType);break;
+                    TVTMessageDeleteCE(id, dirType);break;
                 case 2:
                     TELREVEXMessageDeleteSQL(id,dirType);break;
                 default:
@@ -151,7 +146,7 @@ namespace QuaviZo.sources
             {
                 case 1:
 
-                    TELREVEXMessageAddCE(user, company_ID);break;
+                    TVTMessageAddCE(user, company_ID);break;
                 case 2:
                     TELREVEXMessageAddSQL(user, company_ID);break;
                 default:
@@ -580,7 +575,7 @@ namespace QuaviZo.sources
             switch (TELREVEX.typeDB)
             {
                 case 1:
-                    return getTELREVEXLangueCE();
+                    return getTVTLangueCE();
                 case 2:
                     return getTELREVEXLangueSQL();
                 default:
@@ -678,7 +673,7 @@ namespace QuaviZo.sources
             {
 
                 case 1:
-                    return TELREVEXLangueUpdateAllCE(dashboard);
+                    return TVTLangueUpdateAllCE(dashboard);
 
                 case 2:
                     return TELREVEXLangueUpdateAllSQL(dashboard);
@@ -796,7 +791,7 @@ namespace QuaviZo.sources
             switch (TELREVEX.typeDB)
             {
                 case 1:
-                    return getTELREVEXUserGroupListCE();
+                    return getTVTUserGroupListCE();
                 case 2:
                     return getTELREVEXUserGroupListSQL();
                 default:

@@ -3,7 +3,6 @@ using System.IO;
 using System.Data;
 using System.Data.SqlServerCe;
 using System.Collections.Generic;
-using System.Data.Odbc;
 
 
 #pragma warning disable 0219

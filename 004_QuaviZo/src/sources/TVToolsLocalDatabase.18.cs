@@ -5,7 +5,6 @@ using System.Text;
 
 using System.Security.Cryptography;
 using System.Data.SqlServerCe;
-using System.Data.Odbc;
 using System.Data;
 
 namespace QuaviZo.sources

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.SqlClient;
 using System.Data;
-using System.Web.Services;
 using System.Data.SqlServerCe;
 
 namespace QuaviZo.sources

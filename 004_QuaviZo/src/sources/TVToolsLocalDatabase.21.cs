@@ -3,9 +3,7 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Text;
 using System.Security.Cryptography;
-using System.Drawing.Printing;
 
-using System.Drawing.Imaging;
 
 
 using System.Data.SqlServerCe;

@@ -6,7 +6,6 @@ using System.Text;
 using System.Data.SqlServerCe;
 using System.Security.Cryptography;
 using System.Web;
-using ImageProcessor;
 
 namespace QuaviZo.sources
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 using System.Data;
 using System.Data.SqlServerCe;
 using System.Data.Common;

@@ -4,7 +4,6 @@ using System.Data.SqlServerCe;
 using System.Data;
 using System.Collections.Generic;
 using System.Net.Mail;
-using Google.Apis.Calendar.v3;
 
 namespace QuaviZo.sources
 {

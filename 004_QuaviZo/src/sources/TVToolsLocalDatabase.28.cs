@@ -5,7 +5,6 @@ using System.Web;
 using System.Security.Principal;
 using System.Data.SqlClient;
 using System.Data;
-using Microsoft.Graph.Auth;
 
 namespace QuaviZo.sources
 {

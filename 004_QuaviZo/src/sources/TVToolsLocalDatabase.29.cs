@@ -6,16 +6,8 @@ using Newtonsoft.Json;
 using System.Text;
 using System.Security.Cryptography;
 using System.Data;
-using System.Drawing.Imaging;
 using System.Net.Http;
 using System.Data.SqlClient;
-using Microsoft.Graph;
-using Microsoft.Exchange.WebServices.Data;
-using Google.Apis.Auth.OAuth2;
-using Google.Apis.Drive.v2;
-using Google.Apis.Calendar.v3;
-using DDay.iCal;
-using Chilkat;
 
 
 

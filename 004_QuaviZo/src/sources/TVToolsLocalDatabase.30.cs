@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data.Sql;
-using Microsoft.Exchange.WebServices.Data;
 
 namespace QuaviZo.sources
 {

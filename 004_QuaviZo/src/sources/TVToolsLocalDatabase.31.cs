@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.Web.Hosting;
-using System.Web.Services;
 using System.Data.SqlClient;
 using System.Data;
-using Microsoft.Exchange.WebServices.Data;
 
 namespace QuaviZo.sources
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Data.SqlServerCe;
 using System.Data.SqlClient;
-using System.Web.UI.WebControls;
 using QuaviZo.sources;
 
 namespace QuaviZo.sources

@@ -3,23 +3,11 @@ using System.Text;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
-using System.Windows.Forms;
 using System.Collections.Generic;
 
 
-using winProps;
-using htmlScheduleHelper;
-using Google.Apis.Auth.OAuth2;
-using Google.Apis.Calendar.v3;
-using Google.Apis.Calendar.v3.Data;
-using Google.Apis.Services;
-using Google.Apis.Util.Store;
-using Google.Apis.Drive.v2.Data;
-using Google.Apis.Drive.v2;
-using Chilkat;
 
 using Newtonsoft.Json;
-using Microsoft.SharePoint.Client;
 
 
 namespace QuaviZo.sources

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Data.SqlClient;
 using System.Data;
-using WinProps;
 
-using System.Drawing.Imaging;
 
 namespace QuaviZo.sources
 {

@@ -11,7 +11,7 @@ namespace QuaviZo.sources
 	/// pick lists. Each public save or load opens its own connection, reports failure through error
 	/// instead of throwing, and disposes the connection in finally.
 	/// </summary>
-	public class TVToolsLocalDatabase
+	public partial class TVToolsLocalDatabase
 	{		
 		/// <summary>
 		/// Used by the save methods. It is built once in the constructor from TELREVEX.typeDB.
@@ -22,7 +22,7 @@ namespace QuaviZo.sources
 		/// </summary>
 		public string myConnectionStringRead;
 		public int ok=0;
-		private masterTELREVEXClass TELREVEX;
+		private masterTVTClass TELREVEX { get => TVT; set => TVT = value; }
 		public string error="";
 		public string fromWho="";
         /// <summary>

@@ -3,7 +3,6 @@ using System.Data.SqlServerCe;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using TVTBooking2.sources.Models;
 
 namespace QuaviZo.sources
 {

@@ -841,9 +841,9 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case 1:
-                    return getTVTUserProfilePersonaliseListCE();
+                    return getTELREVEXUserProfilePersonaliseListCE();
                 case 2:
-                    return getTVTUserProfilePersonaliseListSQL();
+                    return getTELREVEXUserProfilePersonaliseListSQL();
                 default:
                     List<TVTUserProfilePersonalise> slList = new List<TVTUserProfilePersonalise>();
                     OleDbConnection myConnection = null;
@@ -904,10 +904,10 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case 1:
-                    TVTUserProfilePersonaliseUpdateProfileCE(sl);
+                    TELREVEXUserProfilePersonaliseUpdateProfileCE(sl);
                     break;
                 case 2:
-                    TVTUserProfilePersonaliseUpdateProfileSQL(sl);
+                    TELREVEXUserProfilePersonaliseUpdateProfileSQL(sl);
                     break;
                 default:
                     OleDbConnection myConnection = null;
@@ -972,9 +972,9 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case 1:
-                    return TVTUserProfilePersonaliseAddProfileCE(profile, profileName);
+                    return TELREVEXUserProfilePersonaliseAddProfileCE(profile, profileName);
                 case 2:
-                    return TVTUserProfilePersonaliseAddProfileSQL(profile, profileName);
+                    return TELREVEXUserProfilePersonaliseAddProfileSQL(profile, profileName);
                 default:
                     int id = 0;
                     OleDbConnection myConnection = null;

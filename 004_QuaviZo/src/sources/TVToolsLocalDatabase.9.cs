@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Data.Common;
 using System.Data.OleDb;
 using System.Collections.Generic;
-using DDay.iCal;
 
 namespace QuaviZo.sources
 {
@@ -134,7 +133,7 @@ namespace QuaviZo.sources
                 case TVTACCESS.CE:
                     return getTVTUserListCE(company_ID);
                 case TVTACCESS.SQLSERVER:
-                    return getTVTUserListSQL(company_ID, import, 0, 0, "");
+                    return getTELREVEXUserListSQL(company_ID, import, 0, 0, "");
             }
 
             List<TVTUser> users = new List<TVTUser>();
@@ -242,7 +241,7 @@ namespace QuaviZo.sources
                     TVTUserUpdateCE(user);
                     return;
                 case TVTACCESS.SQLSERVER:
-                    TVTUserUpdateSQL(user);
+                    TELREVEXUserUpdateSQL(user);
                     return;
             }
 
@@ -355,7 +354,7 @@ namespace QuaviZo.sources
                     TVTUserDeleteCE(id);
                     return; 
                 case TVTACCESS.SQLSERVER:
-                    TVTUserDeleteSQL(id);
+                    TELREVEXUserDeleteSQL(id);
                     return;
             }
 
@@ -588,9 +587,9 @@ namespace QuaviZo.sources
             switch (TVT.typeDB)
             {
                 case TVTACCESS.CE:
-                    return getTVTRoomBookingEltsCE(company_ID);
+                    return getTELREVEXRoomBookingEltsCE(company_ID);
                 case TVTACCESS.SQLSERVER:
-                    return getTVTRoomBookingEltsSQL(company_ID, id);
+                    return getTELREVEXRoomBookingEltsSQL(company_ID, id);
             }
 
             return null;
@@ -604,7 +603,7 @@ namespace QuaviZo.sources
                 case TVTACCESS.CE:
                     return;
                 case TVTACCESS.SQLSERVER:
-                    TVTBookingUpdateSQL(user, company_ID);
+                    TELREVEXBookingUpdateSQL(user, company_ID);
                     return;
             }
         }
@@ -631,7 +630,7 @@ namespace QuaviZo.sources
                 case TVTACCESS.CE:
                     return;
                 case TVTACCESS.SQLSERVER:
-                    TVTBookingDeleteSQL(bookingElt);
+                    TELREVEXBookingDeleteSQL(bookingElt);
                     return;
             }
         }
@@ -646,7 +645,7 @@ namespace QuaviZo.sources
                 case TVTACCESS.CE:
                     return getTVTDashboardItemListCE(dashboard);
                 case TVTACCESS.SQLSERVER:
-                    return getTVTDashboardItemListSQL(dashboard);
+                    return getTELREVEXDashboardItemListSQL(dashboard);
             }
 
 
@@ -723,7 +722,7 @@ namespace QuaviZo.sources
                     TVTDashboardItemsUpdateCE(user);
                     return; 
                 case TVTACCESS.SQLSERVER:
-                    TVTDashboardItemsUpdateSQL(user);
+                    TELREVEXDashboardItemsUpdateSQL(user);
                     return;
             }
 

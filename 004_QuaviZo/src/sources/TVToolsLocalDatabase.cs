@@ -3,11 +3,7 @@ using System.Data.SqlServerCe;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Text;
-using QuaviZo.Properties;
 using System;
-using Google.Apis.Calendar.v3.Data;
-using Google.Apis.Drive.v2.Data;
-using Google.Apis.Drive.v2;
 using System.Data;
 using System.Linq;
 

@@ -6,7 +6,7 @@ using System.Text;
 
 namespace QuaviZo.sources
 {
-    public partial class BraraLinLocalDatabase
+    public partial class TVToolsLocalDatabase
     {
 
         /**

@@ -1,5 +1,3 @@
-using DevExpress.XtraPrinting.Native;
-using DevExpress.XtraRichEdit.Export.Rtf;
 using System;
 using System.ComponentModel;
 using System.Data.SqlServerCe;

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class CCFUniteNotable
+    {
+        public int Color;
+        public string Name = "";
+        public string Objet = "";
+        public int compteur;
+        public DateTime dt;
+        public int order;
+        public int styleText;
+        public string unite = "";
+    }
+}

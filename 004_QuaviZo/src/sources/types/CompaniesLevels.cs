@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class CompaniesLevels
+    {
+        public int compteur;
+        public int level;
+        public string name = "";
+        public string password = "";
+        public string passwordforRegister = "";
+    }
+}

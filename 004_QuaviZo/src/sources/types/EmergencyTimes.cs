@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class EmergencyTimes
+    {
+        public string Param1 = "";
+        public string Param2 = "";
+        public string Param3 = "";
+        public string Param4 = "";
+        public int compteur;
+        public int databaseID;
+        public DateTime dtEnd;
+        public DateTime dtStart;
+        public int recordID;
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class GCMSite
+    {
+        public string Centre = "";
+        public string Centre1 = "";
+        public string Designation = "";
+        public string Name = "";
+        public int compteur;
+        public string fermetures = "";
+        public string horaire = "";
+        public string jour = "";
+        public string specialite = "";
+        public string telephone = "";
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class HeadTVTLangue
+    {
+        public List<TELREVEXLangue> ldi = new List<TELREVEXLangue>();
+        public List<TELREVEXLangue> ldiD = new List<TELREVEXLangue>();
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class Schedule
+    {
+        public int CompteurS;
+        public DateTime SDValid;
+        public DateTime SDay;
+        public int SDefaultSchedule;
+        public int SLevel;
+        public string SName = "";
+        public int SType;
+        public int STypeTrouve;
+        public int TrouveCompteurS;
+        public DateTime lastModified;
+        public List<SElement> sel = new List<SElement>();
+        public int tempId;
+        public int tempLevelId;
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class TVTComputerState
+    {
+        public int compteur;
+        public int compteurC;
+        public int compteurEVW;
+        public int state;
+        public DateTime stateDate;
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class TVTLangue
+    {
+        public int Default;
+        public int compteur;
+        public string extension = "";
+        public string filename = "";
+        public string name = "";
+        public int order;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class TVTLicence
+    {
+        public List<TVTLicenceItem> ldi = new List<TVTLicenceItem>();
+        public List<TVTLicenceItem> ldiD = new List<TVTLicenceItem>();
+        public int level;
+    }
+}

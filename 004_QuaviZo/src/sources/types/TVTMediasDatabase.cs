@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class TVTMediasDatabase
+    {
+        public int compteur;
+        public int dataBaseId;
+        public int mediaId;
+        public int recordId;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class TVTRoomEvent
+    {
+        public TVTRoomEvent copie()
+        {
+            return (TVTRoomEvent)MemberwiseClone();
+        }
+    }
+}

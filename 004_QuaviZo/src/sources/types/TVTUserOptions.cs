@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class TVTUserOptions
+    {
+        public string bufMemo1 = "";
+        public string bufMemo2 = "";
+        public string[] bufSX = new string[12];
+        public int[] bufVX = new int[30];
+        public int optionsNumber;
+    }
+}

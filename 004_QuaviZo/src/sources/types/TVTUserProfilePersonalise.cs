@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class TVTUserProfilePersonalise
+    {
+        public int Compteur;
+        public string Profile = "";
+        public string ProfileName = "";
+    }
+}

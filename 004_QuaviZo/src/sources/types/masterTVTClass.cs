@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// The master class every program holds (field TVT, also spelled TELREVEX): the database kind
+    /// and its connection settings, the company working on, the debug log and a few file helpers.
+    /// </summary>
+    public class masterTVTClass
+    {
+        public int typeDB = 1;                      // 0 Jet OLE DB, 1 SQL Server Compact, 2 SQL Server
+        public string extDB = "sdf";                // extension of the database files (backups)
+        public string sqlPrefix = "";               // SQL Server: catalog prefix_TVTools
+        public string sqlOptions = "";              // SQL Server: credentials replacing Trusted_Connection
+        public bool traceDuration = false;          // log the duration of the database calls
+        public int myCompanyID = 0;
+        public string IDMachine = "";
+        public int selectedCompaniesLevel = 0;
+        public string TVToolsDir = "";
+        public string TVToolsLocalDirectory = "";
+        public string logFile = "";                 // AjouteDebug appends here when set
+        public Dictionary<int, string> messages = new Dictionary<int, string>();
+        public TVToolsLocalDatabase tvtEVW = null;
+
+        // the other spellings of the same members
+        public TVToolsLocalDatabase telrevexEVW { get { return tvtEVW; } set { tvtEVW = value; } }
+        public string BraraLinDir { get { return TVToolsDir; } set { TVToolsDir = value; } }
+        public string BraraLinLocalDirectory { get { return TVToolsLocalDirectory; } set { TVToolsLocalDirectory = value; } }
+
+        private static readonly object logLock = new object();
+
+        public void AjouteDebug(string mess)
+        {
+            string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + mess;
+            System.Diagnostics.Debug.WriteLine(line);
+            if (logFile == null || logFile == "") return;
+            try
+            {
+                lock (logLock)
+                {
+                    creeTousDirectory(logFile);
+                    File.AppendAllText(logFile, line + Environment.NewLine);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public bool isFileExist(string fileName)
+        {
+            return File.Exists(fileName);
+        }
+
+        // Creates every folder of the path of a file (the part before the last separator).
+        public void creeTousDirectory(string fileName)
+        {
+            string dir = Path.GetDirectoryName(fileName.Replace('\\', Path.DirectorySeparatorChar));
+            if (dir != null && dir != "" && !Directory.Exists(dir)) Directory.CreateDirectory(dir);
+        }
+
+        public string getMessage(int num)
+        {
+            string m;
+            if (messages.TryGetValue(num, out m)) return m;
+            return "";
+        }
+
+        public void deleteContentDirectory(string dir)
+        {
+            DirectoryInfo di = new DirectoryInfo(dir.Replace('\\', Path.DirectorySeparatorChar));
+            if (!di.Exists) return;
+            foreach (FileInfo f in di.GetFiles()) f.Delete();
+            foreach (DirectoryInfo d in di.GetDirectories()) d.Delete(true);
+        }
+
+        public void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)
+        {
+            DirectoryInfo dir = new DirectoryInfo(sourceDirName.Replace('\\', Path.DirectorySeparatorChar));
+            if (!dir.Exists) throw new DirectoryNotFoundException("Source directory does not exist or could not be found: " + sourceDirName);
+            string dest = destDirName.Replace('\\', Path.DirectorySeparatorChar);
+            Directory.CreateDirectory(dest);
+            foreach (FileInfo file in dir.GetFiles()) file.CopyTo(Path.Combine(dest, file.Name), true);
+            if (copySubDirs)
+                foreach (DirectoryInfo subdir in dir.GetDirectories()) DirectoryCopy(subdir.FullName, Path.Combine(dest, subdir.Name), true);
+        }
+
+        public string SerializeObject(object o)
+        {
+            XmlSerializer xs = new XmlSerializer(o.GetType());
+            using (StringWriter sw = new StringWriter())
+            {
+                xs.Serialize(sw, o);
+                return sw.ToString();
+            }
+        }
+
+        // The second argument gives the type to read; it comes back unchanged when the text is empty.
+        public object DeserializeObjectString(string s, object o)
+        {
+            if (s == null || s == "") return o;
+            XmlSerializer xs = new XmlSerializer(o.GetType());
+            using (StringReader sr = new StringReader(s))
+            {
+                return xs.Deserialize(sr);
+            }
+        }
+    }
+}

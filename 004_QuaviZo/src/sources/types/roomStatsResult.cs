@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class roomStatsResult
+    {
+    }
+}

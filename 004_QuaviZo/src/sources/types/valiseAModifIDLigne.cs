@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class valiseAModifIDLigne
+    {
+        public int commande;
+        public DateTime date;
+        public int num;
+        public int numID;
+        public int numIDRensItem;
+        public int numeroChamp;
+        public int placeDansLID;
+        public string str = "";
+        public int typeChamp;
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class valiseAModifIDListe1
+    {
+        public int Action;
+        public int CompteurLR;
+        public string Nom = "";
+        public int numeroListe;
+        public int ordre;
+    }
+}

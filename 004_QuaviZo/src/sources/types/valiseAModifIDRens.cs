@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class valiseAModifIDRens
+    {
+        public int Action;
+        public int CompteurNomsChamps;
+        public string nomsChamp = "";
+        public int oldTypeChamp;
+        public int ordreChamp;
+        public string paramSEI = "";
+        public int typeCategorieID;
+        public int typeChamp;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class valiseAModifRes
+    {
+        public List<valiseAModifResLigne> ligne = new List<valiseAModifResLigne>();
+    }
+}

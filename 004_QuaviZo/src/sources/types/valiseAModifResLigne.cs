@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    public class valiseAModifResLigne
+    {
+        public int compteur;
+        public int placeDansLID;
+    }
+}
