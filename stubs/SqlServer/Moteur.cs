@@ -1,0 +1,476 @@
+// Stand-in for SQL Server (not SQL Server): runs one client's statements on the SQLite file, keeping
+// its variables, transaction and procedures, and writes the results as TDS tokens.
+using System.Globalization;
+using Microsoft.Data.Sqlite;
+
+namespace SqlServerStandIn;
+
+sealed class ErreurSql : Exception { public ErreurSql(string m) : base(m) { } }
+
+sealed class Contexte
+{
+    public Dictionary<string, object> Vars = new(StringComparer.OrdinalIgnoreCase);
+    public HashSet<string> Tables = new(StringComparer.OrdinalIgnoreCase);
+    public TdsWriter W;
+    public bool Proc, Retour, Sortie;
+    public object ValeurRetour;
+}
+
+sealed class Moteur : IDisposable
+{
+    readonly SqliteConnection db;
+    int tranCount;
+    long tranId;
+
+    public Moteur(string fichier)
+    {
+        db = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = fichier, DefaultTimeout = 30, Pooling = false }.ToString());
+        db.Open();
+        db.CreateFunction("OBJECT_ID", (string n) => n == null ? (long?)null : TSql.ObjectId(n));
+        db.CreateFunction("OBJECT_ID", (string n, string t) => n == null ? (long?)null : TSql.ObjectId(n));
+        foreach (var s in new[]
+        {
+            "PRAGMA journal_mode=WAL",
+            "CREATE TABLE IF NOT EXISTS main.__procs(name TEXT PRIMARY KEY COLLATE NOCASE, texte TEXT)",
+            "CREATE TEMP VIEW sys_objects AS SELECT name, OBJECT_ID(name) AS object_id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type FROM main.sqlite_master WHERE type IN ('table','view') UNION ALL SELECT name, OBJECT_ID(name), 'P' FROM main.__procs",
+            "CREATE TEMP VIEW sys_tables AS SELECT name, OBJECT_ID(name) AS object_id FROM main.sqlite_master WHERE type='table'",
+            "CREATE TEMP VIEW sys_procedures AS SELECT name, OBJECT_ID(name) AS object_id FROM main.__procs",
+            "CREATE TEMP VIEW sys_indexes AS SELECT name, OBJECT_ID(tbl_name) AS object_id FROM main.sqlite_master WHERE type='index'",
+            "CREATE TEMP VIEW sys_columns AS SELECT p.name AS name, OBJECT_ID(m.name) AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+            "CREATE TEMP VIEW information_schema_tables AS SELECT 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
+            "CREATE TEMP VIEW information_schema_columns AS SELECT 'dbo' AS TABLE_SCHEMA, m.name AS TABLE_NAME, p.name AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+        })
+            Brut(s);
+    }
+
+    public void Dispose() => db.Dispose();
+
+    void Brut(string sql) { using var c = db.CreateCommand(); c.CommandText = sql; c.ExecuteNonQuery(); }
+
+    // ---- requests ----
+
+    /// <summary>A SQL batch (or sp_executesql when <paramref name="vars"/> holds the parameters).</summary>
+    public void Lot(string sql, Dictionary<string, object> vars, TdsWriter w, bool rpc)
+    {
+        var ctx = new Contexte { W = w, Proc = rpc };
+        if (vars != null) foreach (var kv in vars) ctx.Vars[kv.Key] = kv.Value;
+        bool erreur = Executer(() => Liste(TSql.Analyser(sql), ctx), w);
+        if (rpc) { w.ReturnStatus(0); w.Done(0xFE, erreur ? 2 : 0, 0, 0); }
+        else w.Done(0xFD, erreur ? 2 : 0, 0, 0);
+    }
+
+    /// <summary>An RPC call of a procedure created earlier with CREATE PROCEDURE.</summary>
+    public void Appel(string nom, List<(string Nom, object Valeur)> args, TdsWriter w)
+    {
+        var ctx = new Contexte { W = w, Proc = true };
+        bool erreur = Executer(() => AppelProc(nom, args, ctx), w);
+        w.ReturnStatus(ctx.ValeurRetour == null ? 0 : Convert.ToInt32(ctx.ValeurRetour, CultureInfo.InvariantCulture));
+        w.Done(0xFE, erreur ? 2 : 0, 0, 0);
+    }
+
+    public void Transaction(int requete, TdsWriter w)
+    {
+        if (requete == 5) Debut(w);
+        else if (requete == 7) Fin(w, true);
+        else if (requete == 8) Fin(w, false);
+        w.Done(0xFD, 0, 0, 0);
+    }
+
+    public void Reinitialiser() { if (tranCount > 0) Fin(null, false); }
+
+    bool Executer(Action a, TdsWriter w)
+    {
+        try { a(); return false; }
+        catch (Exception e) when (e is SqliteException or ErreurSql or NotSupportedException or FormatException or InvalidCastException or ArgumentException)
+        {
+            string m = e is SqliteException se ? se.Message.Replace("SQLite Error " + se.SqliteErrorCode + ": ", "") : e.Message;
+            w.Error(e is SqliteException s2 && s2.SqliteErrorCode == 19 ? 2627 : 50000, m);
+            return true;
+        }
+    }
+
+    // ---- statements ----
+
+    void Liste(List<Instr> l, Contexte ctx)
+    {
+        foreach (var i in l) { if (ctx.Retour || ctx.Sortie) return; Une(i, ctx); }
+    }
+
+    void Une(Instr i, Contexte ctx)
+    {
+        switch (i)
+        {
+            case Bloc b when b.Attrape != null:
+                try { Liste(b.Corps, ctx); }
+                catch (Exception e) when (e is SqliteException or ErreurSql) { Liste(b.Attrape.Corps, ctx); }
+                break;
+            case Bloc b: Liste(b.Corps, ctx); break;
+            case Si s:
+                if (!s.Boucle) { if (Vrai(s.Cond, ctx)) Une(s.Alors, ctx); else if (s.Sinon != null) Une(s.Sinon, ctx); }
+                else for (int n = 0; !ctx.Retour && Vrai(s.Cond, ctx); n++)
+                    {
+                        if (n > 100000) throw new ErreurSql("WHILE loop does not end.");
+                        Une(s.Alors, ctx);
+                        if (ctx.Sortie) { ctx.Sortie = false; break; }
+                    }
+                break;
+            case Simple s: Phrase(s.J, ctx); break;
+        }
+    }
+
+    bool Vrai(List<Jeton> cond, Contexte ctx)
+    {
+        var v = Scalaire("SELECT CASE WHEN " + Reecrire(cond, ctx) + " THEN 1 ELSE 0 END", ctx);
+        return Convert.ToInt64(v) != 0;
+    }
+
+    object Scalaire(string sql, Contexte ctx)
+    {
+        using var c = Commande(sql, ctx);
+        var v = c.ExecuteScalar();
+        return v is DBNull ? null : v;
+    }
+
+    string Reecrire(List<Jeton> j, Contexte ctx) => TSql.Reecrire(j,
+        t => ctx.Tables.Contains(t.T) ? "\"tv_" + t.T.Substring(1) + "\"" : t.T,
+        t => ctx.Vars.TryGetValue(t.T, out var v) && v is string);
+
+    SqliteCommand Commande(string sql, Contexte ctx)
+    {
+        var c = db.CreateCommand();
+        c.CommandText = sql;
+        foreach (var t in TSql.Jetons(sql))
+        {
+            if (t.S != Sorte.Var || t.T.StartsWith("@@") || c.Parameters.Contains(t.T)) continue;
+            if (!ctx.Vars.TryGetValue(t.T, out var v)) throw new ErreurSql("Must declare the scalar variable \"" + t.T + "\".");
+            c.Parameters.AddWithValue(t.T, v ?? DBNull.Value);
+        }
+        return c;
+    }
+
+    void Phrase(List<Jeton> j, Contexte ctx)
+    {
+        var t0 = j[0];
+        string m = t0.T.ToUpperInvariant();
+        if (t0.S != Sorte.Mot) { Resultats(Reecrire(j, ctx), ctx, 0); return; }
+        switch (m)
+        {
+            case "SET":
+                if (j.Count > 2 && j[1].S == Sorte.Var)
+                {
+                    var expr = j.GetRange(3, j.Count - 3);
+                    object v = Scalaire("SELECT " + Reecrire(expr, ctx), ctx);
+                    if (j[2].Sym("+=")) v = ctx.Vars[j[1].T] is string a ? a + v : Convert.ToDouble(ctx.Vars[j[1].T]) + Convert.ToDouble(v);
+                    ctx.Vars[j[1].T] = v;
+                }
+                return; // SET NOCOUNT, SET XACT_ABORT, ...: session options the stand-in does not need
+            case "DECLARE": Declarer(j, ctx); return;
+            case "PRINT": case "USE": return;
+            case "RAISERROR": case "THROW":
+                throw new ErreurSql(j.Count > 2 && j[2].S == Sorte.Chaine ? j[2].T : j.FirstOrDefault(x => x.S == Sorte.Chaine)?.T ?? "Error raised.");
+            case "RETURN":
+                if (j.Count > 1) ctx.ValeurRetour = Scalaire("SELECT " + Reecrire(j.GetRange(1, j.Count - 1), ctx), ctx);
+                ctx.Retour = true; return;
+            case "BREAK": ctx.Sortie = true; return;
+            case "CONTINUE": return;
+            case "BEGIN": Debut(ctx.W); return;
+            case "COMMIT": Fin(ctx.W, true); return;
+            case "ROLLBACK": Fin(ctx.W, false); return;
+            case "EXEC": case "EXECUTE": Exec(j, ctx); return;
+            case "CREATE": case "ALTER": case "DROP":
+                if (Ddl(j, ctx)) return;
+                break;
+            case "SELECT":
+                if (j.Count > 2 && j[1].S == Sorte.Var && j[2].Sym("=")) { Affecter(j, ctx); return; }
+                break;
+            case "TRUNCATE": Resultats("DELETE FROM " + Reecrire(j.GetRange(2, j.Count - 2), ctx), ctx, 0xC4); return;
+        }
+        int cmd = m switch { "SELECT" => 0xC1, "INSERT" => 0xC3, "DELETE" => 0xC4, "UPDATE" => 0xC5, _ => 0 };
+        Resultats(Reecrire(j, ctx), ctx, cmd);
+    }
+
+    void Declarer(List<Jeton> j, Contexte ctx)
+    {
+        foreach (var e in TSql.ElementsAlter(j, 1))
+        {
+            if (e.Count == 0 || e[0].S != Sorte.Var) continue;
+            int k = 1; if (k < e.Count && e[k].Est("AS")) k++;
+            if (k < e.Count && e[k].Est("TABLE"))
+            {
+                ctx.Tables.Add(e[0].T);
+                var def = new List<Jeton> { new(Sorte.Mot, "CREATE"), new(Sorte.Mot, "TEMP"), new(Sorte.Mot, "TABLE"), new(Sorte.Ident, "tv_" + e[0].T.Substring(1)) };
+                def.AddRange(e.GetRange(k + 1, e.Count - k - 1));
+                Brut("DROP TABLE IF EXISTS temp.\"tv_" + e[0].T.Substring(1) + "\"");
+                Brut(Reecrire(TSql.CreerTable(def), ctx));
+                continue;
+            }
+            int eg = e.FindIndex(x => x.Sym("="));
+            ctx.Vars[e[0].T] = eg < 0 ? null : Scalaire("SELECT " + Reecrire(e.GetRange(eg + 1, e.Count - eg - 1), ctx), ctx);
+        }
+    }
+
+    /// <summary>SELECT @a = x, @b = y FROM ...: the last row read sets the variables.</summary>
+    void Affecter(List<Jeton> j, Contexte ctx)
+    {
+        var noms = new List<string>();
+        var r = new List<Jeton> { j[0] };
+        int prof = 0;
+        for (int k = 1; k < j.Count; k++)
+        {
+            var t = j[k];
+            if (t.Sym("(")) prof++; else if (t.Sym(")")) prof--;
+            if (prof == 0 && t.S == Sorte.Var && k + 1 < j.Count && j[k + 1].Sym("=") && (j[k - 1].Sym(",") || j[k - 1].Est("SELECT") || j[k - 1].Est("TOP") || j[k - 2].Est("TOP")))
+            { noms.Add(t.T); k++; continue; }
+            r.Add(t);
+        }
+        using var c = Commande(Reecrire(r, ctx), ctx);
+        using var rd = c.ExecuteReader();
+        while (rd.Read())
+            for (int i = 0; i < noms.Count && i < rd.FieldCount; i++) ctx.Vars[noms[i]] = rd.IsDBNull(i) ? null : rd.GetValue(i);
+    }
+
+    void Exec(List<Jeton> j, Contexte ctx)
+    {
+        if (j.Count > 1 && j[1].Sym("("))
+        {
+            var texte = Scalaire("SELECT " + Reecrire(j.GetRange(2, j.Count - 3), ctx), ctx) as string;
+            var sous = new Contexte { W = ctx.W, Proc = ctx.Proc };
+            Liste(TSql.Analyser(texte ?? ""), sous);
+            return;
+        }
+        int k = 1;
+        Jeton retour = null;
+        if (j.Count > 3 && j[1].S == Sorte.Var && j[2].Sym("=")) { retour = j[1]; k = 3; }
+        string nom = j[k].T;
+        while (k + 2 < j.Count && j[k + 1].Sym(".")) { k += 2; nom = j[k].T; }
+        var args = new List<(string, object)>();
+        foreach (var e in TSql.ElementsAlter(j, k + 1))
+        {
+            if (e.Count == 0) continue;
+            string n = null; int d = 0;
+            if (e.Count > 2 && e[0].S == Sorte.Var && e[1].Sym("=")) { n = e[0].T; d = 2; }
+            int f = e.Count; if (e[^1].Est("OUTPUT") || e[^1].Est("OUT")) f--;
+            args.Add((n, Scalaire("SELECT " + Reecrire(e.GetRange(d, f - d), ctx), ctx)));
+        }
+        if (nom.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+        {
+            var sous = new Contexte { W = ctx.W, Proc = true };
+            foreach (var (n, v) in args.Skip(2)) if (n != null) sous.Vars[n] = v;
+            Liste(TSql.Analyser(args[0].Item2 as string ?? ""), sous);
+            return;
+        }
+        var c2 = new Contexte { W = ctx.W, Proc = true };
+        AppelProc(nom, args, c2);
+        if (retour != null) ctx.Vars[retour.T] = c2.ValeurRetour ?? 0L;
+    }
+
+    void AppelProc(string nom, List<(string Nom, object Valeur)> args, Contexte ctx)
+    {
+        var texte = Scalaire("SELECT texte FROM main.__procs WHERE name = '" + TSql.Nom(nom).Replace("'", "''") + "'", ctx) as string;
+        if (texte == null) throw new ErreurSql("Could not find stored procedure '" + nom + "'.");
+        var j = TSql.Jetons(texte);
+        int k = 0;
+        int prof = 0;
+        var decl = new List<Jeton>();
+        for (; k < j.Count; k++)
+        {
+            if (j[k].Sym("(")) prof++; else if (j[k].Sym(")")) prof--;
+            if (prof == 0 && j[k].Est("AS")) break;
+            decl.Add(j[k]);
+        }
+        int pos = 0;
+        foreach (var e in TSql.ElementsAlter(decl, decl.Count > 0 && decl[0].Sym("(") ? 1 : 0))
+        {
+            var el = e.Where(x => !x.Sym(")") || e.IndexOf(x) != e.Count - 1).ToList();
+            if (el.Count == 0 || el[0].S != Sorte.Var) continue;
+            int eg = el.FindIndex(x => x.Sym("="));
+            object defaut = null;
+            if (eg >= 0) defaut = Scalaire("SELECT " + Reecrire(el.GetRange(eg + 1, el.Count - eg - 1).Where(x => !x.Est("OUTPUT") && !x.Est("OUT")).ToList(), ctx), ctx);
+            var a = args.FirstOrDefault(x => x.Nom != null && string.Equals(x.Nom, el[0].T, StringComparison.OrdinalIgnoreCase));
+            if (a.Nom != null) ctx.Vars[el[0].T] = a.Valeur;
+            else if (pos < args.Count && args[pos].Nom == null) ctx.Vars[el[0].T] = args[pos].Valeur;
+            else ctx.Vars[el[0].T] = defaut;
+            pos++;
+        }
+        var corps = TSql.Texte(j.GetRange(k + 1, j.Count - k - 1));
+        Liste(TSql.Analyser(corps), ctx);
+    }
+
+    /// <summary>DDL the stand-in rewrites itself; false when the statement just goes through the
+    /// general rewriting.</summary>
+    bool Ddl(List<Jeton> j, Contexte ctx)
+    {
+        int k = 1;
+        if (j.Count > 3 && j[1].Est("OR") && j[2].Est("ALTER")) k = 3;
+        if (k < j.Count && (j[k].Est("PROCEDURE") || j[k].Est("PROC")))
+        {
+            string nom = TSql.Nom(j[k + 1].T);
+            int d = k + 2;
+            while (d + 1 < j.Count && j[d].Sym(".")) { nom = TSql.Nom(j[d + 1].T); d += 2; }
+            if (j[0].Est("DROP"))
+            {
+                using var c0 = db.CreateCommand(); c0.CommandText = "DELETE FROM main.__procs WHERE name = $n"; c0.Parameters.AddWithValue("$n", nom); c0.ExecuteNonQuery();
+                return true;
+            }
+            using var c = db.CreateCommand();
+            c.CommandText = (j[0].Est("CREATE") && k == 1 ? "INSERT" : "INSERT OR REPLACE") + " INTO main.__procs(name, texte) VALUES ($n, $t)";
+            c.Parameters.AddWithValue("$n", nom);
+            c.Parameters.AddWithValue("$t", TSql.Texte(j.GetRange(d, j.Count - d)));
+            try { c.ExecuteNonQuery(); }
+            catch (SqliteException) { throw new ErreurSql("There is already an object named '" + nom + "' in the database."); }
+            ctx.W?.Done(ctx.Proc ? 0xFF : 0xFD, 1, 0, 0);
+            return true;
+        }
+        if (j[0].Est("CREATE") && j[1].Est("TABLE"))
+        {
+            if (j[2].S == Sorte.Mot && j[2].T.StartsWith("#")) j[2] = new Jeton(Sorte.Ident, "tmp_" + j[2].T.TrimStart('#'));
+            Resultats(Reecrire(TSql.CreerTable(j), ctx), ctx, 0);
+            return true;
+        }
+        if (j[0].Est("CREATE") && j.Any(t => t.Est("INDEX")))
+        {
+            int inc = j.FindIndex(t => t.Est("INCLUDE"));
+            var l = inc < 0 ? j : j.Take(inc).Concat(j.Skip(inc + 1).SkipWhile(t => !t.Sym(")")).Skip(1)).ToList();
+            Resultats(Reecrire(l, ctx), ctx, 0);
+            return true;
+        }
+        if (j[0].Est("ALTER") && j[1].Est("TABLE"))
+        {
+            int a = 3; while (a + 1 < j.Count && j[a].Sym(".")) a += 2;
+            var table = Reecrire(j.GetRange(2, a - 2), ctx);
+            if (a < j.Count && j[a].Est("ADD"))
+            {
+                if (a + 1 < j.Count && (j[a + 1].Est("CONSTRAINT") || j[a + 1].Est("PRIMARY") || j[a + 1].Est("FOREIGN") || j[a + 1].Est("UNIQUE") || j[a + 1].Est("CHECK") || j[a + 1].Est("DEFAULT")))
+                    return true; // constraints added later are not kept by the stand-in
+                foreach (var e in TSql.ElementsAlter(j, j[a + 1].Est("COLUMN") ? a + 2 : a + 1))
+                    Resultats("ALTER TABLE " + table + " ADD COLUMN " + Reecrire(TSql.Colonne(e), ctx), ctx, 0);
+                return true;
+            }
+            if (a + 1 < j.Count && j[a].Est("DROP") && j[a + 1].Est("COLUMN"))
+            {
+                foreach (var e in TSql.ElementsAlter(j, a + 2)) Resultats("ALTER TABLE " + table + " DROP COLUMN " + Reecrire(e, ctx), ctx, 0);
+                return true;
+            }
+            return true; // ALTER COLUMN, DROP CONSTRAINT, ...: SQLite columns are not typed, nothing to do
+        }
+        return false;
+    }
+
+    // ---- results ----
+
+    void Resultats(string sql, Contexte ctx, int cmd)
+    {
+        using var c = Commande(sql, ctx);
+        using var rd = c.ExecuteReader();
+        var w = ctx.W;
+        int done = ctx.Proc ? 0xFF : 0xFD;
+        bool lignes = false;
+        do
+        {
+            if (rd.FieldCount == 0) continue;
+            lignes = true;
+            var types = new string[rd.FieldCount];
+            for (int i = 0; i < types.Length; i++) types[i] = rd.GetDataTypeName(i).Split('(')[0].Trim().ToUpperInvariant();
+            var rows = new List<object[]>();
+            while (rd.Read()) { var v = new object[rd.FieldCount]; rd.GetValues(v); rows.Add(v); }
+            if (w == null) continue;
+            var cols = new List<Colonne>();
+            for (int i = 0; i < types.Length; i++) cols.Add(Type(rd.GetName(i).Contains('(') ? "" : rd.GetName(i), types[i], rows, i));
+            w.ColMetadata(cols);
+            foreach (var r in rows)
+            {
+                for (int i = 0; i < cols.Count; i++) r[i] = Convertir(cols[i], r[i]);
+                w.Row(cols, r);
+            }
+            w.Done(done, 0x11, cmd == 0 ? 0xC1 : cmd, rows.Count);
+        } while (rd.NextResult());
+        if (!lignes && w != null)
+            w.Done(done, cmd is 0xC3 or 0xC4 or 0xC5 ? 0x11 : 0x01, cmd, Math.Max(0, rd.RecordsAffected));
+    }
+
+    static Colonne Type(string nom, string decl, List<object[]> rows, int i)
+    {
+        var c = new Colonne { Nom = nom };
+        var valeurs = rows.Select(r => r[i]).Where(v => v != null && v is not DBNull).ToList();
+        c.Genre = decl switch
+        {
+            "INT" => Genre.Int,
+            "BIGINT" => Genre.BigInt,
+            "SMALLINT" => Genre.SmallInt,
+            "TINYINT" => Genre.TinyInt,
+            "BIT" => Genre.Bit,
+            "FLOAT" or "DOUBLE" => Genre.Float,
+            "DECIMAL" or "NUMERIC" => Genre.Decimal,
+            "MONEY" or "SMALLMONEY" => Genre.Money,
+            "DATETIME" or "SMALLDATETIME" => Genre.DateTime,
+            "DATETIME2" or "DATETIMEOFFSET" => Genre.DateTime2,
+            "DATE" => Genre.Date,
+            "UNIQUEIDENTIFIER" => Genre.Guid,
+            "VARBINARY" or "BINARY" or "IMAGE" or "BLOB" when decl != "BLOB" || valeurs.All(v => v is byte[]) => Genre.VarBinary,
+            "INTEGER" or "REAL" or "TEXT" or "BLOB" or "" => Deduire(valeurs),
+            _ => Genre.NVarChar,
+        };
+        if (c.Genre == Genre.Decimal)
+            c.Echelle = (byte)Math.Min(10, valeurs.Select(v => (decimal.GetBits(Decimal(v))[3] >> 16) & 0xFF).DefaultIfEmpty(2).Max());
+        return c;
+    }
+
+    static Genre Deduire(List<object> v)
+    {
+        if (v.Count == 0) return Genre.NVarChar;
+        if (v.All(x => x is long)) return v.All(x => (long)x is >= int.MinValue and <= int.MaxValue) ? Genre.Int : Genre.BigInt;
+        if (v.All(x => x is long or double)) return Genre.Float;
+        if (v.All(x => x is byte[])) return Genre.VarBinary;
+        if (v.All(x => x is string s && DateTexte.IsMatch(s))) return Genre.DateTime;
+        return Genre.NVarChar;
+    }
+
+    static readonly System.Text.RegularExpressions.Regex DateTexte = new(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d(\.\d+)?$");
+
+    static decimal Decimal(object v) => v is string s ? decimal.Parse(s, CultureInfo.InvariantCulture) : Convert.ToDecimal(v, CultureInfo.InvariantCulture);
+
+    static object Convertir(Colonne c, object v)
+    {
+        if (v == null || v is DBNull) return null;
+        var inv = CultureInfo.InvariantCulture;
+        try
+        {
+            switch (c.Genre)
+            {
+                case Genre.Int: return Convert.ToInt32(v, inv);
+                case Genre.BigInt: return Convert.ToInt64(v, inv);
+                case Genre.SmallInt: return Convert.ToInt16(v, inv);
+                case Genre.TinyInt: return Convert.ToByte(v, inv);
+                case Genre.Bit: return v is string s ? s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToInt64(v, inv) != 0;
+                case Genre.Float: return Convert.ToDouble(v, inv);
+                case Genre.Real: return Convert.ToSingle(v, inv);
+                case Genre.Decimal: case Genre.Money: return Decimal(v);
+                case Genre.DateTime: case Genre.DateTime2: case Genre.Date:
+                    return v is string d ? DateTime.Parse(d, inv, DateTimeStyles.None) : null;
+                case Genre.Guid: return v is byte[] b ? new Guid(b) : Guid.Parse(v.ToString());
+                case Genre.VarBinary: return v as byte[] ?? System.Text.Encoding.UTF8.GetBytes(Convert.ToString(v, inv));
+                default: return v is byte[] bb ? System.Text.Encoding.UTF8.GetString(bb) : Convert.ToString(v, inv);
+            }
+        }
+        catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException) { return null; }
+    }
+
+    // ---- transactions ----
+
+    void Debut(TdsWriter w)
+    {
+        if (tranCount++ > 0) return;
+        Brut("BEGIN IMMEDIATE");
+        tranId++;
+        w?.EnvChangeBytes(8, BitConverter.GetBytes(tranId), Array.Empty<byte>());
+    }
+
+    void Fin(TdsWriter w, bool valider)
+    {
+        if (tranCount == 0) { if (w != null) throw new ErreurSql("The " + (valider ? "COMMIT" : "ROLLBACK") + " TRANSACTION request has no corresponding BEGIN TRANSACTION."); return; }
+        if (valider && --tranCount > 0) return;
+        tranCount = 0;
+        Brut(valider ? "COMMIT" : "ROLLBACK");
+        w?.EnvChangeBytes(valider ? 9 : 10, Array.Empty<byte>(), BitConverter.GetBytes(tranId));
+    }
+}

@@ -1,0 +1,20 @@
+#!/usr/bin/env bash
+# Starts the SQL Server stand-in (a TDS listener over SQLite, see Program.cs) in the background.
+# Usage: stubs/SqlServer/start.sh PORT DATAFILE [schema.sql ...]
+# Builds it, starts it on 127.0.0.1:PORT with DATAFILE (log beside it, DATAFILE.log), loads the schema
+# files, waits until the port answers and prints the process id; stop it with kill PID.
+set -e
+here="$(cd "$(dirname "$0")" && pwd)"
+port="$1"; data="$2"; shift 2
+dotnet build "$here/SqlServer.csproj" -nologo -v q >&2
+dotnet "$here/bin/Debug/net10.0/SqlServerStandIn.dll" --port "$port" --data "$data" "$@" >"$data.log" 2>&1 &
+pid=$!
+for _ in $(seq 1 150); do
+  if (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then echo "$pid"; exit 0; fi
+  kill -0 "$pid" 2>/dev/null || break
+  sleep 0.2
+done
+cat "$data.log" >&2
+kill "$pid" 2>/dev/null || true
+echo "SQL Server stand-in did not start" >&2
+exit 1
