@@ -1,0 +1,65 @@
+#!/usr/bin/env bash
+# Serves the built DorvoMex app on http://127.0.0.1:$PORT (default 8013) with Debian's nginx-light
+# and mono-fastcgi-server4, after starting the SQL Server stand-in. `start.sh stop` stops both.
+# Runs setup.sh first when this machine has no settings yet, and builds the app when it is not built.
+set -e
+here="$(cd "$(dirname "$0")" && pwd)"
+port="${PORT:-8013}"
+fport="${FCGI_PORT:-9013}"
+app="$here/src/DorvoMex"
+run="${DORVOMEX_RUN:-$here/data/run}"
+mkdir -p "$run/tmp"
+
+stop() {
+  for f in "$run/nginx.pid" "$run/fastcgi.pid"; do
+    if [ -f "$f" ]; then kill "$(cat "$f")" 2>/dev/null || true; rm -f "$f"; fi
+  done
+}
+if [ "$1" = "stop" ]; then stop; exit 0; fi
+stop
+
+[ -f "$app/machine.config" ] || PORT="$port" bash "$here/setup.sh"
+[ -f "$app/bin/DorvoMex.dll" ] || dotnet build "$here/DorvoMex.csproj" -v q
+
+# The SQL Server stand-in (stubs/SqlServer) that the connection strings point at.
+if [ -f "$here/../stubs/SqlServer/start.sh" ]; then bash "$here/../stubs/SqlServer/start.sh"; fi
+
+export MONO_IOMAP=all
+nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$fport" \
+  > "$run/fastcgi.log" 2>&1 &
+echo $! > "$run/fastcgi.pid"
+
+cat > "$run/nginx.conf" <<CONF
+pid $run/nginx.pid;
+error_log $run/nginx-error.log;
+events {}
+http {
+  access_log off;
+  client_max_body_size 100m;
+  client_body_temp_path $run/tmp/body;
+  fastcgi_temp_path $run/tmp/fastcgi;
+  proxy_temp_path $run/tmp/proxy;
+  uwsgi_temp_path $run/tmp/uwsgi;
+  scgi_temp_path $run/tmp/scgi;
+  server {
+    listen 127.0.0.1:$port;
+    root $app;
+    location / {
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:$fport;
+    }
+  }
+}
+CONF
+nginx -c "$run/nginx.conf" -p "$run"
+
+# Wait until the app answers (the first request compiles Global.asax).
+for i in $(seq 1 60); do
+  code="$(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$port/api/PreparationApi/ping" || true)"
+  if [ "$code" != "000" ] && [ "$code" != "502" ]; then echo "DorvoMex serves http://127.0.0.1:$port/"; exit 0; fi
+  sleep 1
+done
+echo "DorvoMex did not answer; see $run/fastcgi.log" >&2
+exit 1
