@@ -254,6 +254,7 @@ namespace DorvoMex
         /// </summary>
         protected void Application_EndRequest(object sender, EventArgs e)
         {
+            if (HttpContext.Current == null) HttpContext.Current = Context; // Mono ends async requests on a thread without it
             // Ajouter les headers CORS à toutes les réponses aussi
             string origin = HttpContext.Current.Request.Headers["Origin"];
             if (!string.IsNullOrEmpty(origin))

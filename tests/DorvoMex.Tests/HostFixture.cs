@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+
+namespace DorvoMex.Tests
+{
+    /// <summary>
+    /// Starts DorvoMex the way the README says (013_DorvoMex/start.sh, which also starts the SQL
+    /// Server stand-in) and stops it when the tests are done.
+    /// </summary>
+    public class HostFixture : IDisposable
+    {
+        public const string BaseUrl = "http://127.0.0.1:8013/";
+        public string RepoDir { get; }
+        public string AppDataDir { get; }
+        public HttpClient Client { get; }
+
+        public HostFixture()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (dir != null && !File.Exists(Path.Combine(dir, "Backend.sln")))
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            RepoDir = dir ?? throw new InvalidOperationException("Backend.sln not found above the tests");
+            AppDataDir = Path.Combine(RepoDir, "013_DorvoMex", "data", "BraraLin", "webaccessAPI");
+            Run("start");
+            Client = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(60) };
+        }
+
+        private void Run(string arg)
+        {
+            var psi = new ProcessStartInfo("bash", Path.Combine(RepoDir, "013_DorvoMex", "start.sh") + " " + arg)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (var p = Process.Start(psi))
+            {
+                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0 && arg == "start")
+                    throw new InvalidOperationException("start.sh failed: " + output);
+            }
+        }
+
+        public void Dispose()
+        {
+            Client.Dispose();
+            Run("stop");
+        }
+    }
+
+    [CollectionDefinition("host")]
+    public class HostCollection : ICollectionFixture<HostFixture> { }
+}
