@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
-using Chilkat;
 using System.ClientModel;
 using OpenAI.Chat;
 
@@ -116,7 +115,7 @@ namespace ZenbeTra
                             question = question + horo.signs[i].text + "\r\n" + text1;
                             // One request per sign; an API failure aborts the loop and no file is
                             // saved.
-                            ChatClient client = new ChatClient("gpt-4o", apiKey);
+                            ChatClient client = new ChatClient("gpt-4o", new ApiKeyCredential(apiKey), new OpenAI.OpenAIClientOptions { Endpoint = new Uri(Environment.GetEnvironmentVariable("OPENAI_BASE_URL") ?? "https://api.openai.com/v1") });
                             ChatMessage[] messages = new ChatMessage[1];
                             messages[0] = new UserChatMessage(question);
                             ChatCompletion completion = client.CompleteChat(messages);
