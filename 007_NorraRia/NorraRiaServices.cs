@@ -1,0 +1,68 @@
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.IdentityModel.Tokens;
+using NorraRia.Datas.Common.Services.Implementations;
+using NorraRia.Datas.Common.Services.Interfaces;
+using NorraRia.Datas.Configuration.Implementations;
+using NorraRia.Datas.Configuration.Interfaces;
+using NorraRia.Datas.Databases.Authentication.Implementations;
+using NorraRia.Datas.Databases.Authentication.Interfaces;
+using NorraRia.Datas.DatabasesDevices.Implementations;
+using NorraRia.Datas.DatabasesDevices.Interfaces;
+using TVTAppAPIServices;
+
+namespace NorraRia
+{
+    /// <summary>
+    /// NorraRia's services, registered the same way by NorraRia's Program and by the Blazor admin.
+    /// </summary>
+    public static class NorraRiaServices
+    {
+        public static IServiceCollection AddNorraRiaServices(this IServiceCollection services, IConfiguration configuration)
+        {
+            // configuration (appsettings.json)
+            TVToolsConfiguration tvTools = configuration.GetSection("TVTools").Get<TVToolsConfiguration>() ?? new TVToolsConfiguration();
+            BraraLinConfiguration braraLin = configuration.GetSection("BraraLin").Get<BraraLinConfiguration>() ?? new BraraLinConfiguration();
+            JwtSettings jwt = configuration.GetSection("Jwt").Get<JwtSettings>() ?? new JwtSettings();
+            services.AddSingleton<ITVToolsConfiguration>(tvTools);
+            services.AddSingleton<IBraraLinConfiguration>(braraLin);
+            services.AddSingleton(jwt);
+            services.Configure<DeviceCryptographicOptions>(configuration.GetSection("DeviceCryptographic"));
+
+            // state kept between requests, services and repositories
+            services.AddSingleton<ITVTStateManager, TVTStateManager>();
+            services.AddScoped<ISessionService, SessionService>();
+            services.AddScoped<ISynchronizationService, SynchronizationService>();
+            services.AddScoped<INotificationService, NotificationService>();
+            services.AddScoped<IStatisticsService, StatisticsService>();
+            services.AddScoped<IFileService, FileService>();
+            services.AddScoped<ILicenseService, LicenseService>();
+            services.AddSingleton<IDeviceCryptographicService, DeviceCryptographicService>();
+            services.AddScoped<IDeviceRepository, DeviceRepository>();
+            services.AddScoped<StatisticsRepository>();
+            services.AddScoped<IStatisticsRepository>(sp => sp.GetRequiredService<StatisticsRepository>());
+            services.AddScoped<IStatsMdbRepository>(sp => sp.GetRequiredService<StatisticsRepository>());
+            services.AddScoped<IUserRefreshTokenRepository, UserRefreshTokenRepository>();
+
+            // TelsaRa (api/v1)
+            services.AddScoped<IAuthenticationService, AuthenticationService>();
+            services.AddScoped<TelsaRa.ISettingsGlobalService, SettingsGlobalService>();
+
+            // JWT bearer for TelsaRa
+            services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
+                .AddJwtBearer(options =>
+                {
+                    options.MapInboundClaims = false;
+                    options.TokenValidationParameters = new TokenValidationParameters
+                    {
+                        ValidIssuer = jwt.Issuer,
+                        ValidAudience = jwt.Audience,
+                        IssuerSigningKey = AuthenticationService.GetSigningKey(jwt)
+                    };
+                });
+            services.AddAuthorization();
+
+            services.AddControllers().AddApplicationPart(typeof(NorraRiaServices).Assembly);
+            return services;
+        }
+    }
+}
