@@ -91,6 +91,14 @@ namespace PeltaRex
             [DataMember]
             internal Commande options;
 
+            // The serializer does not run the field initializers: without this a missing member
+            // would read 0, and "cmd":0 (login) would count as no command at all.
+            [OnDeserializing]
+            private void initDefaults(StreamingContext c)
+            {
+                cmd = id = timeout = groupDevices = ms = failed = size = offset = -1;
+            }
+
             internal bool has(String propertie)
             {
                 if (propertie.Equals("cmd"))

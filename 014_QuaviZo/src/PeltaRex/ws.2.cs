@@ -1,6 +1,5 @@
 using System.Web;
 using Microsoft.Web.WebSockets;
-using Newtonsoft.Json;
 
 
 namespace PeltaRex

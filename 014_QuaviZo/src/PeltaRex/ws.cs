@@ -31,7 +31,7 @@ namespace PeltaRex
         public DateTime lastCom = new DateTime(1900, 1, 1);
         public Thread groupThread;
         public bool modeDebug;
-        private static string debugFileName = "c:\\tvtools\\wsNew\\logG.txt";
+        private static string debugFileName = System.Configuration.ConfigurationManager.AppSettings["TVToolsDir"] + "\\wsNew\\logG.txt";
 
         /// <summary>
         /// Counts clients whose first flag is still set; returns 0 for an empty group.
@@ -178,7 +178,7 @@ namespace PeltaRex
                 {
                     int lc = this.gr.NbSynchro;
                     ajouteTousLesClients();
-                    this.clientSynchro.Broadcast("{\"cmd\":3\"msg\":\"" + lc + "\"}");
+                    this.clientSynchro.Broadcast("{\"cmd\":3,\"msg\":\"" + lc + "\"}");
                     AjouteDebug(0, "Server : Sync Forced in group " + n + ", courant=" + lc.ToString() + " (on Timeout).");
                     // Emptied after the broadcast so the next round starts with no registered
                     // clients.
@@ -245,7 +245,7 @@ namespace PeltaRex
     {
         //collection of messages to buffer
         private BlockingCollection<Param> bc = new BlockingCollection<Param>();
-        public string debugFileName = "c:\\tvtools\\wsNew\\logW.txt";
+        public string debugFileName = System.Configuration.ConfigurationManager.AppSettings["TVToolsDir"] + "\\wsNew\\logW.txt";
 
         public Logger()
         {
