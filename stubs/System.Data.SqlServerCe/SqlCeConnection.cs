@@ -10,6 +10,13 @@ namespace System.Data.SqlServerCe
         internal SqliteConnection Inner;
         internal SqlCeTransaction CurrentTransaction;
 
+        static SqlCeConnection()
+        {
+            SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlite3());
+        }
+
+        internal static void EnsureProvider() { }
+
         public SqlCeConnection() { }
         public SqlCeConnection(string connectionString) { ConnectionString = connectionString; }
 

@@ -9,6 +9,8 @@ namespace System.Data.SqlServerCe
     {
         public string LocalConnectionString { get; set; }
 
+        static SqlCeEngine() { SqlCeConnection.EnsureProvider(); }
+
         public SqlCeEngine() { }
         public SqlCeEngine(string connectionString) { LocalConnectionString = connectionString; }
 
