@@ -22,7 +22,7 @@ namespace TVTUploader.Controllers {
             return View();
         }
 
-        public HttpResponseMessage exchange(string parameters) {
+        public ActionResult exchange(string parameters) {
             AjouteDebug("exchange=" + parameters);
             try {
                 string eventXml = new StreamReader(Request.InputStream).ReadToEnd();
@@ -38,7 +38,7 @@ namespace TVTUploader.Controllers {
                     Content = new StringContent(xmlResponse, System.Text.Encoding.UTF8, "text/xml")
                 };
 
-                return response;
+                return Content(xmlResponse, "text/xml", System.Text.Encoding.UTF8);
             }
             catch (Exception e) {
                 AjouteDebug("exchange exception=" + e.Message);
