@@ -1,7 +1,9 @@
 -- NorraRia's tables, in their plainest form (the columns its queries and its own
 -- UpdateDatabaseStructure/UpdateDatabaseDevicesStructure code use). Loaded by the SQL Server stand-in.
+-- One table a batch (GO): a table another part's schema made already stays as it is.
 
 CREATE TABLE databaseVersion (compteur INT IDENTITY(1,1) PRIMARY KEY, [version] INT);
+GO
 
 CREATE TABLE users (
     Compteur INT IDENTITY(1,1) PRIMARY KEY,
@@ -18,6 +20,7 @@ CREATE TABLE users (
     NameForSearch NVARCHAR(255),
     fullName NVARCHAR(255)
 );
+GO
 
 CREATE TABLE Computers (
     compteur INT IDENTITY(1,1) PRIMARY KEY,
@@ -42,6 +45,7 @@ CREATE TABLE Computers (
     state INT,
     CustomField6 NVARCHAR(255)
 );
+GO
 
 CREATE TABLE DeviceStates (
     DeviceId INT PRIMARY KEY,
@@ -53,6 +57,7 @@ CREATE TABLE DeviceStates (
     StartTime DATETIME,
     StateData XML
 );
+GO
 
 CREATE TABLE PPCCommands (
     PPCID INT PRIMARY KEY,
@@ -60,6 +65,7 @@ CREATE TABLE PPCCommands (
     CreatedTime DATETIME NOT NULL,
     StateData XML
 );
+GO
 
 CREATE TABLE MasterDBVersions (
     VersionId INT PRIMARY KEY,
@@ -67,6 +73,7 @@ CREATE TABLE MasterDBVersions (
     CurrentValue INT NOT NULL,
     LastUpdateTime DATETIME NOT NULL
 );
+GO
 
 CREATE TABLE statsDiffs (
     compteur INT IDENTITY(1,1) PRIMARY KEY,
@@ -75,6 +82,7 @@ CREATE TABLE statsDiffs (
     mdbType INT,
     lastModified DATETIME
 );
+GO
 
 CREATE TABLE RefreshTokens (
     id INT IDENTITY(1,1) PRIMARY KEY,
@@ -90,3 +98,8 @@ CREATE TABLE RefreshTokens (
     is_trustedDevice BIT,
     logasEmail NVARCHAR(255)
 );
+GO
+
+-- NorraRia keeps a player's licence flag in Computers.CustomField6 (when Computers came from another schema).
+ALTER TABLE Computers ADD CustomField6 NVARCHAR(255);
+GO

@@ -617,7 +617,7 @@ namespace NorraRia.Datas.Common.Services.Implementations
                     normalizedPath = normalizedPath.Replace("/", "\\").Replace("%20", " ");
                 }
 
-                normalizedPath = normalizedPath.Replace('/', '\\');
+                normalizedPath = normalizedPath.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
                 string sanitized = await SanitizeFilenameAsync(normalizedPath);
                 normalizedPath = sanitized;
 

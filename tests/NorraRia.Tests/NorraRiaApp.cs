@@ -1,0 +1,53 @@
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Data.SqlClient;
+
+namespace NorraRia.Tests
+{
+    /// <summary>
+    /// NorraRia as its Program wires it, on the SQL Server stand-in named by TDS_STANDIN
+    /// (.ci/run starts it with 007_NorraRia/schema.sql) and a data folder of its own.
+    /// </summary>
+    public class NorraRiaApp : WebApplicationFactory<Program>
+    {
+        public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "norraria-tests-" + Guid.NewGuid().ToString("N"));
+        public string ConnectionString { get; }
+
+        public NorraRiaApp()
+        {
+            string server = Environment.GetEnvironmentVariable("TDS_STANDIN");
+            if (string.IsNullOrEmpty(server))
+            {
+                throw new InvalidOperationException("TDS_STANDIN is not set: start the SQL Server stand-in (stubs/SqlServer/start.sh, as .ci/run does) with 007_NorraRia/schema.sql");
+            }
+            ConnectionString = $"Server={server};Database=NorraRia;User ID=sa;Password=x;Encrypt=False";
+            Directory.CreateDirectory(DataDir);
+        }
+
+        protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder)
+        {
+            builder.UseSetting("TVTools:ConnectionString", ConnectionString);
+            builder.UseSetting("TVTools:DeviceConnectionString", ConnectionString);
+            builder.UseSetting("BraraLin:ConnectionString", ConnectionString);
+            builder.UseSetting("TVTools:TVToolsDir", DataDir);
+            builder.UseSetting("TVTools:MediasDir", Path.Combine(DataDir, "medias"));
+            builder.UseSetting("TVTools:UploadPath", Path.Combine(DataDir, "upload"));
+            builder.UseSetting("BraraLin:BraraLinDir", DataDir);
+            builder.UseSetting("BraraLin:MediasDir", Path.Combine(DataDir, "medias"));
+        }
+
+        public object Scalar(string sql, params (string, object)[] parameters)
+        {
+            using SqlConnection connection = new SqlConnection(ConnectionString);
+            connection.Open();
+            using SqlCommand command = new SqlCommand(sql, connection);
+            foreach ((string name, object value) in parameters) command.Parameters.AddWithValue(name, value);
+            return command.ExecuteScalar();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+        }
+    }
+}

@@ -1,0 +1,39 @@
+namespace NorraRia.Tests
+{
+    public class SessionTests : IClassFixture<NorraRiaApp>
+    {
+        private readonly NorraRiaApp _app;
+
+        public SessionTests(NorraRiaApp app)
+        {
+            _app = app;
+        }
+
+        [Fact]
+        public async Task SessionStartedStateSentAndStoppedIsReadBackFromTheDatabase()
+        {
+            HttpClient client = _app.CreateClient();
+            int id = Random.Shared.Next(100000, 900000);
+
+            HttpResponseMessage start = await client.PostAsync($"/StartSession?sessionID={id}&deviceType=0&companyID=3", null);
+            Assert.Equal("7", await start.Content.ReadAsStringAsync());
+            Assert.Equal(3L, Convert.ToInt64(_app.Scalar("SELECT CompanyId FROM DeviceStates WHERE DeviceId = @id", ("@id", id))));
+
+            HttpResponseMessage state = await client.PostAsync($"/sendState2?sessionId={id}&mes=playing%20show%201&mtype=0&companyId=3", null);
+            Assert.StartsWith("2!98000000!201", await state.Content.ReadAsStringAsync());
+            Assert.Equal("playing show 1", _app.Scalar("SELECT CurrentState FROM DeviceStates WHERE DeviceId = @id", ("@id", id)));
+
+            HttpResponseMessage stop = await client.PostAsync($"/StopSession?sessionID={id}", null);
+            Assert.True(stop.IsSuccessStatusCode);
+            Assert.Equal(0L, Convert.ToInt64(_app.Scalar("SELECT COUNT(*) FROM DeviceStates WHERE DeviceId = @id", ("@id", id))));
+        }
+
+        [Fact]
+        public async Task StateOfAnUnknownSessionIsRefused()
+        {
+            HttpClient client = _app.CreateClient();
+            HttpResponseMessage state = await client.PostAsync("/sendState1?sessionId=999999999&mes=x", null);
+            Assert.Equal("no entry for session 999999999", await state.Content.ReadAsStringAsync());
+        }
+    }
+}
