@@ -18,6 +18,7 @@ sealed class Contexte
 
 sealed class Moteur : IDisposable
 {
+    static readonly bool Trace = Environment.GetEnvironmentVariable("TDS_TRACE") == "1";
     readonly SqliteConnection db;
     int tranCount;
     long tranId;
@@ -83,7 +84,7 @@ sealed class Moteur : IDisposable
         try { a(); return false; }
         catch (Exception e) when (e is SqliteException or ErreurSql or NotSupportedException or FormatException or InvalidCastException or ArgumentException)
         {
-            string m = e is SqliteException se ? se.Message.Replace("SQLite Error " + se.SqliteErrorCode + ": ", "") : e.Message;
+            string m = e is SqliteException ? System.Text.RegularExpressions.Regex.Replace(e.Message, @"^SQLite Error \d+: '(.*)'\.$", "$1", System.Text.RegularExpressions.RegexOptions.Singleline) : e.Message;
             w.Error(e is SqliteException s2 && s2.SqliteErrorCode == 19 ? 2627 : 50000, m);
             return true;
         }
@@ -139,6 +140,7 @@ sealed class Moteur : IDisposable
     {
         var c = db.CreateCommand();
         c.CommandText = sql;
+        if (Trace) Console.Error.WriteLine("sqlite: " + sql);
         foreach (var t in TSql.Jetons(sql))
         {
             if (t.S != Sorte.Var || t.T.StartsWith("@@") || c.Parameters.Contains(t.T)) continue;
@@ -181,7 +183,14 @@ sealed class Moteur : IDisposable
                 if (Ddl(j, ctx)) return;
                 break;
             case "SELECT":
-                if (j.Count > 2 && j[1].S == Sorte.Var && j[2].Sym("=")) { Affecter(j, ctx); return; }
+                {
+                    int k = 1;
+                    if (k < j.Count && j[k].Est("TOP")) k += j[k + 1].Sym("(") ? j.FindIndex(k, x => x.Sym(")")) - k + 1 : 2;
+                    if (k + 1 < j.Count && j[k].S == Sorte.Var && j[k + 1].Sym("=")) { Affecter(j, ctx); return; }
+                }
+                break;
+            case "UPDATE":
+                if (MiseAJourVariables(j, ctx)) return;
                 break;
             case "TRUNCATE": Resultats("DELETE FROM " + Reecrire(j.GetRange(2, j.Count - 2), ctx), ctx, 0xC4); return;
         }
@@ -223,10 +232,59 @@ sealed class Moteur : IDisposable
             { noms.Add(t.T); k++; continue; }
             r.Add(t);
         }
+        int from = r.FindIndex(t => t.Est("FROM"));
+        if (from > 0 && r.Skip(1).Take(from - 1).Any(t => t.S == Sorte.Var && noms.Contains(t.T, StringComparer.OrdinalIgnoreCase)))
+        {
+            // SELECT @s = @s + x FROM ...: each row sees the value the row before left
+            var lignes = new List<Jeton> { r[0], new(Sorte.Sym, "*") };
+            lignes.AddRange(r.Skip(from));
+            var exprs = new List<Jeton>(r.Skip(1).Take(from - 1));
+            using var c0 = Commande(Reecrire(lignes, ctx), ctx);
+            using var rd0 = c0.ExecuteReader();
+            var parLigne = new Contexte { W = ctx.W, Vars = ctx.Vars, Tables = ctx.Tables };
+            var noms0 = Enumerable.Range(0, rd0.FieldCount).Select(rd0.GetName).ToList();
+            string sql = "SELECT " + Reecrire(exprs, ctx) + " FROM (SELECT " + string.Join(", ", noms0.Select((n, i) => "@__c" + i + " AS \"" + n + "\"")) + ")";
+            while (rd0.Read())
+            {
+                for (int i = 0; i < noms0.Count; i++) ctx.Vars["@__c" + i] = rd0.IsDBNull(i) ? null : rd0.GetValue(i);
+                using var c1 = Commande(sql, ctx);
+                using var rd1 = c1.ExecuteReader();
+                if (rd1.Read()) for (int i = 0; i < noms.Count && i < rd1.FieldCount; i++) ctx.Vars[noms[i]] = rd1.IsDBNull(i) ? null : rd1.GetValue(i);
+            }
+            return;
+        }
         using var c = Commande(Reecrire(r, ctx), ctx);
         using var rd = c.ExecuteReader();
         while (rd.Read())
             for (int i = 0; i < noms.Count && i < rd.FieldCount; i++) ctx.Vars[noms[i]] = rd.IsDBNull(i) ? null : rd.GetValue(i);
+    }
+
+    /// <summary>UPDATE t SET @v = col, col = col + 1 WHERE ...: the variables take the values from
+    /// before the update (read first, in the same transaction), the columns are updated.</summary>
+    bool MiseAJourVariables(List<Jeton> j, Contexte ctx)
+    {
+        int set = j.FindIndex(t => t.Est("SET"));
+        if (set < 0) return false;
+        int where = j.FindIndex(set, t => t.Est("WHERE"));
+        if (where < 0) where = j.Count;
+        var elems = TSql.ElementsAlter(j.GetRange(0, where), set + 1);
+        var vars = elems.Where(e => e.Count > 2 && e[0].S == Sorte.Var && e[1].Sym("=")).ToList();
+        if (vars.Count == 0) return false;
+        var lecture = new List<Jeton> { new(Sorte.Mot, "SELECT") };
+        foreach (var e in vars) { if (lecture.Count > 1) lecture.Add(new(Sorte.Sym, ",")); lecture.AddRange(e.Skip(2)); }
+        lecture.Add(new(Sorte.Mot, "FROM"));
+        lecture.AddRange(j.GetRange(1, set - 1));
+        lecture.AddRange(j.Skip(where));
+        using (var c = Commande(Reecrire(lecture, ctx), ctx))
+        using (var rd = c.ExecuteReader())
+            while (rd.Read()) for (int i = 0; i < vars.Count; i++) ctx.Vars[vars[i][0].T] = rd.IsDBNull(i) ? null : rd.GetValue(i);
+        var reste = elems.Except(vars).ToList();
+        if (reste.Count == 0) return true;
+        var maj = j.GetRange(0, set + 1);
+        for (int i = 0; i < reste.Count; i++) { if (i > 0) maj.Add(new(Sorte.Sym, ",")); maj.AddRange(reste[i]); }
+        maj.AddRange(j.Skip(where));
+        Resultats(Reecrire(maj, ctx), ctx, 0xC5);
+        return true;
     }
 
     void Exec(List<Jeton> j, Contexte ctx)
