@@ -33,13 +33,13 @@ sealed class Moteur : IDisposable
         {
             "PRAGMA journal_mode=WAL",
             "CREATE TABLE IF NOT EXISTS main.__procs(name TEXT PRIMARY KEY COLLATE NOCASE, texte TEXT)",
-            "CREATE TEMP VIEW sys_objects AS SELECT name, OBJECT_ID(name) AS object_id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type FROM main.sqlite_master WHERE type IN ('table','view') UNION ALL SELECT name, OBJECT_ID(name), 'P' FROM main.__procs",
-            "CREATE TEMP VIEW sys_tables AS SELECT name, OBJECT_ID(name) AS object_id FROM main.sqlite_master WHERE type='table'",
+            "CREATE TEMP VIEW sys_objects AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(name) AS object_id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type FROM main.sqlite_master WHERE type IN ('table','view') UNION ALL SELECT name, OBJECT_ID(name), 'P' FROM main.__procs",
+            "CREATE TEMP VIEW sys_tables AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(name) AS object_id FROM main.sqlite_master WHERE type='table'",
             "CREATE TEMP VIEW sys_procedures AS SELECT name, OBJECT_ID(name) AS object_id FROM main.__procs",
-            "CREATE TEMP VIEW sys_indexes AS SELECT name, OBJECT_ID(tbl_name) AS object_id FROM main.sqlite_master WHERE type='index'",
-            "CREATE TEMP VIEW sys_columns AS SELECT p.name AS name, OBJECT_ID(m.name) AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
-            "CREATE TEMP VIEW information_schema_tables AS SELECT 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
-            "CREATE TEMP VIEW information_schema_columns AS SELECT 'dbo' AS TABLE_SCHEMA, m.name AS TABLE_NAME, p.name AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+            "CREATE TEMP VIEW sys_indexes AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(tbl_name) AS object_id FROM main.sqlite_master WHERE type='index'",
+            "CREATE TEMP VIEW sys_columns AS SELECT p.name COLLATE NOCASE AS name, OBJECT_ID(m.name) AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+            "CREATE TEMP VIEW information_schema_tables AS SELECT 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
+            "CREATE TEMP VIEW information_schema_columns AS SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
         })
             Brut(s);
     }
@@ -168,8 +168,16 @@ sealed class Moteur : IDisposable
                 return; // SET NOCOUNT, SET XACT_ABORT, ...: session options the stand-in does not need
             case "DECLARE": Declarer(j, ctx); return;
             case "PRINT": case "USE": return;
-            case "RAISERROR": case "THROW":
-                throw new ErreurSql(j.Count > 2 && j[2].S == Sorte.Chaine ? j[2].T : j.FirstOrDefault(x => x.S == Sorte.Chaine)?.T ?? "Error raised.");
+            case "RAISERROR":
+                {
+                    var a = TSql.ElementsAlter(j.GetRange(2, j.Count - 3), 0).Select(e => Scalaire("SELECT " + Reecrire(e, ctx), ctx)).ToList();
+                    int n = 3;
+                    string msg = System.Text.RegularExpressions.Regex.Replace(Convert.ToString(a[0]) ?? "", "%[sdiu]", _ => n < a.Count ? Convert.ToString(a[n++], CultureInfo.InvariantCulture) : "");
+                    if (a.Count > 1 && Convert.ToInt32(a[1]) <= 10) return;
+                    throw new ErreurSql(msg);
+                }
+            case "THROW":
+                throw new ErreurSql(j.FirstOrDefault(x => x.S == Sorte.Chaine)?.T ?? "Error raised.");
             case "RETURN":
                 if (j.Count > 1) ctx.ValeurRetour = Scalaire("SELECT " + Reecrire(j.GetRange(1, j.Count - 1), ctx), ctx);
                 ctx.Retour = true; return;
@@ -236,9 +244,11 @@ sealed class Moteur : IDisposable
         if (from > 0 && r.Skip(1).Take(from - 1).Any(t => t.S == Sorte.Var && noms.Contains(t.T, StringComparer.OrdinalIgnoreCase)))
         {
             // SELECT @s = @s + x FROM ...: each row sees the value the row before left
-            var lignes = new List<Jeton> { r[0], new(Sorte.Sym, "*") };
+            int k = 1;
+            if (r[1].Est("TOP")) k = r[2].Sym("(") ? r.FindIndex(x => x.Sym(")")) + 1 : 3;
+            var lignes = new List<Jeton>(r.Take(k)) { new(Sorte.Sym, "*") };
             lignes.AddRange(r.Skip(from));
-            var exprs = new List<Jeton>(r.Skip(1).Take(from - 1));
+            var exprs = new List<Jeton>(r.Skip(k).Take(from - k));
             using var c0 = Commande(Reecrire(lignes, ctx), ctx);
             using var rd0 = c0.ExecuteReader();
             var parLigne = new Contexte { W = ctx.W, Vars = ctx.Vars, Tables = ctx.Tables };

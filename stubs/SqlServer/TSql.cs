@@ -373,6 +373,14 @@ static class TSql
                 case "SUBSTRING": return "SUBSTR(" + string.Join(", ", a.Select((_, k) => Arg(a, k))) + ")";
                 case "CHARINDEX": return a.Count == 2 ? "INSTR(" + Arg(a, 1) + ", " + Arg(a, 0) + ")"
                         : "(CASE WHEN INSTR(SUBSTR(" + Arg(a, 1) + ", " + Arg(a, 2) + "), " + Arg(a, 0) + ") = 0 THEN 0 ELSE INSTR(SUBSTR(" + Arg(a, 1) + ", " + Arg(a, 2) + "), " + Arg(a, 0) + ") + (" + Arg(a, 2) + ") - 1 END)";
+                case "LEFT": return "SUBSTR(" + Arg(a, 0) + ", 1, " + Arg(a, 1) + ")";
+                case "RIGHT": return "SUBSTR(" + Arg(a, 0) + ", -(" + Arg(a, 1) + "))";
+                case "YEAR": return "CAST(strftime('%Y', " + Arg(a, 0) + ") AS INTEGER)";
+                case "MONTH": return "CAST(strftime('%m', " + Arg(a, 0) + ") AS INTEGER)";
+                case "DAY": return "CAST(strftime('%d', " + Arg(a, 0) + ") AS INTEGER)";
+                case "STRING_AGG": return "group_concat(" + Arg(a, 0) + ", " + Arg(a, 1) + ")";
+                case "STRING_SPLIT": return "json_each('[' || " + Arg(a, 0) + " || ']')";
+                case "CONCAT": return "(" + string.Join(" || ", a.Select((_, k) => "IFNULL(" + Arg(a, k) + ", '')")) + ")";
                 case "NEWID": return "lower(hex(randomblob(4)) || '-' || hex(randomblob(2)) || '-4' || substr(hex(randomblob(2)),2) || '-' || substr('89ab', 1 + (abs(random()) % 4), 1) || substr(hex(randomblob(2)),2) || '-' || hex(randomblob(6)))";
                 case "DATEADD":
                     {
