@@ -27,10 +27,8 @@ using File = System.IO.File;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
-        private static string mediasDir;
 
         /// <summary>
         /// Reports whether path resolves to a location under baseDir. The separator is appended so

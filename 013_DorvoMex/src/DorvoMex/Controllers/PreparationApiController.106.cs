@@ -11,11 +11,8 @@ using DorvoMex.Models;
 using DorvoMex.nvService;
 namespace DorvoMex.Controllers
 {
-	[Route("api/PreparationApi/{action}", Name = "PreparationApi")]
 	public partial class PreparationApiController : ApiController
 	{
-		static string mediasDir = "c:\\mediastore";
-		static string mediasURL = "http://localhost/mediastore";
 
 		#region sendCommandEveryWhere
 

@@ -556,13 +556,6 @@ namespace DorvoMex.Controllers
             }
         }
 
-        private static bool isInsideFolder(string baseDir, string path)
-        {
-            string fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir)
-                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string fullPath = Path.GetFullPath(path);
-            return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
-        }
 
         private void transformeRSS(string name)
         {

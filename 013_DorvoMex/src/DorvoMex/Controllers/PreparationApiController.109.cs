@@ -769,19 +769,6 @@ namespace DorvoMex.Controllers
             }
             return "";
         }
-        private bool isInsideFolder(string baseDir, string path)
-        {
-            try
-            {
-                string root = Path.GetFullPath(baseDir + "\\").TrimEnd('\\') + "\\";
-                string full = Path.GetFullPath(path);
-                return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
         private int nbChar(string chaine, char lettre)
         {
             int r = 0;

@@ -20,10 +20,8 @@ using System.Xml.Serialization;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
-        static string mediasDir;
 
         /// <summary>
         /// Builds or checks the shop-window layout for one database item. It ensures a "&lt;level

@@ -847,16 +847,6 @@ namespace DorvoMex.Controllers
 
         }
 
-        private static bool isInsideFolder(string folder, string path)
-        {
-            // The trailing separator is appended before comparing, so a sibling folder sharing the
-            // same prefix (for example "Databases2" next to "Databases") is not taken as inside.
-            // GetFullPath resolves ".." segments first, so "a\..\..\x" is judged by where it
-            // really lands. The comparison ignores case, matching Windows paths.
-            var root = Path.GetFullPath((folder ?? "").TrimEnd('\\') + "\\");
-            var full = Path.GetFullPath(path);
-            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
 
     }
 }

@@ -44,10 +44,8 @@ namespace DorvoMex.Controllers
     using TimeKey = System.Tuple<int, int>;
     using TELREVEXScheduler.Helper;
 
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
-    public class PreparationApiController : ApiController
+    public partial class PreparationApiController : ApiController
     {
-        private static string mediasDir;
         private static string mediasURL;
         private static string BraraLinDir;
 

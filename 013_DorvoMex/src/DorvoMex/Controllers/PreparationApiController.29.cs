@@ -9,7 +9,6 @@ using DorvoMex.Models;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         /// <summary>

@@ -38,7 +38,6 @@ using System.Xml.XPath;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         private userRights completeUserRights(myViewBag v, userRights r, TELREVEXScheduler.sources.TELREVEXUser u)

@@ -44,7 +44,6 @@ using Task = System.Threading.Tasks.Task;
 
 namespace DorvoMex.Controllers
 {
-	[Route("api/PreparationApi/{action}", Name = "PreparationApi")]
 	public partial class PreparationApiController : ApiController
 	{
 		public PreparationApiController()

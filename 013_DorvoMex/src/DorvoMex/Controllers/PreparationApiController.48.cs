@@ -104,19 +104,6 @@ namespace DorvoMex.Controllers
             return tvtParams;
         }
 
-        /// <summary>
-        /// Returns true when path resolves to a location inside baseFolder, comparing without
-        /// regard to case.
-        /// </summary>
-        private static bool isPathInsideFolder(string baseFolder, string path)
-        {
-            // A single backslash is appended to the root so that a sibling folder sharing the
-            // prefix does not match. With base "C:\m\videos", the root becomes "C:\m\videos\", so
-            // "C:\m\videos2\x" fails while "C:\m\videos\x" passes.
-            string root = Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + "\\";
-            string full = Path.GetFullPath(path);
-            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
-        }
         #endregion
 
         #region webuser

@@ -39,12 +39,9 @@ using Microsoft.Graph.CallRecords;
 
 namespace DorvoMex.Controllers
 {
-    [System.Web.Http.Route("api/PreparationApi/{action}", Name = "PreparationApi")]
-    public class PreparationApiController : ApiController
+    public partial class PreparationApiController : ApiController
     {
         
-        static string mediasDir;
-        static string mediasURL;
 
 
         [System.Web.Http.Authorize]

@@ -23,7 +23,6 @@ using DevExpress.Utils.Commands;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         /// <summary>

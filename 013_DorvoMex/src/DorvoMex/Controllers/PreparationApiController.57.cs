@@ -20,7 +20,6 @@ namespace DorvoMex.Controllers
     /// - Propagation musique de fond récursive
     /// - Cache BOD (hasBodSource) en colonne DB
     /// </summary>
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         // ==================== METHODE PRINCIPALE ====================

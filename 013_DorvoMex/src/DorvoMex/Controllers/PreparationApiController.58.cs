@@ -8,7 +8,6 @@ using DorvoMex.Models;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         #region Paste Schedule Start And End Hours - Snapshot and Rebuild

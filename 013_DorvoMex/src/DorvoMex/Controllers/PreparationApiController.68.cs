@@ -22,12 +22,8 @@ namespace DorvoMex.Controllers
     /// <summary>
     /// WebAPI for preparing medias.
     /// </summary>
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
-        static string mediasDir;
-        static string mediasURL;
-        static string BraraLinDir;
 
         //=========================================================================================
         private TelrevexAngMediaItem createMediaItemAndBuildThumbnailAWE(int dirID, int databaseID = 0, string aweParams = "")

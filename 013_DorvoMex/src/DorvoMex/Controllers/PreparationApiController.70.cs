@@ -7,10 +7,9 @@ using DorvoMex.Models;
 namespace DorvoMex.Controllers
 {
 
-    [Route("api/PreparationApi/{action}" ,Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
-        private static string TVToolsDir;
+        private static string TVToolsDir { get { return BraraLinDir; } }
 
         /// <summary>
         /// Turns a stored booking into a display event. Without mustAddTitle, the author becomes

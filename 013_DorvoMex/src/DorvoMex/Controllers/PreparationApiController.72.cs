@@ -25,11 +25,9 @@ using System.Xml.Serialization;
 
 namespace DorvoMex.Controllers
 {
-    [RouteAttribute("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
-        static string localDir;
-        static string BraraLinDir;
+        static string localDir = "";
 
         /// <summary>
         /// Rebuilds one floor's schedule file, named from the floor id plus 100000, from the

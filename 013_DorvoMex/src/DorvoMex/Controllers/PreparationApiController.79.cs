@@ -22,10 +22,8 @@ using Google.Apis.Util.Store;
 
 namespace DorvoMex.Controllers
 {
-    [System.Web.Http.RouteAttribute("api/PreparationApi/{action}", Name = "PreparationApi")]
-    public class PreparationApiController : ApiController
+    public partial class PreparationApiController : ApiController
     {
-        static string localDir;
         private async Task<TVTAwesomiumParams> testBookingRoom(myViewBag v, int bookingId, int siteId, int roomId)
         {
             TVTAwesomiumParams tr_tvtbap = new TVTAwesomiumParams();

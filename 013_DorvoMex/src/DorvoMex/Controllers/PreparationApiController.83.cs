@@ -7,8 +7,7 @@ using Newtonsoft.Json.Linq;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
-    public class PreparationApiController : ApiController
+    public partial class PreparationApiController : ApiController
     {
         /// <summary>
         /// Returns "Offline", the first relay's ison value as text ("True" or "False" for a

@@ -10,7 +10,6 @@ using Chilkat;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         private TELREVEXScheduler.sources.TELREVEXAwesomiumParams handleSelectedLevelsForVS(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)

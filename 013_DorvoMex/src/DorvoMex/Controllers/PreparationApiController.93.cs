@@ -385,17 +385,6 @@
                 return null;
             }
 
-            private static bool isPathInsideFolder(String baseDir, String path)
-            {
-                // The trailing separator stops a sibling such as "C:\medias2\x" from matching the
-                // root "C:\medias". An empty baseDir falls back to the current directory.
-                String root = Path.GetFullPath(String.IsNullOrEmpty(baseDir) ? "." : baseDir).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
-                // GetFullPath resolves ".." segments, so "C:\medias\..\x" is compared as "C:\x"
-                // and rejected.
-                String full = Path.GetFullPath(path);
-                // The comparison ignores case to match Windows file-system semantics.
-                return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
-            }
 
             private void AppendContentToFile(string path, HttpPostedFile content)
             {

@@ -35,7 +35,6 @@ using static TELREVEXScheduler.sources.TELREVEXClasses;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         /// <summary>

@@ -537,7 +537,7 @@ namespace DorvoMex.Controllers
                 string filename = mediasDir + "\\Uploads\\" + telrevexParams.command2;
                 AjouteDebug("importExcelFile filename=" + filename);
                 filename = sanitizeFilename(filename);
-                if (!isInsideFolder(filename, mediasDir + "\\Uploads"))
+                if (!isInsideFolder(mediasDir + "\\Uploads", filename))
                 {
                     telrevexParams.command1 = "Error: uploaded file problem";
                     return telrevexParams;
@@ -558,7 +558,7 @@ namespace DorvoMex.Controllers
 
                 string localDestDir = mediasDir + "\\" + destDir.Replace('/', '\\');
                 localDestDir = sanitizeFilename(localDestDir);
-                if (!isInsideFolder(localDestDir, mediasDir + "\\misc\\html"))
+                if (!isInsideFolder(mediasDir + "\\misc\\html", localDestDir))
                 {
                     telrevexParams.command1 = "Error: bad datas";
                     return telrevexParams;
@@ -582,13 +582,6 @@ namespace DorvoMex.Controllers
 
         }
 
-        //Check that a path resolves to a location within the given folder
-        private static bool isInsideFolder(string path, string baseDir)
-        {
-            string fullBase = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + "\\";
-            string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
-            return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
-        }
 
         //Create a new technician
         private TELREVEXAwesomiumParams zenbetecTechniciensNew(myViewBag v, TELREVEXAwesomiumParams telrevexParams)

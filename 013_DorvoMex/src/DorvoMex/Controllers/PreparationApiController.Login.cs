@@ -23,6 +23,8 @@ namespace DorvoMex.Controllers
     public partial class PreparationApiController : ApiController
     {
         private static readonly object debugLock = new object();
+        static string tvtslideDir = "";
+        static string tvtslideURL = "";
 
         /// <summary>
         /// Appends a dated line to logAPI.txt in the application folder. Failures are swallowed.
