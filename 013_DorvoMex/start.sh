@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Serves the built DorvoMex app on http://127.0.0.1:$PORT (default 8013) with Debian's nginx-light
-# and mono-fastcgi-server4, after starting the SQL Server stand-in. `start.sh stop` stops both.
+# and mono-fastcgi-server4, after starting its SQL Server stand-in. `start.sh stop` stops them.
 # Runs setup.sh first when this machine has no settings yet, and builds the app when it is not built.
 set -e
 here="$(cd "$(dirname "$0")" && pwd)"
@@ -11,7 +11,7 @@ run="${DORVOMEX_RUN:-$here/data/run}"
 mkdir -p "$run/tmp"
 
 stop() {
-  for f in "$run/nginx.pid" "$run/fastcgi.pid"; do
+  for f in "$run/nginx.pid" "$run/fastcgi.pid" "$run/sql.pid"; do
     if [ -f "$f" ]; then kill "$(cat "$f")" 2>/dev/null || true; rm -f "$f"; fi
   done
 }
@@ -21,8 +21,16 @@ stop
 [ -f "$app/machine.config" ] || PORT="$port" bash "$here/setup.sh"
 [ -f "$app/bin/DorvoMex.dll" ] || dotnet build "$here/DorvoMex.csproj" -v q
 
-# The SQL Server stand-in (stubs/SqlServer) that the connection strings point at.
-if [ -f "$here/../stubs/SqlServer/start.sh" ]; then bash "$here/../stubs/SqlServer/start.sh"; fi
+# DorvoMex's own SQL Server stand-in (stubs/SqlServer) on 127.0.0.1:$SQL_PORT, the one its
+# settings point at; a new data file gets the tables of schema.sql.
+sqlport="${SQL_PORT:-14313}"
+sqldata="$(dirname "$run")/sql"
+mkdir -p "$sqldata"
+if ! (echo >"/dev/tcp/127.0.0.1/$sqlport") 2>/dev/null; then
+  schema=""
+  [ -f "$sqldata/dorvomex.db" ] || schema="$here/schema.sql"
+  bash "$here/../stubs/SqlServer/start.sh" "$sqlport" "$sqldata/dorvomex.db" $schema > "$run/sql.pid"
+fi
 
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$fport" \
