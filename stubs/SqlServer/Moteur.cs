@@ -29,6 +29,8 @@ sealed class Moteur : IDisposable
         db.Open();
         db.CreateFunction("OBJECT_ID", (string n) => n == null ? (long?)null : TSql.ObjectId(n));
         db.CreateFunction("OBJECT_ID", (string n, string t) => n == null ? (long?)null : TSql.ObjectId(n));
+        db.CreateFunction("xml_value", (string x, string chemin, string type) => Xml.Valeur(x, chemin, type));
+        db.CreateFunction("xml_modify", (string x, string chemin, object valeur) => Xml.Modifier(x, chemin, valeur));
         foreach (var s in new[]
         {
             "PRAGMA journal_mode=WAL",
@@ -198,6 +200,15 @@ sealed class Moteur : IDisposable
                 }
                 break;
             case "UPDATE":
+                {
+                    // UPDATE T SET T.[col] = ...: SQLite takes bare column names there
+                    int set = j.FindIndex(t => t.Est("SET")), prof = 0;
+                    for (int k = set + 1; set > 0 && k + 3 < j.Count && !(prof == 0 && (j[k].Est("WHERE") || j[k].Est("FROM"))); k++)
+                    {
+                        if (j[k].Sym("(")) prof++; else if (j[k].Sym(")")) prof--;
+                        if (prof == 0 && (j[k - 1].Est("SET") || j[k - 1].Sym(",")) && j[k + 1].Sym(".") && j[k + 3].Sym("=")) j.RemoveRange(k, 2);
+                    }
+                }
                 if (MiseAJourVariables(j, ctx)) return;
                 break;
             case "TRUNCATE": Resultats("DELETE FROM " + Reecrire(j.GetRange(2, j.Count - 2), ctx), ctx, 0xC4); return;

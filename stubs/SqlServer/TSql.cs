@@ -334,6 +334,21 @@ static class TSql
                     else o.Add(Variable(t));
                     continue;
                 }
+                if ((t.S == Sorte.Mot || t.S == Sorte.Ident) && i + 3 < fin && J[i + 1].Sym(".") && J[i + 3].Sym("(") && (J[i + 2].Est("value") || J[i + 2].Est("modify")))
+                {
+                    // xml column methods: col.value('(/a/b)[1]', 'int') and SET col.modify('replace value of ... with ...')
+                    int f = Fermante(i + 3);
+                    var a = Arguments(i + 3, f);
+                    string col = Un(t);
+                    if (J[i + 2].Est("value")) o.Add("xml_value(" + col + ", " + Arg(a, 0) + ", " + Arg(a, 1) + ")");
+                    else
+                    {
+                        var m = System.Text.RegularExpressions.Regex.Match(J[a[0].Item1].T, @"replace\s+value\s+of\s+(.*?)\s+with\s+(?:sql:variable\(""(@\w+)""\)|""(.*)""|(\S+))\s*$", System.Text.RegularExpressions.RegexOptions.Singleline);
+                        string valeur = m.Groups[2].Success ? Variable(new Jeton(Sorte.Var, m.Groups[2].Value)) : "'" + (m.Groups[3].Success ? m.Groups[3].Value : m.Groups[4].Value).Replace("'", "''") + "'";
+                        o.Add(col + " = xml_modify(" + col + ", '" + m.Groups[1].Value.Replace("'", "''") + "', " + valeur + ")");
+                    }
+                    i = f; continue;
+                }
                 if (t.S == Sorte.Mot && suivParen)
                 {
                     int f = Fermante(i + 1);
@@ -366,6 +381,7 @@ static class TSql
             switch (nom)
             {
                 case "GETDATE": case "SYSDATETIME": return Maintenant;
+                case "DB_ID": return "1";
                 case "GETUTCDATE": case "SYSUTCDATETIME": return MaintenantUtc;
                 case "SCOPE_IDENTITY": case "IDENT_CURRENT": return "last_insert_rowid()";
                 case "ISNULL": return "IFNULL(" + Arg(a, 0) + ", " + Arg(a, 1) + ")";

@@ -7,7 +7,9 @@ set -e
 here="$(cd "$(dirname "$0")" && pwd)"
 port="$1"; data="$2"; shift 2
 dotnet build "$here/SqlServer.csproj" -nologo -v q >&2
-dotnet "$here/bin/Debug/net10.0/SqlServerStandIn.dll" --port "$port" --data "$data" "$@" >"$data.log" 2>&1 &
+# run from a copy, so that a later build of the solution never rewrites the files in use
+rm -rf "$data.bin" && cp -r "$here/bin/Debug/net10.0" "$data.bin"
+dotnet "$data.bin/SqlServerStandIn.dll" --port "$port" --data "$data" "$@" >"$data.log" 2>&1 &
 pid=$!
 for _ in $(seq 1 150); do
   if (echo >"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then echo "$pid"; exit 0; fi
