@@ -36,6 +36,7 @@ namespace NorraRia
             services.AddScoped<IStatisticsService, StatisticsService>();
             services.AddScoped<IFileService, FileService>();
             services.AddScoped<ILicenseService, LicenseService>();
+            services.AddScoped<IPPCCommandService, PPCCommandService>();
             services.AddSingleton<IDeviceCryptographicService, DeviceCryptographicService>();
             services.AddScoped<IDeviceRepository, DeviceRepository>();
             services.AddScoped<StatisticsRepository>();

@@ -161,6 +161,15 @@ namespace QuaviZo.sources
     }
 
     /// <summary>
+    /// Answer of the command and synchronization calls: a result or an error.
+    /// </summary>
+    public class TVToolsResponse
+    {
+        public string res;
+        public string error;
+    }
+
+    /// <summary>
     /// Request and answer of /sendState3.
     /// </summary>
     public class BraraLinResponseByte1
