@@ -37,6 +37,8 @@ namespace NorraRia
             services.AddScoped<IFileService, FileService>();
             services.AddScoped<ILicenseService, LicenseService>();
             services.AddScoped<IPPCCommandService, PPCCommandService>();
+            services.AddSingleton<NorraRia.Datas.Common.Middleware.Caching.ICacheService, NorraRia.Datas.Common.Middleware.Caching.CacheService>();
+            services.AddScoped<IUpdateDatabaseStructure, UpdateDatabaseStructure>();
             services.AddSingleton<IDeviceCryptographicService, DeviceCryptographicService>();
             services.AddScoped<IDeviceRepository, DeviceRepository>();
             services.AddScoped<StatisticsRepository>();
