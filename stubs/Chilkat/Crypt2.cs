@@ -16,14 +16,16 @@ namespace Chilkat
         public string EncodingMode { get; set; } = "base64";
         private string LastErrorText = "";
 
-        public void SetEncodedIV(string ivStr, string encoding)
+        public bool SetEncodedIV(string ivStr, string encoding)
         {
-            iv = EncodingHelper.Decode(ivStr, encoding);
+            try { iv = EncodingHelper.Decode(ivStr, encoding); return iv.Length > 0; }
+            catch (Exception e) { LastErrorText = e.Message; return false; }
         }
 
-        public void SetEncodedKey(string keyStr, string encoding)
+        public bool SetEncodedKey(string keyStr, string encoding)
         {
-            key = EncodingHelper.Decode(keyStr, encoding);
+            try { key = EncodingHelper.Decode(keyStr, encoding); return key.Length > 0; }
+            catch (Exception e) { LastErrorText = e.Message; return false; }
         }
 
         private SymmetricAlgorithm create()
