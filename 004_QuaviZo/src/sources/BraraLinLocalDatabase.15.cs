@@ -374,11 +374,11 @@ namespace QuaviZo.sources
                         // "". The emptiness tests below therefore also cover NULL columns.
                         if (reader["braralinLocalDir"] != null)
                         {
-                            tvto.braralinLocalDir = reader["braralinLocalDir"].ToString();
+                            tvto.tvtoolsLocalDir = reader["tvtoolsLocalDir"].ToString();
                         }
                         else
                         {
-                            tvto.braralinLocalDir = null;
+                            tvto.tvtoolsLocalDir = null;
                         }
 
 
@@ -673,7 +673,7 @@ namespace QuaviZo.sources
 
                     // Nulls are written as "", so a save followed by a load turns null slots into
                     // empty strings.
-                    comm.Parameters.Add("@braralinLocalDir", SqlDbType.NVarChar, -1).Value = tvto.braralinLocalDir == null ? "" : tvto.braralinLocalDir;
+                    comm.Parameters.Add("@tvtoolsLocalDir", SqlDbType.NVarChar, -1).Value = tvto.tvtoolsLocalDir == null ? "" : tvto.tvtoolsLocalDir;
 
                     comm.Parameters.Add("@company_ID", SqlDbType.Int).Value = company_ID;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class Batiment
+    public partial class Batiment
     {
         public int Flags1;
         public int Flags2;
@@ -32,5 +32,22 @@ namespace QuaviZo.sources
         public List<ressource> ressources = new List<ressource>();
         public int ubeeState;
         public DateTime ubeeStateLastModified;
+
+        // Param5 holds the values kept as numbered arguments ("1,value¤2,value"): 1 lastModified.
+        public void faitArgument()
+        {
+            Param5 = "";
+            if (lastModified != new DateTime(1900, 1, 1) && lastModified != DateTime.MinValue)
+                Param5 = basicParametersClass.addArgument(Param5, 1, lastModified.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        public void metArgument()
+        {
+            lastModified = new DateTime(1900, 1, 1);
+            string s = basicParametersClass.getArgument(Param5, 1);
+            DateTime dt;
+            if (s != "" && DateTime.TryParseExact(s, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dt))
+                lastModified = dt;
+        }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class CCFUniteNotable
+    public partial class CCFUniteNotable
     {
         public int Color;
         public string Name = "";

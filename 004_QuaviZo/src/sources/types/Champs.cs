@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class Champs
+    public partial class Champs
     {
         public int _CompteurNomsChamps;
         public string _descriptionChamp = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class CompaniesLevels
+    public partial class CompaniesLevels
     {
         public int compteur;
         public int level;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class DuplicateItemsResult
+    public partial class DuplicateItemsResult
     {
         public int GroupsWithDuplicates;
         public int TotalDuplicateRecords;

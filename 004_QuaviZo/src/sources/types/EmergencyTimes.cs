@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class EmergencyTimes
+    public partial class EmergencyTimes
     {
         public string Param1 = "";
         public string Param2 = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class EveryWhereTechnicien
+    public partial class EveryWhereTechnicien
     {
         public DateTime Created;
         public int CreatedId;

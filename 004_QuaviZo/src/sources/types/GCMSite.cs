@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class GCMSite
+    public partial class GCMSite
     {
         public string Centre = "";
         public string Centre1 = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class GCMSiteUser
+    public partial class GCMSiteUser
     {
         public int compteur;
         public int idSite;

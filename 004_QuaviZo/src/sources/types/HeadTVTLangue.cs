@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class HeadTVTLangue
+    public partial class HeadTVTLangue
     {
         public List<TELREVEXLangue> ldi = new List<TELREVEXLangue>();
         public List<TELREVEXLangue> ldiD = new List<TELREVEXLangue>();

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class IDRens
+    public partial class IDRens
     {
         public List<IDRensItem> _lid = new List<IDRensItem>();
-        public List<int> _lidInfo = new List<int>();
+        public List<IDRensItem> _lidInfo = new List<IDRensItem>();
         public int _numIDRens;
         public string _realName = "";
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class IDRensItem
+    public partial class IDRensItem
     {
         public Champs _champs;
         public int _mode;

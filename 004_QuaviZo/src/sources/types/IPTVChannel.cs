@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class IPTVChannel
+    public partial class IPTVChannel
     {
         public int compteur;
         public string logo = "";

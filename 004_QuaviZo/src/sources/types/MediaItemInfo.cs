@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class MediaItemInfo
+    public partial class MediaItemInfo
     {
         public List<MediaItemInfo> Children = new List<MediaItemInfo>();
         public int Compteur;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class MediaItems
+    public partial class MediaItems
     {
         public string Name = "";
         public string Param6 = "";
@@ -40,5 +40,6 @@ namespace QuaviZo.sources
         public string subtype = "";
         public string title = "";
         public int type;
+        public int tempId;
     }
 }

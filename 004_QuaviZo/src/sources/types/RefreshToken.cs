@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class RefreshToken
+    public partial class RefreshToken
     {
         public string DeviceInfo = "";
         public DateTime ExpiresAt;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class RensListeDef
+    public partial class RensListeDef
     {
         public int _categorie;
         public int _classement;

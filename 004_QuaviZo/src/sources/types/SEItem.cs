@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class SEItem
+    public partial class SEItem
     {
         public int CompteurSEI;
         public int MediaItemID;

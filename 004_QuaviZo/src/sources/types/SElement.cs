@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class SElement
+    public partial class SElement
     {
         public int CompteurSE;
         public string SEName = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class SLicense
+    public partial class SLicense
     {
         public string Company = "";
         public string LastConnexion = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class Schedule
+    public partial class Schedule
     {
         public int CompteurS;
         public DateTime SDValid;
@@ -18,5 +18,13 @@ namespace QuaviZo.sources
         public List<SElement> sel = new List<SElement>();
         public int tempId;
         public int tempLevelId;
+
+        // A copy with its own list of elements (the elements themselves are shared).
+        public Schedule copySchedule()
+        {
+            Schedule s = (Schedule)MemberwiseClone();
+            s.sel = sel == null ? null : new List<SElement>(sel);
+            return s;
+        }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class ScheduleGroups
+    public partial class ScheduleGroups
     {
         public int _duration;
         public string _name = "";

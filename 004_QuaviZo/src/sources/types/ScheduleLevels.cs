@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class ScheduleLevels
+    public partial class ScheduleLevels
     {
         public int FlagsWA;
         public int company_ID;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTComputer
+    public partial class TVTComputer
     {
         public int Level;
         public string MAC = "";

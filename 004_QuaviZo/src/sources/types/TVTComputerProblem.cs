@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTComputerProblem
+    public partial class TVTComputerProblem
     {
         public string Param1 = "";
         public string Param2 = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTComputerState
+    public partial class TVTComputerState
     {
         public int compteur;
         public int compteurC;

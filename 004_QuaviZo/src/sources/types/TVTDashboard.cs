@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTDashboard
+    public partial class TVTDashboard
     {
         public string Bdds = "";
         public string Param1 = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTDashboardItem
+    public partial class TVTDashboardItem
     {
         public string Param1 = "";
         public string Param2 = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTLangue
+    public partial class TVTLangue
     {
         public int Default;
         public int compteur;

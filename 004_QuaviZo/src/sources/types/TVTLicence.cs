@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTLicence
+    public partial class TVTLicence
     {
         public List<TVTLicenceItem> ldi = new List<TVTLicenceItem>();
         public List<TVTLicenceItem> ldiD = new List<TVTLicenceItem>();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTLicenceItem
+    public partial class TVTLicenceItem
     {
         public string Param1 = "";
         public string Param2 = "";
@@ -11,5 +11,10 @@ namespace QuaviZo.sources
         public int compteur;
         public int level;
         public string name = "";
+
+        // Called once the row is read; no field of the core is kept in the Param arguments.
+        public void putArgument()
+        {
+        }
     }
 }

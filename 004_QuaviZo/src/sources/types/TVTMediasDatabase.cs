@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTMediasDatabase
+    public partial class TVTMediasDatabase
     {
         public int compteur;
         public int dataBaseId;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTMessage
+    public partial class TVTMessage
     {
         public string Bdds = "";
         public string Param1 = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTMessageItem
+    public partial class TVTMessageItem
     {
         public string Param1 = "";
         public string Param2 = "";

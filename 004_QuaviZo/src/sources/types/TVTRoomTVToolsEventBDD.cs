@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTRoomTVToolsEventBDD
+    public partial class TVTRoomTVToolsEventBDD
     {
         public DateTime CreatedDate;
         public DateTime EndDate;
@@ -47,5 +47,10 @@ namespace QuaviZo.sources
         public int status;
         public int synchro;
         public string title = "";
+
+        // Called before the row is written; no field of the core is kept in the Param arguments.
+        public void faitArgument()
+        {
+        }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTRoomTVToolsEventRecurBDD
+    public partial class TVTRoomTVToolsEventRecurBDD
     {
         public DateTime EndDate;
         public DateTime StartDate;

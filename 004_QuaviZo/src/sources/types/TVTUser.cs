@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTUser
+    public partial class TVTUser
     {
         public string AIApiKey = "";
         public int Admin;
@@ -11,7 +11,7 @@ namespace QuaviZo.sources
         public int Groupe;
         public string Name = "";
         public string Password = "";
-        public int R;
+        public myRights R = new myRights();
         public int bookingConfigurationNum;
         public bool cannotSaveRights;
         public int company_ID;

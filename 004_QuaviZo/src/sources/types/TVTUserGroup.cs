@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTUserGroup
+    public partial class TVTUserGroup
     {
         public int Compteur;
         public string Name = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTUserOptions
+    public partial class TVTUserOptions
     {
         public string bufMemo1 = "";
         public string bufMemo2 = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTUserProfilePersonalise
+    public partial class TVTUserProfilePersonalise
     {
         public int Compteur;
         public string Profile = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVToolsDemande
+    public partial class TVToolsDemande
     {
         public int AssigneeId;
         public string AssigneeName = "";

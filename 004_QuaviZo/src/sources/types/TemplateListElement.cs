@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TemplateListElement
+    public partial class TemplateListElement
     {
         public int id;
         public int level;

@@ -4,40 +4,30 @@ using System.Collections.Generic;
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// Packs numbered arguments into one string and reads them back: argument n is written as
-    /// "[n]=" followed by its length and ":" then the text, so an argument may itself hold a
-    /// comma-separated list (faitArgument of an element); sub-arguments are the items of such a list.
+    /// Numbered arguments packed in one string as the data classes keep them (Room.addArgument):
+    /// "1,value¤2,value", in ascending order, an empty value left out. An argument may itself be a
+    /// comma-separated list (faitArgument of an element); its items are the sub-arguments.
     /// </summary>
-    public class basicParametersClass
+    public partial class basicParametersClass
     {
-        public static string addArgument(string param, int num, string value)
+        public static string addArgument(string source, int num, string arg)
         {
-            if (param == null) param = "";
-            if (value == null) value = "";
-            return param + "[" + num.ToString() + "]=" + value.Length.ToString() + ":" + value;
+            if (source == null) source = "";
+            if (arg == null || arg == "") return source;
+            if (source == "") return num.ToString() + "," + arg;
+            return source + "¤" + num.ToString() + "," + arg;
         }
 
-        private static Dictionary<int, string> parse(string param)
+        public static string getArgument(string source, int num)
         {
-            Dictionary<int, string> res = new Dictionary<int, string>();
-            int i = 0;
-            while (param != null && i < param.Length && param[i] == '[')
+            if (source == null || source == "") return "";
+            foreach (string part in source.Split('¤'))
             {
-                int e = param.IndexOf("]=", i);
-                int c = e < 0 ? -1 : param.IndexOf(':', e);
-                if (e < 0 || c < 0) break;
-                int num, len;
-                if (!int.TryParse(param.Substring(i + 1, e - i - 1), out num) || !int.TryParse(param.Substring(e + 2, c - e - 2), out len) || c + 1 + len > param.Length) break;
-                res[num] = param.Substring(c + 1, len);
-                i = c + 1 + len;
+                int comma = part.IndexOf(',');
+                int n;
+                if (comma > 0 && int.TryParse(part.Substring(0, comma), out n) && n == num) return part.Substring(comma + 1);
             }
-            return res;
-        }
-
-        public static string getArgument(string param, int num)
-        {
-            string v;
-            return parse(param).TryGetValue(num, out v) ? v : "";
+            return "";
         }
 
         // number of comma-separated items of an argument

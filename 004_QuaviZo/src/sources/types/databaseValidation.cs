@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class databaseValidation
+    public partial class databaseValidation
     {
         public string Param1 = "";
         public string Param2 = "";

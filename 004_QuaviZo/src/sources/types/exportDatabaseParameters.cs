@@ -3,12 +3,12 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class exportDatabaseParameters
+    public partial class exportDatabaseParameters
     {
         public int destScheduleLevel;
-        public int[] mediaItems = new int[30];
+        public List<MediaItems> mediaItems = new List<MediaItems>();
         public List<int> scheduleLevelIDs = new List<int>();
-        public ScheduleLevels[] scheduleLevels = new ScheduleLevels[30];
+        public List<ScheduleLevels> scheduleLevels = new List<ScheduleLevels>();
         public List<Schedule> schedules = new List<Schedule>();
         public List<SEItem> seitems = new List<SEItem>();
         public List<SElement> selements = new List<SElement>();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class logs
+    public partial class logs
     {
         // logs.type
         public enum typeLog { consultationIndividuelle = 1, deleteMedia = 10, archiveMedia = 11, unarchiveMedia = 12 }

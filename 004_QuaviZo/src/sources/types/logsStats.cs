@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class logsStats
+    public partial class logsStats
     {
         public string Param1 = "";
         public string Param2 = "";

@@ -9,7 +9,7 @@ namespace QuaviZo.sources
     /// The master class every program holds (field TVT, also spelled TELREVEX): the database kind
     /// and its connection settings, the company working on, the debug log and a few file helpers.
     /// </summary>
-    public class masterTVTClass
+    public partial class masterTVTClass
     {
         public int typeDB = 1;                      // 0 Jet OLE DB, 1 SQL Server Compact, 2 SQL Server
         public string extDB = "sdf";                // extension of the database files (backups)

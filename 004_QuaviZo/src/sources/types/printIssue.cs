@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class printIssue
+    public partial class printIssue
     {
         public DateTime dt;
         public int nbreEvent;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class rensCategory
+    public partial class rensCategory
     {
         public int[] _bufVX = new int[10];
         public int _catColor;

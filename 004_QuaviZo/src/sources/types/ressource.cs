@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class ressource
+    public partial class ressource
     {
         public int Flags;
         public string Name = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class statAnswer
+    public partial class statAnswer
     {
         public string ans = "";
         public int fois;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModif
+    public partial class valiseAModif
     {
         public List<int> SEItemAVirer = new List<int>();
         public List<int> SElementAVirer = new List<int>();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModifID
+    public partial class valiseAModifID
     {
         public List<valiseAModifIDLigne> val = new List<valiseAModifIDLigne>();
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModifIDLigne
+    public partial class valiseAModifIDLigne
     {
         public int commande;
         public DateTime date;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModifIDListe
+    public partial class valiseAModifIDListe
     {
         public int Action;
         public int CompteurLRD;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModifIDListe1
+    public partial class valiseAModifIDListe1
     {
         public int Action;
         public int CompteurLR;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModifIDRens
+    public partial class valiseAModifIDRens
     {
         public int Action;
         public int CompteurNomsChamps;

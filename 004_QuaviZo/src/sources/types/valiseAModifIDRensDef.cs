@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModifIDRensDef
+    public partial class valiseAModifIDRensDef
     {
         public List<valiseAModifIDRens> vAL = new List<valiseAModifIDRens>();
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModifRes
+    public partial class valiseAModifRes
     {
         public List<valiseAModifResLigne> ligne = new List<valiseAModifResLigne>();
     }

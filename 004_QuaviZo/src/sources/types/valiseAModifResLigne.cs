@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class valiseAModifResLigne
+    public partial class valiseAModifResLigne
     {
         public int compteur;
         public int placeDansLID;
