@@ -29,6 +29,7 @@ sealed class Moteur : IDisposable
         db.Open();
         db.CreateFunction("OBJECT_ID", (string n) => n == null ? (long?)null : TSql.ObjectId(n));
         db.CreateFunction("OBJECT_ID", (string n, string t) => n == null ? (long?)null : TSql.ObjectId(n));
+        db.CreateCollation("CI_AS", (a, b) => string.Compare(a, b, CultureInfo.InvariantCulture, CompareOptions.IgnoreCase));
         db.CreateFunction("xml_value", (string x, string chemin, string type) => Xml.Valeur(x, chemin, type));
         db.CreateFunction("xml_modify", (string x, string chemin, object valeur) => Xml.Modifier(x, chemin, valeur));
         foreach (var s in new[]
@@ -40,8 +41,8 @@ sealed class Moteur : IDisposable
             "CREATE TEMP VIEW sys_procedures AS SELECT name, OBJECT_ID(name) AS object_id FROM main.__procs",
             "CREATE TEMP VIEW sys_indexes AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(tbl_name) AS object_id FROM main.sqlite_master WHERE type='index'",
             "CREATE TEMP VIEW sys_columns AS SELECT p.name COLLATE NOCASE AS name, OBJECT_ID(m.name) AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
-            "CREATE TEMP VIEW information_schema_tables AS SELECT 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
-            "CREATE TEMP VIEW information_schema_columns AS SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+            "CREATE TEMP VIEW information_schema_tables AS SELECT 'TVT' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
+            "CREATE TEMP VIEW information_schema_columns AS SELECT 'TVT' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
         })
             Brut(s);
     }
@@ -449,7 +450,7 @@ sealed class Moteur : IDisposable
             if (rd.FieldCount == 0) continue;
             lignes = true;
             var types = new string[rd.FieldCount];
-            for (int i = 0; i < types.Length; i++) types[i] = rd.GetDataTypeName(i).Split('(')[0].Trim().ToUpperInvariant();
+            for (int i = 0; i < types.Length; i++) types[i] = rd.GetDataTypeName(i).Split('(')[0].Trim().Trim('"', '[', ']', '`').ToUpperInvariant();
             var rows = new List<object[]>();
             while (rd.Read()) { var v = new object[rd.FieldCount]; rd.GetValues(v); rows.Add(v); }
             if (w == null) continue;

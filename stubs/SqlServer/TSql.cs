@@ -319,7 +319,7 @@ static class TSql
                 }
                 if (t.Est("WITH") && suivParen) { i = Fermante(i + 1); continue; }
                 if (t.Est("CLUSTERED") || t.Est("NONCLUSTERED")) continue;
-                if (t.Est("COLLATE") && i + 1 < fin) { i++; continue; }
+                if (t.Est("COLLATE") && i + 1 < fin && !J[i + 1].Est("NOCASE") && !J[i + 1].Est("CI_AS")) { i++; continue; }
                 if (t.Est("ON") && i + 1 < fin && J[i + 1].T.Equals("PRIMARY", StringComparison.OrdinalIgnoreCase)) { i++; continue; }
                 if (t.Est("TEXTIMAGE_ON")) { i++; continue; }
                 if (t.Sym("+") && (Texte(i - 1, true) || Texte(i + 1, false))) { o.Add("||"); continue; }
@@ -448,7 +448,7 @@ static class TSql
     // ---- DDL ----
 
     /// <summary>CREATE TABLE: IDENTITY columns become INTEGER PRIMARY KEY AUTOINCREMENT, text columns
-    /// compare without case as SQL Server's default collation does.</summary>
+    /// compare without case (collation CI_AS, made by Moteur) as SQL Server's default collation does.</summary>
     public static List<Jeton> CreerTable(List<Jeton> j)
     {
         int o = j.FindIndex(t => t.Sym("("));
@@ -500,7 +500,7 @@ static class TSql
         else r.Add(e[1]);
         k = 2;
         if (k < e.Count && e[k].Sym("(")) { int p = k; while (p < e.Count && !e[p].Sym(")")) p++; if (!identite) r.AddRange(e.GetRange(k, p - k + 1)); k = p + 1; }
-        if (!identite && TypesTexte.Contains(type)) { r.Add(new Jeton(Sorte.Mot, "COLLATE")); r.Add(new Jeton(Sorte.Mot, "NOCASE")); }
+        if (!identite && TypesTexte.Contains(type)) { r.Add(new Jeton(Sorte.Mot, "COLLATE")); r.Add(new Jeton(Sorte.Mot, "CI_AS")); }
         for (; k < e.Count; k++)
         {
             var t = e[k];
