@@ -64,7 +64,10 @@ namespace NorraRia
                 });
             services.AddAuthorization();
 
-            services.AddControllers().AddApplicationPart(typeof(NorraRiaServices).Assembly);
+            // Json.NET as the code's own serializer: member names as written (the schedule's items
+            // have both "next" and "Next"), names of requests matched whatever their case
+            services.AddControllers().AddApplicationPart(typeof(NorraRiaServices).Assembly)
+                .AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new Newtonsoft.Json.Serialization.DefaultContractResolver());
             return services;
         }
     }

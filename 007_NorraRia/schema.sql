@@ -43,7 +43,8 @@ CREATE TABLE Computers (
     numeroCommande NVARCHAR(255),
     site NVARCHAR(255),
     state INT,
-    CustomField6 NVARCHAR(255)
+    CustomField6 NVARCHAR(255),
+    ScheduleLevelFullPath NVARCHAR(500)
 );
 GO
 
@@ -102,4 +103,6 @@ GO
 
 -- NorraRia keeps a player's licence flag in Computers.CustomField6 (when Computers came from another schema).
 ALTER TABLE Computers ADD CustomField6 NVARCHAR(255);
+GO
+ALTER TABLE Computers ADD ScheduleLevelFullPath NVARCHAR(500);
 GO

@@ -45,13 +45,13 @@ namespace NorraRia.Tests
 
             WriteLicences("7,10¤8,1");
             JsonElement under = await CheckLimits(client, level);
-            Assert.True(under.GetProperty("success").GetBoolean());
-            Assert.Equal("ok", under.GetProperty("data").GetString());
+            Assert.True(under.GetProperty("Success").GetBoolean());
+            Assert.Equal("ok", under.GetProperty("Data").GetString());
 
             WriteLicences("7,0¤8,1");
             JsonElement over = await CheckLimits(client, level);
-            Assert.False(over.GetProperty("success").GetBoolean());
-            Assert.Contains("too many devices for level 7", over.GetProperty("error").GetString());
+            Assert.False(over.GetProperty("Success").GetBoolean());
+            Assert.Contains("too many devices for level 7", over.GetProperty("Error").GetString());
 
             for (int i = 0; i < 6; i++) await client.PostAsync($"/StopSession?sessionID={first + i}", null);
         }

@@ -29,14 +29,14 @@ namespace NorraRia.Tests
 
             HttpResponseMessage login = await client.PostAsJsonAsync("/api/v1/Authentication/Authenticate", new { Username = email, Password = "secret1" });
             JsonElement tokens = await login.Content.ReadFromJsonAsync<JsonElement>();
-            string accessToken = tokens.GetProperty("accessToken").GetString();
+            string accessToken = tokens.GetProperty("AccessToken").GetString();
 
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/api/v1/SettingsGlobal/GetWebApiSettings");
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
             HttpResponseMessage settings = await client.SendAsync(request);
             JsonElement basic = await settings.Content.ReadFromJsonAsync<JsonElement>();
-            Assert.Equal(email, basic.GetProperty("email").GetString());
-            Assert.Equal(4, basic.GetProperty("companyId").GetInt32());
+            Assert.Equal(email, basic.GetProperty("Email").GetString());
+            Assert.Equal(4, basic.GetProperty("CompanyId").GetInt32());
         }
     }
 }

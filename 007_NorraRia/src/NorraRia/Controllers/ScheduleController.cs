@@ -64,7 +64,7 @@ public class ScheduleController : ControllerBase
             // The path is built with a hard-coded backslash separator rather than Path.Combine, so
             // it only resolves as a nested path on Windows. ScheduleLevel is used exactly as
             // stored on the device.
-            var scheduleLevelName = _tvtoolsConfiguration.MediasDir + "\\Schedules\\" + device.ScheduleLevel;
+            var scheduleLevelName = Path.Combine(_tvtoolsConfiguration.MediasDir, "Schedules", device.ScheduleLevel);
             _logger.LogInformation("GetScheduleOfTheWeek scheduleLevelName=" + scheduleLevelName);
 
             if (!Directory.Exists(scheduleLevelName))

@@ -9,5 +9,6 @@ namespace NorraRia.Models.Devices
         public string Name { get; set; }
         public int Level { get; set; }
         public string CustomField6 { get; set; }
+        public string ScheduleLevel { get; set; }
     }
 }

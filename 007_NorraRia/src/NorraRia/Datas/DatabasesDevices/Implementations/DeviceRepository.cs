@@ -22,7 +22,7 @@ namespace NorraRia.Datas.DatabasesDevices.Implementations
         {
             using SqlConnection connection = new SqlConnection(_connectionString);
             await connection.OpenAsync();
-            using SqlCommand command = new SqlCommand("SELECT compteurEVW, PCName, Level, CustomField6 FROM Computers WHERE compteurEVW = @id", connection);
+            using SqlCommand command = new SqlCommand("SELECT compteurEVW, PCName, Level, CustomField6, ScheduleLevelFullPath FROM Computers WHERE compteurEVW = @id", connection);
             command.Parameters.AddWithValue("@id", id);
             using SqlDataReader reader = await command.ExecuteReaderAsync();
             if (!await reader.ReadAsync()) return null;
@@ -31,7 +31,8 @@ namespace NorraRia.Datas.DatabasesDevices.Implementations
                 Id = reader.GetInt32(0),
                 Name = reader.IsDBNull(1) ? "" : reader.GetString(1),
                 Level = reader.IsDBNull(2) ? 0 : reader.GetInt32(2),
-                CustomField6 = reader.IsDBNull(3) ? null : reader.GetString(3)
+                CustomField6 = reader.IsDBNull(3) ? null : reader.GetString(3),
+                ScheduleLevel = reader.IsDBNull(4) ? null : reader.GetString(4)
             };
         }
 
