@@ -85,8 +85,9 @@ sealed class Moteur : IDisposable
     bool Executer(Action a, TdsWriter w)
     {
         try { a(); return false; }
-        catch (Exception e) when (e is SqliteException or ErreurSql or NotSupportedException or FormatException or InvalidCastException or ArgumentException)
+        catch (Exception e)
         {
+            if (e is not (SqliteException or ErreurSql)) Console.Error.WriteLine("stand-in: " + e);
             string m = e is SqliteException ? System.Text.RegularExpressions.Regex.Replace(e.Message, @"^SQLite Error \d+: '(.*)'\.$", "$1", System.Text.RegularExpressions.RegexOptions.Singleline) : e.Message;
             w.Error(e is SqliteException s2 && s2.SqliteErrorCode == 19 ? 2627 : 50000, m);
             return true;

@@ -4,6 +4,7 @@
 // the project's queries use before SQLite runs them.
 // Usage: SqlServerStandIn --port 14330 --data /tmp/db.sqlite [schema.sql ...]
 // The schema files run once at start (batches split on GO lines); errors in them are printed.
+// TDS_TRACE=1 in its environment prints each statement it hands to SQLite on stderr.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -68,7 +69,13 @@ sealed class Session
                             moteur.Lot(Encoding.Unicode.GetString(data, r.Pos, data.Length - r.Pos), null, w, false);
                             break;
                         }
-                    case 0x03: Rpc(data, w); break;
+                    case 0x03:
+                        try { Rpc(data, w); }
+                        catch (Exception e) when (e is NotSupportedException or IndexOutOfRangeException or ArgumentException)
+                        {
+                            w.Error(50000, e.Message); w.Done(0xFE, 2, 0, 0);
+                        }
+                        break;
                     case 0x0E:
                         {
                             var r = new TdsReader(data); r.SkipAllHeaders();

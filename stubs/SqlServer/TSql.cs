@@ -196,6 +196,7 @@ static class TSql
             }
             if (t.Sym("(")) prof++;
             else if (t.Sym(")")) prof--;
+            else if (prof == 0 && t.Est("VALUES")) select = true; // INSERT .. VALUES (..) SELECT ..: a new statement
             else if (t.Est("CASE")) cas++;
             else if (t.Est("END") && cas > 0) cas--;
             l.Add(t); p++;
