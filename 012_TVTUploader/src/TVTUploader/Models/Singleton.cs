@@ -95,7 +95,7 @@ namespace TVTUploader.Models {
             AjouteDebug("company:" + decryptString(myTVTOptions.serverPassword) + " password:***");
 
                 string retConnect = TVT.tvtEVW.Connect(decryptString(myTVTOptions.serverPassword), decryptString(myTVTOptions.serverCompany)
-               , out IDMachine, "ASP", out pc, out pe);
+               , ref IDMachine, "ASP", ref pc, ref pe);
 
             if (TVT.tvtEVW.error != null) {
                 AjouteDebug(TVT.tvtEVW.info);
