@@ -36,6 +36,9 @@ namespace NorraRia
             services.AddScoped<IStatisticsService, StatisticsService>();
             services.AddScoped<IFileService, FileService>();
             services.AddScoped<ILicenseService, LicenseService>();
+            services.AddScoped<IPPCCommandService, PPCCommandService>();
+            services.AddSingleton<NorraRia.Datas.Common.Middleware.Caching.ICacheService, NorraRia.Datas.Common.Middleware.Caching.CacheService>();
+            services.AddScoped<IUpdateDatabaseStructure, UpdateDatabaseStructure>();
             services.AddSingleton<IDeviceCryptographicService, DeviceCryptographicService>();
             services.AddScoped<IDeviceRepository, DeviceRepository>();
             services.AddScoped<StatisticsRepository>();
@@ -61,7 +64,10 @@ namespace NorraRia
                 });
             services.AddAuthorization();
 
-            services.AddControllers().AddApplicationPart(typeof(NorraRiaServices).Assembly);
+            // Json.NET as the code's own serializer: member names as written (the schedule's items
+            // have both "next" and "Next"), names of requests matched whatever their case
+            services.AddControllers().AddApplicationPart(typeof(NorraRiaServices).Assembly)
+                .AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new Newtonsoft.Json.Serialization.DefaultContractResolver());
             return services;
         }
     }
