@@ -1,12 +1,12 @@
 using System;
-using System.Web;
 using System.Text;
 using System.Data.SqlClient;
 
 namespace everyWhereDatabase
 {
-    public partial class BraraLinEveryWhereDatabase
+    public partial class TVToolsEveryWhereDatabase
     {
+#if EVW_OTHER_COPY // 009's everyWhereDatabase files hold the built copies; only getDeviceSQL is built from this file
         /// <summary>
         /// Reads the company's registration password. It returns "0" when the ok gate is closed,
         /// when no company row has this ID, or when the query fails; on failure errorT is also set.
@@ -971,13 +971,14 @@ namespace everyWhereDatabase
             }
             return name;
         }
+#endif
         /// <summary>
         /// Loads a device by counterID alone, without the ok gate. Returns null when there is no
         /// such row or the query fails.
         /// </summary>
-        public TELREVEXScheduler.sources.BraraLinResponseComputersEVW getDeviceSQL(int id, ref string errorT)
+        public TVToolsResponseComputersEVW getDeviceSQL(int id, ref string errorT)
         {
-            TELREVEXScheduler.sources.BraraLinResponseComputersEVW t = null;
+            TVToolsResponseComputersEVW t = null;
             string name = "";
             SqlConnection sqlC = null;
 
@@ -994,7 +995,7 @@ namespace everyWhereDatabase
                     SqlDataReader dr = mySqlCommand.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
                     if (dr.Read())
                     {
-                        t = new TELREVEXScheduler.sources.BraraLinResponseComputersEVW();
+                        t = new TVToolsResponseComputersEVW();
                         if (!dr.IsDBNull(0)) t.counterID = dr.GetInt32(0);
                         if (!dr.IsDBNull(1)) { t.PCName = dr.GetString(1); name = t.PCName; }
                         if (!dr.IsDBNull(2)) t.machineCode = dr.GetString(2);
@@ -1037,6 +1038,7 @@ namespace everyWhereDatabase
             }
             return t;
         }
+#if EVW_OTHER_COPY // 009's everyWhereDatabase files hold the built copies; only getDeviceSQL is built from this file
         /// <summary>
         /// Renames the player to the part of nameComplet before the first '¤' and moves it to
         /// myCompanyID. Group segments are ignored here. A null nameComplet throws before the try
@@ -1100,6 +1102,7 @@ namespace everyWhereDatabase
             return name;
         }
 
+#endif
     }
     
 }//namespace

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using QuaviZo.sources;
-using TVTScheduler.Utils;
 
 namespace everyWhereDatabase
 {
@@ -140,6 +139,7 @@ namespace everyWhereDatabase
             return dict;
         }
 
+#if EVW_OTHER_COPY // 013's and 009's everyWhereDatabase files hold the built copies; only GetAllDeviceStatesSQL and GetAllDeviceStatesDicSQL are built from this file
         public void UpdateDeviceStateSQL(DeviceState state, int mode)
         {
             SqlConnection connection = null;
@@ -963,5 +963,6 @@ namespace everyWhereDatabase
             }
             return "OK changeCompany";
         }
+#endif
     }
 }

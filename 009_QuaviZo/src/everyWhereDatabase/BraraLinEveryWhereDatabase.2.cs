@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web;
 using Newtonsoft.Json;
 using System.Data;
 using System.Data.OleDb;
 using System.Data.SqlServerCe;
-using Azure;
-using Azure.Identity;
 
 namespace everyWhereDatabase
 {
-    public partial class BraraLinEveryWhereDatabase
+    public partial class TVToolsEveryWhereDatabase
     {
         public string findDevice(int type, string name, string machineCode, string mac, string ipLocal, string freeSpace, ref string scheduleLevel, int myCompanyID, string ipC, ref bool mustSetIP, ref int level, string vars0, string vars1, string vars2, ref string errorT)
         {

@@ -7,7 +7,7 @@ using System.Globalization;
 
 namespace everyWhereDatabase
 {
-    public partial class BraraLinEveryWhereDatabase
+    public partial class TVToolsEveryWhereDatabase
     {
         public string findPlayerPCCE(int id, string machineCode, ref BraraLinResponseComputersEVW t, ref string errorT)
         {

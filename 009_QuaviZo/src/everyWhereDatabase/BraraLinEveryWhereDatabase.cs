@@ -4,7 +4,7 @@ using System.Data.OleDb;
 
 namespace everyWhereDatabase
 {
-    public partial class BraraLinEveryWhereDatabase
+    public partial class TVToolsEveryWhereDatabase
     {
         /// <summary>
         /// Only the constructor sets this, by splicing the path into the connection string for the
@@ -65,8 +65,9 @@ namespace everyWhereDatabase
         /// errorT stays null on success. chargeOptions runs only when updateDatabaseDefinition left
         /// it null, so for typeDB 2 a failed schema update skips the options load.
         /// </summary>
-        public BraraLinEveryWhereDatabase(string mdataSource, int type, string sqlOptions, ref string errorT)
+        public TVToolsEveryWhereDatabase(string mdataSource, int type, string sqlOptions, ref string errorT)
         {
+            System.Threading.Interlocked.Increment(ref instanceCount);
             typeDB = type;
             dataSource = mdataSource;
             string myPassword = "<database-password>";
@@ -88,8 +89,9 @@ namespace everyWhereDatabase
             if (errorT == null) chargeOptions(ref errorT);
         }
 
-        ~BraraLinEveryWhereDatabase()
+        ~TVToolsEveryWhereDatabase()
         {
+            System.Threading.Interlocked.Decrement(ref instanceCount);
         }
 
         /// <summary>

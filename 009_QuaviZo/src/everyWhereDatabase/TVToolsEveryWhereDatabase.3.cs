@@ -1,12 +1,8 @@
 using System;
 using System.Linq;
-using System.Web;
-using Chilkat;
-using System.Net.Http;
 using System.Data.SqlServerCe;
 using System.Data;
 using System.Data.OleDb;
-using Azure.Identity;
 
 namespace everyWhereDatabase
 {

@@ -327,6 +327,7 @@ namespace everyWhereDatabase
 
         }
 
+#if EVW_OTHER_COPY // 013's TVToolsEveryWhereDatabase.cs holds the built updateDatabaseDefinitionSQL(ref string), searchKeySQL, changeCompanySQL
         public string updateDatabaseDefinitionSQL( ref string errorT)
         {
 
@@ -487,6 +488,7 @@ namespace everyWhereDatabase
             return "OK changeCompany";
 
         }
+#endif
 
         public bool forceCompanySQL(string company, string password, string key, ref string error)
         {

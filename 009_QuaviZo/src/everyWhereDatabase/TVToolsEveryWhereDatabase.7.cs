@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using System.Data;
 using System;
-using Microsoft.Win32;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Globalization;

@@ -3,14 +3,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Text;
-using Azure.Core;
-using Azure.Identity;
 using Newtonsoft.Json;
-using System.Net.Http;
-using Chilkat;
 using System.Data.SqlServerCe;
-using System.IO.Compression;
-using ICSharpCode.SharpZipLib.Zip;
 
 namespace everyWhereDatabase
 {

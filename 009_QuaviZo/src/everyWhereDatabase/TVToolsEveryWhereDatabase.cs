@@ -2,7 +2,6 @@ using System;
 using System.Data.OleDb;
 using System.Data;
 using System.Globalization;
-using System.Security.AccessControl;
 
 namespace everyWhereDatabase {
    public partial class TVToolsEveryWhereDatabase {

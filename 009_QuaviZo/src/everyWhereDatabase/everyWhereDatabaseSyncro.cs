@@ -3,20 +3,15 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Xml;
-using System.Web;
 using System.Xml.Serialization;
 using System.Data.SqlClient;
 using System.Data.SqlServerCe;
 using System.Data.SqlTypes;
 using System.Security.Cryptography;
-using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Core;
-using Chilkat;
-using System.Net.Http;
 
 namespace everyWhereDatabase{
     //------------------------------------------------------------------------
-    public partial class BraraLinEveryWhereDatabase{
+    public partial class TVToolsEveryWhereDatabase{
 
 		public void updateDatabaseDefinitionSQL(ref SqlConnection myConnection,ref string errorT) {
 			try{
@@ -236,7 +231,7 @@ namespace everyWhereDatabase{
 	//-----------------------------------
 	[System.Serializable]
 	[System.Reflection.Obfuscation(Exclude = true)]
-	public class BraraLinResponseGetCompaniesEVW {
+	public class TVToolsResponseGetCompaniesEVW {
 		public List<int> id=new List<int>();
 		public List<int> master=new List<int>();
 		public List<string> name=new List<string>();
@@ -245,7 +240,7 @@ namespace everyWhereDatabase{
 	//----------------------------------------------
 	[System.Serializable]
 	[System.Reflection.Obfuscation(Exclude = true)]
-	public class BraraLinResponseComputersEVW {
+	public class TVToolsResponseComputersEVW {
 		public int counterID;
 		public string PCName = "";
 		public string machineCode = "";
@@ -498,7 +493,7 @@ namespace everyWhereDatabase{
 	//------------------------------
 	[System.Serializable]
 	[System.Reflection.Obfuscation(Exclude = true)]
-	public class BraraLinResponseCustomerEVW {
+	public class TVToolsResponseCustomerEVW {
 		public int counter;
 		public int Title;
 		public string FirstName="";
@@ -527,9 +522,9 @@ namespace everyWhereDatabase{
 	//-----------------------------
 	[System.Serializable]
 	[System.Reflection.Obfuscation(Exclude = true)]
-	public class BraraLinResponseMediasIEVW{
+	public class TVToolsResponseMediasIEVW{
 		public int compteur;
-		public int idTELREVEX;
+		public int idTVT;
 		public string Title="";
 		public string filename="";
 		public DateTime? startD;
@@ -543,9 +538,9 @@ namespace everyWhereDatabase{
 	//-----------------------------
 	[System.Serializable]
 	[System.Reflection.Obfuscation(Exclude = true)]
-	public class BraraLinResponseMediasInfoEVW{
+	public class TVToolsResponseMediasInfoEVW{
 		public int compteur;
-		public int idTELREVEX;
+		public int idTVT;
 		public string Title="";
 		public string filename="";
 		public DateTime? startD;
@@ -559,7 +554,7 @@ namespace everyWhereDatabase{
 	//--------------------------------
 	[System.Serializable]
 	[System.Reflection.Obfuscation(Exclude = true)]
-	public class BraraLinResponseSubMediasIEVW{
+	public class TVToolsResponseSubMediasIEVW{
 		public int compteur;
 		public int idMediasI;
 		public int idComputer;

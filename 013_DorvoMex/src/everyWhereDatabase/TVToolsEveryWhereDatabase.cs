@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using DDay.iCal;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using QuaviZo.sources;
