@@ -116,7 +116,7 @@ namespace DorvoMex.Controllers
                 if(ovk!=null)
                 {
                     ovk.ok = 1;
-                    bool stored=ovk.StoreRefreshToken(refreshToken);
+                    bool stored=v.myTVTHelper.TVT.tvtEVW.StoreRefreshToken(refreshToken); // RefreshTokens stands in the TVTools database: TVToolsLocalDatabase stores it
                     if (!stored)
                     {
                         AjouteDebug("Échec du stockage du refresh token pour le device=" + deviceId);

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using everyWhereDatabase;
+using QuaviZo.sources;
+
+namespace QuaviZo.Tests;
+
+/// <summary>
+/// The everyWhere registry on the SQL Server stand-in named by TDS_STANDIN (.ci/run starts it with
+/// 004_QuaviZo/schema.sql), built as DorvoMex builds it: five arguments (server, typeDB 2, sqlOptions,
+/// sqlPrefix, ref error), then ok = 1.
+/// </summary>
+public class EveryWhereDatabaseTests
+{
+    static TVToolsEveryWhereDatabase Open()
+    {
+        string server = Environment.GetEnvironmentVariable("TDS_STANDIN");
+        if (string.IsNullOrEmpty(server))
+            throw new InvalidOperationException("TDS_STANDIN is not set: start the SQL Server stand-in (stubs/SqlServer/start.sh, as .ci/run does) with 004_QuaviZo/schema.sql");
+        string error = null;
+        var db = new TVToolsEveryWhereDatabase(server, 2, "User Id=sa;Password=x;Encrypt=False", "", ref error);
+        db.ok = 1;
+        return db;
+    }
+
+    [Fact]
+    public void NewCompany_GetsItsKey_AndLogsIn()
+    {
+        TVToolsEveryWhereDatabase db = Open();
+        string name = "co" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        string error = null;
+
+        string res = db.sendCommandDatabase("1!0!" + name + "!secret", ref error);
+        Assert.Null(error);
+        Assert.StartsWith("ok:", res);
+        int id = int.Parse(res.Substring(3));
+
+        db.changeKey(id, "KEY-" + name, ref error);
+
+        Assert.Equal("KEY-" + name, db.searchKey(id, ref error));
+        Assert.Equal(id.ToString(), db.Connect("secret", name, ref error));
+        Assert.Null(error);
+    }
+
+    [Fact]
+    public void UnknownCompany_HasNoKey_AndCannotLogIn()
+    {
+        TVToolsEveryWhereDatabase db = Open();
+        string error = null;
+
+        Assert.Equal("0", db.searchKey(int.MaxValue, ref error));
+        Assert.Equal("0", db.Connect("wrong", "no such company " + Guid.NewGuid(), ref error));
+        Assert.Null(error);
+    }
+
+    [Fact]
+    public void DeviceState_IsStored_ThenListedWithItsDelay()
+    {
+        TVToolsEveryWhereDatabase db = Open();
+        int deviceId = new Random().Next(1000000, int.MaxValue);
+        var state = new DeviceState
+        {
+            DeviceId = deviceId,
+            CompanyId = 1,
+            CurrentState = "playing",
+            ErrorState = "",
+            DownloadState = "50%",
+            LastUpdateTime = DateTime.UtcNow,
+            StartTime = DateTime.UtcNow.AddMinutes(-2)
+        };
+        db.UpdateDeviceStateSQL(state, 1);
+        state.DownloadState = "100%";
+        db.UpdateDeviceStateSQL(state, 1);
+
+        List<PlayerPCState> states = db.GetAllDeviceStatesSQL();
+
+        PlayerPCState p = Assert.Single(states, s => s.id == deviceId);
+        Assert.Equal("playing", p.state);
+        Assert.Equal("100%", p.stateD);
+        Assert.InRange(p.delay, 110, 600);
+    }
+}
