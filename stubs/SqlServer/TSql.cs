@@ -334,6 +334,21 @@ static class TSql
                     else o.Add(Variable(t));
                     continue;
                 }
+                if ((t.S == Sorte.Mot || t.S == Sorte.Ident) && i + 3 < fin && J[i + 1].Sym(".") && J[i + 3].Sym("(") && (J[i + 2].Est("value") || J[i + 2].Est("modify")))
+                {
+                    // xml column methods: col.value('(/a/b)[1]', 'int') and SET col.modify('replace value of ... with ...')
+                    int f = Fermante(i + 3);
+                    var a = Arguments(i + 3, f);
+                    string col = Un(t);
+                    if (J[i + 2].Est("value")) o.Add("xml_value(" + col + ", " + Arg(a, 0) + ", " + Arg(a, 1) + ")");
+                    else
+                    {
+                        var m = System.Text.RegularExpressions.Regex.Match(J[a[0].Item1].T, @"replace\s+value\s+of\s+(.*?)\s+with\s+(?:sql:variable\(""(@\w+)""\)|""(.*)""|(\S+))\s*$", System.Text.RegularExpressions.RegexOptions.Singleline);
+                        string valeur = m.Groups[2].Success ? Variable(new Jeton(Sorte.Var, m.Groups[2].Value)) : "'" + (m.Groups[3].Success ? m.Groups[3].Value : m.Groups[4].Value).Replace("'", "''") + "'";
+                        o.Add(col + " = xml_modify(" + col + ", '" + m.Groups[1].Value.Replace("'", "''") + "', " + valeur + ")");
+                    }
+                    i = f; continue;
+                }
                 if (t.S == Sorte.Mot && suivParen)
                 {
                     int f = Fermante(i + 1);
@@ -366,6 +381,7 @@ static class TSql
             switch (nom)
             {
                 case "GETDATE": case "SYSDATETIME": return Maintenant;
+                case "DB_ID": return "1";
                 case "GETUTCDATE": case "SYSUTCDATETIME": return MaintenantUtc;
                 case "SCOPE_IDENTITY": case "IDENT_CURRENT": return "last_insert_rowid()";
                 case "ISNULL": return "IFNULL(" + Arg(a, 0) + ", " + Arg(a, 1) + ")";
@@ -373,6 +389,14 @@ static class TSql
                 case "SUBSTRING": return "SUBSTR(" + string.Join(", ", a.Select((_, k) => Arg(a, k))) + ")";
                 case "CHARINDEX": return a.Count == 2 ? "INSTR(" + Arg(a, 1) + ", " + Arg(a, 0) + ")"
                         : "(CASE WHEN INSTR(SUBSTR(" + Arg(a, 1) + ", " + Arg(a, 2) + "), " + Arg(a, 0) + ") = 0 THEN 0 ELSE INSTR(SUBSTR(" + Arg(a, 1) + ", " + Arg(a, 2) + "), " + Arg(a, 0) + ") + (" + Arg(a, 2) + ") - 1 END)";
+                case "LEFT": return "SUBSTR(" + Arg(a, 0) + ", 1, " + Arg(a, 1) + ")";
+                case "RIGHT": return "SUBSTR(" + Arg(a, 0) + ", -(" + Arg(a, 1) + "))";
+                case "YEAR": return "CAST(strftime('%Y', " + Arg(a, 0) + ") AS INTEGER)";
+                case "MONTH": return "CAST(strftime('%m', " + Arg(a, 0) + ") AS INTEGER)";
+                case "DAY": return "CAST(strftime('%d', " + Arg(a, 0) + ") AS INTEGER)";
+                case "STRING_AGG": return "group_concat(" + Arg(a, 0) + ", " + Arg(a, 1) + ")";
+                case "STRING_SPLIT": return "json_each('[' || " + Arg(a, 0) + " || ']')";
+                case "CONCAT": return "(" + string.Join(" || ", a.Select((_, k) => "IFNULL(" + Arg(a, k) + ", '')")) + ")";
                 case "NEWID": return "lower(hex(randomblob(4)) || '-' || hex(randomblob(2)) || '-4' || substr(hex(randomblob(2)),2) || '-' || substr('89ab', 1 + (abs(random()) % 4), 1) || substr(hex(randomblob(2)),2) || '-' || hex(randomblob(6)))";
                 case "DATEADD":
                     {
