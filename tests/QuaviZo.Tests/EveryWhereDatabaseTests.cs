@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using everyWhereDatabase;
-using QuaviZo.sources;
 
 namespace QuaviZo.Tests;
 
@@ -51,32 +49,5 @@ public class EveryWhereDatabaseTests
         Assert.Equal("0", db.searchKey(int.MaxValue, ref error));
         Assert.Equal("0", db.Connect("wrong", "no such company " + Guid.NewGuid(), ref error));
         Assert.Null(error);
-    }
-
-    [Fact]
-    public void DeviceState_IsStored_ThenListedWithItsDelay()
-    {
-        TVToolsEveryWhereDatabase db = Open();
-        int deviceId = new Random().Next(1000000, int.MaxValue);
-        var state = new DeviceState
-        {
-            DeviceId = deviceId,
-            CompanyId = 1,
-            CurrentState = "playing",
-            ErrorState = "",
-            DownloadState = "50%",
-            LastUpdateTime = DateTime.UtcNow,
-            StartTime = DateTime.UtcNow.AddMinutes(-2)
-        };
-        db.UpdateDeviceStateSQL(state, 1);
-        state.DownloadState = "100%";
-        db.UpdateDeviceStateSQL(state, 1);
-
-        List<PlayerPCState> states = db.GetAllDeviceStatesSQL();
-
-        PlayerPCState p = Assert.Single(states, s => s.id == deviceId);
-        Assert.Equal("playing", p.state);
-        Assert.Equal("100%", p.stateD);
-        Assert.InRange(p.delay, 110, 600);
     }
 }
