@@ -6,6 +6,10 @@ using NorraRia.Datas.Configuration.Implementations;
 using NorraRia.Datas.Configuration.Interfaces;
 using NorraRia.Datas.Databases.Authentication.Implementations;
 using NorraRia.Datas.Databases.Authentication.Interfaces;
+using NorraRia.Datas.Databases.JournalModif.Implementations;
+using NorraRia.Datas.Databases.JournalModif.Interfaces;
+using NorraRia.Datas.Databases.Users.Implementations;
+using NorraRia.Datas.Databases.Users.Interfaces;
 using NorraRia.Datas.DatabasesDevices.Implementations;
 using NorraRia.Datas.DatabasesDevices.Interfaces;
 using TVTAppAPIServices;
@@ -45,6 +49,11 @@ namespace NorraRia
             services.AddScoped<IStatisticsRepository>(sp => sp.GetRequiredService<StatisticsRepository>());
             services.AddScoped<IStatsMdbRepository>(sp => sp.GetRequiredService<StatisticsRepository>());
             services.AddScoped<IUserRefreshTokenRepository, UserRefreshTokenRepository>();
+            services.AddScoped<ILogsRepository, LogsRepository>();
+            services.AddScoped<IJournalModifRepository, JournalModifRepository>();
+            services.AddScoped<IUserSessionCacheRepository, UserSessionCacheRepository>();
+            services.AddScoped<ITVTUserProfilePersonaliseRepository, TVTUserProfilePersonaliseRepository>();
+            services.AddScoped<IUpdateDatabaseDevicesStructure, UpdateDatabaseDevicesStructure>();
 
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();

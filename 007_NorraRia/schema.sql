@@ -106,3 +106,318 @@ ALTER TABLE Computers ADD CustomField6 NVARCHAR(255);
 GO
 ALTER TABLE Computers ADD ScheduleLevelFullPath NVARCHAR(500);
 GO
+
+CREATE TABLE logs (
+    id INT IDENTITY(1,1) PRIMARY KEY,
+    [type] INT,
+    idElt INT,
+    idUser INT,
+    dt DATETIME,
+    Param1 NVARCHAR(4000),
+    Param2 NVARCHAR(4000)
+);
+GO
+
+CREATE TABLE JournalModif (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    IDMachine INT,
+    [type] INT,
+    numID INT,
+    lockDate DATETIME,
+    unlockDate DATETIME,
+    done INT,
+    [user] INT
+);
+GO
+
+CREATE TABLE jobs (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    typeJob INT,
+    doneJob INT,
+    numID INT,
+    v2 INT,
+    v3 NVARCHAR(4000),
+    creationDate DATETIME,
+    s1 NVARCHAR(4000),
+    s2 NVARCHAR(4000)
+);
+GO
+
+CREATE TABLE UserSessionCache (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    GuidId NVARCHAR(50),
+    UserEmail NVARCHAR(255),
+    UserId INT,
+    UserData NVARCHAR(MAX),
+    LastAccess DATETIME,
+    ExpiresAt DATETIME
+);
+GO
+
+CREATE TABLE userProfiles (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    profile NVARCHAR(MAX),
+    profileName NVARCHAR(255)
+);
+GO
+
+-- UpdateDatabaseDevicesStructure's and UpdateDatabaseStructure's tables and columns
+CREATE TABLE Customers (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [Title] INT,
+    [FirstName] NVARCHAR(255),
+    [LastName] NVARCHAR(255),
+    [Address1] NVARCHAR(255),
+    [Address2] NVARCHAR(255),
+    [Town] NVARCHAR(255),
+    [ZIP] NVARCHAR(255),
+    [State] NVARCHAR(255),
+    [Country] INT,
+    [Language] INT,
+    [Location] INT,
+    [Tariff] INT,
+    [Status] INT,
+    [PIN] NVARCHAR(255),
+    [RightStart] DATETIME,
+    [RightEnd] DATETIME,
+    [LocationName] NVARCHAR(255),
+    [TariffName] NVARCHAR(255),
+    [customerGroup] INT,
+    [customerGroupName] NVARCHAR(255),
+    [company] INT,
+    [companyName] NVARCHAR(255),
+    [kodiLanguage] INT
+);
+GO
+
+CREATE TABLE MediasI (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [idTVT] INT,
+    [Title] NVARCHAR(255),
+    [filename] NVARCHAR(255),
+    [startD] DATETIME,
+    [endD] DATETIME,
+    [maxCount] INT,
+    [param1] NVARCHAR(4000),
+    [param2] NVARCHAR(4000),
+    [param3] NVARCHAR(4000),
+    [param4] NVARCHAR(4000)
+);
+GO
+
+CREATE TABLE subMediasI (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [idMediasI] INT,
+    [idComputer] INT,
+    [startD] DATETIME,
+    [endD] DATETIME,
+    [maxCount] INT,
+    [curCount] INT,
+    [param1] NVARCHAR(4000),
+    [param2] NVARCHAR(4000),
+    [param3] NVARCHAR(4000),
+    [param4] NVARCHAR(4000)
+);
+GO
+
+CREATE TABLE statsMDB (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [mdbId] INT,
+    [mdbName] NVARCHAR(512),
+    [mdbRecordId] INT,
+    [Title] NVARCHAR(4000),
+    [lastModified] DATETIME
+);
+GO
+
+CREATE TABLE statsMDBSub (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [statsMDBId] INT,
+    [idComputer] INT,
+    [startD] DATETIME,
+    [version] INT
+);
+GO
+
+CREATE TABLE Besat (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [idMEI] INT,
+    [idSEI] INT,
+    [nbreP] INT,
+    [nbreR] INT
+);
+GO
+
+CREATE TABLE BesatLogs (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [idMEI] INT,
+    [idSEI] INT,
+    [dateDiff] DATETIME,
+    [mode] INT
+);
+GO
+
+CREATE TABLE MapBox (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [type] INT,
+    [param1] NVARCHAR(4000),
+    [param2] NVARCHAR(4000),
+    [param3] NVARCHAR(4000),
+    [param4] NVARCHAR(4000),
+    [asked] DATETIME,
+    [last] DATETIME
+);
+GO
+
+CREATE TABLE MapBoxMT (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [type] INT,
+    [param1] NVARCHAR(4000),
+    [param2] NVARCHAR(4000),
+    [param3] NVARCHAR(4000),
+    [param4] NVARCHAR(4000),
+    [asked] DATETIME,
+    [last] DATETIME,
+    [authorized] INT,
+    [refreshEvery] INT,
+    [maxCallsPerDay] INT,
+    [iparam1] INT,
+    [iparam2] INT,
+    [iparam3] INT,
+    [iparam4] INT
+);
+GO
+
+CREATE TABLE MediasInfo (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [idTVT] INT,
+    [Title] NVARCHAR(255),
+    [filename] NVARCHAR(255),
+    [startD] DATETIME,
+    [endD] DATETIME,
+    [maxCount] INT,
+    [param1] NVARCHAR(4000),
+    [param2] NVARCHAR(4000),
+    [param3] NVARCHAR(4000),
+    [param4] NVARCHAR(4000)
+);
+GO
+
+CREATE TABLE DeviceSessionCache (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [GuidId] NVARCHAR(50) NOT NULL,
+    [DeviceId] NVARCHAR(255) NOT NULL,
+    [UserId] INT NOT NULL,
+    [DeviceData] NVARCHAR(MAX) NOT NULL,
+    [LastAccess] DATETIME NOT NULL,
+    [ExpiresAt] DATETIME NOT NULL
+);
+GO
+
+CREATE TABLE DeviceRegistrationCodes (
+    [Id] INT IDENTITY(1,1) PRIMARY KEY,
+    [RegistrationCode] NVARCHAR(10) NOT NULL,
+    [DeviceId] INT NULL,
+    [MachineCode] NVARCHAR(255) NULL,
+    [IPAddress] NVARCHAR(50) NULL,
+    [CreatedAt] DATETIME NOT NULL,
+    [ExpiresAt] DATETIME NOT NULL,
+    [ValidatedAt] DATETIME NULL,
+    [CompanyId] INT NOT NULL,
+    [Status] INT NOT NULL DEFAULT 0,
+    [DeviceType] INT NULL,
+    [DeviceName] NVARCHAR(255) NULL,
+    [ScheduleLevelId] INT NULL,
+    [ScheduleLevelName] NVARCHAR(255) NULL
+);
+GO
+
+CREATE TABLE AIUsageMetrics (
+    [Id] INT IDENTITY(1,1) PRIMARY KEY,
+    [Provider] NVARCHAR(50),
+    [Application] NVARCHAR(100),
+    [Model] NVARCHAR(100),
+    [RecordSetId] INT,
+    [UserId] INT,
+    [RequestId] UNIQUEIDENTIFIER,
+    [InputTokens] INT,
+    [OutputTokens] INT,
+    [TotalTokens] INT,
+    [InputCostCents] DECIMAL(10,4),
+    [OutputCostCents] DECIMAL(10,4),
+    [TotalCostCents] DECIMAL(10,4),
+    [ResponseTimeMs] INT,
+    [IsSuccess] BIT,
+    [ErrorMessage] NVARCHAR(MAX),
+    [RequestType] NVARCHAR(50),
+    [SourceLanguage] NVARCHAR(10),
+    [TargetLanguage] NVARCHAR(10),
+    [ContentLength] INT,
+    [CreatedAt] DATETIME2,
+    [CreatedDate] DATE,
+    [CreatedMonth] INT
+);
+GO
+
+CREATE TABLE AIModelPricing (
+    [Id] INT IDENTITY(1,1) PRIMARY KEY,
+    [Provider] NVARCHAR(50),
+    [Model] NVARCHAR(100),
+    [InputPricePerMillion] DECIMAL(10,2),
+    [OutputPricePerMillion] DECIMAL(10,2),
+    [Currency] NVARCHAR(10),
+    [EffectiveDate] DATE,
+    [ExpiryDate] DATE,
+    [IsActive] BIT
+);
+GO
+
+CREATE TABLE AIBudgetAlerts (
+    [Id] INT IDENTITY(1,1) PRIMARY KEY,
+    [Provider] NVARCHAR(50),
+    [Application] NVARCHAR(100),
+    [Period] NVARCHAR(20),
+    [BudgetEuros] DECIMAL(10,2),
+    [AlertThresholdPercent] INT,
+    [EmailRecipients] NVARCHAR(MAX),
+    [IsActive] BIT,
+    [CreatedDate] DATETIME2,
+    [LastAlertDate] DATETIME2
+);
+GO
+
+ALTER TABLE Computers ADD [Brand] NVARCHAR(100);
+GO
+
+ALTER TABLE Computers ADD [Hardware] NVARCHAR(100);
+GO
+
+ALTER TABLE Computers ADD [DisplayFirmware] NVARCHAR(100);
+GO
+
+ALTER TABLE Computers ADD [BraraLinVersion] NVARCHAR(50);
+GO
+
+ALTER TABLE Computers ADD [ScheduleLevelFullPath] NVARCHAR(500);
+GO
+
+ALTER TABLE Computers ADD [AssignedDeploymentRing] INT;
+GO
+
+ALTER TABLE Computers ADD [DeploymentStatus] NVARCHAR(20);
+GO
+
+ALTER TABLE Computers ADD [ActiveDeploymentConfigId] INT;
+GO
+
+ALTER TABLE Computers ADD [DeploymentLastUpdate] DATETIME2;
+GO
+
+ALTER TABLE Computers ADD [IsOtaEligible] BIT NULL;
+GO
+
+ALTER TABLE Computers ADD [CanIncludeInReports] BIT NULL;
+GO
+
+ALTER TABLE Computers ADD [CanSendAlarms] BIT NULL;
+GO
