@@ -80,8 +80,29 @@ namespace MediaInfoLib
             return Out(MediaInfoA_GetI(handle, (IntPtr)streamKind, (IntPtr)streamNumber, (IntPtr)parameter, (IntPtr)kindOfInfo));
         }
 
+        // The callers pass parameter numbers of the 0.7 library ("MediaInfoDLL_Example_CS;0.7.0.0");
+        // the numbering has moved since. The numbers whose meaning the callers show are asked by
+        // name: audio 61 is the duration as "H:M:S.fraction", video 86/90 and image 32/34 are
+        // width and height ("1 920 pixels"). Any other number goes to the library as it is.
+        private static readonly System.Collections.Generic.Dictionary<long, string> byName = new System.Collections.Generic.Dictionary<long, string>
+        {
+            { Key(StreamKind.Audio, 61), "Duration/String3" },
+            { Key(StreamKind.Video, 86), "Width/String" },
+            { Key(StreamKind.Video, 90), "Height/String" },
+            { Key(StreamKind.Image, 32), "Width/String" },
+            { Key(StreamKind.Image, 34), "Height/String" },
+        };
+
+        private static long Key(StreamKind kind, int parameter)
+        {
+            return ((long)kind << 32) | (uint)parameter;
+        }
+
         public string Get(StreamKind streamKind, int streamNumber, int parameter)
         {
+            string name;
+            if (byName.TryGetValue(Key(streamKind, parameter), out name))
+                return Get(streamKind, streamNumber, name);
             return Get(streamKind, streamNumber, parameter, InfoKind.Text);
         }
 

@@ -13,11 +13,21 @@ namespace QuaviZo.sources
         public string info;
         masterTVTClass TVT;
 
-        [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
-        public static extern int GetShortPathName(
+        [DllImport("kernel32.dll", CharSet = CharSet.Auto, EntryPoint = "GetShortPathName")]
+        private static extern int GetShortPathNameW32(
         [MarshalAs(UnmanagedType.LPTStr)] string path,
         [MarshalAs(UnmanagedType.LPTStr)] StringBuilder shortPath,
         int shortPathLength);
+
+        // Windows only: elsewhere a path has no short form, so the path is given back as it is.
+        public static int GetShortPathName(string path, StringBuilder shortPath, int shortPathLength)
+        {
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                return GetShortPathNameW32(path, shortPath, shortPathLength);
+            shortPath.Clear();
+            shortPath.Append(path);
+            return path.Length;
+        }
 
 
         /// <summary>
