@@ -6,7 +6,11 @@ using NorraRia.Datas.Configuration.Implementations;
 using NorraRia.Datas.Configuration.Interfaces;
 using NorraRia.Datas.Databases.Authentication.Implementations;
 using NorraRia.Datas.Databases.Authentication.Interfaces;
+using NorraRia.Datas.Common.Security;
+using NorraRia.Datas.Common.Services.AI;
 using NorraRia.Datas.Databases.JournalModif.Implementations;
+using NorraRia.Datas.Databases.Recordset.Implementations;
+using NorraRia.Datas.Databases.Recordset.Interfaces;
 using NorraRia.Datas.Databases.JournalModif.Interfaces;
 using NorraRia.Datas.Databases.Users.Implementations;
 using NorraRia.Datas.Databases.Users.Interfaces;
@@ -54,6 +58,14 @@ namespace NorraRia
             services.AddScoped<IUserSessionCacheRepository, UserSessionCacheRepository>();
             services.AddScoped<ITVTUserProfilePersonaliseRepository, TVTUserProfilePersonaliseRepository>();
             services.AddScoped<IUpdateDatabaseDevicesStructure, UpdateDatabaseDevicesStructure>();
+            services.AddScoped<IRecordsetCacheRepository, RecordsetCacheRepository>();
+            services.AddScoped<IRecordSetCacheService, RecordSetCacheService>();
+
+            // hosted services: temporary RecordSets cleanup, AI keys of appsettings.json encrypted at start
+            services.AddSingleton<ApiKeyDecryptionService>();
+            services.AddSingleton<AIConfigurationEncryptionService>();
+            services.AddHostedService<AIConfigurationEncryptionHostedService>();
+            services.AddHostedService<RecordSetCleanupService>();
 
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();
@@ -71,7 +83,10 @@ namespace NorraRia
                         IssuerSigningKey = AuthenticationService.GetSigningKey(jwt)
                     };
                 });
-            services.AddAuthorization();
+            // BlazorOnly: a signed-in user of the admin pages, not an API key (AIAccess) caller
+            services.AddAuthorization(options => options.AddPolicy("BlazorOnly", policy => policy
+                .RequireAuthenticatedUser()
+                .RequireAssertion(context => !context.User.HasClaim(c => c.Type == "AIAccess"))));
 
             // Json.NET as the code's own serializer: member names as written (the schedule's items
             // have both "next" and "Next"), names of requests matched whatever their case

@@ -161,6 +161,38 @@ CREATE TABLE userProfiles (
 );
 GO
 
+CREATE TABLE RecordSetCache (
+    Id INT IDENTITY(1,1) PRIMARY KEY,
+    SourceUrl NVARCHAR(2000) NOT NULL,
+    UrlHash NVARCHAR(64),
+    CachePath NVARCHAR(500),
+    LastFetch DATETIME2,
+    LastAccess DATETIME2,
+    RefCount INT NOT NULL DEFAULT 0,
+    ExpiresAt DATETIME2,
+    SourceType VARCHAR(50),
+    UpdateFrequency INT,
+    Title NVARCHAR(500),
+    IsPrivate BIT DEFAULT 0,
+    MediaRootId INT,
+    MediaRootPath NVARCHAR(500),
+    CreatorUserId INT,
+    IsActive BIT DEFAULT 1,
+    LastDeviceAccess DATETIME2,
+    DeactivatedDate DATETIME2,
+    DeactivationReason NVARCHAR(500),
+    ScheduledDeletionDate DATETIME2,
+    ConsecutiveFailures INT DEFAULT 0,
+    LastErrorMessage NVARCHAR(MAX),
+    LastErrorDate DATETIME2,
+    DeactivationType NVARCHAR(50),
+    IsFeatured BIT DEFAULT 0,
+    FeaturedOrder INT,
+    FeaturedDate DATETIME2,
+    FeaturedByUserId INT
+);
+GO
+
 -- UpdateDatabaseDevicesStructure's and UpdateDatabaseStructure's tables and columns
 CREATE TABLE Customers (
     [compteur] INT IDENTITY(1,1) PRIMARY KEY,

@@ -1,0 +1,7 @@
+namespace NorraRia.Datas.Common.Services.Interfaces
+{
+    public interface IRecordSetCacheService
+    {
+        Task CleanupTemporaryRecordSetsAsync();
+    }
+}
