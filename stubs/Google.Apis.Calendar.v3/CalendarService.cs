@@ -139,8 +139,7 @@ namespace Google.Apis.Calendar.v3
 
             public enum OrderByEnum
             {
-                StartTime,
-                Updated
+                StartTime
             }
 
             public Events Execute()
@@ -153,8 +152,7 @@ namespace Google.Apis.Calendar.v3
                 // the time window keeps the events that overlap [TimeMin, TimeMax)
                 if (TimeMin != null) all = all.Where(e => end(e) == null || end(e) > TimeMin);
                 if (TimeMax != null) all = all.Where(e => start(e) == null || start(e) < TimeMax);
-                if (OrderBy == OrderByEnum.Updated) all = all.OrderBy(e => e.Updated);
-                else all = all.OrderBy(e => start(e));
+                all = all.OrderBy(e => start(e));
                 if (MaxResults != null && MaxResults > 0) all = all.Take(MaxResults.Value);
                 return new Events { Items = all.ToList() };
             }
@@ -191,7 +189,7 @@ namespace Google.Apis.Calendar.v3
             {
                 if (body == null) throw new GoogleApiException("calendar", "event body is required");
                 body.Id = Guid.NewGuid().ToString("N");
-                body.Created = body.Updated = DateTime.Now;
+                body.Updated = DateTime.Now;
                 if (body.Status == null) body.Status = "confirmed";
                 LocalStore.Write(eventFile(calendarId, body.Id, true), body);
                 return body;
@@ -212,9 +210,8 @@ namespace Google.Apis.Calendar.v3
 
             public Event Execute()
             {
-                Event old = read(calendarId, eventId);
+                read(calendarId, eventId);
                 body.Id = eventId;
-                body.Created = old.Created;
                 body.Updated = DateTime.Now;
                 LocalStore.Write(eventFile(calendarId, eventId, false), body);
                 return body;

@@ -52,11 +52,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public AttendeeCollection OptionalAttendees { get; internal set; } = new AttendeeCollection();
         public AttendeeCollection Resources { get; internal set; } = new AttendeeCollection();
 
-        public static Appointment Bind(ExchangeService service, ItemId id)
-        {
-            return LocalStore.Bind(service, id, false);
-        }
-
         public static Appointment Bind(ExchangeService service, ItemId id, PropertySet propertySet)
         {
             return LocalStore.Bind(service, id, false);
@@ -72,11 +67,6 @@ namespace Microsoft.Exchange.WebServices.Data
             LocalStore.Save(this, destinationFolderId);
         }
 
-        public void Save(SendInvitationsMode sendInvitationsMode)
-        {
-            LocalStore.Save(this, null);
-        }
-
         public void Update(ConflictResolutionMode conflictResolutionMode, SendInvitationsOrCancellationsMode sendInvitationsOrCancellationsMode)
         {
             LocalStore.Update(this);
@@ -90,10 +80,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class Attendee : EmailAddress
     {
-        public Attendee()
-        {
-        }
-
         public Attendee(string smtpAddress) : base(smtpAddress)
         {
         }
@@ -116,7 +102,7 @@ namespace Microsoft.Exchange.WebServices.Data
             return a;
         }
 
-        public void Add(Attendee attendee)
+        internal void Add(Attendee attendee)
         {
             list.Add(attendee);
         }
@@ -138,7 +124,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public int Count => list.Count;
 
-        public void Add(string s)
+        internal void Add(string s)
         {
             list.Add(s);
         }
@@ -156,10 +142,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class MessageBody
     {
-        public MessageBody()
-        {
-        }
-
         public MessageBody(BodyType bodyType, string text)
         {
             BodyType = bodyType;
@@ -172,11 +154,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public static implicit operator MessageBody(string textBody)
         {
             return new MessageBody(BodyType.HTML, textBody);
-        }
-
-        public static implicit operator string(MessageBody messageBody)
-        {
-            return messageBody == null ? null : messageBody.Text;
         }
 
         public override string ToString()

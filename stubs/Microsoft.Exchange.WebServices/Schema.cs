@@ -22,10 +22,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ExtendedPropertyDefinition : PropertyDefinitionBase
     {
-        public ExtendedPropertyDefinition()
-        {
-        }
-
         public ExtendedPropertyDefinition(Guid propertySetId, string name, MapiPropertyType mapiType)
         {
             PropertySetId = propertySetId;
@@ -96,7 +92,7 @@ namespace Microsoft.Exchange.WebServices.Data
             list.AddRange(additionalProperties);
         }
 
-        public BasePropertySet BasePropertySet { get; set; }
+        internal BasePropertySet BasePropertySet { get; set; }
         public BodyType? RequestedBodyType { get; set; }
 
         public void Add(PropertyDefinitionBase property)

@@ -53,10 +53,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ExchangeService
     {
-        public ExchangeService()
-        {
-        }
-
         public ExchangeService(ExchangeVersion requestedServerVersion)
         {
         }
@@ -241,7 +237,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class CalendarView
     {
-        public CalendarView(DateTime startDate, DateTime endDate)
+        internal CalendarView(DateTime startDate, DateTime endDate)
         {
             StartDate = startDate;
             EndDate = endDate;
@@ -317,7 +313,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class EmailAddress
     {
-        public EmailAddress()
+        internal EmailAddress()
         {
         }
 
@@ -334,11 +330,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public string Name { get; set; }
         public string Address { get; set; }
-
-        public static implicit operator EmailAddress(string smtpAddress)
-        {
-            return new EmailAddress(smtpAddress);
-        }
 
         public override string ToString()
         {

@@ -42,7 +42,6 @@ namespace Google.Apis.Calendar.v3.Data
         public virtual IList<EventAttachment> Attachments { get; set; }
         public virtual EventDateTime Start { get; set; }
         public virtual EventDateTime End { get; set; }
-        public virtual DateTime? Created { get; set; }
         public virtual DateTime? Updated { get; set; }
 
         public class CreatorData
