@@ -227,9 +227,6 @@ namespace Google.Apis.Drive.v2
         {
             public enum UploadType
             {
-                Media,
-                Multipart,
-                Resumable
             }
         }
     }
