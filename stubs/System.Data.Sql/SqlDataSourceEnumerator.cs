@@ -11,8 +11,8 @@ namespace System.Data.Sql
     {
         public static SqlDataSourceEnumerator Instance { get; } = new SqlDataSourceEnumerator();
 
-        // Broadcast address and wait; a setting can point it elsewhere (127.0.0.1 in runs here).
-        public static string BrowserAddress = "255.255.255.255";
+        // Address asked and wait: this machine by default (runs send nothing to other hosts); a setting can change it.
+        public static string BrowserAddress = "127.0.0.1";
         public static int WaitMilliseconds = 1000;
 
         private SqlDataSourceEnumerator() { }
