@@ -24,9 +24,13 @@ namespace QuaviZo.sources
         public string logFile = "";                 // AjouteDebug appends here when set
         public Dictionary<int, string> messages = new Dictionary<int, string>();
         public TVToolsLocalDatabase tvtEVW = null;
+        public tvtOptionsClass tvt = new tvtOptionsClass();
+        public string webServiceVideosDir = "";
+        public string webServiceTVToolsDir = "";
 
         // the other spellings of the same members
         public TVToolsLocalDatabase telrevexEVW { get { return tvtEVW; } set { tvtEVW = value; } }
+        public tvtOptionsClass telrevex { get { return tvt; } set { tvt = value; } }
         public string BraraLinDir { get { return TVToolsDir; } set { TVToolsDir = value; } }
         public string BraraLinLocalDirectory { get { return TVToolsLocalDirectory; } set { TVToolsLocalDirectory = value; } }
 
@@ -108,5 +112,53 @@ namespace QuaviZo.sources
                 return xs.Deserialize(sr);
             }
         }
+
+        // Text sent compressed between the programs: base64 of the UTF-8 length (4 bytes) then the
+        // BZip2 stream of the UTF-8 text.
+        public string zipString(string text)
+        {
+            byte[] b = System.Text.Encoding.UTF8.GetBytes(text ?? "");
+            using (MemoryStream memory = new MemoryStream())
+            {
+                memory.Write(BitConverter.GetBytes(b.Length), 0, 4);
+                using (var bz = new ICSharpCode.SharpZipLib.BZip2.BZip2OutputStream(memory))
+                {
+                    bz.IsStreamOwner = false;
+                    bz.Write(b, 0, b.Length);
+                }
+                return Convert.ToBase64String(memory.ToArray());
+            }
+        }
+
+        // "" when the text is not such a string.
+        public string unzipString(string zipped)
+        {
+            try
+            {
+                byte[] all = Convert.FromBase64String(zipped ?? "");
+                if (all.Length < 4) return "";
+                int len = BitConverter.ToInt32(all, 0);
+                byte[] b = new byte[len];
+                using (var bz = new ICSharpCode.SharpZipLib.BZip2.BZip2InputStream(new MemoryStream(all, 4, all.Length - 4)))
+                {
+                    int n = 0, r;
+                    while (n < len && (r = bz.Read(b, n, len - n)) > 0) n += r;
+                }
+                return System.Text.Encoding.UTF8.GetString(b);
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("unzipString error: " + ex.Message);
+                return "";
+            }
+        }
+    }
+
+    // masterTVTClass.tvt: the company options and its users
+    public partial class tvtOptionsClass
+    {
+        public everyWhereDatabase.TVTOptionsEVW tvto = new everyWhereDatabase.TVTOptionsEVW();
+        public List<TVTUser> TVTUserL = new List<TVTUser>();
+        public List<TVTUser> TELREVEXUserL { get { return TVTUserL; } set { TVTUserL = value; } }
     }
 }
