@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Authentication.JwtBearer;
+using NorraRia.Datas.Common.Middleware.Authentication;
 using Microsoft.IdentityModel.Tokens;
 using NorraRia.Datas.Common.Services.Implementations;
 using NorraRia.Datas.Common.Services.Interfaces;
@@ -53,6 +54,7 @@ namespace NorraRia
             services.AddScoped<IStatisticsRepository>(sp => sp.GetRequiredService<StatisticsRepository>());
             services.AddScoped<IStatsMdbRepository>(sp => sp.GetRequiredService<StatisticsRepository>());
             services.AddScoped<IUserRefreshTokenRepository, UserRefreshTokenRepository>();
+            services.AddScoped<ITVTUserRepository, TVTUserRepository>();
             services.AddScoped<ILogsRepository, LogsRepository>();
             services.AddScoped<IJournalModifRepository, JournalModifRepository>();
             services.AddScoped<IUserSessionCacheRepository, UserSessionCacheRepository>();
@@ -82,7 +84,9 @@ namespace NorraRia
                         ValidAudience = jwt.Audience,
                         IssuerSigningKey = AuthenticationService.GetSigningKey(jwt)
                     };
-                });
+                })
+                // X-API-Key header: a user's AI API key
+                .AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, ApiKeyAuthenticationHandler>("ApiKey", null);
             // BlazorOnly: a signed-in user of the admin pages, not an API key (AIAccess) caller
             services.AddAuthorization(options => options.AddPolicy("BlazorOnly", policy => policy
                 .RequireAuthenticatedUser()

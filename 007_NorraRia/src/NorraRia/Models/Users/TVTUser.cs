@@ -2,7 +2,8 @@ namespace NorraRia.Models.Users
 {
     /// <summary>
     /// A row of the users table as NorraRia reads it (TVTUserRepository.MapReaderToTVTUser gives
-    /// the column order), plus the web access rights packed in rightString.
+    /// the column order); R holds the rights of rightString, putArgument the web access values
+    /// packed in param4.
     /// </summary>
     public class TVTUser
     {
@@ -49,17 +50,17 @@ namespace NorraRia.Models.Users
         public int var2;
         public string nameForSearch = "";
         public string AIApiKey = "";
-        public int R;
+        public QuaviZo.sources.myRights R = new QuaviZo.sources.myRights();
 
-        // decoded from rightString by putArgument
+        // decoded from param4 by putArgument
         public int webAccessRights;
 
         /// <summary>
-        /// Decodes rightString ("num,value¤num,value", keys in ascending order): 1 = webAccessRights.
+        /// Decodes param4 ("num,value¤num,value", keys in ascending order): 1 = webAccessRights.
         /// </summary>
         public void putArgument()
         {
-            int.TryParse(getArgument(rightString, 1), out webAccessRights);
+            int.TryParse(getArgument(param4, 1), out webAccessRights);
         }
 
         private string getArgument(string source, int num)
