@@ -1,8 +1,4 @@
 using System.Web.Http;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
-using Microsoft.Owin.Security.OAuth;
-using static DorvoMex.Controllers.PreparationApiController;
 using Google.Apis.Auth.OAuth2;
 
 namespace DorvoMex.Controllers

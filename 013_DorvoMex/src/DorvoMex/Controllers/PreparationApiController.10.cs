@@ -7,7 +7,7 @@ using System.Net.Http;
 using System.Security.Policy;
 using System.Web;
 using System.Web.Security;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 

@@ -3,18 +3,9 @@ using System.Web;
 using System.Web.Http;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TVTScheduler;
 using DorvoMex.Models;
 using QuaviZo.sources;
 using QuaviZo.Helper;
-using TVTScheduler.Publisher;
-using com = TVTScheduler.common;
-using helperMail = QuaviZo.Helper.helperMail;
-using integration = TVTScheduler.integration;
-using static TVTScheduler.common.myFunctions;
-using helperMedia = QuaviZo.Helper.helperMedia;
-using sources = QuaviZo.sources;
-using TVTScheduler.Exchange;
 using Microsoft.Graph.CallRecords;
 using System.Runtime.Remoting.Messaging;
 

@@ -17,12 +17,7 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Script.Serialization;
 
-using TVTScheduler.calendar;
-using TVTScheduler.labeleditor;
-using TVTScheduler.medias;
-using TVTScheduler.pictures;
 using QuaviZo.sources;
-using myBingNews;
 using File = System.IO.File;
 
 namespace DorvoMex.Controllers

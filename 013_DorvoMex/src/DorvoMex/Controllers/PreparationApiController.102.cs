@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http;
-using TELREVEXScheduler;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 using Newtonsoft.Json;
 using Ical.Net;
@@ -16,8 +15,6 @@ using System.Drawing.Imaging;
 
 using System.Security.Policy;
 using Google.Authenticator;
-using TELREVEX.everywhereService;
-using DorvoMexSource;
 using System.Net.Http.Headers;
 using System.Text;
 

@@ -7,11 +7,9 @@ using System.Web.Http; //ApiController
 using Newtonsoft.Json;
 
 using DorvoMex.Models;
-using DorvoMex.Classes;
-using DorvoMex.Gestion;
 using DorvoMex.Helper;
-using TELREVEXScheduler.sources; //myXML
-using TELREVEXScheduler.Helper;
+using QuaviZo.sources;
+using QuaviZo.Helper;
 using DevExpress.XtraRichEdit.Export.Html;
 
 

@@ -15,16 +15,12 @@ using System.Threading;
 using System.Configuration;
 using System.Globalization;
 using System.Net.Security;
-using Microsoft.AspNet.Identity;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
 using Google.Authenticator;
 using DevExpress.Spreadsheet;
 using DevExpress.XtraRichEdit;
 using DorvoMex.Models;
 using QuaviZo.Helper;
 using QuaviZo.sources;
-using TVTScheduler.eventHandler;
 
 namespace DorvoMex.Controllers
 {

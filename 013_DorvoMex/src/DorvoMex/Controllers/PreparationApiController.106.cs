@@ -1,4 +1,3 @@
-using ImageProcessor.Configuration;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -17,7 +17,6 @@ using DorvoMex.Models;
 using DorvoMex.LorsadexService;
 using Microsoft.IdentityModel.Tokens;
 using everyWhereDatabase;
-using premium;
 
 namespace DorvoMex.Controllers
 {

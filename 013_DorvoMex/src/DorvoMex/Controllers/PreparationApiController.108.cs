@@ -12,8 +12,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Xml.XPath;
 using System.Xml.Xsl;
-using TVTScheduler;
-using TVTScheduler.medias;
 using QuaviZo.sources;
 using System.Text;
 using System.IO.Compression;

@@ -13,13 +13,6 @@ using System.Xml;
 
 using Google.Apis.Calendar.v3;
 
-using Microsoft.AspNet.Identity;
-using Microsoft.AspNet.Identity.EntityFramework;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
-using Microsoft.Owin.Security.DataHandler;
-using Microsoft.Owin.Security.DataHandler.Encoder;
-using Microsoft.Owin.Host.SystemWeb;
 using QuaviZo.Helper;
 
 using System.Runtime.Caching;
@@ -29,7 +22,6 @@ using DorvoMex.Models;
 using QuaviZo.sources;
 using System.Web.Script.Serialization;
 
-using TVTScheduler.Sources;
 using System.DirectoryServices.AccountManagement;
 using System.Drawing;
 using System.Data.SqlServerCe;
@@ -38,9 +30,6 @@ using System.Net.Mail;
 using System.Web.SessionState;
 using System.Xml.Serialization;
 
-using ImageProcessor;
-using ImageProcessor.Web;
-using ImageProcessor.Web.Processors;
 using Google.Apis.Drive.v2;
 using static Google.Apis.Drive.v2.DriveService;
 

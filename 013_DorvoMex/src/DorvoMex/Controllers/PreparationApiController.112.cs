@@ -10,7 +10,7 @@ using DorvoMex.Models;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml.Serialization;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using System.Resources;
 
 using System.Globalization;
@@ -26,10 +26,8 @@ using System.Security.AccessControl;
 using System.Drawing.Text;
 
 using System.DirectoryServices.AccountManagement;
-using System.Resources.NetStandard;
 using System.Linq;
 
-using TELREVEXMediaForParsing.sources;
 
 using System.DirectoryServices.ActiveDirectory;
 using Domain = System.DirectoryServices.ActiveDirectory.Domain;
@@ -46,7 +44,6 @@ using System.Device.Location;
 using DevExpress.DirectWriteCommon;
 
 
-using static DorvoMex.Controllers.PreparationApiController;
 using System.Security.Principal;
 using System.Globalization;
 
@@ -57,7 +54,6 @@ using System.Runtime.Caching;
 using DevExpress.Utils.Menu;
 
 using DevExpress.Office.History;
-using static DorvoMex.Models.MediaSSP;
 using System.Diagnostics.Eventing.Reader;
 
 using Google.Apis.Util;
@@ -70,7 +66,6 @@ using libphonenumber;
 using DevExpress.Xpo;
 
 using DevExpress.Xpo.DB.Helpers;
-using static DorvoMex.Controllers.PreparationApiController.glbTelrevexPrepa;
 using DevExpress.Pdf;
 using OpenMcdf;
 

@@ -11,23 +11,13 @@ namespace DorvoMex.Controllers
     using System.Web;
     using System.Globalization;
     using System.Web.Http;
-    using Microsoft.Owin.Security.OAuth;
-    using Microsoft.AspNet.Identity.Owin;
-    using Microsoft.AspNet.Identity;
-    using Microsoft.Owin.Security;
-    using Microsoft.Owin.Security.Cookies;
-    using Microsoft.Owin.Security.OpenIdConnect;
     using DevExpress.Spreadsheet;
     using DevExpress.XtraRichEdit;
     using DorvoMex.Providers;
-    using DorvoMex.Results;
 
     using DorvoMex.Models;
-    using DorvoMex.Repository;
     using DorvoMex;
     using System.Xml.Serialization;
-    using WinProps;
-    using ImageProcessor;
 
     public partial class PreparationApiController : ApiController
     {

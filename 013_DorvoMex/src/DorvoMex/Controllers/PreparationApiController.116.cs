@@ -6,11 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
 using DorvoMex.Models;
-using static DorvoMex.PathHelper;
-using static DorvoMex.Serveur;
-using static DorvoMex.Controllers.MediasApiController;
-using static TELREVEXScheduler.sources.playlistResultsHead;
-using static DorvoMex.TimoConsoleServices;
 
 namespace DorvoMex.Controllers
 {

@@ -7,7 +7,6 @@ using System.Web;
 using System.Xml.Serialization;
 using DorvoMex;
 using DorvoMex.Models;
-using DorvoMex.Extensions;
 using QuaviZo.sources;
 
 namespace DorvoMex.Controllers

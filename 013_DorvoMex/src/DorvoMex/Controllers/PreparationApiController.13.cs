@@ -34,7 +34,7 @@ using System.Security.Claims;
 using System.DirectoryServices;
 
 
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 

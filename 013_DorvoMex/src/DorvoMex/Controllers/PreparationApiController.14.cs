@@ -6,13 +6,11 @@ using System.Web.Http;
 using System.Data.SqlServerCe;
 using Newtonsoft.Json;
 using System.IO;
-using WinProps;
-using TELREVEXScheduler;
 using DorvoMex.Models;
 using System.Web;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Web.Http.WebHost;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using System.Security.Cryptography;
 using Microsoft.Graph;
 using System.Net.Http;
@@ -20,12 +18,8 @@ using System.Net.Http.Headers;
 using Microsoft.Exchange.WebServices.Data;
 using Sort = Microsoft.Exchange.WebServices.Data.Sort;
 using Microsoft.SharePoint.Client;
-using static DorvoMex.Controllers.EventsApiController;
 using Ical.Net;
-using static DorvoMex.Controllers.StoreApiController;
 using System.Net.Sockets;
-using DorvoMex.sources;
-using static DorvoMex.Controllers.AuthApiController;
 
 namespace DorvoMex.Controllers
 {

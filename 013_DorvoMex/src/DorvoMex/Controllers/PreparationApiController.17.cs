@@ -9,10 +9,8 @@ using System.Web.Http;
 using System.Data;
 
 
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
-using DorvoMex.filters;
-using DorvoMex.NotificationEvents;
 
 using System.Xml.XPath;
 using System.Xml.Serialization;
@@ -20,7 +18,6 @@ using System.IO;
 
 using System.Security.Cryptography;
 
-using LinqToTwitter;
 
 using Microsoft.Exchange.WebServices.Data;
 using System.Collections.Specialized;

@@ -5,7 +5,6 @@ using System.Web.Http;
 using System.Threading.Tasks;
 using System.Xml;
 using QuaviZo.sources;
-using DorvoMex.sources;
 using DorvoMex.Models;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -4,18 +4,14 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Controllers;
-using TELREVEXScheduler.sources;
-using DorvoMex.Autorizations;
+using QuaviZo.sources;
 using DorvoMex.Models;
 using System.Runtime.Caching;
 using System.Text;
 using Newtonsoft.Json;
-using DorvoMex.TemplateModels;
 using DorvoMex.Controllers;
 using System.Web;
-using TELREVEXScheduler.sources.interfaces;
 using System.IO;
-using Definition = DorvoMex.TemplateModels.Definition;
 using System.Xml.Serialization;
 
 namespace DorvoMex.Controllers

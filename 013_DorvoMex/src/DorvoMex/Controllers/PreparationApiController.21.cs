@@ -12,7 +12,7 @@ using System.Web;
 using System.Web.Http;
 using System.Xml;
 using System.Xml.Serialization;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 namespace DorvoMex.Controllers
 {

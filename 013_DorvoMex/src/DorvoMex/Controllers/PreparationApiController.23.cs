@@ -16,20 +16,18 @@ using System.Security.Claims;
 using System.Security.Principal;
 using System.Xml.Serialization;
 
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using Microsoft.Exchange.WebServices.Data;
 using DevExpress.Docs;
-using TELREVEXScheduler.Helper;
+using QuaviZo.Helper;
 using System.Net.Http.Headers;
 using DorvoMex.Models;
 using DDay.iCal;
-using ImageProcessor.Imaging;
 using Microsoft.Graph;
 using Microsoft.Graph.Auth;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json;
 using System.Security.Policy;
-using LinqToTwitter;
 using DevExpress.Pdf;
 using Ical.Net;
 using Calendar = Ical.Net.Calendar;
@@ -42,7 +40,6 @@ namespace DorvoMex.Controllers
     using SortPlaylist = System.Tuple<double, TELREVEXScheduler.Helper.playListItemSpecial>;
     using SortPlaylist2 = System.Tuple<double, TELREVEXScheduler.Helper.PlaylistPiche>;
     using TimeKey = System.Tuple<int, int>;
-    using TELREVEXScheduler.Helper;
 
     public partial class PreparationApiController : ApiController
     {

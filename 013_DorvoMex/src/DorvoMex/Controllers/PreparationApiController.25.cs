@@ -20,7 +20,6 @@ using System.Globalization;
 using System.Xml.Serialization;
 using Google.Apis.Admin.Directory.directory_v1;
 using Google.Apis.Admin.Directory.directory_v1.Data;
-using LinqToTwitter;
 using CalendarService = Google.Apis.Calendar.v3.CalendarService;
 using UserCredential = Google.Apis.Auth.OAuth2.UserCredential;
 using Google.Apis.Auth.OAuth2;

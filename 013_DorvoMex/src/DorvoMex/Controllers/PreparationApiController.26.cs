@@ -18,10 +18,6 @@ using System.Web;
 using System.Web.Http;
 using System.Xml.Serialization;
 using QuaviZo.sources;
-using TVTScheduler.Services;
-using DorvoMex.Gapis;
-using DorvoMex.Gapis2;
-using DorvoMex.GraphApis;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers

@@ -9,7 +9,7 @@ using System.Globalization;
 using Newtonsoft.Json;
 using System.Text;
 using DorvoMex.Models;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {

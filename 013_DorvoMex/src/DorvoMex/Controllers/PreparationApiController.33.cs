@@ -1,5 +1,4 @@
 using Google.Apis.Calendar.v3.Data;
-using LinqToTwitter;
 using libphonenumber;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;
 using QuaviZo.sources;
-using TVTSchedulerHelpers.sources;
 using DorvoMex.Models;
 using static System.Collections.Specialized.BitVector32;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Web.Http;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers

@@ -21,18 +21,12 @@ using System.Xml.Serialization;
 using QRCoder;
 using Newtonsoft.Json;
 using System.Runtime.Serialization.Json;
-using Microsoft.Owin.Security.Cookies;
-using Microsoft.AspNet.Identity;
 using Microsoft.SharePoint.Client;
 using Google;
 using Newtonsoft.Json.Linq;
 
 
-using TELREVEXMail;
-using ConsoleAppTestFTP;
 using DorvoMex.Models;
-using TELREVEXScheduler;
-using TELREVEXScheduler.telrevexGoogle;
 using System.Xml.XPath;
 
 

@@ -12,10 +12,8 @@ using Newtonsoft.Json.Linq;
 using Microsoft.Graph;
 using Microsoft.Graph.Auth;
 using DorvoMex.Models;
-using TVTScheduler;
 
 using System.Net.Http.Formatting;
-using TVTScheduler.qrapps;
 
 namespace DorvoMex.Controllers
 {

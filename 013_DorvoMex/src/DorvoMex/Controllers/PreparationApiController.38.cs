@@ -8,7 +8,6 @@ using System.Web;
 using System.Web.Http;
 using QuaviZo.Helper;
 using QuaviZo.sources;
-using TVTScheduler;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers

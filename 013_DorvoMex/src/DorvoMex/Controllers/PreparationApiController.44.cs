@@ -23,10 +23,7 @@ using Ical.Net.DataTypes;
 using Ical.Net.Serialization;
 using static System.Net.WebRequestMethods;
 using QuaviZo.sources;
-using static DorvoMex.Controllers.MailingApiController;
-using Microsoft.AspNet.Identity;
 using System.Web.Http.Results;
-using TVTScheduler;
 
 namespace DorvoMex.Controllers
 {

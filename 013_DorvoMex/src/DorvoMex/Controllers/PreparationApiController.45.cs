@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Web.Http;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 using System.Globalization;
 using System.DirectoryServices.AccountManagement;

@@ -13,14 +13,12 @@ using DorvoMex.Models;
 using System.Web;
 using System.Web.UI;
 
-using TELREVEXScheduler.sources;
-using DorvoMex.Helpers;
+using QuaviZo.sources;
 using System.IO;
 using DorvoMex;
 
 using System.Web.UI.WebControls;
 using System.Globalization;
-using TVTcloud.Services;
 using DevExpress.Spreadsheet;
 using Excel = DevExpress.Spreadsheet;
 using Newtonsoft.Json;

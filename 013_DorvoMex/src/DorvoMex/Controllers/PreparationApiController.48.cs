@@ -6,9 +6,6 @@ using DorvoMex.Models;
 using System.Net.Http;
 using QuaviZo.sources;
 using System.Web.Http;
-using TVTScheduler.connections;
-using DorvoMex.dbAccess;
-using DorvoMex.Helpers;
 using System.IO.Compression;
 using System.Net.Mail;
 

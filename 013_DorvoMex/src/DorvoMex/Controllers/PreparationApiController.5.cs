@@ -11,12 +11,9 @@ using DorvoMex.Models;
 using QuaviZo.sources;
 using System.IO;
 using System.Collections.Specialized;
-using static DorvoMex.Controllers.SetupController;
-using static DorvoMex.Controllers.ActionNoMVC;
 using System.Resources;
 using Google.Apis.Drive.v2;
 using System.Xml.Serialization;
-using static DorvoMex.Controllers.LicenceApiController;
 
 namespace DorvoMex.Controllers
 {

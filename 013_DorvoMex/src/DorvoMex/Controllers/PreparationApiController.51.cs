@@ -5,18 +5,14 @@ using System.Web;
 using System.Web.Http;
 using System.Globalization;
 using Microsoft.Exchange.WebServices.Data;
-using TVToolsEveryWhere;
 using System.IO;
 
 // Attention : Web API 2 utilise par défaut le format JSON pour les réponses.
 // Web API 1 utilisait par défaut le format XML .
 // Configure la sortie XML dans le singleton (useXml = true)
 
-using DorvoMex.AAD;
 using DorvoMex;
 using DorvoMex.Models;
-using DorvoMex.Helpers;
-using ImageProcessor.Imaging;
 using DevExpress.Printing;
 using Newtonsoft.Json;
 using System.Collections;
@@ -24,7 +20,6 @@ using Microsoft.Identity.Client;
 using Microsoft.Exchange.WebServices.Data;
 using QuaviZo.sources;
 using DevExpress.Pdf.Native;
-using LinqToTwitter;
 using System.Threading.Tasks;
 using QuaviZo.Helper;
 using Ical.Net.CalendarComponents;
@@ -34,7 +29,6 @@ using DevExpress.Office.Drawing;
 using System.Web.Http.Results;
 using Google.Apis.Util;
 using System.Net.Http.Headers;
-using ImageProcessor;
 using System.Runtime.Caching;
 
 namespace DorvoMex.Controllers

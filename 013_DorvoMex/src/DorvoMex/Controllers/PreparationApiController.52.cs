@@ -8,15 +8,10 @@ using System.Web.Security;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Description;
-using Microsoft.AspNet.Identity;
-using Microsoft.AspNet.Identity.Owin;
 using Microsoft.IdentityModel.Protocols.OpenIdConnect;
-using Microsoft.Owin.Security;
 using DorvoMex.Providers;
-using DorvoMex.Results;
 
-using TELREVEXScheduler.sources;
-using TELREVEXScheduler.sources.gen;
+using QuaviZo.sources;
 using DorvoMex.Models;
 using DevExpress.Office.Utils;
 using DevExpress.Utils.Commands;

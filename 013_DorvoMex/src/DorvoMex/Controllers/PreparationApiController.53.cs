@@ -6,7 +6,6 @@ using System.Web.Http;
 using Ical.Net.DataTypes;
 using Microsoft.Exchange.WebServices.Data;
 using DorvoMex.Models;
-using DorvoMex.TVTClasses;
 
 namespace DorvoMex.Controllers
 {

@@ -5,7 +5,6 @@ using System.Web.Http;
 using System.Collections.Generic;
 using DorvoMex.Models;
 using QuaviZo.sources;
-using TVTScheduler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Text;

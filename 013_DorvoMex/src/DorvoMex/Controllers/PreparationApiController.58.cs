@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Web.Http;
-using Microsoft.AspNet.Identity;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers

@@ -10,7 +10,6 @@ using System.Web.Security;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
-using DorvoMex.Helpers;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Http;
 using Newtonsoft.Json;
@@ -21,14 +20,10 @@ using System.Net.Cache;
 using Microsoft.Exchange.WebServices;
 using System.Net.Security;
 using DDay.iCal;
-using ChilkatTest;
 using ICSharpCode.SharpZipLib.Zip;
-using static DorvoMex.TvtUtil;
 using System.Security.Policy;
-using ImageProcessor.Imaging;
 using static System.Net.Mime.MediaTypeNames;
 using Google.Apis.Drive.v2;
-using static QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Text;
 using System.Web.Http;
 using DorvoMex.Models;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {

@@ -7,12 +7,9 @@ using System.Web;
 using System.Web.Http;
 using System.Web.SessionState;
 using System.Web.UI.WebControls;
-using DorvoMex.Filters;
 using DorvoMex.Models;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using ChilkatDll = Chilkat;
-using static DorvoMex.Controllers.HttpRequestHeadersExtensions;
-using TELREVEXMsgTranslateWeb;
 
 namespace DorvoMex.Controllers
 {

@@ -5,8 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Http;
-using TELREVEXScheduler.Helper;
-using TELREVEXScheduler.sources;
+using QuaviZo.Helper;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers

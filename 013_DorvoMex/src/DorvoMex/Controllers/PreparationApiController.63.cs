@@ -1,4 +1,4 @@
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,7 +6,7 @@ using System.Web;
 using System.Web.Http;
 using System.Xml.Serialization;
 using Microsoft.Graph;
-using TELREVEXScheduler.Helper;
+using QuaviZo.Helper;
 using System.Runtime.Caching;
 using System.Globalization;
 
@@ -14,7 +14,6 @@ using DorvoMex.Models;
 using DorvoMex.Helper;
 using DevExpress.Spreadsheet;
 using System.Drawing;
-using ImageProcessor.Common.Helpers;
 
 namespace DorvoMex.Controllers
 {

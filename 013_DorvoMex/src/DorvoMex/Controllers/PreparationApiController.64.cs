@@ -6,16 +6,12 @@ using System.Net.Http;
 using System.Security.AccessControl;
 using System.Web.Http;
 using DorvoMex.Models;
-using DorvoMex.TELREVEXCpuUse;
-using TELREVEXScheduler.telrevex;
 using System.Text;
-using TELREVEXScheduler.coms.x73;
 using Ical.Net.CalendarComponents;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using Ical.Net.DataTypes;
 using System.Net.Http.Headers;
 using System.Data;
-using DorvoMex.TELREVEXEncryption;
 
 namespace DorvoMex.Controllers
 {

@@ -11,8 +11,7 @@ using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.Web.Script.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
-using TELREVEXScheduler.sources;
-using TELREVEXScheduler.UserRightsManagement;
+using QuaviZo.sources;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Security.Policy;
@@ -29,7 +28,6 @@ using System.Web.Http.Results;
 using DorvoMex.Helper;
 using System.Runtime.Remoting.Contexts;
 using Newtonsoft.Json.Serialization;
-using ImageProcessor.Common.Extensions;
 
 #endregion
 

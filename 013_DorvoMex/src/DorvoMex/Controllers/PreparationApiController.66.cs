@@ -24,13 +24,9 @@ using System.Runtime.ExceptionServices;
 using System.Web.UI.WebControls;
 
 using System.Net.Http;
-using Microsoft.AspNet.Identity;
-using Microsoft.Owin.Security;
 using System.Web.Http.Results;
-using Microsoft.AspNet.Identity.Owin;
 using DorvoMex.Providers;
 using System.Security.Claims;
-using static QuaviZo.sources.TVTHelper;
 using System.IdentityModel.Tokens.Jwt;
 using Microsoft.IdentityModel.Tokens;
 using System.Runtime.Caching;

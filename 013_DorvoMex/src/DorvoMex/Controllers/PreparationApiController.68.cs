@@ -12,8 +12,8 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using TELREVEXScheduler.Helper;
-using TELREVEXScheduler.sources;
+using QuaviZo.Helper;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 

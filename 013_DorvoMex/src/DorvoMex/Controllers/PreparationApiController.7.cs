@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Http;
 using DorvoMex.Models;
-using static DorvoMex.Models.dal_TELREVEX;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using ImageProcessor;
-using ImageProcessor.Imaging.Formats;
 using Newtonsoft.Json;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using System.Net.Mail;
 using System.Net.Mime;
-using WinProps;
 using System.Security.Cryptography;
 
 namespace DorvoMex.Controllers

@@ -18,7 +18,6 @@ using Microsoft.Identity.Client;
 using Microsoft.Graph.Auth;
 using Newtonsoft.Json;
 using DorvoMex.Providers;
-using DorvoMex.Jobs;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Web.UI.WebControls;
 using System.Globalization;
@@ -31,7 +30,6 @@ using Google.Apis.Drive.v2.Data;
 using DevExpress.XtraRichEdit;
 
 using DevExpress.Spreadsheet;
-using static DorvoMex.Controllers.ApiController;
 using Newtonsoft.Json.Linq;
 
 namespace DorvoMex.Controllers

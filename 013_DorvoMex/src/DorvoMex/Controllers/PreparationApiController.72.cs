@@ -1,12 +1,6 @@
 using System.Web.Http;
 using DorvoMex.Models;
-using DorvoMex.Business;
-using DorvoMex.BRL;
 using m = DorvoMex.Models;
-using DorvoMex.Utils;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.AspNet.Identity;
-using Microsoft.Owin.Security;
 using System.Security.Claims;
 
 using QuaviZo.sources;

@@ -1,7 +1,5 @@
 using Ical.Net.DataTypes;
-using Microsoft.AspNet.Identity;
 using Microsoft.Exchange.WebServices.Data;
-using Microsoft.Owin.Security;
 using Microsoft.SharePoint.Client;
 using System;
 using System.Collections.Generic;
@@ -11,7 +9,7 @@ using System.Linq;
 using System.Runtime.Caching;
 using System.Threading.Tasks;
 using System.Web.Http;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers

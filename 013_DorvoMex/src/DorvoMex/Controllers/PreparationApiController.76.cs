@@ -1,4 +1,3 @@
-using LinqToTwitter;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -10,9 +10,8 @@ using System.Web.Http;
 using System.Web.UI;
 using DevExpress.XtraPrinting;
 using Newtonsoft.Json;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
-using static TELREVEXScheduler.sources.ExchangeHelper;
 
 namespace DorvoMex.Controllers
 {

@@ -17,7 +17,6 @@ using QuaviZo.sources;
 using DorvoMex.Models;
 using Microsoft.Identity.Client.Internal;
 using System.Net.Http.Headers;
-using WinProps;
 using Microsoft.Identity.Client.Platforms.Features.DesktopOs.Kerberos;
 using Microsoft.Identity.Client.Extensibility;
 using FolderId = Microsoft.Exchange.WebServices.Data.FolderId;

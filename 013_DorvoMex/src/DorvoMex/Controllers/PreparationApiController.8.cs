@@ -12,10 +12,6 @@ using Ical.Net.DataTypes;
 using Ical.Net.Serialization.iCalendar.Serializers;
 using Ical.Net.Serialization.iCalendar;
 using Ical.Net.Serialization;
-using ImageProcessor.Imaging.Colors;
-using ImageProcessor.Imaging.Formats;
-using ImageProcessor.Imaging;
-using ImageProcessor;
 using Microsoft.Graph;
 using Microsoft.Identity.Client;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
@@ -57,9 +53,6 @@ using System.Web.Security;
 using DorvoMex;
 using DorvoMex.Controllers;
 using DorvoMex.Models;
-using Utils;
-using WebApplication1;
-using WinProps;
 namespace DorvoMex.Controllers
 {
     public partial class PreparationApiController : ApiController

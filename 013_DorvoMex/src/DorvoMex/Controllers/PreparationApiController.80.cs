@@ -17,10 +17,8 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using static QuaviZo.sources.TVTModel;
 
 using System.Xml.Serialization;
-using Microsoft.Owin.Security;
 using System.Net.Http.Headers;
 
 namespace DorvoMex.Controllers

@@ -7,17 +7,11 @@ using System.Text;
 using System.Web;
 using System.Web.Http;
 using System.Xml.Serialization;
-using TELREVEXScheduler.sources;
-using InternetUtils;
-using static TELREVEXScheduler.sources.ZTVT;
+using QuaviZo.sources;
 using System.Security.Policy;
 using System.Net;
 using Microsoft.SqlServer.Server;
-using LinqToTwitter;
-using static TELREVEXScheduler.sources.ScheduleLevels;
-using static TELREVEXScheduler.sources.scriptFonctionnel;
-using static TELREVEXScheduler.sources.TELREVEX;
-using static TELREVEXScheduler.sources.TELREVEXUser;
+using static QuaviZo.sources.ScheduleLevels;
 using System.Net.Http.Formatting;
 
 namespace DorvoMex.Controllers

@@ -9,11 +9,8 @@ using QuaviZo.sources;
 using DorvoMex.Models;
 using DorvoMex.nvService;
 using System.IO;
-using static DorvoMex.Controllers.WFMController;
 using System.Diagnostics;
-using TVTScheduler.Properties;
 using System.Globalization;
-using static DorvoMex.Controllers.OldCertificateValidation;
 
 namespace DorvoMex.Controllers
 {

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http;
 using DorvoMex.Models;
-using TELREVEXScheduler;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using System.IO;
 using Chilkat;
 

@@ -1,9 +1,3 @@
-using ImageProcessor;
-using ImageProcessor.Imaging;
-using ImageProcessor.Imaging.Formats;
-using LinqToTwitter;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -24,10 +18,8 @@ using System.Web.Http;
 using System.Web.Http.Filters;
 using System.Web.Security;
 using System.Xml.Serialization;
-using TVTCommon;
 using QuaviZo.Helper;
 using QuaviZo.sources;
-using QuaviZo.sources.surveys;
 using DorvoMex.Models;
 namespace DorvoMex.Controllers
 {

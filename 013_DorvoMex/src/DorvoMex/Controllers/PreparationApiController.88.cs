@@ -9,9 +9,7 @@ using System.Web.Http;
 using System.Collections.Generic;
 using DorvoMex.Models;
 using System.Net.Mail;
-using Microsoft.Owin.Security.DataProtection;
 using System.Runtime.Caching;
-using DorvoMex.Data;
 
 namespace DorvoMex.Controllers
 {

@@ -26,11 +26,8 @@ using Chilkat;
 using Newtonsoft.Json;
 
 using DorvoMex.Helper;
-using DorvoMex.GoogleApiTVT;
 using DorvoMex.Models;
-using DorvoMex.com.dorrera;
 
-using TVTScheduler;
 using QuaviZo.Helper;
 using QuaviZo.sources;
 

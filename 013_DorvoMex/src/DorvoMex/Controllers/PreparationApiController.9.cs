@@ -2,7 +2,6 @@
 
 using System;
 using System.Text;
-using TVTScheduler;
 using QuaviZo.sources;
 using System.Linq;
 using DevExpress;
@@ -10,14 +9,12 @@ using System.Web.Http;
 using Microsoft.IdentityModel.Protocols;
 using System.Security.Policy;
 using System.Web;
-using IcharmModel;
 using System.Net.Http;
 using DorvoMex.Models;
 using Newtonsoft.Json;
 using System.Net.Mail;
 using DevExpress.Xpo.DB;
 using System.Net.Http.Headers;
-using TVTAPI;
 using DorvoMex.Controllers;
 
 namespace DorvoMex.Controllers

@@ -1,7 +1,6 @@
 using Chilkat;
 using DevExpress.XtraRichEdit.API.Native;
 using Microsoft.Exchange.WebServices.Data;
-using Microsoft.Owin.Security;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -20,7 +19,7 @@ using System.Security.Principal;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Results;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using DorvoMex.Models;
 using DorvoMex.Helper;
-using WinProps;
 
 namespace DorvoMex.Controllers
 {

@@ -11,7 +11,6 @@
     using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
-    using TVTScheduler;
     using System.Xml.Serialization;
     using QuaviZo.sources;
     using System.ServiceProcess;

@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using Newtonsoft.Json;
 using System.Net.Mime;
 using System.Collections.Concurrent;

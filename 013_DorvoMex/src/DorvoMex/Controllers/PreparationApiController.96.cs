@@ -16,22 +16,15 @@ using Google.Apis.Admin.Directory.directory_v1;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Calendar.v3;
 using Google.Apis.Services;
-using LinqToTwitter;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
 using Microsoft.Graph.Auth;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
-using Microsoft.Owin.Security;
-using Microsoft.Owin.Security.Cookies;
 using Newtonsoft.Json;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
-using static DorvoMex.Controllers.PreparationApiController;
-using LogLevel = TELREVEXScheduler.sources.TELREVEXHelper.LogLevel;
 using MailPriority = System.Net.Mail.MailPriority;
 using System.Web.UI;
-using static TELREVEXScheduler.sources.SourcesHelper;
-using static TELREVEXScheduler.sources.TELREVEXClasses;
 
 namespace DorvoMex.Controllers
 {

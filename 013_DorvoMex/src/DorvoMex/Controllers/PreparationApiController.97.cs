@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TELREVEXScheduler;
 using System.Linq;
 using System.Web;
 using System.Web.Http;
 using Newtonsoft.Json;
 using System.Globalization;
 using System.Net.Mail;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using System.Configuration;
 using System.Web.SessionState;
 using ICSharpCode.SharpZipLib.Zip;

@@ -6,20 +6,18 @@ using System.Net.Http;
 
 using System.Threading.Tasks;
 using DorvoMex.Models;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using System.Web.Http;
 using System.IO;
 using Microsoft.Exchange.WebServices.Data;
 using System.DirectoryServices.AccountManagement;
 using Chilkat;
 using DevExpress.Printing.Native;
-using TELREVEXConfig;
 using System.Web.Services.Description;
 using DevExpress.Pdf.Native;
 using Google.Apis.Admin.Directory.directory_v1;
 using DevExpress.Floating.Model;
 using System.Globalization;
-using static WinProps.date;
 
 namespace DorvoMex.Controllers
 {

@@ -12,14 +12,13 @@ using System.Xml.Serialization;
 using System.Net.Http;
 using System.Net.Mail;
 
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 using System.Runtime.InteropServices;
 
 using System.Drawing.Imaging;
 using System.Linq;
-using ImageProcessor;
 using System.Data.SqlServerCe;
 
 using DDay.iCal;

@@ -13,14 +13,8 @@ using System.Globalization;
 using DevExpress.Spreadsheet;
 using DevExpress.Office;
 using System.Drawing;
-using WinProps;
-using ImageProcessor;
-using ImageProcessor.Imaging;
-using ImageProcessor.Imaging.Formats;
 
 using DorvoMex.Models;
-using TVTCloud.Models;
-using TVTCloud.Helper;
 using DorvoMex.Controllers;
 
 
@@ -38,7 +32,6 @@ using Microsoft.Graph;
 using Newtonsoft.Json;
 
 using Google.Authenticator;
-using DorvoMex.Controllers.Security;
 using System.Web.Http.Description;
 using QuaviZo.Helper;
 using DorvoMex.Helper;

@@ -12,12 +12,7 @@ using System.Web.Http;
 using System.Text;
 using Google.Authenticator;
 using DorvoMex.Models;
-using DorvoMex.Models.common;
 using QuaviZo.sources;
-using ImageProcessor;
-using ImageProcessor.Imaging;
-using ImageProcessor.Imaging.Filters.Photo;
-using ImageProcessor.Imaging.Formats;
 using System.Net.Mail;
 using System.Net.Http.Headers;
 

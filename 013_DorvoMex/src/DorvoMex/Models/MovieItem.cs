@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using Newtonsoft.Json;
 
 namespace DorvoMex.Models
