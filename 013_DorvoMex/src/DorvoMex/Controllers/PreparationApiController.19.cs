@@ -951,7 +951,7 @@ namespace DorvoMex.Controllers
                                         subsl.faitArgument();
                                         v.myTELREVEXHelper.TELREVEX.telrevexEVW.ScheduleLevelsUpdate(subsl, v.telrevexUser.Compteur);
 
-                                        TELREVEXScheduler.sources.TELREVEXAwesomiumParams awesomiumParams = new TELREVEXScheduler.sources.TELREVEXAwesomiumParams();
+                                        TELREVEXAwesomiumParams awesomiumParams = new TELREVEXAwesomiumParams();
                                         awesomiumParams.var1 = masterDbId;
                                         awesomiumParams.command2 = synchroName;
                                         awesomiumParams.var2 = total;

@@ -206,7 +206,7 @@ namespace DorvoMex.Controllers
 
         [System.Web.Http.Authorize]
         [System.Web.Http.HttpPost]
-        public async Task<TELREVEXScheduler.sources.TELREVEXAwesomiumParams> genericCommand(TELREVEXAwesomiumParams telrevexParams)
+        public async Task<TELREVEXAwesomiumParams> genericCommand(TELREVEXAwesomiumParams telrevexParams)
         {
             if (telrevexParams == null)
             {

@@ -34,7 +34,7 @@ namespace DorvoMex.Controllers
 {
     public partial class PreparationApiController : ApiController
     {
-        private userRights completeUserRights(myViewBag v, userRights r, TELREVEXScheduler.sources.TELREVEXUser u)
+        private userRights completeUserRights(myViewBag v, userRights r, TELREVEXUser u)
         {
             try
             {
@@ -298,7 +298,7 @@ namespace DorvoMex.Controllers
                     while (adminfollow != 0 && boubou < 20)
                     {
                         boubou++;
-                        TELREVEXScheduler.sources.TELREVEXUser theUserAdmin = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(adminfollow);
+                        TELREVEXUser theUserAdmin = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(adminfollow);
                         if (theUserAdmin != null)
                         {
                             theUserAdmin.putArgument();

@@ -38,7 +38,7 @@ namespace DorvoMex.Controllers
       // Asking for one's own id is treated as id 0, so the self-only steps below (colors, booking
       // element, emergency id on the view bag) still run.
       if (v.telrevexUser.Compteur == id) id = 0;
-      TELREVEXScheduler.sources.TELREVEXUser u;
+      TELREVEXUser u;
       userRights r;
 
       // The map key is loaded once and kept in mapBoxApiKey; it is only read when the marker file
@@ -655,7 +655,7 @@ namespace DorvoMex.Controllers
           while (nextAdmin != 0 && k < 20)
           {
             k++;
-            TELREVEXScheduler.sources.TELREVEXUser p = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(nextAdmin);
+            TELREVEXUser p = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(nextAdmin);
             if (p != null)
             {
               p.putArgument();

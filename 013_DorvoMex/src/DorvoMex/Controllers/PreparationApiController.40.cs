@@ -39,7 +39,7 @@ namespace DorvoMex.Controllers
                 return null;
             }
 
-            TELREVEXScheduler.sources.TELREVEXUser u = viewBag.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(ur.userId);
+            TELREVEXUser u = viewBag.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(ur.userId);
             if (u == null)
             {
                 AjouteDebug("setUserRights error cannot get BraraLin user for id=" + ur.userId);
@@ -77,7 +77,7 @@ namespace DorvoMex.Controllers
 
                 bool saveIt = false;
 
-                List<TELREVEXScheduler.sources.TELREVEXUser> allUsers = viewBag.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserListSQL(viewBag.myTELREVEXHelper.TELREVEX.myCompanyID, false, 0, 0, "");
+                List<TELREVEXUser> allUsers = viewBag.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserListSQL(viewBag.myTELREVEXHelper.TELREVEX.myCompanyID, false, 0, 0, "");
 
                 if (u.Name != ur.name && ur.name!="")
                 {
@@ -235,7 +235,7 @@ namespace DorvoMex.Controllers
                     while (li5 != 0 && li7 < 20)
                     {
                         li7++;
-                        TELREVEXScheduler.sources.TELREVEXUser userx = viewBag.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(li5);
+                        TELREVEXUser userx = viewBag.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(li5);
                         if (userx != null)
                         {
                             userx.putArgument();
@@ -452,7 +452,7 @@ namespace DorvoMex.Controllers
                                     while (li5 != 0 && li7 < 20)
                                     {
                                         li7++;
-                                        TELREVEXScheduler.sources.TELREVEXUser userx = viewBag.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(li5);
+                                        TELREVEXUser userx = viewBag.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(li5);
                                         if (userx != null)
                                         {
                                             userx.putArgument();

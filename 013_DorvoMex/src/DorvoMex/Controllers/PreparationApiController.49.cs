@@ -18,7 +18,7 @@ namespace DorvoMex.Controllers
 		/// no access, the level was not found, root, or an exception. An invalid name returns the
 		/// params with an error in command2. An unchanged name does nothing.
 		/// </summary>
-		private TELREVEXScheduler.sources.TELREVEXAwesomiumParams scheduleLevelsRenameLevel(DorvoMex.Models.myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+		private TELREVEXAwesomiumParams scheduleLevelsRenameLevel(DorvoMex.Models.myViewBag v, TELREVEXAwesomiumParams telrevexParams)
 		{
 			try
 			{
@@ -97,7 +97,7 @@ namespace DorvoMex.Controllers
 		/// Empties every published folder of the level (medias, trans copies and the optional
 		/// tvtslide folder) and then publishes it again. Rights level 1 is enough here.
 		/// </summary>
-		private TELREVEXScheduler.sources.TELREVEXAwesomiumParams scheduleCleanPublish(DorvoMex.Models.myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+		private TELREVEXAwesomiumParams scheduleCleanPublish(DorvoMex.Models.myViewBag v, TELREVEXAwesomiumParams telrevexParams)
 		{
 			try
 			{
@@ -203,7 +203,7 @@ namespace DorvoMex.Controllers
         /// Resets a level, keeping no schedule (except 0), and then recreates its schedule from
         /// scratch.
         /// </summary>
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams scheduleRaz(DorvoMex.Models.myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams scheduleRaz(DorvoMex.Models.myViewBag v, TELREVEXAwesomiumParams telrevexParams)
 		{
 			try
 			{
@@ -242,7 +242,7 @@ namespace DorvoMex.Controllers
 		/// Deletes schedule level var1 with its folder, schedules and record, then logs the
 		/// deletion as type 43. It requires edit rights and refuses the root level.
 		/// </summary>
-		private TELREVEXScheduler.sources.TELREVEXAwesomiumParams scheduleLevelsDeleteLevel(DorvoMex.Models.myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+		private TELREVEXAwesomiumParams scheduleLevelsDeleteLevel(DorvoMex.Models.myViewBag v, TELREVEXAwesomiumParams telrevexParams)
 		{
 			try
 			{
@@ -319,11 +319,11 @@ namespace DorvoMex.Controllers
 		/// 15 video manager, 8 schedule. The path starts at the user's starting level for that
 		/// type. Null means id 0, no access or an error. An unknown type returns an empty result.
 		/// </summary>
-		private TELREVEXScheduler.sources.TELREVEXAwesomiumParams getLevelsFromId(DorvoMex.Models.myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+		private TELREVEXAwesomiumParams getLevelsFromId(DorvoMex.Models.myViewBag v, TELREVEXAwesomiumParams telrevexParams)
 		{
 			try
 			{
-				TELREVEXScheduler.sources.TELREVEXAwesomiumParams t = new TELREVEXScheduler.sources.TELREVEXAwesomiumParams();
+				TELREVEXAwesomiumParams t = new TELREVEXAwesomiumParams();
 				int type = telrevexParams.var1;
 				int id = telrevexParams.var2;
 				if (id == 0) return null;
@@ -386,14 +386,14 @@ namespace DorvoMex.Controllers
 		/// the top. A null source starts a new list. The walk ends at Admin 0 or an admin id that
 		/// cannot be loaded.
 		/// </summary>
-		private List<string> getFullUserName(DorvoMex.Models.myViewBag v, TELREVEXScheduler.sources.TELREVEXUser u, List<string> source)
+		private List<string> getFullUserName(DorvoMex.Models.myViewBag v, TELREVEXUser u, List<string> source)
 		{
 			if (source == null)
 				source = new List<string>();
 			source.Add(u.Name);
 			if (u.Admin != 0)
 			{
-				TELREVEXScheduler.sources.TELREVEXUser u1 = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(u.Admin);
+				TELREVEXUser u1 = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(u.Admin);
 				if (u1 != null)
 				{
 					return getFullUserName(v, u1, source);
@@ -407,7 +407,7 @@ namespace DorvoMex.Controllers
 		/// For example, c whose admin is b, whose admin is a, gives "a\b\c". The walk stops at
 		/// Admin 0, at a user who is their own admin, or at an admin missing from source.
 		/// </summary>
-		private string getFullUserName2(DorvoMex.Models.myViewBag v,TELREVEXScheduler.sources.TELREVEXUser u, List<TELREVEXScheduler.sources.TELREVEXUser> source, string fullname)
+		private string getFullUserName2(DorvoMex.Models.myViewBag v,TELREVEXUser u, List<TELREVEXUser> source, string fullname)
 		{
 			string retour = "";
 			if (fullname == "")
@@ -433,11 +433,11 @@ namespace DorvoMex.Controllers
 		/// flags. 1 (refuse) only clears the flags. Any other value changes nothing but still
 		/// answers "OK".
 		/// </summary>
-		private TELREVEXScheduler.sources.TELREVEXAwesomiumParams gereConsent(DorvoMex.Models.myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+		private TELREVEXAwesomiumParams gereConsent(DorvoMex.Models.myViewBag v, TELREVEXAwesomiumParams telrevexParams)
 		{
 			try
 			{
-				TELREVEXScheduler.sources.TELREVEXAwesomiumParams t = new TELREVEXScheduler.sources.TELREVEXAwesomiumParams();
+				TELREVEXAwesomiumParams t = new TELREVEXAwesomiumParams();
 				int id = telrevexParams.var1;
 				if (id<=0)
 				{

@@ -547,7 +547,7 @@ namespace DorvoMex.Controllers
 
         [Authorize]
         [HttpPost]
-        public DorvoMex.Models.TvtDateSchedule? modifyTvtDateSchedule(DorvoMex.Models.TvtDateSchedule dateSchedule)
+        public TvtDateSchedule? modifyTvtDateSchedule(TvtDateSchedule dateSchedule)
         {
             CultureInfo uiCulture = new CultureInfo("fr-FR");
 

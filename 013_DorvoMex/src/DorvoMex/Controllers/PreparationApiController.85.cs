@@ -11,7 +11,7 @@ namespace DorvoMex.Controllers
 {
     public partial class PreparationApiController : ApiController
     {
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams handleSelectedLevelsForVS(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams handleSelectedLevelsForVS(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -321,7 +321,7 @@ namespace DorvoMex.Controllers
         }
 
 
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams getFTPFileList(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams getFTPFileList(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -389,7 +389,7 @@ namespace DorvoMex.Controllers
             return telrevexParams;
         }
 
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams searchLevel(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams searchLevel(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -428,7 +428,7 @@ namespace DorvoMex.Controllers
             return telrevexParams;
         }
 
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams replaceMedia(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams replaceMedia(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -584,7 +584,7 @@ namespace DorvoMex.Controllers
             return telrevexParams;
         }
 
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams searchLevel2(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams searchLevel2(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -719,7 +719,7 @@ namespace DorvoMex.Controllers
         }
 
 
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams importeALVOVO(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams importeALVOVO(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -795,7 +795,7 @@ namespace DorvoMex.Controllers
                                     creeTousDirectory(filename);
                                     v.myTELREVEXHelper.saveFile(filename, 0, response);
                                 }
-                                var telrevexParams1 = new TELREVEXScheduler.sources.TELREVEXAwesomiumParams();
+                                var telrevexParams1 = new TELREVEXAwesomiumParams();
                                 telrevexParams1.var1 = idDatabase;
                                 if(generateMiror)
                                     telrevexParams1.var2 = 1;

@@ -173,10 +173,10 @@ namespace DorvoMex.Controllers
                 originalName = originalName.TrimEnd('\\');
                 AjouteDebug("chercheMediasPourCacheServeurHTTP origName=" + originalName);
                 string root1 = Path.GetDirectoryName(originalName);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
+                TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
                 string mediaName = mediasDir + @"\videos\" + originalName;
                 AjouteDebug("chercheMediasPourCacheServeurHTTP filename=" + mediaName + " root1=" + root1);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
+                TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
                 if (gp1 != null)
                 {
                     string destFile = Path.GetDirectoryName(mediaName) + "\\" + gp1.command2;
@@ -215,10 +215,10 @@ namespace DorvoMex.Controllers
                 originalName = originalName.TrimEnd('\\');
                 AjouteDebug("chercheMediasPourCacheServeurFTP origName=" + originalName);
                 string root1 = Path.GetDirectoryName(originalName);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
+                TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
                 string mediaName = mediasDir + @"\videos\" + originalName;
                 AjouteDebug("chercheMediasPourCacheServeurFTP filename=" + mediaName + " root1=" + root1);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
+                TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
                 if (gp1 != null)
                 {
                     AjouteDebug("chercheMediasPourCacheServeurFTP gp1=" + SerializeObject(gp1));
@@ -312,10 +312,10 @@ namespace DorvoMex.Controllers
                 originalName = originalName.TrimEnd('\\');
                 AjouteDebug("chercheMediasPourCacheServeurSharePoint origName=" + originalName);
                 string root1 = Path.GetDirectoryName(originalName);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
+                TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
                 string mediaName = mediasDir + @"\videos\" + originalName;
                 AjouteDebug("chercheMediasPourCacheServeurSharePoint filename=" + mediaName + " root1=" + root1);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
+                TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
                 if (gp1 != null)
                 {
                     AjouteDebug("succeed");

@@ -25,7 +25,7 @@ namespace DorvoMex.Controllers
     {
 
         #region "Utilitaires"
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams handleCustomFonts(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams handleCustomFonts(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -502,7 +502,7 @@ namespace DorvoMex.Controllers
         }
 
 
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams zenbetecDemandDelete(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams zenbetecDemandDelete(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {

@@ -53,7 +53,7 @@ namespace DorvoMex.Controllers
             return telrevexParams;
         }
 
-        private async Task<TELREVEXScheduler.sources.TELREVEXAwesomiumParams> zenbetecDemand(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private async Task<TELREVEXAwesomiumParams> zenbetecDemand(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {

@@ -39,7 +39,7 @@ namespace DorvoMex.Controllers
         /// success, an "errorNN" code when a check fails, "error" after an exception. Returns null
         /// instead of a code when the caller has no session, no email or right 41 is zero.
         /// </summary>
-        TELREVEXScheduler.sources.TELREVEXAwesomiumParams getZenbetecStoreDatas(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        TELREVEXAwesomiumParams getZenbetecStoreDatas(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -53,7 +53,7 @@ namespace DorvoMex.Controllers
                 AjouteDebug("getZenbetecStoreDatas level=" + rootLevel);
                 // var1 is used as a user id. That user's Admin field holds its master's id, and 0
                 // means it has none.
-                TELREVEXScheduler.sources.TELREVEXUser childUSer = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(rootLevel);
+                TELREVEXUser childUSer = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(rootLevel);
                 if (childUSer == null)
                 {
                     telrevexParams.command1 = "error1a";
@@ -66,7 +66,7 @@ namespace DorvoMex.Controllers
                     AjouteDebug(telrevexParams.command1);
                     return telrevexParams;
                 }
-                TELREVEXScheduler.sources.TELREVEXUser masterUser = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(childUSer.Admin);
+                TELREVEXUser masterUser = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(childUSer.Admin);
                 if (masterUser == null)
                 {
                     telrevexParams.command1 = "error1c";
@@ -629,7 +629,7 @@ namespace DorvoMex.Controllers
                                             ds3.faitArgument();
                                             v.myTELREVEXHelper.TELREVEX.telrevexEVW.ScheduleLevelsUpdate(ds3, v.telrevexUser.Compteur);
 
-                                            TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams2 = new TELREVEXScheduler.sources.TELREVEXAwesomiumParams();
+                                            TELREVEXAwesomiumParams telrevexParams2 = new TELREVEXAwesomiumParams();
                                             telrevexParams2.var1 = level2;
                                             // var2 stays 0 for landscape and is 1 only for
                                             // portrait.

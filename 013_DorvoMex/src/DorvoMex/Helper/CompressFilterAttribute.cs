@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http.Filters;
 
-namespace DorvoMex.Helper
+namespace DorvoMex
 {
     /// <summary>
     /// Gzips an action's answer when the request accepts gzip ([CompressFilter] on an action).
