@@ -17,6 +17,7 @@ namespace DorvoMex.Models
         public string Date_Expiration { get; set; }
         public int Nb_Licences { get; set; }
         public int ClientBraraLinId { get; set; }
+        public int ClientTVToolsId { get { return ClientBraraLinId; } set { ClientBraraLinId = value; } }
         public int DistributeurId { get; set; }
         public int InstallateurId { get; set; }
         public int ScheduleLevelId { get; set; }
