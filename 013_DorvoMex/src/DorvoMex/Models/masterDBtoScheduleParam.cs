@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using QuaviZo.sources;
+using DorvoMex.Models;
+
+namespace DorvoMex
+{
+    public class masterDBtoScheduleParam
+    {
+        public int masterDBRecordId { get; set; }
+        public string masterDbName { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using QuaviZo.sources;
+
+namespace DorvoMex.Models
+{
+    public class userLogStats
+    {
+        public int usersCount { get; set; }
+        public int usersCountLast30Days { get; set; }
+        public int usersCountLast7Days { get; set; }
+        public int usersCountNotConnected { get; set; }
+    }
+}
