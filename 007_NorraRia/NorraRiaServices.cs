@@ -6,6 +6,14 @@ using NorraRia.Datas.Configuration.Implementations;
 using NorraRia.Datas.Configuration.Interfaces;
 using NorraRia.Datas.Databases.Authentication.Implementations;
 using NorraRia.Datas.Databases.Authentication.Interfaces;
+using NorraRia.Datas.Common.Security;
+using NorraRia.Datas.Common.Services.AI;
+using NorraRia.Datas.Databases.JournalModif.Implementations;
+using NorraRia.Datas.Databases.Recordset.Implementations;
+using NorraRia.Datas.Databases.Recordset.Interfaces;
+using NorraRia.Datas.Databases.JournalModif.Interfaces;
+using NorraRia.Datas.Databases.Users.Implementations;
+using NorraRia.Datas.Databases.Users.Interfaces;
 using NorraRia.Datas.DatabasesDevices.Implementations;
 using NorraRia.Datas.DatabasesDevices.Interfaces;
 using TVTAppAPIServices;
@@ -36,12 +44,28 @@ namespace NorraRia
             services.AddScoped<IStatisticsService, StatisticsService>();
             services.AddScoped<IFileService, FileService>();
             services.AddScoped<ILicenseService, LicenseService>();
+            services.AddScoped<IPPCCommandService, PPCCommandService>();
+            services.AddSingleton<NorraRia.Datas.Common.Middleware.Caching.ICacheService, NorraRia.Datas.Common.Middleware.Caching.CacheService>();
+            services.AddScoped<IUpdateDatabaseStructure, UpdateDatabaseStructure>();
             services.AddSingleton<IDeviceCryptographicService, DeviceCryptographicService>();
             services.AddScoped<IDeviceRepository, DeviceRepository>();
             services.AddScoped<StatisticsRepository>();
             services.AddScoped<IStatisticsRepository>(sp => sp.GetRequiredService<StatisticsRepository>());
             services.AddScoped<IStatsMdbRepository>(sp => sp.GetRequiredService<StatisticsRepository>());
             services.AddScoped<IUserRefreshTokenRepository, UserRefreshTokenRepository>();
+            services.AddScoped<ILogsRepository, LogsRepository>();
+            services.AddScoped<IJournalModifRepository, JournalModifRepository>();
+            services.AddScoped<IUserSessionCacheRepository, UserSessionCacheRepository>();
+            services.AddScoped<ITVTUserProfilePersonaliseRepository, TVTUserProfilePersonaliseRepository>();
+            services.AddScoped<IUpdateDatabaseDevicesStructure, UpdateDatabaseDevicesStructure>();
+            services.AddScoped<IRecordsetCacheRepository, RecordsetCacheRepository>();
+            services.AddScoped<IRecordSetCacheService, RecordSetCacheService>();
+
+            // hosted services: temporary RecordSets cleanup, AI keys of appsettings.json encrypted at start
+            services.AddSingleton<ApiKeyDecryptionService>();
+            services.AddSingleton<AIConfigurationEncryptionService>();
+            services.AddHostedService<AIConfigurationEncryptionHostedService>();
+            services.AddHostedService<RecordSetCleanupService>();
 
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();
@@ -59,9 +83,15 @@ namespace NorraRia
                         IssuerSigningKey = AuthenticationService.GetSigningKey(jwt)
                     };
                 });
-            services.AddAuthorization();
+            // BlazorOnly: a signed-in user of the admin pages, not an API key (AIAccess) caller
+            services.AddAuthorization(options => options.AddPolicy("BlazorOnly", policy => policy
+                .RequireAuthenticatedUser()
+                .RequireAssertion(context => !context.User.HasClaim(c => c.Type == "AIAccess"))));
 
-            services.AddControllers().AddApplicationPart(typeof(NorraRiaServices).Assembly);
+            // Json.NET as the code's own serializer: member names as written (the schedule's items
+            // have both "next" and "Next"), names of requests matched whatever their case
+            services.AddControllers().AddApplicationPart(typeof(NorraRiaServices).Assembly)
+                .AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new Newtonsoft.Json.Serialization.DefaultContractResolver());
             return services;
         }
     }

@@ -29,6 +29,9 @@ sealed class Moteur : IDisposable
         db.Open();
         db.CreateFunction("OBJECT_ID", (string n) => n == null ? (long?)null : TSql.ObjectId(n));
         db.CreateFunction("OBJECT_ID", (string n, string t) => n == null ? (long?)null : TSql.ObjectId(n));
+        db.CreateCollation("CI_AS", (a, b) => string.Compare(a, b, CultureInfo.InvariantCulture, CompareOptions.IgnoreCase));
+        db.CreateFunction("xml_value", (string x, string chemin, string type) => Xml.Valeur(x, chemin, type));
+        db.CreateFunction("xml_modify", (string x, string chemin, object valeur) => Xml.Modifier(x, chemin, valeur));
         foreach (var s in new[]
         {
             "PRAGMA journal_mode=WAL",
@@ -38,8 +41,8 @@ sealed class Moteur : IDisposable
             "CREATE TEMP VIEW sys_procedures AS SELECT name, OBJECT_ID(name) AS object_id FROM main.__procs",
             "CREATE TEMP VIEW sys_indexes AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(tbl_name) AS object_id FROM main.sqlite_master WHERE type='index'",
             "CREATE TEMP VIEW sys_columns AS SELECT p.name COLLATE NOCASE AS name, OBJECT_ID(m.name) AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
-            "CREATE TEMP VIEW information_schema_tables AS SELECT 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
-            "CREATE TEMP VIEW information_schema_columns AS SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+            "CREATE TEMP VIEW information_schema_tables AS SELECT 'TVT' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
+            "CREATE TEMP VIEW information_schema_columns AS SELECT 'TVT' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
         })
             Brut(s);
     }
@@ -82,8 +85,9 @@ sealed class Moteur : IDisposable
     bool Executer(Action a, TdsWriter w)
     {
         try { a(); return false; }
-        catch (Exception e) when (e is SqliteException or ErreurSql or NotSupportedException or FormatException or InvalidCastException or ArgumentException)
+        catch (Exception e)
         {
+            if (e is not (SqliteException or ErreurSql)) Console.Error.WriteLine("stand-in: " + e);
             string m = e is SqliteException ? System.Text.RegularExpressions.Regex.Replace(e.Message, @"^SQLite Error \d+: '(.*)'\.$", "$1", System.Text.RegularExpressions.RegexOptions.Singleline) : e.Message;
             w.Error(e is SqliteException s2 && s2.SqliteErrorCode == 19 ? 2627 : 50000, m);
             return true;
@@ -198,6 +202,15 @@ sealed class Moteur : IDisposable
                 }
                 break;
             case "UPDATE":
+                {
+                    // UPDATE T SET T.[col] = ...: SQLite takes bare column names there
+                    int set = j.FindIndex(t => t.Est("SET")), prof = 0;
+                    for (int k = set + 1; set > 0 && k + 3 < j.Count && !(prof == 0 && (j[k].Est("WHERE") || j[k].Est("FROM"))); k++)
+                    {
+                        if (j[k].Sym("(")) prof++; else if (j[k].Sym(")")) prof--;
+                        if (prof == 0 && (j[k - 1].Est("SET") || j[k - 1].Sym(",")) && j[k + 1].Sym(".") && j[k + 3].Sym("=")) j.RemoveRange(k, 2);
+                    }
+                }
                 if (MiseAJourVariables(j, ctx)) return;
                 break;
             case "TRUNCATE": Resultats("DELETE FROM " + Reecrire(j.GetRange(2, j.Count - 2), ctx), ctx, 0xC4); return;
@@ -438,7 +451,7 @@ sealed class Moteur : IDisposable
             if (rd.FieldCount == 0) continue;
             lignes = true;
             var types = new string[rd.FieldCount];
-            for (int i = 0; i < types.Length; i++) types[i] = rd.GetDataTypeName(i).Split('(')[0].Trim().ToUpperInvariant();
+            for (int i = 0; i < types.Length; i++) types[i] = rd.GetDataTypeName(i).Split('(')[0].Trim().Trim('"', '[', ']', '`').ToUpperInvariant();
             var rows = new List<object[]>();
             while (rd.Read()) { var v = new object[rd.FieldCount]; rd.GetValues(v); rows.Add(v); }
             if (w == null) continue;

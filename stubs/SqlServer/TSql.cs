@@ -196,6 +196,7 @@ static class TSql
             }
             if (t.Sym("(")) prof++;
             else if (t.Sym(")")) prof--;
+            else if (prof == 0 && t.Est("VALUES")) select = true; // INSERT .. VALUES (..) SELECT ..: a new statement
             else if (t.Est("CASE")) cas++;
             else if (t.Est("END") && cas > 0) cas--;
             l.Add(t); p++;
@@ -319,7 +320,7 @@ static class TSql
                 }
                 if (t.Est("WITH") && suivParen) { i = Fermante(i + 1); continue; }
                 if (t.Est("CLUSTERED") || t.Est("NONCLUSTERED")) continue;
-                if (t.Est("COLLATE") && i + 1 < fin) { i++; continue; }
+                if (t.Est("COLLATE") && i + 1 < fin && !J[i + 1].Est("NOCASE") && !J[i + 1].Est("CI_AS")) { i++; continue; }
                 if (t.Est("ON") && i + 1 < fin && J[i + 1].T.Equals("PRIMARY", StringComparison.OrdinalIgnoreCase)) { i++; continue; }
                 if (t.Est("TEXTIMAGE_ON")) { i++; continue; }
                 if (t.Sym("+") && (Texte(i - 1, true) || Texte(i + 1, false))) { o.Add("||"); continue; }
@@ -333,6 +334,21 @@ static class TSql
                     else if (v == "@@VERSION") o.Add("'SQLite stand-in'");
                     else o.Add(Variable(t));
                     continue;
+                }
+                if ((t.S == Sorte.Mot || t.S == Sorte.Ident) && i + 3 < fin && J[i + 1].Sym(".") && J[i + 3].Sym("(") && (J[i + 2].Est("value") || J[i + 2].Est("modify")))
+                {
+                    // xml column methods: col.value('(/a/b)[1]', 'int') and SET col.modify('replace value of ... with ...')
+                    int f = Fermante(i + 3);
+                    var a = Arguments(i + 3, f);
+                    string col = Un(t);
+                    if (J[i + 2].Est("value")) o.Add("xml_value(" + col + ", " + Arg(a, 0) + ", " + Arg(a, 1) + ")");
+                    else
+                    {
+                        var m = System.Text.RegularExpressions.Regex.Match(J[a[0].Item1].T, @"replace\s+value\s+of\s+(.*?)\s+with\s+(?:sql:variable\(""(@\w+)""\)|""(.*)""|(\S+))\s*$", System.Text.RegularExpressions.RegexOptions.Singleline);
+                        string valeur = m.Groups[2].Success ? Variable(new Jeton(Sorte.Var, m.Groups[2].Value)) : "'" + (m.Groups[3].Success ? m.Groups[3].Value : m.Groups[4].Value).Replace("'", "''") + "'";
+                        o.Add(col + " = xml_modify(" + col + ", '" + m.Groups[1].Value.Replace("'", "''") + "', " + valeur + ")");
+                    }
+                    i = f; continue;
                 }
                 if (t.S == Sorte.Mot && suivParen)
                 {
@@ -366,6 +382,7 @@ static class TSql
             switch (nom)
             {
                 case "GETDATE": case "SYSDATETIME": return Maintenant;
+                case "DB_ID": return "1";
                 case "GETUTCDATE": case "SYSUTCDATETIME": return MaintenantUtc;
                 case "SCOPE_IDENTITY": case "IDENT_CURRENT": return "last_insert_rowid()";
                 case "ISNULL": return "IFNULL(" + Arg(a, 0) + ", " + Arg(a, 1) + ")";
@@ -432,7 +449,7 @@ static class TSql
     // ---- DDL ----
 
     /// <summary>CREATE TABLE: IDENTITY columns become INTEGER PRIMARY KEY AUTOINCREMENT, text columns
-    /// compare without case as SQL Server's default collation does.</summary>
+    /// compare without case (collation CI_AS, made by Moteur) as SQL Server's default collation does.</summary>
     public static List<Jeton> CreerTable(List<Jeton> j)
     {
         int o = j.FindIndex(t => t.Sym("("));
@@ -484,7 +501,7 @@ static class TSql
         else r.Add(e[1]);
         k = 2;
         if (k < e.Count && e[k].Sym("(")) { int p = k; while (p < e.Count && !e[p].Sym(")")) p++; if (!identite) r.AddRange(e.GetRange(k, p - k + 1)); k = p + 1; }
-        if (!identite && TypesTexte.Contains(type)) { r.Add(new Jeton(Sorte.Mot, "COLLATE")); r.Add(new Jeton(Sorte.Mot, "NOCASE")); }
+        if (!identite && TypesTexte.Contains(type)) { r.Add(new Jeton(Sorte.Mot, "COLLATE")); r.Add(new Jeton(Sorte.Mot, "CI_AS")); }
         for (; k < e.Count; k++)
         {
             var t = e[k];
