@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using Newtonsoft.Json;
 using System.Net.Mime;
 using System.Collections.Concurrent;
@@ -25,7 +25,7 @@ namespace DorvoMex.Controllers
     {
 
         #region "Utilitaires"
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams handleCustomFonts(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams handleCustomFonts(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
@@ -502,7 +502,7 @@ namespace DorvoMex.Controllers
         }
 
 
-        private TELREVEXScheduler.sources.TELREVEXAwesomiumParams zenbetecDemandDelete(myViewBag v, TELREVEXScheduler.sources.TELREVEXAwesomiumParams telrevexParams)
+        private TELREVEXAwesomiumParams zenbetecDemandDelete(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
         {
             try
             {
