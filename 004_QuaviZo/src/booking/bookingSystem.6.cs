@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Mail;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography.X509Certificates;
-using System.Web.UI.WebControls;
 using TVTBooking2;
 using QuaviZo.Helper;
 using QuaviZo.sources;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class Batiment
+    public partial class Batiment
     {
         public int Flags1;
         public int Flags2;

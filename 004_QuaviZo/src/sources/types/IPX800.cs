@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class IPX800
+    public partial class IPX800
     {
         public int Flags1;
         public int Flags2;

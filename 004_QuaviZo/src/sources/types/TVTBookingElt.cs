@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTBookingElt
+    public partial class TVTBookingElt
     {
         public List<Batiment> Batiments = new List<Batiment>();
         public string Description = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTRoomEvent
+    public partial class TVTRoomEvent
     {
         public TVTRoomEvent copie()
         {

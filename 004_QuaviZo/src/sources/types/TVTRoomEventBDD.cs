@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTRoomEventBDD
+    public partial class TVTRoomEventBDD
     {
         public DateTime CreatedDate;
         public DateTime EndDate;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTRoomInfo
+    public partial class TVTRoomInfo
     {
         public bool Computer;
         public string IPX800 = "";

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class TVTRoomTVToolsEventBDD
+    public partial class TVTRoomTVToolsEventBDD
     {
         public DateTime CreatedDate;
         public DateTime EndDate;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class capteur
+    public partial class capteur
     {
         public int Flags;
         public string IEEE = "";

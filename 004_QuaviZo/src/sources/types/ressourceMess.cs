@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class ressourceMess
+    public partial class ressourceMess
     {
         public string Name = "";
         public string Param1 = "";

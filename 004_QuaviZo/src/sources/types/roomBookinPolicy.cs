@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class roomBookinPolicy
+    public partial class roomBookinPolicy
     {
         public List<string> groups = new List<string>();
     }

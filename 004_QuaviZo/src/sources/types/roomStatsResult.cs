@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace QuaviZo.sources
 {
-    public class roomStatsResult
+    public partial class roomStatsResult
     {
     }
 }

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 namespace QuaviZo.sources
 {
   [System.Reflection.Obfuscation(Exclude = true)]
-  public class Floor : IComparable
+  public partial class Floor : IComparable
   {
     public int id { get; set; }
 

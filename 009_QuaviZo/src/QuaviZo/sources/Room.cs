@@ -9,7 +9,7 @@ namespace QuaviZo.sources
   /// XmlIgnore field is rebuilt at run time, mostly from Param1 by metArgument.
   /// </summary>
   [System.Reflection.Obfuscation(Exclude = true)]
-  public class Room
+  public partial class Room
   {
     public Room()
     {

@@ -5,7 +5,6 @@ using Microsoft.Exchange.WebServices.Data;
 using QuaviZo.sources;
 using System.Data.SqlServerCe;
 using System.Globalization;
-using ImageProcessor.Processors;
 using System.Data;
 using System.Threading.Tasks;
 

@@ -1,6 +1,4 @@
 using System;
-using System.DirectoryServices;
-using System.DirectoryServices.AccountManagement;
 using System.Globalization;
 using System.Text;
 using Microsoft.Exchange.WebServices.Data;
@@ -8,8 +6,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using QuaviZo.sources;
 using System.IO;
-using System.Runtime.Caching;
-using System.Web;
 using System.Threading.Tasks;
 using System.Data.SqlServerCe;
 using System.Data;

@@ -18,7 +18,7 @@ namespace QuaviZo.booking
         /// Reads this room's bookings through the ODBC connection string in Be.url and hands a
         /// short booking and an optional longer one to gereSaveEvents.
         /// </summary>
-        public void chercheEvenementsRoomGRR(QuaviZo.sources.TELREVEXBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r, bool force, int mode)
+        public void chercheEvenementsRoomGRR(QuaviZo.sources.TVTBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r, bool force, int mode)
         {
             try
             {
@@ -38,7 +38,7 @@ namespace QuaviZo.booking
                     nbreJour1 = Be.nbreJours1;
                 // Cleared up front, and this method never adds to it, so after the call the room's
                 // list is empty.
-                r.tvtr = new List<QuaviZo.sources.TELREVEXRoomEvent>();
+                r.tvtr = new List<QuaviZo.sources.TVTRoomEvent>();
 
                 CultureInfo culture = new CultureInfo("fr-FR");
 
@@ -163,8 +163,8 @@ namespace QuaviZo.booking
 
 
                 AjouteDebug("nombre d'événements: " + grrl.Count);
-                QuaviZo.sources.TELREVEXBooking book = new QuaviZo.sources.TELREVEXBooking();
-                QuaviZo.sources.TELREVEXBooking book1 = null;
+                QuaviZo.sources.TVTBooking book = new QuaviZo.sources.TVTBooking();
+                QuaviZo.sources.TVTBooking book1 = null;
                 dt = DateTime.Now;
                 book.startDate = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0);
                 // The window is worked out again from a fresh clock reading. It matches the query
@@ -177,7 +177,7 @@ namespace QuaviZo.booking
                 // nbreJours1 exceeds nbreJour.
                 if (Be.nbreJours1 != 0)
                 {
-                    book1 = new QuaviZo.sources.TELREVEXBooking();
+                    book1 = new QuaviZo.sources.TVTBooking();
                     book1.startDate = book.startDate;
                     book1.endDate = book.endDate;
                     if ((Be.nbreJours1 != 0) && (Be.nbreJours1 > nbreJour))
@@ -187,7 +187,7 @@ namespace QuaviZo.booking
                     book1 = null;
                 // The same room-info object is added to both bookings, so a change to one shows in
                 // the other.
-                QuaviZo.sources.TELREVEXRoomInfo ri = r.copieRI(0);
+                QuaviZo.sources.TVTRoomInfo ri = r.copieRI(0);
                 ri.configId = r.id;
                 book.TELREVEXRoomInfos.Add(ri);
                 if (book1 != null)
@@ -202,7 +202,7 @@ namespace QuaviZo.booking
                         // equals this room's name, ignoring case, are kept.
                         if (String.Compare(grrl[i].room_name, r.name, StringComparison.OrdinalIgnoreCase) == 0)
                         {
-                            QuaviZo.sources.TELREVEXRoomEvent ev = new QuaviZo.sources.TELREVEXRoomEvent();
+                            QuaviZo.sources.TVTRoomEvent ev = new QuaviZo.sources.TVTRoomEvent();
                             ev.author = grrl[i].create_by;
                             ev.description = grrl[i].description;
                             ev.end_time = grrl[i].endTime.ToString("yyyy-MM-dd HH:mm:ss");
@@ -283,7 +283,7 @@ namespace QuaviZo.booking
         /// Reads this room's events from an iCalendar file or address and hands them to
         /// gereSaveEvents in the same two bookings.
         /// </summary>
-        public void chercheEvenementsRoomICal(QuaviZo.sources.TELREVEXBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r, bool force, int mode)
+        public void chercheEvenementsRoomICal(QuaviZo.sources.TVTBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r, bool force, int mode)
         {
             try
             {
@@ -321,7 +321,7 @@ namespace QuaviZo.booking
                     AjouteDebug("chercheEvenementsICal error: no connexion string!");
                     return;
                 }
-                r.tvtr = new List<QuaviZo.sources.TELREVEXRoomEvent>();
+                r.tvtr = new List<QuaviZo.sources.TVTRoomEvent>();
                 int nbreJour = Be.nbreJours;
                 if (nbreJour < 2)
                     nbreJour = 2;
@@ -360,8 +360,8 @@ namespace QuaviZo.booking
                     DateTime startDate = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0);
                     // The fetch window is fixed at two days here, whatever nbreJours says.
                     DateTime endDate = startDate.AddDays(2);
-                    QuaviZo.sources.TELREVEXBooking book = new QuaviZo.sources.TELREVEXBooking();
-                    QuaviZo.sources.TELREVEXBooking book1 = null;
+                    QuaviZo.sources.TVTBooking book = new QuaviZo.sources.TVTBooking();
+                    QuaviZo.sources.TVTBooking book1 = null;
                     dt = DateTime.Now;
                     book.startDate = startDate;
                     book.endDate = endDate;
@@ -369,7 +369,7 @@ namespace QuaviZo.booking
                     // is midnight plus nbreJours1 days.
                     if (nbreJour1 != 0)
                     {
-                        book1 = new QuaviZo.sources.TELREVEXBooking();
+                        book1 = new QuaviZo.sources.TVTBooking();
                         book1.startDate = book.startDate;
                         book1.endDate = book.endDate;
 
@@ -377,7 +377,7 @@ namespace QuaviZo.booking
                     }
                     else
                         book1 = null;
-                    QuaviZo.sources.TELREVEXRoomInfo ri = r.copieRI(0);
+                    QuaviZo.sources.TVTRoomInfo ri = r.copieRI(0);
                     ri.configId = r.id;
                     book.TELREVEXRoomInfos.Add(ri);
                     if (book1 != null)
@@ -402,7 +402,7 @@ namespace QuaviZo.booking
                         DDay.iCal.IRecurringComponent rc = occurrence2.Source as DDay.iCal.IRecurringComponent;
                         if (rc != null)
                         {
-                            QuaviZo.sources.TELREVEXRoomEvent ev = new QuaviZo.sources.TELREVEXRoomEvent();
+                            QuaviZo.sources.TVTRoomEvent ev = new QuaviZo.sources.TVTRoomEvent();
                             ev.name = rc.Summary;
                             // Each TrimEnd strips only its own character, in this order. A summary
                             // "Talk" followed by space, CR and LF loses the LF, then the CR, and
@@ -486,7 +486,7 @@ namespace QuaviZo.booking
             }
         }
 
-        public bool verifieNotificationsICal(QuaviZo.sources.TELREVEXBookingElt t, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r)
+        public bool verifieNotificationsICal(QuaviZo.sources.TVTBookingElt t, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r)
         {
             // elapsedSecs is compared with TotalMinutes, so the threshold is one minute.
             int elapsedSecs = 1;
@@ -543,7 +543,7 @@ namespace QuaviZo.booking
         /// <summary>
         /// Posts the date window to Be.url and writes the returned list to a file for this config.
         /// </summary>
-        public void chercheEvenementsRoomRequea(QuaviZo.sources.TELREVEXBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r, bool force)
+        public void chercheEvenementsRoomRequea(QuaviZo.sources.TVTBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r, bool force)
         {
             try
             {

@@ -10,9 +10,6 @@ using System.IO;
 
 
 using Microsoft.Exchange.WebServices.Data;
-using ImageProcessor;
-using ImageProcessor.Imaging;
-using System.Drawing.Imaging;
 using System.Data.SqlServerCe;
 using QuaviZo.Helper;
 using QuaviZo.sources;

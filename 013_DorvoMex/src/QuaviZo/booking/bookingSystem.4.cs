@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using QuaviZo.sources;
 using QuaviZo.Helper;
-using System.Security.Policy;
-using QuaviZo.Tools;
 
 namespace QuaviZo.booking
 {

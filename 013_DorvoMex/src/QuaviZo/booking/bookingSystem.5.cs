@@ -106,7 +106,7 @@ namespace QuaviZo.booking
                             {
                                 for (int j = 0; j < r.tvtr.Count; j++)
                                 {
-                                    QuaviZo.sources.TELREVEXRoomEvent tre = r.tvtr[j];
+                                    QuaviZo.sources.TVTRoomEvent tre = r.tvtr[j];
 
                                     // Only an event running now counts, and the first one that
                                     // calls for blinking or lighting ends the scan. Blinking is
@@ -249,7 +249,7 @@ namespace QuaviZo.booking
                             // would be missed.
                             for (int j = 0; j < r.tvtr.Count; j++)
                             {
-                                QuaviZo.sources.TELREVEXRoomEvent tre = r.tvtr[j];
+                                QuaviZo.sources.TVTRoomEvent tre = r.tvtr[j];
 
                                 if (tre.startTime <= now && tre.endTime > now)
                                 {
@@ -269,7 +269,7 @@ namespace QuaviZo.booking
                                 {
                                     ifaut = false;
                                     bool enretard = false;
-                                    bool doitLiberer = regardeSiDoitLibererSalle(r, bat, tre.startTime, out enretard);
+                                    bool doitLiberer = regardeSiDoitLibererSalle(r, bat, tre.startTime, ref enretard);
 
                                     // On a release, the room is flagged with change = 1 and
                                     // counted free.
@@ -338,7 +338,7 @@ namespace QuaviZo.booking
                         if (ifaut == true)
                         {
                             bool enretard = false;
-                            if (regardeSiDoitReserverSalle(r, bat, new DateTime(1900, 1, 1), out enretard) == true)
+                            if (regardeSiDoitReserverSalle(r, bat, new DateTime(1900, 1, 1), ref enretard) == true)
                             {
                                 bool faut1 = true;
 
@@ -362,7 +362,7 @@ namespace QuaviZo.booking
                                     // while one in 40 minutes allows a 15-minute booking.
                                     for (int j = 0; j < r.tvtr.Count; j++)
                                     {
-                                        QuaviZo.sources.TELREVEXRoomEvent tre = r.tvtr[j];
+                                        QuaviZo.sources.TVTRoomEvent tre = r.tvtr[j];
                                         if (tre.startTime >= now)
                                         {
                                             TimeSpan ts1 = tre.startTime.Subtract(now);
@@ -437,7 +437,7 @@ namespace QuaviZo.booking
         /// Reloads one building's events. Mode 6 regenerates a booking file for each enabled room,
         /// then the floors. Any other mode collects the events and may send notices.
         /// </summary>
-        public void chercheEvenementsBatimentHead(QuaviZo.sources.TELREVEXBookingElt t, QuaviZo.sources.Batiment bat, int delay)
+        public void chercheEvenementsBatimentHead(QuaviZo.sources.TVTBookingElt t, QuaviZo.sources.Batiment bat, int delay)
         {
             if (t.mode != 6)
             {
@@ -499,7 +499,7 @@ namespace QuaviZo.booking
                         AjouteDebug("chercheEvenementsBatimentHead ici2");
                         for (int k = 0; k < bat.Floors.Count; k++)
                         {
-                            refaitEvenementsFloorBraraLin(t, bat, bat.Floors[k]); //pour mettre à jour evenements sur floors
+                            refaitEvenementsFloorTVTools(t, bat, bat.Floors[k]); //pour mettre à jour evenements sur floors
                         }
                     }
                 }
@@ -524,7 +524,7 @@ namespace QuaviZo.booking
             {
                 taskStates[delay] = 1;
                 AjouteDebug("chercheEvenementsBatiment " + i + " " + j + " " + delay);
-                QuaviZo.sources.TELREVEXBookingElt t = p.TELREVEXBookingElts[i];
+                QuaviZo.sources.TVTBookingElt t = p.TELREVEXBookingElts[i];
                 t.metArgument();
                 QuaviZo.sources.Batiment bat = t.Batiments[j];
                 bat.metArgument();
@@ -667,14 +667,14 @@ namespace QuaviZo.booking
                 if (!File.Exists(fname))
                     return;
 
-                QuaviZo.sources.TELREVEXBookingConfirmations b1 = new QuaviZo.sources.TELREVEXBookingConfirmations();
+                QuaviZo.sources.TVTBookingConfirmations b1 = new QuaviZo.sources.TVTBookingConfirmations();
                 b1 = b1.load(fname);
                 if (b1 != null && b1.Elts != null && b1.Elts.Count > 0)
                 {
                     for (int j = 0; j < r.tvtr.Count; j++)
                     {
 
-                        QuaviZo.sources.TELREVEXRoomEvent trt = r.tvtr[j];
+                        QuaviZo.sources.TVTRoomEvent trt = r.tvtr[j];
                         for (int i = 0; i < b1.Elts.Count; i++)
                         {
                             if (trt.idEvent == b1.Elts[i].id)
@@ -697,7 +697,7 @@ namespace QuaviZo.booking
         /// file compares equal. A missing or unreadable old file counts as different. Be.b is set
         /// in every case.
         /// </summary>
-        public bool gereSaveEvents(QuaviZo.sources.TELREVEXBookingElt Be, QuaviZo.sources.Room r, QuaviZo.sources.TELREVEXBooking b, QuaviZo.sources.TELREVEXBooking b1, bool force, int mode)
+        public bool gereSaveEvents(QuaviZo.sources.TVTBookingElt Be, QuaviZo.sources.Room r, QuaviZo.sources.TVTBooking b, QuaviZo.sources.TVTBooking b1, bool force, int mode)
         {
             string fname = r.id + ".xml";
 
@@ -714,7 +714,7 @@ namespace QuaviZo.booking
                 bool different = true;
                 if (force == false) //not mode force
                 {
-                    QuaviZo.sources.TELREVEXBooking b1old = new QuaviZo.sources.TELREVEXBooking();
+                    QuaviZo.sources.TVTBooking b1old = new QuaviZo.sources.TVTBooking();
                     if (!File.Exists(ffname))
                     {
                         if (p.modeDebug) AjouteDebug("No old calendar file (1)" + ffname);
@@ -725,7 +725,7 @@ namespace QuaviZo.booking
                         if (b1old != null)
                         {
                             string erreur = "";
-                            if (b1old.compare(b, out erreur))
+                            if (b1old.compare(b, ref erreur))
                             {
                                 different = false;
                             }
@@ -775,7 +775,7 @@ namespace QuaviZo.booking
 
         }
 
-        public void getBookingDatasFromBraraLinDatabase(QuaviZo.sources.TELREVEXBookingElt Be, QuaviZo.sources.TELREVEXBooking b1)
+        public void getBookingDatasFromBraraLinDatabase(QuaviZo.sources.TVTBookingElt Be, QuaviZo.sources.TVTBooking b1)
         {
             try
             {
@@ -786,8 +786,8 @@ namespace QuaviZo.booking
                 for (int i = 0; i < b1.TELREVEXRoomEvents.Count; i++)
                 {
 
-                    QuaviZo.sources.TELREVEXRoomEvent tre = b1.TELREVEXRoomEvents[i];
-                    List<QuaviZo.sources.TELREVEXRoomEventBDD> elts = myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXRoomEventsSQL(0, tre.idEvent, 2);
+                    QuaviZo.sources.TVTRoomEvent tre = b1.TELREVEXRoomEvents[i];
+                    List<QuaviZo.sources.TVTRoomEventBDD> elts = myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXRoomEventsSQL(0, tre.idEvent, 2);
                 }
             }
 
@@ -804,7 +804,7 @@ namespace QuaviZo.booking
         /// "&lt;name&gt;_full&lt;ext&gt;"; e.g. "12.xml" becomes "12_full.xml". Returns true only
         /// when the file was written, and a null b1 writes nothing.
         /// </summary>
-        public bool gereSaveEvents1(QuaviZo.sources.TELREVEXBookingElt Be, QuaviZo.sources.TELREVEXBooking b1, string filename, bool force)
+        public bool gereSaveEvents1(QuaviZo.sources.TVTBookingElt Be, QuaviZo.sources.TVTBooking b1, string filename, bool force)
         {
 
             try
@@ -825,7 +825,7 @@ namespace QuaviZo.booking
                 bool different = true;
                 if (force == false) //not mode force
                 {
-                    QuaviZo.sources.TELREVEXBooking b1old = new QuaviZo.sources.TELREVEXBooking();
+                    QuaviZo.sources.TVTBooking b1old = new QuaviZo.sources.TVTBooking();
                     if (!File.Exists(ffname))
                     {
                         if (p.modeDebug) AjouteDebug("gereSaveEvents1 : No old calendar file for full events (1)" + ffname);
@@ -836,7 +836,7 @@ namespace QuaviZo.booking
                         if (b1old != null)
                         {
                             string erreur = "";
-                            if (b1old.compare(b1, out erreur))
+                            if (b1old.compare(b1, ref erreur))
                             {
                                 different = false;
                             }
@@ -980,7 +980,7 @@ namespace QuaviZo.booking
             {
                 for (int k = 0; k < p.TELREVEXBookingElts.Count; k++)
                 {
-                    QuaviZo.sources.TELREVEXBookingElt t = p.TELREVEXBookingElts[k];
+                    QuaviZo.sources.TVTBookingElt t = p.TELREVEXBookingElts[k];
                     try
                     {
                         if (t.Batiments != null && t.Batiments.Count > 0)
@@ -1025,7 +1025,7 @@ namespace QuaviZo.booking
             {
                 for (int k = 0; k < p.TELREVEXBookingElts.Count; k++)
                 {
-                    QuaviZo.sources.TELREVEXBookingElt t = p.TELREVEXBookingElts[k];
+                    QuaviZo.sources.TVTBookingElt t = p.TELREVEXBookingElts[k];
                     try
                     {
                         if (t.Batiments != null && t.Batiments.Count > 0)
@@ -1127,7 +1127,7 @@ namespace QuaviZo.booking
             {
                 for (int k = 0; k < p.TELREVEXBookingElts.Count; k++)
                 {
-                    QuaviZo.sources.TELREVEXBookingElt t = p.TELREVEXBookingElts[k];
+                    QuaviZo.sources.TVTBookingElt t = p.TELREVEXBookingElts[k];
                     try
                     {
                         if (t.Batiments != null && t.Batiments.Count > 0)

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Security;
 using System.Net.Http;
-using System.ServiceProcess;
 using System.Data.Sql;
 using System.Security.Principal;
 using QuaviZo.sources;
@@ -39,16 +38,16 @@ namespace QuaviZo.booking
                     // Without the configuration file nothing runs and "" is returned.
                     if (!File.Exists(filename)) return "";
 
-                    this.bs = new sources.TELREVEXBookingSynchro();
+                    this.bs = new sources.TVTBookingSynchro();
                     // A failed load falls back to an empty configuration, so BElts is then empty
                     // and no synchro is done.
                     bs = bs.load(filename);
                     if (bs == null)
                     {
                         this.AjouteDebug("testSynchroBooking error while loading " + filename);
-                        bs = new sources.TELREVEXBookingSynchro();
+                        bs = new sources.TVTBookingSynchro();
                     }
-                    bs.tse = new sources.TELREVEXBookingSynchroErrors();
+                    bs.tse = new sources.TVTBookingSynchroErrors();
                     String esm = myTELREVEXHelper.TELREVEX.TVToolsLocalDirectory + @"\prive\dotnet\TELREVEXBooking\errorsSynchroMess.xml";
                     if (File.Exists(esm))
                     {

@@ -145,7 +145,7 @@ namespace QuaviZo.booking
 
                                 bool keep = true;
 
-                                bool deleted = QuaviZo.booking.bookingSystem.getBitFromValue(p.TVTBookingElts[i].Flags1, 24);
+                                bool deleted = this.getBitFromValue(p.TVTBookingElts[i].Flags1, 24);
 
                                 if (p.TVTBookingElts[i].filename == "FFA.xml" || p.TVTBookingElts[i].filename == "gpsa3.xml" | p.TVTBookingElts[i].filename == "Dorrera Office365") deleted = true;
 
@@ -663,7 +663,7 @@ namespace QuaviZo.booking
 
         public async Task<string> creeEvent(QuaviZo.sources.TVTBookingElt t,QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r, QuaviZo.sources.TVTRoomEventBDD rev)
         {
-            bool use_microsoft_graph = QuaviZo.booking.bookingSystem.getBitFromValue(t.Flags1, 15);
+            bool use_microsoft_graph = this.getBitFromValue(t.Flags1, 15);
             try
             {
 
@@ -707,7 +707,7 @@ namespace QuaviZo.booking
 
         public async Task<string> deleteEventASync(QuaviZo.sources.TVTBookingElt t, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r, string appID)
         {
-            bool use_microsoft_graph = QuaviZo.booking.bookingSystem.getBitFromValue(t.Flags1, 15);
+            bool use_microsoft_graph = this.getBitFromValue(t.Flags1, 15);
             try
             {
 

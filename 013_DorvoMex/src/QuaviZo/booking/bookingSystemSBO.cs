@@ -12,16 +12,11 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using QuaviZo.sources;
-using TVTScheduler.smtp;
-using System.ServiceProcess;
 using Microsoft.Exchange.WebServices.Data;
-using Microsoft.Graph;
 using Microsoft.Identity.Client;
-using Microsoft.Graph.Auth;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlServerCe;
-using LinqToTwitter;
 using System.Security.Authentication;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Data.SqlServerCe;
-using System.Drawing.Imaging;
 
 using System.Net;
 using System.Net.Http;
@@ -10,7 +9,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using System.Threading;
 
-using QuaviZo.helper;
 using QuaviZo.Helper;
 using System.Security.Cryptography;
 
@@ -240,8 +238,8 @@ namespace QuaviZo.booking {
         /// <summary>
         /// Adds a calendar event to the room and its bookings
         /// </summary>
-        private void retrieveElement(Event res, QuaviZo.sources.Room r, DriveService service1, QuaviZo.sources.TELREVEXBooking b,
-                                     QuaviZo.sources.TELREVEXBooking b1,
+        private void retrieveElement(Event res, QuaviZo.sources.Room r, DriveService service1, QuaviZo.sources.TVTBooking b,
+                                     QuaviZo.sources.TVTBooking b1,
                                      List<string> calendarItemS, DateTime startTime,
                                      DateTime endTime, DateTime endTime1) {
             // recup des attachments
@@ -414,7 +412,7 @@ namespace QuaviZo.booking {
                             if (eventB == false) {
                                 calendarItemS.Add(multi);
                                 // create event
-                                sources.TELREVEXRoomEvent e = new sources.TELREVEXRoomEvent();
+                                sources.TVTRoomEvent e = new sources.TVTRoomEvent();
                                 if (res.Summary != null) {
                                     e.name = res.Summary;
                                 }
@@ -515,7 +513,7 @@ namespace QuaviZo.booking {
                                             // telrevexDispo; a failed load is logged and is
                                             // retried on the next event.
                                             if (telrevexDispo == null) {
-                                                telrevexDispo = new sources.TELREVEXDisposition();
+                                                telrevexDispo = new sources.TVTDisposition();
                                                 telrevexDispo = telrevexDispo.load("dispositions.xml");
                                             }
                                             if (telrevexDispo == null) AjouteDebug("GSuite dispo3 pas pu charger telrevexDispo");
@@ -680,7 +678,7 @@ namespace QuaviZo.booking {
                         }
 
                         // create event
-                        sources.TELREVEXRoomEvent e = new sources.TELREVEXRoomEvent();
+                        sources.TVTRoomEvent e = new sources.TVTRoomEvent();
                         if (res.Summary != null) {
                             e.name = res.Summary;
                         }
@@ -728,7 +726,7 @@ namespace QuaviZo.booking {
         }
 
         // cccVerifie si c'est normal d'aller sur le serveur prendre le calendrier
-        public bool verifieNotificationsG(QuaviZo.sources.TELREVEXBookingElt t, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r) {                                   
+        public bool verifieNotificationsG(QuaviZo.sources.TVTBookingElt t, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r) {                                   
             int interval = 1;
             
             DateTime d1 = DateTime.Now;
@@ -784,7 +782,7 @@ namespace QuaviZo.booking {
         // creation d'evenement de reservation de part la borne 
         // La resa est en local 
         // creation evenement sur google calendar        
-        public string creeEventG(QuaviZo.sources.TELREVEXBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r,
+        public string creeEventG(QuaviZo.sources.TVTBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r,
                                       string appID, DateTime startDate,DateTime endDate, string mytext, 
                                       string description, string recurrence, string exception, string recurringEventId, int color, ref string debugMess) {
             AjouteDebug("creeEventG" + mytext + " room=" + r.name);
@@ -916,7 +914,7 @@ namespace QuaviZo.booking {
 
         // suppression d'evenement de reservation de part la borne 
         // La resa est en local
-        public string deleteEventG(QuaviZo.sources.TELREVEXBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r,
+        public string deleteEventG(QuaviZo.sources.TVTBookingElt Be, QuaviZo.sources.Batiment bat, QuaviZo.sources.Room r,
                                       string appID, ref string debugMess) {
             AjouteDebug("deleteEventG room=" + r.name + " appID=" + appID);
             try {
