@@ -1,7 +1,7 @@
 // Members of the core data types that only the booking engine uses (the types are partial; their
 // other members are in 004_QuaviZo/src/sources/types and 009_QuaviZo/src/QuaviZo/sources).
-// Values that have no column of their own are kept in the Param1 text as "¤key,value" pairs
-// (bookingArguments); key 8 is "linked", as the engine itself reads it in TVTRoomEvent.extented.
+// Values that have no column of their own are kept in a Param text as numbered arguments
+// (basicParametersClass); 8 is "linked", as the engine itself reads it in TVTRoomEvent.extented.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -9,25 +9,20 @@ using System.Xml.Serialization;
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// The "¤key,value" list kept in a Param text.
+    /// The numbered arguments of a Param text (basicParametersClass format "n,value¤n,value").
     /// </summary>
     public static class bookingArguments
     {
         public static string get(string param, int key, string def)
         {
-            if (string.IsNullOrEmpty(param)) return def;
-            foreach (string part in param.Split('¤'))
-            {
-                int comma = part.IndexOf(',');
-                if (comma > 0 && part.Substring(0, comma) == key.ToString()) return part.Substring(comma + 1);
-            }
-            return def;
+            string v = basicParametersClass.getArgument(param, key);
+            return v == "" ? def : v;
         }
 
         public static int getInt(string param, int key, int def)
         {
             int v;
-            return int.TryParse(get(param, key, ""), out v) ? v : def;
+            return int.TryParse(basicParametersClass.getArgument(param, key), out v) ? v : def;
         }
 
         public static string make(params object[] vals)
@@ -35,7 +30,7 @@ namespace QuaviZo.sources
             string s = "";
             for (int i = 0; i + 1 < vals.Length; i += 2)
             {
-                s += "¤" + vals[i] + "," + Convert.ToString(vals[i + 1], System.Globalization.CultureInfo.InvariantCulture);
+                s = basicParametersClass.addArgument(s, (int)vals[i], Convert.ToString(vals[i + 1], System.Globalization.CultureInfo.InvariantCulture));
             }
             return s;
         }
@@ -169,9 +164,10 @@ namespace QuaviZo.sources
         [XmlIgnore] public string cleodeEventSubject = "";
 
         /// <summary>
-        /// The building's lights, sensors and release settings from Param1 (IPX800 address and login in Param2).
+        /// The building's lights, sensors and release settings from Param1 (IPX800 address and login in Param2);
+        /// metArgument unpacks Param5.
         /// </summary>
-        public void metArgument()
+        public void metArgumentBooking()
         {
             domoticServerID = bookingArguments.getInt(Param1, 0, 0);
             capteur = bookingArguments.getInt(Param1, 1, 0);
@@ -301,11 +297,6 @@ namespace QuaviZo.sources
         public int duree;
     }
 
-    public partial class Floor
-    {
-        public DateTime lastModified;
-    }
-
     public partial class Room
     {
         [XmlIgnore] public Microsoft.Exchange.WebServices.Data.ExchangeService myService = null;
@@ -317,8 +308,6 @@ namespace QuaviZo.sources
         [XmlIgnore] public bool error;
         [XmlIgnore] public string debugMessage = "";
         [XmlIgnore] public DateTime lastDateSynchro = new DateTime(1900, 1, 1);
-        [XmlIgnore] public bool clign;
-        [XmlIgnore] public bool clign1;
         [XmlIgnore] public roomTraceListener traceListener = null;
 
         /// <summary>

@@ -122,6 +122,7 @@ namespace QuaviZo.sources
                 foreach (Batiment bat in be.Batiments)
                 {
                     bat.metArgument();
+                    bat.metArgumentBooking();
                     if (bat.capteurs == null) continue;
                     foreach (capteur c in bat.capteurs) c.metArgument();
                 }

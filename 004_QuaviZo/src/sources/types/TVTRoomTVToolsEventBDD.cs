@@ -47,5 +47,10 @@ namespace QuaviZo.sources
         public int status;
         public int synchro;
         public string title = "";
+
+        // Called before the row is written; no field of the core is kept in the Param arguments.
+        public void faitArgument()
+        {
+        }
     }
 }
