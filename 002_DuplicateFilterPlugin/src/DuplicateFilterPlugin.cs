@@ -23,7 +23,7 @@ public class DuplicateFilterPlugin : IRssUniversalPlugin
     private DuplicateDetectionMode _detectionMode;
     private int _maxHistorySize;
 
-    private string _logPath = @"C:\tvtools\webaccessApi\SybeVik\logs\DuplicateFilterPlugin.log";
+    private string _logPath = System.IO.Path.Combine(AppContext.GetData("TVTools.PluginLogsDir") as string ?? System.IO.Path.GetTempPath(), "DuplicateFilterPlugin.log"); // the host's setting Plugins:LogsDir
 
     public bool IsEnabled { get; set; } = true;
 
