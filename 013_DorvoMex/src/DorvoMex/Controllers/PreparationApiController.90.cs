@@ -1,7 +1,6 @@
 using Chilkat;
 using DevExpress.XtraRichEdit.API.Native;
 using Microsoft.Exchange.WebServices.Data;
-using Microsoft.Owin.Security;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -20,7 +19,7 @@ using System.Security.Principal;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Results;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers
@@ -174,10 +173,10 @@ namespace DorvoMex.Controllers
                 originalName = originalName.TrimEnd('\\');
                 AjouteDebug("chercheMediasPourCacheServeurHTTP origName=" + originalName);
                 string root1 = Path.GetDirectoryName(originalName);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
+                TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
                 string mediaName = mediasDir + @"\videos\" + originalName;
                 AjouteDebug("chercheMediasPourCacheServeurHTTP filename=" + mediaName + " root1=" + root1);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
+                TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
                 if (gp1 != null)
                 {
                     string destFile = Path.GetDirectoryName(mediaName) + "\\" + gp1.command2;
@@ -216,10 +215,10 @@ namespace DorvoMex.Controllers
                 originalName = originalName.TrimEnd('\\');
                 AjouteDebug("chercheMediasPourCacheServeurFTP origName=" + originalName);
                 string root1 = Path.GetDirectoryName(originalName);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
+                TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
                 string mediaName = mediasDir + @"\videos\" + originalName;
                 AjouteDebug("chercheMediasPourCacheServeurFTP filename=" + mediaName + " root1=" + root1);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
+                TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
                 if (gp1 != null)
                 {
                     AjouteDebug("chercheMediasPourCacheServeurFTP gp1=" + SerializeObject(gp1));
@@ -313,10 +312,10 @@ namespace DorvoMex.Controllers
                 originalName = originalName.TrimEnd('\\');
                 AjouteDebug("chercheMediasPourCacheServeurSharePoint origName=" + originalName);
                 string root1 = Path.GetDirectoryName(originalName);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
+                TELREVEXAwesomiumParams gp = new TELREVEXAwesomiumParams();
                 string mediaName = mediasDir + @"\videos\" + originalName;
                 AjouteDebug("chercheMediasPourCacheServeurSharePoint filename=" + mediaName + " root1=" + root1);
-                TELREVEXScheduler.sources.TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
+                TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
                 if (gp1 != null)
                 {
                     AjouteDebug("succeed");
