@@ -3,6 +3,7 @@
 -- SQL Server stand-in (stubs/SqlServer). One table a batch (GO): a table another part's schema made already stays
 -- as it is. The databaseVersion row tells the registry's own upgrade that these tables stand.
 
+USE braralinEVW;
 CREATE TABLE databaseVersion (compteur INT IDENTITY(1,1) PRIMARY KEY, [version] INT);
 GO
 INSERT INTO databaseVersion([version]) VALUES (15);

@@ -2,6 +2,7 @@
 -- UpdateDatabaseStructure/UpdateDatabaseDevicesStructure code use). Loaded by the SQL Server stand-in.
 -- One table a batch (GO): a table another part's schema made already stays as it is.
 
+USE NorraRia;
 CREATE TABLE databaseVersion (compteur INT IDENTITY(1,1) PRIMARY KEY, [version] INT);
 GO
 

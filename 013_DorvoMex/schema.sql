@@ -1,6 +1,7 @@
 -- Tables that DorvoMex's login job reads and writes on the SQL Server stand-in (typeDB 2).
 -- users keeps the column order that TVToolsLocalDatabase reads by position (param3 holds the
 -- password hash); logs, RefreshTokens and UserSessionCache as updateDatabaseDefinitionSQL makes them.
+USE TVTools;
 CREATE TABLE users (
   Compteur INT IDENTITY(1,1) PRIMARY KEY,
   Name NVARCHAR(50), Password NVARCHAR(50), Groupe INT, email NVARCHAR(50), info NVARCHAR(512),

@@ -19,13 +19,30 @@ sealed class Contexte
 sealed class Moteur : IDisposable
 {
     static readonly bool Trace = Environment.GetEnvironmentVariable("TDS_TRACE") == "1";
-    readonly SqliteConnection db;
+    /// <summary>The data file given on the command line: catalog master (and logins naming no database).</summary>
+    public static string Donnees = "standin.db";
+    SqliteConnection db;
+    public string Catalogue { get; private set; }
     int tranCount;
     long tranId;
 
-    public Moteur(string fichier)
+    public Moteur(string catalogue) => Ouvrir(catalogue);
+
+    /// <summary>Each catalog (Initial Catalog, USE) is a SQLite file of its own beside the data file,
+    /// named after it: standin.db holds master, standin.TVTools.db the catalog TVTools.</summary>
+    public static string Fichier(string catalogue)
     {
-        db = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = fichier, DefaultTimeout = 30, Pooling = false }.ToString());
+        if (string.IsNullOrEmpty(catalogue) || catalogue.Equals("master", StringComparison.OrdinalIgnoreCase)) return Donnees;
+        string nom = System.Text.RegularExpressions.Regex.Replace(catalogue.ToLowerInvariant(), @"[^a-z0-9_\-]", "_");
+        string plein = Path.GetFullPath(Donnees);
+        return Path.Combine(Path.GetDirectoryName(plein), Path.GetFileNameWithoutExtension(plein) + "." + nom + Path.GetExtension(plein));
+    }
+
+    void Ouvrir(string catalogue)
+    {
+        db?.Dispose();
+        Catalogue = string.IsNullOrEmpty(catalogue) ? "master" : catalogue;
+        db = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = Fichier(catalogue), DefaultTimeout = 30, Pooling = false }.ToString());
         db.Open();
         db.CreateFunction("OBJECT_ID", (string n) => n == null ? (long?)null : TSql.ObjectId(n));
         db.CreateFunction("OBJECT_ID", (string n, string t) => n == null ? (long?)null : TSql.ObjectId(n));
@@ -41,8 +58,8 @@ sealed class Moteur : IDisposable
             "CREATE TEMP VIEW sys_procedures AS SELECT name, OBJECT_ID(name) AS object_id FROM main.__procs",
             "CREATE TEMP VIEW sys_indexes AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(tbl_name) AS object_id FROM main.sqlite_master WHERE type='index'",
             "CREATE TEMP VIEW sys_columns AS SELECT p.name COLLATE NOCASE AS name, OBJECT_ID(m.name) AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
-            "CREATE TEMP VIEW information_schema_tables AS SELECT 'TVT' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
-            "CREATE TEMP VIEW information_schema_columns AS SELECT 'TVT' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+            "CREATE TEMP VIEW information_schema_tables AS SELECT '" + Catalogue.Replace("'", "''") + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
+            "CREATE TEMP VIEW information_schema_columns AS SELECT '" + Catalogue.Replace("'", "''") + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
         })
             Brut(s);
     }
@@ -171,7 +188,15 @@ sealed class Moteur : IDisposable
                 }
                 return; // SET NOCOUNT, SET XACT_ABORT, ...: session options the stand-in does not need
             case "DECLARE": Declarer(j, ctx); return;
-            case "PRINT": case "USE": return;
+            case "PRINT": return;
+            case "USE":
+                {
+                    if (tranCount > 0) throw new ErreurSql("USE is not allowed in a transaction by the stand-in.");
+                    string avant = Catalogue;
+                    Ouvrir(j[1].T);
+                    ctx.W?.EnvChange(1, Catalogue, avant);
+                    return;
+                }
             case "RAISERROR":
                 {
                     var a = TSql.ElementsAlter(j.GetRange(2, j.Count - 3), 0).Select(e => Scalaire("SELECT " + Reecrire(e, ctx), ctx)).ToList();
@@ -213,10 +238,112 @@ sealed class Moteur : IDisposable
                 }
                 if (MiseAJourVariables(j, ctx)) return;
                 break;
+            case "MERGE": Fusion(j, ctx); return;
             case "TRUNCATE": Resultats("DELETE FROM " + Reecrire(j.GetRange(2, j.Count - 2), ctx), ctx, 0xC4); return;
         }
         int cmd = m switch { "SELECT" => 0xC1, "INSERT" => 0xC3, "DELETE" => 0xC4, "UPDATE" => 0xC5, _ => 0 };
         Resultats(Reecrire(j, ctx), ctx, cmd);
+    }
+
+    /// <summary>MERGE target USING source ON cond WHEN MATCHED THEN UPDATE SET .. WHEN NOT MATCHED THEN
+    /// INSERT (..) VALUES (..): run as UPDATE .. FROM source WHERE cond, then INSERT .. SELECT .. FROM source
+    /// WHERE NOT EXISTS (the target row for cond), which SQLite takes without a unique key.</summary>
+    void Fusion(List<Jeton> j, Contexte ctx)
+    {
+        int k = 1, prof = 0;
+        if (j[k].Est("INTO")) k++;
+        var cible = new List<Jeton>();
+        while (k < j.Count && !j[k].Est("WITH") && !j[k].Est("AS") && !j[k].Est("USING")) cible.Add(j[k++]);
+        if (k < j.Count && j[k].Est("WITH")) k = Fermante(j, k + 1) + 1;
+        if (k < j.Count && j[k].Est("AS")) k++;
+        Jeton aliasCible = j[k].Est("USING") ? cible[^1] : j[k++];
+        if (!j[k].Est("USING")) throw new ErreurSql("Incorrect syntax near '" + j[k].T + "' (MERGE).");
+        k++;
+        var source = new List<Jeton>();
+        int o = k, f = j[k].Sym("(") ? Fermante(j, k) : k;
+        if (f == k) while (k < j.Count && !j[k].Est("AS") && !j[k].Est("ON")) source.Add(j[k++]);
+        else k = f + 1;
+        if (k < j.Count && j[k].Est("AS")) k++;
+        Jeton aliasSource = j[k].Est("ON") ? source[^1] : j[k++];
+        var colonnes = new List<Jeton>();
+        if (j[k].Sym("(")) { int g = Fermante(j, k); colonnes = j.GetRange(k + 1, g - k - 1).Where(t => !t.Sym(",")).ToList(); k = g + 1; }
+        if (source.Count == 0)
+        {
+            source.Add(new(Sorte.Sym, "("));
+            if (j[o + 1].Est("VALUES"))
+            {
+                // (VALUES (a, b), (c, d)) AS s (x, y) -> (SELECT a AS x, b AS y UNION ALL SELECT c, d)
+                foreach (var ligne in TSql.ElementsAlter(j.GetRange(o + 2, f - o - 2), 0))
+                {
+                    if (source.Count > 1) { source.Add(new(Sorte.Mot, "UNION")); source.Add(new(Sorte.Mot, "ALL")); }
+                    source.Add(new(Sorte.Mot, "SELECT"));
+                    var vals = TSql.ElementsAlter(ligne.GetRange(1, ligne.Count - 2), 0);
+                    for (int v = 0; v < vals.Count; v++)
+                    {
+                        if (v > 0) source.Add(new(Sorte.Sym, ","));
+                        source.AddRange(vals[v]);
+                        if (v < colonnes.Count) { source.Add(new(Sorte.Mot, "AS")); source.Add(colonnes[v]); }
+                    }
+                }
+            }
+            else source.AddRange(j.GetRange(o + 1, f - o - 1));
+            source.Add(new(Sorte.Sym, ")"));
+        }
+        if (!j[k].Est("ON")) throw new ErreurSql("Incorrect syntax near '" + j[k].T + "' (MERGE).");
+        var quand = new List<List<Jeton>>();
+        var cond = new List<Jeton>();
+        for (k++; k < j.Count; k++)
+        {
+            if (j[k].Sym("(")) prof++; else if (j[k].Sym(")")) prof--;
+            if (prof == 0 && j[k].Est("WHEN")) quand.Add(new List<Jeton>());
+            if (quand.Count == 0) cond.Add(j[k]); else quand[^1].Add(j[k]);
+        }
+        List<Jeton> De() => new List<Jeton> { new(Sorte.Mot, "FROM") }.Concat(source).Append(new(Sorte.Mot, "AS")).Append(aliasSource).ToList();
+        List<Jeton> Ou(List<Jeton> et)
+        {
+            var w = new List<Jeton> { new(Sorte.Mot, "WHERE"), new(Sorte.Sym, "(") };
+            w.AddRange(cond); w.Add(new(Sorte.Sym, ")"));
+            if (et.Count > 0) { w.Add(new(Sorte.Mot, "AND")); w.Add(new(Sorte.Sym, "(")); w.AddRange(et); w.Add(new(Sorte.Sym, ")")); }
+            return w;
+        }
+        // WHEN MATCHED first: the UPDATE must not see the rows the INSERT adds
+        foreach (var q in quand.OrderBy(q => q[1].Est("NOT") ? 1 : 0))
+        {
+            int alors = q.FindIndex(t => t.Est("THEN"));
+            bool non = q[1].Est("NOT");
+            int a = q.FindIndex(t => t.Est("AND"));
+            var et = a > 0 && a < alors ? q.GetRange(a + 1, alors - a - 1) : new List<Jeton>();
+            var action = q.GetRange(alors + 1, q.Count - alors - 1);
+            var phrase = new List<Jeton>();
+            if (!non && action[0].Est("UPDATE"))
+            {
+                phrase.Add(action[0]); phrase.AddRange(cible); phrase.Add(new(Sorte.Mot, "AS")); phrase.Add(aliasCible);
+                phrase.AddRange(action.Skip(1)); phrase.AddRange(De()); phrase.AddRange(Ou(et));
+            }
+            else if (non && action[0].Est("INSERT"))
+            {
+                int val = action.FindIndex(t => t.Est("VALUES"));
+                phrase.Add(action[0]); phrase.Add(new(Sorte.Mot, "INTO")); phrase.AddRange(cible);
+                phrase.AddRange(action.GetRange(1, val - 1));
+                phrase.Add(new(Sorte.Mot, "SELECT"));
+                phrase.AddRange(action.GetRange(val + 2, Fermante(action, val + 1) - val - 2));
+                phrase.AddRange(De());
+                phrase.Add(new(Sorte.Mot, "WHERE")); phrase.Add(new(Sorte.Mot, "NOT")); phrase.Add(new(Sorte.Mot, "EXISTS")); phrase.Add(new(Sorte.Sym, "("));
+                phrase.Add(new(Sorte.Mot, "SELECT")); phrase.Add(new(Sorte.Nombre, "1")); phrase.Add(new(Sorte.Mot, "FROM"));
+                phrase.AddRange(cible); phrase.Add(new(Sorte.Mot, "AS")); phrase.Add(aliasCible); phrase.AddRange(Ou(new List<Jeton>()));
+                phrase.Add(new(Sorte.Sym, ")"));
+                if (et.Count > 0) { phrase.Add(new(Sorte.Mot, "AND")); phrase.Add(new(Sorte.Sym, "(")); phrase.AddRange(et); phrase.Add(new(Sorte.Sym, ")")); }
+            }
+            else throw new ErreurSql("MERGE action '" + TSql.Texte(q) + "' is not handled by the stand-in.");
+            Phrase(phrase, ctx);
+        }
+    }
+
+    static int Fermante(List<Jeton> j, int i)
+    {
+        int prof = 0;
+        for (int k = i; k < j.Count; k++) { if (j[k].Sym("(")) prof++; else if (j[k].Sym(")") && --prof == 0) return k; }
+        return j.Count - 1;
     }
 
     void Declarer(List<Jeton> j, Contexte ctx)

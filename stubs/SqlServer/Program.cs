@@ -1,9 +1,10 @@
 // Stand-in for SQL Server (not SQL Server). No SQL Server runs on these machines, so this small program
 // answers the TDS protocol on 127.0.0.1 for the two SqlClient flavours the project uses (Encrypt=False,
-// no TLS) and keeps the data in one SQLite file (Microsoft.Data.Sqlite), rewriting the T-SQL forms that
-// the project's queries use before SQLite runs them.
+// no TLS) and keeps the data in SQLite files (Microsoft.Data.Sqlite), one a catalog (see Moteur.Fichier),
+// rewriting the T-SQL forms that the project's queries use before SQLite runs them.
 // Usage: SqlServerStandIn --port 14330 --data /tmp/db.sqlite [schema.sql ...]
-// The schema files run once at start (batches split on GO lines); errors in them are printed.
+// The schema files run once at start (batches split on GO lines), each in catalog master until a
+// `USE name` line in it picks another; errors in them are printed.
 // TDS_TRACE=1 in its environment prints each statement it hands to SQLite on stderr.
 using System.Net;
 using System.Net.Sockets;
@@ -20,15 +21,16 @@ for (int i = 0; i < args.Length; i++)
     else schemas.Add(args[i]);
 }
 
-using (var m = new Moteur(fichier))
-    foreach (var f in schemas)
+Moteur.Donnees = fichier;
+foreach (var f in schemas)
+    using (var m = new Moteur("master")) // a schema file fills master, or the catalogs its USE lines name
         foreach (var lot in System.Text.RegularExpressions.Regex.Split(File.ReadAllText(f), @"^\s*GO\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase))
-        {
-            if (string.IsNullOrWhiteSpace(lot)) continue;
-            var w = new TdsWriter();
-            m.Lot(lot, null, w, false);
-            if (w.Erreur != null) Console.Error.WriteLine(f + ": " + w.Erreur);
-        }
+            {
+                if (string.IsNullOrWhiteSpace(lot)) continue;
+                var w = new TdsWriter();
+                m.Lot(lot, null, w, false);
+                if (w.Erreur != null) Console.Error.WriteLine(f + ": " + w.Erreur);
+            }
 
 var ecoute = new TcpListener(IPAddress.Loopback, port);
 ecoute.Start();
@@ -36,18 +38,17 @@ Console.WriteLine("SQL Server stand-in listening on 127.0.0.1:" + port + ", data
 while (true)
 {
     var client = await ecoute.AcceptTcpClientAsync();
-    _ = Task.Run(() => new Session(client, fichier).Servir());
+    _ = Task.Run(() => new Session(client).Servir());
 }
 
 sealed class Session
 {
     readonly TcpClient client;
     readonly NetworkStream flux;
-    readonly string fichier;
     Moteur moteur;
     int taillePaquet = 4096;
 
-    public Session(TcpClient c, string f) { client = c; flux = c.GetStream(); fichier = f; client.NoDelay = true; }
+    public Session(TcpClient c) { client = c; flux = c.GetStream(); client.NoDelay = true; }
 
     public void Servir()
     {
@@ -152,8 +153,8 @@ sealed class Session
         r.Pos = 68;
         int ib = r.UShort(), cch = r.UShort();
         string base_ = cch > 0 ? Encoding.Unicode.GetString(data, ib, cch * 2) : "master";
-        moteur = new Moteur(fichier);
-        w.EnvChange(1, base_, "master");
+        moteur = new Moteur(base_);
+        w.EnvChange(1, moteur.Catalogue, "master");
         w.EnvChange(2, "us_english", "");
         w.Collation7();
         w.LoginAck();

@@ -184,8 +184,9 @@ static class TSql
                 {
                     var prec = l[^1];
                     string m = t.T.ToUpperInvariant();
-                    bool suite = false;
-                    if (m == "SELECT") suite = prec.Est("UNION") || prec.Est("ALL") || prec.Est("EXCEPT") || prec.Est("INTERSECT") || prec.Est("AS") || ((premier == "INSERT" || premier == "WITH") && !select);
+                    bool suite = premier == "MERGE"; // WHEN .. THEN UPDATE SET / INSERT belong to the MERGE up to its ';'
+                    if (suite) { }
+                    else if (m == "SELECT") suite = prec.Est("UNION") || prec.Est("ALL") || prec.Est("EXCEPT") || prec.Est("INTERSECT") || prec.Est("AS") || ((premier == "INSERT" || premier == "WITH") && !select);
                     else if (m == "SET") suite = premier == "UPDATE" && !setVu || prec.Est("DELETE") || prec.Est("UPDATE");
                     else if (m is "DELETE" or "UPDATE") suite = prec.Est("ON") || prec.Est("FOR");
                     else if (m == "EXEC" || m == "EXECUTE") suite = premier == "INSERT" && !select;

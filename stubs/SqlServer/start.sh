@@ -2,7 +2,8 @@
 # Starts the SQL Server stand-in (a TDS listener over SQLite, see Program.cs) in the background.
 # Usage: stubs/SqlServer/start.sh PORT DATAFILE [schema.sql ...]
 # Builds it, starts it on 127.0.0.1:PORT with DATAFILE (log beside it, DATAFILE.log), loads the schema
-# files, waits until it listens and prints the process id; stop it with kill PID.
+# files (each fills catalog master, or the catalog its `USE name;` line names: a file beside DATAFILE),
+# waits until it listens and prints the process id; stop it with kill PID.
 set -e
 here="$(cd "$(dirname "$0")" && pwd)"
 port="$1"; data="$2"; shift 2

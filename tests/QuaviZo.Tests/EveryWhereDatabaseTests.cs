@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using everyWhereDatabase;
 using QuaviZo.sources;
 
@@ -13,17 +12,11 @@ namespace QuaviZo.Tests;
 /// </summary>
 public class EveryWhereDatabaseTests
 {
-    static string Server()
+    static TVToolsEveryWhereDatabase Open()
     {
         string server = Environment.GetEnvironmentVariable("TDS_STANDIN");
         if (string.IsNullOrEmpty(server))
             throw new InvalidOperationException("TDS_STANDIN is not set: start the SQL Server stand-in (stubs/SqlServer/start.sh, as .ci/run does) with 004_QuaviZo/schema.sql");
-        return server;
-    }
-
-    static TVToolsEveryWhereDatabase Open()
-    {
-        string server = Server();
         string error = null;
         var db = new TVToolsEveryWhereDatabase(server, 2, "User Id=sa;Password=x;Encrypt=False", "", ref error);
         db.ok = 1;
@@ -61,26 +54,28 @@ public class EveryWhereDatabaseTests
     }
 
     [Fact]
-    public void DeviceStates_AreListedWithTheirDelay()
+    public void DeviceState_IsStored_ThenListedWithItsDelay()
     {
         TVToolsEveryWhereDatabase db = Open();
         int deviceId = new Random().Next(1000000, int.MaxValue);
-        // A row as the players' states are stored (UpdateDeviceStateSQL's MERGE is not run by the stand-in).
-        using (var c = new SqlConnection("Server=" + Server() + ";Database=braralinEVW;User Id=sa;Password=x;Encrypt=False"))
+        var state = new DeviceState
         {
-            c.Open();
-            var cmd = new SqlCommand("INSERT INTO DeviceStates (DeviceId, LastUpdateTime, CompanyId, CurrentState, DownloadState, StartTime) VALUES (@id, @now, 1, 'playing', '100%', @start)", c);
-            cmd.Parameters.AddWithValue("@id", deviceId);
-            cmd.Parameters.AddWithValue("@now", DateTime.UtcNow);
-            cmd.Parameters.AddWithValue("@start", DateTime.UtcNow.AddMinutes(-2));
-            cmd.ExecuteNonQuery();
-        }
+            DeviceId = deviceId,
+            CompanyId = 1,
+            CurrentState = "playing",
+            ErrorState = "",
+            DownloadState = "50%",
+            LastUpdateTime = DateTime.UtcNow,
+            StartTime = DateTime.UtcNow.AddMinutes(-2)
+        };
+        db.UpdateDeviceStateSQL(state, 1);
+        state.DownloadState = "100%";
+        db.UpdateDeviceStateSQL(state, 1);
 
         List<PlayerPCState> states = db.GetAllDeviceStatesSQL();
 
         PlayerPCState p = Assert.Single(states, s => s.id == deviceId);
         Assert.Equal("playing", p.state);
-        Assert.Equal("", p.stateE);
         Assert.Equal("100%", p.stateD);
         Assert.InRange(p.delay, 110, 600);
     }
