@@ -9,9 +9,15 @@ using NorraRia.Datas.Databases.Authentication.Implementations;
 using NorraRia.Datas.Databases.Authentication.Interfaces;
 using NorraRia.Datas.Common.Security;
 using NorraRia.Datas.Common.Services.AI;
+using NorraRia.Datas.Databases.Buildings.Implementations;
+using NorraRia.Datas.Databases.Buildings.Interfaces;
 using NorraRia.Datas.Databases.JournalModif.Implementations;
 using NorraRia.Datas.Databases.Recordset.Implementations;
 using NorraRia.Datas.Databases.Recordset.Interfaces;
+using NorraRia.Datas.Databases.Resources.Implementations;
+using NorraRia.Datas.Databases.Resources.Interfaces;
+using NorraRia.Datas.Databases.Sensors.Implementations;
+using NorraRia.Datas.Databases.Sensors.Interfaces;
 using NorraRia.Datas.Databases.JournalModif.Interfaces;
 using NorraRia.Datas.Databases.Users.Implementations;
 using NorraRia.Datas.Databases.Users.Interfaces;
@@ -62,6 +68,12 @@ namespace NorraRia
             services.AddScoped<IUpdateDatabaseDevicesStructure, UpdateDatabaseDevicesStructure>();
             services.AddScoped<IRecordsetCacheRepository, RecordsetCacheRepository>();
             services.AddScoped<IRecordSetCacheService, RecordSetCacheService>();
+            services.AddScoped<IBatimentRepository, BatimentRepository>();
+            services.AddScoped<IFloorRepository, FloorRepository>();
+            services.AddScoped<IRoomRepository, RoomRepository>();
+            services.AddScoped<IRessourceRepository, RessourceRepository>();
+            services.AddScoped<IIPX800Repository, IPX800Repository>();
+            services.AddScoped<ICapteurRepository, CapteurRepository>();
 
             // hosted services: temporary RecordSets cleanup, AI keys of appsettings.json encrypted at start
             services.AddSingleton<ApiKeyDecryptionService>();
@@ -72,6 +84,8 @@ namespace NorraRia
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();
             services.AddScoped<TelsaRa.ISettingsGlobalService, SettingsGlobalService>();
+            services.AddScoped<TelsaRa.IBuildingService, BuildingService>();
+            services.AddScoped<TelsaRa.IResourceService, ResourceService>();
 
             // JWT bearer for TelsaRa
             services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)

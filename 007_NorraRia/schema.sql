@@ -226,6 +226,132 @@ CREATE TABLE RecordSetCache (
 );
 GO
 
+-- buildings: column order as BatimentRepository, FloorRepository and RessourceRepository read SELECT *
+CREATE TABLE Site (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    bookingElt INT,
+    name NVARCHAR(255),
+    Description NVARCHAR(4000),
+    Flags1 INT,
+    Flags2 INT,
+    Param1 NVARCHAR(4000),
+    Param2 NVARCHAR(4000),
+    Param3 NVARCHAR(4000),
+    Param4 NVARCHAR(4000),
+    Param5 NVARCHAR(4000),
+    capteurLastModified DATETIME,
+    ubeeState INT,
+    ubeeStateLastModified DATETIME,
+    lastModifiedEvent DATETIME
+);
+GO
+
+CREATE TABLE Floors (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    idBat INT,
+    name NVARCHAR(255),
+    description NVARCHAR(4000),
+    [order] INT,
+    planID INT,
+    planName NVARCHAR(255),
+    Param1 NVARCHAR(4000),
+    Param2 NVARCHAR(4000),
+    Param3 NVARCHAR(4000),
+    Param4 NVARCHAR(4000),
+    Param5 NVARCHAR(4000),
+    planName2 NVARCHAR(255),
+    planID2 INT,
+    planMask NVARCHAR(255),
+    planID3 INT,
+    lastModified DATETIME
+);
+GO
+
+CREATE TABLE ressourcesTVT (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    ownerId INT,
+    ownerType INT,
+    [Type] INT,
+    Name NVARCHAR(255),
+    Param1 NVARCHAR(4000),
+    Param2 NVARCHAR(4000),
+    Param3 NVARCHAR(4000),
+    Param4 NVARCHAR(4000),
+    Param5 NVARCHAR(4000),
+    Flags INT
+);
+GO
+
+CREATE TABLE Room (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    site INT,
+    name NVARCHAR(255),
+    Description NVARCHAR(4000),
+    calendarName NVARCHAR(255),
+    calendarID NVARCHAR(255),
+    [user] NVARCHAR(255),
+    [password] NVARCHAR(255),
+    [type] INT,
+    capacity INT,
+    Flags1 INT,
+    Flags2 INT,
+    logoID INT,
+    logo NVARCHAR(255),
+    mid INT,
+    [order] INT,
+    Param1 NVARCHAR(4000),
+    Param2 NVARCHAR(4000),
+    Param3 NVARCHAR(4000),
+    Param4 NVARCHAR(4000),
+    Param5 NVARCHAR(4000)
+);
+GO
+
+CREATE TABLE IPX800 (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    batimentId INT,
+    name NVARCHAR(255),
+    description NVARCHAR(4000),
+    Flags1 INT,
+    Flags2 INT,
+    Param1 NVARCHAR(4000),
+    Param2 NVARCHAR(4000),
+    Param3 NVARCHAR(4000),
+    Param4 NVARCHAR(4000),
+    Param5 NVARCHAR(4000),
+    state INT,
+    stateLastModified DATETIME,
+    output1 INT,
+    output2 INT,
+    input1 INT,
+    input2 INT,
+    valsLastModified DATETIME
+);
+GO
+
+CREATE TABLE capteurs (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    IEEE NVARCHAR(255),
+    name NVARCHAR(255),
+    batID INT,
+    roomID INT,
+    bat INT,
+    batDate DATETIME,
+    occupancy INT,
+    occupancyDate DATETIME,
+    lastMessage DATETIME,
+    Param1 NVARCHAR(4000),
+    Param2 NVARCHAR(4000),
+    Param3 NVARCHAR(4000),
+    Param4 NVARCHAR(4000),
+    Param5 NVARCHAR(4000),
+    Flags INT,
+    ctype INT,
+    ipx800ID INT,
+    ipx800Port INT
+);
+GO
+
 -- UpdateDatabaseDevicesStructure's and UpdateDatabaseStructure's tables and columns
 CREATE TABLE Customers (
     [compteur] INT IDENTITY(1,1) PRIMARY KEY,

@@ -1,3 +1,6 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.SqlClient;
 
@@ -42,6 +45,20 @@ namespace NorraRia.Tests
             using SqlCommand command = new SqlCommand(sql, connection);
             foreach ((string name, object value) in parameters) command.Parameters.AddWithValue(name, value);
             return command.ExecuteScalar();
+        }
+
+        /// <summary>
+        /// A client holding the bearer token of a new user signed in through api/v1/Authentication.
+        /// </summary>
+        public async Task<HttpClient> SignedInClientAsync()
+        {
+            string email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test";
+            Scalar("INSERT INTO users (Name, email, company_ID, param3) VALUES ('Test user', @email, 4, 'secret1')", ("@email", email));
+            HttpClient client = CreateClient();
+            HttpResponseMessage login = await client.PostAsJsonAsync("/api/v1/Authentication/Authenticate", new { Username = email, Password = "secret1" });
+            JsonElement tokens = await login.Content.ReadFromJsonAsync<JsonElement>();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", tokens.GetProperty("AccessToken").GetString());
+            return client;
         }
 
         protected override void Dispose(bool disposing)
