@@ -21,18 +21,12 @@ using System.Xml.Serialization;
 using QRCoder;
 using Newtonsoft.Json;
 using System.Runtime.Serialization.Json;
-using Microsoft.Owin.Security.Cookies;
-using Microsoft.AspNet.Identity;
 using Microsoft.SharePoint.Client;
 using Google;
 using Newtonsoft.Json.Linq;
 
 
-using TELREVEXMail;
-using ConsoleAppTestFTP;
 using DorvoMex.Models;
-using TELREVEXScheduler;
-using TELREVEXScheduler.telrevexGoogle;
 using System.Xml.XPath;
 
 
@@ -40,7 +34,7 @@ namespace DorvoMex.Controllers
 {
     public partial class PreparationApiController : ApiController
     {
-        private userRights completeUserRights(myViewBag v, userRights r, TELREVEXScheduler.sources.TELREVEXUser u)
+        private userRights completeUserRights(myViewBag v, userRights r, TELREVEXUser u)
         {
             try
             {
@@ -304,7 +298,7 @@ namespace DorvoMex.Controllers
                     while (adminfollow != 0 && boubou < 20)
                     {
                         boubou++;
-                        TELREVEXScheduler.sources.TELREVEXUser theUserAdmin = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(adminfollow);
+                        TELREVEXUser theUserAdmin = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(adminfollow);
                         if (theUserAdmin != null)
                         {
                             theUserAdmin.putArgument();
