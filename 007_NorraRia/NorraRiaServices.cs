@@ -68,6 +68,7 @@ namespace NorraRia
             services.AddSingleton<AIConfigurationEncryptionService>();
             services.AddHostedService<AIConfigurationEncryptionHostedService>();
             services.AddHostedService<RecordSetCleanupService>();
+            services.AddRssPipeline(); // RSS pipeline and plug-ins (RssPipelineServices.cs)
 
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();
