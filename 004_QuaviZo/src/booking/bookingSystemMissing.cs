@@ -15,6 +15,7 @@ using QuaviZo.sources;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PeltaRex")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("QuaviZo.Tests")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("TVTBooking")]
 
 namespace QuaviZo.booking
 {
@@ -239,6 +240,20 @@ namespace QuaviZo.booking
         public static string GraphBaseUrl
         {
             get { return (Environment.GetEnvironmentVariable("TVT_GRAPH_URL") ?? "https://graph.microsoft.com").TrimEnd('/'); }
+        }
+    }
+}
+
+namespace QuaviZo.booking
+{
+    /// <summary>
+    /// The engine writes its side logs as log.WriteLine(file, message), log being the helper's log name.
+    /// </summary>
+    static class bookingLogWriter
+    {
+        public static void WriteLine(this string log, string fname, string mes)
+        {
+            File.AppendAllText(fname, DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " " + mes + "\r\n");
         }
     }
 }
