@@ -16,3 +16,4 @@ global using TelrevexAngField = DorvoMex.Models.TvtAngField;
 global using TELREVEXThumbnail = DorvoMex.Models.TVTThumbnail;
 global using TELREVEXRoomTVToolsEventBDD = QuaviZo.sources.TVTRoomTVToolsEventBDD;
 global using BraraLinDemande = QuaviZo.sources.TVToolsDemande;
+global using TELREVEXField = DorvoMex.Models.TVTField;

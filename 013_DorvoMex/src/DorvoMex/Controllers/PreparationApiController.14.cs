@@ -16,7 +16,6 @@ using Microsoft.Graph;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Microsoft.Exchange.WebServices.Data;
-using Sort = Microsoft.Exchange.WebServices.Data.Sort;
 using Microsoft.SharePoint.Client;
 using Ical.Net;
 using System.Net.Sockets;
