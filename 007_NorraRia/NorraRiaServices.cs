@@ -38,6 +38,14 @@ namespace NorraRia
             TVToolsConfiguration tvTools = configuration.GetSection("TVTools").Get<TVToolsConfiguration>() ?? new TVToolsConfiguration();
             BraraLinConfiguration braraLin = configuration.GetSection("BraraLin").Get<BraraLinConfiguration>() ?? new BraraLinConfiguration();
             JwtSettings jwt = configuration.GetSection("Jwt").Get<JwtSettings>() ?? new JwtSettings();
+            // folders of appsettings.json may be relative to the working folder
+            tvTools.TVToolsDir = FullPath(tvTools.TVToolsDir);
+            tvTools.MediasDir = FullPath(tvTools.MediasDir);
+            tvTools.UploadPath = FullPath(tvTools.UploadPath);
+            tvTools.EhpadPath = FullPath(tvTools.EhpadPath);
+            tvTools.TVTSlidePath = FullPath(tvTools.TVTSlidePath);
+            braraLin.BraraLinDir = FullPath(braraLin.BraraLinDir);
+            braraLin.MediasDir = FullPath(braraLin.MediasDir);
             services.AddSingleton<ITVToolsConfiguration>(tvTools);
             services.AddSingleton<IBraraLinConfiguration>(braraLin);
             services.AddSingleton(jwt);
@@ -52,6 +60,9 @@ namespace NorraRia
             services.AddScoped<IFileService, FileService>();
             services.AddScoped<ILicenseService, LicenseService>();
             services.AddScoped<IPPCCommandService, PPCCommandService>();
+            services.AddScoped<IDeviceRegistrationCodeService, DeviceRegistrationCodeService>();
+            services.AddScoped<IDeviceAuthenticationService, DeviceAuthenticationService>();
+            services.AddScoped<ICryptoService, CryptoService>();
             services.AddSingleton<NorraRia.Datas.Common.Middleware.Caching.ICacheService, NorraRia.Datas.Common.Middleware.Caching.CacheService>();
             services.AddScoped<IUpdateDatabaseStructure, UpdateDatabaseStructure>();
             services.AddSingleton<IDeviceCryptographicService, DeviceCryptographicService>();
@@ -111,6 +122,11 @@ namespace NorraRia
             services.AddControllers().AddApplicationPart(typeof(NorraRiaServices).Assembly)
                 .AddNewtonsoftJson(options => options.SerializerSettings.ContractResolver = new Newtonsoft.Json.Serialization.DefaultContractResolver());
             return services;
+        }
+
+        private static string FullPath(string path)
+        {
+            return string.IsNullOrEmpty(path) ? path : Path.GetFullPath(path);
         }
     }
 }

@@ -59,7 +59,7 @@ namespace TelsaRa.Controllers
             try
             {
                 // Corriger les chemins de fichiers (remplacer les slashes par des backslashes)
-                var cleanFilePath = fileName.Replace("/", "\\").Replace("%20", " ");
+                var cleanFilePath = fileName.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar).Replace("%20", " ");
 
                 // Appliquer la validation et nettoyage avancés du chemin
                 cleanFilePath = FileUtils.SanitizeFilename(cleanFilePath);
@@ -180,7 +180,7 @@ namespace TelsaRa.Controllers
             try
             {
                 // Corriger les chemins de fichiers (remplacer les slashes par des backslashes)
-                var cleanFilePath = fileName.Replace("/", "\\").Replace("%20", " ");
+                var cleanFilePath = fileName.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar).Replace("%20", " ");
 
                 // Appliquer la validation et nettoyage avancés du chemin
                 cleanFilePath = FileUtils.SanitizeFilename(cleanFilePath);
@@ -279,7 +279,7 @@ namespace TelsaRa.Controllers
             try
             {
                 // Préparer le chemin de destination
-                targetPath = targetPath.Replace("/", "\\").TrimStart('\\').Replace("%20", " ");
+                targetPath = targetPath.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar).Replace("%20", " ");
                 // Appliquer le nettoyage de chemin avancé
                 targetPath = FileUtils.SanitizeFilename(targetPath);
 
@@ -402,7 +402,7 @@ namespace TelsaRa.Controllers
             {
                 
                 fileName = FileUtils.SanitizeFilename(Path.GetFileName(fileName));
-                targetPath = targetPath.Replace("/", "\\").TrimStart('\\');
+                targetPath = targetPath.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar);
                 // Appliquer le nettoyage de chemin pour le targetPath
                 targetPath = FileUtils.SanitizeFilename(targetPath);
                 // Vérifier l'extension du fichier avant de continuer
