@@ -7,22 +7,6 @@ using QuaviZo.sources;
 namespace QuaviZo.Helper
 {
     /// <summary>
-    /// Options of the running service as the programs keep them (singletonForTVT.myTVTOptions).
-    /// </summary>
-    public partial class TVTOptions
-    {
-        public int typeBase = 1;                    // typeDB of the database: 0 Jet, 1 Compact, 2 SQL Server
-        public string sqlName = "";                 // database file (Compact) or server (SQL Server)
-        public string sqlOptions = "";
-        public string sqlPrefix = "";
-        public string serverURL = "";
-        public string serverCompany = "";
-        public string serverPassword = "";
-        public string serviceUser = "";
-        public string servicePassword = "";
-    }
-
-    /// <summary>
     /// What a program shares across its requests: the master class, the options, the log name.
     /// </summary>
     public partial class singletonForTVT
@@ -57,6 +41,8 @@ namespace QuaviZo.Helper
 
         // localDir: the program's own folder (log and options); TVToolsDir: the shared data folder;
         // logName: the debug log file, localDir\logName.txt.
+        // The options of the service are read from localDir\prive\TVTSchedulerOptions.xml (a
+        // serialized TVTOptions) when it is there; they give the database the helper connects to.
         public helper(string localDir, string TVToolsDir, string logName)
         {
             TVT.TVToolsLocalDirectory = localDir;
@@ -65,6 +51,25 @@ namespace QuaviZo.Helper
             mySingletonForTVT.log = logName;
             if (localDir != null && localDir != "" && logName != null && logName != "")
                 TVT.logFile = Path.Combine(localDir, logName + ".txt");
+            string optionsFile = Path.Combine(localDir ?? "", "prive", "TVTSchedulerOptions.xml");
+            if (!File.Exists(optionsFile)) return;
+            try
+            {
+                mySingletonForTVT.myTVTOptions = (TVTOptions)TVT.DeserializeObject(optionsFile, mySingletonForTVT.myTVTOptions);
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                AjouteDebug("helper: cannot read " + optionsFile + ": " + error);
+                return;
+            }
+            TVTOptions o = mySingletonForTVT.myTVTOptions;
+            TVT.typeDB = o.typeBase == 1 || o.typeBase == 2 ? o.typeBase : 0;
+            TVT.extDB = TVT.typeDB == 1 ? "sdf" : (TVT.typeDB == 2 ? "mdf" : "mdb");
+            TVT.sqlOptions = o.sqlOptions ?? "";
+            TVT.sqlPrefix = o.sqlPrefix ?? "";
+            string dataSource = TVT.typeDB == 2 ? o.sqlName : Path.Combine(localDir, "prive", "TVTScheduler." + TVT.extDB);
+            TVT.tvtEVW = new TVToolsLocalDatabase(TVT, dataSource, logName);
         }
 
         public void AjouteDebug(string mess)

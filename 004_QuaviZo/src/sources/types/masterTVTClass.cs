@@ -36,6 +36,54 @@ namespace QuaviZo.sources
 
         private static readonly object logLock = new object();
 
+        public masterTVTClass()
+        {
+        }
+
+        // localDirectory: the program's folder; typeDB as above; withLog: AjouteDebug also writes
+        // localDirectory\debug.txt.
+        public masterTVTClass(string localDirectory, int typeDB, bool withLog)
+        {
+            TVToolsLocalDirectory = localDirectory ?? "";
+            this.typeDB = typeDB;
+            if (withLog && TVToolsLocalDirectory != "") logFile = Path.Combine(TVToolsLocalDirectory, "debug.txt");
+        }
+
+        // After the company is connected: its options and users.
+        public void loadDatasASP()
+        {
+            tvt.tvto = tvtEVW.chargeOptions(myCompanyID, false);
+            tvt.TVTUserL = tvtEVW.getTVTUserList(myCompanyID, false);
+        }
+
+        // The messages of a language file: <messages><message id="88">text</message>...</messages>.
+        public void chargeMessage(string languageFile)
+        {
+            string f = languageFile.Replace('\\', Path.DirectorySeparatorChar);
+            if (!File.Exists(f))
+            {
+                AjouteDebug("chargeMessage: missing " + languageFile);
+                return;
+            }
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(f);
+            foreach (System.Xml.XmlElement e in doc.GetElementsByTagName("message"))
+            {
+                int id;
+                if (int.TryParse(e.GetAttribute("id"), out id)) messages[id] = e.InnerText;
+            }
+        }
+
+        // The object read from an XML file; the second argument gives the type.
+        public object DeserializeObject(string file, object o)
+        {
+            XmlSerializer xs = new XmlSerializer(o.GetType());
+            using (StreamReader sr = new StreamReader(file.Replace('\\', Path.DirectorySeparatorChar)))
+            {
+                return xs.Deserialize(sr);
+            }
+        }
+
         public void AjouteDebug(string mess)
         {
             string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + mess;
