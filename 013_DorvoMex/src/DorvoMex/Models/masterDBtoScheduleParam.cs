@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using QuaviZo.sources;
 using DorvoMex.Models;
 
-namespace DorvoMex
+namespace QuaviZo.sources
 {
     public class masterDBtoScheduleParam
     {

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
+using DorvoMex.Models;
 using QuaviZo.sources;
 
-namespace DorvoMex.Models
+namespace QuaviZo.sources
 {
     public class playlistResults
     {

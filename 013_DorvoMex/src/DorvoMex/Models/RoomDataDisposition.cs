@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using QuaviZo.sources;
+
+namespace DorvoMex.Models
+{
+    public class RoomDataDisposition
+    {
+        public int capacity { get; set; }
+        public int covid { get; set; }
+        public string enText { get; set; }
+        public string frText { get; set; }
+        public int id { get; set; }
+        public string picture { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using QuaviZo.sources;
+
+namespace DorvoMex.Models
+{
+    public class TVTTemplateDefField
+    {
+        public int templateNum { get; set; }
+        public string title { get; set; }
+        public int type { get; set; }
+    }
+}

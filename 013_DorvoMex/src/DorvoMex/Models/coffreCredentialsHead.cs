@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+using QuaviZo.sources;
+
+namespace DorvoMex.Models
+{
+    public class coffreCredentialsHead
+    {
+        public List<coffreCredential> coffres { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using QuaviZo.sources;
+
+namespace DorvoMex.Models
+{
+    public class ePLVScreen
+    {
+        public int deviceId { get; set; }
+        public int playlistId { get; set; }
+        public int scheduleLevelId { get; set; }
+    }
+}
