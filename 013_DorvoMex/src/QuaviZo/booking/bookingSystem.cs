@@ -67,6 +67,7 @@ namespace QuaviZo.booking
             {
 
                 myTVTHelper = new QuaviZo.Helper.helper(localDir, TVToolsDir,"logBookings");
+                myTVTHelper.chargeOptions("logBookings");
                 if (myTVTHelper.error != "")
                 {
                     AjouteDebug2("myTVTHelper error: " + myTVTHelper.error);

@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using QuaviZo.booking;
+using QuaviZo.sources;
+
+namespace QuaviZo.Tests;
+
+/// <summary>
+/// The core database of the booking engine (catalog TVTools) on its own SQL Server stand-in
+/// (stubs/SqlServer/start.sh with 004_QuaviZo/schemaTVTools.sql), the Google Calendar stand-in's folder
+/// (TVT_CALENDAR_DIR) and a data folder holding the options file that bookingSystem's helper reads.
+/// </summary>
+public class BookingFixture : IDisposable
+{
+    public readonly int port;
+    public readonly string dir;
+    readonly Process standIn;
+
+    public BookingFixture()
+    {
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Backend.sln"))) root = Path.GetDirectoryName(root);
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        dir = Path.Combine(Path.GetTempPath(), "booking-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        var psi = new ProcessStartInfo("bash", "stubs/SqlServer/start.sh " + port + " \"" + dir + "/standin.db\" 004_QuaviZo/schemaTVTools.sql")
+        {
+            WorkingDirectory = root,
+            RedirectStandardOutput = true,
+        };
+        using (Process p = Process.Start(psi))
+        {
+            string pid = p.StandardOutput.ReadToEnd().Trim();
+            p.WaitForExit();
+            if (p.ExitCode != 0) throw new InvalidOperationException("SQL Server stand-in did not start");
+            standIn = Process.GetProcessById(int.Parse(pid));
+        }
+        Environment.SetEnvironmentVariable("TVT_CALENDAR_DIR", Path.Combine(dir, "calendars"));
+        File.WriteAllText(dir + "\\prive\\TVTSchedulerOptions.xml",
+            "<?xml version=\"1.0\"?><TVTOptions><typeBase>2</typeBase><sqlName>127.0.0.1," + port +
+            "</sqlName><sqlOptions>User Id=sa;Password=x;Encrypt=False</sqlOptions></TVTOptions>");
+        Database().updateDatabaseDefinition();
+    }
+
+    public TVToolsLocalDatabase Database()
+    {
+        var tvt = new masterTVTClass { typeDB = 2, sqlOptions = "User Id=sa;Password=x;Encrypt=False" };
+        tvt.tvtEVW = new TVToolsLocalDatabase(tvt, "127.0.0.1," + port, "tests");
+        return tvt.tvtEVW;
+    }
+
+    // a booking element of the given mode with one building and one room, stored as the settings pages store it
+    public (TVTBookingElt t, Batiment bat, Room r) AddRoom(int mode, string url, string roomName, string calendarId)
+    {
+        TVToolsLocalDatabase db = Database();
+        string file = "be" + Guid.NewGuid().ToString("N") + ".xml";
+        var be = new TVTBookingElt { filename = file, mode = mode, url = url, nbreJours = 2 };
+        var bat = new Batiment { name = "site " + roomName };
+        bat.Rooms.Add(new Room { name = roomName, calendarId = calendarId });
+        be.Batiments.Add(bat);
+        db.TVTBookingUpdate(be, 0);
+        TVTBookingElt t = db.getTVTRoomBookingElts(0, 0).Find(x => x.filename == file);
+        Batiment b = db.getBatimentSQL(t.idBElt, 0)[0];
+        return (t, b, b.Rooms[0]);
+    }
+
+    // the booking file of a room that the displays read
+    public string BookingFile(Room r)
+    {
+        return dir + "\\misc\\booking\\" + r.id + ".xml";
+    }
+
+    public void Dispose()
+    {
+        try { standIn.Kill(); } catch (InvalidOperationException) { }
+    }
+}
+
+public class BookingTests : IClassFixture<BookingFixture>
+{
+    readonly BookingFixture f;
+
+    public BookingTests(BookingFixture f1)
+    {
+        f = f1;
+    }
+
+    [Fact]
+    public void ICalRoom_IsSynchronisedFromItsIcsFile_AndItsEventsAreStored()
+    {
+        string ics = Path.Combine(f.dir, Guid.NewGuid().ToString("N") + ".ics");
+        DateTime start = DateTime.Today.AddHours(10);
+        File.WriteAllText(ics, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//tests//EN\r\nBEGIN:VEVENT\r\nUID:review@tests\r\n" +
+            "DTSTART:" + start.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") + "\r\nDTEND:" + start.AddHours(1).ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") +
+            "\r\nSUMMARY:Weekly review\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+        var (t, bat, r) = f.AddRoom(5, "", "ical room", new Uri(ics).AbsoluteUri);
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+        Assert.True(bs.success);
+
+        bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
+        bs.traiteStats(t, bat, r, DateTime.Today);
+
+        Assert.Contains("Weekly review", File.ReadAllText(f.BookingFile(r)));
+        List<RoomStat> stored = f.Database().getRoomStatSQL(r.id, DateTime.Today, DateTime.Today.AddDays(1));
+        RoomStat s = Assert.Single(stored);
+        Assert.Equal("Weekly review", s.title);
+        Assert.Equal(10 * 60, s.hdeb);
+    }
+
+    [Fact]
+    public void GoogleRoom_MeetingCreated_IsFoundAgain()
+    {
+        Directory.CreateDirectory(Path.Combine(f.dir, "calendars", "google", "google room"));
+        var (t, bat, r) = f.AddRoom(0, "stored refresh token", "google room", "");
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+        var rev = new TVTRoomEventBDD { title = "Budget meeting", StartDate = DateTime.Now.AddHours(1), EndDate = DateTime.Now.AddHours(2) };
+
+        string id = bs.creeEvent(t, bat, r, rev).Result;
+        bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
+
+        Assert.NotEqual("", id);
+        TVTRoomEvent e = Assert.Single(r.tvtr);
+        Assert.Equal("Budget meeting", e.name);
+        Assert.Contains("Budget meeting", File.ReadAllText(f.BookingFile(r)));
+    }
+
+    [Fact]
+    public void FindRoom_AsTheWebSocketHubCallsIt_ReadsTheRoomsEvents()
+    {
+        Directory.CreateDirectory(Path.Combine(f.dir, "calendars", "google", "hub room"));
+        var (t, bat, r) = f.AddRoom(0, "stored refresh token", "hub room", "");
+
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+        GeneralParams ret = bs.findRoom(new GeneralParams { command1 = r.id.ToString() }, false);
+
+        Assert.Equal(10, ret.com);
+        Assert.Equal(0, ret.var1);
+        Assert.True(File.Exists(f.BookingFile(r)));
+    }
+
+    [Fact]
+    public void FindRoom_UnknownRoom_IsReported()
+    {
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+
+        GeneralParams ret = bs.findRoom(new GeneralParams { command1 = "987654" }, false);
+
+        Assert.Equal(1, ret.var1);
+        Assert.Equal("cannot find room id=987654", ret.command1);
+    }
+
+    [Fact]
+    public void ICalRoom_UnreachableSource_LeavesNoEvents()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int closed = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        var (t, bat, r) = f.AddRoom(5, "", "unreachable room", "http://127.0.0.1:" + closed + "/room.ics");
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+
+        bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
+
+        Assert.Empty(r.tvtr);
+        Assert.False(File.Exists(f.BookingFile(r)));
+    }
+}
