@@ -241,6 +241,12 @@ namespace QuaviZo.booking
         {
             get { return (Environment.GetEnvironmentVariable("TVT_GRAPH_URL") ?? "https://graph.microsoft.com").TrimEnd('/'); }
         }
+
+        // the Microsoft identity platform that issues the Graph tokens
+        public static string LoginBaseUrl
+        {
+            get { return (Environment.GetEnvironmentVariable("TVT_LOGIN_URL") ?? "https://login.microsoftonline.com").TrimEnd('/'); }
+        }
     }
 }
 

@@ -32,7 +32,7 @@ namespace QuaviZo.booking
         /// </summary>
         private async Task<string> GetAccessToken(string tenant, string clientId, string clientSecret, string scope)
         {
-            string url = string.Format("https://login.microsoftonline.com/{0}/oauth2/v2.0/token", tenant);
+            string url = string.Format(bookingSettings.LoginBaseUrl + "/{0}/oauth2/v2.0/token", tenant);
             using (var client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/x-www-form-urlencoded"));
@@ -147,7 +147,7 @@ namespace QuaviZo.booking
                 }
 
                 // Build the request URL
-                string requestUrl = $"https://graph.microsoft.com/v1.0/users/{calendarId}/events";
+                string requestUrl = $"{bookingSettings.GraphBaseUrl}/v1.0/users/{calendarId}/events";
                 AjouteDebug("CreateEventGraph URL = " + requestUrl);
 
                 // Create the event data
@@ -242,7 +242,7 @@ namespace QuaviZo.booking
                 AjouteDebug($"DeleteEventGraphAsync: calendarId={calendarId}, eventId={eventId}");
 
                 // Construct the request URL to delete the event
-                string requestUrl = $"https://graph.microsoft.com/v1.0/me/calendars/{calendarId}/events/{eventId}";
+                string requestUrl = $"{bookingSettings.GraphBaseUrl}/v1.0/me/calendars/{calendarId}/events/{eventId}";
 
                 using (var httpClient = new HttpClient())
                 {
