@@ -55,7 +55,7 @@ namespace NorraRia
             services.AddSingleton<ITVTStateManager, TVTStateManager>();
             services.AddScoped<ISessionService, SessionService>();
             services.AddScoped<ISynchronizationService, SynchronizationService>();
-            services.AddScoped<INotificationService, NotificationService>();
+            services.AddScoped<INotificationService, NorraRia.Datas.Common.Services.Implementations.NotificationService>();
             services.AddScoped<IStatisticsService, StatisticsService>();
             services.AddScoped<IFileService, FileService>();
             services.AddScoped<ILicenseService, LicenseService>();
@@ -98,6 +98,7 @@ namespace NorraRia
             services.AddScoped<TelsaRa.ISettingsGlobalService, SettingsGlobalService>();
             services.AddScoped<TelsaRa.IBuildingService, BuildingService>();
             services.AddScoped<TelsaRa.IResourceService, ResourceService>();
+            services.AddScoped<TelsaRa.INotificationService, TVTAppAPIServices.NotificationService>();
 
             // JWT bearer for TelsaRa
             services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)

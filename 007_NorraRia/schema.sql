@@ -353,6 +353,20 @@ CREATE TABLE capteurs (
 );
 GO
 
+-- faults reported on rooms (TelsaRa's notifications)
+CREATE TABLE PageFaults (
+    Id INT IDENTITY(1,1) PRIMARY KEY,
+    BookingElt INT NOT NULL,
+    RoomId INT NOT NULL,
+    Description NVARCHAR(4000),
+    ReportedBy NVARCHAR(255),
+    Status INT NOT NULL DEFAULT 0,
+    HandledBy NVARCHAR(255),
+    Created DATETIME NOT NULL,
+    Updated DATETIME
+);
+GO
+
 -- UpdateDatabaseDevicesStructure's and UpdateDatabaseStructure's tables and columns
 CREATE TABLE Customers (
     [compteur] INT IDENTITY(1,1) PRIMARY KEY,

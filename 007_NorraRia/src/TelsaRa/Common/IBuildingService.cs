@@ -20,11 +20,12 @@ namespace TelsaRa
     }
 
     /// <summary>
-    /// The buildings (sites) of a booking element.
+    /// What TelsaRa answers for a booking element: its buildings (sites) or its reported faults.
     /// </summary>
     public class Notifications
     {
         public int BookingElt { get; set; }
         public List<Batiment> Sites { get; set; } = new List<Batiment>();
+        public List<PageFault> PageFaults { get; set; } = new List<PageFault>();
     }
 }
