@@ -23,11 +23,16 @@ public sealed class HubFixture : IDisposable
         while (!File.Exists(Path.Combine(app, "Backend.sln"))) app = Path.GetDirectoryName(app)!;
         app = Path.Combine(app, "014_QuaviZo");
         string appCopy = Path.Combine(Dir, "app");
-        Directory.CreateDirectory(Path.Combine(appCopy, "bin"));
+        Directory.CreateDirectory(appCopy);
         File.Copy(Path.Combine(app, "Web.config"), Path.Combine(appCopy, "Web.config"));
         File.Copy(Path.Combine(app, "start.sh"), Path.Combine(appCopy, "start.sh"));
-        foreach (string f in Directory.GetFiles(Path.Combine(app, "bin")))
-            File.Copy(f, Path.Combine(appCopy, "bin", Path.GetFileName(f)));
+        string bin = Path.Combine(app, "bin");
+        foreach (string f in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(appCopy, "bin", Path.GetRelativePath(bin, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to)!);
+            File.Copy(f, to);
+        }
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -1,5 +1,6 @@
 using System.Net.WebSockets;
 using System.Text;
+using System.Xml.Linq;
 using static PeltaRex.Tests.HubFixture;
 
 namespace PeltaRex.Tests;
@@ -79,5 +80,30 @@ public class HubTests(HubFixture hub) : IClassFixture<HubFixture>
 
         Assert.Equal(png, File.ReadAllBytes(Path.Combine(hub.MediasDir, "shot.png")));
         Assert.False(File.Exists(Path.Combine(hub.MediasDir, "..", "out.png")));
+    }
+
+    /// <summary>The answer to a booking command: "FromNV:" + commandWS whose s1 is the GeneralParams.</summary>
+    private static XElement BookingAnswer(string message)
+    {
+        Assert.StartsWith("FromNV:", message);
+        string s1 = XDocument.Parse(message.Substring(7).TrimStart('\uFEFF')).Root!.Element("s1")!.Value;
+        return XDocument.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(s1)).TrimStart('\uFEFF')).Root!;
+    }
+
+    [Fact]
+    public async Task RoomLookedUpByBookingCommand()
+    {
+        Directory.CreateDirectory(Path.Combine(hub.MediasDir, "misc", "booking"));
+        File.WriteAllText(Path.Combine(hub.MediasDir, "misc", "booking", "7.xml"), "<room/>");
+        using var c = await hub.Open(61);
+        await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤7¤x¤0\"}");
+        XElement found = BookingAnswer(await Receive(c));
+        Assert.Equal("10", found.Element("com")!.Value);
+        Assert.Equal("0", found.Element("var1")!.Value);
+
+        await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤8¤x¤0\"}");
+        XElement missing = BookingAnswer(await Receive(c));
+        Assert.Equal("1", missing.Element("var1")!.Value);
+        Assert.EndsWith("not found on server", missing.Element("command1")!.Value);
     }
 }
