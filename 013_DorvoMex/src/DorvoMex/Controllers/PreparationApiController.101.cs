@@ -17,20 +17,13 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Script.Serialization;
 
-using TVTScheduler.calendar;
-using TVTScheduler.labeleditor;
-using TVTScheduler.medias;
-using TVTScheduler.pictures;
 using QuaviZo.sources;
-using myBingNews;
 using File = System.IO.File;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
-        private static string mediasDir;
 
         /// <summary>
         /// Reports whether path resolves to a location under baseDir. The separator is appended so

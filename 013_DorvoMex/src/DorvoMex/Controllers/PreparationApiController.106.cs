@@ -1,4 +1,3 @@
-using ImageProcessor.Configuration;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -11,11 +10,8 @@ using DorvoMex.Models;
 using DorvoMex.nvService;
 namespace DorvoMex.Controllers
 {
-	[Route("api/PreparationApi/{action}", Name = "PreparationApi")]
 	public partial class PreparationApiController : ApiController
 	{
-		static string mediasDir = "c:\\mediastore";
-		static string mediasURL = "http://localhost/mediastore";
 
 		#region sendCommandEveryWhere
 

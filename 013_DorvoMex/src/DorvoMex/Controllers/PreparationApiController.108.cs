@@ -12,8 +12,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Xml.XPath;
 using System.Xml.Xsl;
-using TVTScheduler;
-using TVTScheduler.medias;
 using QuaviZo.sources;
 using System.Text;
 using System.IO.Compression;
@@ -556,13 +554,6 @@ namespace DorvoMex.Controllers
             }
         }
 
-        private static bool isInsideFolder(string baseDir, string path)
-        {
-            string fullBase = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir)
-                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string fullPath = Path.GetFullPath(path);
-            return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
-        }
 
         private void transformeRSS(string name)
         {

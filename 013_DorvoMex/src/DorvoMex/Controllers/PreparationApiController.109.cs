@@ -13,13 +13,6 @@ using System.Xml;
 
 using Google.Apis.Calendar.v3;
 
-using Microsoft.AspNet.Identity;
-using Microsoft.AspNet.Identity.EntityFramework;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
-using Microsoft.Owin.Security.DataHandler;
-using Microsoft.Owin.Security.DataHandler.Encoder;
-using Microsoft.Owin.Host.SystemWeb;
 using QuaviZo.Helper;
 
 using System.Runtime.Caching;
@@ -29,7 +22,6 @@ using DorvoMex.Models;
 using QuaviZo.sources;
 using System.Web.Script.Serialization;
 
-using TVTScheduler.Sources;
 using System.DirectoryServices.AccountManagement;
 using System.Drawing;
 using System.Data.SqlServerCe;
@@ -38,9 +30,6 @@ using System.Net.Mail;
 using System.Web.SessionState;
 using System.Xml.Serialization;
 
-using ImageProcessor;
-using ImageProcessor.Web;
-using ImageProcessor.Web.Processors;
 using Google.Apis.Drive.v2;
 using static Google.Apis.Drive.v2.DriveService;
 
@@ -768,19 +757,6 @@ namespace DorvoMex.Controllers
                 }
             }
             return "";
-        }
-        private bool isInsideFolder(string baseDir, string path)
-        {
-            try
-            {
-                string root = Path.GetFullPath(baseDir + "\\").TrimEnd('\\') + "\\";
-                string full = Path.GetFullPath(path);
-                return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
         }
         private int nbChar(string chaine, char lettre)
         {

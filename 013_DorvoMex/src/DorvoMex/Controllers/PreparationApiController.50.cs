@@ -2,49 +2,35 @@ using System.Web.Http;
 using System;
 using System.Web;
 using System.Collections.Generic;
-using TVTScheduler.classes;
 using System.IO;
 using System.Net.Http;
 using System.Drawing.Imaging;
 using System.Web.Http.Controllers;
 using QuaviZo.sources;
-using DorvoMex.DevExpress;
 using DorvoMex.Models;
 using System.Globalization;
-using static QuaviZo.sources.tvtConversion;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Linq;
 using Chilkat;
-using ImageProcessor;
-using ImageProcessor.Imaging.Formats;
 using System.Drawing.Drawing2D;
-using DorvoMex.wsClasses;
 using System.Runtime.Caching;
-using QuaviZo.sources.wv;
 using Microsoft.Exchange.WebServices.Data;
-using QuaviZo.sources.outlook;
-using TVTScheduler;
 using System.Web.Http.Results;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Data.SqlServerCe;
 using System.Configuration;
 using System.Web.UI;
-using DorvoMex.Views.MyCampaign;
-using DorvoMex.Views.MyCannal;
 using System.Net.NetworkInformation;
 using Microsoft.Graph;
 using Microsoft.Graph.CallRecords;
 
 namespace DorvoMex.Controllers
 {
-    [System.Web.Http.Route("api/PreparationApi/{action}", Name = "PreparationApi")]
-    public class PreparationApiController : ApiController
+    public partial class PreparationApiController : ApiController
     {
         
-        static string mediasDir;
-        static string mediasURL;
 
 
         [System.Web.Http.Authorize]

@@ -5,7 +5,6 @@ using System.Web.Http;
 using System.Collections.Generic;
 using DorvoMex.Models;
 using QuaviZo.sources;
-using TVTScheduler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Text;
@@ -20,7 +19,6 @@ namespace DorvoMex.Controllers
     /// - Propagation musique de fond récursive
     /// - Cache BOD (hasBodSource) en colonne DB
     /// </summary>
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         // ==================== METHODE PRINCIPALE ====================

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Web.Http;
-using Microsoft.AspNet.Identity;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         #region Paste Schedule Start And End Hours - Snapshot and Rebuild

@@ -4,11 +4,10 @@ using System.Globalization;
 using System.Text;
 using System.Web.Http;
 using DorvoMex.Models;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         /// <summary>

@@ -12,8 +12,8 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using TELREVEXScheduler.Helper;
-using TELREVEXScheduler.sources;
+using QuaviZo.Helper;
+using QuaviZo.sources;
 using DorvoMex.Models;
 
 
@@ -22,12 +22,8 @@ namespace DorvoMex.Controllers
     /// <summary>
     /// WebAPI for preparing medias.
     /// </summary>
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
-        static string mediasDir;
-        static string mediasURL;
-        static string BraraLinDir;
 
         //=========================================================================================
         private TelrevexAngMediaItem createMediaItemAndBuildThumbnailAWE(int dirID, int databaseID = 0, string aweParams = "")

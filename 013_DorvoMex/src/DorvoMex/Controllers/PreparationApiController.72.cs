@@ -1,12 +1,6 @@
 using System.Web.Http;
 using DorvoMex.Models;
-using DorvoMex.Business;
-using DorvoMex.BRL;
 using m = DorvoMex.Models;
-using DorvoMex.Utils;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.AspNet.Identity;
-using Microsoft.Owin.Security;
 using System.Security.Claims;
 
 using QuaviZo.sources;
@@ -25,11 +19,9 @@ using System.Xml.Serialization;
 
 namespace DorvoMex.Controllers
 {
-    [RouteAttribute("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
-        static string localDir;
-        static string BraraLinDir;
+        static string localDir = "";
 
         /// <summary>
         /// Rebuilds one floor's schedule file, named from the floor id plus 100000, from the

@@ -5,9 +5,7 @@ using System.Web;
 using System.Web.Http;
 using System.Net;
 using System.Net.Http;
-using TVTScheduler;
 using QuaviZo.sources;
-using TVTScheduler.Pages;
 using System.IO;
 using System.Globalization;
 using System.Linq;
@@ -22,10 +20,8 @@ using Google.Apis.Util.Store;
 
 namespace DorvoMex.Controllers
 {
-    [System.Web.Http.RouteAttribute("api/PreparationApi/{action}", Name = "PreparationApi")]
-    public class PreparationApiController : ApiController
+    public partial class PreparationApiController : ApiController
     {
-        static string localDir;
         private async Task<TVTAwesomiumParams> testBookingRoom(myViewBag v, int bookingId, int siteId, int roomId)
         {
             TVTAwesomiumParams tr_tvtbap = new TVTAwesomiumParams();

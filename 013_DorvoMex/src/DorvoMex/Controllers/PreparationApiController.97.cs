@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TELREVEXScheduler;
 using System.Linq;
 using System.Web;
 using System.Web.Http;
 using Newtonsoft.Json;
 using System.Globalization;
 using System.Net.Mail;
-using TELREVEXScheduler.sources;
+using QuaviZo.sources;
 using System.Configuration;
 using System.Web.SessionState;
 using ICSharpCode.SharpZipLib.Zip;
@@ -537,7 +536,7 @@ namespace DorvoMex.Controllers
                 string filename = mediasDir + "\\Uploads\\" + telrevexParams.command2;
                 AjouteDebug("importExcelFile filename=" + filename);
                 filename = sanitizeFilename(filename);
-                if (!isInsideFolder(filename, mediasDir + "\\Uploads"))
+                if (!isInsideFolder(mediasDir + "\\Uploads", filename))
                 {
                     telrevexParams.command1 = "Error: uploaded file problem";
                     return telrevexParams;
@@ -558,7 +557,7 @@ namespace DorvoMex.Controllers
 
                 string localDestDir = mediasDir + "\\" + destDir.Replace('/', '\\');
                 localDestDir = sanitizeFilename(localDestDir);
-                if (!isInsideFolder(localDestDir, mediasDir + "\\misc\\html"))
+                if (!isInsideFolder(mediasDir + "\\misc\\html", localDestDir))
                 {
                     telrevexParams.command1 = "Error: bad datas";
                     return telrevexParams;
@@ -582,13 +581,6 @@ namespace DorvoMex.Controllers
 
         }
 
-        //Check that a path resolves to a location within the given folder
-        private static bool isInsideFolder(string path, string baseDir)
-        {
-            string fullBase = Path.GetFullPath(baseDir).TrimEnd('\\', '/') + "\\";
-            string fullPath = Path.GetFullPath(path).TrimEnd('\\', '/') + "\\";
-            return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
-        }
 
         //Create a new technician
         private TELREVEXAwesomiumParams zenbetecTechniciensNew(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
