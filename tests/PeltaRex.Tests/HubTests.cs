@@ -105,5 +105,12 @@ public class HubTests(HubFixture hub) : IClassFixture<HubFixture>
         XElement missing = BookingAnswer(await Receive(c));
         Assert.Equal("1", missing.Element("var1")!.Value);
         Assert.EndsWith("not found on server", missing.Element("command1")!.Value);
+
+        // a channel: the room is looked up by the booking engine (new bookingSystem(dir, log, 1).findRoom),
+        // which here has no database of booking elements
+        await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤7¤x¤3\"}");
+        XElement engine = BookingAnswer(await Receive(c));
+        Assert.Equal("10", engine.Element("com")!.Value);
+        Assert.Equal("no booking element!", engine.Element("command1")!.Value);
     }
 }
