@@ -25,6 +25,10 @@ namespace DorvoMex.Controllers
         private static readonly object debugLock = new object();
         static string tvtslideDir = "";
         static string tvtslideURL = "";
+        static List<string> comptesDemoZenbetecL = null;
+        static int logNorvanixFois = 0;
+        static string mapBoxApiKey = "";
+        static readonly object mapBoxLock = new object();
 
         /// <summary>
         /// Appends a dated line to logAPI.txt in the application folder. Failures are swallowed.
@@ -50,6 +54,32 @@ namespace DorvoMex.Controllers
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// Appends a dated line to logLicence.txt in the application folder (licence moves and
+        /// orders). Failures are swallowed.
+        /// </summary>
+        private static void AjouteDebugLicence(string mes)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(localDir)) return;
+                lock (debugLock)
+                {
+                    StreamWriter sw = File.AppendText(localDir + "\\logLicence.txt");
+                    sw.WriteLine(DateTime.Now.ToString() + ":" + mes);
+                    sw.Close();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private static void AjouteDebugS(string mes)
+        {
+            AjouteDebug(mes);
         }
 
         /// <summary>
