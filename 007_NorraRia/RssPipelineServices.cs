@@ -15,7 +15,7 @@ namespace NorraRia
     {
         public static IServiceCollection AddRssPipeline(this IServiceCollection services)
         {
-            services.AddSingleton<ILocalizationService, LocalizationService>();
+            services.AddScoped<ILocalizationService, LocalizationService>();
             services.AddSingleton<IUnifiedPluginManager, UnifiedPluginManager>();
 
             services.AddScoped<IRssMappingService, RssMappingService>();

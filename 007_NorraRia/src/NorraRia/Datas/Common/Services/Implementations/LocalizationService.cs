@@ -3,8 +3,9 @@ using NorraRia.Datas.Common.Services.Interfaces;
 namespace NorraRia.Datas.Common.Services.Implementations
 {
     /// <summary>
-    /// Texts by key from the "Localization" section of the settings; the code's default text
-    /// when the key is not set there.
+    /// Texts by key from the "Localization" section of the settings (Localization:lang:key, then
+    /// Localization:key); the code's default text when the key is not set there. One language per
+    /// scope (a user's circuit), Localization:DefaultLanguage at first.
     /// </summary>
     public class LocalizationService : ILocalizationService
     {
@@ -13,11 +14,29 @@ namespace NorraRia.Datas.Common.Services.Implementations
         public LocalizationService(IConfiguration configuration)
         {
             _configuration = configuration;
+            CurrentLanguage = configuration?["Localization:DefaultLanguage"] ?? "fr";
+        }
+
+        public string CurrentLanguage { get; private set; }
+
+        public Dictionary<string, string> GetSupportedLanguages()
+        {
+            var languages = _configuration?.GetSection("Localization:SupportedLanguages").GetChildren().ToDictionary(c => c.Key, c => c.Value);
+            return languages != null && languages.Count > 0 ? languages : new Dictionary<string, string> { ["fr"] = "Français", ["en"] = "English" };
+        }
+
+        public Task SetLanguageAsync(string language)
+        {
+            if (GetSupportedLanguages().ContainsKey(language))
+            {
+                CurrentLanguage = language;
+            }
+            return Task.CompletedTask;
         }
 
         public string GetString(string key, string defaultValue)
         {
-            var text = _configuration?.GetSection("Localization")[key];
+            var text = _configuration?.GetSection("Localization:" + CurrentLanguage)[key] ?? _configuration?.GetSection("Localization")[key];
             return string.IsNullOrEmpty(text) ? defaultValue : text;
         }
 

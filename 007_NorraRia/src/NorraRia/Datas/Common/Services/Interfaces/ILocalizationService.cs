@@ -7,5 +7,8 @@ namespace NorraRia.Datas.Common.Services.Interfaces
     {
         string GetString(string key, string defaultValue);
         string GetStringOrDefault(string key, string defaultValue);
+        string CurrentLanguage { get; }
+        Dictionary<string, string> GetSupportedLanguages();
+        Task SetLanguageAsync(string language);
     }
 }
