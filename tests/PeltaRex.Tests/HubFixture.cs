@@ -3,19 +3,24 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
+using QuaviZo.sources;
 
 namespace PeltaRex.Tests;
 
 /// <summary>
 /// PeltaRex's app folder (Web.config, start.sh, bin/) copied to a temporary folder and started by
-/// its start.sh, with its data folder there too.
+/// its start.sh, with its data folder there too; the booking engine's database on a SQL Server
+/// stand-in (stubs/SqlServer) named by the options file in TVToolsDir\prive.
 /// </summary>
 public sealed class HubFixture : IDisposable
 {
     public string Dir { get; } = Directory.CreateTempSubdirectory("peltarex").FullName;
     public string MediasDir => Path.Combine(Dir, "data", "medias");
     public int Port { get; }
+    public string TVToolsDir => Path.Combine(Dir, "data", "BraraLin");
+    public int SqlPort { get; }
     private readonly Process process;
+    private readonly Process sqlStandIn;
 
     public HubFixture()
     {
@@ -34,13 +39,26 @@ public sealed class HubFixture : IDisposable
             File.Copy(f, to);
         }
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        Port = FreePort();
+        SqlPort = FreePort();
+        var sql = new ProcessStartInfo("bash", [Path.Combine(app, "..", "stubs", "SqlServer", "start.sh"), SqlPort.ToString(),
+            Path.Combine(Dir, "standin.db"), Path.Combine(app, "..", "004_QuaviZo", "schemaTVTools.sql")]) { RedirectStandardOutput = true };
+        using (Process p = Process.Start(sql)!)
+        {
+            string pid = p.StandardOutput.ReadToEnd().Trim();
+            p.WaitForExit();
+            sqlStandIn = Process.GetProcessById(int.Parse(pid));
+        }
+        // the hub gives the engine TVToolsDir\wsNew as its local folder, where the options are read
+        Directory.CreateDirectory(Path.Combine(TVToolsDir, "wsNew", "prive"));
+        File.WriteAllText(Path.Combine(TVToolsDir, "wsNew", "prive", "TVTSchedulerOptions.xml"),
+            "<?xml version=\"1.0\"?><TVTOptions><typeBase>2</typeBase><sqlName>127.0.0.1," + SqlPort +
+            "</sqlName><sqlOptions>User Id=sa;Password=x;Encrypt=False</sqlOptions></TVTOptions>");
+        Database().updateDatabaseDefinition();
         var start = new ProcessStartInfo("bash", [Path.Combine(appCopy, "start.sh")]);
         start.Environment["PORT"] = Port.ToString();
         start.Environment["DORVOMEX_DATA"] = Path.Combine(Dir, "data");
+        start.Environment["TVT_CALENDAR_DIR"] = Path.Combine(Dir, "calendars");
         process = Process.Start(start)!;
         for (int i = 0; i < 100; i++)
         {
@@ -48,6 +66,37 @@ public sealed class HubFixture : IDisposable
             catch (SocketException) { Thread.Sleep(200); }
         }
         throw new InvalidOperationException("PeltaRex did not start");
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public TVToolsLocalDatabase Database()
+    {
+        var tvt = new masterTVTClass { typeDB = 2, sqlOptions = "User Id=sa;Password=x;Encrypt=False" };
+        tvt.tvtEVW = new TVToolsLocalDatabase(tvt, "127.0.0.1," + SqlPort, "tests");
+        return tvt.tvtEVW;
+    }
+
+    /// <summary>A Google Calendar room (its calendar in the stand-in's folder) in one building, as the settings pages store it.</summary>
+    public Room AddRoom(string roomName)
+    {
+        Directory.CreateDirectory(Path.Combine(Dir, "calendars", "google", roomName));
+        TVToolsLocalDatabase db = Database();
+        string file = "be" + Guid.NewGuid().ToString("N") + ".xml";
+        var be = new TVTBookingElt { filename = file, mode = 0, url = "stored refresh token", nbreJours = 2 };
+        var bat = new Batiment { name = "site " + roomName };
+        bat.Rooms.Add(new Room { name = roomName, calendarId = "" });
+        be.Batiments.Add(bat);
+        db.TVTBookingUpdate(be, 0);
+        TVTBookingElt t = db.getTVTRoomBookingElts(0, 0).Find(x => x.filename == file)!;
+        return db.getBatimentSQL(t.idBElt, 0)[0].Rooms[0];
     }
 
     public async Task<ClientWebSocket> Open(int id)
@@ -72,6 +121,7 @@ public sealed class HubFixture : IDisposable
     {
         process.Kill(true);
         process.WaitForExit();
+        sqlStandIn.Kill();
         Directory.Delete(Dir, true);
     }
 }

@@ -1,6 +1,7 @@
 using System.Net.WebSockets;
 using System.Text;
 using System.Xml.Linq;
+using QuaviZo.sources;
 using static PeltaRex.Tests.HubFixture;
 
 namespace PeltaRex.Tests;
@@ -106,11 +107,13 @@ public class HubTests(HubFixture hub) : IClassFixture<HubFixture>
         Assert.Equal("1", missing.Element("var1")!.Value);
         Assert.EndsWith("not found on server", missing.Element("command1")!.Value);
 
-        // a channel: the room is looked up by the booking engine (new bookingSystem(dir, log, 1).findRoom),
-        // which here has no database of booking elements
-        await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤7¤x¤3\"}");
+
+        // a channel: the booking engine looks the room up (new bookingSystem(dir, log, 1).findRoom)
+        Room room = hub.AddRoom("hub room");
+        await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤" + room.id + "¤x¤3\"}");
         XElement engine = BookingAnswer(await Receive(c));
-        Assert.Equal("10", engine.Element("com")!.Value);
-        Assert.Equal("no booking element!", engine.Element("command1")!.Value);
+        Assert.Equal("0", engine.Element("var1")!.Value);
+        await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤987654¤x¤3\"}");
+        Assert.Equal("cannot find room id=987654", BookingAnswer(await Receive(c)).Element("command1")!.Value);
     }
 }
