@@ -33,7 +33,7 @@ public class KeysController : Controller
     {
         try
         {
-            using RSACryptoServiceProvider provider = new(RsaSecurityKey.MinimumRsaKeySize);
+            using RSACryptoServiceProvider provider = new(AsymmetricSignatureProvider.DefaultMinimumAsymmetricKeySizeInBitsForSigningMap[SecurityAlgorithms.RsaSha256]);
             // The reply is the private key XML, then a pipe, then the public key XML. A caller
             // splits it on the first '|'.
             return Ok(provider.ToXmlString(true) + "|" + provider.ToXmlString(false));
