@@ -1,13 +1,16 @@
 // Stand-in for Microsoft.Graph.Auth, which no registry serves. Only the member that DorvoMex calls,
 // written from that call: new ClientCredentialProvider(confidentialClientApplication) handed to
 // GraphServiceClient. Each request gets an app-only bearer token from MSAL (client credentials, scope
-// <graph>/.default). When $TVT_LOGIN_URL is set (as for the booking code), the token is asked there
-// (<TVT_LOGIN_URL>/<tenant>) instead of the application's own authority.
+// <graph>/.default). When $TVT_LOGIN_URL is set (runs point it at this machine), the token is asked
+// there instead, as the booking code asks it: POST <TVT_LOGIN_URL>/<tenant>/oauth2/v2.0/token with the
+// application's client id and secret (MSAL itself only talks HTTPS to its configured cloud).
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Microsoft.Identity.Client;
+using Newtonsoft.Json.Linq;
 
 namespace Microsoft.Graph.Auth
 {
@@ -25,17 +28,40 @@ namespace Microsoft.Graph.Auth
 
         public async Task AuthenticateRequestAsync(HttpRequestMessage request)
         {
-            var builder = ClientApplication.AcquireTokenForClient(new[] { Scope });
             string loginUrl = Environment.GetEnvironmentVariable("TVT_LOGIN_URL");
-            if (!string.IsNullOrEmpty(loginUrl))
+            string token;
+            if (string.IsNullOrEmpty(loginUrl))
             {
-                string tenant = new Uri(ClientApplication.Authority).AbsolutePath.Trim('/');
-#pragma warning disable CS0618 // request-level authority: the only way to point an already built application elsewhere
-                builder = builder.WithAuthority(loginUrl.TrimEnd('/') + "/" + tenant, false);
-#pragma warning restore CS0618
+                AuthenticationResult result = await ClientApplication.AcquireTokenForClient(new[] { Scope }).ExecuteAsync().ConfigureAwait(false);
+                token = result.AccessToken;
             }
-            AuthenticationResult result = await builder.ExecuteAsync().ConfigureAwait(false);
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", result.AccessToken);
+            else
+            {
+                token = await tokenFrom(loginUrl.TrimEnd('/')).ConfigureAwait(false);
+            }
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
         }
+
+        private async Task<string> tokenFrom(string loginUrl)
+        {
+            IAppConfig cfg = ClientApplication.AppConfig;
+            string tenant = cfg.TenantId ?? new Uri(ClientApplication.Authority).AbsolutePath.Trim('/');
+            var form = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "grant_type", "client_credentials" },
+                { "client_id", cfg.ClientId },
+                { "client_secret", cfg.ClientSecret ?? "" },
+                { "scope", Scope }
+            });
+            using (HttpResponseMessage response = await http.PostAsync(loginUrl + "/" + tenant + "/oauth2/v2.0/token", form).ConfigureAwait(false))
+            {
+                string text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
+                    throw new MsalServiceException("token_request_failed", "The token endpoint answered " + (int)response.StatusCode + ": " + text);
+                return (string)JObject.Parse(text)["access_token"];
+            }
+        }
+
+        private static readonly HttpClient http = new HttpClient();
     }
 }
