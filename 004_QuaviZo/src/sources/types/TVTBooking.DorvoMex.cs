@@ -1,0 +1,46 @@
+// members of the booking data classes that DorvoMex's controller uses
+using System;
+
+namespace QuaviZo.sources
+{
+    public partial class TVTRoomTVToolsEventBDD
+    {
+        public DateTime consentDate;
+        public int consentId;
+        public string consentName = "";
+        public recurBooking myRecurBooking = null;
+
+        public void putArgument()
+        {
+        }
+    }
+
+    public partial class TVTRoomEventBDD
+    {
+        public DateTime consentDate;
+        public int consentId;
+        public string consentName = "";
+        public bool mustDoIt;
+
+        // the fields back from Param1 (the booking engine's putArgument1)
+        public void putArgument()
+        {
+            putArgument1();
+        }
+    }
+
+    public partial class TVTBookingElt
+    {
+        public int btimezoneId;
+        public string googleKey = "";
+        public string halfdayParams = "";
+        public bool modeBatiment;
+        public string tokenOriginalDate = "";
+
+        // Param1 from the time zones and the Office 365 tenant (metArgument reads them back)
+        public void faitArgument()
+        {
+            Param1 = bookingArguments.make(0, btimezone, 1, btimezoneIANA, 2, btimezoneStd, 3, office365TenantId);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+
+namespace QuaviZo.sources
+{
+    // members DorvoMex's controller uses
+    public partial class masterTVTClass
+    {
+        public void deleteDirectory(string dir, bool recursive)
+        {
+            string d = dir.Replace('\\', Path.DirectorySeparatorChar);
+            if (Directory.Exists(d)) Directory.Delete(d, recursive);
+        }
+
+        public void renameDirectory(string oldName, string newName)
+        {
+            Directory.Move(oldName.Replace('\\', Path.DirectorySeparatorChar), newName.Replace('\\', Path.DirectorySeparatorChar));
+        }
+
+        // the folder tree of the source without its files
+        public void DirectoryCopyFoldersOnly(string sourceDirName, string destDirName, bool copySubDirs)
+        {
+            DirectoryInfo dir = new DirectoryInfo(sourceDirName.Replace('\\', Path.DirectorySeparatorChar));
+            if (!dir.Exists) throw new DirectoryNotFoundException("Source directory does not exist or could not be found: " + sourceDirName);
+            string dest = destDirName.Replace('\\', Path.DirectorySeparatorChar);
+            Directory.CreateDirectory(dest);
+            if (copySubDirs)
+                foreach (DirectoryInfo subdir in dir.GetDirectories()) DirectoryCopyFoldersOnly(subdir.FullName, Path.Combine(dest, subdir.Name), true);
+        }
+    }
+}
