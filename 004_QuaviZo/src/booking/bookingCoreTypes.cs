@@ -297,30 +297,4 @@ namespace QuaviZo.sources
         public int duree;
     }
 
-    public partial class Room
-    {
-        [XmlIgnore] public Microsoft.Exchange.WebServices.Data.ExchangeService myService = null;
-        [XmlIgnore] public List<TVTRoomEvent> tvtrCopie = null;
-        [XmlIgnore] public List<floorRef> floorIDrf = null;
-        [XmlIgnore] public int count;
-        [XmlIgnore] public int lastCount;
-        [XmlIgnore] public bool ready;
-        [XmlIgnore] public bool error;
-        [XmlIgnore] public string debugMessage = "";
-        [XmlIgnore] public DateTime lastDateSynchro = new DateTime(1900, 1, 1);
-        [XmlIgnore] public roomTraceListener traceListener = null;
-
-        /// <summary>
-        /// Drops the room's calendar service connection.
-        /// </summary>
-        public void closeConnection()
-        {
-            myService = null;
-        }
-    }
-
-    public class roomTraceListener
-    {
-        public string report = "";
-    }
 }

@@ -15,6 +15,7 @@ global using TELREVEXBookingConfirmation = QuaviZo.sources.TVTBookingConfirmatio
 global using TELREVEXDisposition = QuaviZo.sources.TVTDisposition;
 global using TELREVEXRoomTVToolsEventBDD = QuaviZo.sources.TVTRoomTVToolsEventBDD;
 global using TELREVEXRoomTVToolsEventRecurBDD = QuaviZo.sources.TVTRoomTVToolsEventRecurBDD;
+global using TELREVEXBookingErrors = QuaviZo.sources.TVTBookingErrors;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -320,9 +321,10 @@ namespace QuaviZo.sources
     /// <summary>
     /// A floor a room is shown on.
     /// </summary>
-    public class floorRef
+    public class RoomFloor
     {
         public int id;
+        public int order;
     }
 
     /// <summary>

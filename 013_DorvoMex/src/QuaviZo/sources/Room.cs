@@ -7,8 +7,6 @@ using System.Reflection;
 using System.Web;
 using System.Xml;
 using System.Xml.Serialization;
-using Google.Apis.Auth.OAuth2;
-using Google.Apis.Util.Store;
 using Microsoft.Exchange.WebServices.Data;
 using DorvoMex.Models;
 
