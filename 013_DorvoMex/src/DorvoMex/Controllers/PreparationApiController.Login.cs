@@ -29,6 +29,46 @@ namespace DorvoMex.Controllers
         static int logNorvanixFois = 0;
         static string mapBoxApiKey = "";
         static readonly object mapBoxLock = new object();
+        static List<officeLocation> ioll = null;
+
+        /// <summary>
+        /// One line of the office location file read for Login2: the directory's office
+        /// location and the TVTools account that its users are placed under.
+        /// </summary>
+        public class officeLocation
+        {
+            public string location = "";
+            public string tvtools = "";
+        }
+
+        /// <summary>
+        /// Loads the office location file (first line is a header, then "location;tvtools" lines)
+        /// into ioll. ioll stays null when the file cannot be read.
+        /// </summary>
+        private void readNorvanixOfficeLocation(string filename)
+        {
+            try
+            {
+                List<officeLocation> l = new List<officeLocation>();
+                StreamReader file = new StreamReader(filename, System.Text.Encoding.Default);
+                file.ReadLine();
+                while (true)
+                {
+                    string line = file.ReadLine();
+                    if (line == null || line == "")
+                        break;
+                    string[] ba = line.Split(';');
+                    if (ba.Length >= 2 && ba[0] != "")
+                        l.Add(new officeLocation() { location = ba[0].Trim(), tvtools = ba[1].Trim() });
+                }
+                file.Close();
+                ioll = l;
+            }
+            catch (Exception e)
+            {
+                AjouteDebug("readNorvanixOfficeLocation exception=" + e.Message);
+            }
+        }
 
         /// <summary>
         /// Appends a dated line to logAPI.txt in the application folder. Failures are swallowed.

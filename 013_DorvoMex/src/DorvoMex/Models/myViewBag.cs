@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using System.Web;
+using System.Xml.Serialization;
 using Newtonsoft.Json;
 using QuaviZo.Helper;
 using QuaviZo.sources;
@@ -32,5 +36,40 @@ namespace DorvoMex.Models
         public string logasEmail { get; set; } = "";
         public string ipAddress { get; set; } = "";
         public int databaseEmergencyId { get; set; }
+
+        /// <summary>
+        /// Appends a dated line to the controller's log (logAPI.txt in the application folder).
+        /// </summary>
+        public static void AjouteDebug(string mes)
+        {
+            try
+            {
+                configuration c = HttpContext.Current?.Application["Configuration"] as configuration;
+                if (c == null || string.IsNullOrEmpty(c.applicationDir)) return;
+                StreamWriter sw = File.AppendText(c.applicationDir + "\\logAPI.txt");
+                sw.WriteLine(DateTime.Now.ToString() + ":" + mes);
+                sw.Close();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// XML text of an object (empty on failure).
+        /// </summary>
+        public static string SerializeObject(object o)
+        {
+            try
+            {
+                StringWriter sw = new StringWriter();
+                new XmlSerializer(o.GetType()).Serialize(sw, o);
+                return sw.ToString();
+            }
+            catch (Exception)
+            {
+            }
+            return "";
+        }
     }
 }
