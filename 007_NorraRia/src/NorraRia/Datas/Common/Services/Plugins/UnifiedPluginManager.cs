@@ -81,8 +81,12 @@ namespace NorraRia.Datas.Common.Services.Plugins
                 Type[] types;
                 try
                 {
-                    // the default context: the plug-ins share the host's TVTools.Plugins.Interfaces
-                    types = Assembly.LoadFrom(Path.GetFullPath(file)).GetTypes();
+                    // the default context: the plug-ins share the host's TVTools.Plugins.Interfaces; an
+                    // assembly the host has already loaded (the interfaces beside the plug-ins) is not loaded twice
+                    var name = AssemblyName.GetAssemblyName(file).Name;
+                    var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name)
+                                   ?? Assembly.LoadFrom(Path.GetFullPath(file));
+                    types = assembly.GetTypes();
                 }
                 catch (Exception ex) when (ex is BadImageFormatException || ex is ReflectionTypeLoadException || ex is FileLoadException)
                 {

@@ -1,0 +1,74 @@
+using System.Net;
+using Microsoft.AspNetCore.Mvc.Testing;
+
+namespace SybeVik.Tests
+{
+    /// <summary>
+    /// The advanced configuration page (BlazorOnly policy, master admin): opens for a signed-in
+    /// master admin, is refused to anyone else.
+    /// </summary>
+    public class AdvancedConfigurationTests : IClassFixture<SybeVikApp>
+    {
+        private readonly SybeVikApp app;
+
+        public AdvancedConfigurationTests(SybeVikApp app)
+        {
+            this.app = app;
+        }
+
+        [Fact]
+        public async Task MasterAdmin_SeesTheTabs()
+        {
+            HttpClient client = await app.SignedInClientAsync(4);
+
+            HttpResponseMessage response = await client.GetAsync("/admin/advanced-config");
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            string html = WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync());
+            Assert.Contains("Configuration Avancée", html);
+            foreach (string tab in new[] { "Tests RSS", "API Keys DataHub", "OAuth Clients", "Archivage Media", "Maintenance Quotidienne" })
+            {
+                Assert.Contains(tab, html);
+            }
+        }
+
+        [Fact]
+        public async Task NotSignedIn_SentToLogin()
+        {
+            HttpClient client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+            HttpResponseMessage response = await client.GetAsync("/admin/advanced-config");
+
+            Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+            Assert.StartsWith("/account/login", response.Headers.Location.PathAndQuery);
+        }
+
+        [Fact]
+        public async Task SignedInUserNotMasterAdmin_Refused()
+        {
+            HttpClient client = await app.SignedInClientAsync(0);
+
+            HttpResponseMessage response = await client.GetAsync("/admin/advanced-config");
+
+            Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+            Assert.Contains("/account/login", response.Headers.Location.OriginalString);
+        }
+
+        [Fact]
+        public async Task WrongPassword_NotSignedIn()
+        {
+            HttpClient client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            string page = await client.GetStringAsync("/account/login");
+            string token = System.Text.RegularExpressions.Regex.Match(page, "name=\"__RequestVerificationToken\" value=\"([^\"]+)\"").Groups[1].Value;
+
+            HttpResponseMessage login = await client.PostAsync("/account/login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["__RequestVerificationToken"] = WebUtility.HtmlDecode(token),
+                ["email"] = "nobody@test",
+                ["password"] = "wrong"
+            }));
+
+            Assert.Equal("/account/login?error=1", login.Headers.Location?.OriginalString);
+        }
+    }
+}

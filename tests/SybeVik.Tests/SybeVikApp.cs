@@ -1,0 +1,71 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Data.SqlClient;
+
+namespace SybeVik.Tests
+{
+    /// <summary>
+    /// SybeVik as its Program wires it, on the SQL Server stand-in named by TDS_STANDIN
+    /// (.ci/run starts it with 007_NorraRia/schema.sql) and a data folder of its own.
+    /// </summary>
+    public class SybeVikApp : WebApplicationFactory<SybeVik.Program>
+    {
+        public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "sybevik-tests-" + Guid.NewGuid().ToString("N"));
+        public string ConnectionString { get; }
+
+        public SybeVikApp()
+        {
+            string server = Environment.GetEnvironmentVariable("TDS_STANDIN");
+            if (string.IsNullOrEmpty(server))
+            {
+                throw new InvalidOperationException("TDS_STANDIN is not set: start the SQL Server stand-in (stubs/SqlServer/start.sh, as .ci/run does) with 007_NorraRia/schema.sql");
+            }
+            ConnectionString = $"Server={server};Database=NorraRia;User ID=sa;Password=x;Encrypt=False";
+            Directory.CreateDirectory(DataDir);
+        }
+
+        protected override void ConfigureWebHost(Microsoft.AspNetCore.Hosting.IWebHostBuilder builder)
+        {
+            builder.UseSetting("TVTools:ConnectionString", ConnectionString);
+            builder.UseSetting("TVTools:DeviceConnectionString", ConnectionString);
+            builder.UseSetting("BraraLin:ConnectionString", ConnectionString);
+            builder.UseSetting("TVTools:TVToolsDir", DataDir);
+            builder.UseSetting("TVTools:MediasDir", Path.Combine(DataDir, "medias"));
+            builder.UseSetting("BraraLin:BraraLinDir", DataDir);
+        }
+
+        /// <summary>
+        /// A client signed in through the login form as a new user with the given flag.
+        /// </summary>
+        public async Task<HttpClient> SignedInClientAsync(int flag)
+        {
+            string email = "admin" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test";
+            using (SqlConnection connection = new SqlConnection(ConnectionString))
+            {
+                connection.Open();
+                using SqlCommand command = new SqlCommand("INSERT INTO users (Name, email, company_ID, param3, flag) VALUES ('Test admin', @email, 1, 'secret1', @flag)", connection);
+                command.Parameters.AddWithValue("@email", email);
+                command.Parameters.AddWithValue("@flag", flag);
+                command.ExecuteNonQuery();
+            }
+            HttpClient client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            string page = await client.GetStringAsync("/account/login");
+            string token = Regex.Match(page, "name=\"__RequestVerificationToken\" value=\"([^\"]+)\"").Groups[1].Value;
+            HttpResponseMessage login = await client.PostAsync("/account/login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["__RequestVerificationToken"] = WebUtility.HtmlDecode(token),
+                ["email"] = email,
+                ["password"] = "secret1"
+            }));
+            Assert.Equal("/admin/advanced-config", login.Headers.Location?.OriginalString);
+            return client;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+        }
+    }
+}
