@@ -57,7 +57,12 @@ sealed class Moteur : IDisposable
             "CREATE TEMP VIEW sys_tables AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(name) AS object_id FROM main.sqlite_master WHERE type='table'",
             "CREATE TEMP VIEW sys_procedures AS SELECT name, OBJECT_ID(name) AS object_id FROM main.__procs",
             "CREATE TEMP VIEW sys_indexes AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(tbl_name) AS object_id FROM main.sqlite_master WHERE type='index'",
-            "CREATE TEMP VIEW sys_columns AS SELECT p.name COLLATE NOCASE AS name, OBJECT_ID(m.name) AS object_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+            "CREATE TEMP VIEW sys_columns AS SELECT p.name COLLATE NOCASE AS name, OBJECT_ID(m.name) AS object_id, p.cid + 1 AS column_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
+            // default constraints: those added by ALTER TABLE .. ADD CONSTRAINT .. DEFAULT .. FOR (kept in __defaults),
+            // and DEFAULTs written in CREATE TABLE / ADD column (SQLite keeps no name for them: DF_table_column)
+            "CREATE TABLE IF NOT EXISTS main.__defaults(name TEXT PRIMARY KEY COLLATE NOCASE, tbl TEXT COLLATE NOCASE, col TEXT COLLATE NOCASE, definition TEXT)",
+            "CREATE TEMP VIEW sys_default_constraints AS SELECT d.name AS name, OBJECT_ID(d.tbl) AS object_id, OBJECT_ID(d.tbl) AS parent_object_id, p.cid + 1 AS parent_column_id, d.definition AS definition, 'D' AS type FROM main.__defaults d JOIN pragma_table_info(d.tbl) p ON p.name = d.col COLLATE NOCASE"
+                + " UNION ALL SELECT 'DF_' || m.name || '_' || p.name, OBJECT_ID('DF_' || m.name || '_' || p.name), OBJECT_ID(m.name), p.cid + 1, '(' || p.dflt_value || ')', 'D' FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table' AND p.dflt_value IS NOT NULL",
             "CREATE TEMP VIEW information_schema_tables AS SELECT '" + Catalogue.Replace("'", "''") + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM main.sqlite_master WHERE type='table'",
             "CREATE TEMP VIEW information_schema_columns AS SELECT '" + Catalogue.Replace("'", "''") + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.type AS DATA_TYPE FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
         })
@@ -548,8 +553,14 @@ sealed class Moteur : IDisposable
             var table = Reecrire(j.GetRange(2, a - 2), ctx);
             if (a < j.Count && j[a].Est("ADD"))
             {
+                int df = a + 1 < j.Count && j[a + 1].Est("CONSTRAINT") ? a + 3 : a + 1, pour = j.FindIndex(df, t => t.Est("FOR"));
+                if (df < j.Count && j[df].Est("DEFAULT") && pour > df + 1 && pour + 1 < j.Count)
+                {
+                    AjouterDefaut(j[a - 1].T, j[pour + 1].T, df == a + 3 ? j[a + 2].T : "DF_" + j[a - 1].T + "_" + j[pour + 1].T, j.GetRange(df + 1, pour - df - 1), ctx);
+                    return true;
+                }
                 if (a + 1 < j.Count && (j[a + 1].Est("CONSTRAINT") || j[a + 1].Est("PRIMARY") || j[a + 1].Est("FOREIGN") || j[a + 1].Est("UNIQUE") || j[a + 1].Est("CHECK") || j[a + 1].Est("DEFAULT")))
-                    return true; // constraints added later are not kept by the stand-in
+                    return true; // other constraints added later are not kept by the stand-in
                 foreach (var e in TSql.ElementsAlter(j, j[a + 1].Est("COLUMN") ? a + 2 : a + 1))
                     Resultats("ALTER TABLE " + table + " ADD COLUMN " + Reecrire(TSql.Colonne(e), ctx), ctx, 0);
                 return true;
@@ -559,9 +570,70 @@ sealed class Moteur : IDisposable
                 foreach (var e in TSql.ElementsAlter(j, a + 2)) Resultats("ALTER TABLE " + table + " DROP COLUMN " + Reecrire(e, ctx), ctx, 0);
                 return true;
             }
-            return true; // ALTER COLUMN, DROP CONSTRAINT, ...: SQLite columns are not typed, nothing to do
+            if (a + 2 < j.Count && j[a].Est("DROP") && j[a + 1].Est("CONSTRAINT"))
+            {
+                string nom = j[j.Count - 1].T;
+                Brut("DROP TRIGGER IF EXISTS main.\"" + nom.Replace("\"", "\"\"") + "\"");
+                using var c = db.CreateCommand(); c.CommandText = "DELETE FROM main.__defaults WHERE name = $n"; c.Parameters.AddWithValue("$n", nom); c.ExecuteNonQuery();
+                return true;
+            }
+            if (a + 2 < j.Count && j[a].Est("ALTER") && j[a + 1].Est("COLUMN"))
+            {
+                // SQLite cannot change a column's type: ALTER COLUMN is taken as a no-op only when the column exists and
+                // its stored type has the same affinity as the new one (SQLite stores any value in any column anyway);
+                // NULL / NOT NULL changes are not applied.
+                var e = TSql.ElementsAlter(j, a + 2)[0];
+                string ancien = null;
+                using (var c = db.CreateCommand())
+                {
+                    c.CommandText = "SELECT type FROM pragma_table_info($t) WHERE name = $c COLLATE NOCASE";
+                    c.Parameters.AddWithValue("$t", j[a - 1].T); c.Parameters.AddWithValue("$c", e[0].T);
+                    ancien = c.ExecuteScalar() as string;
+                }
+                if (ancien == null) throw new ErreurSql("Invalid column name '" + e[0].T + "'.");
+                string nouveau = e.Count > 1 ? e[1].T : "";
+                if (Affinite(ancien) != Affinite(nouveau))
+                    throw new ErreurSql("ALTER COLUMN " + e[0].T + " from " + ancien + " to " + nouveau + " is not supported by the SQL Server stand-in.");
+                return true;
+            }
+            return true; // other ALTER TABLE forms: nothing to do
         }
         return false;
+    }
+
+    /// <summary>SQLite's type affinity of a declared type (its rules of section 3.1 of "Datatypes In SQLite").</summary>
+    static string Affinite(string type)
+    {
+        type = type.ToUpperInvariant();
+        if (type.Contains("INT")) return "INTEGER";
+        if (type.Contains("CHAR") || type.Contains("CLOB") || type.Contains("TEXT")) return "TEXT";
+        if (type.Length == 0 || type.Contains("BLOB")) return "BLOB";
+        if (type.Contains("REAL") || type.Contains("FLOA") || type.Contains("DOUB")) return "REAL";
+        return "NUMERIC";
+    }
+
+    /// <summary>ALTER TABLE t ADD [CONSTRAINT name] DEFAULT expr FOR col: SQLite cannot give an existing column a
+    /// default, so the constraint is kept in __defaults (for sys.default_constraints) and applied by a trigger that
+    /// fills the column after an insert left it NULL (an explicit NULL is filled too).</summary>
+    void AjouterDefaut(string table, string colonne, string nom, List<Jeton> expr, Contexte ctx)
+    {
+        using (var c = db.CreateCommand())
+        {
+            c.CommandText = "SELECT COUNT(*) FROM pragma_table_info($t) WHERE name = $c COLLATE NOCASE";
+            c.Parameters.AddWithValue("$t", table); c.Parameters.AddWithValue("$c", colonne);
+            if (Convert.ToInt64(c.ExecuteScalar()) == 0) throw new ErreurSql("Column '" + colonne + "' in table '" + table + "' is invalid for creating a default constraint.");
+        }
+        using (var c = db.CreateCommand())
+        {
+            c.CommandText = "INSERT INTO main.__defaults(name, tbl, col, definition) VALUES ($n, $t, $c, $d)";
+            c.Parameters.AddWithValue("$n", nom); c.Parameters.AddWithValue("$t", table); c.Parameters.AddWithValue("$c", colonne);
+            c.Parameters.AddWithValue("$d", "(" + string.Join(" ", expr.Select(t => t.ToString())) + ")");
+            try { c.ExecuteNonQuery(); }
+            catch (SqliteException) { throw new ErreurSql("There is already an object named '" + nom + "' in the database."); }
+        }
+        string q(string n) => "\"" + n.Replace("\"", "\"\"") + "\"";
+        Brut("CREATE TRIGGER main." + q(nom) + " AFTER INSERT ON " + q(table) + " FOR EACH ROW WHEN NEW." + q(colonne) + " IS NULL BEGIN UPDATE "
+            + q(table) + " SET " + q(colonne) + " = (" + Reecrire(expr, ctx) + ") WHERE rowid = NEW.rowid; END");
     }
 
     // ---- results ----

@@ -190,6 +190,7 @@ static class TSql
                     else if (m == "SET") suite = premier == "UPDATE" && !setVu || prec.Est("DELETE") || prec.Est("UPDATE");
                     else if (m is "DELETE" or "UPDATE") suite = prec.Est("ON") || prec.Est("FOR");
                     else if (m == "EXEC" || m == "EXECUTE") suite = premier == "INSERT" && !select;
+                    else if (m is "DROP" or "ALTER") suite = premier == "ALTER" && p + 1 < j.Count && (j[p + 1].Est("COLUMN") || j[p + 1].Est("CONSTRAINT")); // ALTER TABLE t DROP/ALTER COLUMN ..
                     if (!suite) break;
                     if (m == "SELECT") select = true;
                     if (m == "SET") setVu = true;
@@ -384,6 +385,7 @@ static class TSql
             {
                 case "GETDATE": case "SYSDATETIME": return Maintenant;
                 case "DB_ID": return "1";
+                case "COL_NAME": return "(SELECT name FROM sys_columns WHERE object_id = (" + Arg(a, 0) + ") AND column_id = (" + Arg(a, 1) + "))";
                 case "GETUTCDATE": case "SYSUTCDATETIME": return MaintenantUtc;
                 case "SCOPE_IDENTITY": case "IDENT_CURRENT": return "last_insert_rowid()";
                 case "ISNULL": return "IFNULL(" + Arg(a, 0) + ", " + Arg(a, 1) + ")";
