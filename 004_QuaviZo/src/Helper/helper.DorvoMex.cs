@@ -147,5 +147,42 @@ namespace QuaviZo.Helper
             if (sll == null || !sll.TryGetValue(levelId, out sl)) return "";
             return getFullScheduleLevelName1(sll, levelId, sl.name);
         }
+
+        // id of the folder name under level (the existing one when reuse), 0 when it cannot be made
+        public int createMediaItemsDirectory(int level, int type, string name, bool reuse = true)
+        {
+            if (reuse)
+            {
+                MediaItems mi = TVT.tvtEVW.chercheMediaItemFromNameSQL(name, level, type);
+                if (mi != null && mi.dirType == 1) return mi.compteur;
+            }
+            MediaItems n = TVT.tvtEVW.createMediaItems(level, type, 1, TVT.myCompanyID, name, name, 0, 0);
+            if (n == null) return 0;
+            return n.compteur;
+        }
+
+        // the items under folder mi, sub-folders' items included, added to l (a new list when null)
+        public List<MediaItems> getAllChildMedias(MediaItems mi, List<MediaItems> l = null)
+        {
+            if (l == null) l = new List<MediaItems>();
+            List<MediaItems> children = TVT.tvtEVW.getMediaItemFromLevelSQL(TVT.myCompanyID, mi.compteur);
+            if (children == null) return l;
+            foreach (MediaItems c in children)
+            {
+                if (c.compteur == mi.compteur) continue;
+                l.Add(c);
+                if (c.dirType == 1) getAllChildMedias(c, l);
+            }
+            return l;
+        }
+
+        // the value after prefix (e.g. "sd:") among the comma-separated items of param, "" when absent
+        public string findArgument(string param, string prefix)
+        {
+            if (param == null) return "";
+            foreach (string part in param.Split(',', '¤'))
+                if (part.StartsWith(prefix)) return part.Substring(prefix.Length);
+            return "";
+        }
     }
 }

@@ -43,4 +43,14 @@ namespace QuaviZo.sources
             Param1 = bookingArguments.make(0, btimezone, 1, btimezoneIANA, 2, btimezoneStd, 3, office365TenantId);
         }
     }
+
+    public partial class TVTRoomEvent
+    {
+        public DateTime CreatedDate;
+        public string author1 = "";
+        public string lastModifiedBy = "";
+        public int lastModifiedId;
+        public int linked1;
+        public int status1;
+    }
 }
