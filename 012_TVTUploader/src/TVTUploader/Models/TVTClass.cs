@@ -1,18 +1,15 @@
 using System;
-using System.Configuration;
 using System.Drawing;
 using System.IO;
 
 namespace TVTUploader.Models {
     // The object a session keeps (Session["TVTClassObject"]): the folder the opened token gives
-    // (RootFolder, under TVToolsDir\medias) with its address (httpFolder, under TVToolsURL) and the
-    // day's planning the scheduler pages show and edit.
+    // (RootFolder, under the Singleton's TVToolsDir\medias) with its address (httpFolder, under its
+    // TVToolsURL) and the day's planning the scheduler pages show and edit.
     public class TVTClass {
         public string RootFolder { get; set; }
         public string httpFolder { get; set; }
         public ASPTVTSchedule mySchedule = new ASPTVTSchedule();
-        string path = ConfigurationManager.AppSettings["TVToolsDir"];
-        string URLpath = ConfigurationManager.AppSettings["TVToolsURL"];
 
         // "TVTools" token: the customer's folder.
         public bool authenticateSuite(string dossier) {
@@ -29,6 +26,8 @@ namespace TVTUploader.Models {
         }
 
         bool setFolder(string dossier) {
+            string path = Singleton.Instance.path;
+            string URLpath = Singleton.Instance.URLpath;
             if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(dossier))
                 return false;
             foreach (string part in dossier.Split('/')) {
