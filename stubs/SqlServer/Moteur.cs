@@ -56,6 +56,8 @@ sealed class Moteur : IDisposable
             "CREATE TEMP VIEW sys_objects AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(name) AS object_id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type FROM main.sqlite_master WHERE type IN ('table','view') UNION ALL SELECT name, OBJECT_ID(name), 'P' FROM main.__procs",
             "CREATE TEMP VIEW sys_tables AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(name) AS object_id FROM main.sqlite_master WHERE type='table'",
             "CREATE TEMP VIEW sys_procedures AS SELECT name, OBJECT_ID(name) AS object_id FROM main.__procs",
+            "CREATE TABLE IF NOT EXISTS main.__modules(name TEXT PRIMARY KEY COLLATE NOCASE, definition TEXT)",
+            "CREATE TEMP VIEW sys_sql_modules AS SELECT OBJECT_ID(p.name) AS object_id, IFNULL(m.definition, 'CREATE PROCEDURE ' || p.name || ' ' || p.texte) AS definition FROM main.__procs p LEFT JOIN main.__modules m ON m.name = p.name",
             "CREATE TEMP VIEW sys_indexes AS SELECT name COLLATE NOCASE AS name, OBJECT_ID(tbl_name) AS object_id FROM main.sqlite_master WHERE type='index'",
             "CREATE TEMP VIEW sys_columns AS SELECT p.name COLLATE NOCASE AS name, OBJECT_ID(m.name) AS object_id, p.cid + 1 AS column_id FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type='table'",
             // default constraints: those added by ALTER TABLE .. ADD CONSTRAINT .. DEFAULT .. FOR (kept in __defaults),
@@ -75,10 +77,13 @@ sealed class Moteur : IDisposable
 
     // ---- requests ----
 
+    string lot; // text of the batch being run (a CREATE PROCEDURE batch's text is its sys.sql_modules definition)
+
     /// <summary>A SQL batch (or sp_executesql when <paramref name="vars"/> holds the parameters).</summary>
     public void Lot(string sql, Dictionary<string, object> vars, TdsWriter w, bool rpc)
     {
         var ctx = new Contexte { W = w, Proc = rpc };
+        lot = sql;
         if (vars != null) foreach (var kv in vars) ctx.Vars[kv.Key] = kv.Value;
         bool erreur = Executer(() => Liste(TSql.Analyser(sql), ctx), w);
         if (rpc) { w.ReturnStatus(0); w.Done(0xFE, erreur ? 2 : 0, 0, 0); }
@@ -522,7 +527,7 @@ sealed class Moteur : IDisposable
             while (d + 1 < j.Count && j[d].Sym(".")) { nom = TSql.Nom(j[d + 1].T); d += 2; }
             if (j[0].Est("DROP"))
             {
-                using var c0 = db.CreateCommand(); c0.CommandText = "DELETE FROM main.__procs WHERE name = $n"; c0.Parameters.AddWithValue("$n", nom); c0.ExecuteNonQuery();
+                using var c0 = db.CreateCommand(); c0.CommandText = "DELETE FROM main.__procs WHERE name = $n; DELETE FROM main.__modules WHERE name = $n"; c0.Parameters.AddWithValue("$n", nom); c0.ExecuteNonQuery();
                 return true;
             }
             using var c = db.CreateCommand();
@@ -531,6 +536,15 @@ sealed class Moteur : IDisposable
             c.Parameters.AddWithValue("$t", TSql.Texte(j.GetRange(d, j.Count - d)));
             try { c.ExecuteNonQuery(); }
             catch (SqliteException) { throw new ErreurSql("There is already an object named '" + nom + "' in the database."); }
+            using (var c1 = db.CreateCommand())
+            {
+                // the source text with its comments when the batch is the CREATE itself, else the statement's tokens
+                var premier = lot == null ? null : TSql.Jetons(lot).FirstOrDefault();
+                c1.CommandText = "INSERT OR REPLACE INTO main.__modules(name, definition) VALUES ($n, $d)";
+                c1.Parameters.AddWithValue("$n", nom);
+                c1.Parameters.AddWithValue("$d", premier != null && premier.Est(j[0].T) ? lot.Trim() : TSql.Texte(j));
+                c1.ExecuteNonQuery();
+            }
             ctx.W?.Done(ctx.Proc ? 0xFF : 0xFD, 1, 0, 0);
             return true;
         }
