@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using DorvoMex.Models;
 using QuaviZo.sources;
 using QuaviZo.Helper;
-using Microsoft.Graph.CallRecords;
 using System.Runtime.Remoting.Messaging;
 
 using System.Net.Http;

@@ -1,4 +1,3 @@
-using Ical.Net.DataTypes;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using System.Web.Http;
 using QuaviZo.sources;
 using DorvoMex.Models;
 using Newtonsoft.Json;
-using Ical.Net;
 using ICSharpCode.SharpZipLib.Zip;
 
 using System.Net.Http;

@@ -17,7 +17,6 @@ using System.Text;
 using System.IO.Compression;
 using System.Web.Security;
 using Google.Authenticator;
-using Ical.Net.CalendarComponents;
 using DorvoMex.Models;
 using Google.Apis.Util;
 using System.Security.Cryptography;

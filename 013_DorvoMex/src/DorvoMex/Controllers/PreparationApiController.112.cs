@@ -36,7 +36,6 @@ using System.Web.Script.Serialization;
 using Google.Apis.Admin.Directory.directory_v1.Data;
 using Google.Apis.Requests;
 using Newtonsoft.Json.Linq;
-using Microsoft.Graph.Search;
 using System.Runtime;
 
 using System.Device.Location;
@@ -60,14 +59,12 @@ using Google.Apis.Util;
 
 
 using System.IO.Compression;
-using libphonenumber;
 
 
 using DevExpress.Xpo;
 
 using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Pdf;
-using OpenMcdf;
 
 namespace DorvoMex.Controllers
 {

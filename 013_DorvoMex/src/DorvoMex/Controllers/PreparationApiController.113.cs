@@ -14,7 +14,6 @@ using System.Data.SqlServerCe;
 using System.Globalization;
 using System.Web.Configuration;
 using System.Net.Http.Headers;
-using Ical.Net.DataTypes;
 using ICSharpCode.SharpZipLib.Zip;
 
 

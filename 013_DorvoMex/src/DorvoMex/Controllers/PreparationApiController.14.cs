@@ -12,12 +12,10 @@ using ICSharpCode.SharpZipLib.Zip;
 using System.Web.Http.WebHost;
 using QuaviZo.sources;
 using System.Security.Cryptography;
-using Microsoft.Graph;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.SharePoint.Client;
-using Ical.Net;
 using System.Net.Sockets;
 
 namespace DorvoMex.Controllers

@@ -22,10 +22,6 @@ using System.Security.Cryptography;
 using Microsoft.Exchange.WebServices.Data;
 using System.Collections.Specialized;
 
-using Ical.Net;
-using Ical.Net.DataTypes;
-using Ical.Net.CalendarComponents;
-using Ical.Net.Serialization.iCalendar.Serializers;
 
 namespace DorvoMex.Controllers
 {

@@ -19,7 +19,6 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Globalization;
 using System.Web.UI;
-using Ical.Net.DataTypes;
 using System.DirectoryServices.AccountManagement;
 using System.Threading.Tasks;
 using System.Web.Http.Results;

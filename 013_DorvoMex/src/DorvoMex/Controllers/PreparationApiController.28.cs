@@ -19,7 +19,6 @@ using Google.Apis.Calendar.v3;
 using Google.Apis.Drive.v2.Data;
 using System.Runtime.Caching;
 using Microsoft.Exchange.WebServices.Data;
-using Microsoft.Graph;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
 using System.Linq;

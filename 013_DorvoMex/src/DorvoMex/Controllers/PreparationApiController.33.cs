@@ -1,5 +1,4 @@
 using Google.Apis.Calendar.v3.Data;
-using libphonenumber;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;

@@ -15,11 +15,9 @@ using System.IO;
 using System.DirectoryServices;
 using System.IdentityModel.Tokens;
 using Microsoft.Identity.Client;
-using Ical.Net.DataTypes;
 using Google.Apis.Calendar.v3.Data;
 using Google.Authenticator;
 using DDay.iCal;
-using libphonenumber;
 using DorvoMex.Models;
 
 namespace DorvoMex.Controllers

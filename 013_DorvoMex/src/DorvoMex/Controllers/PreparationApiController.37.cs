@@ -9,8 +9,6 @@ using System.Net.Http.Headers;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using Microsoft.Graph;
-using Microsoft.Graph.Auth;
 using DorvoMex.Models;
 
 using System.Net.Http.Formatting;

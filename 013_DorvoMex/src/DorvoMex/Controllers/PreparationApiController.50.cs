@@ -23,8 +23,6 @@ using System.Data.SqlServerCe;
 using System.Configuration;
 using System.Web.UI;
 using System.Net.NetworkInformation;
-using Microsoft.Graph;
-using Microsoft.Graph.CallRecords;
 
 namespace DorvoMex.Controllers
 {

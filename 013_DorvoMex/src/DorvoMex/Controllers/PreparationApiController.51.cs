@@ -22,7 +22,6 @@ using QuaviZo.sources;
 using DevExpress.Pdf.Native;
 using System.Threading.Tasks;
 using QuaviZo.Helper;
-using Ical.Net.CalendarComponents;
 using ICSharpCode.SharpZipLib.Zip;
 using everyWhereDatabase;
 using DevExpress.Office.Drawing;

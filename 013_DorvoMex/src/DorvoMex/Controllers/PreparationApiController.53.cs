@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
-using Ical.Net.DataTypes;
 using Microsoft.Exchange.WebServices.Data;
 using DorvoMex.Models;
 

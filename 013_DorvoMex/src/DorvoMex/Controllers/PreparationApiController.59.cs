@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using Microsoft.Graph;
-using Microsoft.Graph.Auth;
 using DorvoMex.Models;
 using DorvoMex;
 using System.Web.Security;

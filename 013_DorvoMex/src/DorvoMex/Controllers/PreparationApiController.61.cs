@@ -19,7 +19,6 @@ using QuaviZo.Helper;
 using DorvoMex.Models;
 using DorvoMex.Helper;
 using System.ComponentModel.DataAnnotations;
-using Microsoft.Graph;
 using Microsoft.Identity.Client;
 using System.Net.Http.Formatting;
 using System.Drawing;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Web;
 using System.Web.Http;
 using System.Xml.Serialization;
-using Microsoft.Graph;
 using QuaviZo.Helper;
 using System.Runtime.Caching;
 using System.Globalization;

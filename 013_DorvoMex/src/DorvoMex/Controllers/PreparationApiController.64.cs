@@ -7,9 +7,7 @@ using System.Security.AccessControl;
 using System.Web.Http;
 using DorvoMex.Models;
 using System.Text;
-using Ical.Net.CalendarComponents;
 using QuaviZo.sources;
-using Ical.Net.DataTypes;
 using System.Net.Http.Headers;
 using System.Data;
 

@@ -16,11 +16,9 @@ using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Security.Policy;
 using DorvoMex.Models;
-using libphonenumber;
 using System.Security.Cryptography;
 using System.Collections;
 using System.Security.Cryptography.X509Certificates;
-using Ical.Net.FrameworkExtensions;
 
 using DDay.iCal;
 using DevExpress.Pdf;

@@ -31,7 +31,6 @@ using System.IdentityModel.Tokens.Jwt;
 using Microsoft.IdentityModel.Tokens;
 using System.Runtime.Caching;
 using System.Data.Common;
-using Microsoft.Graph.ExternalConnectors;
 
 namespace DorvoMex.Controllers
 {

@@ -35,8 +35,6 @@ using Google.Apis.Http;
 using Google.Apis.Discovery;
 using Google.Apis.Services;
 using static Google.Apis.Calendar.v3.CalendarListResource;
-using Ical.Net.CalendarComponents;
-using Ical.Net;
 using Microsoft.Win32;
 using System.Web.UI;
 

@@ -1,4 +1,3 @@
-using Ical.Net.DataTypes;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.SharePoint.Client;
 using System;

@@ -6,7 +6,6 @@ using System.Net;
 using DorvoMex.Models;
 using System.Text;
 using System.Threading.Tasks;
-using Ical.Net;
 using Microsoft.Exchange.WebServices.Data;
 using System.Web.Http;
 using QuaviZo.sources;
@@ -24,8 +23,6 @@ using Newtonsoft.Json;
 
 using Microsoft.SharePoint.Client;
 
-using Microsoft.Graph.Auth;
-using Microsoft.Graph;
 using System.Security.Policy;
 using System.Web.UI;
 using System.Web.UI.WebControls;

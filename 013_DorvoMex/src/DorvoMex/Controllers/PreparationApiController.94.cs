@@ -37,12 +37,9 @@ using System.Security.Cryptography;
 using Chilkat;
 using Image = System.Drawing.Image;
 using Google.Apis.Drive.v2;
-using Microsoft.Graph.Auth;
-using Microsoft.Graph;
 using System.Globalization;
 using System.Runtime.Caching;
 using System.Net.Mail;
-using libphonenumber;
 
 namespace DorvoMex.Controllers
 {

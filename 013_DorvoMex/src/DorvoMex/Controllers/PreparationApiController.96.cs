@@ -17,8 +17,6 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.Calendar.v3;
 using Google.Apis.Services;
 using Microsoft.Exchange.WebServices.Data;
-using Microsoft.Graph;
-using Microsoft.Graph.Auth;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Newtonsoft.Json;
 using QuaviZo.sources;

@@ -26,7 +26,6 @@ using Chilkat;
 
 
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
-using Microsoft.Graph;
 
 
 using Newtonsoft.Json;
@@ -36,7 +35,6 @@ using System.Web.Http.Description;
 using QuaviZo.Helper;
 using DorvoMex.Helper;
 using Google.Apis.Calendar.v3;
-using Microsoft.Graph.Auth;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json.Linq;
 
