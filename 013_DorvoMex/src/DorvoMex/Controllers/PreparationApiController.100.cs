@@ -10,7 +10,6 @@ using System.Runtime.Remoting.Messaging;
 
 using System.Net.Http;
 using System.Xml.Linq;
-using DevExpress.Pdf.Native;
 using DevExpress.Spreadsheet;
 
 

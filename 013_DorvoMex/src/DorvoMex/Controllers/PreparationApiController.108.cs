@@ -22,8 +22,6 @@ using Google.Apis.Util;
 using System.Security.Cryptography;
 using QRCoder;
 using System.Drawing.Imaging;
-using DevExpress.Utils.Extensions;
-using DevExpress.XtraGrid.Columns;
 
 namespace DorvoMex.Controllers
 {

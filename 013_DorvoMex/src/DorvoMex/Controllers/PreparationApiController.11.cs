@@ -7,7 +7,6 @@ using QuaviZo.sources;
 using DorvoMex.Models;
 using System.Diagnostics.Eventing.Reader;
 using Point = System.Drawing.Point;
-using DevExpress.Office.History;
 using DorvoMex.Providers;
 
 namespace DorvoMex.Controllers

@@ -40,7 +40,6 @@ using System.Runtime;
 
 using System.Device.Location;
 
-using DevExpress.DirectWriteCommon;
 
 
 using System.Security.Principal;
@@ -50,9 +49,7 @@ using System.Globalization;
 using System.Security.Policy;
 using System.Net.Mime;
 using System.Runtime.Caching;
-using DevExpress.Utils.Menu;
 
-using DevExpress.Office.History;
 using System.Diagnostics.Eventing.Reader;
 
 using Google.Apis.Util;
@@ -61,9 +58,7 @@ using Google.Apis.Util;
 using System.IO.Compression;
 
 
-using DevExpress.Xpo;
 
-using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Pdf;
 
 namespace DorvoMex.Controllers

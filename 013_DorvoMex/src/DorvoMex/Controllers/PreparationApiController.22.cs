@@ -10,7 +10,6 @@ using System.Web.UI;
 using System.Web.Http;
 using DorvoMex.Models;
 using QuaviZo.sources;
-using DevExpress.Pdf.Native;
 
 namespace DorvoMex.Controllers
 {

@@ -18,7 +18,6 @@ using System.Xml.Serialization;
 
 using QuaviZo.sources;
 using Microsoft.Exchange.WebServices.Data;
-using DevExpress.Docs;
 using QuaviZo.Helper;
 using System.Net.Http.Headers;
 using DorvoMex.Models;

@@ -1,4 +1,3 @@
-using DevExpress.Office.Utils;
 using DevExpress.Spreadsheet;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DevExpress.XtraRichEdit.Layout;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using System;
 using System.Collections.Generic;

@@ -13,18 +13,15 @@ using System.IO;
 
 using DorvoMex;
 using DorvoMex.Models;
-using DevExpress.Printing;
 using Newtonsoft.Json;
 using System.Collections;
 using Microsoft.Identity.Client;
 using Microsoft.Exchange.WebServices.Data;
 using QuaviZo.sources;
-using DevExpress.Pdf.Native;
 using System.Threading.Tasks;
 using QuaviZo.Helper;
 using ICSharpCode.SharpZipLib.Zip;
 using everyWhereDatabase;
-using DevExpress.Office.Drawing;
 using System.Web.Http.Results;
 using Google.Apis.Util;
 using System.Net.Http.Headers;

@@ -13,8 +13,6 @@ using DorvoMex.Providers;
 
 using QuaviZo.sources;
 using DorvoMex.Models;
-using DevExpress.Office.Utils;
-using DevExpress.Utils.Commands;
 
 namespace DorvoMex.Controllers
 {

@@ -1,5 +1,4 @@
 using Microsoft.Exchange.WebServices.Data;
-using DevExpress.Office.Utils;
 using Google.Apis.Admin.Directory.directory_v1;
 using Google.Apis;
 using Google.Apis.Admin.Directory.directory_v1.Data;

@@ -4,7 +4,6 @@ using System;
 using System.Text;
 using QuaviZo.sources;
 using System.Linq;
-using DevExpress;
 using System.Web.Http;
 using Microsoft.IdentityModel.Protocols;
 using System.Security.Policy;
@@ -13,7 +12,6 @@ using System.Net.Http;
 using DorvoMex.Models;
 using Newtonsoft.Json;
 using System.Net.Mail;
-using DevExpress.Xpo.DB;
 using System.Net.Http.Headers;
 using DorvoMex.Controllers;
 

@@ -12,11 +12,8 @@ using System.IO;
 using Microsoft.Exchange.WebServices.Data;
 using System.DirectoryServices.AccountManagement;
 using Chilkat;
-using DevExpress.Printing.Native;
 using System.Web.Services.Description;
-using DevExpress.Pdf.Native;
 using Google.Apis.Admin.Directory.directory_v1;
-using DevExpress.Floating.Model;
 using System.Globalization;
 
 namespace DorvoMex.Controllers
