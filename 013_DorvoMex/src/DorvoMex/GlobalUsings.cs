@@ -24,3 +24,5 @@ global using TELREVEXTemplateDef = DorvoMex.Models.TVTTemplateDef;
 global using TELREVEXTemplateDefField = DorvoMex.Models.TVTTemplateDefField;
 global using TVTRoomBraraLinEventBDD = QuaviZo.sources.TVTRoomTVToolsEventBDD;
 global using TVTRoomBraraLinEventRecurBDD = QuaviZo.sources.TVTRoomTVToolsEventRecurBDD;
+global using TVToolsResponseComputersEVW = everyWhereDatabase.TVToolsResponseComputersEVW;
+global using BraraLinResponseComputersEVW = everyWhereDatabase.TVToolsResponseComputersEVW;
