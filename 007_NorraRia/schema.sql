@@ -627,3 +627,77 @@ GO
 
 ALTER TABLE Computers ADD [CanSendAlarms] BIT NULL;
 GO
+
+-- media library (MediaItemRepository reads SELECT * by position: this column order)
+CREATE TABLE MediaItems (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [type] INT,
+    [level] INT,
+    [name] NVARCHAR(255),
+    [dirType] INT,
+    [title] NVARCHAR(255),
+    [description] NVARCHAR(255),
+    [subtype] NVARCHAR(255),
+    [sizex] INT,
+    [sizey] INT,
+    [lastModified] DATETIME,
+    [company_ID] INT,
+    [flag] BIT,
+    [Duration] INT,
+    [paramSEI] NTEXT,
+    [condSEI] NTEXT,
+    [descriptionRTF] NTEXT,
+    [typeIDRens] INT,
+    [realName] NVARCHAR(255),
+    [created] DATETIME,
+    [encoded] INT,
+    [masterLevel] INT,
+    [Param6] NVARCHAR(4000),
+    [canvaId] NVARCHAR(255),
+    [createdBy] NVARCHAR(255),
+    [lastModifiedBy] NVARCHAR(255),
+    [nameForSearch] NVARCHAR(255),
+    [archived] BIT,
+    [archivedDate] DATETIME,
+    [archiveType] INT,
+    [archivedBy] INT,
+    [archivedByEmail] NVARCHAR(255)
+);
+GO
+
+-- schedules (ScheduleRepository/ScheduleElementRepository read SELECT * by position)
+CREATE TABLE Schedules (
+    [CompteurS] INT IDENTITY(1,1) PRIMARY KEY,
+    [SName] NVARCHAR(255),
+    [SDay] DATETIME,
+    [SDefaultSchedule] INT,
+    [SType] INT,
+    [SDValid] DATETIME,
+    [SLevel] INT,
+    [lastModifiedDate] DATETIME
+);
+GO
+
+CREATE TABLE ScheduleElements (
+    [CompteurSE] INT IDENTITY(1,1) PRIMARY KEY,
+    [SEName] NVARCHAR(255),
+    [StartTime] DATETIME,
+    [EndTime] DATETIME,
+    [ScheduleID] INT,
+    [paramSE] NVARCHAR(4000),
+    [SLevel] INT
+);
+GO
+
+CREATE TABLE ScheduleElementItems (
+    [CompteurSEI] INT IDENTITY(1,1) PRIMARY KEY,
+    [SEID] INT,
+    [MediaItemID] INT,
+    [typeSEI] INT,
+    [order1] INT,
+    [condSEI] NVARCHAR(4000),
+    [duration] INT,
+    [paramSEI] NVARCHAR(4000),
+    [FlagsWA] INT
+);
+GO

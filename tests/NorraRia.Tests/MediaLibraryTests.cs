@@ -1,0 +1,66 @@
+using Microsoft.Extensions.DependencyInjection;
+using NorraRia.Datas.Databases.Medias.Interfaces;
+using NorraRia.Datas.Databases.Scheduling.Interfaces;
+using QuaviZo.sources;
+
+namespace NorraRia.Tests
+{
+    public class MediaLibraryTests : IClassFixture<NorraRiaApp>
+    {
+        private readonly NorraRiaApp _app;
+
+        public MediaLibraryTests(NorraRiaApp app)
+        {
+            _app = app;
+        }
+
+        [Fact]
+        public async Task MediaItemSavedInADirectoryIsListedAndArchived()
+        {
+            using IServiceScope scope = _app.Services.CreateScope();
+            IMediaItemRepository repository = scope.ServiceProvider.GetRequiredService<IMediaItemRepository>();
+            string dirName = "dir" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+            MediaItems dir = await repository.CreateAsync(new MediaItems { type = 1, dirType = 1, level = 0, name = dirName }, "tester");
+            MediaItems clip = await repository.CreateAsync(new MediaItems { type = 1, dirType = 0, level = dir.compteur, name = "clip.mp4", title = "Clip", duration = 12, sizex = 1920, sizey = 1080 }, "tester");
+
+            List<MediaItems> files = await repository.GetFilesByLevelAsync(dir.compteur);
+            MediaItems listed = Assert.Single(files);
+            Assert.Equal(clip.compteur, listed.compteur);
+            Assert.Equal("Clip", listed.title);
+            Assert.Equal(12, listed.duration);
+            Assert.Equal(1080, listed.sizey);
+            Assert.Equal("tester", listed.createdBy);
+            Assert.Equal(dir.compteur, (await repository.GetDirectoriesByLevelAsync(0)).Single(d => d.name == dirName).compteur);
+
+            Assert.True(await repository.ArchiveAsync(clip.compteur, true, 7, "a@b"));
+            Assert.Null(await repository.FindByNameAsync("CLIP.mp4", dir.compteur, 1));
+            Assert.True((await repository.FindByNameAsync("CLIP.mp4", dir.compteur, 1, includeArchived: true)).archived);
+        }
+
+        [Fact]
+        public async Task ScheduleWithATimeBlockAndItsMediaIsReadBack()
+        {
+            using IServiceScope scope = _app.Services.CreateScope();
+            IScheduleRepository schedules = scope.ServiceProvider.GetRequiredService<IScheduleRepository>();
+            IScheduleElementRepository elements = scope.ServiceProvider.GetRequiredService<IScheduleElementRepository>();
+            int level = Random.Shared.Next(100000, 900000);
+            DateTime day = new DateTime(2026, 3, 2);
+
+            Schedule schedule = await schedules.CreateAsync(new Schedule { SName = "monday", SDay = day, SDValid = day, SType = 0, SLevel = level }, 1);
+            SElement block = await elements.CreateAsync(new SElement { SEName = "morning", _StartTime = day.AddHours(8), _EndTime = day.AddHours(12), ScheduleID = schedule.CompteurS, scheduleLevel = level }, 1);
+            await elements.CreateItemAsync(new SEItem { SEID = block.CompteurSE, MediaItemID = 42, order = 0, _duration = 30 }, 1);
+
+            Assert.Equal(schedule.CompteurS, await schedules.CheckIfExistsAsync(day, level));
+            Schedule read = await schedules.GetWithElementsAsync(schedule.CompteurS);
+            Assert.Equal("morning", Assert.Single(read.sel).SEName);
+            SEItem item = Assert.Single(await elements.GetAllItemsByElementIdAsync(block.CompteurSE));
+            Assert.Equal(42, item.MediaItemID);
+            Assert.Equal(30, item._duration);
+
+            await schedules.DeleteAsync(schedule.CompteurS, 1);
+            Assert.Equal(0, await schedules.CheckIfExistsAsync(day, level));
+            Assert.Null(await elements.GetByIdAsync(block.CompteurSE));
+        }
+    }
+}
