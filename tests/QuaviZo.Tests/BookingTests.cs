@@ -29,7 +29,7 @@ public class BookingFixture : IDisposable
         port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
         dir = Path.Combine(Path.GetTempPath(), "booking-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
+        Directory.CreateDirectory(Path.Combine(dir, "prive"));
         var psi = new ProcessStartInfo("bash", "stubs/SqlServer/start.sh " + port + " \"" + dir + "/standin.db\" 004_QuaviZo/schemaTVTools.sql")
         {
             WorkingDirectory = root,
@@ -43,7 +43,7 @@ public class BookingFixture : IDisposable
             standIn = Process.GetProcessById(int.Parse(pid));
         }
         Environment.SetEnvironmentVariable("TVT_CALENDAR_DIR", Path.Combine(dir, "calendars"));
-        File.WriteAllText(dir + "\\prive\\TVTSchedulerOptions.xml",
+        File.WriteAllText(Path.Combine(dir, "prive", "TVTSchedulerOptions.xml"),
             "<?xml version=\"1.0\"?><TVTOptions><typeBase>2</typeBase><sqlName>127.0.0.1," + port +
             "</sqlName><sqlOptions>User Id=sa;Password=x;Encrypt=False</sqlOptions></TVTOptions>");
         Database().updateDatabaseDefinition();

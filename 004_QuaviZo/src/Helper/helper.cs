@@ -42,7 +42,8 @@ namespace QuaviZo.Helper
         // localDir: the program's own folder (log and options); TVToolsDir: the shared data folder;
         // logName: the debug log file, localDir\logName.txt.
         // The options of the service are read from localDir\prive\TVTSchedulerOptions.xml (a
-        // serialized TVTOptions) when it is there; they give the database the helper connects to.
+        // serialized TVTOptions) when it is there; they give the database the helper connects to,
+        // and the company it logs in to when serverCompany is set.
         public helper(string localDir, string TVToolsDir, string logName)
         {
             TVT.TVToolsLocalDirectory = localDir;
@@ -70,6 +71,13 @@ namespace QuaviZo.Helper
             TVT.sqlPrefix = o.sqlPrefix ?? "";
             string dataSource = TVT.typeDB == 2 ? o.sqlName : Path.Combine(localDir, "prive", "TVTScheduler." + TVT.extDB);
             TVT.tvtEVW = new TVToolsLocalDatabase(TVT, dataSource, logName);
+            if (string.IsNullOrEmpty(o.serverCompany)) return;
+            int IDMachine = 0;
+            string pc = "";
+            int pe = 0;
+            string retConnect = TVT.tvtEVW.Connect(o.serverPassword, o.serverCompany, ref IDMachine, logName, ref pc, ref pe);
+            if (retConnect == "0" || retConnect == null) error = "cannot log in company " + o.serverCompany;
+            else TVT.myCompanyID = int.Parse(retConnect);
         }
 
         public void AjouteDebug(string mess)

@@ -67,7 +67,6 @@ namespace QuaviZo.booking
             {
 
                 myTVTHelper = new QuaviZo.Helper.helper(localDir, TVToolsDir,"logBookings");
-                myTVTHelper.chargeOptions("logBookings");
                 if (myTVTHelper.error != "")
                 {
                     AjouteDebug2("myTVTHelper error: " + myTVTHelper.error);
