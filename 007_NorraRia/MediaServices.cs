@@ -1,20 +1,35 @@
+using NorraRia.Datas.Common.Services.Solum;
 using NorraRia.Datas.Databases.Medias.Implementations;
 using NorraRia.Datas.Databases.Medias.Interfaces;
 using NorraRia.Datas.Databases.Scheduling.Implementations;
 using NorraRia.Datas.Databases.Scheduling.Interfaces;
+using NorraRia.Datas.Databases.Solum.Implementations;
+using NorraRia.Datas.Databases.Solum.Interfaces;
+using NorraRia.Models.Solum;
 
 namespace NorraRia
 {
     /// <summary>
-    /// The media library, schedules and the task scheduler: their repositories and services.
+    /// The media library, schedules, the ESL cloud's labels and the task scheduler: their repositories
+    /// and services.
     /// </summary>
     public static class MediaServices
     {
-        public static IServiceCollection AddMediaServices(this IServiceCollection services)
+        public static IServiceCollection AddMediaServices(this IServiceCollection services, IConfiguration configuration)
         {
             services.AddScoped<IMediaItemRepository, MediaItemRepository>();
             services.AddScoped<IScheduleRepository, ScheduleRepository>();
             services.AddScoped<IScheduleElementRepository, ScheduleElementRepository>();
+
+            // ESL cloud (section "Solum": BaseUrl, AccessToken, ModelResolutions). SolumManagementTask is
+            // not registered: the cloud's token/image service (ISolumEslService) and its metrics are not
+            // in the repository.
+            services.Configure<SolumConfiguration>(configuration.GetSection("Solum"));
+            services.AddScoped<ISolumCompanyRepository, SolumCompanyRepository>();
+            services.AddScoped<ISolumGatewayRepository, SolumGatewayRepository>();
+            services.AddScoped<ISolumLabelRepository, SolumLabelRepository>();
+            services.AddScoped<ISolumLabelHistoryRepository, SolumLabelHistoryRepository>();
+            services.AddHttpClient<ISolumSyncService, SolumSyncService>();
             return services;
         }
     }

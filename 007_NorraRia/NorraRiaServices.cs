@@ -92,7 +92,7 @@ namespace NorraRia
             services.AddHostedService<AIConfigurationEncryptionHostedService>();
             services.AddHostedService<RecordSetCleanupService>();
             services.AddRssPipeline(); // RSS pipeline and plug-ins (RssPipelineServices.cs)
-            services.AddMediaServices(); // media library, schedules, task scheduler (MediaServices.cs)
+            services.AddMediaServices(configuration); // media library, schedules, task scheduler (MediaServices.cs)
 
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();

@@ -701,3 +701,132 @@ CREATE TABLE ScheduleElementItems (
     [FlagsWA] INT
 );
 GO
+
+-- task scheduler (UpdateDatabaseStructure's default tasks and stored procedures name these columns)
+CREATE TABLE ScheduledTasks (
+    Id INT IDENTITY(1,1) PRIMARY KEY,
+    TaskName NVARCHAR(255),
+    TaskType INT,
+    [Description] NVARCHAR(1000),
+    IsEnabled BIT,
+    RecurrenceType INT,
+    StartTime TIME,
+    EndTime TIME,
+    IntervalMinutes INT,
+    OriginalIntervalMinutes INT,
+    CustomParameters NVARCHAR(MAX),
+    CreatedDate DATETIME,
+    LastExecutionDate DATETIME,
+    NextExecutionDate DATETIME,
+    ConsecutiveFailures INT
+);
+GO
+
+CREATE TABLE TaskExecutions (
+    Id INT IDENTITY(1,1) PRIMARY KEY,
+    ScheduledTaskId INT,
+    StartTime DATETIME,
+    EndTime DATETIME,
+    [Status] INT,
+    InstanceId NVARCHAR(255),
+    LastHeartbeat DATETIME,
+    ErrorMessage NVARCHAR(MAX),
+    ItemsProcessed INT,
+    ExecutionDetails NVARCHAR(MAX),
+    ExecutionTimeMs BIGINT
+);
+GO
+
+CREATE TABLE TaskLocks (
+    TaskId INT PRIMARY KEY,
+    LockedBy NVARCHAR(255),
+    LockedAt DATETIME,
+    ExpiresAt DATETIME
+);
+GO
+
+-- ESL cloud (Solum repositories, columns read by name)
+CREATE TABLE SolumCompanies (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    companyCode NVARCHAR(50),
+    storeCode NVARCHAR(50),
+    companyName NVARCHAR(255),
+    storeName NVARCHAR(255),
+    isActive BIT,
+    createdAt DATETIME,
+    lastSyncAt DATETIME
+);
+GO
+
+CREATE TABLE SolumGateways (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    gatewayCode NVARCHAR(100),
+    companyCompteur INT,
+    gatewayName NVARCHAR(255),
+    ipAddress NVARCHAR(50),
+    isOnline BIT,
+    lastSeenAt DATETIME,
+    lastConnectionDate DATETIME,
+    createdAt DATETIME
+);
+GO
+
+CREATE TABLE SolumLabelHistory (
+    Id INT IDENTITY(1,1) PRIMARY KEY,
+    LabelCode NVARCHAR(100),
+    OperationDate DATETIME,
+    OperationType INT,
+    UserEmail NVARCHAR(255),
+    Success BIT,
+    ErrorMessage NVARCHAR(MAX),
+    CurrentImagePath NVARCHAR(500),
+    NextImagePath NVARCHAR(500),
+    ScheduleStartTime DATETIME,
+    ScheduleEndTime DATETIME,
+    CustomBatchId NVARCHAR(100),
+    DetailedLogs NVARCHAR(MAX),
+    ExecutionTimeMs INT
+);
+GO
+
+-- ESL cloud labels (SolumLabelRepository)
+CREATE TABLE SolumLabels (
+    compteur INT IDENTITY(1,1) PRIMARY KEY,
+    labelCode NVARCHAR(100),
+    companyCompteur INT,
+    gatewayCompteur INT,
+    labelName NVARCHAR(255),
+    modelType NVARCHAR(100),
+    firmwareVersion NVARCHAR(100),
+    imageWidth INT,
+    imageHeight INT,
+    isColor BIT,
+    colorDepth NVARCHAR(20),
+    maxPages INT,
+    supportsDithering BIT,
+    networkStatus BIT,
+    updateStatus NVARCHAR(100),
+    battery NVARCHAR(50),
+    batteryLevel NVARCHAR(50),
+    signal NVARCHAR(50),
+    dataChannelRssi INT,
+    temperature INT,
+    lastResponseTime DATETIME,
+    articleId NVARCHAR(255),
+    articleName NVARCHAR(255),
+    templateName NVARCHAR(255),
+    floor NVARCHAR(100),
+    shelfId NVARCHAR(100),
+    shelfFloor INT,
+    displayOrder INT,
+    isRailTag BIT,
+    isWifiTag BIT,
+    ssid NVARCHAR(100),
+    additionalBattery NVARCHAR(50),
+    additionalBatteryLevel NVARCHAR(50),
+    errorStatus NVARCHAR(255),
+    isActive BIT,
+    createdAt DATETIME,
+    lastSyncAt DATETIME
+);
+GO
