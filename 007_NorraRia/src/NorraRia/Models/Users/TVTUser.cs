@@ -54,6 +54,8 @@ namespace NorraRia.Models.Users
 
         // decoded from param4 by putArgument
         public int webAccessRights;
+        // account type in the low four bits (4, 5: read only), as in the core's TVTUser; no param4 slot is known for it
+        public int webAccessval1;
 
         /// <summary>
         /// Decodes param4 ("num,value¤num,value", keys in ascending order): 1 = webAccessRights.
