@@ -92,6 +92,7 @@ namespace NorraRia
             services.AddHostedService<AIConfigurationEncryptionHostedService>();
             services.AddHostedService<RecordSetCleanupService>();
             services.AddRssPipeline(); // RSS pipeline and plug-ins (RssPipelineServices.cs)
+            services.AddScoped<NorraRia.Datas.Common.Services.Interfaces.Deployments.IDeploymentRingService, NorraRia.Datas.Common.Services.Implementations.Deployments.DeploymentRingService>();
 
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();

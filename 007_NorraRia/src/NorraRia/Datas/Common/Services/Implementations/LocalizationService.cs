@@ -34,10 +34,10 @@ namespace NorraRia.Datas.Common.Services.Implementations
             return Task.CompletedTask;
         }
 
-        public string GetString(string key, string defaultValue)
+        public string GetString(string key, string defaultValue = null)
         {
             var text = _configuration?.GetSection("Localization:" + CurrentLanguage)[key] ?? _configuration?.GetSection("Localization")[key];
-            return string.IsNullOrEmpty(text) ? defaultValue : text;
+            return string.IsNullOrEmpty(text) ? (defaultValue ?? key) : text;
         }
 
         public string GetStringOrDefault(string key, string defaultValue)

@@ -5,7 +5,7 @@ namespace NorraRia.Datas.Common.Services.Interfaces
     /// </summary>
     public interface ILocalizationService
     {
-        string GetString(string key, string defaultValue);
+        string GetString(string key, string defaultValue = null);
         string GetStringOrDefault(string key, string defaultValue);
         string CurrentLanguage { get; }
         Dictionary<string, string> GetSupportedLanguages();
