@@ -288,6 +288,7 @@ namespace DorvoMex.Models
         public string Kasa2 { get; set; }
         public string Kasa3 { get; set; }
         public List<TelrevexUserVar> telrevexUserVars { get; set; }
+        public List<TelrevexUserVar> tvtUserVars { get { return telrevexUserVars; } set { telrevexUserVars = value; } }
         public string timeZone { get; set; }
         public string message { get; set; }
         /// <summary>

@@ -9,5 +9,6 @@ namespace DorvoMex.Models
         public int templateNum { get; set; }
         public string title { get; set; }
         public int type { get; set; }
+        public List<TVTTemplateDefEnreg> enregs { get; set; } = new List<TVTTemplateDefEnreg>();
     }
 }

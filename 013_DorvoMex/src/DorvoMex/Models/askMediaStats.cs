@@ -9,5 +9,6 @@ namespace DorvoMex.Models
         public DateTime dtStart { get; set; }
         public int level { get; set; }
         public int type { get; set; }
+        public DateTime dtEnd { get; set; }
     }
 }

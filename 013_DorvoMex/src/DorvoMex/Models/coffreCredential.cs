@@ -7,5 +7,9 @@ namespace DorvoMex.Models
     public class coffreCredential
     {
         public string token { get; set; }
+        public string name { get; set; }
+        public string url { get; set; }
+        public string user { get; set; }
+        public string password { get; set; }
     }
 }

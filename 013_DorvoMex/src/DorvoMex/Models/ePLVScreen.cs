@@ -9,5 +9,9 @@ namespace DorvoMex.Models
         public int deviceId { get; set; }
         public int playlistId { get; set; }
         public int scheduleLevelId { get; set; }
+        public int id { get; set; }
+        public string name { get; set; }
+        public int width { get; set; }
+        public int height { get; set; }
     }
 }

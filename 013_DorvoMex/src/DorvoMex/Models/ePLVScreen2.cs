@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class ePLVScreen2
     {
-
+        public int id { get; set; }
     }
 }

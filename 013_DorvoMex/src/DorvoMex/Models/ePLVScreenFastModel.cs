@@ -8,5 +8,7 @@ namespace DorvoMex.Models
     {
         public string mediaUrl { get; set; }
         public string previewDesign { get; set; }
+        public string tvtdb { get; set; }
+        public int empId { get; set; }
     }
 }

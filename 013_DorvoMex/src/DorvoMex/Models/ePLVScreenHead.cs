@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class ePLVScreenHead
     {
-
+        public List<ePLVScreen> screen { get; set; }
     }
 }

@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class ePLVScreenHead2
     {
-
+        public List<ePLVScreen2> screen { get; set; }
     }
 }

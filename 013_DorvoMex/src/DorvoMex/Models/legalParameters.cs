@@ -56,5 +56,16 @@ namespace DorvoMex.Models
             serializer.Serialize(writer, this);
             writer.Close();
         }
+        public string name { get; set; }
+        public int type { get; set; }
+        public string scheduleLevelName { get; set; }
+        public int headDirectoryThumbnailW { get; set; }
+        public int headDirectoryThumbnailH { get; set; }
+        public int directoryThumbnailW { get; set; }
+        public int directoryThumbnailH { get; set; }
+        public string headDirectoryBackgroundColor { get; set; }
+        public string headDirectoryFontColor { get; set; }
+        public string directoryBackgroundColor { get; set; }
+        public string thumbnailBackgroundColor { get; set; }
     }
 }

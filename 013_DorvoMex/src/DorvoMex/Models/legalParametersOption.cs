@@ -12,5 +12,15 @@ namespace DorvoMex.Models
         public string defaultPictoDirectory { get; set; }
         public int mediaLevelForCopy { get; set; }
         public int scheduleLevelForCopy { get; set; }
+        public string name { get; set; }
+        public int typel { get; set; }
+        public int headDirectoryThumbnailW { get; set; }
+        public int headDirectoryThumbnailH { get; set; }
+        public int directoryThumbnailW { get; set; }
+        public int directoryThumbnailH { get; set; }
+        public string defaultHeadDirectoryBackgroundColor { get; set; }
+        public string defaultHeadDirectoryFontColor { get; set; }
+        public string defaultDirectoryBackgroundColor { get; set; }
+        public string defaultThumbnailBackgroundColor { get; set; }
     }
 }

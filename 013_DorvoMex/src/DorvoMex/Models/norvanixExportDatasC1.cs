@@ -9,5 +9,6 @@ namespace DorvoMex.Models
         public List<norvanixExportDatasC3> licences { get; set; }
         public string store { get; set; }
         public int storeId { get; set; }
+        public List<norvanixExportDatasC2> devices { get; set; } = new List<norvanixExportDatasC2>();
     }
 }

@@ -11,5 +11,6 @@ namespace DorvoMex.Models
         public string mac { get; set; }
         public string nomPlayer { get; set; }
         public string serialNumber { get; set; }
+        public string licence2 { get; set; } = "";
     }
 }

@@ -12,5 +12,10 @@ namespace DorvoMex.Models
         public string refInterne { get; set; }
         public string refQuarolio { get; set; }
         public int storeId { get; set; }
+        public int Qte { get; set; }
+        public DateTime dateAchat { get; set; }
+        public DateTime dateRelance { get; set; }
+        public DateTime dateExpiration { get; set; }
+        public string store { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 using QuaviZo.sources;
 
 namespace DorvoMex.Models
@@ -22,6 +24,22 @@ namespace DorvoMex.Models
         public string tvtby { get; set; }
         public string tvtbyDate { get; set; }
         public string tvtbyEmail { get; set; }
-        public string tvtbyLevel { get; set; }
+        public int tvtbyLevel { get; set; }
+
+        /// <summary>
+        /// Reads the XML text of a record validation; null when it cannot be read.
+        /// </summary>
+        public recordValidation loadFromString(string s)
+        {
+            try
+            {
+                XmlSerializer serializer = new XmlSerializer(GetType());
+                return ((recordValidation)serializer.Deserialize(new StringReader(s.TrimStart('\uFEFF'))));
+            }
+            catch (Exception)
+            {
+            }
+            return (null);
+        }
     }
 }

@@ -8,5 +8,6 @@ namespace QuaviZo.sources
         public int id { get; set; }
         public List<statsMediaDiffComputer> items { get; set; }
         public string name { get; set; }
+        public int totalGeneral { get; set; }
     }
 }
