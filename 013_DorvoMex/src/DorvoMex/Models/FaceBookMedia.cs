@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class FaceBookMedia
     {
-
+        public FaceBookImage image { get; set; }
     }
 }

@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class FacebookAttachments
     {
-
+        public List<FacebookAttachmentsItem> data { get; set; }
     }
 }

@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class FacebookAttachmentsItem
     {
-
+        public FaceBookMedia media { get; set; }
     }
 }

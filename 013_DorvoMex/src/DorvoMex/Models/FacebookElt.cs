@@ -18,5 +18,7 @@ namespace DorvoMex.Models
         public string userEMail { get; set; }
         public bool yammer { get; set; }
         public string yammerCommunity { get; set; }
+        public int maxItems { get; set; }
+        public string yammerClientId { get; set; }
     }
 }

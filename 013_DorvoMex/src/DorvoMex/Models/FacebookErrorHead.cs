@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class FacebookErrorHead
     {
-
+        public FacebookError error { get; set; }
     }
 }

@@ -42,5 +42,6 @@ namespace DorvoMex.Models
             serializer.Serialize(writer, this);
             writer.Close();
         }
+        public FacebookRateLimit limits { get; set; } = new FacebookRateLimit();
     }
 }

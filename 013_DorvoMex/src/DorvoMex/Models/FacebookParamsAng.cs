@@ -14,5 +14,6 @@ namespace DorvoMex.Models
         public string userEMail { get; set; }
         public string yamerCommunity { get; set; }
         public bool yammer { get; set; }
+        public string yammerClientId { get; set; }
     }
 }

@@ -6,6 +6,8 @@ namespace DorvoMex.Models
 {
     public class FacebookRateLimit
     {
-
+        public int call_count { get; set; }
+        public int total_cputime { get; set; }
+        public int total_time { get; set; }
     }
 }

@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class FacebookRoot
     {
-
+        public List<FacebookRootItems> data { get; set; }
     }
 }

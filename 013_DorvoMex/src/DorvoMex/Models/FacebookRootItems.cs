@@ -8,5 +8,6 @@ namespace DorvoMex.Models
     {
         public string id { get; set; }
         public string message { get; set; }
+        public DateTime created_time { get; set; }
     }
 }

@@ -8,5 +8,6 @@ namespace QuaviZo.sources
     {
         public int rowPos { get; set; }
         public string type { get; set; }
+        public List<RegletteThumb> thumb { get; set; }
     }
 }

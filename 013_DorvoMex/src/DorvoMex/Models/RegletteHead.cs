@@ -8,5 +8,6 @@ namespace QuaviZo.sources
     {
         public int backgroundMediaId { get; set; }
         public string backgroundMediaUrl { get; set; }
+        public List<Reglette> reglettes { get; set; }
     }
 }

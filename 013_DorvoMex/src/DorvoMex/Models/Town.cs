@@ -7,5 +7,6 @@ namespace DorvoMex.Models
     public class Town
     {
         public string name { get; set; }
+        public string FeelsLikeC { get; set; }
     }
 }

@@ -14,5 +14,6 @@ namespace DorvoMex.Models
         public int id { get; set; }
         public int recordId { get; set; }
         public int type { get; set; }
+        public string contributorName { get; set; }
     }
 }

@@ -28,5 +28,7 @@ namespace DorvoMex.Models
         public ScheduleLevels slSource { get; set; }
         public List<ScheduleLevels> sll { get; set; }
         public List<TVTUser> userl { get; set; }
+        public int infoIdR { get; set; }
+        public int meteoId { get; set; }
     }
 }

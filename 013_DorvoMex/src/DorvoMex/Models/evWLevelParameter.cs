@@ -9,5 +9,7 @@ namespace QuaviZo.sources
     {
         public int levelID { get; set; }
         public string levelName { get; set; }
+        public bool doNotBreakCycle { get; set; }
+        public int downloadFromMedias { get; set; }
     }
 }

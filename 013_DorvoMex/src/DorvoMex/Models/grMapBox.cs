@@ -12,5 +12,6 @@ namespace DorvoMex.Models
         public int resx { get; set; }
         public int resy { get; set; }
         public int zoom { get; set; }
+        public List<grMapBoxClouds> clouds { get; set; } = new List<grMapBoxClouds>();
     }
 }

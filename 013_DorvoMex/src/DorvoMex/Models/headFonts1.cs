@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml.Serialization;
 using QuaviZo.sources;
 
 namespace DorvoMex.Models
@@ -7,5 +10,15 @@ namespace DorvoMex.Models
     public class headFonts1
     {
 
+        /// <summary>
+        /// Writes the object as XML to the file, replacing it.
+        /// </summary>
+        public void save(string fname)
+        {
+            XmlSerializer serializer = new XmlSerializer(GetType());
+            StreamWriter writer = new StreamWriter(fname, false, new UTF8Encoding(false));
+            serializer.Serialize(writer, this);
+            writer.Close();
+        }
     }
 }

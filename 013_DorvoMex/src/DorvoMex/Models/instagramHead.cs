@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class instagramHead
     {
-
+        public List<instagramItem> data { get; set; }
     }
 }

@@ -9,5 +9,6 @@ namespace DorvoMex.Models
         public string caption { get; set; }
         public string id { get; set; }
         public string media_url { get; set; }
+        public DateTime timestamp { get; set; }
     }
 }

@@ -11,5 +11,6 @@ namespace QuaviZo.sources
         public List<int> deviceLevelIds { get; set; }
         public List<string> deviceNames { get; set; }
         public int scheduleLevel { get; set; }
+        public string scheduleName { get; set; }
     }
 }

@@ -8,5 +8,6 @@ namespace QuaviZo.sources
     public class playlistResults
     {
         public string name { get; set; }
+        public int level { get; set; }
     }
 }

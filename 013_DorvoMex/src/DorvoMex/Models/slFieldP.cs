@@ -10,5 +10,7 @@ namespace DorvoMex.Models
         public int num { get; set; }
         public string url { get; set; }
         public int width { get; set; }
+        public string fbId { get; set; }
+        public string original { get; set; }
     }
 }

@@ -1,11 +1,35 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml.Serialization;
 using QuaviZo.sources;
 
 namespace DorvoMex.Models
 {
     public class tvtoolsSeLoger
     {
-        public IEnumerable<tvtoolsSeLogerItem> Items { get; set; }
+        public List<tvtoolsSeLogerItem> Items { get; set; }
+        public string error { get; set; }
+
+        /// <summary>
+        /// Reads the XML file of the ads; null when it is missing or cannot be read.
+        /// </summary>
+        public tvtoolsSeLoger load(string fname)
+        {
+            try
+            {
+                if (!File.Exists(fname)) return (null);
+                StreamReader sr = new StreamReader(fname, Encoding.UTF8);
+                string s = sr.ReadToEnd();
+                sr.Close();
+                XmlSerializer serializer = new XmlSerializer(GetType());
+                return ((tvtoolsSeLoger)serializer.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(s))));
+            }
+            catch (Exception)
+            {
+            }
+            return (null);
+        }
     }
 }

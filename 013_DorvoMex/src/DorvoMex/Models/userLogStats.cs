@@ -10,5 +10,7 @@ namespace DorvoMex.Models
         public int usersCountLast30Days { get; set; }
         public int usersCountLast7Days { get; set; }
         public int usersCountNotConnected { get; set; }
+        public List<uNotPresent> notPresent { get; set; }
+        public List<ulsC> ulsCl { get; set; }
     }
 }
