@@ -6,6 +6,6 @@ namespace DorvoMex.Models
 {
     public class wantedMeteo
     {
-        public IEnumerable<wantedGroup> groupList { get; set; }
+        public List<wantedGroup> groupList { get; set; }
     }
 }

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// The Android part of a level's device parameters.
+    /// </summary>
+    public class TVTDeviceParametersForAndroid
+    {
+        public int screenOrientation { get; set; }
+    }
+}
