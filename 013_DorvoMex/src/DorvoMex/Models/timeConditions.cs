@@ -9,7 +9,7 @@ namespace QuaviZo.sources
         public int dur { get; set; }
         public DateTime ed { get; set; }
         public int et { get; set; }
-        public string jj { get; set; }
+        public int jj { get; set; }
         public DateTime sd { get; set; }
         public int st { get; set; }
         public int stats { get; set; }
