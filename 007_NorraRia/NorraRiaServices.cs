@@ -92,6 +92,7 @@ namespace NorraRia
             services.AddHostedService<AIConfigurationEncryptionHostedService>();
             services.AddHostedService<RecordSetCleanupService>();
             services.AddRssPipeline(); // RSS pipeline and plug-ins (RssPipelineServices.cs)
+            services.AddRecordSetServices(configuration); // RecordSets, containers, RSS checks (RecordSetServices.cs)
 
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();

@@ -73,7 +73,7 @@ namespace NorraRia.Models.RSS
         public string Encoding { get; set; }
     }
 
-    public class RssValidationResult
+    public partial class RssValidationResult
     {
         public bool IsValid { get; set; }
         public Dictionary<string, string> Errors { get; set; } = new Dictionary<string, string>();
