@@ -93,6 +93,7 @@ namespace NorraRia
             services.AddHostedService<RecordSetCleanupService>();
             services.AddRssPipeline(); // RSS pipeline and plug-ins (RssPipelineServices.cs)
             services.AddRecordSetServices(configuration); // RecordSets, containers, RSS checks (RecordSetServices.cs)
+            services.AddMediaServices(); // media library, schedules, task scheduler (MediaServices.cs)
 
             // TelsaRa (api/v1)
             services.AddScoped<IAuthenticationService, AuthenticationService>();
