@@ -2,5 +2,4 @@
 // `-p:WithController=true` shows the method-body errors. Each line goes when the real type is written; this
 // file is deleted before the controller joins the default build.
 namespace QuaviZo.sources { public class TVTXML{} public class TVTDeviceParametersForAndroid{} public class TVTDeviceParametersForWindows{} }
-namespace QuaviZo.Helper { public class playListItemSpecial{} public class PlaylistPiche{} }
 namespace DorvoMex.Models { public class TVTComputerWA{} public class multicastPublication{} public class tvtoolsSeLogerItem{} public class immoListElt{} public class wantedGroup{} }

@@ -26,3 +26,4 @@ global using TVTRoomBraraLinEventBDD = QuaviZo.sources.TVTRoomTVToolsEventBDD;
 global using TVTRoomBraraLinEventRecurBDD = QuaviZo.sources.TVTRoomTVToolsEventRecurBDD;
 global using TVToolsResponseComputersEVW = everyWhereDatabase.TVToolsResponseComputersEVW;
 global using BraraLinResponseComputersEVW = everyWhereDatabase.TVToolsResponseComputersEVW;
+global using NorreLin = DorvoMex.Models.RexRotary;

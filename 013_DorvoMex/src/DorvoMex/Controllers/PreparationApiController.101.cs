@@ -564,7 +564,7 @@ namespace DorvoMex.Controllers
                                 ret2 = r2.GetAllDeviceStatesSQL();
                             }
 
-                            var ret = new List<QuaviZo.sources.TVToolsResponseComputersEVW>();
+                            var ret = new List<TVToolsResponseComputersEVW>();
                             int tfound = 0;
                             // Device i maps to row i / numberByRow + 1, with even i on the Left
                             // and odd i on the Right. For example, i = 3 gives Row2_Right. This

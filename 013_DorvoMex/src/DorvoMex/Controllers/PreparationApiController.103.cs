@@ -478,7 +478,7 @@ namespace DorvoMex.Controllers
                     else
                     {
                         //commands devices
-                        List<TELREVEXScheduler.sources.TVToolsResponseComputersEVW> computers = v.myTELREVEXHelper.connectToEveryWhere();
+                        List<TVToolsResponseComputersEVW> computers = v.myTELREVEXHelper.connectToEveryWhere();
                         if (computers == null)
                         {
                             AjouteDebug("handleModifSpecialType16 computers=null");

@@ -477,8 +477,8 @@ namespace DorvoMex.Controllers
                 resp = c1.oserviceEVW.getPlayerPCList2(companyIds);
                 if (resp.error == null)
                 {
-                    List<QuaviZo.sources.TVToolsResponseComputersEVW> l = new List<QuaviZo.sources.TVToolsResponseComputersEVW>();
-                    l = (List<QuaviZo.sources.TVToolsResponseComputersEVW>)v.myTVTHelper.TVT.DeserializeObjectString(resp.res, l);
+                    List<TVToolsResponseComputersEVW> l = new List<TVToolsResponseComputersEVW>();
+                    l = (List<TVToolsResponseComputersEVW>)v.myTVTHelper.TVT.DeserializeObjectString(resp.res, l);
                     if (l != null && l.Count > 0)
                     {
                         AjouteDebug("getEtatDiffuseurs count=" + l.Count);

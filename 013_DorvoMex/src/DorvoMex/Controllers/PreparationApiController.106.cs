@@ -734,7 +734,7 @@ namespace DorvoMex.Controllers
 						int compteur = e.myTVTHelper.TVT.myCompanyID;
 						int deviceId= com.ids[0];
 						string deviceName = "";
-						QuaviZo.sources.TVToolsResponseComputersEVW tempRes = e.myTVTHelper.getPlayerPCSQL(deviceId,ref deviceName);
+						TVToolsResponseComputersEVW tempRes = e.myTVTHelper.getPlayerPCSQL(deviceId,ref deviceName);
 						if (tempRes == null )
 						{ 
 							AjouteDebug("sendCommandEveryWhere cannot get tvr for 150 command!");

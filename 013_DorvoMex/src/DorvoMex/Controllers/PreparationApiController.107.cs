@@ -157,7 +157,7 @@ namespace DorvoMex.Controllers
             }
     }
 
-        void sendCommandEveryWhereMasterDbUpdateCounters(myViewBag v, int id, int count, int firstId)
+        void sendCommandEveryWhereMasterDbUpdateCounters(myViewBag v, int id, int count, int firstId = 0)
         {
             try
             {

@@ -769,7 +769,7 @@ namespace DorvoMex.Controllers
             }
             return r;
         }
-        private string UTF8ByteArrayToString(byte[] characters)
+        private static string UTF8ByteArrayToString(byte[] characters)
         {
 
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
@@ -777,7 +777,7 @@ namespace DorvoMex.Controllers
 
             return constructedString;
         }
-        private string SerializeObject(Object pObject)
+        private static string SerializeObject(Object pObject)
         {
             string XmlizedString = "";
             try

@@ -728,7 +728,7 @@ namespace DorvoMex.Controllers
             string masterDbfullName2 = getFullMediaItemName1(v, databaseId, "");
             // The access check comes before any file is read, so a user without right 5 never
             // learns whether the file exists.
-            MediaItems mi3 = verifyIfUserCanAccessMedia(v, masterDbfullName2 + "masterdb.xml", 5, true, null,false);
+            var mi3 = verifyIfUserCanAccessMedia(v, masterDbfullName2 + "masterdb.xml", 5, true, null,false);
             if (mi3 == null)
             {
                 error = "user has no right to access " + masterDbfullName2 + "masterdb.xml";

@@ -609,7 +609,7 @@ namespace DorvoMex.Controllers
             destName4 = transString(destName4,false);
 
             // Null means the user may not use the destination, and nothing is changed.
-            string origFullname = verifyIfUserCanAccessMedia(v, destName4 + ".xml", 5, true,null,false);
+            var origFullname = verifyIfUserCanAccessMedia(v, destName4 + ".xml", 5, true,null,false);
             if (origFullname == null) return null;
 
             destName4 = mediasDir + "\\misc\\Databases\\" + destName4 + ".xml";

@@ -504,7 +504,7 @@ namespace DorvoMex.Controllers
             }
             else
             {
-                List<QuaviZo.sources.TVToolsResponseComputersEVW> lPC = v.myTVTHelper.connectToEveryWhere();
+                List<TVToolsResponseComputersEVW> lPC = v.myTVTHelper.connectToEveryWhere();
                 if (lPC == null || lPC.Count == 0)
                 {
                     AjouteDebug("getStatsMediasDir cannot get computers!");
@@ -659,7 +659,7 @@ namespace DorvoMex.Controllers
                                         string erreur2 = "";
                                         string playerName = "";
                                         bool add = false;
-                                        QuaviZo.sources.TVToolsResponseComputersEVW tc = v.myTVTHelper.getPlayerPCSQL(lm[i], ref erreur2);
+                                        TVToolsResponseComputersEVW tc = v.myTVTHelper.getPlayerPCSQL(lm[i], ref erreur2);
                                         if (tc != null)
                                         {
                                             tc.metArgument();

@@ -33,7 +33,7 @@ namespace DorvoMex.Controllers
                 }
                 name = transString(name, false);
                 AjouteDebug("DeleteOrderAll name=" + name);
-                string err = verifyIfUserCanAccessMedia(v, name + ".xml", 5, true, null);
+                var err = verifyIfUserCanAccessMedia(v, name + ".xml", 5, true, null);
                 if (err == null)
                     return null;
                 string filename = mediasDir + "\\misc\\Databases\\" + name + ".xml";
@@ -71,7 +71,7 @@ namespace DorvoMex.Controllers
             }
 
             name = transString(name, false);
-            string err = verifyIfUserCanAccessMedia(v, name + ".xml", 5, true, null);
+            var err = verifyIfUserCanAccessMedia(v, name + ".xml", 5, true, null);
             if (err == null)
                 return null;
             string filename = mediasDir + "\\misc\\Databases\\" + name + ".xml";

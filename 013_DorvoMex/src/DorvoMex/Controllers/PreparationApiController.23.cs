@@ -32,8 +32,6 @@ using System.Xml.Serialization;
 
 namespace DorvoMex.Controllers
 {
-    using SortPlaylist = System.Tuple<double, TELREVEXScheduler.Helper.playListItemSpecial>;
-    using SortPlaylist2 = System.Tuple<double, TELREVEXScheduler.Helper.PlaylistPiche>;
     using TimeKey = System.Tuple<int, int>;
 
     public partial class PreparationApiController : ApiController

@@ -28,7 +28,7 @@ namespace DorvoMex.Controllers
         /// method changes its inputs: it writes the scratch fields Type2 and ScheduleLevelId2 of
         /// the licences, and blanks repeated Commentaires.
         /// </summary>
-        private string generePDFCommandes1(myViewBag v, List<LCommande> res, List<Produit1> lp, string datec, bool doitAjouterRenouvellement)
+        private string generePDFCommandes1(myViewBag v, List<LCommande> res, List<Produit1> lp, string datec, bool doitAjouterRenouvellement = false)
         {
             try
             {

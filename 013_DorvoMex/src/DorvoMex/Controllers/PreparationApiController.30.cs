@@ -421,7 +421,7 @@ namespace DorvoMex.Controllers
         /// item of folder dirID. It then refreshes the thumbnail and may queue transcoding. It
         /// returns the item as sent to the client, or null on refusal or failure.
         /// </summary>
-        private async Task<TvtAngMediaItem> createMediaItemAndBuildThumbnail(myViewBag v, System.Web.HttpPostedFile postedFile, int dirID, String file, String ChunkCopy, int databaseID, string canvaId, bool mustTranscode)
+        private async Task<TvtAngMediaItem> createMediaItemAndBuildThumbnail(myViewBag v, System.Web.HttpPostedFile postedFile, int dirID, String file, String ChunkCopy, int databaseID, string canvaId, bool mustTranscode = false)
         {
             string res = "";
 

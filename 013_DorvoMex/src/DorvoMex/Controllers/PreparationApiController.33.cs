@@ -595,7 +595,7 @@ namespace DorvoMex.Controllers
             return tvtAngTable;
         }
 
-        private void publishSchedule(myViewBag v, int publishAll,int level,int mode, ScheduleLevels mySl,int place,int nbreSemaines,string nomDesign,string deviceCommand, string specialDate="", string deviceList="")
+        private void publishSchedule(myViewBag v, int publishAll,int level,int mode, ScheduleLevels mySl,int place = 0,int nbreSemaines = 1,string nomDesign = "",string deviceCommand = "", string specialDate="", string deviceList="")
         {
             try
             {

@@ -274,7 +274,7 @@ namespace DorvoMex.Controllers
 				if (v.telrevexUser.email != "superuser@vendor.example")
 				{
 					AjouteDebug("scheduleLevelsDeleteLevel A41");
-					List<TELREVEXScheduler.sources.BraraLinResponseComputersEVW> playerPCList = getPlayerPCList2("", id, true);
+					List<BraraLinResponseComputersEVW> playerPCList = getPlayerPCList2("", id, true);
 					if (playerPCList != null && playerPCList.Count > 0)
 					{
 						AjouteDebug("scheduleLevelsDeleteLevel A42");

@@ -549,8 +549,8 @@ namespace DorvoMex.Controllers
 						break;
 					case 7:
 						/// publish Distrib
-						res = ADPublish(v, tvtParams.var2,tvtParams.var3);
-						tvtParams.command1 = res;
+						string resPublish = ADPublish(v, tvtParams.var2,tvtParams.var3);
+						tvtParams.command1 = resPublish;
 						return tvtParams;
 					case 8:
 						/// renvoie les ids de la tete

@@ -396,7 +396,7 @@ namespace DorvoMex.Controllers
                 // A trailing backslash is removed so that the name can serve as a file path.
                 realpath = realpath.TrimEnd('\\');
                 // Access is checked before the file is looked up on disk.
-                MediaItems mi = verifyIfUserCanAccessMedia(v, realpath, 0, true, null, false);
+                var mi = verifyIfUserCanAccessMedia(v, realpath, 0, true, null, false);
                 if (mi == null)
                 {
                     AjouteDebug("QuavonorGetDatasFromExcel cannot access:" + fileId);

@@ -165,7 +165,7 @@ namespace DorvoMex.Controllers
             return res;
         }
 
-        string deleteMediaTVT1(myViewBag v, int id, int type, bool force, bool first, bool deleteFromPlaylist)
+        string deleteMediaTVT1(myViewBag v, int id, int type, bool force, bool first = true, bool deleteFromPlaylist = false)
         {
             string res = "";
             try

@@ -43,7 +43,7 @@ namespace DorvoMex.Controllers
         /// path items that lead to the authorized folder. Callers must test for null, not for an
         /// empty list. Any exception also ends in null.
         /// </summary>
-        List<MediaItems> verifyIfUserCanAccessMedia(myViewBag v, string name, int type, bool modeWrite, MediaItems mis, bool admin = false)
+        List<MediaItems> verifyIfUserCanAccessMedia(myViewBag v, string name, int type = 0, bool modeWrite = false, MediaItems mis = null, bool admin = false)
         {
             // A trailing separator would produce an empty last segment in the path walk below, and
             // that segment would never resolve.
@@ -558,7 +558,7 @@ namespace DorvoMex.Controllers
 
         }
 
-        string getFullMediaItemName1(myViewBag v, int dirID, string file)
+        string getFullMediaItemName1(myViewBag v, int dirID, string file = "")
         {
             return v.myTELREVEXHelper.getFullMediaItemName1(dirID, file);
         }

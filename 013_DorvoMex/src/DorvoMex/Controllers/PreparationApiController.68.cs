@@ -53,7 +53,7 @@ namespace DorvoMex.Controllers
             // enleve la dernière path delimiter
             localDir = localDir.TrimEnd(new Char[] { '\\' });
 
-            TelrevexAngMediaItem[] foundItems = verifyIfUserCanAccessMedia(v, localDir, 0, true, null, false);
+            var foundItems = verifyIfUserCanAccessMedia(v, localDir, 0, true, null, false);
             if (foundItems == null)
             {
                 AjouteDebug("createMediaItemAndBuildThumbnailAWE not authorized for ID=" + dirID + " name=" + localDir);

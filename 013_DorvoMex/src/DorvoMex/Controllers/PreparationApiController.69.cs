@@ -447,7 +447,7 @@ namespace DorvoMex.Controllers
             return filePath;
         }
 
-        private async System.Threading.Tasks.Task prepareMailForConsent(myViewBag v,Room r,TELREVEXRoomEventBDD rev, int mode,bool modifEvent)
+        private async System.Threading.Tasks.Task prepareMailForConsent(myViewBag v,Room r,TELREVEXRoomEventBDD rev, int mode,bool modifEvent = false)
         {
             System.Globalization.CultureInfo provider = new System.Globalization.CultureInfo("fr-FR");
             if (v.telrevexUser == null) return;

@@ -643,7 +643,7 @@ namespace DorvoMex.Controllers
                                     {
                                         // The time condition is parsed without its trailing
                                         // commas, given the new duration and then written back.
-                                        QuaviZo.sources.timeConditions tC = prendConditions(v, X1.fields[Field9i].records[j].val.TrimEnd(','));
+                                        timeConditions tC = prendConditions(v, X1.fields[Field9i].records[j].val.TrimEnd(','));
                                         tC.dur = seconde;
                                         string temp = metConditions(v, tC);
                                         X1.fields[Field9i].records[j].val = temp;

@@ -484,7 +484,7 @@ namespace DorvoMex.Controllers
                         string fullPath0 = getFullMediaItemName1(v, sourcePlaylistId);
                         fullPath0 = fullPath0.TrimEnd('\\');
                         // I have to get access on the directory to go on working.. like a knight
-                        string accessName = verifyIfUserCanAccessMedia(v, fullPath0, 5, false, null, false);
+                        var accessName = verifyIfUserCanAccessMedia(v, fullPath0, 5, false, null, false);
                         if (accessName==null)
                         {
                             AjouteDebug("deleteMulticastRecordsNotSelectedAnymore cannot access media directory");

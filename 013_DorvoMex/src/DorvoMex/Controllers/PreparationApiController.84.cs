@@ -46,7 +46,7 @@ namespace DorvoMex.Controllers
                 int deviceID = tvtParams.var1;
                 int mode = tvtParams.var2;
 
-                QuaviZo.sources.TVToolsResponseComputersEVW res = v.myTVTHelper.getComputer(deviceID);
+                TVToolsResponseComputersEVW res = v.myTVTHelper.getComputer(deviceID);
                 // A level of 0 means the device is not attached to any schedule level, so it is
                 // treated the same as not found.
                 if ((res == null) || (res.level == 0))
@@ -303,7 +303,7 @@ namespace DorvoMex.Controllers
 
                 AjouteDebug("configureDeviceFromDatabase commande=" + commande);
 
-                List<QuaviZo.sources.TVToolsResponseComputersEVW> res = getPlayerPCList2("", 0, false);
+                List<TVToolsResponseComputersEVW> res = getPlayerPCList2("", 0, false);
                 if (res == null || res.Count == 0)
                 {
                     AjouteDebug("configureDeviceFromDatabase no device!");
@@ -333,7 +333,7 @@ namespace DorvoMex.Controllers
                     // Reads the device record (method 39), then writes it back (method 1) with the
                     // new level path and id, so the server side matches the command sent. If the
                     // read fails, only a log line is written and the command is still sent.
-                    QuaviZo.sources.TVToolsResponseComputersEVW t2 = null;
+                    TVToolsResponseComputersEVW t2 = null;
 
                     nvService.TVToolsResponseByte1 res2 = new nvService.TVToolsResponseByte1();
                     initTVToolsResponseByte1(ref res2);
@@ -346,8 +346,8 @@ namespace DorvoMex.Controllers
                             String v1 = v.myTVTHelper.TVT.unzipString(res2.res);
                             if (v1 != null)
                             {
-                                t2 = new QuaviZo.sources.TVToolsResponseComputersEVW();
-                                t2 = (QuaviZo.sources.TVToolsResponseComputersEVW)v.myTVTHelper.TVT.DeserializeObjectString(v1, t2);
+                                t2 = new TVToolsResponseComputersEVW();
+                                t2 = (TVToolsResponseComputersEVW)v.myTVTHelper.TVT.DeserializeObjectString(v1, t2);
                             }
                         }
                     }

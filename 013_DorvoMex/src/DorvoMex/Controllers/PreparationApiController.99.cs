@@ -30,7 +30,7 @@ namespace DorvoMex.Controllers
                 obj = obj.TrimEnd('\\');
                 // A null result means no access. It is checked before the item is read from the
                 // database.
-                string sok = verifyIfUserCanAccessMedia(v, obj, 0, false);
+                var sok = verifyIfUserCanAccessMedia(v, obj, 0, false);
                 if (sok == null)
                 {
 

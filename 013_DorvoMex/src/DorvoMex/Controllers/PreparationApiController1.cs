@@ -605,7 +605,7 @@ namespace DorvoMex.Controllers
             return count;
         }
         //---------updateDatabasesMediaNames--------
-        void updateDatabasesMediaNames(myViewBag v, int head, string source, string dest, bool modeFile)
+        void updateDatabasesMediaNames(myViewBag v, int head, string source, string dest, bool modeFile = false)
         {
             try
             {

@@ -145,7 +145,7 @@ namespace DorvoMex.Controllers
                 AjouteDebug("changeScheduleLevelForWall mysll.Count" + mysll.Count);
                 for (int iCnt = 0; iCnt < ids.Count; iCnt++)
                 {
-                    QuaviZo.sources.TVToolsResponseComputersEVW ctrc = v.myTVTHelper.getComputer(ids[iCnt]);
+                    TVToolsResponseComputersEVW ctrc = v.myTVTHelper.getComputer(ids[iCnt]);
                     if (ctrc != null)
                     {
                         ctrc.metArgument();

@@ -45,7 +45,7 @@ namespace DorvoMex.LorsadexService
         public string Url { get; set; }
         public ICredentials Credentials { get; set; }
 
-        public TVToolsResponseByte generic(string idMachine, int commande, TVToolsResponseByte tvtr)
+        public TVToolsResponseByte generic(int idMachine, int commande, TVToolsResponseByte tvtr)
         {
             throw new WebException("production service not available (stand-in): " + Url, WebExceptionStatus.ConnectFailure);
         }
