@@ -595,7 +595,7 @@ namespace DorvoMex.Controllers
                 case 117:
                     return storeAPIKey(v, telrevexParams);
                 case 118: /* handle pasteScheduleStartAndEndHours */
-                    return pasteScheduleStartAndEndHours(v, telrevexParams);
+                    return pasteScheduleStartAndEndHours_SnapshotRebuild(v, telrevexParams);
                 case 119: /* save media properties from id in schedulegroup */
                     return saveMediaPropertiesFromIdPartial(v, telrevexParams);
                 case 120: /* copy Attached Directories */

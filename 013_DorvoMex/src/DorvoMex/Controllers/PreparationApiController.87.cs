@@ -484,7 +484,7 @@ namespace DorvoMex.Controllers
             int p1 = name.LastIndexOf('\\');
             string newD = name.Substring(0, p1);
             newD += "\\temp";
-            TVTCreateDirectory(newD);
+            creeTousDirectory(newD + "\\");
             res = newD + "\\" + name.Substring(p1 + 1);
             p1 = res.LastIndexOf('.');
             res = res.Substring(0, p1) + "_" + res.Substring(p1 + 1) + "_orig.jpg";
