@@ -27,13 +27,6 @@ namespace DorvoMex.Controllers
         // rows read by readRexRotaty, imported by importNorreLin
         private List<RexRotary> rexl = null;
 
-        // last-modified stamps of the datas, set by updateCache and read by CheckUpdatedDatas
-        private static readonly MemoryCache Cache = MemoryCache.Default;
-
-        // the application settings a client may ask for (GetApiKey/GetAllApiKeys): the public
-        // client ids and keys only, never the secrets
-        private static readonly List<string> AllowedKeys = new List<string> { "youtubeApiKey", "googleApiKey", "yammerClientId", "instagramClientID", "office365ClientId" };
-
         private static string SerializeObject<T>(T o)
         {
             return SerializeObject((object)o);
