@@ -37,6 +37,7 @@ namespace QuaviZo.Helper
 
         public helper()
         {
+            System.Threading.Interlocked.Increment(ref instanceCount);
         }
 
         // localDir: the program's own folder (log and options); TVToolsDir: the shared data folder;
@@ -45,6 +46,7 @@ namespace QuaviZo.Helper
         // serialized TVTOptions) when it is there; they give the database the helper connects to.
         public helper(string localDir, string TVToolsDir, string logName)
         {
+            System.Threading.Interlocked.Increment(ref instanceCount);
             TVT.TVToolsLocalDirectory = localDir;
             TVT.TVToolsDir = TVToolsDir;
             TVToolsOptionsDir = localDir;

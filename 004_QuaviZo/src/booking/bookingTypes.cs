@@ -84,9 +84,13 @@ namespace QuaviZo.sources
         public string command4 = "";
         public string command5 = "";
         public string command6 = "";
+        public string command7 = "";
         public int var1 = 0;
         public int var2 = 0;
         public int var3 = 0;
+        public int var4 = 0;
+        public int var5 = 0;
+        public int var6 = 0;
         public int var7 = 0;
         public int var10 = 0;
         public string s1 = "";
@@ -458,6 +462,8 @@ namespace QuaviZo.sources
         public string password = "";
         public int type;
         public int typeFlux;
+        public int jobID;                   // the ScheduledJobs entry that reads the feed
+        public bool zip2;                   // listed in the second list
     }
 
     /// <summary>

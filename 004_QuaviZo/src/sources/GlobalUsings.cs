@@ -27,3 +27,8 @@ global using TVTOptionsEVW = everyWhereDatabase.TVTOptionsEVW;
 global using TELREVEXRoomEvent = QuaviZo.sources.TVTRoomEvent;
 global using TELREVEXRoomInfo = QuaviZo.sources.TVTRoomInfo;
 global using typeLog = QuaviZo.sources.logs.typeLog;
+// DorvoMex's names of the core's types (DorvoMex compiles this file too)
+global using tvtClass = QuaviZo.sources.tvtOptionsClass;
+global using statsDiffs = everyWhereDatabase.statsDiffs;
+global using TELREVEXMediaItem = QuaviZo.sources.MediaItems;
+global using WindowsThumbnailProvider = QuaviZo.Helper.WindowsThumbnailProvider;

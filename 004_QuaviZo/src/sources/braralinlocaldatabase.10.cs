@@ -685,7 +685,7 @@ namespace QuaviZo.sources
 
         // utiliser un code de mode , plutot que de 50 def 
         // correspond a la table des liens medias / bases de donnees
-        public List<TELREVEXMediasDatabase> getTELREVEXMediasDatabasesSQL(int mediaId, int databaseId, int mode)
+        public List<TELREVEXMediasDatabase> getTELREVEXMediasDatabasesSQL(int mediaId, int databaseId = 0, int mode = 1)
         {
             List<TELREVEXMediasDatabase> ldc = new List<TELREVEXMediasDatabase>();
             SqlConnection myConnection = null;

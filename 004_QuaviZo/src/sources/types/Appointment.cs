@@ -11,5 +11,9 @@ namespace DorvoMex.Models
         public string Text = "";
         public DateTime StartDate;
         public DateTime EndDate;
+        public string status = "";          // as shown: requested, cancelled, unavailable, booked
+        public string author = "";
+        public string description = "";
+        public string roomName = "";
     }
 }

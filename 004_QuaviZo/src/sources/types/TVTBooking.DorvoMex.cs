@@ -36,6 +36,8 @@ namespace QuaviZo.sources
         public string halfdayParams = "";
         public bool modeBatiment;
         public string tokenOriginalDate = "";
+        public string TVTKeyID = "";            // bookingElt columns (NorraRia's repository reads them)
+        public string TVTKeyRoomListG = "";
 
         // Param1 from the time zones and the Office 365 tenant (metArgument reads them back)
         public void faitArgument()

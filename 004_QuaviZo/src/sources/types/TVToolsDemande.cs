@@ -27,5 +27,8 @@ namespace QuaviZo.sources
         public int compteur;
         public int demandParentId;
         public int userLevelId;
+        public DateTime StartDate;          // the period asked for in a search
+        public DateTime EndDate;
+        public int totalCount;              // rows of the whole search, on the first item of a page
     }
 }

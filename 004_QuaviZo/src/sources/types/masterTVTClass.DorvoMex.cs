@@ -6,6 +6,18 @@ namespace QuaviZo.sources
     // members DorvoMex's controller uses
     public partial class masterTVTClass
     {
+        public int modeServer = 0;                  // logged after the connection to the cloud service
+        public string VideosDir = "";               // the medias folder (webServiceVideosDir is the service's)
+
+        // unzipString for an answer that may not be zipped text: null when it cannot be read
+        public string unzipString2(byte[] zipped)
+        {
+            if (zipped == null || zipped.Length < 4) return null;
+            string s = unzipString(zipped);
+            if (s == "" && BitConverter.ToInt32(zipped, 0) != 0) return null;
+            return s;
+        }
+
         public void deleteDirectory(string dir, bool recursive)
         {
             string d = dir.Replace('\\', Path.DirectorySeparatorChar);

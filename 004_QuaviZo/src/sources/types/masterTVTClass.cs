@@ -17,7 +17,7 @@ namespace QuaviZo.sources
         public string sqlOptions = "";              // SQL Server: credentials replacing Trusted_Connection
         public bool traceDuration = false;          // log the duration of the database calls
         public int myCompanyID = 0;
-        public string IDMachine = "";
+        public int IDMachine = 0;
         public int selectedCompaniesLevel = 0;
         public string TVToolsDir = "";
         public string TVToolsLocalDirectory = "";
@@ -161,9 +161,9 @@ namespace QuaviZo.sources
             }
         }
 
-        // Text sent compressed between the programs: base64 of the UTF-8 length (4 bytes) then the
+        // Text sent compressed between the programs: the UTF-8 length (4 bytes) then the
         // BZip2 stream of the UTF-8 text.
-        public string zipString(string text)
+        public byte[] zipString(string text)
         {
             byte[] b = System.Text.Encoding.UTF8.GetBytes(text ?? "");
             using (MemoryStream memory = new MemoryStream())
@@ -174,16 +174,16 @@ namespace QuaviZo.sources
                     bz.IsStreamOwner = false;
                     bz.Write(b, 0, b.Length);
                 }
-                return Convert.ToBase64String(memory.ToArray());
+                return memory.ToArray();
             }
         }
 
         // "" when the text is not such a string.
-        public string unzipString(string zipped)
+        public string unzipString(byte[] zipped)
         {
             try
             {
-                byte[] all = Convert.FromBase64String(zipped ?? "");
+                byte[] all = zipped ?? new byte[0];
                 if (all.Length < 4) return "";
                 int len = BitConverter.ToInt32(all, 0);
                 byte[] b = new byte[len];
