@@ -37,6 +37,7 @@ namespace QuaviZo.Helper
 
         public helper()
         {
+            System.Threading.Interlocked.Increment(ref instanceCount);
         }
 
         // localDir: the program's own folder (log and options); TVToolsDir: the shared data folder;
@@ -46,6 +47,7 @@ namespace QuaviZo.Helper
         // and the company it logs in to when serverCompany is set.
         public helper(string localDir, string TVToolsDir, string logName)
         {
+            System.Threading.Interlocked.Increment(ref instanceCount);
             TVT.TVToolsLocalDirectory = localDir;
             TVT.TVToolsDir = TVToolsDir;
             TVToolsOptionsDir = localDir;
