@@ -720,5 +720,329 @@ namespace DorvoMex.Controllers
                 if (logBuilder != null) logBuilder.AppendLine("      -> ERROR: " + ex.Message);
             }
         }
+            /// <summary>
+        /// New order of the items of a timeblock: edl.name is the schedule level id or
+        /// "timeblockId:n", each entry gives an item id and its order. Answers the modification
+        /// date, "" when refused.
+        /// </summary>
+        private string changeOrderInSchedule(EmployeeOrderList edl)
+        {
+            myViewBag v = getViewBag(true);
+            if (v == null || edl == null || edl.employeeOrders == null) return "";
+            try
+            {
+                int schedule;
+                if (edl.name.StartsWith("timeblockId:")) schedule = -int.Parse(edl.name.Substring(12));
+                else schedule = int.Parse(edl.name);
+                ScheduleLevels sl;
+                SElement se = timeblockForDatasInSchedule(v, schedule, out sl);
+                if (se == null || se._seil == null) return "";
+                bool changed = false;
+                foreach (EmployeeOrder eo in edl.employeeOrders)
+                {
+                    SEItem sei = se._seil.FirstOrDefault(x => x.CompteurSEI == eo.id);
+                    if (sei == null || sei.order == eo.tvtorder) continue;
+                    sei.order = eo.tvtorder;
+                    v.myTVTHelper.TVT.tvtEVW.updateSEItemSQL(ref sei, v.tvtUser.Compteur);
+                    changed = true;
+                }
+                if (!changed) return "";
+                DateTime dt = DateTime.Now;
+                v.myTVTHelper.TVT.tvtEVW.updateScheduleLastModifiedSQL(se.ScheduleID, dt);
+                publishSchedule(v, 0, sl.compteur, 0, sl, 0, 1, "", "", "", "");
+                return dt.ToString("dd/MM/yyyy HH:mm:ss", new CultureInfo("fr-FR"));
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("changeOrderInSchedule Exception=" + ex.Message);
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// Sends the reboot command to the players of a schedule level (as generalSwitchOn sends
+        /// its switch command).
+        /// </summary>
+        private void rebooteDiffuseurs(myViewBag v, int levelId)
+        {
+            try
+            {
+                List<TVToolsResponseComputersEVW> computerList = v.myTVTHelper.connectToEveryWhere();
+                List<int> counterIds = new List<int>();
+                if (computerList != null)
+                {
+                    foreach (TVToolsResponseComputersEVW c in computerList)
+                    {
+                        if (c.level == levelId) counterIds.Add(c.counterID);
+                    }
+                }
+                AjouteDebug("rebooteDiffuseurs level=" + levelId + " count=" + counterIds.Count);
+                if (counterIds.Count == 0) return;
+                everyWhereConnection ewe = configureEVW(v, true);
+                if (ewe.status)
+                {
+                    string cmd = "1!" + ewe.myNumID.ToString() + "!022¤reboot";
+                    ewe.oserviceEVW.sendCommandPPCDebut1(counterIds.ToArray(), cmd, ewe.myNumID);
+                    ewe.oserviceEVW.StopSession1(ewe.myNumID);
+                }
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("rebooteDiffuseurs Exception=" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Whether a Twitter account may be taken as a new feed: the code holds no Twitter client
+        /// nor credentials, so only the account name is checked (1 to 15 letters, digits or '_',
+        /// an optional leading '@').
+        /// </summary>
+        private bool testTwitter(string name, string account, int minutes, int count)
+        {
+            if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(account)) return false;
+            bool ok = System.Text.RegularExpressions.Regex.IsMatch(account.TrimStart('@'), "^[A-Za-z0-9_]{1,15}$");
+            AjouteDebug("testTwitter name=" + name + " account=" + account + " ok=" + ok);
+            return ok;
+        }
+
+        /// <summary>
+        /// The thumbnail of a strip ("reglette") record sent through the generic command:
+        /// command1 = database name, var1 = record id, command2 = the PNG data URI. Handed to
+        /// sendThumbnail; its answer is in command1.
+        /// </summary>
+        private TVTAwesomiumParams sendThumbnailForReglette(myViewBag v, TVTAwesomiumParams tvtParams)
+        {
+            TVTThumbnail thumb = new TVTThumbnail();
+            thumb.databaseName = tvtParams.command1;
+            thumb.id = tvtParams.var1;
+            thumb.base64 = tvtParams.command2;
+            TVTAwesomiumParams res = new TVTAwesomiumParams();
+            res.command1 = sendThumbnail(thumb);
+            return res;
+        }
+
+        /// <summary>
+        /// Appends to the screen's foot database a copy of master record i (fields by name, a new
+        /// id); the new row's index, -1 when nothing was added.
+        /// </summary>
+        private int createZenbetecPiedMedia(myViewBag v, myXML res1, int i, mdbForPied m)
+        {
+            try
+            {
+                if (m == null || m.piedDb == null || m.piedDb.fields == null || m.piedDb.fields.Count == 0) return -1;
+                int idMax = 0;
+                foreach (myRecord r in m.piedDb.fields[0].records)
+                {
+                    int id;
+                    if (int.TryParse(r.val, out id) && id > idMax) idMax = id;
+                }
+                idMax++;
+                m.piedDb.fields[0].records.Add(new myRecord { val = idMax.ToString() });
+                for (int j = 1; j < m.piedDb.fields.Count; j++)
+                {
+                    myRecord r = new myRecord();
+                    myField src = res1.fields.FirstOrDefault(f => f.name == m.piedDb.fields[j].name);
+                    if (src != null && i < src.records.Count)
+                    {
+                        r.val = src.records[i].val;
+                        r.id = src.records[i].id;
+                        r.mval = src.records[i].mval;
+                    }
+                    m.piedDb.fields[j].records.Add(r);
+                }
+                return m.piedDb.fields[0].records.Count - 1;
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("createZenbetecPiedMedia Exception error:" + ex.Message);
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The same for a record laid out per screen (TELREVEXWidgetEplv2): the row is added to
+        /// the foot database of the screen the layout entry names.
+        /// </summary>
+        private void createZenbetecPiedElt(myViewBag v, myXML res1, int i, ePLVScreen2 screen2, mdbForPied m)
+        {
+            AjouteDebug("createZenbetecPiedElt record=" + i + " screen=" + (screen2 == null ? 0 : screen2.id));
+            createZenbetecPiedMedia(v, res1, i, m);
+        }
+
+        /// <summary>
+        /// Copies row id of a sub-database (file name) to a new row of the same file and answers
+        /// the new id; 0 when the file or the row is missing.
+        /// </summary>
+        private int masterDbPasteTELREVEX2(string name, int id)
+        {
+            try
+            {
+                myXML x = new myXML();
+                x = File.Exists(name) ? x.loadMyXML(name) : null;
+                if (x == null || x.fields == null || x.fields.Count < 1 || x.fields[0].records == null) return 0;
+                int pos = -1;
+                int idMax = 0;
+                for (int i = 0; i < x.fields[0].records.Count; i++)
+                {
+                    int r;
+                    if (!int.TryParse(x.fields[0].records[i].val, out r)) continue;
+                    if (r == id) pos = i;
+                    if (r > idMax) idMax = r;
+                }
+                if (pos == -1) return 0;
+                int counter;
+                if (int.TryParse(x.var1, out counter) && counter > idMax + 1) idMax = counter - 1;
+                idMax++;
+                for (int j = 0; j < x.fields.Count; j++)
+                {
+                    myRecord o = x.fields[j].records[pos];
+                    myRecord r = new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl };
+                    if (j == 0) r.val = idMax.ToString();
+                    x.fields[j].records.Add(r);
+                }
+                x.var1 = (idMax + 1).ToString();
+                x.saveMyXML(name, false, false);
+                return idMax;
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("masterDbPasteTELREVEX2 Exception=" + ex.Message);
+            }
+            return 0;
+        }
+
+        private static int fieldIndex(myXML x, string name)
+        {
+            for (int j = 0; j < x.fields.Count; j++) if (x.fields[j].name == name) return j;
+            return -1;
+        }
+
+        /// <summary>
+        /// After a record of a table changed, its row in the folder's masterDb (tvtdb = the table,
+        /// tvtid = the record) gets the new title, preview, date and author. Answers the masterDb
+        /// row id, 0 when the table has no row there.
+        /// </summary>
+        private int updateDatasFromTableMDB(myViewBag v, string mDBFilename, string origName, myXML xml, string name, int id, int index, bool databaseUserTypeSpecial)
+        {
+            try
+            {
+                myXML m = new myXML();
+                m = m.loadMyXML(mDBFilename);
+                if (m == null || m.fields == null || m.fields.Count < 3) return 0;
+                string tvtdb = Path.GetFileNameWithoutExtension(name);
+                int fDb = fieldIndex(m, "tvtdb"), fId = fieldIndex(m, "tvtid");
+                if (fDb == -1 || fId == -1) return 0;
+                CultureInfo culture = new CultureInfo("fr-FR");
+                for (int n = 0; n < m.fields[0].records.Count; n++)
+                {
+                    if (m.fields[fDb].records[n].val != tvtdb || m.fields[fId].records[n].val != id.ToString()) continue;
+                    int f = fieldIndex(m, "titre"), fx = fieldIndex(xml, "titre");
+                    if (f != -1 && fx != -1 && index < xml.fields[fx].records.Count) m.fields[f].records[n].val = xml.fields[fx].records[index].val.Replace("\\par", "");
+                    f = fieldIndex(m, "tvtpreview");
+                    if (f != -1) m.fields[f].records[n].val = xml.previewDesign;
+                    f = fieldIndex(m, "tvtlast");
+                    if (f != -1) m.fields[f].records[n].val = DateTime.Now.ToString("dd/MM/yyyy HH:mm", culture);
+                    f = fieldIndex(m, "tvtby");
+                    // a validation kept in tvtby stays; a plain author is replaced
+                    if (f != -1 && !m.fields[f].records[n].val.StartsWith("data:application/xml;base64,")) m.fields[f].records[n].val = v.tvtUser.Name;
+                    m.saveMyXML(mDBFilename, false, false);
+                    if (m.error != "") AjouteDebug("updateDatasFromTableMDB save error=" + m.error);
+                    makeThumbnailsForMasterDb(v, m, mDBFilename);
+                    int mdbId;
+                    int.TryParse(m.fields[0].records[n].val, out mdbId);
+                    return mdbId;
+                }
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("updateDatasFromTableMDB Exception=" + ex.Message);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The simple masterDb sync (tables flagged DATABASE_ONLY_SIMPLE_UPDATE): the rows of the
+        /// table only get the new date and author.
+        /// </summary>
+        private void updateDatasFromTableMDBSimple(myViewBag v, string mDBFilename, string origName, string tableFileName)
+        {
+            try
+            {
+                myXML m = new myXML();
+                m = m.loadMyXML(mDBFilename);
+                if (m == null || m.fields == null || m.fields.Count < 3) return;
+                string tvtdb = Path.GetFileNameWithoutExtension(tableFileName);
+                int fDb = fieldIndex(m, "tvtdb"), fLast = fieldIndex(m, "tvtlast"), fBy = fieldIndex(m, "tvtby");
+                if (fDb == -1) return;
+                bool changed = false;
+                string now = DateTime.Now.ToString("dd/MM/yyyy HH:mm", new CultureInfo("fr-FR"));
+                for (int n = 0; n < m.fields[0].records.Count; n++)
+                {
+                    if (string.Compare(m.fields[fDb].records[n].val, tvtdb, StringComparison.OrdinalIgnoreCase) != 0) continue;
+                    if (fLast != -1) m.fields[fLast].records[n].val = now;
+                    if (fBy != -1 && !m.fields[fBy].records[n].val.StartsWith("data:application/xml;base64,")) m.fields[fBy].records[n].val = v.tvtUser.Name;
+                    changed = true;
+                }
+                if (changed) m.saveMyXML(mDBFilename, false, false);
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("updateDatasFromTableMDBSimple Exception=" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The tables built from the model localItem (their modelId) in the user's databases get
+        /// its field definitions (definitions) or the records just edited (rows of the same id).
+        /// </summary>
+        private void findAllSameModel(myViewBag v, string name, myXML model, MediaItems localItem, bool definitions)
+        {
+            try
+            {
+                string root = mediasDir + "\\misc\\Databases\\" + getFullMediaItemName1(v, v.tvtUser.startingLevelDatabase, "").TrimEnd('\\');
+                string rootLocal = root.Replace('\\', Path.DirectorySeparatorChar);
+                if (!Directory.Exists(rootLocal)) return;
+                foreach (string f in Directory.GetFiles(rootLocal, "*.xml", SearchOption.AllDirectories))
+                {
+                    if (Path.GetFileName(f).ToLower() == "masterdb.xml") continue;
+                    if (f.Replace('/', '\\').Contains("\\temp\\")) continue;
+                    myXML x = new myXML();
+                    x = x.loadMyXML(f);
+                    if (x == null || x.fields == null || x.modelId != localItem.compteur) continue;
+                    if (definitions)
+                    {
+                        List<myField> nf = new List<myField>();
+                        int n = x.fields.Count > 0 ? x.fields[0].records.Count : 0;
+                        foreach (myField mf in model.fields)
+                        {
+                            myField old = x.fields.FirstOrDefault(o => o.name == mf.name);
+                            myField c = new myField { name = mf.name, type = mf.type, columnTitle = mf.columnTitle, columnWidth = mf.columnWidth, columnMinWidth = mf.columnMinWidth, defaultValue = mf.defaultValue, heritage = mf.heritage, hideColumnWEB = mf.hideColumnWEB, notEditWEB = mf.notEditWEB, notVisibleWEB = mf.notVisibleWEB, numList = mf.numList, obligatoire = mf.obligatoire, tableField = mf.tableField, tableName = mf.tableName };
+                            c.records = old != null ? old.records : Enumerable.Range(0, n).Select(k => new myRecord { val = mf.defaultValue }).ToList();
+                            nf.Add(c);
+                        }
+                        x.fields = nf;
+                    }
+                    else
+                    {
+                        for (int i = 0; i < model.fields[0].records.Count; i++)
+                        {
+                            int pos = x.fields[0].records.FindIndex(r => r.val == model.fields[0].records[i].val);
+                            if (pos == -1) continue;
+                            for (int j = 1; j < model.fields.Count; j++)
+                            {
+                                int k = fieldIndex(x, model.fields[j].name);
+                                if (k != -1) x.fields[k].records[pos].val = model.fields[j].records[i].val;
+                            }
+                        }
+                    }
+                    x.saveMyXML(f, false, false);
+                    AjouteDebug("findAllSameModel updated " + f);
+                }
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("findAllSameModel Exception=" + ex.Message);
+            }
+        }
     }
 }
