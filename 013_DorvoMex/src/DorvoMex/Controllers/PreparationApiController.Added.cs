@@ -1044,5 +1044,202 @@ namespace DorvoMex.Controllers
                 AjouteDebug("findAllSameModel Exception=" + ex.Message);
             }
         }
+            /// <summary>
+        /// The leaf schedule level of one tablet under parent, named after the item (without its
+        /// extension), made when missing, whose default schedule plays that item all day.
+        /// mode 0: an item of the template folder, 1: the copied item itself (same handling).
+        /// </summary>
+        private void createIKEAHFB5Tablette2(myViewBag v, ScheduleLevels parent, string name, int mediaId, int mode)
+        {
+            try
+            {
+                AjouteDebug("createIKEAHFB5Tablette2 name=" + name + " id=" + mediaId + " mode=" + mode);
+                if (parent == null || mediaId == 0) return;
+                string levelName = Path.GetFileNameWithoutExtension(name);
+                ScheduleLevels sl = null;
+                List<ScheduleLevels> sll = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getScheduleLevelsListSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, v.telrevexUser, parent.compteur, 1, "");
+                if (sll != null) sl = sll.FirstOrDefault(x => string.Compare(x.name, levelName, StringComparison.OrdinalIgnoreCase) == 0);
+                if (sl == null)
+                {
+                    int newId = v.myTELREVEXHelper.TELREVEX.telrevexEVW.ScheduleLevelsAddSubLevel(v.myTELREVEXHelper.TELREVEX.myCompanyID, parent.compteur, levelName, parent.paramSL, parent.masterLevel);
+                    if (newId == 0) { AjouteDebug("createIKEAHFB5Tablette2 cannot create level " + levelName); return; }
+                    sll = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getScheduleLevelsListSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, v.telrevexUser, newId, 0, "");
+                    if (sll == null || sll.Count != 1) return;
+                    sl = sll[0];
+                }
+                sl.putArgument();
+                MediaItems mi = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getMediaItemFromIdSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, mediaId);
+                if (mi == null) return;
+                DateTime defaultDay = new DateTime(1900, 1, 1);
+                Schedule sched = v.myTELREVEXHelper.TELREVEX.telrevexEVW.trouveExactScheduleSQL(defaultDay, -2, sl.compteur);
+                if (sched == null)
+                {
+                    sched = new Schedule();
+                    sched.CompteurS = 0;
+                    sched.SDay = defaultDay;
+                    sched.SDValid = new DateTime(1901, 1, 1, 0, 0, 0);
+                    sched.SLevel = sl.compteur;
+                    sched.faitArgument();
+                    v.myTELREVEXHelper.TELREVEX.telrevexEVW.updateScheduleOuCreeSQL(ref sched, v.telrevexUser.Compteur);
+                }
+                v.myTELREVEXHelper.TELREVEX.telrevexEVW.readAllSElementOfScheduleSQL(sched);
+                SElement se;
+                if (sched.sel != null && sched.sel.Count > 0) se = sched.sel[0];
+                else
+                {
+                    se = new SElement();
+                    se._StartTime = new DateTime(1900, 1, 1, 0, 0, 0);
+                    se._EndTime = new DateTime(1900, 1, 2, 0, 0, 0);
+                    se.ScheduleID = sched.CompteurS;
+                    v.myTELREVEXHelper.TELREVEX.telrevexEVW.creeSElementSQL(ref se);
+                }
+                se._seil = new List<SEItem>();
+                v.myTELREVEXHelper.TELREVEX.telrevexEVW.readAllSEItemOfSElementSQL(ref se);
+                if (se._seil.Any(x => x.MediaItemID == mediaId)) return;
+                SEItem sei = new SEItem();
+                sei.CompteurSEI = 0;
+                sei.MediaItemID = mediaId;
+                sei.typeSEI = mi.type;
+                sei.order = se._seil.Count + 1;
+                sei.SEID = se.CompteurSE;
+                v.myTELREVEXHelper.TELREVEX.telrevexEVW.creeSEItemSQL(ref sei, v.telrevexUser.Compteur);
+                v.myTELREVEXHelper.TELREVEX.telrevexEVW.updateScheduleLastModifiedSQL(sched.CompteurS, DateTime.Now);
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("createIKEAHFB5Tablette2 Exception error:" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// "Projet Enceintes Bluetooth": unlike the other store projects, no model level for it is
+        /// named anywhere in the code, so nothing can be copied; answered as an error.
+        /// </summary>
+        private TVTAwesomiumParams createNORVANIXBluetooth(myViewBag v, TVTAwesomiumParams tvtParams, ScheduleLevels mySlHead, ScheduleLevels mySlspe)
+        {
+            AjouteDebug("createNORVANIXBluetooth name=" + (mySlHead == null ? "" : mySlHead.name) + ": no model level for this project");
+            tvtParams.command1 = "error no model for this project";
+            return tvtParams;
+        }
+
+        /// <summary>
+        /// In a table of the store's folder (DescriptionTableau.xml, TVRDJV2.xml), the columns
+        /// that look their values up in a "Job Titles" table are pointed at the store's own one.
+        /// </summary>
+        private void createNORVANIXTableauDePresenceUpdateTableLiee(myViewBag v, string databaseNameLocal, string tableName, int jobTitleId)
+        {
+            try
+            {
+                if (jobTitleId == 0) return;
+                string fileName = sanitizeFilename(mediasDir + "\\misc\\Databases\\" + databaseNameLocal + "\\" + tableName);
+                myXML x = new myXML();
+                x = File.Exists(fileName) ? x.loadMyXML(fileName) : null;
+                if (x == null || x.fields == null) { AjouteDebug("createNORVANIXTableauDePresenceUpdateTableLiee cannot load " + fileName); return; }
+                string jobTitles = getFullMediaItemName1(v, jobTitleId, "").TrimEnd('\\');
+                if (jobTitles.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)) jobTitles = jobTitles.Substring(0, jobTitles.Length - 4);
+                bool changed = false;
+                foreach (myField f in x.fields)
+                {
+                    if (string.IsNullOrEmpty(f.tableName)) continue;
+                    string t = Path.GetFileNameWithoutExtension(f.tableName.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar)).ToLower();
+                    if (t != "job titles") continue;
+                    f.tableName = jobTitles + ".xml";
+                    changed = true;
+                }
+                if (changed) x.saveMyXML(fileName, false, false);
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("createNORVANIXTableauDePresenceUpdateTableLiee Exception error:" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Writes record pos7 of the source masterDb (xml) into the target masterDb targetId:
+        /// when the record points at a row of a sub-database (xml2/posRecord), that row is first
+        /// copied into the target folder's sub-database of the same name; the new masterDb row
+        /// keeps the source values by field name, with who published it (tvtparam2) and the new
+        /// sub-database id (tvtid). The players of the target are told.
+        /// </summary>
+        private string publishMulticastRecord2(myViewBag v, myXML xml, string name11, int databaseId, int recordId, int pos7, int targetId,
+            string param2, int posParam2, string nameDB, int posIdDB, int idDB, myXML xml2, int posRecord, int id)
+        {
+            try
+            {
+                string targetName = getFullMediaItemName1(v, targetId, "");
+                string targetFile = sanitizeFilename(mediasDir + "\\misc\\Databases\\" + targetName + "masterdb.xml");
+                if (string.Compare(targetFile, name11, StringComparison.OrdinalIgnoreCase) == 0) return "error: same database";
+                myXML t = new myXML();
+                t = File.Exists(targetFile) ? t.loadMyXML(targetFile) : null;
+                if (t == null || t.fields == null || t.fields.Count < 2) return "error: no target database";
+                int newSubId = 0;
+                if (xml2 != null && posRecord != -1 && nameDB != "")
+                {
+                    string subFile = Path.GetDirectoryName(targetFile) + "\\" + nameDB + ".xml";
+                    myXML s2 = new myXML();
+                    s2 = File.Exists(subFile) ? s2.loadMyXML(subFile) : null;
+                    if (s2 == null || s2.fields == null || s2.fields.Count == 0)
+                    {
+                        s2 = xml2;
+                        foreach (myField f in s2.fields) f.records = new List<myRecord> { f.records[posRecord] };
+                        posRecord = 0;
+                        newSubId = 1;
+                        s2.fields[0].records[0] = new myRecord { val = "1" };
+                        s2.var1 = "2";
+                    }
+                    else
+                    {
+                        newSubId = 1;
+                        foreach (myRecord r in s2.fields[0].records) { int n; if (int.TryParse(r.val, out n) && n >= newSubId) newSubId = n + 1; }
+                        s2.fields[0].records.Add(new myRecord { val = newSubId.ToString() });
+                        for (int j = 1; j < s2.fields.Count; j++)
+                        {
+                            int k = fieldIndex(xml2, s2.fields[j].name);
+                            myRecord o = k != -1 ? xml2.fields[k].records[posRecord] : new myRecord();
+                            s2.fields[j].records.Add(new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl });
+                        }
+                        s2.var1 = (newSubId + 1).ToString();
+                    }
+                    creeTousDirectory(subFile);
+                    s2.saveMyXML(subFile, false, false);
+                }
+                int idMax = 0;
+                foreach (myRecord r in t.fields[0].records) { int n; if (int.TryParse(r.val, out n) && n > idMax) idMax = n; }
+                idMax++;
+                int last;
+                if (int.TryParse(t.var1, out last) && last > idMax) idMax = last;
+                t.fields[0].records.Add(new myRecord { val = idMax.ToString() });
+                for (int j = 1; j < t.fields.Count; j++)
+                {
+                    string fn = t.fields[j].name;
+                    myRecord r = new myRecord();
+                    if (fn == "tvtparam2") r.val = param2;
+                    else if (fn == "tvtid" && newSubId != 0) r.val = newSubId.ToString();
+                    else if (fn == "tvtlast") r.val = DateTime.Now.ToString("dd/MM/yyyy HH:mm", new CultureInfo("fr-FR"));
+                    else
+                    {
+                        int k = fieldIndex(xml, fn);
+                        if (k != -1)
+                        {
+                            myRecord o = xml.fields[k].records[pos7];
+                            r = new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl };
+                        }
+                    }
+                    t.fields[j].records.Add(r);
+                }
+                t.var1 = (idMax + 1).ToString();
+                t.saveMyXML(targetFile, false, false);
+                int counter = 0;
+                int.TryParse(t.var5, out counter);
+                sendCommandEveryWhereMasterDbUpdateCounters(v, targetId, counter, idMax);
+                makeThumbnailsForMasterDb(v, t, targetFile);
+                return "OK";
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("publishMulticastRecord2 Exception error:" + ex.Message);
+            }
+            return "error";
+        }
     }
 }
