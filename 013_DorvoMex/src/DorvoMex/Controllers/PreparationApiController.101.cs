@@ -519,7 +519,7 @@ namespace DorvoMex.Controllers
                     var objr = JsonConvert.DeserializeObject<masterSpecialTypeParameterParam3Head>(s);
                     if (objr != null)
                     {
-                        AjouteDebug("handleCommandSpecialType16 objr=" + this.SerializeObject(objr));
+                        AjouteDebug("handleCommandSpecialType16 objr=" + SerializeObject(objr));
                         if(objr.devices != null && objr.devices.Count() > 0)
                         {
                             AjouteDebug("handleCommandSpecialType16 A1 objr.devices.Count()=" + objr.devices.Count() + "  total=" + total);
@@ -671,7 +671,7 @@ namespace DorvoMex.Controllers
                                             devicesString += ret[i].counterID + "," + mysl.compteur;
                                         }
                                     }
-                                    var l2 = this.publishSchedule(v, 1, perfDiffDisplay.compteur, 0, perfDiffDisplay, 0, 1, "", "", "", devicesString);
+                                    this.publishSchedule(v, 1, perfDiffDisplay.compteur, 0, perfDiffDisplay, 0, 1, "", "", "", devicesString);
                                 }
 
                                 if(com == 2)

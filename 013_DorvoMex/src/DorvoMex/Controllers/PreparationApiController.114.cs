@@ -903,7 +903,7 @@ namespace DorvoMex.Controllers
 
             // Check from the database name, if we can delete it
             long val1 = masterDBId;
-            MediaItems mi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, val1);
+            MediaItems mi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, (int)val1);
             if (mi == null)
             {
                 AjouteDebug("DeleteOrderAll2 mi=null!");

@@ -163,15 +163,15 @@ namespace DorvoMex.Controllers
 
 				if (v.tvtUser.R.rights[41] == 0)
 				{
-					List<QuaviZo.sources.EveryWhereTechnicien> l = v.myTVTHelper.TVT.tvtEVW.getEveryWhereTechnicienSQL(v.tvtUser.Compteur, "", 4);
+					List<QuaviZo.sources.EveryWhereTechnicien> lt = v.myTVTHelper.TVT.tvtEVW.getEveryWhereTechnicienSQL(v.tvtUser.Compteur, "", 4);
 
-					if (l != null)
+					if (lt != null)
 					{
-						if (l.Count > 0)
+						if (lt.Count > 0)
 						{
-							for (int i = 0; i < l.Count; i++)
+							for (int i = 0; i < lt.Count; i++)
 							{
-								if (l[i].userLevelId == id)
+								if (lt[i].userLevelId == id)
 								{
 									isIn = 2;
 								}

@@ -281,7 +281,7 @@ namespace DorvoMex.Controllers
                     dividedSchedule.faitArgument();
                     v.myTVTHelper.TVT.tvtEVW.updateScheduleOuCreeSQL(ref dividedSchedule, v.tvtUser.Compteur);
 
-                    SElementSnapshot snapshotForDay = null;
+                    ScheduleSnapshot snapshotForDay = null;
                     string logSource = "";
 
                     if (snapshots.ContainsKey(dayIndex))

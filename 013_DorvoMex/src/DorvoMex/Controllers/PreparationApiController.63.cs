@@ -1185,7 +1185,7 @@ namespace DorvoMex.Controllers
                 List<TelrevexAngMediaItem> res = null;
                 if (verifyIfUserCanAccessMedia(
                         v, temp, 0, false,
-                        res) == null)
+                        null) == null)
                 {
                     AjouteDebug("getMediaDurationTELREVEX not authorized for ID=" + id + " name=" + temp);
 
@@ -1286,7 +1286,7 @@ namespace DorvoMex.Controllers
                     List<TelrevexAngMediaItem> res = null;
                     if (verifyIfUserCanAccessMedia(
                             v, temp, 5, true,
-                            res, true) == null)
+                            null, true) == null)
                     {
                         AjouteDebug("deleteTELREVEXDatabase  PAS autorisée");
 

@@ -20,6 +20,7 @@ using System.Net.Http.Headers;
 using Microsoft.Identity.Client.Platforms.Features.DesktopOs.Kerberos;
 using Microsoft.Identity.Client.Extensibility;
 using FolderId = Microsoft.Exchange.WebServices.Data.FolderId;
+using Appointment = Microsoft.Exchange.WebServices.Data.Appointment;
 
 namespace DorvoMex.Controllers
 {

@@ -1241,5 +1241,23 @@ namespace DorvoMex.Controllers
             }
             return "error";
         }
+            /// <summary>
+        /// The left and right strip databases of each column of a shop window (createZenbetecVitrine).
+        /// </summary>
+        public class ListMDBForRegletteHead
+        {
+            public List<ListMDBForReglette> left { get; set; } = new List<ListMDBForReglette>();
+            public List<ListMDBForReglette> right { get; set; } = new List<ListMDBForReglette>();
+        }
+
+        /// <summary>
+        /// downloadFile called for its text answer: the file written, "" when the download failed.
+        /// keepExisting: a file already there is kept as it is.
+        /// </summary>
+        private string downloadFile(myViewBag v, string url, string tempFile, bool keepExisting)
+        {
+            if (keepExisting && File.Exists(tempFile)) return tempFile;
+            return downloadFile(v, url, tempFile) ? tempFile : "";
+        }
     }
 }

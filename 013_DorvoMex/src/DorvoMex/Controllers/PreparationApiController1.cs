@@ -819,7 +819,7 @@ namespace DorvoMex.Controllers
                 if (QuaviZo.sources.MediaArchiveSettings.EnableSoftDelete)
                 {
                     AjouteDebug("deleteDirectoryTVT: soft-delete (archive) id=" + id);
-                    int archivedCount = v.myTVTHelper.TVT.tvtEVW.MediaItemsArchiveRecursiveSQL(id, archive: true, v.tvtUser.Compteur, v.tvtUser.email);
+                    int archivedCount = v.myTVTHelper.TVT.tvtEVW.MediaItemsArchiveRecursiveSQL(id, true, v.tvtUser.Compteur, v.tvtUser.email);
                     // The parent's modification date is updated, because the deleted item no
                     // longer exists to carry one.
                     updateLastModifiedDate(v, mi.level);
