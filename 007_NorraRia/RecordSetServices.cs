@@ -3,6 +3,10 @@ using NorraRia.Datas.Common.Services.Implementations;
 using NorraRia.Datas.Common.Services.Implementations.RSS;
 using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Common.Services.Interfaces.RSS;
+using NorraRia.Datas.Common.Services.Interfaces.RSS.Plugins;
+using NorraRia.Datas.Common.Services.Implementations.RSS.Pipeline.Steps;
+using NorraRia.Datas.Common.Services.Implementations.RSS.Plugins;
+using NorraRia.Datas.Common.Services.Implementations.RSS.Plugins.Transforms;
 using NorraRia.Datas.Common.Services.Shared;
 using NorraRia.Datas.Configuration;
 
@@ -10,7 +14,8 @@ namespace NorraRia
 {
     /// <summary>
     /// RecordSets' and containers' services and the RSS checks, as ServiceCollectionExtensions
-    /// lists them (AddRssSecurityServices, AddRssSimpleServices, AddCommonServices).
+    /// lists them (AddRssSecurityServices, AddRssSimpleServices, AddCommonServices), and the transform
+    /// plug-ins with their step.
     /// </summary>
     public static class RecordSetServices
     {
@@ -23,6 +28,12 @@ namespace NorraRia
             services.AddScoped<IRssMediaMappingService, RssMediaMappingService>();
             services.AddScoped<IRssFieldDetectionService, RssFieldDetectionService>();
             services.AddScoped<IRssImageExtractor, RssImageExtractor>();
+
+            // transform plug-ins of the parsed source feed, run by PluginApplicationStep before the transformation
+            services.AddSingleton<IRssTransformPlugin, MalformedRssFixerPlugin>();
+            services.AddSingleton<IRssTransformPlugin, ITunesRssPlugin>();
+            services.AddSingleton<IRssPluginManager, RssPluginManager>();
+            services.AddScoped<PluginApplicationStep>();
 
             services.AddScoped<IContainerConfigSharedService, ContainerConfigSharedService>();
             services.AddScoped<IRecordSetPathService, RecordSetPathService>();

@@ -56,6 +56,7 @@ namespace NorraRia.Datas.Common.Services.Implementations.RSS
             {
                 _serviceProvider.GetRequiredService<SecurityValidationStepV2>(),
                 _serviceProvider.GetRequiredService<MappingDetectionStep>(),
+                _serviceProvider.GetRequiredService<PluginApplicationStep>(),
                 _serviceProvider.GetRequiredService<TransformationStep>(),
                 _serviceProvider.GetRequiredService<PluginExecutionStep>(),
                 _serviceProvider.GetRequiredService<HtmlSanitizationStep>(),
