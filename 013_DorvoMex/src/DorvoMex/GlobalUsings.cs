@@ -27,3 +27,4 @@ global using TVTRoomBraraLinEventRecurBDD = QuaviZo.sources.TVTRoomTVToolsEventR
 global using TVToolsResponseComputersEVW = everyWhereDatabase.TVToolsResponseComputersEVW;
 global using BraraLinResponseComputersEVW = everyWhereDatabase.TVToolsResponseComputersEVW;
 global using NorreLin = DorvoMex.Models.RexRotary;
+global using TvtSElementRights = QuaviZo.sources.SElementRights;

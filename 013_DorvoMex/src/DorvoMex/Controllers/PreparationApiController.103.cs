@@ -818,7 +818,7 @@ namespace DorvoMex.Controllers
             employee.EmpId = "1";            
             for (int r = 0; r < template.fields.Count; r++)
             {
-                Models.TELREVEXField tField = new Models.TELREVEXField();
+                TELREVEXField tField = new TELREVEXField();
                 TELREVEXTemplateDefField field = template.fields[r];
 
                 // Geometry changes are copied only for records marked modified.

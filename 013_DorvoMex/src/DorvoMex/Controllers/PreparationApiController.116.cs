@@ -744,7 +744,7 @@ namespace DorvoMex.Controllers
                         AjouteDebug("getPlaylistsUsedByMedia looking for " + mil[k].compteur);
 
                         // Récupérer les MDB qui utilisent chaque média
-                        List <TELREVEXScheduler.sources.TELREVEXMediasDatabase> mdl = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXMediasDatabasesSQL(mil[k].compteur, 0, 1);
+                        List <TELREVEXScheduler.sources.TVTMediasDatabase> mdl = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXMediasDatabasesSQL(mil[k].compteur, 0, 1);
 
                         if(mdl!= null && mdl.Count>0)
                         {

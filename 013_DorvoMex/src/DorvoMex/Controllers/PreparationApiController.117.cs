@@ -359,10 +359,10 @@ namespace DorvoMex.Controllers
             public int InitialTimeSlotEnd { get; set; }
             
             // Structure creates, pour pouvoir changer les horaires pour le montage
-            public List<(int slotStart, int slotEnd, int startHour, int endHour)>
+            public List<(int StartHour, int StartMin, int EndHour, int EndMin)>
                 InitialDefaultTimeblocks { get; set; }
 
-            public Dictionary<int, List<(int slotStart, int slotEnd, int startHour, int endHour)>>
+            public Dictionary<int, List<(int StartHour, int StartMin, int EndHour, int EndMin)>>
                 InitialSpecialDaysTimeblocks { get; set; }
 
             public Dictionary<int, (int startHour, int endHour)> InitialSpecialDays { get; set; }

@@ -122,7 +122,7 @@ namespace DorvoMex.Controllers
                         suff = "_Microsoft_";
                         break;
                 }
-                Helper.helper tvtEVW = getDatabaseHelper();
+                QuaviZo.Helper.helper tvtEVW = getDatabaseHelper();
                 TVTUser user = null;
 
                 // Which flow runs depends on which file is present. With the csv file, placement

@@ -471,7 +471,7 @@ namespace DorvoMex.Controllers
                                                     {
                                                         string str1 = getFullMediaItemName1(viewBag, ur.databaseEmergencyId, "");
                                                         str1 = str1.TrimEnd('\\');
-                                                        TELREVEXScheduler.sources.TELREVEXMediaItem item = verifyIfUserCanAccessMedia(viewBag, str1, 5, true, null, false);
+                                                        var item = verifyIfUserCanAccessMedia(viewBag, str1, 5, true, null, false);
                                                         if (item == null)
                                                         {
                                                             AjouteDebug("setUserRights: set emergency hacker1");
@@ -500,7 +500,7 @@ namespace DorvoMex.Controllers
                                     {
                                         string str1 = getFullMediaItemName1(viewBag, ur.databaseEmergencyId, "");
                                         str1 = str1.TrimEnd('\\');
-                                        TELREVEXScheduler.sources.TELREVEXMediaItem item = verifyIfUserCanAccessMedia(viewBag, str1, 5, true, null, false);
+                                        var item = verifyIfUserCanAccessMedia(viewBag, str1, 5, true, null, false);
                                         if (item == null)
                                         {
                                             AjouteDebug("setUserRights: set emergency hacker2");
@@ -526,7 +526,7 @@ namespace DorvoMex.Controllers
                                     {
                                         string str1 = getFullMediaItemName1(viewBag, ur.databaseEmergencyId, "");
                                         str1 = str1.TrimEnd('\\');
-                                        TELREVEXScheduler.sources.TELREVEXMediaItem item = verifyIfUserCanAccessMedia(viewBag, str1, 5, true, null, false);
+                                        var item = verifyIfUserCanAccessMedia(viewBag, str1, 5, true, null, false);
                                         if (item == null)
                                         {
                                             AjouteDebug("setUserRights: set emergency hacker3");

@@ -13,6 +13,7 @@ using System.Net;
 using Microsoft.SqlServer.Server;
 using static QuaviZo.sources.ScheduleLevels;
 using System.Net.Http.Formatting;
+using DorvoMex.Models;
 
 namespace DorvoMex.Controllers
 {
