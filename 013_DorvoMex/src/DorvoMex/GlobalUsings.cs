@@ -27,4 +27,5 @@ global using TVTRoomBraraLinEventRecurBDD = QuaviZo.sources.TVTRoomTVToolsEventR
 global using TVToolsResponseComputersEVW = everyWhereDatabase.TVToolsResponseComputersEVW;
 global using BraraLinResponseComputersEVW = everyWhereDatabase.TVToolsResponseComputersEVW;
 global using NorreLin = DorvoMex.Models.RexRotary;
-global using TvtSElementRights = QuaviZo.sources.SElementRights;
+global using TvtSElementRights = DorvoMex.Models.TelrevexSElementRights;
+global using TVTFloor = QuaviZo.sources.Floor;

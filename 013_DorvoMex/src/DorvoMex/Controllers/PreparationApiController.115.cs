@@ -548,7 +548,7 @@ namespace DorvoMex.Controllers
                     d = daystart;
                     List<QuaviZo.sources.statsMediaDiff> lsmd = new List<QuaviZo.sources.statsMediaDiff>();
 
-                    List<QuaviZo.sources.statsDiffs> sd1 = null;
+                    List<statsDiffs> sd1 = null;
                     AjouteDebug("getStatsMediasDir P1");
                     List<QuaviZo.sources.MediaItems> ml;
                     if (mi.dirType == 1)

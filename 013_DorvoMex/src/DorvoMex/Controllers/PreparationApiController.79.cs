@@ -17,6 +17,7 @@ using Google.Apis.Calendar.v3;
 using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Services;
 using Google.Apis.Util.Store;
+using QuaviZo.booking;
 
 namespace DorvoMex.Controllers
 {

@@ -21,6 +21,7 @@
     using System.Net.Http.Headers;
     using System.Web;
     using Newtonsoft.Json;
+    using QuaviZo.booking;
 
     namespace DorvoMex.Controllers
     {
