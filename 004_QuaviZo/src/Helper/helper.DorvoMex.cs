@@ -185,10 +185,4 @@ namespace QuaviZo.Helper
             return "";
         }
     }
-
-    // bits of a database's myXML.flag1 (256 is "not used in edition mode", read as a number)
-    public enum Flags
-    {
-        DATABASE_ONLY_SIMPLE_UPDATE = 512   // changes go to masterDb.xml by the simple update
-    }
 }
