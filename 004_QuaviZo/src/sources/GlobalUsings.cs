@@ -32,3 +32,5 @@ global using tvtClass = QuaviZo.sources.tvtOptionsClass;
 global using statsDiffs = everyWhereDatabase.statsDiffs;
 global using TELREVEXMediaItem = QuaviZo.sources.MediaItems;
 global using WindowsThumbnailProvider = QuaviZo.Helper.WindowsThumbnailProvider;
+global using StoredResponse = QuaviZo.booking.StoredResponse;
+global using SavedDataStore = QuaviZo.booking.SavedDataStore;

@@ -240,7 +240,7 @@ namespace everyWhereDatabase{
 	//----------------------------------------------
 	[System.Serializable]
 	[System.Reflection.Obfuscation(Exclude = true)]
-	public class TVToolsResponseComputersEVW {
+	public partial class TVToolsResponseComputersEVW {
 		public int counterID;
 		public string PCName = "";
 		public string machineCode = "";

@@ -12,7 +12,7 @@ namespace QuaviZo.sources
         public bool archived;
         public int archivedBy;
         public string archivedByEmail = "";
-        public DateTime archivedDate;
+        public DateTime? archivedDate;           // null while not archived (the column is NULL)
         public bool attached;
         public string canvaId = "";
         public bool change;

@@ -5,7 +5,7 @@ namespace QuaviZo.sources
     // members DorvoMex's controller uses
     public partial class Schedule
     {
-        public string paramSpecialDate = "";
+        public int paramSpecialDate;                 // 0 or 1: the special dates apply to the children
 
         public void faitArgument()
         {
