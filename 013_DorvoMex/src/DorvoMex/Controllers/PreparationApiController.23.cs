@@ -32,8 +32,6 @@ using System.Xml.Serialization;
 
 namespace DorvoMex.Controllers
 {
-    using SortPlaylist = System.Tuple<double, TELREVEXScheduler.Helper.playListItemSpecial>;
-    using SortPlaylist2 = System.Tuple<double, TELREVEXScheduler.Helper.PlaylistPiche>;
     using TimeKey = System.Tuple<int, int>;
 
     public partial class PreparationApiController : ApiController
@@ -597,7 +595,7 @@ namespace DorvoMex.Controllers
                 case 117:
                     return storeAPIKey(v, telrevexParams);
                 case 118: /* handle pasteScheduleStartAndEndHours */
-                    return pasteScheduleStartAndEndHours(v, telrevexParams);
+                    return pasteScheduleStartAndEndHours_SnapshotRebuild(v, telrevexParams);
                 case 119: /* save media properties from id in schedulegroup */
                     return saveMediaPropertiesFromIdPartial(v, telrevexParams);
                 case 120: /* copy Attached Directories */
