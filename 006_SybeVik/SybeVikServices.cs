@@ -11,6 +11,8 @@ namespace SybeVik
         {
             services.AddScoped<AdminSecurityService>();
             services.AddSingleton<AdminConfigStore>();
+            services.AddScoped<IContainerConfigService, ContainerConfigService>();
+            services.AddScoped<SybeVik.ViewModels.ContainerConfigViewModel>();
             return services;
         }
     }

@@ -93,6 +93,7 @@ namespace NorraRia
             services.AddHostedService<RecordSetCleanupService>();
             services.AddRssPipeline(); // RSS pipeline and plug-ins (RssPipelineServices.cs)
             services.AddScoped<NorraRia.Datas.Common.Services.Interfaces.Deployments.IDeploymentRingService, NorraRia.Datas.Common.Services.Implementations.Deployments.DeploymentRingService>();
+            services.AddScoped<IEncodingAwareDownloadService, EncodingAwareDownloadService>();
             services.AddMediaServices(); // media library, schedules, task scheduler (MediaServices.cs)
 
             // TelsaRa (api/v1)

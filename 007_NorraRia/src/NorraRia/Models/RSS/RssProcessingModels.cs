@@ -63,6 +63,7 @@ namespace NorraRia.Models.RSS
     {
         public bool DownloadMedia { get; set; } = true;
         public int? MaxItems { get; set; }
+        public bool PreserveMapping { get; set; }
         public bool PreserveRecentFiles { get; set; } = true;
     }
 

@@ -8,13 +8,14 @@ namespace NorraRia.Datas.Common.Services.Implementations
     /// <summary>
     /// Removes the temporary RecordSets (RefCount -1, made for a preview) once they have expired.
     /// </summary>
-    public class RecordSetCacheService : IRecordSetCacheService
+    public partial class RecordSetCacheService : IRecordSetCacheService
     {
         private readonly IRecordsetCacheRepository _repository;
         private readonly ILogger<RecordSetCacheService> _logger;
 
-        public RecordSetCacheService(IRecordsetCacheRepository repository, ILogger<RecordSetCacheService> logger)
+        public RecordSetCacheService(IRecordsetCacheRepository repository, ILogger<RecordSetCacheService> logger, NorraRia.Datas.Configuration.Interfaces.ITVToolsConfiguration configuration)
         {
+            _cacheBasePath = Path.Combine(configuration.MediasDir, "misc", "cache", "rss");
             _repository = repository;
             _logger = logger;
         }

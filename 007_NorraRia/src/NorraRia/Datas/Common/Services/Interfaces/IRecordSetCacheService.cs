@@ -1,6 +1,6 @@
 namespace NorraRia.Datas.Common.Services.Interfaces
 {
-    public interface IRecordSetCacheService
+    public partial interface IRecordSetCacheService
     {
         Task CleanupTemporaryRecordSetsAsync();
     }
