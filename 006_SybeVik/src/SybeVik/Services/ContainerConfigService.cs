@@ -40,7 +40,8 @@ namespace SybeVik.Services
     {
         public bool Success { get; set; }
         public List<PreviewItem> Items { get; set; } = new List<PreviewItem>();
-        public string Message { get; set; } = "";
+        public int TotalItems { get; set; }
+        public string ErrorMessage { get; set; } = "";
     }
 
     public class ContainerConfigService : IContainerConfigService
@@ -93,7 +94,7 @@ namespace SybeVik.Services
             ContainerPreviewDataResult data = await GeneratePreviewDataAsync(sessionId, fields, maxItems);
             if (!data.Success)
             {
-                return new ContainerPreviewResult { Success = false, Message = data.Message };
+                return new ContainerPreviewResult { Success = false, Message = data.ErrorMessage };
             }
             List<FieldSelection> shown = fields.Where(f => f.Selected).ToList();
             StringBuilder html = new StringBuilder("<table class='table table-hover'><thead><tr>");
@@ -119,11 +120,12 @@ namespace SybeVik.Services
         {
             if (string.IsNullOrEmpty(sessionId) || !Sessions.TryGetValue(sessionId, out Session? session) || string.IsNullOrEmpty(session.SourceXml))
             {
-                return Task.FromResult(new ContainerPreviewDataResult { Success = false, Message = "Session inconnue ou sans source" });
+                return Task.FromResult(new ContainerPreviewDataResult { Success = false, ErrorMessage = "Session inconnue ou sans source" });
             }
             XDocument doc = XDocument.Parse(session.SourceXml);
+            List<XElement> all = RepeatedElements(doc).ToList();
             List<PreviewItem> items = new List<PreviewItem>();
-            foreach (XElement element in RepeatedElements(doc).Take(maxItems))
+            foreach (XElement element in all.Take(maxItems))
             {
                 PreviewItem item = new PreviewItem();
                 foreach (FieldSelection field in fields.Where(f => f.Selected))
@@ -132,7 +134,7 @@ namespace SybeVik.Services
                 }
                 items.Add(item);
             }
-            return Task.FromResult(new ContainerPreviewDataResult { Success = true, Items = items });
+            return Task.FromResult(new ContainerPreviewDataResult { Success = true, Items = items, TotalItems = all.Count });
         }
 
         public void SetEditMode(string sessionId, bool editMode)
