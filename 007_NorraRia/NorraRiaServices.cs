@@ -94,6 +94,7 @@ namespace NorraRia
             services.AddRssPipeline(); // RSS pipeline and plug-ins (RssPipelineServices.cs)
             services.AddRecordSetServices(configuration); // RecordSets, containers, RSS checks (RecordSetServices.cs)
             services.AddScoped<NorraRia.Datas.Common.Services.Interfaces.Deployments.IDeploymentRingService, NorraRia.Datas.Common.Services.Implementations.Deployments.DeploymentRingService>();
+            services.AddScoped<IEncodingAwareDownloadService, EncodingAwareDownloadService>();
             services.AddMediaServices(); // media library, schedules, task scheduler (MediaServices.cs)
 
             // TelsaRa (api/v1)
