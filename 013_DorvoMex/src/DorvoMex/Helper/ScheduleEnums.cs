@@ -39,3 +39,17 @@ namespace DorvoMex
         public static string key = "";
     }
 }
+
+namespace DorvoMex
+{
+    // the mode of fentavanPublishPlaylist (0 every salon, 1 the listed salons, 2 delete on every
+    // salon, 3 the OP delete), in the order of command 109's var1
+    public enum generateMP4
+    {
+        generateHTML = 0,
+        generateExe = 1,
+        generateMP4 = 2,
+        generateMP4ANDHTML = 3,
+        generateExeANDMP4ANDHTML = 4
+    }
+}
