@@ -1,11 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Microsoft.AspNetCore.Authorization;
-using DevExpress.Blazor;
-using Chilkat;
 using System.Net.Http;
 using Microsoft.Extensions.Configuration;
-using HtmlAgilityPack;
 using System.Text.Json;
 
 namespace SybeVik.Components.Shared
