@@ -32,6 +32,15 @@ if ! (echo >"/dev/tcp/127.0.0.1/$sqlport") 2>/dev/null; then
   bash "$here/../stubs/SqlServer/start.sh" "$sqlport" "$sqldata/dorvomex.db" $schema > "$run/sql.pid"
 fi
 
+# The controller's database helper reads <applicationDir>/prive/TVTSchedulerOptions.xml: SQL Server
+# (typeBase 2) at the stand-in above.
+appdir="$(sed -n 's/.*key="applicationDir" value="\([^"]*\)".*/\1/p' "$app/machine.config")"
+if [ -n "$appdir" ]; then
+  mkdir -p "$appdir/prive"
+  printf '<?xml version="1.0"?><TVTOptions><typeBase>2</typeBase><sqlName>127.0.0.1,%s</sqlName><sqlOptions>User Id=sa;Password=x;Encrypt=False</sqlOptions></TVTOptions>\n' \
+    "$sqlport" > "$appdir/prive/TVTSchedulerOptions.xml"
+fi
+
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$fport" \
   > "$run/fastcgi.log" 2>&1 &
