@@ -17,5 +17,6 @@ namespace DorvoMex.Models
         public string siteName { get; set; }
         public int status { get; set; }
         public string title { get; set; }
+        public int linked { get; set; }
     }
 }

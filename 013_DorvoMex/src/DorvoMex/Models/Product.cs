@@ -22,5 +22,6 @@ namespace DorvoMex.Models
         public string projector { get; set; }
         public string room_name { get; set; }
         public string visio { get; set; }
+        public List<PEvents> events { get; set; }
     }
 }

@@ -9,5 +9,6 @@ namespace DorvoMex.Models
         public List<RoomDataDisposition> dispositions { get; set; }
         public List<RoomDataRessource> ressources { get; set; }
         public List<RoomDataService> services { get; set; }
+        public List<RoomDataDocument> documents { get; set; }
     }
 }

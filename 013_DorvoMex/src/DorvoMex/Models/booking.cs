@@ -29,5 +29,10 @@ namespace DorvoMex.Models
         public string startDate { get; set; }
         public int status { get; set; }
         public string title { get; set; }
+        public recurBooking RecurBooking { get; set; }
+        public string authorEmail { get; set; }
+        public int color { get; set; }
+        public int linked { get; set; }
+        public bool mustDoIt { get; set; }
     }
 }

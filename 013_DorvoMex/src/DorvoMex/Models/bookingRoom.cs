@@ -13,5 +13,7 @@ namespace DorvoMex.Models
         public int id { get; set; }
         public string personInCharge { get; set; }
         public string signageName { get; set; }
+        public string defaultDescription { get; set; }
+        public RoomDatas roomDatas { get; set; }
     }
 }

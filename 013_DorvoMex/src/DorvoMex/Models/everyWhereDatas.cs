@@ -9,5 +9,6 @@ namespace DorvoMex.Models
         public int _state { get; set; }
         public TVToolsResponseComputersEVW computer { get; set; }
         public int state { get; set; }
+        public string name { get; set; }
     }
 }

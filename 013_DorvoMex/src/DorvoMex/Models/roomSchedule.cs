@@ -15,10 +15,12 @@ namespace DorvoMex.Models
         public int appStartDateY { get; set; }
         public string appText { get; set; }
         public string cb_logo { get; set; }
-        public string desiredDate { get; set; }
-        public string endDate { get; set; }
+        public DateTime desiredDate { get; set; }
+        public DateTime endDate { get; set; }
         public string imageURL { get; set; }
         public Product r { get; set; }
-        public string startDate { get; set; }
+        public DateTime startDate { get; set; }
+        public string parameter { get; set; }
+        public List<Appointment> appointments { get; set; }
     }
 }

@@ -39,7 +39,8 @@ namespace DorvoMex.nvService
     public class TVToolsResponseSendCommandPPC
     {
         public string mess { get; set; }
-        public string resMess { get; set; }
+        public int[] res { get; set; }
+        public string[] resMess { get; set; }
         public string error { get; set; }
     }
 
