@@ -71,5 +71,11 @@ namespace DorvoMex.Models
             }
             return "";
         }
+
+        /// <summary>
+        /// The booking model of the session (made on first use by the booking pages; not saved).
+        /// </summary>
+        [JsonIgnore]
+        public myBookingModel m { get; set; }
     }
 }
