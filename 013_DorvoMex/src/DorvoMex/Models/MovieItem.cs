@@ -333,7 +333,7 @@ namespace DorvoMex.Models
         }
     }
 
-    public class TelrevexAngTable
+    public partial class TelrevexAngTable
     {
         public int typeVue { get; set; }
         public bool mustUpdateRubriques { get; set; }

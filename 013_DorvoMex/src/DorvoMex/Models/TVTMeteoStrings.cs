@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml.Serialization;
 using QuaviZo.sources;
 
 namespace DorvoMex.Models
@@ -7,5 +10,24 @@ namespace DorvoMex.Models
     public class TVTMeteoStrings
     {
 
+        /// <summary>
+        /// Reads the weather texts file (meteoStrings.xml); null when it is missing or cannot be read.
+        /// </summary>
+        public TVTMeteoStrings load(string fname)
+        {
+            try
+            {
+                if (!File.Exists(fname)) return (null);
+                StreamReader sr = new StreamReader(fname, Encoding.UTF8);
+                string s = sr.ReadToEnd();
+                sr.Close();
+                XmlSerializer serializer = new XmlSerializer(GetType());
+                return ((TVTMeteoStrings)serializer.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(s))));
+            }
+            catch (Exception)
+            {
+            }
+            return (null);
+        }
     }
 }

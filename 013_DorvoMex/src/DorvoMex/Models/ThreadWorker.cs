@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Http;
-using System.Text;
-using System.Threading.Tasks;
 using System.Web;
 using QuaviZo.booking;
 using QuaviZo.sources;
@@ -12,26 +8,12 @@ using QuaviZo.sources;
 namespace DorvoMex.Models
 {
     /// <summary>
-    /// What the booking pages share across requests: the booking engine in web mode (one per
-    /// local folder), the booking data it has written, and the mail sent with the stored token.
+    /// The booking part of ThreadWorker (Instance and mySendMail are in Helper/ThreadWorker.cs):
+    /// the booking engine in web mode (one per local folder) and the booking data it has written.
     /// </summary>
-    public class ThreadWorker
+    public partial class ThreadWorker
     {
-        private static readonly object _syncLock = new object();
-        private static ThreadWorker instance;
         private Dictionary<string, object> engines = new Dictionary<string, object>();
-
-        public static ThreadWorker Instance
-        {
-            get
-            {
-                lock (_syncLock)
-                {
-                    if (instance == null) instance = new ThreadWorker();
-                    return instance;
-                }
-            }
-        }
 
         /// <summary>
         /// The TVTools folder of the application (configuration BraraLinDir).
@@ -127,65 +109,6 @@ namespace DorvoMex.Models
                 if (tb.endDate > rdv.endDate) rdv.endDate = tb.endDate;
             }
             return rdv;
-        }
-
-        /// <summary>
-        /// Sends a mail through the Exchange web service of the mailbox whose access token is in
-        /// tokenFilename (EWS CreateItem, SendOnly; URL from the TVT_EWS_URL setting). Returns "OK"
-        /// or "error: ...".
-        /// </summary>
-        public async Task<string> mySendMail(string tokenFilename, string braralinDir, string emails, string subject, string body, string attachement, string titleAttachment = "", bool html = false, int typeMessageHTML = 0)
-        {
-            try
-            {
-                string token = File.ReadAllText(tokenFilename).Trim();
-                string url = Environment.GetEnvironmentVariable("TVT_EWS_URL");
-                if (string.IsNullOrEmpty(url)) url = "https://outlook.office365.com/EWS/Exchange.asmx";
-                StringBuilder to = new StringBuilder();
-                foreach (string m in emails.Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    to.Append("<t:Mailbox><t:EmailAddress>" + SecurityElement(m.Trim()) + "</t:EmailAddress></t:Mailbox>");
-                }
-                string att = "";
-                if (!string.IsNullOrEmpty(attachement) && File.Exists(attachement))
-                {
-                    string name = titleAttachment != "" ? titleAttachment : Path.GetFileName(attachement);
-                    att = "<t:Attachments><t:FileAttachment><t:Name>" + SecurityElement(name) + "</t:Name><t:Content>" +
-                        Convert.ToBase64String(File.ReadAllBytes(attachement)) + "</t:Content></t:FileAttachment></t:Attachments>";
-                }
-                string soap = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
-                    "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:t=\"http://schemas.microsoft.com/exchange/services/2006/types\" xmlns:m=\"http://schemas.microsoft.com/exchange/services/2006/messages\">" +
-                    "<soap:Header><t:RequestServerVersion Version=\"Exchange2013\"/></soap:Header><soap:Body>" +
-                    "<m:CreateItem MessageDisposition=\"SendOnly\"><m:Items><t:Message>" +
-                    "<t:Subject>" + SecurityElement(subject) + "</t:Subject>" +
-                    "<t:Body BodyType=\"" + (html ? "HTML" : "Text") + "\">" + SecurityElement(body) + "</t:Body>" + att +
-                    "<t:ToRecipients>" + to.ToString() + "</t:ToRecipients>" +
-                    "</t:Message></m:Items></m:CreateItem></soap:Body></soap:Envelope>";
-                using (HttpClient client = new HttpClient())
-                {
-                    HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Post, url);
-                    req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-                    req.Content = new StringContent(soap, Encoding.UTF8, "text/xml");
-                    HttpResponseMessage resp = await client.SendAsync(req);
-                    string answer = await resp.Content.ReadAsStringAsync();
-                    if (!resp.IsSuccessStatusCode || !answer.Contains("ResponseClass=\"Success\""))
-                    {
-                        myViewBag.AjouteDebug("ThreadWorker mySendMail error: " + (int)resp.StatusCode + " " + answer);
-                        return "error: " + (int)resp.StatusCode;
-                    }
-                }
-                return "OK";
-            }
-            catch (Exception e)
-            {
-                myViewBag.AjouteDebug("ThreadWorker mySendMail Exception: " + e.Message);
-                return "error: " + e.Message;
-            }
-        }
-
-        private static string SecurityElement(string s)
-        {
-            return System.Security.SecurityElement.Escape(s ?? "");
         }
     }
 }

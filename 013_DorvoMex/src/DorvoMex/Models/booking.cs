@@ -7,7 +7,7 @@ namespace DorvoMex.Models
     public class booking
     {
         public DateTime CreatedDate { get; set; }
-        public string anonymous { get; set; }
+        public int anonymous { get; set; }
         public string attachment1 { get; set; }
         public string attachment2 { get; set; }
         public string attachment3 { get; set; }
@@ -16,7 +16,7 @@ namespace DorvoMex.Models
         public string confCode { get; set; }
         public int consent { get; set; }
         public string description { get; set; }
-        public string doNotShow { get; set; }
+        public int doNotShow { get; set; }
         public string endDate { get; set; }
         public string eventId { get; set; }
         public string exception { get; set; }

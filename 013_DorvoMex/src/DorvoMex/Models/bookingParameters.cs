@@ -9,7 +9,7 @@ namespace DorvoMex.Models
         public int attendeesNum { get; set; }
         public int batimentId { get; set; }
         public string date { get; set; }
-        public string dateMode { get; set; }
+        public int dateMode { get; set; }
         public int roomId { get; set; }
         public int visio { get; set; }
     }

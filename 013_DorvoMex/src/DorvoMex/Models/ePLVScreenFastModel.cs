@@ -9,6 +9,6 @@ namespace DorvoMex.Models
         public string mediaUrl { get; set; }
         public string previewDesign { get; set; }
         public string tvtdb { get; set; }
-        public int empId { get; set; }
+        public string empId { get; set; }
     }
 }

@@ -77,5 +77,37 @@ namespace DorvoMex.Models
         /// </summary>
         [JsonIgnore]
         public myBookingModel m { get; set; }
+
+        // view bags alive (the memory diagnostics read it): the constructor counts up, the finalizer down
+        static int instanceCount = 0;
+        public static int InstanceCount
+        {
+            get { return instanceCount; }
+        }
+
+        public myViewBag()
+        {
+            System.Threading.Interlocked.Increment(ref instanceCount);
+        }
+
+        ~myViewBag()
+        {
+            System.Threading.Interlocked.Decrement(ref instanceCount);
+        }
+
+        /// <summary>
+        /// Constants of the scheduler pages.
+        /// </summary>
+        public static class SchedulerExtensions
+        {
+            /// <summary>
+            /// The media type verifyIfUserCanAccessMedia checks for writing a scheduler item:
+            /// ITEM_WRITE is the database type (5).
+            /// </summary>
+            public enum ITEM_PERMISSION_TYPE
+            {
+                ITEM_WRITE = 5
+            }
+        }
     }
 }

@@ -150,7 +150,7 @@ namespace DorvoMex.Models
         public bool cannotSaveRights { get; set; }
         public bool showThumbnails { get; set; }
         public bool simpleEventWithMedia { get; set; }
-        public string webAppVersion { get; set; }
+        public int webAppVersion { get; set; }
         public string error { get; set; }
     }
 }
