@@ -720,5 +720,544 @@ namespace DorvoMex.Controllers
                 if (logBuilder != null) logBuilder.AppendLine("      -> ERROR: " + ex.Message);
             }
         }
+            /// <summary>
+        /// New order of the items of a timeblock: edl.name is the schedule level id or
+        /// "timeblockId:n", each entry gives an item id and its order. Answers the modification
+        /// date, "" when refused.
+        /// </summary>
+        private string changeOrderInSchedule(EmployeeOrderList edl)
+        {
+            myViewBag v = getViewBag(true);
+            if (v == null || edl == null || edl.employeeOrders == null) return "";
+            try
+            {
+                int schedule;
+                if (edl.name.StartsWith("timeblockId:")) schedule = -int.Parse(edl.name.Substring(12));
+                else schedule = int.Parse(edl.name);
+                ScheduleLevels sl;
+                SElement se = timeblockForDatasInSchedule(v, schedule, out sl);
+                if (se == null || se._seil == null) return "";
+                bool changed = false;
+                foreach (EmployeeOrder eo in edl.employeeOrders)
+                {
+                    SEItem sei = se._seil.FirstOrDefault(x => x.CompteurSEI == eo.id);
+                    if (sei == null || sei.order == eo.tvtorder) continue;
+                    sei.order = eo.tvtorder;
+                    v.myTVTHelper.TVT.tvtEVW.updateSEItemSQL(ref sei, v.tvtUser.Compteur);
+                    changed = true;
+                }
+                if (!changed) return "";
+                DateTime dt = DateTime.Now;
+                v.myTVTHelper.TVT.tvtEVW.updateScheduleLastModifiedSQL(se.ScheduleID, dt);
+                publishSchedule(v, 0, sl.compteur, 0, sl, 0, 1, "", "", "", "");
+                return dt.ToString("dd/MM/yyyy HH:mm:ss", new CultureInfo("fr-FR"));
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("changeOrderInSchedule Exception=" + ex.Message);
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// Sends the reboot command to the players of a schedule level (as generalSwitchOn sends
+        /// its switch command).
+        /// </summary>
+        private void rebooteDiffuseurs(myViewBag v, int levelId)
+        {
+            try
+            {
+                List<TVToolsResponseComputersEVW> computerList = v.myTVTHelper.connectToEveryWhere();
+                List<int> counterIds = new List<int>();
+                if (computerList != null)
+                {
+                    foreach (TVToolsResponseComputersEVW c in computerList)
+                    {
+                        if (c.level == levelId) counterIds.Add(c.counterID);
+                    }
+                }
+                AjouteDebug("rebooteDiffuseurs level=" + levelId + " count=" + counterIds.Count);
+                if (counterIds.Count == 0) return;
+                everyWhereConnection ewe = configureEVW(v, true);
+                if (ewe.status)
+                {
+                    string cmd = "1!" + ewe.myNumID.ToString() + "!022¤reboot";
+                    ewe.oserviceEVW.sendCommandPPCDebut1(counterIds.ToArray(), cmd, ewe.myNumID);
+                    ewe.oserviceEVW.StopSession1(ewe.myNumID);
+                }
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("rebooteDiffuseurs Exception=" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Whether a Twitter account may be taken as a new feed: the code holds no Twitter client
+        /// nor credentials, so only the account name is checked (1 to 15 letters, digits or '_',
+        /// an optional leading '@').
+        /// </summary>
+        private bool testTwitter(string name, string account, int minutes, int count)
+        {
+            if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(account)) return false;
+            bool ok = System.Text.RegularExpressions.Regex.IsMatch(account.TrimStart('@'), "^[A-Za-z0-9_]{1,15}$");
+            AjouteDebug("testTwitter name=" + name + " account=" + account + " ok=" + ok);
+            return ok;
+        }
+
+        /// <summary>
+        /// The thumbnail of a strip ("reglette") record sent through the generic command:
+        /// command1 = database name, var1 = record id, command2 = the PNG data URI. Handed to
+        /// sendThumbnail; its answer is in command1.
+        /// </summary>
+        private TVTAwesomiumParams sendThumbnailForReglette(myViewBag v, TVTAwesomiumParams tvtParams)
+        {
+            TVTThumbnail thumb = new TVTThumbnail();
+            thumb.databaseName = tvtParams.command1;
+            thumb.id = tvtParams.var1;
+            thumb.base64 = tvtParams.command2;
+            TVTAwesomiumParams res = new TVTAwesomiumParams();
+            res.command1 = sendThumbnail(thumb);
+            return res;
+        }
+
+        /// <summary>
+        /// Appends to the screen's foot database a copy of master record i (fields by name, a new
+        /// id); the new row's index, -1 when nothing was added.
+        /// </summary>
+        private int createZenbetecPiedMedia(myViewBag v, myXML res1, int i, mdbForPied m)
+        {
+            try
+            {
+                if (m == null || m.piedDb == null || m.piedDb.fields == null || m.piedDb.fields.Count == 0) return -1;
+                int idMax = 0;
+                foreach (myRecord r in m.piedDb.fields[0].records)
+                {
+                    int id;
+                    if (int.TryParse(r.val, out id) && id > idMax) idMax = id;
+                }
+                idMax++;
+                m.piedDb.fields[0].records.Add(new myRecord { val = idMax.ToString() });
+                for (int j = 1; j < m.piedDb.fields.Count; j++)
+                {
+                    myRecord r = new myRecord();
+                    myField src = res1.fields.FirstOrDefault(f => f.name == m.piedDb.fields[j].name);
+                    if (src != null && i < src.records.Count)
+                    {
+                        r.val = src.records[i].val;
+                        r.id = src.records[i].id;
+                        r.mval = src.records[i].mval;
+                    }
+                    m.piedDb.fields[j].records.Add(r);
+                }
+                return m.piedDb.fields[0].records.Count - 1;
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("createZenbetecPiedMedia Exception error:" + ex.Message);
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The same for a record laid out per screen (TELREVEXWidgetEplv2): the row is added to
+        /// the foot database of the screen the layout entry names.
+        /// </summary>
+        private void createZenbetecPiedElt(myViewBag v, myXML res1, int i, ePLVScreen2 screen2, mdbForPied m)
+        {
+            AjouteDebug("createZenbetecPiedElt record=" + i + " screen=" + (screen2 == null ? 0 : screen2.id));
+            createZenbetecPiedMedia(v, res1, i, m);
+        }
+
+        /// <summary>
+        /// Copies row id of a sub-database (file name) to a new row of the same file and answers
+        /// the new id; 0 when the file or the row is missing.
+        /// </summary>
+        private int masterDbPasteTELREVEX2(string name, int id)
+        {
+            try
+            {
+                myXML x = new myXML();
+                x = File.Exists(name) ? x.loadMyXML(name) : null;
+                if (x == null || x.fields == null || x.fields.Count < 1 || x.fields[0].records == null) return 0;
+                int pos = -1;
+                int idMax = 0;
+                for (int i = 0; i < x.fields[0].records.Count; i++)
+                {
+                    int r;
+                    if (!int.TryParse(x.fields[0].records[i].val, out r)) continue;
+                    if (r == id) pos = i;
+                    if (r > idMax) idMax = r;
+                }
+                if (pos == -1) return 0;
+                int counter;
+                if (int.TryParse(x.var1, out counter) && counter > idMax + 1) idMax = counter - 1;
+                idMax++;
+                for (int j = 0; j < x.fields.Count; j++)
+                {
+                    myRecord o = x.fields[j].records[pos];
+                    myRecord r = new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl };
+                    if (j == 0) r.val = idMax.ToString();
+                    x.fields[j].records.Add(r);
+                }
+                x.var1 = (idMax + 1).ToString();
+                x.saveMyXML(name, false, false);
+                return idMax;
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("masterDbPasteTELREVEX2 Exception=" + ex.Message);
+            }
+            return 0;
+        }
+
+        private static int fieldIndex(myXML x, string name)
+        {
+            for (int j = 0; j < x.fields.Count; j++) if (x.fields[j].name == name) return j;
+            return -1;
+        }
+
+        /// <summary>
+        /// After a record of a table changed, its row in the folder's masterDb (tvtdb = the table,
+        /// tvtid = the record) gets the new title, preview, date and author. Answers the masterDb
+        /// row id, 0 when the table has no row there.
+        /// </summary>
+        private int updateDatasFromTableMDB(myViewBag v, string mDBFilename, string origName, myXML xml, string name, int id, int index, bool databaseUserTypeSpecial)
+        {
+            try
+            {
+                myXML m = new myXML();
+                m = m.loadMyXML(mDBFilename);
+                if (m == null || m.fields == null || m.fields.Count < 3) return 0;
+                string tvtdb = Path.GetFileNameWithoutExtension(name);
+                int fDb = fieldIndex(m, "tvtdb"), fId = fieldIndex(m, "tvtid");
+                if (fDb == -1 || fId == -1) return 0;
+                CultureInfo culture = new CultureInfo("fr-FR");
+                for (int n = 0; n < m.fields[0].records.Count; n++)
+                {
+                    if (m.fields[fDb].records[n].val != tvtdb || m.fields[fId].records[n].val != id.ToString()) continue;
+                    int f = fieldIndex(m, "titre"), fx = fieldIndex(xml, "titre");
+                    if (f != -1 && fx != -1 && index < xml.fields[fx].records.Count) m.fields[f].records[n].val = xml.fields[fx].records[index].val.Replace("\\par", "");
+                    f = fieldIndex(m, "tvtpreview");
+                    if (f != -1) m.fields[f].records[n].val = xml.previewDesign;
+                    f = fieldIndex(m, "tvtlast");
+                    if (f != -1) m.fields[f].records[n].val = DateTime.Now.ToString("dd/MM/yyyy HH:mm", culture);
+                    f = fieldIndex(m, "tvtby");
+                    // a validation kept in tvtby stays; a plain author is replaced
+                    if (f != -1 && !m.fields[f].records[n].val.StartsWith("data:application/xml;base64,")) m.fields[f].records[n].val = v.tvtUser.Name;
+                    m.saveMyXML(mDBFilename, false, false);
+                    if (m.error != "") AjouteDebug("updateDatasFromTableMDB save error=" + m.error);
+                    makeThumbnailsForMasterDb(v, m, mDBFilename);
+                    int mdbId;
+                    int.TryParse(m.fields[0].records[n].val, out mdbId);
+                    return mdbId;
+                }
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("updateDatasFromTableMDB Exception=" + ex.Message);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The simple masterDb sync (tables flagged DATABASE_ONLY_SIMPLE_UPDATE): the rows of the
+        /// table only get the new date and author.
+        /// </summary>
+        private void updateDatasFromTableMDBSimple(myViewBag v, string mDBFilename, string origName, string tableFileName)
+        {
+            try
+            {
+                myXML m = new myXML();
+                m = m.loadMyXML(mDBFilename);
+                if (m == null || m.fields == null || m.fields.Count < 3) return;
+                string tvtdb = Path.GetFileNameWithoutExtension(tableFileName);
+                int fDb = fieldIndex(m, "tvtdb"), fLast = fieldIndex(m, "tvtlast"), fBy = fieldIndex(m, "tvtby");
+                if (fDb == -1) return;
+                bool changed = false;
+                string now = DateTime.Now.ToString("dd/MM/yyyy HH:mm", new CultureInfo("fr-FR"));
+                for (int n = 0; n < m.fields[0].records.Count; n++)
+                {
+                    if (string.Compare(m.fields[fDb].records[n].val, tvtdb, StringComparison.OrdinalIgnoreCase) != 0) continue;
+                    if (fLast != -1) m.fields[fLast].records[n].val = now;
+                    if (fBy != -1 && !m.fields[fBy].records[n].val.StartsWith("data:application/xml;base64,")) m.fields[fBy].records[n].val = v.tvtUser.Name;
+                    changed = true;
+                }
+                if (changed) m.saveMyXML(mDBFilename, false, false);
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("updateDatasFromTableMDBSimple Exception=" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The tables built from the model localItem (their modelId) in the user's databases get
+        /// its field definitions (definitions) or the records just edited (rows of the same id).
+        /// </summary>
+        private void findAllSameModel(myViewBag v, string name, myXML model, MediaItems localItem, bool definitions)
+        {
+            try
+            {
+                string root = mediasDir + "\\misc\\Databases\\" + getFullMediaItemName1(v, v.tvtUser.startingLevelDatabase, "").TrimEnd('\\');
+                string rootLocal = root.Replace('\\', Path.DirectorySeparatorChar);
+                if (!Directory.Exists(rootLocal)) return;
+                foreach (string f in Directory.GetFiles(rootLocal, "*.xml", SearchOption.AllDirectories))
+                {
+                    if (Path.GetFileName(f).ToLower() == "masterdb.xml") continue;
+                    if (f.Replace('/', '\\').Contains("\\temp\\")) continue;
+                    myXML x = new myXML();
+                    x = x.loadMyXML(f);
+                    if (x == null || x.fields == null || x.modelId != localItem.compteur) continue;
+                    if (definitions)
+                    {
+                        List<myField> nf = new List<myField>();
+                        int n = x.fields.Count > 0 ? x.fields[0].records.Count : 0;
+                        foreach (myField mf in model.fields)
+                        {
+                            myField old = x.fields.FirstOrDefault(o => o.name == mf.name);
+                            myField c = new myField { name = mf.name, type = mf.type, columnTitle = mf.columnTitle, columnWidth = mf.columnWidth, columnMinWidth = mf.columnMinWidth, defaultValue = mf.defaultValue, heritage = mf.heritage, hideColumnWEB = mf.hideColumnWEB, notEditWEB = mf.notEditWEB, notVisibleWEB = mf.notVisibleWEB, numList = mf.numList, obligatoire = mf.obligatoire, tableField = mf.tableField, tableName = mf.tableName };
+                            c.records = old != null ? old.records : Enumerable.Range(0, n).Select(k => new myRecord { val = mf.defaultValue }).ToList();
+                            nf.Add(c);
+                        }
+                        x.fields = nf;
+                    }
+                    else
+                    {
+                        for (int i = 0; i < model.fields[0].records.Count; i++)
+                        {
+                            int pos = x.fields[0].records.FindIndex(r => r.val == model.fields[0].records[i].val);
+                            if (pos == -1) continue;
+                            for (int j = 1; j < model.fields.Count; j++)
+                            {
+                                int k = fieldIndex(x, model.fields[j].name);
+                                if (k != -1) x.fields[k].records[pos].val = model.fields[j].records[i].val;
+                            }
+                        }
+                    }
+                    x.saveMyXML(f, false, false);
+                    AjouteDebug("findAllSameModel updated " + f);
+                }
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("findAllSameModel Exception=" + ex.Message);
+            }
+        }
+            /// <summary>
+        /// The leaf schedule level of one tablet under parent, named after the item (without its
+        /// extension), made when missing, whose default schedule plays that item all day.
+        /// mode 0: an item of the template folder, 1: the copied item itself (same handling).
+        /// </summary>
+        private void createIKEAHFB5Tablette2(myViewBag v, ScheduleLevels parent, string name, int mediaId, int mode)
+        {
+            try
+            {
+                AjouteDebug("createIKEAHFB5Tablette2 name=" + name + " id=" + mediaId + " mode=" + mode);
+                if (parent == null || mediaId == 0) return;
+                string levelName = Path.GetFileNameWithoutExtension(name);
+                ScheduleLevels sl = null;
+                List<ScheduleLevels> sll = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getScheduleLevelsListSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, v.telrevexUser, parent.compteur, 1, "");
+                if (sll != null) sl = sll.FirstOrDefault(x => string.Compare(x.name, levelName, StringComparison.OrdinalIgnoreCase) == 0);
+                if (sl == null)
+                {
+                    int newId = v.myTELREVEXHelper.TELREVEX.telrevexEVW.ScheduleLevelsAddSubLevel(v.myTELREVEXHelper.TELREVEX.myCompanyID, parent.compteur, levelName, parent.paramSL, parent.masterLevel);
+                    if (newId == 0) { AjouteDebug("createIKEAHFB5Tablette2 cannot create level " + levelName); return; }
+                    sll = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getScheduleLevelsListSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, v.telrevexUser, newId, 0, "");
+                    if (sll == null || sll.Count != 1) return;
+                    sl = sll[0];
+                }
+                sl.putArgument();
+                MediaItems mi = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getMediaItemFromIdSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, mediaId);
+                if (mi == null) return;
+                DateTime defaultDay = new DateTime(1900, 1, 1);
+                Schedule sched = v.myTELREVEXHelper.TELREVEX.telrevexEVW.trouveExactScheduleSQL(defaultDay, -2, sl.compteur);
+                if (sched == null)
+                {
+                    sched = new Schedule();
+                    sched.CompteurS = 0;
+                    sched.SDay = defaultDay;
+                    sched.SDValid = new DateTime(1901, 1, 1, 0, 0, 0);
+                    sched.SLevel = sl.compteur;
+                    sched.faitArgument();
+                    v.myTELREVEXHelper.TELREVEX.telrevexEVW.updateScheduleOuCreeSQL(ref sched, v.telrevexUser.Compteur);
+                }
+                v.myTELREVEXHelper.TELREVEX.telrevexEVW.readAllSElementOfScheduleSQL(sched);
+                SElement se;
+                if (sched.sel != null && sched.sel.Count > 0) se = sched.sel[0];
+                else
+                {
+                    se = new SElement();
+                    se._StartTime = new DateTime(1900, 1, 1, 0, 0, 0);
+                    se._EndTime = new DateTime(1900, 1, 2, 0, 0, 0);
+                    se.ScheduleID = sched.CompteurS;
+                    v.myTELREVEXHelper.TELREVEX.telrevexEVW.creeSElementSQL(ref se);
+                }
+                se._seil = new List<SEItem>();
+                v.myTELREVEXHelper.TELREVEX.telrevexEVW.readAllSEItemOfSElementSQL(ref se);
+                if (se._seil.Any(x => x.MediaItemID == mediaId)) return;
+                SEItem sei = new SEItem();
+                sei.CompteurSEI = 0;
+                sei.MediaItemID = mediaId;
+                sei.typeSEI = mi.type;
+                sei.order = se._seil.Count + 1;
+                sei.SEID = se.CompteurSE;
+                v.myTELREVEXHelper.TELREVEX.telrevexEVW.creeSEItemSQL(ref sei, v.telrevexUser.Compteur);
+                v.myTELREVEXHelper.TELREVEX.telrevexEVW.updateScheduleLastModifiedSQL(sched.CompteurS, DateTime.Now);
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("createIKEAHFB5Tablette2 Exception error:" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// "Projet Enceintes Bluetooth": unlike the other store projects, no model level for it is
+        /// named anywhere in the code, so nothing can be copied; answered as an error.
+        /// </summary>
+        private TVTAwesomiumParams createNORVANIXBluetooth(myViewBag v, TVTAwesomiumParams tvtParams, ScheduleLevels mySlHead, ScheduleLevels mySlspe)
+        {
+            AjouteDebug("createNORVANIXBluetooth name=" + (mySlHead == null ? "" : mySlHead.name) + ": no model level for this project");
+            tvtParams.command1 = "error no model for this project";
+            return tvtParams;
+        }
+
+        /// <summary>
+        /// In a table of the store's folder (DescriptionTableau.xml, TVRDJV2.xml), the columns
+        /// that look their values up in a "Job Titles" table are pointed at the store's own one.
+        /// </summary>
+        private void createNORVANIXTableauDePresenceUpdateTableLiee(myViewBag v, string databaseNameLocal, string tableName, int jobTitleId)
+        {
+            try
+            {
+                if (jobTitleId == 0) return;
+                string fileName = sanitizeFilename(mediasDir + "\\misc\\Databases\\" + databaseNameLocal + "\\" + tableName);
+                myXML x = new myXML();
+                x = File.Exists(fileName) ? x.loadMyXML(fileName) : null;
+                if (x == null || x.fields == null) { AjouteDebug("createNORVANIXTableauDePresenceUpdateTableLiee cannot load " + fileName); return; }
+                string jobTitles = getFullMediaItemName1(v, jobTitleId, "").TrimEnd('\\');
+                if (jobTitles.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)) jobTitles = jobTitles.Substring(0, jobTitles.Length - 4);
+                bool changed = false;
+                foreach (myField f in x.fields)
+                {
+                    if (string.IsNullOrEmpty(f.tableName)) continue;
+                    string t = Path.GetFileNameWithoutExtension(f.tableName.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar)).ToLower();
+                    if (t != "job titles") continue;
+                    f.tableName = jobTitles + ".xml";
+                    changed = true;
+                }
+                if (changed) x.saveMyXML(fileName, false, false);
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("createNORVANIXTableauDePresenceUpdateTableLiee Exception error:" + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Writes record pos7 of the source masterDb (xml) into the target masterDb targetId:
+        /// when the record points at a row of a sub-database (xml2/posRecord), that row is first
+        /// copied into the target folder's sub-database of the same name; the new masterDb row
+        /// keeps the source values by field name, with who published it (tvtparam2) and the new
+        /// sub-database id (tvtid). The players of the target are told.
+        /// </summary>
+        private string publishMulticastRecord2(myViewBag v, myXML xml, string name11, int databaseId, int recordId, int pos7, int targetId,
+            string param2, int posParam2, string nameDB, int posIdDB, int idDB, myXML xml2, int posRecord, int id)
+        {
+            try
+            {
+                string targetName = getFullMediaItemName1(v, targetId, "");
+                string targetFile = sanitizeFilename(mediasDir + "\\misc\\Databases\\" + targetName + "masterdb.xml");
+                if (string.Compare(targetFile, name11, StringComparison.OrdinalIgnoreCase) == 0) return "error: same database";
+                myXML t = new myXML();
+                t = File.Exists(targetFile) ? t.loadMyXML(targetFile) : null;
+                if (t == null || t.fields == null || t.fields.Count < 2) return "error: no target database";
+                int newSubId = 0;
+                if (xml2 != null && posRecord != -1 && nameDB != "")
+                {
+                    string subFile = Path.GetDirectoryName(targetFile) + "\\" + nameDB + ".xml";
+                    myXML s2 = new myXML();
+                    s2 = File.Exists(subFile) ? s2.loadMyXML(subFile) : null;
+                    if (s2 == null || s2.fields == null || s2.fields.Count == 0)
+                    {
+                        s2 = xml2;
+                        foreach (myField f in s2.fields) f.records = new List<myRecord> { f.records[posRecord] };
+                        posRecord = 0;
+                        newSubId = 1;
+                        s2.fields[0].records[0] = new myRecord { val = "1" };
+                        s2.var1 = "2";
+                    }
+                    else
+                    {
+                        newSubId = 1;
+                        foreach (myRecord r in s2.fields[0].records) { int n; if (int.TryParse(r.val, out n) && n >= newSubId) newSubId = n + 1; }
+                        s2.fields[0].records.Add(new myRecord { val = newSubId.ToString() });
+                        for (int j = 1; j < s2.fields.Count; j++)
+                        {
+                            int k = fieldIndex(xml2, s2.fields[j].name);
+                            myRecord o = k != -1 ? xml2.fields[k].records[posRecord] : new myRecord();
+                            s2.fields[j].records.Add(new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl });
+                        }
+                        s2.var1 = (newSubId + 1).ToString();
+                    }
+                    creeTousDirectory(subFile);
+                    s2.saveMyXML(subFile, false, false);
+                }
+                int idMax = 0;
+                foreach (myRecord r in t.fields[0].records) { int n; if (int.TryParse(r.val, out n) && n > idMax) idMax = n; }
+                idMax++;
+                int last;
+                if (int.TryParse(t.var1, out last) && last > idMax) idMax = last;
+                t.fields[0].records.Add(new myRecord { val = idMax.ToString() });
+                for (int j = 1; j < t.fields.Count; j++)
+                {
+                    string fn = t.fields[j].name;
+                    myRecord r = new myRecord();
+                    if (fn == "tvtparam2") r.val = param2;
+                    else if (fn == "tvtid" && newSubId != 0) r.val = newSubId.ToString();
+                    else if (fn == "tvtlast") r.val = DateTime.Now.ToString("dd/MM/yyyy HH:mm", new CultureInfo("fr-FR"));
+                    else
+                    {
+                        int k = fieldIndex(xml, fn);
+                        if (k != -1)
+                        {
+                            myRecord o = xml.fields[k].records[pos7];
+                            r = new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl };
+                        }
+                    }
+                    t.fields[j].records.Add(r);
+                }
+                t.var1 = (idMax + 1).ToString();
+                t.saveMyXML(targetFile, false, false);
+                int counter = 0;
+                int.TryParse(t.var5, out counter);
+                sendCommandEveryWhereMasterDbUpdateCounters(v, targetId, counter, idMax);
+                makeThumbnailsForMasterDb(v, t, targetFile);
+                return "OK";
+            }
+            catch (Exception ex)
+            {
+                AjouteDebug("publishMulticastRecord2 Exception error:" + ex.Message);
+            }
+            return "error";
+        }
+            /// <summary>
+        /// The left and right strip databases of each column of a shop window (createZenbetecVitrine).
+        /// </summary>
+        public class ListMDBForRegletteHead
+        {
+            public List<ListMDBForReglette> left { get; set; } = new List<ListMDBForReglette>();
+            public List<ListMDBForReglette> right { get; set; } = new List<ListMDBForReglette>();
+        }
+
+        /// <summary>
+        /// downloadFile called for its text answer: the file written, "" when the download failed.
+        /// keepExisting: a file already there is kept as it is.
+        /// </summary>
+        private string downloadFile(myViewBag v, string url, string tempFile, bool keepExisting)
+        {
+            if (keepExisting && File.Exists(tempFile)) return tempFile;
+            return downloadFile(v, url, tempFile) ? tempFile : "";
+        }
     }
 }
