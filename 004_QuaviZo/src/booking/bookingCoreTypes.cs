@@ -191,7 +191,7 @@ namespace QuaviZo.sources
     public partial class TVTBookingElt
     {
         public int flags;
-        public string btimezone = "";
+        public int btimezone;                   // offset from UTC in minutes (60 for the default zone)
         public string btimezoneIANA = "";
         public string btimezoneStd = "";
         public string cryptedPassword = "";
@@ -211,7 +211,7 @@ namespace QuaviZo.sources
         /// </summary>
         public void metArgument()
         {
-            btimezone = bookingArguments.get(Param1, 0, btimezone);
+            btimezone = bookingArguments.getInt(Param1, 0, btimezone);
             btimezoneIANA = bookingArguments.get(Param1, 1, btimezoneIANA);
             btimezoneStd = bookingArguments.get(Param1, 2, btimezoneStd);
             office365TenantId = bookingArguments.get(Param1, 3, office365TenantId);

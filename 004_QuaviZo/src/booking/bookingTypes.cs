@@ -260,7 +260,7 @@ namespace QuaviZo.sources
         public string logo = "";
         public int flags;
         public int calendarNum;
-        public string timeZone2 = "";
+        public int timeZone2;                   // the booking source's btimezone (minutes)
         public string timeZoneIANA = "";
         public string timeZoneID = "";
         public string IPX800URL = "";
