@@ -1,3 +1,6 @@
+using NorraRia.Datas.Common.Services.Archive;
+using NorraRia.Datas.Common.Services.Implementations;
+using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Common.Services.Solum;
 using NorraRia.Datas.Databases.Medias.Implementations;
 using NorraRia.Datas.Databases.Medias.Interfaces;
@@ -20,6 +23,8 @@ namespace NorraRia
             services.AddScoped<IMediaItemRepository, MediaItemRepository>();
             services.AddScoped<IScheduleRepository, ScheduleRepository>();
             services.AddScoped<IScheduleElementRepository, ScheduleElementRepository>();
+            services.AddScoped<IArchivedFilesService, ArchivedFilesService>();
+            services.AddScoped<ICacheMonitoringService, CacheMonitoringService>();
 
             // ESL cloud (section "Solum": BaseUrl, AccessToken, ModelResolutions). SolumManagementTask is
             // not registered: the cloud's token/image service (ISolumEslService) and its metrics are not

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using NorraRia.Datas.Common.Services.Archive;
 using NorraRia.Datas.Databases.Medias.Interfaces;
 using NorraRia.Datas.Databases.Scheduling.Interfaces;
 using QuaviZo.sources;
@@ -61,6 +62,30 @@ namespace NorraRia.Tests
             await schedules.DeleteAsync(schedule.CompteurS, 1);
             Assert.Equal(0, await schedules.CheckIfExistsAsync(day, level));
             Assert.Null(await elements.GetByIdAsync(block.CompteurSE));
+        }
+        [Fact]
+        public async Task OldMediaNoPlaylistUsesIsArchivedByTheCleanup()
+        {
+            using IServiceScope scope = _app.Services.CreateScope();
+            IMediaItemRepository repository = scope.ServiceProvider.GetRequiredService<IMediaItemRepository>();
+            MediaItems folder = await repository.CreateAsync(new MediaItems { type = 1, dirType = 1, level = 0, name = "cleanup" + Random.Shared.Next(100000, 900000) }, "tester");
+            MediaItems unused = await repository.CreateAsync(new MediaItems { type = 1, dirType = 0, level = folder.compteur, name = "old.mp4" }, "tester");
+            MediaItems inPlaylist = await repository.CreateAsync(new MediaItems { type = 1, dirType = 0, level = folder.compteur, name = "used.mp4" }, "tester");
+            MediaItems recent = await repository.CreateAsync(new MediaItems { type = 1, dirType = 0, level = folder.compteur, name = "new.mp4" }, "tester");
+            _app.Scalar("UPDATE MediaItems SET lastModified = @old WHERE compteur IN (@a, @b)", ("@old", DateTime.Now.AddYears(-2)), ("@a", unused.compteur), ("@b", inPlaylist.compteur));
+            string configDir = Path.Combine(_app.DataDir, "medias", "misc", "config");
+            Directory.CreateDirectory(configDir);
+            File.WriteAllText(Path.Combine(configDir, "media_cleanup_config.json"), "{\"enabled\":true,\"globalSettings\":{\"dryRunMode\":false,\"monthsThreshold\":6},"
+                + "\"clouds\":[{\"cloudName\":\"127.0.0.1:5080\",\"enabled\":true,\"targetFolders\":[{\"folderId\":" + folder.compteur + ",\"folderPath\":\"cleanup\"}]}]}");
+
+            ArchiveResult result = await scope.ServiceProvider.GetRequiredService<IArchivedFilesService>().ArchiveUnusedFilesAsync(new HashSet<int> { inPlaylist.compteur });
+
+            Assert.True(result.Success);
+            Assert.Equal(1, result.FilesArchived);
+            Assert.True((await repository.GetByIdAsync(unused.compteur)).archived);
+            Assert.False((await repository.GetByIdAsync(inPlaylist.compteur)).archived);
+            Assert.False((await repository.GetByIdAsync(recent.compteur)).archived);
+            Assert.Single(Directory.GetFiles(Path.Combine(_app.DataDir, "medias", "misc", "logs", "media_cleanup")));
         }
     }
 }

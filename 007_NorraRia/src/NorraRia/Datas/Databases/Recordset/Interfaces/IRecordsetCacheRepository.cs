@@ -18,7 +18,7 @@ namespace NorraRia.Datas.Databases.Recordset.Interfaces
         Task IncrementRefCountAsync(int id);
         Task DecrementRefCountAsync(int id);
         Task<List<RecordSetCacheModel>> GetActiveRecordSetsAsync();
-        Task<List<RecordSetCacheModel>> GetExpiredRecordSetsAsync(int daysThreshold);
+        Task<List<RecordSetCacheModel>> GetExpiredRecordSetsAsync(int daysThreshold = 0);
         Task<List<RecordSetCacheModel>> GetUnusedRecordSetsAsync(DateTime lastAccessThreshold);
         Task<List<RecordSetCacheModel>> GetRecordSetsToUpdateAsync();
         Task SetExpirationDateAsync(int id, DateTime? expiresAt);
