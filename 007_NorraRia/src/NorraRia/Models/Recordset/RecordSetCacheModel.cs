@@ -3,7 +3,7 @@ namespace NorraRia.Models.Recordset
     /// <summary>
     /// A row of RecordSetCache (a cached feed or data source shared by containers).
     /// </summary>
-    public class RecordSetCacheModel
+    public partial class RecordSetCacheModel
     {
         public int Id { get; set; }
         public string SourceUrl { get; set; }
