@@ -40,6 +40,9 @@ namespace NorraRia
             services.AddScoped<IRecordSetLifecycleService, RecordSetLifecycleService>();
             services.AddScoped<IRecordSetMetadataService, RecordSetMetadataService>();
             services.AddScoped<IXmlDataService, XmlDataService>();
+
+            // forced RecordSet updates (RSS pipeline into the RecordSet's cache)
+            services.AddScoped<IRecordSetAdministrationService, RecordSetAdministrationService>();
             return services;
         }
     }

@@ -4,15 +4,8 @@ using System.Collections.Generic;
 using System.Text.Json;
 using NorraRia.Datas.Common.Services;
 using NorraRia.Datas.Common.Services.Interfaces;
-using NorraRia.Datas.Common.Services.Interfaces.Cohort;
-using NorraRia.Datas.Common.Services.Interfaces.Cohort.CalculsEtMajCohort;
-using NorraRia.Datas.Common.Services.Interfaces.Cohort.CalculsEtMajRecordset;
 using NorraRia.Datas.Common.Services.Interfaces.RSS;
-using NorraRia.Datas.Database.Cohort.RowVersion.Scheduling;
 using NorraRia.Datas.Databases.Recordset.Interfaces;
-using NorraRia.Errors.MAJDonnees;
-using NorraRia.Errors.Messaging.TimeOut;
-using NorraRia.Messages;
 using NorraRia.Models;
 using NorraRia.Models.Recordset;
 
@@ -26,7 +19,7 @@ namespace NorraRia.Datas.Common.Services.Scheduling.Tasks
     /// Run settings for the record set refresh job; any setting left out keeps the default shown
     /// here.
     /// </summary>
-    internal class TaskUpdateParameters
+    internal partial class TaskUpdateParameters
     {
         public bool ForceUpdate { get; set; } = false;
         /// <summary>
