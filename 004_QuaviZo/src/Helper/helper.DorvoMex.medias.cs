@@ -183,16 +183,16 @@ namespace QuaviZo.Helper
         }
 
         // The files found in the folder of item level that have no item yet get one (of the
-        // folder's type); the number of items made. mode, withSubDirs and force are not read.
-        public int updateMediaItemLibraries(int mode, bool withSubDirs, TVTUser user, int level, bool force)
+        // folder's type); true when items were made. mode, withSubDirs and force are not read.
+        public bool updateMediaItemLibraries(int mode, bool withSubDirs, TVTUser user, int level, bool force)
         {
             int n = 0;
             try
             {
                 MediaItems dir = TVT.tvtEVW.getMediaItem(level);
-                if (dir == null) return 0;
+                if (dir == null) return false;
                 string folder = getMediaFileName(getMediasDir(), TVT.tvtEVW.GetMediaFullPathSQL(level));
-                if (!Directory.Exists(folder)) return 0;
+                if (!Directory.Exists(folder)) return false;
                 foreach (string f in Directory.GetFiles(folder))
                 {
                     string name = Path.GetFileName(f);
@@ -205,7 +205,7 @@ namespace QuaviZo.Helper
             {
                 AjouteDebug("updateMediaItemLibraries Exception error:" + ex.Message);
             }
-            return n;
+            return n > 0;
         }
 
         // The thumbnail of file (at most 256 x 256, WindowsThumbnailProvider's name) and mi's size

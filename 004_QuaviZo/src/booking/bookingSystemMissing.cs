@@ -16,6 +16,7 @@ using QuaviZo.sources;
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PeltaRex")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("QuaviZo.Tests")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("TVTBooking")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DorvoMex")]
 
 namespace QuaviZo.booking
 {
