@@ -63,10 +63,6 @@ namespace NorraRia.Models.Scheduling
         public string StepName { get; set; }
         public string Details { get; set; }
         public string Level { get; set; }
-        public int? RecordSetId { get; set; }
-        public string RecordSetName { get; set; }
-        public int? ProcessedItems { get; set; }
-        public TimeSpan? Duration { get; set; }
     }
 
     /// <summary>
