@@ -44,7 +44,7 @@ namespace QuaviZo.sources
             try
             {
                 XmlSerializer serializer = new XmlSerializer(GetType());
-                mapboxKey k = (mapboxKey)serializer.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(s)));
+                mapboxKey k = (mapboxKey)serializer.Deserialize(new StringReader(s.TrimStart('\uFEFF')));
                 _maxboxKey = k._maxboxKey;
                 refreshEvery = k.refreshEvery;
                 nbreCalls = k.nbreCalls;
