@@ -11,7 +11,7 @@ namespace DorvoMex.Tests
     /// </summary>
     public class HostFixture : IDisposable
     {
-        public const string BaseUrl = "http://127.0.0.1:8013/";
+        public static readonly string BaseUrl = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("PORT") ?? "8013") + "/";
         public string RepoDir { get; }
         public string AppDataDir { get; }
         public HttpClient Client { get; }
