@@ -28,7 +28,7 @@ sqldata="$(dirname "$run")/sql"
 mkdir -p "$sqldata"
 if ! (echo >"/dev/tcp/127.0.0.1/$sqlport") 2>/dev/null; then
   schema=""
-  [ -f "$sqldata/dorvomex.tvtools.db" ] || schema="$here/schema.sql"   # catalog TVTools (schema.sql: USE TVTools)
+  [ -f "$sqldata/dorvomex.tvtools.db" ] || schema="$here/schema.sql $here/../004_QuaviZo/schemaTVTools.sql"   # catalog TVTools (both: USE TVTools)
   bash "$here/../stubs/SqlServer/start.sh" "$sqlport" "$sqldata/dorvomex.db" $schema > "$run/sql.pid"
 fi
 
