@@ -5,14 +5,17 @@ using System.Xml.Linq;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using NorraRia;
+using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Common.Services.Interfaces.RSS;
+using NorraRia.Models.Container;
 using NorraRia.Models.RSS;
 
 namespace RssPlugins.Tests
 {
     /// <summary>
-    /// NorraRia's own transform plug-ins (PluginApplicationStep, before the transformation), on a
-    /// podcast feed served on 127.0.0.1.
+    /// NorraRia's own transform plug-ins (PluginApplicationStep, before the transformation) and the
+    /// container configuration's mapping, on feeds served on 127.0.0.1, through the pipeline as
+    /// NorraRia wires it.
     /// </summary>
     public class TransformPluginTests
     {
@@ -22,10 +25,14 @@ namespace RssPlugins.Tests
 <pubDate>Sat, 12 Dec 2026 10:00:00 GMT</pubDate></item>
 </channel></rss>";
 
-        [Fact]
-        public async Task PodcastItemWithoutTitle_GetsOneFromItsDescriptionBeforeTransformation()
+        private const string WithSummary = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<rss version=""2.0""><channel><title>News</title><link>http://127.0.0.1/</link><description>d</description>
+<item><title>First</title><link>http://127.0.0.1/1</link><description>Long text of the first item</description><summary>Short first</summary>
+<pubDate>Sat, 12 Dec 2026 10:00:00 GMT</pubDate></item>
+</channel></rss>";
+
+        private static HttpListener Serve(string body, out string url)
         {
-            var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -39,44 +46,81 @@ namespace RssPlugins.Tests
                 {
                     HttpListenerContext ctx;
                     try { ctx = await server.GetContextAsync(); } catch { return; }
-                    var bytes = Encoding.UTF8.GetBytes(Podcast);
+                    var bytes = Encoding.UTF8.GetBytes(body);
                     ctx.Response.ContentType = "application/rss+xml; charset=utf-8";
                     await ctx.Response.OutputStream.WriteAsync(bytes);
                     ctx.Response.Close();
                 }
             });
+            url = $"http://127.0.0.1:{port}/feed.xml";
+            return server;
+        }
+
+        private static ServiceProvider Services(string mediasDir)
+        {
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["TVTools:MediasDir"] = mediasDir,
+                ["TVTools:TVToolsDir"] = mediasDir,
+                ["Plugins:Directory"] = Path.Combine(mediasDir, "no-plugins")
+            }).Build();
+            var services = new ServiceCollection();
+            services.AddLogging();
+            services.AddSingleton<IConfiguration>(configuration);
+            services.AddNorraRiaServices(configuration);
+            return services.BuildServiceProvider();
+        }
+
+        private static async Task<XElement> RunAsync(IServiceProvider provider, string url, int recordSetId, string mediasDir)
+        {
+            var result = await provider.GetRequiredService<IRssOrchestrator>().ProcessRssFeedAsync(new RssProcessingRequest
+            {
+                Url = url,
+                Mode = ProcessingMode.Update,
+                ExistingRecordSetId = recordSetId,
+                DownloadMedia = false
+            });
+            Assert.True(result.Success, result.Message + " " + string.Join(" ", result.Errors));
+            return XDocument.Load(Path.Combine(mediasDir, "misc", "cache", "rss", recordSetId.ToString(), "recordset.xml")).Descendants("Item").First();
+        }
+
+        [Fact]
+        public async Task PodcastItemWithoutTitle_GetsOneFromItsDescriptionBeforeTransformation()
+        {
+            var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;
+            using var server = Serve(Podcast, out var url);
             try
             {
-                var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-                {
-                    ["TVTools:MediasDir"] = mediasDir,
-                    ["TVTools:TVToolsDir"] = mediasDir,
-                    ["Plugins:Directory"] = Path.Combine(mediasDir, "no-plugins")
-                }).Build();
-                var services = new ServiceCollection();
-                services.AddLogging();
-                services.AddSingleton<IConfiguration>(configuration);
-                services.AddNorraRiaServices(configuration);
-                using var provider = services.BuildServiceProvider();
+                using var provider = Services(mediasDir);
                 using var scope = provider.CreateScope();
-                var orchestrator = scope.ServiceProvider.GetRequiredService<IRssOrchestrator>();
-
-                var result = await orchestrator.ProcessRssFeedAsync(new RssProcessingRequest
-                {
-                    Url = $"http://127.0.0.1:{port}/podcast.xml",
-                    Mode = ProcessingMode.Update,
-                    ExistingRecordSetId = 77,
-                    DownloadMedia = false
-                });
-
-                Assert.True(result.Success, result.Message + " " + string.Join(" ", result.Errors));
-                var item = XDocument.Load(Path.Combine(mediasDir, "misc", "cache", "rss", "77", "recordset.xml")).Descendants("Item").Single();
+                var item = await RunAsync(scope.ServiceProvider, url, 77, mediasDir);
                 // MalformedRssFixerPlugin ran on the source feed: the RecordSet item has a title
                 Assert.Equal("Weekly news about the new tools", (string)item.Element("Title"));
             }
             finally
             {
-                server.Stop();
+                Directory.Delete(mediasDir, true);
+            }
+        }
+
+        [Fact]
+        public async Task MappingOfTheContainerConfiguration_IsTheOneThePipelineUses()
+        {
+            var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;
+            using var server = Serve(WithSummary, out var url);
+            try
+            {
+                using var provider = Services(mediasDir);
+                using var scope = provider.CreateScope();
+                Directory.CreateDirectory(Path.Combine(mediasDir, "misc", "cache", "rss", "78"));
+                await scope.ServiceProvider.GetRequiredService<IContainerConfigSharedService>()
+                    .SaveMappingConfigurationAsync(78, new RssMappingModel { Description = "summary" }, "rss", true, "UTF-8");
+
+                var item = await RunAsync(scope.ServiceProvider, url, 78, mediasDir);
+                Assert.Equal("Short first", (string)item.Element("Description"));
+            }
+            finally
+            {
                 Directory.Delete(mediasDir, true);
             }
         }

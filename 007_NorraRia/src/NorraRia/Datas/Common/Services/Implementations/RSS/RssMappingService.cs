@@ -1,5 +1,6 @@
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
+using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Common.Services.Interfaces.RSS;
 using NorraRia.Models.Container;
 
@@ -13,17 +14,28 @@ namespace NorraRia.Datas.Common.Services.Implementations.RSS
     {
         private readonly IRssPersistenceService _persistenceService;
         private readonly IRssTransformService _transformService;
+        private readonly IContainerConfigSharedService _containerConfigService;
         private readonly ILogger<RssMappingService> _logger;
 
-        public RssMappingService(IRssPersistenceService persistenceService, IRssTransformService transformService, ILogger<RssMappingService> logger)
+        public RssMappingService(IRssPersistenceService persistenceService, IRssTransformService transformService, IContainerConfigSharedService containerConfigService, ILogger<RssMappingService> logger)
         {
             _persistenceService = persistenceService;
             _transformService = transformService;
+            _containerConfigService = containerConfigService;
             _logger = logger;
         }
 
+        /// <summary>
+        /// The mapping chosen in the container configuration ("mapping" of metadata.json) first,
+        /// else the one the pipeline saved last ("Mapping").
+        /// </summary>
         public async Task<RssMappingModel?> LoadMappingAsync(int recordSetId)
         {
+            var configured = await _containerConfigService.LoadMappingConfigurationAsync(recordSetId);
+            if (configured != null)
+            {
+                return configured;
+            }
             var metadata = await _persistenceService.LoadMetadataAsync(recordSetId);
             return metadata?.Mapping;
         }
