@@ -88,12 +88,15 @@ namespace QuaviZo.Helper
         }
 
         // The file of a media path of the database ("Medias\Videos\A\b.mp4") under the medias
-        // folder: mediasDir\videos\A\b.mp4; the databases are under misc\databases.
+        // folder: mediasDir\videos\A\b.mp4 (the area folder in lower case, as the controller writes
+        // it); the databases are under misc\databases.
         private string getMediaFileName(string mediasDir, string fullPath)
         {
             string p = fullPath.Replace("\\\\", "\\").TrimStart('\\');
             if (p.StartsWith("Medias\\", StringComparison.OrdinalIgnoreCase)) p = p.Substring(7);
             if (p.StartsWith("Databases\\", StringComparison.OrdinalIgnoreCase)) p = "misc\\databases\\" + p.Substring(10);
+            int i = p.IndexOf('\\');
+            p = i < 0 ? p.ToLowerInvariant() : p.Substring(0, i).ToLowerInvariant() + p.Substring(i);
             string f = mediasDir.TrimEnd('\\', '/') + "\\" + p;
             return f.Replace('\\', Path.DirectorySeparatorChar);
         }
