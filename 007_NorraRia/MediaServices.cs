@@ -2,6 +2,8 @@ using NorraRia.Datas.Common.Services.Archive;
 using NorraRia.Datas.Common.Services.Implementations;
 using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Common.Services.Solum;
+using NorraRia.Datas.DatabasesDevices.Implementations;
+using NorraRia.Datas.DatabasesDevices.Interfaces;
 using NorraRia.Datas.Databases.Medias.Implementations;
 using NorraRia.Datas.Databases.Medias.Interfaces;
 using NorraRia.Datas.Databases.Scheduling.Implementations;
@@ -25,6 +27,8 @@ namespace NorraRia
             services.AddScoped<IScheduleElementRepository, ScheduleElementRepository>();
             services.AddScoped<IArchivedFilesService, ArchivedFilesService>();
             services.AddScoped<ICacheMonitoringService, CacheMonitoringService>();
+            services.AddScoped<IMapBoxRepository, MapBoxRepository>();
+            services.AddScoped<IMapBoxService, MapBoxService>();
 
             // ESL cloud (section "Solum": BaseUrl, AccessToken, ModelResolutions). SolumManagementTask is
             // not registered: the cloud's token/image service (ISolumEslService) and its metrics are not
@@ -35,6 +39,7 @@ namespace NorraRia
             services.AddScoped<ISolumLabelRepository, SolumLabelRepository>();
             services.AddScoped<ISolumLabelHistoryRepository, SolumLabelHistoryRepository>();
             services.AddHttpClient<ISolumSyncService, SolumSyncService>();
+
             return services;
         }
     }
