@@ -63,7 +63,7 @@ namespace TVTools.Plugins.Interfaces
     /// <summary>
     /// What a plug-in gets from the pipeline at each call.
     /// </summary>
-    public class UniversalPluginContext
+    public partial class UniversalPluginContext
     {
         public ProcessingStage CurrentStage { get; set; }
         public string FeedUrl { get; set; }
@@ -92,7 +92,7 @@ namespace TVTools.Plugins.Interfaces
     /// <summary>
     /// What a plug-in hands back: its output (the items, maybe filtered) and a few figures.
     /// </summary>
-    public class PluginResult
+    public partial class PluginResult
     {
         public bool Success { get; set; }
         public object Output { get; set; }

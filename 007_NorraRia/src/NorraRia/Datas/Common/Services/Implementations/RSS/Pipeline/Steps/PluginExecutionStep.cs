@@ -93,6 +93,7 @@ namespace NorraRia.Datas.Common.Services.Implementations.RSS.Pipeline.Steps
                 pluginContext.CurrentStage = stage;
                 foreach (var plugin in await _pluginManager.GetPluginsForStageAsync(stage))
                 {
+                    pluginContext.Items = items;
                     if (!plugin.CanProcess(items, pluginContext))
                     {
                         continue;

@@ -7,9 +7,6 @@ using Microsoft.Extensions.Logging;
 using TVTools.Plugins.Interfaces;
 using TVTools.Plugins.Interfaces.Models;
 using NorraRia.Datas.Common.Services.Implementations.RSS;
-using NorraRia.Datas.Common.Services.Interfaces.RSS.Models;
-using NorraRia.Datas.Common.Services.Interfaces.RSS.Parsing;
-using NorraRia.Datas.Common.Services.Interfaces.RSS.Services;
 
 namespace NorraRia.Datas.Common.Services.Implementations.RSS.Plugins.Universal
 {
