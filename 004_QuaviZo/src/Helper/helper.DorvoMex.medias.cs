@@ -88,12 +88,15 @@ namespace QuaviZo.Helper
         }
 
         // The file of a media path of the database ("Medias\Videos\A\b.mp4") under the medias
-        // folder: mediasDir\videos\A\b.mp4; the databases are under misc\databases.
+        // folder: mediasDir\videos\A\b.mp4 (the area folder in lower case, as the controller writes
+        // it); the databases are under misc\databases.
         private string getMediaFileName(string mediasDir, string fullPath)
         {
             string p = fullPath.Replace("\\\\", "\\").TrimStart('\\');
             if (p.StartsWith("Medias\\", StringComparison.OrdinalIgnoreCase)) p = p.Substring(7);
             if (p.StartsWith("Databases\\", StringComparison.OrdinalIgnoreCase)) p = "misc\\databases\\" + p.Substring(10);
+            int i = p.IndexOf('\\');
+            p = i < 0 ? p.ToLowerInvariant() : p.Substring(0, i).ToLowerInvariant() + p.Substring(i);
             string f = mediasDir.TrimEnd('\\', '/') + "\\" + p;
             return f.Replace('\\', Path.DirectorySeparatorChar);
         }
@@ -183,16 +186,16 @@ namespace QuaviZo.Helper
         }
 
         // The files found in the folder of item level that have no item yet get one (of the
-        // folder's type); the number of items made. mode, withSubDirs and force are not read.
-        public int updateMediaItemLibraries(int mode, bool withSubDirs, TVTUser user, int level, bool force)
+        // folder's type); true when items were made. mode, withSubDirs and force are not read.
+        public bool updateMediaItemLibraries(int mode, bool withSubDirs, TVTUser user, int level, bool force)
         {
             int n = 0;
             try
             {
                 MediaItems dir = TVT.tvtEVW.getMediaItem(level);
-                if (dir == null) return 0;
+                if (dir == null) return false;
                 string folder = getMediaFileName(getMediasDir(), TVT.tvtEVW.GetMediaFullPathSQL(level));
-                if (!Directory.Exists(folder)) return 0;
+                if (!Directory.Exists(folder)) return false;
                 foreach (string f in Directory.GetFiles(folder))
                 {
                     string name = Path.GetFileName(f);
@@ -205,7 +208,7 @@ namespace QuaviZo.Helper
             {
                 AjouteDebug("updateMediaItemLibraries Exception error:" + ex.Message);
             }
-            return n;
+            return n > 0;
         }
 
         // The thumbnail of file (at most 256 x 256, WindowsThumbnailProvider's name) and mi's size
