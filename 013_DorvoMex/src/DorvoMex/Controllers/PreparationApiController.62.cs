@@ -785,7 +785,7 @@ namespace DorvoMex.Controllers
 
                 // "OK" means the library update reported no change and "Changes" means it did;
                 // both follow a successful refresh.
-                if (res1 == 0) return "OK";
+                if (!res1) return "OK";
                 return "Changes";
    
             }
