@@ -1,3 +1,4 @@
+using NorraRia.Datas.Common;
 using NorraRia.Datas.Common.Services.Archive;
 using NorraRia.Datas.Common.Services.Implementations;
 using NorraRia.Datas.Common.Services.Interfaces;
@@ -22,6 +23,16 @@ namespace NorraRia
     {
         public static IServiceCollection AddMediaServices(this IServiceCollection services, IConfiguration configuration)
         {
+            // the application's folders and URLs as the code reads them (AppConfig.Configuration)
+            AppConfig.Configuration = new QuaviZo.sources.configuration
+            {
+                mediasDir = FullPath(configuration["BraraLin:MediasDir"]),
+                mediasURL = configuration["BraraLin:MediasUrl"] ?? "",
+                BraraLinDir = FullPath(configuration["BraraLin:BraraLinDir"]),
+                tvslideDir = FullPath(configuration["TVTools:TVTSlidePath"]),
+                applicationDir = Directory.GetCurrentDirectory()
+            };
+            services.AddScoped<ITaskLogService, TaskLogService>();
             services.AddScoped<IMediaItemRepository, MediaItemRepository>();
             services.AddScoped<IScheduleRepository, ScheduleRepository>();
             services.AddScoped<IScheduleElementRepository, ScheduleElementRepository>();
@@ -41,6 +52,11 @@ namespace NorraRia
             services.AddHttpClient<ISolumSyncService, SolumSyncService>();
 
             return services;
+        }
+
+        private static string FullPath(string path)
+        {
+            return string.IsNullOrEmpty(path) ? "" : Path.GetFullPath(path);
         }
     }
 }
