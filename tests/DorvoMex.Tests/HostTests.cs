@@ -34,7 +34,7 @@ namespace DorvoMex.Tests
         public void PreflightIsAnsweredOnlyForAListedOrigin()
         {
             var listed = new HttpRequestMessage(HttpMethod.Options, "api/PreparationApi/LoginS");
-            listed.Headers.Add("Origin", "http://127.0.0.1:8013");
+            listed.Headers.Add("Origin", HostFixture.BaseUrl.TrimEnd('/'));
             var other = new HttpRequestMessage(HttpMethod.Options, "api/PreparationApi/LoginS");
             other.Headers.Add("Origin", "http://elsewhere.example");
 
@@ -42,7 +42,7 @@ namespace DorvoMex.Tests
             HttpResponseMessage otherResponse = host.Client.SendAsync(other).Result;
 
             Assert.Equal(HttpStatusCode.OK, listedResponse.StatusCode);
-            Assert.Equal("http://127.0.0.1:8013", listedResponse.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            Assert.Equal(HostFixture.BaseUrl.TrimEnd('/'), listedResponse.Headers.GetValues("Access-Control-Allow-Origin").Single());
             Assert.False(otherResponse.Headers.Contains("Access-Control-Allow-Origin"));
         }
     }

@@ -24,8 +24,8 @@ namespace DorvoMex.Tests
         {
             var key = new RsaSecurityKey(RSA.Create(2048));
             var jwt = new JwtSecurityToken(
-                issuer: "http://127.0.0.1:8013",
-                audience: "http://127.0.0.1:8013",
+                issuer: HostFixture.BaseUrl.TrimEnd('/'),
+                audience: HostFixture.BaseUrl.TrimEnd('/'),
                 claims: new[] { new Claim(ClaimTypes.Name, "someone@example.com"), new Claim("jti", Guid.NewGuid().ToString()) },
                 expires: DateTime.UtcNow.AddHours(1),
                 signingCredentials: new SigningCredentials(key, SecurityAlgorithms.RsaSha256));
