@@ -231,17 +231,18 @@ namespace DorvoMex.Controllers
                 {
                     v.myTELREVEXHelper.TELREVEX.telrevexEVW.readAllSElementOfScheduleSQL(s);
                     if (s.sel == null) continue;
-                    List<SElement> sel = s.sel.OrderBy(x => x._StartTime.TimeOfDay).ToList();
+                    List<SElement> sel = s.sel.OrderBy(x => x._StartTime).ToList();
                     for (int i = 0; i < sel.Count; i++)
                     {
                         SElement se = sel[i];
                         string tb = "level " + levelId + " day " + s.SDay.ToString("yyyy-MM-dd") + " timeblock " + se._StartTime.ToString("HH:mm") + "-" + se._EndTime.ToString("HH:mm");
                         d.AppendLine(tb);
-                        if (se._EndTime.TimeOfDay <= se._StartTime.TimeOfDay && se._EndTime.TimeOfDay != TimeSpan.Zero)
+                        // an end on 1900-01-02 is after midnight
+                        if (se._EndTime <= se._StartTime)
                         {
                             e.AppendLine(tb + " ends before it starts");
                         }
-                        if (i + 1 < sel.Count && sel[i + 1]._StartTime.TimeOfDay < se._EndTime.TimeOfDay)
+                        if (i + 1 < sel.Count && sel[i + 1]._StartTime < se._EndTime)
                         {
                             e.AppendLine(tb + " overlaps the next timeblock");
                         }
@@ -1071,7 +1072,7 @@ namespace DorvoMex.Controllers
                 MediaItems mi = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getMediaItemFromIdSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, mediaId);
                 if (mi == null) return;
                 DateTime defaultDay = new DateTime(1900, 1, 1);
-                Schedule sched = v.myTELREVEXHelper.TELREVEX.telrevexEVW.trouveExactScheduleSQL(defaultDay, -2, sl.compteur);
+                Schedule sched = findDefaultScheduleForLevel(v, sl.masterMode, sl.compteur);
                 if (sched == null)
                 {
                     sched = new Schedule();
