@@ -31,6 +31,16 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
+        public void EveryRequestIsNotedInTheAuthLog()
+        {
+            host.Client.GetAsync("api/PreparationApi/ping").Wait();
+
+            XElement machine = XElement.Load(Path.Combine(host.RepoDir, "013_DorvoMex", "src", "DorvoMex", "machine.config"));
+            string applicationDir = machine.Elements("add").First(e => (string)e.Attribute("key") == "applicationDir").Attribute("value").Value;
+            Assert.Contains("uri=ping method=GET", File.ReadAllText(Path.Combine(applicationDir, "logAuth.txt")));
+        }
+
+        [Fact]
         public void PreflightIsAnsweredOnlyForAListedOrigin()
         {
             var listed = new HttpRequestMessage(HttpMethod.Options, "api/PreparationApi/LoginS");

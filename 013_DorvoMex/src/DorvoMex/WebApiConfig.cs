@@ -21,6 +21,8 @@ namespace DorvoMex
 
             // Runs for every request before a controller is chosen, attribute routes included.
             config.MessageHandlers.Add(new DorvoMex.Helper.TokenValidationHandler());
+            // Notes every request in logAuth.txt of the application folder.
+            config.MessageHandlers.Add(new DorvoMex.Helper.CustomLogHandler());
 
             // Web API routes
             config.MapHttpAttributeRoutes();
