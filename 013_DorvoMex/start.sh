@@ -8,7 +8,7 @@ port="${PORT:-8013}"
 fport="${FCGI_PORT:-9013}"
 app="$here/src/DorvoMex"
 run="${DORVOMEX_RUN:-$here/data/run}"
-mkdir -p "$run/tmp"
+mkdir -p "$run/tmp" "$app/App_Data"   # App_Data: the files the controller keeps beside the app (facebook.json)
 
 stop() {
   for f in "$run/nginx.pid" "$run/fastcgi.pid" "$run/sql.pid"; do
@@ -28,7 +28,7 @@ sqldata="$(dirname "$run")/sql"
 mkdir -p "$sqldata"
 if ! (echo >"/dev/tcp/127.0.0.1/$sqlport") 2>/dev/null; then
   schema=""
-  [ -f "$sqldata/dorvomex.tvtools.db" ] || schema="$here/schema.sql"   # catalog TVTools (schema.sql: USE TVTools)
+  [ -f "$sqldata/dorvomex.tvtools.db" ] || schema="$here/schema.sql $here/../004_QuaviZo/schemaTVTools.sql"   # catalog TVTools (both: USE TVTools); the core's updateDatabaseDefinition makes the rest
   bash "$here/../stubs/SqlServer/start.sh" "$sqlport" "$sqldata/dorvomex.db" $schema > "$run/sql.pid"
 fi
 

@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
+using System.Text;
+using QuaviZo.Helper;
+using QuaviZo.sources;
 
 namespace DorvoMex.Tests
 {
@@ -11,7 +14,7 @@ namespace DorvoMex.Tests
     /// </summary>
     public class HostFixture : IDisposable
     {
-        public const string BaseUrl = "http://127.0.0.1:8013/";
+        public static readonly string BaseUrl = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("PORT") ?? "8013") + "/";
         public string RepoDir { get; }
         public string AppDataDir { get; }
         public HttpClient Client { get; }
@@ -24,7 +27,35 @@ namespace DorvoMex.Tests
             RepoDir = dir ?? throw new InvalidOperationException("Backend.sln not found above the tests");
             AppDataDir = Path.Combine(RepoDir, "013_DorvoMex", "data", "BraraLin", "webaccessAPI");
             Run("start");
+            // the core's own upgrade makes the tables the actions read (start.sh loaded only the ones it starts from)
+            Database().updateDatabaseDefinition();
             Client = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(60) };
+        }
+
+        // the app's database (catalog TVTools on the stand-in), opened as the core's helper opens it
+        public TVToolsLocalDatabase Database()
+        {
+            var tvt = new masterTVTClass { typeDB = 2, sqlOptions = "User Id=sa;Password=x;Encrypt=False" };
+            tvt.tvtEVW = new TVToolsLocalDatabase(tvt, "127.0.0.1," + (Environment.GetEnvironmentVariable("SQL_PORT") ?? "14313"), "tests");
+            return tvt.tvtEVW;
+        }
+
+        // a new web-access user with this password, stored through the core as the admin pages store users
+        public TVTUser StoreUser(string password, Action<TVTUser> setup = null)
+        {
+            string email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            var user = new TVTUser { Name = email, email = email, userType = 0, Password = new helper("", "", "").passwordHash(password) };
+            setup?.Invoke(user);
+            Database().TVTUserAddSQL(user, 0);
+            return Database().getTVTUserSQL(email, 0, 0);
+        }
+
+        // the token LoginS answers for these credentials
+        public string Token(string email, string password)
+        {
+            var login = new StringContent("{\"command1\":\"" + email + "\",\"command2\":\"" + password + "\"}", Encoding.UTF8, "application/json");
+            string body = Client.PostAsync("api/PreparationApi/LoginS", login).Result.Content.ReadAsStringAsync().Result;
+            return Newtonsoft.Json.Linq.JObject.Parse(body)["Token"].ToString();
         }
 
         private void Run(string arg)

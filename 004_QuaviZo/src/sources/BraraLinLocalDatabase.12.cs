@@ -26,7 +26,7 @@ namespace QuaviZo.sources
                 if (myConnection != null)
                 {
                     myConnection.Open();
-                    String myQuery = "INSERT INTO RoomBraraLinEvents(" +
+                    String myQuery = "INSERT INTO RoomTVToolsEvents(" +
                                                                 "[roomId]" +
                                                                 ",[eventId]" +
                                                                 ",[status]" +

@@ -32,7 +32,7 @@ namespace QuaviZo.sources
         public string eventId = "";
         public string exception = "";
         public string lastModifiedBy = "";
-        public DateTime lastModifiedDate;
+        public DateTime lastModifiedDate = DateTime.Now;
         public int lastModifiedId;
         public int linked;
         public string location = "";

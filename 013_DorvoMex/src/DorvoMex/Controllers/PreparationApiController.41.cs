@@ -455,7 +455,7 @@ namespace DorvoMex.Controllers
 						AjouteDebug("getViewBag cannot load datas from database");
 						return null;
 					}
-					System.Web.HttpContext.Current.Session["myViewBag"+identifier] = v1;
+					if (System.Web.HttpContext.Current.Session != null) System.Web.HttpContext.Current.Session["myViewBag"+identifier] = v1;
 					if (v1.tvtUser.email.ToLower() != "service@mailhost.example")
 					{
 						// we don't store in sql viewbag for service@mailhost.example
