@@ -1,7 +1,10 @@
+using NorraRia.Datas.Common;
 using NorraRia.Datas.Common.Services.Archive;
 using NorraRia.Datas.Common.Services.Implementations;
 using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Common.Services.Solum;
+using NorraRia.Datas.DatabasesDevices.Implementations;
+using NorraRia.Datas.DatabasesDevices.Interfaces;
 using NorraRia.Datas.Databases.Medias.Implementations;
 using NorraRia.Datas.Databases.Medias.Interfaces;
 using NorraRia.Datas.Databases.Scheduling.Implementations;
@@ -20,11 +23,23 @@ namespace NorraRia
     {
         public static IServiceCollection AddMediaServices(this IServiceCollection services, IConfiguration configuration)
         {
+            // the application's folders and URLs as the code reads them (AppConfig.Configuration)
+            AppConfig.Configuration = new QuaviZo.sources.configuration
+            {
+                mediasDir = FullPath(configuration["BraraLin:MediasDir"]),
+                mediasURL = configuration["BraraLin:MediasUrl"] ?? "",
+                BraraLinDir = FullPath(configuration["BraraLin:BraraLinDir"]),
+                tvslideDir = FullPath(configuration["TVTools:TVTSlidePath"]),
+                applicationDir = Directory.GetCurrentDirectory()
+            };
+            services.AddScoped<ITaskLogService, TaskLogService>();
             services.AddScoped<IMediaItemRepository, MediaItemRepository>();
             services.AddScoped<IScheduleRepository, ScheduleRepository>();
             services.AddScoped<IScheduleElementRepository, ScheduleElementRepository>();
             services.AddScoped<IArchivedFilesService, ArchivedFilesService>();
             services.AddScoped<ICacheMonitoringService, CacheMonitoringService>();
+            services.AddScoped<IMapBoxRepository, MapBoxRepository>();
+            services.AddScoped<IMapBoxService, MapBoxService>();
 
             // ESL cloud (section "Solum": BaseUrl, AccessToken, ModelResolutions). SolumManagementTask is
             // not registered: the cloud's token/image service (ISolumEslService) and its metrics are not
@@ -35,7 +50,13 @@ namespace NorraRia
             services.AddScoped<ISolumLabelRepository, SolumLabelRepository>();
             services.AddScoped<ISolumLabelHistoryRepository, SolumLabelHistoryRepository>();
             services.AddHttpClient<ISolumSyncService, SolumSyncService>();
+
             return services;
+        }
+
+        private static string FullPath(string path)
+        {
+            return string.IsNullOrEmpty(path) ? "" : Path.GetFullPath(path);
         }
     }
 }
