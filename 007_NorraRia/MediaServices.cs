@@ -2,6 +2,8 @@ using NorraRia.Datas.Common;
 using NorraRia.Datas.Common.Services.Archive;
 using NorraRia.Datas.Common.Services.Implementations;
 using NorraRia.Datas.Common.Services.Interfaces;
+using NorraRia.Datas.Common.Services.Scheduling;
+using NorraRia.Datas.Common.Services.Scheduling.Tasks;
 using NorraRia.Datas.Common.Services.Solum;
 using NorraRia.Datas.DatabasesDevices.Implementations;
 using NorraRia.Datas.DatabasesDevices.Interfaces;
@@ -50,6 +52,20 @@ namespace NorraRia
             services.AddScoped<ISolumLabelRepository, SolumLabelRepository>();
             services.AddScoped<ISolumLabelHistoryRepository, SolumLabelHistoryRepository>();
             services.AddHttpClient<ISolumSyncService, SolumSyncService>();
+
+            // task scheduler: one instance per process, its due tasks checked every Scheduler:CheckIntervalSeconds
+            // by the hosted service; the tasks it runs are resolved by their class (transient). DeviceEnrichment,
+            // DeviceInfoUpdate and SolumManagement have no registered job: their runs are recorded as failed.
+            services.AddSingleton<IScheduledTaskRepository, ScheduledTaskRepository>();
+            services.AddSingleton<IDistributedTaskLock, DistributedTaskLock>();
+            services.AddSingleton<ITaskHeartbeatFactory, TaskHeartbeatFactory>();
+            services.AddSingleton<IBackgroundTaskQueue, BackgroundTaskQueue>();
+            // the scheduler (a singleton) resolves its tasks from the provider it is given; a scope of its own
+            // lives as long as it, so the tasks' scoped services (repositories, RSS services) can be had there
+            services.AddSingleton<ITaskSchedulerService>(sp => ActivatorUtilities.CreateInstance<TaskSchedulerService>(sp.CreateScope().ServiceProvider));
+            services.AddLocalization(); // RecordSetUpdateTask's IStringLocalizer (keys answered as written without resources)
+            services.AddTransient<RecordSetUpdateTask>();
+            services.AddHostedService<TaskSchedulerHostedService>();
 
             return services;
         }
