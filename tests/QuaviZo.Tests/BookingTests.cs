@@ -83,6 +83,7 @@ public class BookingFixture : IDisposable
     }
 }
 
+[Collection("booking stand-in")]   // BookingFixture sets the process-wide TVT_CALENDAR_DIR: one class at a time
 public class BookingTests : IClassFixture<BookingFixture>
 {
     readonly BookingFixture f;

@@ -8,6 +8,7 @@ namespace QuaviZo.Tests;
 /// The helper's media items as DorvoMex's paste of a media uses them (catalog TVTools on the booking
 /// tests' stand-in, the helper made from the options file as the programs make it).
 /// </summary>
+[Collection("booking stand-in")]
 public class MediaHelperTests : IClassFixture<BookingFixture>
 {
     readonly BookingFixture f;
