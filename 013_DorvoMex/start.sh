@@ -8,7 +8,7 @@ port="${PORT:-8013}"
 fport="${FCGI_PORT:-9013}"
 app="$here/src/DorvoMex"
 run="${DORVOMEX_RUN:-$here/data/run}"
-mkdir -p "$run/tmp"
+mkdir -p "$run/tmp" "$app/App_Data"   # App_Data: the files the controller keeps beside the app (facebook.json)
 
 stop() {
   for f in "$run/nginx.pid" "$run/fastcgi.pid" "$run/sql.pid"; do
