@@ -7,7 +7,7 @@ namespace DorvoMex.Tests
 {
     /// <summary>
     /// One call per action group of the controller (booking, widgets and feeds, stats and logs,
-    /// licences and orders, support requests, the genericCommand dispatcher, diagnostics), made
+    /// licences and orders, support requests, legal texts, the genericCommand dispatcher, diagnostics), made
     /// through the served app with a logged-in user's token, and its effect read back.
     /// </summary>
     [Collection("host")]
@@ -90,6 +90,25 @@ namespace DorvoMex.Tests
 
             Assert.Equal("OK", (string)JObject.Parse(made)["command1"]);
             Assert.Contains(listed, d => (string)d["Title"] == title && (string)d["AuthorName"] == "Jane");
+        }
+
+        [Fact]
+        public void LegalSettingsOfAFolderAreReadBack()
+        {
+            // a folder of the shared media area (Medias\Videos\_default\...), which every user may read
+            TVToolsLocalDatabase db = Admin.Db();
+            MediaItems medias = db.createMediaItems(0, 1, 1, 0, "Medias", "Medias", 0, 0);
+            MediaItems videos = db.createMediaItems(medias.compteur, 1, 1, 0, "Videos", "Videos", 0, 0);
+            MediaItems shared = db.createMediaItems(videos.compteur, 1, 1, 0, "_default", "_default", 0, 0);
+            MediaItems folder = db.createMediaItems(shared.compteur, 1, 1, 0, "legal", "legal", 0, 0);
+            var user = new Admin(host);
+
+            JObject saved = JObject.Parse(user.Post("saveLegalParameters", new { id = folder.compteur, villePourMeteo = "Paris, France" }));
+            JObject read = (JObject)JArray.Parse(user.Post("getLegalParameters?id=" + folder.compteur, null))[0];
+
+            Assert.Equal("TVTCloud:/Medias/misc/meteo/towns/Paris__France.xml", (string)saved["villePourAndroid"]);
+            Assert.Equal("OK", (string)read["message"]);
+            Assert.Equal("Paris, France", (string)read["villePourMeteo"]);
         }
 
         [Fact]
