@@ -30,3 +30,10 @@ CREATE TABLE UserSessionCache (
   GuidId NVARCHAR(50) NOT NULL, UserEmail NVARCHAR(255) NOT NULL, UserId INT NOT NULL,
   UserData NVARCHAR(MAX) NOT NULL, LastAccess DATETIME NOT NULL, ExpiresAt DATETIME NOT NULL
 );
+-- The schedule level tree (the columns in the order getScheduleLevelsListSQL reads them by position);
+-- the core's updateDatabaseDefinitionSQL adds columns to it but does not create it.
+CREATE TABLE ScheduleLevels (
+  compteur INT IDENTITY(1,1) PRIMARY KEY,
+  level INT, name NVARCHAR(255), description NVARCHAR(255), company_ID INT, paramSL NVARCHAR(MAX),
+  ParamSL1 NVARCHAR(4000), masterLevel INT, FlagsWA INT
+);
