@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using QuaviZo.sources;
+
+namespace DorvoMex.Tests
+{
+    /// <summary>
+    /// One call per action group of the controller (booking, widgets and feeds, stats and logs,
+    /// licences and orders, support requests, the genericCommand dispatcher, diagnostics), made
+    /// through the served app with a logged-in user's token, and its effect read back.
+    /// </summary>
+    [Collection("host")]
+    public class ServiceActionTests
+    {
+        private readonly HostFixture host;
+
+        public ServiceActionTests(HostFixture host)
+        {
+            this.host = host;
+        }
+
+        [Fact]
+        public void BookingMadeInARoomIsReadBack()
+        {
+            // a booking configuration of the app's own calendar (mode 6) with one site and one room,
+            // stored as the booking settings store it
+            TVToolsLocalDatabase db = Admin.Db();
+            string file = "be" + Guid.NewGuid().ToString("N") + ".xml";
+            var be = new TVTBookingElt { filename = file, mode = 6, url = "", nbreJours = 2 };
+            var site = new Batiment { name = "site" };
+            site.Rooms.Add(new Room { name = "room", calendarId = "" });
+            be.Batiments.Add(site);
+            db.TVTBookingUpdate(be, 0);
+            TVTBookingElt stored = db.getTVTRoomBookingElts(0, 0).Find(x => x.filename == file);
+            Batiment bat = db.getBatimentSQL(stored.idBElt, 0)[0];
+            var user = new Admin(host, u => u.bookingConfigurationNum = stored.idBElt);
+            string day = DateTime.Today.AddDays(1).ToString("dd/MM/yyyy");
+
+            string id = JToken.Parse(user.Post("bookingCreateEvent", new { roomId = bat.Rooms[0].id, startDate = day + " 10:00:00", endDate = day + " 11:00:00",
+                title = "Weekly review", description = "", eventId = "", attachment1 = "", attachment2 = "", attachment3 = "" })).ToString();
+            Assert.StartsWith("ID:", id);
+            JObject booking = JObject.Parse(user.Post("bookingGetEvent2", new { var1 = bat.id, var2 = bat.Rooms[0].id, command1 = id.Substring(3) }));
+
+            Assert.Equal("Weekly review", (string)booking["title"]);
+            Assert.Equal(day + " 10:00:00", (string)booking["startDate"]);
+            Assert.Equal(user.User.email, (string)booking["author"]);
+        }
+
+        [Fact]
+        public void FacebookWidgetSettingsAreKept()
+        {
+            var user = new Admin(host);
+            string page = "page-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+            string saved = user.Post("setFacebookData", new { pageID = page, appID = "app-1", appsecretID = "s" });
+
+            Assert.Equal("1", saved);
+            Assert.Equal(page, (string)JObject.Parse(user.Get("getFacebookData"))["pageID"]);
+        }
+
+        [Fact]
+        public void LoginIsListedInTheUserLogs()
+        {
+            var user = new Admin(host);
+
+            JArray entries = JArray.Parse(user.Post("getUserLogsDetails?level=" + user.User.Compteur, null));
+
+            Assert.Contains(entries, e => (int)e["type"] == 20 && (int)e["idUser"] == user.User.Compteur);
+        }
+
+        [Fact]
+        public void LicencesAndOrdersAreRefusedOutsideTheVendorsClouds()
+        {
+            var admin = new Admin(host);
+
+            Assert.Equal("null", admin.Post("getLicences?userID=" + admin.User.Compteur, null));
+            Assert.Equal("null", admin.Post("getLCommandes", new { com = 1 }));
+        }
+
+        [Fact]
+        public void SupportRequestMadeIsListed()
+        {
+            var user = new Admin(host);
+            string title = "Screen stays black " + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+            string made = user.Post("genericCommand", new { com = 111, var1 = 1, command2 = title, command3 = "Jane", command4 = "<p>since monday</p>",
+                command5 = "", command7 = "", command8 = "", command9 = "" });
+            JArray listed = JArray.Parse(user.Post("getTVToolsDemands", new { com = 1 }));
+
+            Assert.Equal("OK", (string)JObject.Parse(made)["command1"]);
+            Assert.Contains(listed, d => (string)d["Title"] == title && (string)d["AuthorName"] == "Jane");
+        }
+
+        [Fact]
+        public void GenericCommandSavesTheProfileAndIgnoresAnUnknownCode()
+        {
+            var user = new Admin(host);
+
+            string saved = user.Post("genericCommand", new { com = 42, command1 = "", command2 = "", command3 = "", command4 = "", command5 = "web note" });
+            string unknown = user.Post("genericCommand", new { com = 9999, command5 = "other note" });
+
+            Assert.Equal("OK", (string)JObject.Parse(saved)["command1"]);
+            Assert.Equal("null", unknown);
+            Assert.EndsWith(",webaccess_info:web note", Admin.Db().getTVTUserSQL(user.User.email).info);
+        }
+
+        [Fact]
+        public void MemoryDiagnosticsAreAnsweredAndLogged()
+        {
+            var user = new Admin(host);
+
+            string report = JToken.Parse(user.Get("getMemoryDiag")).ToString();
+
+            Assert.Contains(" | WS=", report);
+            Assert.Contains(" | ViewBags=", report);
+            Assert.Contains("getMemoryDiag: " + report, File.ReadAllText(Path.Combine(host.AppDataDir, "logAPI.txt")));
+        }
+    }
+}
