@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Runtime.Caching;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
@@ -296,7 +295,8 @@ namespace DorvoMex.Controllers
                 return Newtonsoft.Json.Linq.JObject.Parse(json)["access_token"].ToString();
             }
         }
-            /// <summary>
+
+        /// <summary>
         /// The booking element of the user's own configuration (same checks as
         /// saveBookingParameters1); null with error set when refused.
         /// </summary>
@@ -406,68 +406,19 @@ namespace DorvoMex.Controllers
 
         /// <summary>
         /// A new empty database from a model: var1 = the model database, var3 = the destination
-        /// level, command1 = the new name. The fields are those of the model, with no record.
+        /// level, command1 = the new name. saveRecordAsModel with a record id no row has: the
+        /// fields of the model, with no record.
         /// </summary>
         private TVTAwesomiumParams createNewModel(myViewBag v, TVTAwesomiumParams tvtParams)
         {
-            TVTAwesomiumParams tva = new TVTAwesomiumParams();
-            try
-            {
-                string destLevelName = getFullMediaItemName1(v, tvtParams.var3, "").TrimEnd('\\');
-                if (verifyIfUserCanAccessMedia(v, destLevelName, 5, true, null, true) == null)
-                {
-                    tva.command1 = "Error:not authorized4";
-                    return tva;
-                }
-                string name = getFullMediaItemName1(v, tvtParams.var1, "").TrimEnd('\\');
-                if (verifyIfUserCanAccessMedia(v, name, 5, false, null, true) == null)
-                {
-                    tva.command1 = "Error:not authorized";
-                    return tva;
-                }
-                string modelFile = sanitizeFilename(mediasDir + "\\misc\\databases\\" + name);
-                myXML xml = new myXML();
-                xml = File.Exists(modelFile) ? xml.loadMyXML(modelFile) : null;
-                if (xml == null || xml.fields == null || xml.fields.Count < 2)
-                {
-                    tva.command1 = "Error:not existing";
-                    return tva;
-                }
-                foreach (myField f in xml.fields) f.records.Clear();
-                xml.var1 = "";
-                string newDatabaseName = tvtParams.command1;
-                if (!string.IsNullOrEmpty(newDatabaseName) && !newDatabaseName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)) newDatabaseName += ".xml";
-                string destFolder = mediasDir + "\\misc\\Databases\\" + destLevelName;
-                if (string.IsNullOrEmpty(newDatabaseName) || !isPathInsideFolder(destFolder, destFolder + "\\" + newDatabaseName))
-                {
-                    tva.command1 = "Error: bad name";
-                    return tva;
-                }
-                if (v.myTVTHelper.TVT.tvtEVW.chercheMediaItemFromNameSQL(newDatabaseName, tvtParams.var3, 5, false) != null)
-                {
-                    tva.command1 = "Error: name allready existing";
-                    return tva;
-                }
-                MediaItems mi = v.myTVTHelper.TVT.tvtEVW.createMediaItems(tvtParams.var3, 5, 0, v.myTVTHelper.TVT.myCompanyID, "", newDatabaseName, 0, 0, v.tvtUser.email);
-                if (mi == null)
-                {
-                    tva.command1 = "Error: name allready existing2";
-                    return tva;
-                }
-                tva.var1 = mi.compteur;
-                v.myTVTHelper.TVT.tvtEVW.updateModifsMediaItems(mi, v.tvtUser.Compteur);
-                v.myTVTHelper.TVT.tvtEVW.finChangementPourMediaItem(0, 2, v.myTVTHelper.TVT.IDMachine, mi.compteur, 4, v.tvtUser.email);
-                string dest = destFolder + "\\" + newDatabaseName;
-                creeTousDirectory(dest);
-                xml.saveMyXML(dest, false, false);
-                tva.command1 = "OK";
-            }
-            catch (Exception e)
-            {
-                AjouteDebug("createNewModel Exception error:" + e.Message);
-                tva.command1 = "error";
-            }
-            return tva;
+            string newDatabaseName = tvtParams.command1;
+            if (!string.IsNullOrEmpty(newDatabaseName) && !newDatabaseName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)) newDatabaseName += ".xml";
+            TVTAwesomiumParams p = new TVTAwesomiumParams();
+            p.var1 = tvtParams.var1;
+            p.var2 = -1;
+            p.var3 = tvtParams.var3;
+            p.command1 = newDatabaseName;
+            return saveRecordAsModel(v, p);
         }
 
         /// <summary>
@@ -516,17 +467,14 @@ namespace DorvoMex.Controllers
         }
 
         /// <summary>
-        /// The schedule levels from id up to the root, "id,parent,...", as getLevelsFromIdMedias
-        /// does for media items; "" when a level is unknown.
+        /// The schedule levels from id up to the root, "id,parent,...,0" (getScheduleLevelsFromId
+        /// over all the levels, from the root 0); "" when a level is unknown.
         /// </summary>
         private string getScheduleParents1(myViewBag v, int id, string source)
         {
-            if (source != "") source += ",";
-            source += id.ToString();
-            List<ScheduleLevels> l = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getScheduleLevelsListSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, v.telrevexUser, id, 0, "");
-            if (l == null || l.Count == 0) return "";
-            if (l[0].level == 0 || l[0].level == id) return source;
-            return getScheduleParents1(v, l[0].level, source);
+            List<ScheduleLevels> sll = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getScheduleLevelsList(v.myTELREVEXHelper.TELREVEX.myCompanyID, v.telrevexUser);
+            if (sll == null) return "";
+            return getScheduleLevelsFromId(v, sll, 0, id, source);
         }
 
         /// <summary>
@@ -721,7 +669,8 @@ namespace DorvoMex.Controllers
                 if (logBuilder != null) logBuilder.AppendLine("      -> ERROR: " + ex.Message);
             }
         }
-            /// <summary>
+
+        /// <summary>
         /// New order of the items of a timeblock: edl.name is the schedule level id or
         /// "timeblockId:n", each entry gives an item id and its order. Answers the modification
         /// date, "" when refused.
@@ -897,7 +846,7 @@ namespace DorvoMex.Controllers
                 for (int j = 0; j < x.fields.Count; j++)
                 {
                     myRecord o = x.fields[j].records[pos];
-                    myRecord r = new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl };
+                    myRecord r = o.copie();
                     if (j == 0) r.val = idMax.ToString();
                     x.fields[j].records.Add(r);
                 }
@@ -1045,7 +994,8 @@ namespace DorvoMex.Controllers
                 AjouteDebug("findAllSameModel Exception=" + ex.Message);
             }
         }
-            /// <summary>
+
+        /// <summary>
         /// The leaf schedule level of one tablet under parent, named after the item (without its
         /// extension), made when missing, whose default schedule plays that item all day.
         /// mode 0: an item of the template folder, 1: the copied item itself (same handling).
@@ -1197,7 +1147,7 @@ namespace DorvoMex.Controllers
                         {
                             int k = fieldIndex(xml2, s2.fields[j].name);
                             myRecord o = k != -1 ? xml2.fields[k].records[posRecord] : new myRecord();
-                            s2.fields[j].records.Add(new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl });
+                            s2.fields[j].records.Add(o.copie());
                         }
                         s2.var1 = (newSubId + 1).ToString();
                     }
@@ -1223,7 +1173,7 @@ namespace DorvoMex.Controllers
                         if (k != -1)
                         {
                             myRecord o = xml.fields[k].records[pos7];
-                            r = new myRecord { val = o.val, id = o.id, mval = o.mval, mid = o.mid, vign = o.vign, mvign = o.mvign, mfl = o.mfl };
+                            r = o.copie();
                         }
                     }
                     t.fields[j].records.Add(r);
@@ -1242,7 +1192,8 @@ namespace DorvoMex.Controllers
             }
             return "error";
         }
-            /// <summary>
+
+        /// <summary>
         /// The left and right strip databases of each column of a shop window (createZenbetecVitrine).
         /// </summary>
         public class ListMDBForRegletteHead

@@ -1,5 +1,3 @@
-using System;
-
 namespace DorvoMex
 {
     // The names the controller gives to the numbers of the MediaItems table and its neighbours.

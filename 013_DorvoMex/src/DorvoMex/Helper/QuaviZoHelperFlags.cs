@@ -1,5 +1,3 @@
-using System;
-
 namespace QuaviZo.Helper
 {
     // bits of myXML.flag1 as the controller names them (0x10 public read, 0x100 not used in edition mode)

@@ -1,5 +1,3 @@
-using System;
-
 namespace DorvoMex
 {
     // Indexes into TVTUser.R.rights: 41 is the super (site) administrator, 480..488 (even) the

@@ -1,5 +1,3 @@
-using System;
-
 namespace DorvoMex
 {
     // logs.type (the other types in use: 1-45)

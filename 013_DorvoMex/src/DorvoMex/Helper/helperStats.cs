@@ -1,4 +1,3 @@
-using System;
 using QuaviZo.Helper;
 using QuaviZo.sources;
 

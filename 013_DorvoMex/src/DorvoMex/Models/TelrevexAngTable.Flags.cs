@@ -1,5 +1,3 @@
-using System;
-
 namespace DorvoMex.Models
 {
     public partial class TelrevexAngTable
