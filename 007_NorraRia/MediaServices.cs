@@ -5,6 +5,8 @@ using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Common.Services.Scheduling;
 using NorraRia.Datas.Common.Services.Scheduling.Tasks;
 using NorraRia.Datas.Common.Services.Solum;
+using NorraRia.Datas.Databases.Booking.Implementations;
+using NorraRia.Datas.Databases.Booking.Interfaces;
 using NorraRia.Datas.DatabasesDevices.Implementations;
 using NorraRia.Datas.DatabasesDevices.Interfaces;
 using NorraRia.Datas.Databases.Medias.Implementations;
@@ -42,6 +44,7 @@ namespace NorraRia
             services.AddScoped<ICacheMonitoringService, CacheMonitoringService>();
             services.AddScoped<IMapBoxRepository, MapBoxRepository>();
             services.AddScoped<IMapBoxService, MapBoxService>();
+            services.AddScoped<ITVTBookingEltRepository, TVTBookingEltRepository>();
 
             // ESL cloud (section "Solum": BaseUrl, AccessToken, ModelResolutions). SolumManagementTask is
             // not registered: the cloud's token/image service (ISolumEslService) and its metrics are not

@@ -830,3 +830,32 @@ CREATE TABLE SolumLabels (
     lastSyncAt DATETIME
 );
 GO
+
+-- booking elements (TVTBookingEltRepository reads SELECT * by position: this column order)
+CREATE TABLE bookingElt (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [company_ID] INT,
+    [filename] NVARCHAR(255),
+    [mode] INT,
+    [mode1] INT,
+    [Description] NVARCHAR(4000),
+    [nbreJours] INT,
+    [nbreJours1] INT,
+    [url] NVARCHAR(255),
+    [user] NVARCHAR(255),
+    [password] NVARCHAR(255),
+    [logoID] INT,
+    [logo] NVARCHAR(255),
+    [calendarNum] INT,
+    [TVTKeyID] NVARCHAR(255),
+    [TVTKeyRoomListG] NVARCHAR(255),
+    [Flags1] INT,
+    [Flags2] INT,
+    [Param1] NVARCHAR(4000),
+    [Param2] NVARCHAR(4000),
+    [Param3] NVARCHAR(4000),
+    [Param4] NVARCHAR(4000),
+    [Param5] NVARCHAR(4000),
+    [Param6] NTEXT
+);
+GO

@@ -75,5 +75,40 @@ namespace NorraRia.Datas.Databases.Buildings.Implementations
                 room.id = Convert.ToInt32(await command.ExecuteScalarAsync());
             }
         }
+        public async Task AddAsync(SqlConnection myConnection, Room room)
+        {
+            room.faitArgument();
+            using SqlCommand command = new SqlCommand("INSERT INTO Room([site],[name],[Description],[type],[capacity],[Flags1],[Flags2],[Param1]) VALUES (@site,@name,@Description,@type,@capacity,@Flags1,@Flags2,@Param1); SELECT SCOPE_IDENTITY();", myConnection);
+            AddRoomParameters(command, room);
+            room.id = Convert.ToInt32(await command.ExecuteScalarAsync());
+        }
+
+        public async Task UpdateAsync(SqlConnection myConnection, Room room)
+        {
+            room.faitArgument();
+            using SqlCommand command = new SqlCommand("UPDATE Room SET [site]=@site,[name]=@name,[Description]=@Description,[type]=@type,[capacity]=@capacity,[Flags1]=@Flags1,[Flags2]=@Flags2,[Param1]=@Param1 WHERE compteur=@id;", myConnection);
+            AddRoomParameters(command, room);
+            command.Parameters.AddWithValue("@id", room.id);
+            await command.ExecuteNonQueryAsync();
+        }
+
+        public async Task DeleteAsync(SqlConnection myConnection, int id)
+        {
+            using SqlCommand command = new SqlCommand("DELETE FROM Room WHERE compteur=@id;", myConnection);
+            command.Parameters.AddWithValue("@id", id);
+            await command.ExecuteNonQueryAsync();
+        }
+
+        private static void AddRoomParameters(SqlCommand command, Room room)
+        {
+            command.Parameters.AddWithValue("@site", room.site);
+            command.Parameters.AddWithValue("@name", room.name ?? "");
+            command.Parameters.AddWithValue("@Description", room.description ?? "");
+            command.Parameters.AddWithValue("@type", room.type);
+            command.Parameters.AddWithValue("@capacity", room.capacity);
+            command.Parameters.AddWithValue("@Flags1", room.Flags1);
+            command.Parameters.AddWithValue("@Flags2", room.Flags2);
+            command.Parameters.AddWithValue("@Param1", room.Param1 ?? "");
+        }
     }
 }

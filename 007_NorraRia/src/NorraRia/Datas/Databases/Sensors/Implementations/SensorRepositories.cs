@@ -54,6 +54,39 @@ namespace NorraRia.Datas.Databases.Sensors.Implementations
             command.Parameters.AddWithValue("@id", batimentId);
             await command.ExecuteNonQueryAsync();
         }
+
+        public async Task<int> CreateAsync(IPX800 ipx)
+        {
+            return Convert.ToInt32(await RunAsync("INSERT INTO IPX800([batimentId],[name],[description],[Flags1],[Flags2],[state]) VALUES (@batimentId,@name,@description,@Flags1,@Flags2,@state); SELECT SCOPE_IDENTITY();", ipx, 0, true));
+        }
+
+        public async Task UpdateAsync(IPX800 ipx)
+        {
+            await RunAsync("UPDATE IPX800 SET [batimentId]=@batimentId,[name]=@name,[description]=@description,[Flags1]=@Flags1,[Flags2]=@Flags2,[state]=@state WHERE compteur=@id;", ipx, ipx.id, false);
+        }
+
+        public async Task DeleteAsync(int id)
+        {
+            await RunAsync("DELETE FROM IPX800 WHERE compteur=@id;", null, id, false);
+        }
+
+        private async Task<object> RunAsync(string sql, IPX800? ipx, int id, bool scalar)
+        {
+            using SqlConnection connection = new SqlConnection(_connectionString);
+            await connection.OpenAsync();
+            using SqlCommand command = new SqlCommand(sql, connection);
+            command.Parameters.AddWithValue("@id", id);
+            if (ipx != null)
+            {
+                command.Parameters.AddWithValue("@batimentId", ipx.batimentId);
+                command.Parameters.AddWithValue("@name", ipx.name ?? "");
+                command.Parameters.AddWithValue("@description", ipx.description ?? "");
+                command.Parameters.AddWithValue("@Flags1", ipx.Flags1);
+                command.Parameters.AddWithValue("@Flags2", ipx.Flags2);
+                command.Parameters.AddWithValue("@state", ipx.state);
+            }
+            return scalar ? await command.ExecuteScalarAsync() : await command.ExecuteNonQueryAsync();
+        }
     }
 
     /// <summary>
@@ -104,6 +137,39 @@ namespace NorraRia.Datas.Databases.Sensors.Implementations
             using SqlCommand command = new SqlCommand("DELETE FROM capteurs WHERE capteurs.batID=@id;", connection);
             command.Parameters.AddWithValue("@id", batimentId);
             await command.ExecuteNonQueryAsync();
+        }
+        public async Task<int> CreateAsync(capteur c)
+        {
+            return Convert.ToInt32(await RunAsync("INSERT INTO capteurs([IEEE],[name],[batID],[roomID],[occupancy],[Flags],[ctype]) VALUES (@IEEE,@name,@batID,@roomID,@occupancy,@Flags,@ctype); SELECT SCOPE_IDENTITY();", c, 0, true));
+        }
+
+        public async Task UpdateAsync(capteur c)
+        {
+            await RunAsync("UPDATE capteurs SET [IEEE]=@IEEE,[name]=@name,[batID]=@batID,[roomID]=@roomID,[occupancy]=@occupancy,[Flags]=@Flags,[ctype]=@ctype WHERE compteur=@id;", c, c.id, false);
+        }
+
+        public async Task DeleteAsync(int id)
+        {
+            await RunAsync("DELETE FROM capteurs WHERE compteur=@id;", null, id, false);
+        }
+
+        private async Task<object> RunAsync(string sql, capteur? c, int id, bool scalar)
+        {
+            using SqlConnection connection = new SqlConnection(_connectionString);
+            await connection.OpenAsync();
+            using SqlCommand command = new SqlCommand(sql, connection);
+            command.Parameters.AddWithValue("@id", id);
+            if (c != null)
+            {
+                command.Parameters.AddWithValue("@IEEE", c.IEEE ?? "");
+                command.Parameters.AddWithValue("@name", c.name ?? "");
+                command.Parameters.AddWithValue("@batID", c.batID);
+                command.Parameters.AddWithValue("@roomID", c.roomID);
+                command.Parameters.AddWithValue("@occupancy", c.occupancy);
+                command.Parameters.AddWithValue("@Flags", c.Flags);
+                command.Parameters.AddWithValue("@ctype", c.ctype);
+            }
+            return scalar ? await command.ExecuteScalarAsync() : await command.ExecuteNonQueryAsync();
         }
     }
 }

@@ -9,6 +9,9 @@ namespace NorraRia.Datas.Databases.Sensors.Interfaces
     {
         Task<List<IPX800>> GetIPX800Async(int site, int mode);
         Task DeleteAllByBatimentAsync(int batimentId);
+        Task<int> CreateAsync(IPX800 ipx);
+        Task UpdateAsync(IPX800 ipx);
+        Task DeleteAsync(int id);
     }
 
     /// <summary>
@@ -18,5 +21,8 @@ namespace NorraRia.Datas.Databases.Sensors.Interfaces
     {
         Task<List<capteur>> GetCapteursAsync(int site, int mode);
         Task DeleteAllByBatimentAsync(int batimentId);
+        Task<int> CreateAsync(capteur c);
+        Task UpdateAsync(capteur c);
+        Task DeleteAsync(int id);
     }
 }
