@@ -109,11 +109,7 @@ namespace DorvoMex.Controllers
                 string head = "data:application/xml;base64,";
                 if (val == null || !val.StartsWith(head)) return null;
                 string xml = Encoding.UTF8.GetString(Convert.FromBase64String(val.Substring(head.Length)));
-                System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(typeof(recordValidation));
-                using (StringReader sr = new StringReader(xml))
-                {
-                    return (recordValidation)xs.Deserialize(sr);
-                }
+                return new recordValidation().loadFromString(xml);
             }
             catch (Exception e)
             {
