@@ -293,33 +293,46 @@ namespace DorvoMex.Controllers
         }
 
         /// <summary>
-        /// The booking element of the user's own configuration (same checks as
-        /// saveBookingParameters1); null with error set when refused.
+        /// Changes the booking element var1 of the user's own configuration (same checks as
+        /// saveBookingParameters1) and saves it; answers the saved parameters, or the refusal in
+        /// command1.
         /// </summary>
-        private TVTBookingElt bookingEltForUser(myViewBag v, int bookingId, ref string error)
+        private TVTAwesomiumParams changeUserBookingElt(myViewBag v, TVTAwesomiumParams tvtParam, string caller, Action<TVTBookingElt> change)
         {
-            if (bookingId < 0) { error = "not Authorized"; return null; }
-            if (v.tvtUser.R.rights[41] == 0)
+            TVTAwesomiumParams param = new TVTAwesomiumParams();
+            try
             {
-                if (!v.myTVTHelper.getBitFromValue(v.tvtUser.webAccessRights, 3)) { error = "not Authorized"; return null; }
-                if ((v.tvtUser.webAccessval1 & 0xF0) / 16 != 1) { error = "not Authorized"; return null; }
+                int bookingId = tvtParam.var1;
+                bool allowed = bookingId >= 0 && v.tvtUser.bookingConfigurationNum == bookingId;
+                if (allowed && v.tvtUser.R.rights[41] == 0)
+                {
+                    allowed = v.myTVTHelper.getBitFromValue(v.tvtUser.webAccessRights, 3) && (v.tvtUser.webAccessval1 & 0xF0) / 16 == 1;
+                }
+                List<TVTBookingElt> l = allowed ? v.myTVTHelper.TVT.tvtEVW.getTVTRoomBookingElts(v.myTVTHelper.TVT.myCompanyID, bookingId) : null;
+                if (l == null || l.Count != 1)
+                {
+                    AjouteDebug(caller + " not Authorized");
+                    param.command1 = "not Authorized";
+                    return param;
+                }
+                TVTBookingElt be = l[0];
+                be.metArgument();
+                change(be);
+                be.faitArgument();
+                be.modifs = true;
+                v.myTVTHelper.TVT.tvtEVW.TVTBookingUpdate(be, v.myTVTHelper.TVT.myCompanyID);
+                // the booking service reloads its connection when this file is written
+                v.myTVTHelper.saveFile("prive\\dotNET\\TVTBooking\\reloadBooking.txt", 3, "coucou", 1);
+                setUserTVTBookingElt(v);
+                if (v.tvtBookingElt != null) v.tvtBookingElt.metArgument();
+                param = getBookingParameters1(v, bookingId);
             }
-            if (v.tvtUser.bookingConfigurationNum != bookingId) { error = "not Authorized"; return null; }
-            List<TVTBookingElt> l = v.myTVTHelper.TVT.tvtEVW.getTVTRoomBookingElts(v.myTVTHelper.TVT.myCompanyID, bookingId);
-            if (l == null || l.Count != 1) { error = "not Authorized"; return null; }
-            l[0].metArgument();
-            return l[0];
-        }
-
-        private void bookingEltSave(myViewBag v, TVTBookingElt be)
-        {
-            be.faitArgument();
-            be.modifs = true;
-            v.myTVTHelper.TVT.tvtEVW.TVTBookingUpdate(be, v.myTVTHelper.TVT.myCompanyID);
-            // the booking service reloads its connection when this file is written
-            v.myTVTHelper.saveFile("prive\\dotNET\\TVTBooking\\reloadBooking.txt", 3, "coucou", 1);
-            setUserTVTBookingElt(v);
-            if (v.tvtBookingElt != null) v.tvtBookingElt.metArgument();
+            catch (Exception e)
+            {
+                AjouteDebug(caller + " error:" + e.Message);
+                param.command1 = "error";
+            }
+            return param;
         }
 
         /// <summary>
@@ -328,22 +341,7 @@ namespace DorvoMex.Controllers
         /// </summary>
         private TVTAwesomiumParams changeBookingPassword(myViewBag v, TVTAwesomiumParams tvtParam)
         {
-            TVTAwesomiumParams param = new TVTAwesomiumParams();
-            try
-            {
-                string error = "";
-                TVTBookingElt be = bookingEltForUser(v, tvtParam.var1, ref error);
-                if (be == null) { AjouteDebug("changeBookingPassword " + error); param.command1 = error; return param; }
-                be.password = v.myTVTHelper.Encrypt(tvtParam.command6 ?? "");
-                bookingEltSave(v, be);
-                param = getBookingParameters1(v, tvtParam.var1);
-            }
-            catch (Exception e)
-            {
-                AjouteDebug("changeBookingPassword error:" + e.Message);
-                param.command1 = "error";
-            }
-            return param;
+            return changeUserBookingElt(v, tvtParam, "changeBookingPassword", be => be.password = v.myTVTHelper.Encrypt(tvtParam.command6 ?? ""));
         }
 
         /// <summary>
@@ -352,24 +350,12 @@ namespace DorvoMex.Controllers
         /// </summary>
         private TVTAwesomiumParams saveBookingToken(myViewBag v, TVTAwesomiumParams tvtParam)
         {
-            TVTAwesomiumParams param = new TVTAwesomiumParams();
-            try
+            return changeUserBookingElt(v, tvtParam, "saveBookingToken", be =>
             {
-                string error = "";
-                TVTBookingElt be = bookingEltForUser(v, tvtParam.var1, ref error);
-                if (be == null) { AjouteDebug("saveBookingToken " + error); param.command1 = error; return param; }
                 be.Param6 = tvtParam.command1 ?? "";
                 be.tokenIssuer = tvtParam.command2 ?? "";
                 be.tokenOriginalDate = DateTime.Now.ToString("dd/MM/yyyy", new CultureInfo("fr-FR"));
-                bookingEltSave(v, be);
-                param = getBookingParameters1(v, tvtParam.var1);
-            }
-            catch (Exception e)
-            {
-                AjouteDebug("saveBookingToken error:" + e.Message);
-                param.command1 = "error";
-            }
-            return param;
+            });
         }
 
         /// <summary>
@@ -806,8 +792,8 @@ namespace DorvoMex.Controllers
         }
 
         /// <summary>
-        /// The same for a record laid out per screen (TELREVEXWidgetEplv2): the row is added to
-        /// the foot database of the screen the layout entry names.
+        /// The same for a record laid out per screen (TELREVEXWidgetEplv2): the caller has matched
+        /// the layout entry to its screen's foot database m, where the row is added.
         /// </summary>
         private void createZenbetecPiedElt(myViewBag v, myXML res1, int i, ePLVScreen2 screen2, mdbForPied m)
         {
