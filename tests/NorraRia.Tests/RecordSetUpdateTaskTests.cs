@@ -65,5 +65,28 @@ namespace NorraRia.Tests
                 server.Stop();
             }
         }
+
+        /// <summary>
+        /// A due RecordSet whose source does not answer: the run fails and the RecordSet's failure count goes up.
+        /// </summary>
+        [Fact]
+        public async Task RecordSetWhoseSourceFailsIsCountedAsFailed()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using NorraRiaApp app = new NorraRiaApp();
+            string url = $"http://127.0.0.1:{port}/gone-{Guid.NewGuid():N}.xml";
+            int id = Convert.ToInt32(app.Scalar("INSERT INTO RecordSetCache (SourceUrl, CachePath, LastFetch, RefCount, UpdateFrequency, Title, IsActive, ConsecutiveFailures) VALUES (@url, 'c', @last, 1, 30, 'Gone', 1, 0); SELECT SCOPE_IDENTITY();",
+                ("@url", url), ("@last", DateTime.Now.AddHours(-1))));
+
+            using var scope = app.Services.CreateScope();
+            var result = await scope.ServiceProvider.GetRequiredService<RecordSetUpdateTask>().ExecuteAsync("{\"SpecificRecordSetIds\":[" + id + "]}");
+
+            Assert.False(result.Success);
+            Assert.Equal(1, result.ItemsFailed);
+            Assert.Equal(1L, Convert.ToInt64(app.Scalar("SELECT ConsecutiveFailures FROM RecordSetCache WHERE Id = @id", ("@id", id))));
+        }
     }
 }
