@@ -40,6 +40,8 @@ namespace NorraRia
             services.AddScoped<IMediaItemRepository, MediaItemRepository>();
             services.AddScoped<IScheduleRepository, ScheduleRepository>();
             services.AddScoped<IScheduleElementRepository, ScheduleElementRepository>();
+            services.AddScoped<IScheduleLevelRepository, ScheduleLevelRepository>();
+            services.AddScoped<IScheduleLevelsService, ScheduleLevelsService>();
             services.AddScoped<IArchivedFilesService, ArchivedFilesService>();
             services.AddScoped<ICacheMonitoringService, CacheMonitoringService>();
             services.AddScoped<IMapBoxRepository, MapBoxRepository>();

@@ -859,3 +859,17 @@ CREATE TABLE bookingElt (
     [Param6] NTEXT
 );
 GO
+
+-- schedule levels (ScheduleLevelRepository reads SELECT * by position, as the core does)
+CREATE TABLE ScheduleLevels (
+    [compteur] INT IDENTITY(1,1) PRIMARY KEY,
+    [level] INT,
+    [name] NVARCHAR(255),
+    [description] NVARCHAR(255),
+    [company_ID] INT,
+    [paramSL] NVARCHAR(4000),
+    [paramSL1] NVARCHAR(4000),
+    [masterLevel] INT,
+    [FlagsWA] INT
+);
+GO

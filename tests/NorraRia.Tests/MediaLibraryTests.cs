@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using NorraRia.Datas.Common.Services.Archive;
+using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Databases.Medias.Interfaces;
 using NorraRia.Datas.Databases.Scheduling.Interfaces;
 using QuaviZo.sources;
@@ -86,6 +87,22 @@ namespace NorraRia.Tests
             Assert.False((await repository.GetByIdAsync(inPlaylist.compteur)).archived);
             Assert.False((await repository.GetByIdAsync(recent.compteur)).archived);
             Assert.Single(Directory.GetFiles(Path.Combine(_app.DataDir, "medias", "misc", "logs", "media_cleanup")));
+        }
+        [Fact]
+        public async Task ScheduleLevelsAreFoundByTheirPathAndNamedFromTheRoot()
+        {
+            using IServiceScope scope = _app.Services.CreateScope();
+            IScheduleLevelsService levels = scope.ServiceProvider.GetRequiredService<IScheduleLevelsService>();
+            int company = Random.Shared.Next(100000, 900000);
+            int root = Convert.ToInt32(_app.Scalar("INSERT INTO ScheduleLevels (level, name, company_ID, masterLevel) VALUES (0, 'Company', @c, 0); SELECT SCOPE_IDENTITY();", ("@c", company)));
+            int city = Convert.ToInt32(_app.Scalar("INSERT INTO ScheduleLevels (level, name, company_ID, masterLevel) VALUES (@p, 'Paris', @c, @p); SELECT SCOPE_IDENTITY();", ("@p", root), ("@c", company)));
+            int hall = Convert.ToInt32(_app.Scalar("INSERT INTO ScheduleLevels (level, name, company_ID, masterLevel) VALUES (@p, 'Hall', @c, @r); SELECT SCOPE_IDENTITY();", ("@p", city), ("@c", company), ("@r", root)));
+
+            Assert.Equal(hall, await levels.GetScheduleLevelIdFromPathAsync("Company\\paris\\Hall", company));
+            Assert.Equal(-1, await levels.GetScheduleLevelIdFromPathAsync("Company\\Lyon", company));
+            Assert.Equal("Company\\Paris\\Hall", await levels.GetFullScheduleLevelNameAsync(hall));
+            Assert.Equal(new[] { root, city, hall }, (await levels.GetScheduleLevelsHierarchyAsync(company, 0)).Select(l => l.compteur));
+            Assert.Equal(new[] { city, hall }, (await levels.GetScheduleLevelsHierarchyAsync(company, city)).Select(l => l.compteur));
         }
     }
 }

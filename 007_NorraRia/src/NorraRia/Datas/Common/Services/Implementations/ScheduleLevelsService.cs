@@ -3,6 +3,7 @@ using QuaviZo.sources;
 using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Databases.Scheduling.Interfaces;
 using NorraRia.Models.Users;
+using TVTUser = NorraRia.Models.Users.TVTUser;
 
 namespace NorraRia.Datas.Common.Services.Implementations
 {
