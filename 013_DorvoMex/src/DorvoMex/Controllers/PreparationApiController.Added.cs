@@ -988,18 +988,8 @@ namespace DorvoMex.Controllers
             {
                 AjouteDebug("createIKEAHFB5Tablette2 name=" + name + " id=" + mediaId + " mode=" + mode);
                 if (parent == null || mediaId == 0) return;
-                string levelName = Path.GetFileNameWithoutExtension(name);
-                ScheduleLevels sl = null;
-                List<ScheduleLevels> sll = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getScheduleLevelsListSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, v.telrevexUser, parent.compteur, 1, "");
-                if (sll != null) sl = sll.FirstOrDefault(x => string.Compare(x.name, levelName, StringComparison.OrdinalIgnoreCase) == 0);
-                if (sl == null)
-                {
-                    int newId = v.myTELREVEXHelper.TELREVEX.telrevexEVW.ScheduleLevelsAddSubLevel(v.myTELREVEXHelper.TELREVEX.myCompanyID, parent.compteur, levelName, parent.paramSL, parent.masterLevel);
-                    if (newId == 0) { AjouteDebug("createIKEAHFB5Tablette2 cannot create level " + levelName); return; }
-                    sll = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getScheduleLevelsListSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, v.telrevexUser, newId, 0, "");
-                    if (sll == null || sll.Count != 1) return;
-                    sl = sll[0];
-                }
+                ScheduleLevels sl = testeOuCreeScheduleLevel(v, parent.compteur, Path.GetFileNameWithoutExtension(name), parent);
+                if (sl == null) return;
                 sl.putArgument();
                 MediaItems mi = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getMediaItemFromIdSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, mediaId);
                 if (mi == null) return;
