@@ -30,7 +30,7 @@ namespace QuaviZo.booking
         /// identity endpoint of the given tenant. A non-success status throws an exception, and a
         /// fresh HttpClient is used for each call.
         /// </summary>
-        private async Task<string> GetAccessToken(string tenant, string clientId, string clientSecret, string scope)
+        internal static async Task<string> GetAccessToken(string tenant, string clientId, string clientSecret, string scope)
         {
             string url = string.Format(bookingSettings.LoginBaseUrl + "/{0}/oauth2/v2.0/token", tenant);
             using (var client = new HttpClient())
