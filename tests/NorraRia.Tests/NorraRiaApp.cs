@@ -4,6 +4,10 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.SqlClient;
 
+// Every app started here runs the task scheduler over the same database, and a scheduler that starts marks
+// the executions still running as interrupted: the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NorraRia.Tests
 {
     /// <summary>

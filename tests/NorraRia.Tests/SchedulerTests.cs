@@ -33,7 +33,13 @@ namespace NorraRia.Tests
             TaskExecution execution = Assert.Single(executions);
             Assert.Equal(TaskExecutionStatus.Failed, execution.Status);
             Assert.Contains("DeviceInfoUpdateTask", execution.ErrorMessage);
+            // the execution is stored first, then the task, then the lock is released
             ScheduledTask after = await scheduler.GetTaskByIdAsync(task.Id);
+            for (int i = 0; i < 50 && (after.ConsecutiveFailures == 0 || Convert.ToInt64(app.Scalar("SELECT COUNT(*) FROM TaskLocks WHERE TaskId = @id", ("@id", task.Id))) != 0); i++)
+            {
+                await Task.Delay(100);
+                after = await scheduler.GetTaskByIdAsync(task.Id);
+            }
             Assert.Equal(1, after.ConsecutiveFailures);
             Assert.True(after.NextExecutionDate > DateTime.UtcNow.AddMinutes(50));
             Assert.Equal(0L, Convert.ToInt64(app.Scalar("SELECT COUNT(*) FROM TaskLocks WHERE TaskId = @id", ("@id", task.Id))));
