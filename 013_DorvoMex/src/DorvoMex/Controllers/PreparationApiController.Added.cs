@@ -4,7 +4,6 @@ using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
@@ -265,31 +264,12 @@ namespace DorvoMex.Controllers
         }
 
         /// <summary>
-        /// Client-credentials token for Microsoft Graph (tenant's v2.0 token endpoint; the login
-        /// host comes from TVT_LOGIN_URL when set).
+        /// Client-credentials token for Microsoft Graph: the booking engine's (its login host from
+        /// TVT_LOGIN_URL when set).
         /// </summary>
-        private async Task<string> GetAccessToken(string tenant, string clientId, string clientSecret, string scope)
+        private Task<string> GetAccessToken(string tenant, string clientId, string clientSecret, string scope)
         {
-            string login = Environment.GetEnvironmentVariable("TVT_LOGIN_URL");
-            if (string.IsNullOrEmpty(login)) login = "https://login.microsoftonline.com";
-            using (HttpClient client = new HttpClient())
-            {
-                FormUrlEncodedContent postData = new FormUrlEncodedContent(new[]
-                {
-                    new KeyValuePair<string, string>("client_id", clientId),
-                    new KeyValuePair<string, string>("scope", scope),
-                    new KeyValuePair<string, string>("client_secret", clientSecret),
-                    new KeyValuePair<string, string>("grant_type", "client_credentials")
-                });
-                HttpResponseMessage response = await client.PostAsync(login.TrimEnd('/') + "/" + tenant + "/oauth2/v2.0/token", postData);
-                string json = await response.Content.ReadAsStringAsync();
-                if (!response.IsSuccessStatusCode)
-                {
-                    AjouteDebug("GetAccessToken error=" + response.StatusCode + " " + json);
-                    throw new Exception("cannot get access token: " + response.StatusCode);
-                }
-                return Newtonsoft.Json.Linq.JObject.Parse(json)["access_token"].ToString();
-            }
+            return QuaviZo.booking.bookingSystem.GetAccessToken(tenant, clientId, clientSecret, scope);
         }
 
         /// <summary>
