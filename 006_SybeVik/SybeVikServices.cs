@@ -13,6 +13,7 @@ namespace SybeVik
             services.AddSingleton<AdminConfigStore>();
             services.AddScoped<IContainerConfigService, ContainerConfigService>();
             services.AddScoped<SybeVik.ViewModels.ContainerConfigViewModel>();
+            services.AddHttpContextAccessor(); // LocalizationService's language from the address or cookie
             return services;
         }
     }

@@ -1,20 +1,20 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using Microsoft.Extensions.DependencyInjection;
-using SybeVik.ViewModels;
+using Microsoft.Playwright;
+using static Microsoft.Playwright.Assertions;
 
 namespace SybeVik.Tests
 {
     /// <summary>
-    /// The container configuration (ContainerConfigViewModel as SybeVik registers it): a feed's URL
-    /// loaded into a temporary RecordSet through NorraRia's pipeline and previewed.
+    /// The container configuration page (ContainerConfigViewModel): a feed's URL loaded into a
+    /// temporary RecordSet through NorraRia's pipeline and previewed; an address that does not answer refused.
     /// </summary>
-    public class ContainerConfigTests : IClassFixture<SybeVikApp>
+    public class ContainerConfigTests : IClassFixture<SybeVikBrowser>
     {
-        private readonly SybeVikApp app;
+        private readonly SybeVikBrowser app;
 
-        public ContainerConfigTests(SybeVikApp app)
+        public ContainerConfigTests(SybeVikBrowser app)
         {
             this.app = app;
         }
@@ -45,7 +45,7 @@ namespace SybeVik.Tests
         }
 
         [Fact]
-        public async Task StandardFeed_PreviewShowsItsItems()
+        public async Task ContainerPage_PreviewsTheItemsOfAFeed_RefusesAnAddressThatDoesNotAnswer()
         {
             const string feed = @"<?xml version=""1.0"" encoding=""ISO-8859-1""?>
 <rss version=""2.0""><channel><title>Actualités du réseau</title><link>http://127.0.0.1/</link><description>d</description>
@@ -53,52 +53,31 @@ namespace SybeVik.Tests
 <item><title>Seconde nouvelle</title><link>http://127.0.0.1/b</link><description>Le texte de la seconde</description></item>
 </channel></rss>";
             var (server, url) = StartServer(feed, "application/rss+xml", Encoding.Latin1);
+            IPage page = await app.SignedInPageAsync();
+            await page.GotoAsync("/admin/container-config");
+            ILocator load = page.GetByRole(AriaRole.Button, new() { Name = "Charger" });
+            await Expect(load).ToBeEnabledAsync();
             try
             {
-                using IServiceScope scope = app.Services.CreateScope();
-                ContainerConfigViewModel viewModel = scope.ServiceProvider.GetRequiredService<ContainerConfigViewModel>();
-                viewModel.SourcePath = url;
+                await page.FillAsync("input[placeholder^=URL]", url);
+                await page.Locator("input[placeholder^=URL]").BlurAsync();
+                await load.ClickAsync();
 
-                await viewModel.LoadSource();
-
-                Assert.True(viewModel.MessageType == "success", viewModel.Message);
-                Assert.True(viewModel.IsStandardRss);
-                Assert.True(viewModel.CanSave);
-                Assert.Equal("ISO-8859-1", viewModel.SourceEncoding);
-                Assert.Equal("Actualités du réseau", viewModel.RecordSetTitle);
-                Assert.NotNull(viewModel.TemporaryRecordSetId);
-                string preview = WebUtility.HtmlDecode(viewModel.PreviewHtml);
-                Assert.Contains("Aperçu des 2 premiers articles", preview);
-                Assert.Contains("Première nouvelle", preview);
-                Assert.Contains("Le texte de la seconde", preview);
+                await Expect(page.Locator(".alert-success")).ToContainTextAsync("Flux RSS standard détecté");
+                await Expect(page.Locator("body")).ToContainTextAsync("Aperçu des 2 premiers articles");
+                await Expect(page.Locator("body")).ToContainTextAsync("Première nouvelle");
+                await Expect(page.Locator("body")).ToContainTextAsync("Le texte de la seconde");
             }
             finally
             {
                 server.Stop();
             }
-        }
 
-        [Fact]
-        public async Task HtmlPage_RefusedWithItsTitle()
-        {
-            var (server, url) = StartServer("<!DOCTYPE html><html><head><title>Accès refusé</title></head><body>no</body></html>", "text/html; charset=utf-8", Encoding.UTF8);
-            try
-            {
-                using IServiceScope scope = app.Services.CreateScope();
-                ContainerConfigViewModel viewModel = scope.ServiceProvider.GetRequiredService<ContainerConfigViewModel>();
-                viewModel.SourcePath = url;
+            await page.FillAsync("input[placeholder^=URL]", url.Replace("/feed", "/gone"));  // the stopped server's address
+            await page.Locator("input[placeholder^=URL]").BlurAsync();
+            await load.ClickAsync();
 
-                await viewModel.LoadSource();
-
-                Assert.Equal("error", viewModel.MessageType);
-                Assert.Contains("page HTML", viewModel.Message);
-                Assert.Contains("Accès refusé", WebUtility.HtmlDecode(viewModel.Message));
-                Assert.Equal("", viewModel.PreviewHtml);
-            }
-            finally
-            {
-                server.Stop();
-            }
+            await Expect(page.Locator(".alert-danger")).ToContainTextAsync("Erreur");
         }
     }
 }

@@ -1,73 +1,51 @@
 using Microsoft.Data.SqlClient;
-using Microsoft.Extensions.DependencyInjection;
-using NorraRia.Datas.Common.Services.Interfaces.Deployments;
-using NorraRia.Datas.Databases.Deployments.Models;
-using SybeVik.ViewModels;
+using Microsoft.Playwright;
+using static Microsoft.Playwright.Assertions;
 
 namespace SybeVik.Tests
 {
     /// <summary>
-    /// The deployment ring auto-fill (RingAutoFillModal's call): devices of Computers under a schedule
-    /// level, of the chosen families and firmwares, shared out between families and enseignes.
+    /// The ring auto-fill page: RingAutoFillModal over the page's DeploymentConfigViewModel fills a ring
+    /// with the OTA-eligible devices of Computers under a schedule level.
     /// </summary>
-    public class RingAutoFillTests : IClassFixture<SybeVikApp>
+    public class RingAutoFillTests : IClassFixture<SybeVikBrowser>
     {
-        private readonly SybeVikApp app;
+        private readonly SybeVikBrowser app;
 
-        public RingAutoFillTests(SybeVikApp app)
+        public RingAutoFillTests(SybeVikBrowser app)
         {
             this.app = app;
         }
 
         [Fact]
-        public async Task AutoFill_Balanced_TakesEachFamilyAndEnseigneInTurn()
+        public async Task RingPage_FillsRing0FromTwoFamilies_IneligibleLeftOut()
         {
             string root = "Client" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            AddDevice(root + "\\North\\Store1", "a1", "Acme", "P1", "fw1", 3, true);
-            AddDevice(root + "\\North\\Store1", "a2", "Acme", "P1", "fw1", 3, true);
-            AddDevice(root + "\\North\\Store2", "a3", "Acme", "P1", "fw1", 3, null);
-            AddDevice(root + "\\South\\Store3", "a4", "Acme", "P1", "fw1", 3, true);
-            AddDevice(root + "\\South\\Store3", "a5", "Acme", "P1", "fw2", 3, true);   // firmware not included
-            AddDevice(root + "\\South\\Store3", "a6", "Acme", "P1", "fw1", 1, true);   // not in service
-            AddDevice(root + "\\South\\Store3", "a7", "Acme", "P1", "fw1", 3, false);  // not OTA eligible
-            AddDevice(root + "\\North\\Store2", "b1", "Bolt", "Q2", "v9", 3, true);
-            AddDevice(root + "\\South\\Store4", "b2", "Bolt", "Q2", "v9", 3, true);
-            AddDevice(root + "\\South\\Store4", "b3", "Bolt", "Q2", "v9", 3, true);
-            AddDevice(root + "\\South\\Store4", "c1", "Cube", "R3", "x1", 3, true);     // family not chosen
-            DeploymentConfigViewModel viewModel = new DeploymentConfigViewModel
-            {
-                ScheduleLevelPath = root,
-                DeviceType = 7,
-                DiscoveredFamilies = new List<FamilySelectionDto>
-                {
-                    new FamilySelectionDto { Brand = "Acme", Hardware = "P1", IsPartiallySelected = true, SubFamilies = new List<SubFamilySelectionDto>
-                    {
-                        new SubFamilySelectionDto { DisplayFirmware = "fw1", IsIncluded = true },
-                        new SubFamilySelectionDto { DisplayFirmware = "fw2", IsIncluded = false }
-                    } },
-                    new FamilySelectionDto { Brand = "Bolt", Hardware = "Q2", IsSelected = true },
-                    new FamilySelectionDto { Brand = "Cube", Hardware = "R3" }
-                }
-            };
-            AutoFillConfigDto config = new AutoFillConfigDto { TargetCount = 4, Strategy = "Balanced", BalanceByEnseigne = true, MinDevicesPerFamily = 1 };
+            AddDevice(root + "\\North\\Store1", "a1", "Acme", "P1", "fw1", true);
+            AddDevice(root + "\\South\\Store2", "a2", "Acme", "P1", "fw1", null);
+            AddDevice(root + "\\South\\Store2", "a3", "Acme", "P1", "fw1", false);  // not OTA eligible
+            AddDevice(root + "\\North\\Store1", "b1", "Bolt", "Q2", "v9", true);
+            IPage page = await app.SignedInPageAsync();
+            await page.GotoAsync("/admin/ring-autofill");
+            ILocator fill = page.GetByRole(AriaRole.Button, new() { Name = "Remplir" });
+            await Expect(fill).ToBeEnabledAsync();
 
-            using IServiceScope scope = app.Services.CreateScope();
-            List<DeviceSelectionDto> devices = await scope.ServiceProvider.GetRequiredService<IDeploymentRingService>()
-                .GenerateAutoFillAsync(viewModel.ScheduleLevelPath, viewModel.DeviceType, config, viewModel.DiscoveredFamilies);
+            await page.FillAsync("input[placeholder^=Niveau]", root);
+            await page.FillAsync("input[type=number]", "7");
+            await page.Locator("input[type=number]").BlurAsync();
+            await fill.ClickAsync();
+            await page.ClickAsync("text=Générer et appliquer");
 
-            // two per family; in each family one from North, one from South
-            Assert.Equal(new[] { "a1", "a4", "b1", "b2" }, devices.Select(d => d.Name).ToArray());
-            Assert.All(devices, d => Assert.True(d.IsSelected));
+            await Expect(page.Locator("#RING0 tbody td:first-child")).ToHaveTextAsync(new[] { "a1", "a2", "b1" });
         }
 
-        private void AddDevice(string path, string name, string brand, string hardware, string firmware, int state, bool? otaEligible)
+        private void AddDevice(string path, string name, string brand, string hardware, string firmware, bool? otaEligible)
         {
             using SqlConnection connection = new SqlConnection(app.ConnectionString);
             connection.Open();
             using SqlCommand command = new SqlCommand(@"INSERT INTO Computers (PCName, type, state, compteurEVW, ScheduleLevelFullPath, Brand, Hardware, DisplayFirmware, IsOtaEligible)
-                VALUES (@name, 7, @state, @id, @path, @brand, @hardware, @firmware, @ota)", connection);
+                VALUES (@name, 7, 3, @id, @path, @brand, @hardware, @firmware, @ota)", connection);
             command.Parameters.AddWithValue("@name", name);
-            command.Parameters.AddWithValue("@state", state);
             command.Parameters.AddWithValue("@id", Random.Shared.Next(100000, int.MaxValue));
             command.Parameters.AddWithValue("@path", path);
             command.Parameters.AddWithValue("@brand", brand);

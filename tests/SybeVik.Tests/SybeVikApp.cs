@@ -40,15 +40,7 @@ namespace SybeVik.Tests
         /// </summary>
         public async Task<HttpClient> SignedInClientAsync(int flag)
         {
-            string email = "admin" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test";
-            using (SqlConnection connection = new SqlConnection(ConnectionString))
-            {
-                connection.Open();
-                using SqlCommand command = new SqlCommand("INSERT INTO users (Name, email, company_ID, param3, flag) VALUES ('Test admin', @email, 1, 'secret1', @flag)", connection);
-                command.Parameters.AddWithValue("@email", email);
-                command.Parameters.AddWithValue("@flag", flag);
-                command.ExecuteNonQuery();
-            }
+            string email = AddUser(flag);
             HttpClient client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
             string page = await client.GetStringAsync("/account/login");
             string token = Regex.Match(page, "name=\"__RequestVerificationToken\" value=\"([^\"]+)\"").Groups[1].Value;
@@ -60,6 +52,21 @@ namespace SybeVik.Tests
             }));
             Assert.Equal("/admin/advanced-config", login.Headers.Location?.OriginalString);
             return client;
+        }
+
+        /// <summary>
+        /// A new user with the given flag (password secret1); gives its e-mail.
+        /// </summary>
+        public string AddUser(int flag)
+        {
+            string email = "admin" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test";
+            using SqlConnection connection = new SqlConnection(ConnectionString);
+            connection.Open();
+            using SqlCommand command = new SqlCommand("INSERT INTO users (Name, email, company_ID, param3, flag) VALUES ('Test admin', @email, 1, 'secret1', @flag)", connection);
+            command.Parameters.AddWithValue("@email", email);
+            command.Parameters.AddWithValue("@flag", flag);
+            command.ExecuteNonQuery();
+            return email;
         }
 
         protected override void Dispose(bool disposing)

@@ -5,16 +5,24 @@ namespace NorraRia.Datas.Common.Services.Implementations
     /// <summary>
     /// Texts by key from the "Localization" section of the settings (Localization:lang:key, then
     /// Localization:key); the code's default text when the key is not set there. One language per
-    /// scope (a user's circuit), Localization:DefaultLanguage at first.
+    /// scope (a user's circuit): the address's lang (LanguageSelector's ?lang=xx), kept in the "lang" cookie
+    /// for the pages that follow, else the cookie's, else Localization:DefaultLanguage.
     /// </summary>
     public class LocalizationService : ILocalizationService
     {
         private readonly IConfiguration _configuration;
 
-        public LocalizationService(IConfiguration configuration)
+        public LocalizationService(IConfiguration configuration, IHttpContextAccessor httpContextAccessor = null)
         {
             _configuration = configuration;
             CurrentLanguage = configuration?["Localization:DefaultLanguage"] ?? "fr";
+            HttpContext context = httpContextAccessor?.HttpContext;
+            string language = context?.Request.Query["lang"].FirstOrDefault();
+            if (!string.IsNullOrEmpty(language) && GetSupportedLanguages().ContainsKey(language))
+            {
+                context.Response.Cookies.Append("lang", language);
+            }
+            SetLanguageAsync(language ?? context?.Request.Cookies["lang"] ?? CurrentLanguage);
         }
 
         public string CurrentLanguage { get; private set; }
