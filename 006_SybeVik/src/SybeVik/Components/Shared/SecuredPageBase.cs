@@ -9,8 +9,8 @@ using SybeVik.Services;
 namespace SybeVik.Components.Shared
 {
     /// <summary>
-    /// Base of the admin pages: loads the signed-in user (NorraRia's users, by the e-mail of the
-    /// sign-in), refuses a page that needs a master admin to anyone else, then runs the page's
+    /// Base of the admin pages: loads the signed-in user (NorraRia's users, by the e-mail or name of
+    /// the sign-in, as IAuthenticationService accepts them), refuses a page that needs a master admin to anyone else, then runs the page's
     /// own initialisation.
     /// </summary>
     public abstract class SecuredPageBase : ComponentBase
@@ -36,7 +36,7 @@ namespace SybeVik.Components.Shared
             var email = state.User.Identity?.IsAuthenticated == true ? state.User.Identity.Name : null;
             if (!string.IsNullOrEmpty(email))
             {
-                CurrentUser = await UserRepository.GetUserAsync(email);
+                CurrentUser = await UserRepository.GetUserAsync(email) ?? await UserRepository.GetUserByNameAsync(email);
             }
             if (CurrentUser == null || (RequireMasterAdmin && !BitUtils.getBitFromValue(CurrentUser.flag, 2)))
             {
