@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using NorraRia.Datas.Common.Services.Interfaces;
 using NorraRia.Datas.Common.Services.Interfaces.RSS;
 using NorraRia.Datas.Configuration.Interfaces;
 using NorraRia.Models.RSS;
@@ -16,6 +17,7 @@ namespace SybeVik.Components.Shared
         [Inject] protected ITVToolsConfiguration TVToolsConfiguration { get; set; } = default!;
         [Inject] protected AdminConfigStore ConfigStore { get; set; } = default!;
         [Inject] protected IConfiguration Configuration { get; set; } = default!;
+        [Inject] protected IRecordSetCacheService RecordSetCacheService { get; set; } = default!;
 
         protected override string PageName => "AdminDashboard";
 
@@ -72,6 +74,8 @@ namespace SybeVik.Components.Shared
                 var request = new RssProcessingRequest
                 {
                     Url = manualTestUrl,
+                    // a temporary RecordSet (as the container configuration's) where the pipeline keeps the feed and its trace
+                    ExistingRecordSetId = await RecordSetCacheService.CreateTemporaryRecordSetAsync(manualTestUrl, "rss", null),
                     Mode = Enum.TryParse<ProcessingMode>(manualTestMode, out var mode) ? mode : ProcessingMode.New,
                     DownloadMedia = false
                 };
