@@ -4,7 +4,7 @@ using NorraRia.Datas.Configuration.Interfaces;
 namespace SybeVik.Services
 {
     /// <summary>
-    /// The admin pages' own settings (OAuth clients, federated servers, media cleanup, daily
+    /// The admin pages' own settings (OAuth clients, federated servers, daily
     /// maintenance), one JSON file each in TVToolsDir/admin.
     /// </summary>
     public class AdminConfigStore

@@ -1,14 +1,23 @@
+using System.Globalization;
 using System.Text.Json;
+using Microsoft.AspNetCore.Components;
+using NorraRia.Datas.Common.Services.Archive;
+using NorraRia.Datas.Configuration.Interfaces;
+using NorraRia.Models.Archive;
 using NorraRia.Models.Scheduling;
+using CleanupSettings = NorraRia.Models.Archive.MediaCleanupConfig;
 
 namespace SybeVik.Components.Shared
 {
     /// <summary>
-    /// Media cleanup (archiving of media no playlist uses) and daily maintenance settings, with
-    /// the last report/result of each.
+    /// Media cleanup (archiving of media no playlist uses: the archiving service's own settings and
+    /// reports) and daily maintenance settings, with the last report/result of each.
     /// </summary>
     public abstract partial class AdminDashboardBase
     {
+        [Inject] protected IArchivedFilesService ArchivedFilesService { get; set; } = default!;
+        [Inject] protected IBraraLinConfiguration BraraLinConfiguration { get; set; } = default!;
+
         protected MediaCleanupConfig mediaCleanupForm = new();
         protected bool mediaCleanupSaving;
         protected string mediaCleanupMessage = "";
@@ -32,7 +41,17 @@ namespace SybeVik.Components.Shared
         protected async Task SwitchToMediaCleanupTab()
         {
             activeTab = "media-cleanup";
-            mediaCleanupForm = await ConfigStore.LoadAsync<MediaCleanupConfig>("media-cleanup");
+            // what the service reads (<MediasDir>/misc/config/media_cleanup_config.json): this cloud's part, its defaults
+            var config = await ArchivedFilesService.LoadConfigAsync() ?? new CleanupSettings();
+            var cloud = config.Clouds?.FirstOrDefault(c => string.Equals(c.CloudName, ArchivedFilesService.GetNomCloud(), StringComparison.OrdinalIgnoreCase));
+            mediaCleanupForm = new MediaCleanupConfig
+            {
+                Enabled = config.Enabled && cloud?.Enabled == true,
+                DryRunMode = config.GlobalSettings?.DryRunMode ?? true,
+                MonthsThreshold = config.GlobalSettings?.MonthsThreshold ?? 6,
+                MaxArchivesPerRun = config.GlobalSettings?.MaxArchivesPerRun ?? 100,
+                TargetFolders = cloud?.TargetFolders?.Select(f => new TargetFolder { FolderId = f.FolderId, FolderPath = f.FolderPath ?? "", Description = f.Description ?? "" }).ToList() ?? new()
+            };
             await RefreshCleanupReport();
         }
 
@@ -46,7 +65,17 @@ namespace SybeVik.Components.Shared
             }
             else
             {
-                await ConfigStore.SaveAsync("media-cleanup", mediaCleanupForm);
+                // this cloud's part of the service's settings, the other clouds' kept
+                var config = await ArchivedFilesService.LoadConfigAsync() ?? new CleanupSettings();
+                var cloudName = ArchivedFilesService.GetNomCloud();
+                config.Clouds ??= new List<MediaCleanupCloudConfig>();
+                config.Clouds.RemoveAll(c => string.Equals(c.CloudName, cloudName, StringComparison.OrdinalIgnoreCase));
+                config.Clouds.Add(new MediaCleanupCloudConfig { CloudName = cloudName, Enabled = mediaCleanupForm.Enabled, TargetFolders = mediaCleanupForm.TargetFolders.Select(f => new MediaCleanupTargetFolder { FolderId = f.FolderId, FolderPath = f.FolderPath, Description = f.Description }).ToList() });
+                config.Enabled = config.Clouds.Any(c => c.Enabled);
+                config.GlobalSettings = new MediaCleanupGlobalSettings { DryRunMode = mediaCleanupForm.DryRunMode, MonthsThreshold = mediaCleanupForm.MonthsThreshold, MaxArchivesPerRun = mediaCleanupForm.MaxArchivesPerRun };
+                var path = Path.Combine(BraraLinConfiguration.MediasDir, "misc", "config", "media_cleanup_config.json");
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                await File.WriteAllTextAsync(path, JsonSerializer.Serialize(config, new JsonSerializerOptions { WriteIndented = true }));
                 mediaCleanupSuccess = true;
                 mediaCleanupMessage = LocalizationService.GetString("MediaCleanup.Saved", "Configuration enregistree");
             }
@@ -114,24 +143,39 @@ namespace SybeVik.Components.Shared
         }
 
         /// <summary>
-        /// The newest report of the cleanup (MediasDir/misc/reports/media_cleanup_*.json).
+        /// The newest report of the archiving service (MediasDir/misc/logs/media_cleanup/cleanup_report_*.log,
+        /// its "# name: value" lines).
         /// </summary>
         protected async Task RefreshCleanupReport()
         {
             cleanupReportLoading = true;
             lastCleanupReport = null;
-            var directory = Path.Combine(TVToolsConfiguration.MediasDir, "misc", "reports");
+            var directory = Path.Combine(BraraLinConfiguration.MediasDir, "misc", "logs", "media_cleanup");
             var file = Directory.Exists(directory)
-                ? new DirectoryInfo(directory).GetFiles("media_cleanup_*.json").OrderByDescending(f => f.LastWriteTime).FirstOrDefault()
+                ? new DirectoryInfo(directory).GetFiles("cleanup_report_*.log").OrderByDescending(f => f.LastWriteTime).FirstOrDefault()
                 : null;
             if (file != null)
             {
                 try
                 {
-                    lastCleanupReport = JsonSerializer.Deserialize<CleanupReport>(await File.ReadAllTextAsync(file.FullName)) ?? new CleanupReport();
-                    lastCleanupReport.ParsedSuccessfully = true;
+                    var values = (await File.ReadAllLinesAsync(file.FullName)).Where(l => l.StartsWith("# ") && l.Contains(": "))
+                        .ToDictionary(l => l.Substring(2, l.IndexOf(": ") - 2), l => l.Substring(l.IndexOf(": ") + 2));
+                    lastCleanupReport = new CleanupReport
+                    {
+                        ParsedSuccessfully = true,
+                        ExecutionDate = DateTime.ParseExact(values["Date"], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                        WasDryRun = values["Mode"].StartsWith("DRY RUN"),
+                        DurationSeconds = int.Parse(values["Duration"].TrimEnd('s')),
+                        TotalScanned = int.Parse(values["Total scanned"]),
+                        ProtectedByFlag = int.Parse(values["Protected by flag"]),
+                        ReferencedInPlaylists = int.Parse(values["Referenced in playlists"]),
+                        RecentFiles = int.Parse(values["Recent files"]),
+                        CandidatesFound = int.Parse(values["Candidates"]),
+                        FilesArchived = int.Parse(values["Files archived"]),
+                        TotalSizeMB = long.Parse(values["Total size (MB)"])
+                    };
                 }
-                catch (JsonException ex)
+                catch (Exception ex) when (ex is FormatException || ex is KeyNotFoundException)
                 {
                     lastCleanupReport = new CleanupReport { ErrorMessage = ex.Message };
                 }

@@ -29,6 +29,7 @@ namespace NorraRia.Models.Archive
     {
         public int FolderId { get; set; }
         public string? FolderPath { get; set; }
+        public string? Description { get; set; }
     }
 
     /// <summary>

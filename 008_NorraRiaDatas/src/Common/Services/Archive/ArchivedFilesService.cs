@@ -441,7 +441,7 @@ public class ArchivedFilesService : IArchivedFilesService
 	/// <summary>
 	/// R√©cup√®re le nom court du cloud √† partir de l'URL HTTP
 	/// </summary>
-	private string GetNomCloud()
+	public string GetNomCloud()
 	{
 		try
 		{

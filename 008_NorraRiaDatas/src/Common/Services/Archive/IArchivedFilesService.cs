@@ -11,5 +11,6 @@ namespace NorraRia.Datas.Common.Services.Archive
         Task<List<MediaCleanupCandidate>> DetectCandidatesAsync( HashSet<int> referencedMediaIds, CancellationToken cancellationToken = default);
         Task<MediaCleanupConfig?> LoadConfigAsync();
         Task WriteReportAsync(ArchiveResult result, List<MediaCleanupCandidate> candidates);
+        string GetNomCloud();
     }
 }
