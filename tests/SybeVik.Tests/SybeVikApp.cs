@@ -32,32 +32,48 @@ namespace SybeVik.Tests
             builder.UseSetting("BraraLin:ConnectionString", ConnectionString);
             builder.UseSetting("TVTools:TVToolsDir", DataDir);
             builder.UseSetting("TVTools:MediasDir", Path.Combine(DataDir, "medias"));
+            builder.UseSetting("BraraLin:MediasDir", Path.Combine(DataDir, "medias"));
             builder.UseSetting("BraraLin:BraraLinDir", DataDir);
         }
 
         /// <summary>
-        /// A client signed in through the login form as a new user with the given flag.
+        /// A new user with the given flag, password secret1: its name (its e-mail is name@test).
+        /// </summary>
+        public string AddUser(int flag)
+        {
+            string name = "admin" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using SqlConnection connection = new SqlConnection(ConnectionString);
+            connection.Open();
+            using SqlCommand command = new SqlCommand("INSERT INTO users (Name, email, company_ID, param3, flag) VALUES (@name, @email, 1, 'secret1', @flag)", connection);
+            command.Parameters.AddWithValue("@name", name);
+            command.Parameters.AddWithValue("@email", name + "@test");
+            command.Parameters.AddWithValue("@flag", flag);
+            command.ExecuteNonQuery();
+            return name;
+        }
+
+        /// <summary>
+        /// The login form sent with the given e-mail or name and password.
+        /// </summary>
+        public async Task<HttpResponseMessage> LoginAsync(HttpClient client, string login, string password)
+        {
+            string page = await client.GetStringAsync("/account/login");
+            string token = Regex.Match(page, "name=\"__RequestVerificationToken\" value=\"([^\"]+)\"").Groups[1].Value;
+            return await client.PostAsync("/account/login", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["__RequestVerificationToken"] = WebUtility.HtmlDecode(token),
+                ["email"] = login,
+                ["password"] = password
+            }));
+        }
+
+        /// <summary>
+        /// A client signed in through the login form, by e-mail, as a new user with the given flag.
         /// </summary>
         public async Task<HttpClient> SignedInClientAsync(int flag)
         {
-            string email = "admin" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test";
-            using (SqlConnection connection = new SqlConnection(ConnectionString))
-            {
-                connection.Open();
-                using SqlCommand command = new SqlCommand("INSERT INTO users (Name, email, company_ID, param3, flag) VALUES ('Test admin', @email, 1, 'secret1', @flag)", connection);
-                command.Parameters.AddWithValue("@email", email);
-                command.Parameters.AddWithValue("@flag", flag);
-                command.ExecuteNonQuery();
-            }
             HttpClient client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            string page = await client.GetStringAsync("/account/login");
-            string token = Regex.Match(page, "name=\"__RequestVerificationToken\" value=\"([^\"]+)\"").Groups[1].Value;
-            HttpResponseMessage login = await client.PostAsync("/account/login", new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["__RequestVerificationToken"] = WebUtility.HtmlDecode(token),
-                ["email"] = email,
-                ["password"] = "secret1"
-            }));
+            HttpResponseMessage login = await LoginAsync(client, AddUser(flag) + "@test", "secret1");
             Assert.Equal("/admin/advanced-config", login.Headers.Location?.OriginalString);
             return client;
         }
