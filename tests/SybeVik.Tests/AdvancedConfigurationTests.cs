@@ -4,8 +4,11 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
 using NorraRia.Datas.Common.Services.Archive;
+using NorraRia.Datas.Databases.Medias.Interfaces;
+using QuaviZo.sources;
 using SybeVik.Components.Pages.Admin;
 
 namespace SybeVik.Tests
@@ -124,19 +127,37 @@ namespace SybeVik.Tests
         public async Task MediaCleanupSaved_IsWhatTheArchivingServiceRunsWith()
         {
             using IServiceScope scope = app.Services.CreateScope();
+            IMediaItemRepository medias = scope.ServiceProvider.GetRequiredService<IMediaItemRepository>();
+            MediaItems folder = await medias.CreateAsync(new MediaItems { type = 1, dirType = 1, level = 0, name = "campagnes" + Guid.NewGuid().ToString("N").Substring(0, 8) }, "tester");
+            MediaItems old = await medias.CreateAsync(new MediaItems { type = 1, dirType = 0, level = folder.compteur, name = "old.mp4" }, "tester");
+            using (SqlConnection connection = new SqlConnection(app.ConnectionString))
+            {
+                connection.Open();
+                using SqlCommand command = new SqlCommand("UPDATE MediaItems SET lastModified = @old WHERE compteur = @id", connection);
+                command.Parameters.AddWithValue("@old", DateTime.Now.AddYears(-2));
+                command.Parameters.AddWithValue("@id", old.compteur);
+                command.ExecuteNonQuery();
+            }
             using BunitContext context = PageContext(scope);
             IRenderedComponent<AdvancedConfiguration> page = context.Render<AdvancedConfiguration>();
             page.FindAll("button").First(b => b.TextContent.Contains("Archivage Media")).Click();
 
+            // live, with the folder chosen in the folder selector as its target
             page.WaitForElement("#mcEnabled").Change(true);
             page.Find("#mcDryRun").Change(false);
-            page.FindAll("button").First(b => b.TextContent.Contains("Enregistrer")).Click();
+            page.FindAll("button").First(b => b.TextContent.Contains("Ajouter un dossier")).Click();
+            page.FindAll("button").First(b => b.TextContent.Contains("Parcourir")).Click();
+            page.WaitForAssertion(() => page.FindAll("li.list-group-item").First(li => li.TextContent.Contains(folder.name)).Click());
+            page.FindAll("button").First(b => b.TextContent == "OK").Click();
+            page.FindAll(".modal-footer button").First(b => b.TextContent.Contains("Enregistrer")).Click();
             page.WaitForElement("div.mt-2.text-success");
             ArchiveResult result = await scope.ServiceProvider.GetRequiredService<IArchivedFilesService>().ArchiveUnusedFilesAsync(new HashSet<int>());
             page.FindAll("button").First(b => b.TextContent.Contains("Actualiser")).Click();
 
             Assert.True(result.Success);
             Assert.False(result.WasDryRun);
+            Assert.Equal(1, result.FilesArchived);
+            Assert.True((await medias.GetByIdAsync(old.compteur)).archived);
             page.WaitForAssertion(() => Assert.Contains("LIVE", page.Find(".badge.bg-success").TextContent));
             Assert.Contains(Path.Combine("medias", "misc", "logs", "media_cleanup"), page.Markup);
         }
