@@ -2,6 +2,7 @@ using System.Net;
 using Bunit;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.SqlClient;
@@ -88,15 +89,24 @@ namespace SybeVik.Tests
 
         /// <summary>
         /// The page with SybeVikApp's services (the given scope's), shown to a new master admin signed in
-        /// by name; its buttons are clicked as in the browser.
+        /// by name, once it has loaded that user.
         /// </summary>
-        private BunitContext PageContext(IServiceScope scope)
+        private IRenderedComponent<AdvancedConfiguration> RenderPage(BunitContext context, IServiceScope scope)
         {
-            BunitContext context = new BunitContext();
             context.JSInterop.Mode = JSRuntimeMode.Loose;
             context.AddAuthorization().SetAuthorized(app.AddUser(4));
             context.Services.AddFallbackServiceProvider(scope.ServiceProvider);
-            return context;
+            IRenderedComponent<AdvancedConfiguration> page = context.Render<AdvancedConfiguration>();
+            page.WaitForState(() => page.RenderCount > 1);
+            return page;
+        }
+
+        /// <summary>
+        /// A click on the first element of the page that shows the text, done when its handler is.
+        /// </summary>
+        private static Task Click(IRenderedComponent<AdvancedConfiguration> page, string text, string selector = "button")
+        {
+            return page.FindAll(selector).First(e => e.TextContent.Contains(text)).ClickAsync(new MouseEventArgs());
         }
 
         [Fact]
@@ -110,15 +120,14 @@ namespace SybeVik.Tests
             await feeds.StartAsync();
             string url = feeds.Urls.First() + "/feed.xml";
             using IServiceScope scope = app.Services.CreateScope();
-            using BunitContext context = PageContext(scope);
-            IRenderedComponent<AdvancedConfiguration> page = context.Render<AdvancedConfiguration>();
+            using BunitContext context = new BunitContext();
+            IRenderedComponent<AdvancedConfiguration> page = RenderPage(context, scope);
 
-            page.Find("#manualUrl").Change(url);
-            page.FindAll("button").First(b => b.TextContent.Contains("Lancer le test")).Click();
-            page.WaitForAssertion(() => Assert.Contains("Voir trace", page.Markup), TimeSpan.FromSeconds(60));
-            page.FindAll("button").First(b => b.TextContent.Contains("Voir trace")).Click();
+            await page.Find("#manualUrl").ChangeAsync(url);
+            await Click(page, "Lancer le test");
+            await Click(page, "Voir trace");
 
-            string trace = page.WaitForElement(".modal-body pre").TextContent;
+            string trace = page.Find(".modal-body pre").TextContent;
             Assert.Contains("\"Url\": \"" + url + "\"", trace);
             Assert.Contains("PersistenceStep", trace);
         }
@@ -138,27 +147,27 @@ namespace SybeVik.Tests
                 command.Parameters.AddWithValue("@id", old.compteur);
                 command.ExecuteNonQuery();
             }
-            using BunitContext context = PageContext(scope);
-            IRenderedComponent<AdvancedConfiguration> page = context.Render<AdvancedConfiguration>();
-            page.FindAll("button").First(b => b.TextContent.Contains("Archivage Media")).Click();
+            using BunitContext context = new BunitContext();
+            IRenderedComponent<AdvancedConfiguration> page = RenderPage(context, scope);
+            await Click(page, "Archivage Media");
 
             // live, with the folder chosen in the folder selector as its target
-            page.WaitForElement("#mcEnabled").Change(true);
-            page.Find("#mcDryRun").Change(false);
-            page.FindAll("button").First(b => b.TextContent.Contains("Ajouter un dossier")).Click();
-            page.FindAll("button").First(b => b.TextContent.Contains("Parcourir")).Click();
-            page.WaitForAssertion(() => page.FindAll("li.list-group-item").First(li => li.TextContent.Contains(folder.name)).Click());
-            page.FindAll("button").First(b => b.TextContent == "OK").Click();
-            page.FindAll(".modal-footer button").First(b => b.TextContent.Contains("Enregistrer")).Click();
-            page.WaitForElement("div.mt-2.text-success");
+            await page.Find("#mcEnabled").ChangeAsync(true);
+            await page.Find("#mcDryRun").ChangeAsync(false);
+            await Click(page, "Ajouter un dossier");
+            await Click(page, "Parcourir");
+            page.WaitForAssertion(() => Assert.Contains(folder.name, page.Markup));
+            await Click(page, folder.name, "li.list-group-item");
+            await Click(page, "OK");
+            await Click(page, "Enregistrer", ".modal-footer button");
             ArchiveResult result = await scope.ServiceProvider.GetRequiredService<IArchivedFilesService>().ArchiveUnusedFilesAsync(new HashSet<int>());
-            page.FindAll("button").First(b => b.TextContent.Contains("Actualiser")).Click();
+            await Click(page, "Actualiser");
 
             Assert.True(result.Success);
             Assert.False(result.WasDryRun);
             Assert.Equal(1, result.FilesArchived);
             Assert.True((await medias.GetByIdAsync(old.compteur)).archived);
-            page.WaitForAssertion(() => Assert.Contains("LIVE", page.Find(".badge.bg-success").TextContent));
+            Assert.Contains("LIVE", page.Find(".badge.bg-success").TextContent);
             Assert.Contains(Path.Combine("medias", "misc", "logs", "media_cleanup"), page.Markup);
         }
     }
