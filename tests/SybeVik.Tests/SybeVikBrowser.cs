@@ -28,7 +28,7 @@ namespace SybeVik.Tests
         /// </summary>
         public async Task<IPage> SignedInPageAsync()
         {
-            string email = AddUser(4);
+            string email = AddUser(4) + "@test";
             IPage page = await browser.NewPageAsync(new BrowserNewPageOptions { BaseURL = ClientOptions.BaseAddress.ToString() });
             await page.GotoAsync("/account/login");
             await page.FillAsync("input[name=email]", email);
