@@ -32,5 +32,28 @@ namespace NorraRia.Tests
             HttpResponseMessage load = await client.PostAsync("/api/File/loadFile?path=" + Uri.EscapeDataString("matruVTV\\none.xml"), null);
             Assert.Equal(System.Net.HttpStatusCode.NotFound, load.StatusCode);
         }
+
+        [Fact]
+        public async Task ImportantMailCopiesMediasToMediasBisAndRefusesOthers()
+        {
+            HttpClient client = _app.CreateClient();
+            string medias = Path.Combine(_app.DataDir, "medias");
+            Directory.CreateDirectory(Path.Combine(medias, "shows"));
+            File.WriteAllText(Path.Combine(medias, "mail.txt"), "1");
+            File.WriteAllText(Path.Combine(medias, "shows", "mail 2.txt"), "2");
+            File.WriteAllText(Path.Combine(_app.DataDir, "secret.txt"), "3");
+
+            foreach (string name in new[] { "TVTCloud:Medias/mail.txt", "TVTCloud:/Medias/shows/mail%202.txt" })
+            {
+                HttpResponseMessage ok = await client.PostAsync("/api/File/importantMail?filename=" + Uri.EscapeDataString(name), null);
+                Assert.True(ok.IsSuccessStatusCode);
+            }
+            Assert.Equal("1", File.ReadAllText(Path.Combine(medias + "bis", "mail.txt")));
+            Assert.Equal("2", File.ReadAllText(Path.Combine(medias + "bis", "mail 2.txt")));
+
+            HttpResponseMessage outside = await client.PostAsync("/api/File/importantMail?filename=" + Uri.EscapeDataString("TVTCloud:Medias/" + Path.Combine(_app.DataDir, "secret.txt")), null);
+            Assert.False(outside.IsSuccessStatusCode);
+            Assert.False(File.Exists(Path.Combine(medias + "bis", "secret.txt")));
+        }
     }
 }

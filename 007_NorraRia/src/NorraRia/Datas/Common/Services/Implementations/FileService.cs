@@ -474,6 +474,8 @@ namespace NorraRia.Datas.Common.Services.Implementations
                     _logger.LogWarning("File {Filename} has an unsupported TVTCloud path format", filename);
                     return false;
                 }
+                normalizedPath = normalizedPath.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
+                shortFilename = Path.GetFileName(normalizedPath);
 
                 // Normalize path using existing method
                 normalizedPath = await SanitizeFilenameAsync(normalizedPath);
