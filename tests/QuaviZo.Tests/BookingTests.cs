@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using Microsoft.Exchange.WebServices.Data;
 using QuaviZo.booking;
 using QuaviZo.sources;
 
@@ -130,6 +131,36 @@ public class BookingTests : IClassFixture<BookingFixture>
         TVTRoomEvent e = Assert.Single(r.tvtr);
         Assert.Equal("Budget meeting", e.name);
         Assert.Contains("Budget meeting", File.ReadAllText(f.BookingFile(r)));
+    }
+
+    [Fact]
+    public void EwsRoom_TodaysEventsAreWritten_AndAnAddedAndADeletedEventAreFollowed()
+    {
+        var service = new ExchangeService(ExchangeVersion.Exchange2010_SP2);
+        var calendar = new FolderId(WellKnownFolderName.Calendar, "ewsroom@tests");
+        var events = new List<Appointment>();
+        foreach (string subject in new[] { "Standup", "Planning", "Retro" })
+        {
+            events.Add(new Appointment(service) { Subject = subject, Start = DateTime.Today.AddHours(9 + events.Count), End = DateTime.Today.AddHours(10 + events.Count) });
+        }
+        events[0].Save(calendar, SendInvitationsMode.SendToNone);
+        events[1].Save(calendar, SendInvitationsMode.SendToNone);
+        var (t, bat, r) = f.AddRoom(1, "http://127.0.0.1/EWS/Exchange.asmx", "ews room", CalendarFolder.Bind(service, calendar).Id.UniqueId);
+        t.password = everyWhereDatabase.CryptorEngine.TELREVEXEncrypt("room password");
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+
+        bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
+        string first = File.ReadAllText(f.BookingFile(r));
+        events[2].Save(calendar, SendInvitationsMode.SendToNone);
+        events[0].Delete(DeleteMode.HardDelete);
+        bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
+        string second = File.ReadAllText(f.BookingFile(r));
+
+        Assert.Contains("Standup", first);
+        Assert.Contains("Planning", first);
+        Assert.DoesNotContain("Standup", second);
+        Assert.Contains("Planning", second);
+        Assert.Contains("Retro", second);
     }
 
     [Fact]
