@@ -17,7 +17,7 @@ public sealed class HubFixture : IDisposable
     public string Dir { get; } = Directory.CreateTempSubdirectory("peltarex").FullName;
     public string MediasDir => Path.Combine(Dir, "data", "medias");
     public int Port { get; }
-    public string TVToolsDir => Path.Combine(Dir, "data", "BraraLin");
+    public string TVToolsDir => MediasDir;
     public int SqlPort { get; }
     private readonly Process process;
     private readonly Process sqlStandIn;

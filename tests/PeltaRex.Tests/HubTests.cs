@@ -94,14 +94,7 @@ public class HubTests(HubFixture hub) : IClassFixture<HubFixture>
     [Fact]
     public async Task RoomLookedUpByBookingCommand()
     {
-        Directory.CreateDirectory(Path.Combine(hub.MediasDir, "misc", "booking"));
-        File.WriteAllText(Path.Combine(hub.MediasDir, "misc", "booking", "7.xml"), "<room/>");
         using var c = await hub.Open(61);
-        await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤7¤x¤0\"}");
-        XElement found = BookingAnswer(await Receive(c));
-        Assert.Equal("10", found.Element("com")!.Value);
-        Assert.Equal("0", found.Element("var1")!.Value);
-
         await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤8¤x¤0\"}");
         XElement missing = BookingAnswer(await Receive(c));
         Assert.Equal("1", missing.Element("var1")!.Value);
@@ -115,5 +108,24 @@ public class HubTests(HubFixture hub) : IClassFixture<HubFixture>
         Assert.Equal("0", engine.Element("var1")!.Value);
         await Send(c, "{\"cmd\":200,\"id\":61,\"msg\":\"1¤987654¤x¤3\"}");
         Assert.Equal("cannot find room id=987654", BookingAnswer(await Receive(c)).Element("command1")!.Value);
+    }
+
+    [Fact]
+    public async Task RoomSyncedOnChannel1_IsBoundOnChannel0_AndCheckedInOnChannel7()
+    {
+        Room room = hub.AddRoom("synced room");
+        using var c = await hub.Open(71);
+        await Send(c, "{\"cmd\":0,\"id\":71,\"groupName\":\"g7\"}");
+        await Receive(c);
+
+        await Send(c, "{\"cmd\":200,\"id\":71,\"msg\":\"1¤" + room.id + "¤x¤1\"}");
+        Assert.Equal("0", BookingAnswer(await Receive(c)).Element("var1")!.Value);
+        await Send(c, "{\"cmd\":200,\"id\":71,\"msg\":\"1¤" + room.id + "¤x¤0\"}");
+        XElement bound = BookingAnswer(await Receive(c));
+        await Send(c, "{\"cmd\":200,\"id\":71,\"msg\":\"1¤" + room.id + "¤x¤7¤meeting-71\"}");
+        await Receive(c);
+
+        Assert.Equal("0", bound.Element("var1")!.Value);
+        Assert.Contains("meeting-71", File.ReadAllText(Path.Combine(hub.TVToolsDir, "misc", "booking", room.id + "_confirmed.xml")));
     }
 }
