@@ -95,11 +95,11 @@ namespace DorvoMex.Tests
         [Fact]
         public void LegalSettingsOfAFolderAreReadBack()
         {
-            // a folder of the shared media area (Medias\Videos\_default\...), which every user may read
+            // a folder of the shared media area (Medias\_default\...), which every user may read
             // (the area's folders are taken when other tests made them already)
             TVToolsLocalDatabase db = Admin.Db();
             Func<int, string, MediaItems> folderIn = (level, name) => db.chercheMediaItemFromNameSQL(name, level, 1) ?? db.createMediaItems(level, 1, 1, 0, name, name, 0, 0);
-            MediaItems shared = folderIn(folderIn(folderIn(0, "Medias").compteur, "Videos").compteur, "_default");
+            MediaItems shared = folderIn(folderIn(0, "Medias").compteur, "_default");
             MediaItems folder = db.createMediaItems(shared.compteur, 1, 1, 0, "legal", "legal", 0, 0);
             var user = new Admin(host);
 

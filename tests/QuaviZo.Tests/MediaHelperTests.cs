@@ -26,9 +26,8 @@ public class MediaHelperTests : IClassFixture<BookingFixture>
         h.TVT.VideosDir = medias;
         TVToolsLocalDatabase db = h.TVT.tvtEVW;
         MediaItems root = db.createMediaItems(0, 1, 1, 0, "Medias", "Medias", 0, 0);
-        MediaItems videos = db.createMediaItems(root.compteur, 1, 1, 0, "Videos", "Videos", 0, 0);
-        MediaItems a = db.createMediaItems(videos.compteur, 1, 1, 0, "A", "A", 0, 0);
-        MediaItems b = db.createMediaItems(videos.compteur, 1, 1, 0, "B", "B", 0, 0);
+        MediaItems a = db.createMediaItems(root.compteur, 1, 1, 0, "A", "A", 0, 0);
+        MediaItems b = db.createMediaItems(root.compteur, 1, 1, 0, "B", "B", 0, 0);
         MediaItems clip = db.createMediaItems(a.compteur, 1, 0, 0, "clip.mp4", "clip.mp4", 0, 0);
         Directory.CreateDirectory(Path.Combine(medias, "videos", "A"));
         File.WriteAllText(Path.Combine(medias, "videos", "A", "clip.mp4"), "frames");

@@ -11,8 +11,8 @@ namespace QuaviZo.Helper
 {
     public partial class helper
     {
-        // Path of dirID plus file, without the storage root: "Medias\Videos\A" + "b.mp4" gives
-        // "A\b.mp4", "Medias\Databases\D" + "" gives "D\". file alone when dirID is 0 or unknown.
+        // Path of dirID plus file, without the storage root: "Medias\A" + "b.mp4" gives
+        // "A\b.mp4", "Databases\D" + "" gives "D\". file alone when dirID is 0 or unknown.
         public string getFullMediaItemName1(int dirID, string file)
         {
             string res = "";
@@ -27,10 +27,7 @@ namespace QuaviZo.Helper
                     return file;
                 }
                 res = old + "\\" + file;
-                // the longest roots first, so "Medias\Databases\" is not cut as "Medias\"
-                if (res.StartsWith("Medias\\Databases\\", StringComparison.OrdinalIgnoreCase)) res = res.Substring(17);
-                else if (res.StartsWith("Databases\\", StringComparison.OrdinalIgnoreCase)) res = res.Substring(10);
-                else if (res.StartsWith("Medias\\Videos\\", StringComparison.OrdinalIgnoreCase)) res = res.Substring(14);
+                if (res.StartsWith("Databases\\", StringComparison.OrdinalIgnoreCase)) res = res.Substring(10);
                 else if (res.StartsWith("Medias\\", StringComparison.OrdinalIgnoreCase)) res = res.Substring(7);
             }
             catch (Exception ex)
@@ -87,13 +84,13 @@ namespace QuaviZo.Helper
             return System.Configuration.ConfigurationManager.AppSettings["mediasDir"] ?? "";
         }
 
-        // The file of a media path of the database ("Medias\Videos\A\b.mp4") under the medias
-        // folder: mediasDir\videos\A\b.mp4 (the area folder in lower case, as the controller writes
-        // it); the databases are under misc\databases.
+        // The file of a media path of the database ("Medias\A\b.mp4") under the medias folder:
+        // mediasDir\videos\A\b.mp4, as the controller writes it (the area folder in lower case);
+        // the databases are under misc\databases.
         private string getMediaFileName(string mediasDir, string fullPath)
         {
             string p = fullPath.Replace("\\\\", "\\").TrimStart('\\');
-            if (p.StartsWith("Medias\\", StringComparison.OrdinalIgnoreCase)) p = p.Substring(7);
+            if ((p + "\\").StartsWith("Medias\\", StringComparison.OrdinalIgnoreCase)) p = "videos" + p.Substring(6);
             if (p.StartsWith("Databases\\", StringComparison.OrdinalIgnoreCase)) p = "misc\\databases\\" + p.Substring(10);
             int i = p.IndexOf('\\');
             p = i < 0 ? p.ToLowerInvariant() : p.Substring(0, i).ToLowerInvariant() + p.Substring(i);

@@ -279,7 +279,7 @@ namespace DorvoMex.Controllers
                         // request the same index can be read again.
                         HttpPostedFile postedFile = httpRequest.Files[i];
 
-                        string tempPath = @"c:\Medias\videos\ChunkData\";
+                        string tempPath = mediasDir + @"\videos\ChunkData\";
                         // Runs on every file of every request, so .tmp files of uploads left
                         // unfinished for more than 15 minutes are cleared here.
                         RemoveTempFilesAfterDelay(tempPath, new TimeSpan(0, 15, 0));

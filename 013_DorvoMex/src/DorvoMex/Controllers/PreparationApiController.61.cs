@@ -260,7 +260,8 @@ namespace DorvoMex.Controllers
 
                 // Reconstruire le chemin
                 string sanitizedPath = string.Join("\\", parts);
-                if (hasDriveLetter)
+                // sous Mono (séparateur /) un chemin absolu commence par \ : il le garde comme un lecteur
+                if (hasDriveLetter || (Path.DirectorySeparatorChar == '/' && remainingPath.StartsWith("\\")))
                 {
                     sanitizedPath = driveLetter + "\\" + sanitizedPath;
                 }
