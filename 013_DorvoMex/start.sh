@@ -39,6 +39,8 @@ if [ -n "$appdir" ]; then
   mkdir -p "$appdir/prive"
   printf '<?xml version="1.0"?><TVTOptions><typeBase>2</typeBase><sqlName>127.0.0.1,%s</sqlName><sqlOptions>User Id=sa;Password=x;Encrypt=False</sqlOptions></TVTOptions>\n' \
     "$sqlport" > "$appdir/prive/TVTSchedulerOptions.xml"
+  # The tables of the core's own definition code (updateDatabaseDefinition, as the booking engine's start calls it).
+  csharp -lib:"$app/bin" -r:QuaviZo.dll -e "new QuaviZo.Helper.helper(\"$appdir\", \"$appdir\", \"logStart\").TVT.tvtEVW.updateDatabaseDefinition();" > "$run/define.log" 2>&1
 fi
 
 export MONO_IOMAP=all

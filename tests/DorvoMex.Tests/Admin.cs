@@ -12,13 +12,11 @@ namespace DorvoMex.Tests
 {
     /// <summary>
     /// A logged-in client of the served app for the action-group tests: the core's database on the
-    /// app's SQL Server stand-in (tables made once by the core's updateDatabaseDefinition, as the
-    /// desktop side makes them), a user stored through the core and the token LoginS answers for it.
+    /// app's SQL Server stand-in (tables made by start.sh through the core's updateDatabaseDefinition),
+    /// a user stored through the core and the token LoginS answers for it.
     /// </summary>
     public class Admin
     {
-        private static readonly object once = new object();
-        private static bool defined;
         private readonly HostFixture host;
         public TVTUser User { get; }
         public string Token { get; }
@@ -27,11 +25,6 @@ namespace DorvoMex.Tests
         {
             var tvt = new masterTVTClass { typeDB = 2, sqlOptions = "User Id=sa;Password=x;Encrypt=False" };
             tvt.tvtEVW = new TVToolsLocalDatabase(tvt, "127.0.0.1," + (Environment.GetEnvironmentVariable("SQL_PORT") ?? "14313"), "tests");
-            lock (once)
-            {
-                if (!defined) tvt.tvtEVW.updateDatabaseDefinition();
-                defined = true;
-            }
             return tvt.tvtEVW;
         }
 
