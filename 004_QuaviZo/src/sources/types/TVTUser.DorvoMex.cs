@@ -72,12 +72,22 @@ namespace QuaviZo.sources
             return u;
         }
 
+        // the members kept in param4 (the users table has no column of theirs), slot 1 first: NorraRia's TVTUser
+        // reads webAccessRights from slot 1 and webAccessval1 from slot 2
+        static readonly string[] param4Arguments = { "webAccessRights", "webAccessval1", "webAccessRights2", "webAccessval3",
+            "webAccessval4", "webAccessS7", "webAccessS7i", "everywhereUserType", "scheduleUserType", "uniqueID", "startingLevelmz",
+            "everyWhereLimitedUserSL", "lastModified", "lastModifiedFamily", "phone", "company", "jobTitle", "redmineUser",
+            "bookingEMail", "authorizedRoomIds", "authorizedRoomNames", "mediasAttachedPictos", "mediasAttachedGeneral",
+            "customAppUrl", "googleAutenticator", "googleAutenticatorTemp" };
+
         public void faitArgument()
         {
+            param4 = basicParametersClass.packFields(this, param4Arguments);
         }
 
         public void putArgument()
         {
+            basicParametersClass.unpackFields(this, param4, param4Arguments);
         }
     }
 }

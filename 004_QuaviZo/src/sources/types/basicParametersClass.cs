@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
 
 namespace QuaviZo.sources
 {
@@ -28,6 +30,52 @@ namespace QuaviZo.sources
                 if (comma > 0 && int.TryParse(part.Substring(0, comma), out n) && n == num) return part.Substring(comma + 1);
             }
             return "";
+        }
+
+        // the fields of o named in names, packed as arguments 1, 2, ... in that order (a data class's one list of
+        // which slot holds which member): an int 0, an empty string, false or an unset date is left out, a list of
+        // rights is its "userID,right" pairs in one comma-separated argument
+        public static string packFields(object o, string[] names)
+        {
+            string s = "";
+            for (int i = 0; i < names.Length; i++)
+            {
+                object v = o.GetType().GetField(names[i]).GetValue(o);
+                string arg = Convert.ToString(v, CultureInfo.InvariantCulture);
+                if (v is int && (int)v == 0) arg = "";
+                if (v is bool) arg = (bool)v ? "1" : "";
+                if (v is DateTime) arg = (DateTime)v == default(DateTime) ? "" : ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                if (v is List<SElementRights>) arg = string.Join(",", ((List<SElementRights>)v).ConvertAll(r => r._userID + "," + r._right));
+                s = addArgument(s, i + 1, arg);
+            }
+            return s;
+        }
+
+        // the fields of o named in names set back from arguments 1, 2, ... of source (packFields' reverse); a missing
+        // argument gives the field's empty value
+        public static void unpackFields(object o, string source, string[] names)
+        {
+            for (int i = 0; i < names.Length; i++)
+            {
+                FieldInfo f = o.GetType().GetField(names[i]);
+                string arg = getArgument(source, i + 1);
+                int n;
+                int.TryParse(arg, NumberStyles.Integer, CultureInfo.InvariantCulture, out n);
+                DateTime d;
+                DateTime.TryParseExact(arg, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out d);
+                if (f.FieldType == typeof(string)) f.SetValue(o, arg);
+                else if (f.FieldType == typeof(bool)) f.SetValue(o, arg == "1");
+                else if (f.FieldType == typeof(DateTime)) f.SetValue(o, d);
+                else if (f.FieldType == typeof(List<SElementRights>))
+                {
+                    List<SElementRights> l = new List<SElementRights>();
+                    string[] items = arg.Split(',');
+                    for (int j = 0; j + 1 < items.Length; j += 2)
+                        l.Add(new SElementRights { _userID = int.Parse(items[j]), _right = int.Parse(items[j + 1]) });
+                    f.SetValue(o, l);
+                }
+                else f.SetValue(o, n);
+            }
         }
 
         // number of comma-separated items of an argument

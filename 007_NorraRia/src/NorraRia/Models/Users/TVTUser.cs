@@ -54,15 +54,17 @@ namespace NorraRia.Models.Users
 
         // decoded from param4 by putArgument
         public int webAccessRights;
-        // account type in the low four bits (4, 5: read only), as in the core's TVTUser; no param4 slot is known for it
+        // account type in the low four bits (4, 5: read only), as in the core's TVTUser
         public int webAccessval1;
 
         /// <summary>
-        /// Decodes param4 ("num,value¤num,value", keys in ascending order): 1 = webAccessRights.
+        /// Decodes param4 ("num,value¤num,value", keys in ascending order) as the core's TVTUser packs it:
+        /// 1 = webAccessRights, 2 = webAccessval1.
         /// </summary>
         public void putArgument()
         {
             int.TryParse(getArgument(param4, 1), out webAccessRights);
+            int.TryParse(getArgument(param4, 2), out webAccessval1);
         }
 
         private string getArgument(string source, int num)
