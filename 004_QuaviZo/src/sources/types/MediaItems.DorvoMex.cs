@@ -46,12 +46,19 @@ namespace QuaviZo.sources
             root = roo;
         }
 
+        // the members kept in paramSEI (the MediaItems table has no column of theirs), slot 1 first
+        static readonly string[] paramSEIArguments = { "var1", "var5", "var6", "author", "background", "defaultColor1", "defaultColor2",
+            "defaultColor3", "excelExport", "excelName", "excelS1", "excelS2", "excelSheet", "playlistAnnonceur", "playlistStats",
+            "soundLevel", "thumbnailType", "_slRightL" };
+
         public void faitArgument()
         {
+            paramSEI = basicParametersClass.packFields(this, paramSEIArguments);
         }
 
         public void putArgument()
         {
+            basicParametersClass.unpackFields(this, paramSEI, paramSEIArguments);
         }
     }
 }

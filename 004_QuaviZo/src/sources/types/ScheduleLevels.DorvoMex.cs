@@ -42,12 +42,23 @@ namespace QuaviZo.sources
         public int type;
         public string ville = "";
 
+        // the members kept in paramSL (the settings a sub-level gets from its parent, which passes its paramSL to
+        // ScheduleLevelsAddSubLevel) and in paramSL1 (the level's own: heritage 0 = the sub-level inherits), slot 1 first
+        static readonly string[] paramSLArguments = { "masterMode", "publishMode", "timeSlot", "tvtcond", "tvtcond2", "advancedMode", "timeZone" };
+        static readonly string[] paramSL1Arguments = { "heritage", "Kasa", "KasaMail", "KasaPassword", "KasaToken", "jjID", "Societe",
+            "adresse", "codePostal", "ville", "pays", "clientName", "clientPrenom", "clientMail", "clientTel", "clientPortable",
+            "adminName", "adminMail", "adminTel", "adminPortable", "commentaires", "DistributeurId", "InstallateurId", "Integrateur" };
+
         public void faitArgument()
         {
+            paramSL = basicParametersClass.packFields(this, paramSLArguments);
+            paramSL1 = basicParametersClass.packFields(this, paramSL1Arguments);
         }
 
         public void putArgument()
         {
+            basicParametersClass.unpackFields(this, paramSL, paramSLArguments);
+            basicParametersClass.unpackFields(this, paramSL1, paramSL1Arguments);
         }
     }
 }

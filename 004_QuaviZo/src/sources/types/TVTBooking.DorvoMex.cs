@@ -12,6 +12,9 @@ namespace QuaviZo.sources
 
         public void putArgument()
         {
+            basicParametersClass.unpackFields(this, Param1, param1Arguments);
+            myRecurBooking = Param3 == "" ? null : new recurBooking();
+            if (myRecurBooking != null) basicParametersClass.unpackFields(myRecurBooking, Param3, param3Arguments);
         }
     }
 

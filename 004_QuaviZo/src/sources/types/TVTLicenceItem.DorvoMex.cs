@@ -14,6 +14,7 @@ namespace QuaviZo.sources
 
         public void faitArgument()
         {
+            Param1 = basicParametersClass.packFields(this, param1Arguments);
         }
     }
 }

@@ -12,9 +12,12 @@ namespace QuaviZo.sources
         public int level;
         public string name = "";
 
-        // Called once the row is read; no field of the core is kept in the Param arguments.
+        // the members kept in Param1 (the Licences table has no column of theirs), slot 1 first
+        static readonly string[] param1Arguments = { "dtStart", "dtEnd", "nbreDiffs", "type", "types", "licId" };
+
         public void putArgument()
         {
+            basicParametersClass.unpackFields(this, Param1, param1Arguments);
         }
     }
 }

@@ -48,9 +48,18 @@ namespace QuaviZo.sources
         public int synchro;
         public string title = "";
 
-        // Called before the row is written; no field of the core is kept in the Param arguments.
+        // the members kept in Param1 (RoomTVToolsEvents has no column of theirs; Param2 holds the exception days)
+        // and the fields of myRecurBooking kept in Param3 (none when there is no recurrence), slot 1 first
+        static readonly string[] param1Arguments = { "consentName", "consentId", "consentDate" };
+        static readonly string[] param3Arguments = { "recurrenceType", "startDate", "endDate", "endMode", "endAfter", "dailyEveryMode",
+            "weeklyEvery", "weeklyDays", "monthlyMode", "monthlyDay", "monthlyEveryMonth", "monthlyThe", "monthlyTheDay", "yearlyMode",
+            "yearlyEvery", "yearlyDay", "yearlyMonth", "yearlyWeekDay" };
+
+        // Called before the row is written.
         public void faitArgument()
         {
+            Param1 = basicParametersClass.packFields(this, param1Arguments);
+            Param3 = myRecurBooking == null ? "" : basicParametersClass.packFields(myRecurBooking, param3Arguments);
         }
     }
 }
