@@ -211,6 +211,27 @@ namespace DorvoMex
         }
 
         /// <summary>
+        /// Mono's session module ignores SetSessionStateBehavior and gives session state only to a handler
+        /// that implements IRequiresSessionState, so the Web API handler is wrapped in one that does.
+        /// </summary>
+        protected void Application_PostMapRequestHandler()
+        {
+            IHttpAsyncHandler handler = HttpContext.Current.Handler as IHttpAsyncHandler;
+            if (IsWebApiRequest() && handler != null && !(handler is IRequiresSessionState))
+                HttpContext.Current.Handler = new SessionHandler(handler);
+        }
+
+        private class SessionHandler : IHttpAsyncHandler, IRequiresSessionState
+        {
+            private readonly IHttpAsyncHandler inner;
+            public SessionHandler(IHttpAsyncHandler inner) { this.inner = inner; }
+            public bool IsReusable { get { return false; } }
+            public void ProcessRequest(HttpContext context) { inner.ProcessRequest(context); }
+            public IAsyncResult BeginProcessRequest(HttpContext context, AsyncCallback cb, object extraData) { return inner.BeginProcessRequest(context, cb, extraData); }
+            public void EndProcessRequest(IAsyncResult result) { inner.EndProcessRequest(result); }
+        }
+
+        /// <summary>
         /// Only a preflight from a listed origin is answered here. Any other OPTIONS request
         /// continues through the normal pipeline.
         /// </summary>
