@@ -7,7 +7,7 @@ namespace DorvoMex.Tests
 {
     /// <summary>
     /// Starts DorvoMex the way the README says (013_DorvoMex/start.sh, which also starts the SQL
-    /// Server stand-in) and stops it when the tests are done.
+    /// Server stand-in), stores the databases' root folder, and stops it when the tests are done.
     /// </summary>
     public class HostFixture : IDisposable
     {
@@ -24,6 +24,9 @@ namespace DorvoMex.Tests
             RepoDir = dir ?? throw new InvalidOperationException("Backend.sln not found above the tests");
             AppDataDir = Path.Combine(RepoDir, "013_DorvoMex", "data", "BraraLin", "webaccessAPI");
             Run("start");
+            // the root folder of the databases, as the desktop side makes it
+            QuaviZo.sources.TVToolsLocalDatabase db = Admin.Db();
+            if (db.getRootMediaItemIDSQL(0, 5) == 0) db.createMediaItemsSQL(0, 5, 1, 0, "Databases", "Databases", 0, 0);
             Client = new HttpClient { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromSeconds(60) };
         }
 

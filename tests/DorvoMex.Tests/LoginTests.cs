@@ -10,7 +10,8 @@ namespace DorvoMex.Tests
 {
     /// <summary>
     /// Name and password login (LoginS → Login0) of a user stored through the core, and an
-    /// [Authorize] action called with and without the token it answers.
+    /// [Authorize] action called with and without the token it answers; a two-factor enrolment
+    /// (genericCommand 38, 39, 40) after which the login asks for the PIN.
     /// </summary>
     [Collection("host")]
     public class LoginTests
@@ -33,9 +34,9 @@ namespace DorvoMex.Tests
             return email;
         }
 
-        private HttpResponseMessage Login(string email, string password)
+        private HttpResponseMessage Login(string email, string password, string pin = null)
         {
-            var body = new Newtonsoft.Json.Linq.JObject { ["command1"] = email, ["command2"] = password };
+            var body = new Newtonsoft.Json.Linq.JObject { ["command1"] = email, ["command2"] = password, ["command3"] = pin };
             return host.Client.PostAsync("api/PreparationApi/LoginS", new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result;
         }
 
@@ -68,6 +69,20 @@ namespace DorvoMex.Tests
 
             Assert.Equal(HttpStatusCode.Unauthorized, Login(email, "wrong-Pass").StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, Login("nobody@example.com", "s3cret-Pass").StatusCode);
+        }
+
+        [Fact]
+        public void AfterTwoFactorEnrolmentTheLoginTakesTheRightPinAndRefusesAWrongOne()
+        {
+            var admin = new Admin(host);
+            string key = (string)Newtonsoft.Json.Linq.JObject.Parse(admin.Post("genericCommand", new { com = 38 }))["command3"];
+            string pin = new OtpNet.Totp(OtpNet.Base32Encoding.ToBytes(key)).ComputeTotp();
+            string confirmed = admin.Post("genericCommand", new { com = 39, var1 = 1, command1 = pin });
+            admin.Post("genericCommand", new { com = 40 });
+
+            Assert.Contains("\"command1\":\"OK\"", confirmed);
+            Assert.Equal(HttpStatusCode.OK, Login(admin.User.email, "s3cret-Pass", pin).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Login(admin.User.email, "s3cret-Pass", "000000").StatusCode);
         }
     }
 }
