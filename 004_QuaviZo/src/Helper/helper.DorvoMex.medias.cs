@@ -11,8 +11,9 @@ namespace QuaviZo.Helper
 {
     public partial class helper
     {
-        // Path of dirID plus file, without the storage root: "Medias\A" + "b.mp4" gives
-        // "A\b.mp4", "Databases\D" + "" gives "D\". file alone when dirID is 0 or unknown.
+        // Path of dirID plus file, without the storage root (whose name updateDatabaseDefinition
+        // empties): "A" or "Medias\A" + "b.mp4" gives "A\b.mp4", "Databases\D" + "" gives "D\".
+        // file alone when dirID is 0 or unknown.
         public string getFullMediaItemName1(int dirID, string file)
         {
             string res = "";
@@ -84,17 +85,14 @@ namespace QuaviZo.Helper
             return System.Configuration.ConfigurationManager.AppSettings["mediasDir"] ?? "";
         }
 
-        // The file of a media path of the database ("Medias\A\b.mp4") under the medias folder:
-        // mediasDir\videos\A\b.mp4, as the controller writes it (the area folder in lower case);
-        // the databases are under misc\databases.
-        private string getMediaFileName(string mediasDir, string fullPath)
+        // The file (or folder) of item id, or of file in folder id, as the controller writes it:
+        // mediasDir\<area of the item's type>\<getFullMediaItemName1>, the medias (type 1) under
+        // videos, the databases (5) under misc\Databases, the designs (0) and commands (3) under
+        // their own area.
+        private string getMediaFileName(string mediasDir, int type, int id, string file = "")
         {
-            string p = fullPath.Replace("\\\\", "\\").TrimStart('\\');
-            if ((p + "\\").StartsWith("Medias\\", StringComparison.OrdinalIgnoreCase)) p = "videos" + p.Substring(6);
-            if (p.StartsWith("Databases\\", StringComparison.OrdinalIgnoreCase)) p = "misc\\databases\\" + p.Substring(10);
-            int i = p.IndexOf('\\');
-            p = i < 0 ? p.ToLowerInvariant() : p.Substring(0, i).ToLowerInvariant() + p.Substring(i);
-            string f = mediasDir.TrimEnd('\\', '/') + "\\" + p;
+            string area = type == 0 ? "designs" : type == 3 ? "commands" : type == 5 ? "misc\\Databases" : "videos";
+            string f = mediasDir.TrimEnd('\\', '/') + "\\" + area + "\\" + getFullMediaItemName1(id, file).TrimEnd('\\');
             return f.Replace('\\', Path.DirectorySeparatorChar);
         }
 
@@ -115,8 +113,8 @@ namespace QuaviZo.Helper
                 n.paramSEI = src.paramSEI;
                 n.condSEI = src.condSEI;
                 string mediasDir = getMediasDir();
-                string srcFile = getMediaFileName(mediasDir, TVT.tvtEVW.GetMediaFullPathSQL(src.compteur));
-                string destFile = getMediaFileName(mediasDir, TVT.tvtEVW.GetMediaFullPathSQL(n.compteur));
+                string srcFile = getMediaFileName(mediasDir, src.type, src.compteur);
+                string destFile = getMediaFileName(mediasDir, n.type, n.compteur);
                 if (File.Exists(srcFile))
                 {
                     creeTousDirectory(destFile);
@@ -140,8 +138,8 @@ namespace QuaviZo.Helper
         {
             try
             {
-                string oldFile = getMediaFileName(mediasDir, TVT.tvtEVW.GetMediaFullPathSQL(mi.compteur));
-                string newFile = getMediaFileName(mediasDir, TVT.tvtEVW.GetMediaFullPathSQL(newLevel) + "\\" + mi.name);
+                string oldFile = getMediaFileName(mediasDir, mi.type, mi.compteur);
+                string newFile = getMediaFileName(mediasDir, mi.type, newLevel, mi.name);
                 if (File.Exists(oldFile))
                 {
                     creeTousDirectory(newFile);
@@ -191,7 +189,7 @@ namespace QuaviZo.Helper
             {
                 MediaItems dir = TVT.tvtEVW.getMediaItem(level);
                 if (dir == null) return false;
-                string folder = getMediaFileName(getMediasDir(), TVT.tvtEVW.GetMediaFullPathSQL(level));
+                string folder = getMediaFileName(getMediasDir(), dir.type, level);
                 if (!Directory.Exists(folder)) return false;
                 foreach (string f in Directory.GetFiles(folder))
                 {
