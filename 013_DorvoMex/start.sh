@@ -43,6 +43,11 @@ if [ -n "$appdir" ]; then
   csharp -lib:"$app/bin" -r:QuaviZo.dll -e "new QuaviZo.Helper.helper(\"$appdir\", \"$appdir\", \"logStart\").TVT.tvtEVW.updateDatabaseDefinition();" > "$run/define.log" 2>&1
 fi
 
+# The controller names the databases' folder misc\Databases and misc\databases, one folder on Windows: here too.
+medias="$(sed -n 's/.*key="mediasDir" value="\([^"]*\)".*/\1/p' "$app/machine.config")"
+mkdir -p "$medias/misc/Databases"
+[ -e "$medias/misc/databases" ] || ln -s Databases "$medias/misc/databases"
+
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$fport" \
   > "$run/fastcgi.log" 2>&1 &
