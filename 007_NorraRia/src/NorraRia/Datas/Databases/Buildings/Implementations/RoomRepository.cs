@@ -62,17 +62,7 @@ namespace NorraRia.Datas.Databases.Buildings.Implementations
             {
                 room.site = site.id;
                 room.modifs = false;
-                room.faitArgument();
-                using SqlCommand command = new SqlCommand("INSERT INTO Room([site],[name],[Description],[type],[capacity],[Flags1],[Flags2],[Param1]) VALUES (@site,@name,@Description,@type,@capacity,@Flags1,@Flags2,@Param1); SELECT SCOPE_IDENTITY();", myConnection);
-                command.Parameters.AddWithValue("@site", room.site);
-                command.Parameters.AddWithValue("@name", room.name ?? "");
-                command.Parameters.AddWithValue("@Description", room.description ?? "");
-                command.Parameters.AddWithValue("@type", room.type);
-                command.Parameters.AddWithValue("@capacity", room.capacity);
-                command.Parameters.AddWithValue("@Flags1", room.Flags1);
-                command.Parameters.AddWithValue("@Flags2", room.Flags2);
-                command.Parameters.AddWithValue("@Param1", room.Param1 ?? "");
-                room.id = Convert.ToInt32(await command.ExecuteScalarAsync());
+                await AddAsync(myConnection, room);
             }
         }
         public async Task AddAsync(SqlConnection myConnection, Room room)
