@@ -4,16 +4,8 @@ namespace QuaviZo.sources
     /// A row of MapBoxMT: a mapBoxItem with its call limits (authorized, refreshEvery, maxCallsPerDay)
     /// and integer parameters.
     /// </summary>
-    public class mapBoxMTItem
+    public class mapBoxMTItem : everyWhereDatabase.mapBoxItem
     {
-        public int counter;
-        public int type;
-        public string param1 = "";
-        public string param2 = "";
-        public string param3 = "";
-        public string param4 = "";
-        public DateTime asked;
-        public DateTime last;
         public int authorized;
         public int refreshEvery;
         public int maxCallsPerDay;

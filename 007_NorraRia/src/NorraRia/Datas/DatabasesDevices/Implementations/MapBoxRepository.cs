@@ -30,14 +30,7 @@ namespace NorraRia.Datas.DatabasesDevices.Implementations
             while (await reader.ReadAsync())
             {
                 var item = new mapBoxItem();
-                if (!reader.IsDBNull(0)) item.counter = reader.GetInt32(0);
-                if (!reader.IsDBNull(1)) item.type = reader.GetInt32(1);
-                if (!reader.IsDBNull(2)) item.param1 = reader.GetString(2);
-                if (!reader.IsDBNull(3)) item.param2 = reader.GetString(3);
-                if (!reader.IsDBNull(4)) item.param3 = reader.GetString(4);
-                if (!reader.IsDBNull(5)) item.param4 = reader.GetString(5);
-                if (!reader.IsDBNull(6)) item.asked = reader.GetDateTime(6);
-                if (!reader.IsDBNull(7)) item.last = reader.GetDateTime(7);
+                Read(reader, item);
                 list.Add(item);
             }
             return list;
@@ -48,7 +41,7 @@ namespace NorraRia.Datas.DatabasesDevices.Implementations
             using var connection = new SqlConnection(_connectionString);
             await connection.OpenAsync();
             using var command = new SqlCommand("INSERT INTO MapBox([type],[param1],[param2],[param3],[param4],[asked],[last]) VALUES (@type,@param1,@param2,@param3,@param4,@asked,@last); SELECT SCOPE_IDENTITY();", connection);
-            AddParameters(command, item.type, item.param1, item.param2, item.param3, item.param4, item.asked, item.last);
+            AddParameters(command, item);
             item.counter = Convert.ToInt32(await command.ExecuteScalarAsync());
             return item.counter;
         }
@@ -58,7 +51,7 @@ namespace NorraRia.Datas.DatabasesDevices.Implementations
             using var connection = new SqlConnection(_connectionString);
             await connection.OpenAsync();
             using var command = new SqlCommand("UPDATE MapBox SET [type]=@type,[param1]=@param1,[param2]=@param2,[param3]=@param3,[param4]=@param4,[asked]=@asked,[last]=@last WHERE [compteur]=@id;", connection);
-            AddParameters(command, item.type, item.param1, item.param2, item.param3, item.param4, item.asked, item.last);
+            AddParameters(command, item);
             command.Parameters.Add("@id", SqlDbType.Int).Value = item.counter;
             return await command.ExecuteNonQueryAsync() > 0;
         }
@@ -78,14 +71,7 @@ namespace NorraRia.Datas.DatabasesDevices.Implementations
             while (await reader.ReadAsync())
             {
                 var item = new mapBoxMTItem();
-                if (!reader.IsDBNull(0)) item.counter = reader.GetInt32(0);
-                if (!reader.IsDBNull(1)) item.type = reader.GetInt32(1);
-                if (!reader.IsDBNull(2)) item.param1 = reader.GetString(2);
-                if (!reader.IsDBNull(3)) item.param2 = reader.GetString(3);
-                if (!reader.IsDBNull(4)) item.param3 = reader.GetString(4);
-                if (!reader.IsDBNull(5)) item.param4 = reader.GetString(5);
-                if (!reader.IsDBNull(6)) item.asked = reader.GetDateTime(6);
-                if (!reader.IsDBNull(7)) item.last = reader.GetDateTime(7);
+                Read(reader, item);
                 if (!reader.IsDBNull(8)) item.authorized = reader.GetInt32(8);
                 if (!reader.IsDBNull(9)) item.refreshEvery = reader.GetInt32(9);
                 if (!reader.IsDBNull(10)) item.maxCallsPerDay = reader.GetInt32(10);
@@ -143,20 +129,33 @@ namespace NorraRia.Datas.DatabasesDevices.Implementations
             return await command.ExecuteNonQueryAsync() > 0;
         }
 
-        private static void AddParameters(SqlCommand command, int type, string param1, string param2, string param3, string param4, DateTime asked, DateTime last)
+        // the columns MapBox and MapBoxMT share, first under SELECT *
+        private static void Read(SqlDataReader reader, mapBoxItem item)
         {
-            command.Parameters.Add("@type", SqlDbType.Int).Value = type;
-            command.Parameters.Add("@param1", SqlDbType.NVarChar, 4000).Value = param1 ?? "";
-            command.Parameters.Add("@param2", SqlDbType.NVarChar, 4000).Value = param2 ?? "";
-            command.Parameters.Add("@param3", SqlDbType.NVarChar, 4000).Value = param3 ?? "";
-            command.Parameters.Add("@param4", SqlDbType.NVarChar, 4000).Value = param4 ?? "";
-            command.Parameters.Add("@asked", SqlDbType.DateTime).Value = asked;
-            command.Parameters.Add("@last", SqlDbType.DateTime).Value = last;
+            if (!reader.IsDBNull(0)) item.counter = reader.GetInt32(0);
+            if (!reader.IsDBNull(1)) item.type = reader.GetInt32(1);
+            if (!reader.IsDBNull(2)) item.param1 = reader.GetString(2);
+            if (!reader.IsDBNull(3)) item.param2 = reader.GetString(3);
+            if (!reader.IsDBNull(4)) item.param3 = reader.GetString(4);
+            if (!reader.IsDBNull(5)) item.param4 = reader.GetString(5);
+            if (!reader.IsDBNull(6)) item.asked = reader.GetDateTime(6);
+            if (!reader.IsDBNull(7)) item.last = reader.GetDateTime(7);
+        }
+
+        private static void AddParameters(SqlCommand command, mapBoxItem item)
+        {
+            command.Parameters.Add("@type", SqlDbType.Int).Value = item.type;
+            command.Parameters.Add("@param1", SqlDbType.NVarChar, 4000).Value = item.param1 ?? "";
+            command.Parameters.Add("@param2", SqlDbType.NVarChar, 4000).Value = item.param2 ?? "";
+            command.Parameters.Add("@param3", SqlDbType.NVarChar, 4000).Value = item.param3 ?? "";
+            command.Parameters.Add("@param4", SqlDbType.NVarChar, 4000).Value = item.param4 ?? "";
+            command.Parameters.Add("@asked", SqlDbType.DateTime).Value = item.asked;
+            command.Parameters.Add("@last", SqlDbType.DateTime).Value = item.last;
         }
 
         private static void AddParameters(SqlCommand command, mapBoxMTItem item)
         {
-            AddParameters(command, item.type, item.param1, item.param2, item.param3, item.param4, item.asked, item.last);
+            AddParameters(command, (mapBoxItem)item);
             command.Parameters.Add("@authorized", SqlDbType.Int).Value = item.authorized;
             command.Parameters.Add("@refreshEvery", SqlDbType.Int).Value = item.refreshEvery;
             command.Parameters.Add("@maxCallsPerDay", SqlDbType.Int).Value = item.maxCallsPerDay;
