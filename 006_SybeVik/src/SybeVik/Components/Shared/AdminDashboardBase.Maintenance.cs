@@ -43,7 +43,8 @@ namespace SybeVik.Components.Shared
             activeTab = "media-cleanup";
             // what the service reads (<MediasDir>/misc/config/media_cleanup_config.json): this cloud's part, its defaults
             var config = await ArchivedFilesService.LoadConfigAsync() ?? new CleanupSettings();
-            var cloud = config.Clouds?.FirstOrDefault(c => string.Equals(c.CloudName, ArchivedFilesService.GetNomCloud(), StringComparison.OrdinalIgnoreCase));
+            var cloudName = ArchivedFilesService.GetNomCloud();
+            var cloud = config.Clouds?.FirstOrDefault(c => string.Equals(c.CloudName, cloudName, StringComparison.OrdinalIgnoreCase));
             mediaCleanupForm = new MediaCleanupConfig
             {
                 Enabled = config.Enabled && cloud?.Enabled == true,
