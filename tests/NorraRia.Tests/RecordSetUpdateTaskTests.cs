@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Xml.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using NorraRia.Datas.Common.Services.Scheduling.Tasks;
@@ -22,29 +19,10 @@ namespace NorraRia.Tests
         [Fact]
         public async Task DueRecordSetIsFetchedThroughThePipelineAndCached()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new HttpListener();
-            server.Prefixes.Add($"http://127.0.0.1:{port}/");
-            server.Start();
-            _ = Task.Run(async () =>
-            {
-                while (server.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = await server.GetContextAsync(); } catch { return; }
-                    var bytes = Encoding.UTF8.GetBytes(Feed);
-                    ctx.Response.ContentType = "application/rss+xml; charset=utf-8";
-                    await ctx.Response.OutputStream.WriteAsync(bytes);
-                    ctx.Response.Close();
-                }
-            });
+            var (server, url) = LocalServer.Serve(Feed, $"feed-{Guid.NewGuid():N}.xml");
             try
             {
                 using NorraRiaApp app = new NorraRiaApp();
-                string url = $"http://127.0.0.1:{port}/feed-{Guid.NewGuid():N}.xml";
                 int id = Convert.ToInt32(app.Scalar("INSERT INTO RecordSetCache (SourceUrl, CachePath, LastFetch, RefCount, UpdateFrequency, Title, IsActive) VALUES (@url, 'c', @last, 1, 30, 'News', 1); SELECT SCOPE_IDENTITY();",
                     ("@url", url), ("@last", DateTime.Now.AddHours(-1))));
 
@@ -72,12 +50,8 @@ namespace NorraRia.Tests
         [Fact]
         public async Task RecordSetWhoseSourceFailsIsCountedAsFailed()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
             using NorraRiaApp app = new NorraRiaApp();
-            string url = $"http://127.0.0.1:{port}/gone-{Guid.NewGuid():N}.xml";
+            string url = $"http://127.0.0.1:{LocalServer.FreePort()}/gone-{Guid.NewGuid():N}.xml";
             int id = Convert.ToInt32(app.Scalar("INSERT INTO RecordSetCache (SourceUrl, CachePath, LastFetch, RefCount, UpdateFrequency, Title, IsActive, ConsecutiveFailures) VALUES (@url, 'c', @last, 1, 30, 'Gone', 1, 0); SELECT SCOPE_IDENTITY();",
                 ("@url", url), ("@last", DateTime.Now.AddHours(-1))));
 

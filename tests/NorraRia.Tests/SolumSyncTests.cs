@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -15,27 +14,13 @@ namespace NorraRia.Tests
         /// </summary>
         private static (HttpListener, string) CloudAnswering(Func<string> labels)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            _ = Task.Run(async () =>
+            return LocalServer.Start(async context =>
             {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = await listener.GetContextAsync(); } catch { break; }
-                    bool authorized = context.Request.Headers["Authorization"] == "Bearer tok" && context.Request.Url.AbsolutePath == "/labels";
-                    context.Response.StatusCode = authorized ? 200 : 401;
-                    byte[] body = Encoding.UTF8.GetBytes(authorized ? labels() : "{}");
-                    await context.Response.OutputStream.WriteAsync(body);
-                    context.Response.Close();
-                }
+                bool authorized = context.Request.Headers["Authorization"] == "Bearer tok" && context.Request.Url.AbsolutePath == "/labels";
+                context.Response.StatusCode = authorized ? 200 : 401;
+                byte[] body = Encoding.UTF8.GetBytes(authorized ? labels() : "{}");
+                await context.Response.OutputStream.WriteAsync(body);
             });
-            return (listener, $"http://127.0.0.1:{port}");
         }
 
         private static string Label(string code) =>

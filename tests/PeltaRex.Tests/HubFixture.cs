@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
@@ -39,8 +38,8 @@ public sealed class HubFixture : IDisposable
             File.Copy(f, to);
         }
 
-        Port = FreePort();
-        SqlPort = FreePort();
+        Port = LocalServer.FreePort();
+        SqlPort = LocalServer.FreePort();
         var sql = new ProcessStartInfo("bash", [Path.Combine(app, "..", "stubs", "SqlServer", "start.sh"), SqlPort.ToString(),
             Path.Combine(Dir, "standin.db"), Path.Combine(app, "..", "004_QuaviZo", "schemaTVTools.sql")]) { RedirectStandardOutput = true };
         using (Process p = Process.Start(sql)!)
@@ -66,15 +65,6 @@ public sealed class HubFixture : IDisposable
             catch (SocketException) { Thread.Sleep(200); }
         }
         throw new InvalidOperationException("PeltaRex did not start");
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     public TVToolsLocalDatabase Database()

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Microsoft.Exchange.WebServices.Data;
 using QuaviZo.booking;
 using QuaviZo.sources;
@@ -25,10 +23,7 @@ public class BookingFixture : IDisposable
     {
         string root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Backend.sln"))) root = Path.GetDirectoryName(root);
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        port = LocalServer.FreePort();
         dir = Path.Combine(Path.GetTempPath(), "booking-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "prive"));
         var psi = new ProcessStartInfo("bash", "stubs/SqlServer/start.sh " + port + " \"" + dir + "/standin.db\" 004_QuaviZo/schemaTVTools.sql")
@@ -191,10 +186,7 @@ public class BookingTests : IClassFixture<BookingFixture>
     [Fact]
     public void ICalRoom_UnreachableSource_LeavesNoEvents()
     {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int closed = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        int closed = LocalServer.FreePort();
         var (t, bat, r) = f.AddRoom(5, "", "unreachable room", "http://127.0.0.1:" + closed + "/room.ics");
         var bs = new bookingSystem(f.dir, f.dir, 1);
 

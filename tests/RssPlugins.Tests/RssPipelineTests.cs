@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Xml.Linq;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,31 +23,6 @@ namespace RssPlugins.Tests
 <item><title>Only a title</title><link>http://127.0.0.1/c</link><description><![CDATA[<p onclick=""x()"">Hi<script>alert(1)</script></p>]]></description></item>
 </channel></rss>";
 
-        private static (HttpListener, string) StartServer(string body)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            _ = Task.Run(async () =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = await listener.GetContextAsync(); } catch { return; }
-                    var bytes = Encoding.UTF8.GetBytes(body);
-                    ctx.Response.ContentType = "application/rss+xml; charset=utf-8";
-                    ctx.Response.ContentLength64 = bytes.Length;
-                    await ctx.Response.OutputStream.WriteAsync(bytes);
-                    ctx.Response.Close();
-                }
-            });
-            return (listener, $"http://127.0.0.1:{port}/feed.xml");
-        }
-
         private static ServiceProvider BuildServices(string mediasDir)
         {
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
@@ -73,7 +45,7 @@ namespace RssPlugins.Tests
         public async Task Feed_GoesThroughBothPlugins_DuplicatesDroppedAndItemsScored()
         {
             var mediasDir = Directory.CreateTempSubdirectory("rsspipeline").FullName;
-            var (server, url) = StartServer(Feed);
+            var (server, url) = LocalServer.Serve(Feed);
             try
             {
                 using var provider = BuildServices(mediasDir);
@@ -116,7 +88,7 @@ namespace RssPlugins.Tests
         public async Task Feed_NotXml_StopsAtSecurityStep()
         {
             var mediasDir = Directory.CreateTempSubdirectory("rsspipeline").FullName;
-            var (server, url) = StartServer("<html><body>not a feed");
+            var (server, url) = LocalServer.Serve("<html><body>not a feed");
             try
             {
                 using var provider = BuildServices(mediasDir);

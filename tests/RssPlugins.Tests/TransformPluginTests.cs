@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Xml.Linq;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -30,31 +27,6 @@ namespace RssPlugins.Tests
 <item><title>First</title><link>http://127.0.0.1/1</link><description>Long text of the first item</description><summary>Short first</summary>
 <pubDate>Sat, 12 Dec 2026 10:00:00 GMT</pubDate></item>
 </channel></rss>";
-
-        private static HttpListener Serve(string body, out string url)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new HttpListener();
-            server.Prefixes.Add($"http://127.0.0.1:{port}/");
-            server.Start();
-            _ = Task.Run(async () =>
-            {
-                while (server.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = await server.GetContextAsync(); } catch { return; }
-                    var bytes = Encoding.UTF8.GetBytes(body);
-                    ctx.Response.ContentType = "application/rss+xml; charset=utf-8";
-                    await ctx.Response.OutputStream.WriteAsync(bytes);
-                    ctx.Response.Close();
-                }
-            });
-            url = $"http://127.0.0.1:{port}/feed.xml";
-            return server;
-        }
 
         private static ServiceProvider Services(string mediasDir)
         {
@@ -88,7 +60,8 @@ namespace RssPlugins.Tests
         public async Task PodcastItemWithoutTitle_GetsOneFromItsDescriptionBeforeTransformation()
         {
             var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;
-            using var server = Serve(Podcast, out var url);
+            var (server, url) = LocalServer.Serve(Podcast);
+            using var _ = server;
             try
             {
                 using var provider = Services(mediasDir);
@@ -107,7 +80,8 @@ namespace RssPlugins.Tests
         public async Task MappingOfTheContainerConfiguration_IsTheOneThePipelineUses()
         {
             var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;
-            using var server = Serve(WithSummary, out var url);
+            var (server, url) = LocalServer.Serve(WithSummary);
+            using var _ = server;
             try
             {
                 using var provider = Services(mediasDir);

@@ -1,6 +1,3 @@
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Playwright;
@@ -26,13 +23,9 @@ namespace SybeVik.Tests
         [Fact]
         public async Task RssManualTest_ShowsItsTrace()
         {
-            WebApplicationBuilder builder = WebApplication.CreateBuilder();
-            builder.WebHost.UseUrls("http://127.0.0.1:0");
-            await using WebApplication feeds = builder.Build();
-            feeds.MapGet("/feed.xml", () => Results.Text("<?xml version=\"1.0\" encoding=\"utf-8\"?><rss version=\"2.0\"><channel><title>Flux</title><link>http://127.0.0.1/</link><description>d</description>"
-                + "<item><title>Nouvelle</title><link>http://127.0.0.1/a</link><description>Le texte</description></item></channel></rss>", "application/rss+xml"));
-            await feeds.StartAsync();
-            string url = feeds.Urls.First() + "/feed.xml";
+            var (feeds, url) = LocalServer.Serve("<?xml version=\"1.0\" encoding=\"utf-8\"?><rss version=\"2.0\"><channel><title>Flux</title><link>http://127.0.0.1/</link><description>d</description>"
+                + "<item><title>Nouvelle</title><link>http://127.0.0.1/a</link><description>Le texte</description></item></channel></rss>");
+            using var _ = feeds;
             IPage page = await app.SignedInPageAsync();
             await Expect(page.Locator("#languageDropdown")).ToBeVisibleAsync(); // its circuit has started
 

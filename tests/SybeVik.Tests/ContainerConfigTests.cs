@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Microsoft.Playwright;
 using static Microsoft.Playwright.Assertions;
@@ -19,31 +17,6 @@ namespace SybeVik.Tests
             this.app = app;
         }
 
-        private static (HttpListener, string) StartServer(string body, string contentType, Encoding encoding)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            _ = Task.Run(async () =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = await listener.GetContextAsync(); } catch { return; }
-                    byte[] bytes = encoding.GetBytes(body);
-                    ctx.Response.ContentType = contentType;
-                    ctx.Response.ContentLength64 = bytes.Length;
-                    await ctx.Response.OutputStream.WriteAsync(bytes);
-                    ctx.Response.Close();
-                }
-            });
-            return (listener, $"http://127.0.0.1:{port}/feed{Guid.NewGuid():N}.xml");
-        }
-
         [Fact]
         public async Task ContainerPage_PreviewsTheItemsOfAFeed_RefusesAnAddressThatDoesNotAnswer()
         {
@@ -52,7 +25,7 @@ namespace SybeVik.Tests
 <item><title>Première nouvelle</title><link>http://127.0.0.1/a</link><description>Le texte de la première</description><pubDate>Sat, 12 Dec 2026 10:00:00 GMT</pubDate></item>
 <item><title>Seconde nouvelle</title><link>http://127.0.0.1/b</link><description>Le texte de la seconde</description></item>
 </channel></rss>";
-            var (server, url) = StartServer(feed, "application/rss+xml", Encoding.Latin1);
+            var (server, url) = LocalServer.Serve(feed, $"feed{Guid.NewGuid():N}.xml", "application/rss+xml", Encoding.Latin1);
             IPage page = await app.SignedInPageAsync();
             await page.GotoAsync("/admin/container-config");
             ILocator load = page.GetByRole(AriaRole.Button, new() { Name = "Charger" });

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Xml;
@@ -31,10 +30,7 @@ namespace ZenbeTra.Tests
         static void StartStandIn()
         {
             if (baseUrl != null) return;
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = LocalServer.FreePort();
             Assembly standIn = Assembly.Load("OpenAIStandIn");
             string[] args = { "--urls", "http://127.0.0.1:" + port };
             Task.Run(() => standIn.EntryPoint.Invoke(null, new object[] { args }));
