@@ -45,8 +45,10 @@ fi
 
 # The controller names the databases' folder misc\Databases and misc\databases, one folder on Windows: here too.
 medias="$(sed -n 's/.*key="mediasDir" value="\([^"]*\)".*/\1/p' "$app/machine.config")"
-mkdir -p "$medias/misc/Databases"
+mkdir -p "$medias/misc/Databases/_default"
 [ -e "$medias/misc/databases" ] || ln -s Databases "$medias/misc/databases"
+# The template a new master database copies (createMasterDb, the playlists): the one DorvoMex ships, unless the data folder has one.
+[ -f "$medias/misc/Databases/_default/masterdb.xml" ] || cp "$here/masterdb.xml" "$medias/misc/Databases/_default/"
 
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$fport" \

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 using QuaviZo.sources;
@@ -25,13 +24,6 @@ namespace DorvoMex.Tests
             string folderName = "shop" + Guid.NewGuid().ToString("N").Substring(0, 8);
             int folder = db.createMediaItemsSQL(root, 5, 1, 0, folderName, folderName, 0, 0).compteur;
             var admin = new Admin(host, u => { u.startingLevelDatabase = folder; u.webAccessRights = 2; u.faitArgument(); });
-            // the template the new master database copies: id and order, then one field with one record
-            string template = Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", "_default");
-            Directory.CreateDirectory(template);
-            var xml = new myXML { fields = new List<myField>() };
-            foreach (string field in new[] { "id", "order", "product" })
-                xml.fields.Add(new myField { name = field, records = new List<myRecord> { new myRecord { val = field == "product" ? "coffee" : "1" } } });
-            xml.saveMyXML(Path.Combine(template, "masterdb.xml"), false, false);
 
             int made = int.Parse(JsonConvert.DeserializeObject<string>(admin.Get("createMasterDb?name=prices&rootLevel=" + folder)));
             int file = db.chercheMediaItemFromNameSQL("masterDb.xml", made, 5).compteur;
@@ -41,8 +33,9 @@ namespace DorvoMex.Tests
             string imported = admin.Post("ImportDatabaseToExcel", new { databaseID = file, base64 = Convert.ToBase64String(excel), ext = ".xlsx" });
 
             Assert.Equal("\"OK\"", imported);
-            myXML back = new myXML().loadMyXML(Path.Combine(template, "..", folderName, "prices", "masterDb.xml"));
-            Assert.Equal("coffee", back.fields[2].records[0].val);
+            // the record of the template that start.sh put in place (013_DorvoMex/masterdb.xml)
+            myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
+            Assert.Equal("Welcome", back.fields[2].records[0].val);
         }
     }
 }

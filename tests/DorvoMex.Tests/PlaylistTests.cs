@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using QuaviZo.Helper;
@@ -30,18 +29,14 @@ namespace DorvoMex.Tests
             user.rightString = user.R.saveRights();
             db.TVTUserAddSQL(user, 0);
             int userId = db.getTVTUserSQL(email).Compteur;
-            // the playlist template the action copies (a database of two fields)
-            string template = Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", "_default");
-            Directory.CreateDirectory(template);
-            var xml = new myXML { fields = new List<myField> { new myField(), new myField() } };
-            xml.saveMyXML(Path.Combine(template, "masterdb.xml"), false, false);
 
             JObject answer = JObject.Parse(admin.Post("genericCommand", new { com = 4, var1 = userId }));
 
             Assert.Equal("OK", (string)answer["command1"]);
             Assert.Equal("masterDb.xml", db.getMediaItemSQL((int)answer["var3"]).name);
             Assert.Equal((int)answer["var4"], db.getTVTUserSQL(email).startingLevel);
-            Assert.True(File.Exists(Path.Combine(template, "..", email, "PlayList", "masterDb.xml")));
+            // the template start.sh put in place (013_DorvoMex/masterdb.xml), copied
+            Assert.Contains("Welcome", File.ReadAllText(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", email, "PlayList", "masterDb.xml")));
         }
     }
 }
