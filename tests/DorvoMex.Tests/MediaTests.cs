@@ -12,7 +12,8 @@ using QuaviZo.sources;
 namespace DorvoMex.Tests
 {
     /// <summary>Media library: a picture uploaded to the media folder beside the library ("mediasbis") is stored there under the answered URL's name;
-    /// a folder made in the library takes a picture uploaded in chunks, lists it after its refresh, and serves it and its thumbnail.</summary>
+    /// a folder made in the library takes a picture uploaded in chunks and a PDF, lists them after its refresh, and serves the picture
+    /// and its thumbnail and counts the PDF's pages at the listed URLs.</summary>
     [Collection("host")]
     public class MediaTests
     {
@@ -45,7 +46,7 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
-        public void PictureUploadedInChunksIntoANewFolderIsListedAndServed()
+        public void PictureUploadedInChunksAndAPdfIntoANewFolderAreListedAndServed()
         {
             // the library's root and the user's starting folder under it (the README's first administrator)
             TVToolsLocalDatabase db = Admin.Db();
@@ -66,18 +67,41 @@ namespace DorvoMex.Tests
                 form.Add(new ByteArrayContent(picture, i * 40, i == 0 ? 40 : picture.Length - 40), "file", "blob");
                 uploaded = Send(new HttpRequestMessage(HttpMethod.Post, "api/PreparationApi/UploadFile?dirID=" + folder) { Content = form }, admin.Token).Content.ReadAsStringAsync().Result;
             }
+            byte[] pdf = ThreePagePdf();
+            var pdfForm = new MultipartFormDataContent();
+            pdfForm.Add(new StringContent(JsonConvert.SerializeObject(new { Index = 0, TotalCount = 1, FileSize = pdf.Length, FileName = "doc.pdf", FileType = "application/pdf", FileGuid = Guid.NewGuid().ToString("N") })), "chunkMetadata");
+            pdfForm.Add(new ByteArrayContent(pdf), "file", "blob");
+            Send(new HttpRequestMessage(HttpMethod.Post, "api/PreparationApi/UploadFile?dirID=" + folder) { Content = pdfForm }, admin.Token);
             string refreshed = JsonConvert.DeserializeObject<string>(admin.Post("updateMediasInDirectory?level=" + folder, null));
             JArray listing = JArray.Parse(admin.Get("searchMedias1?type=0&search=&level=" + folder));
-            string file = "api/PreparationApi/getFile2?fileName=TVTCloud:/Medias/videos/" + home + "/Clips/pic.png&thumb=";
+            // the URLs as the listing gives them: TELREVEXCloud:/medias/videos/<home>/Clips/<name>
+            string file = "api/PreparationApi/getFile2?fileName=" + listing.First(m => (string)m["text"] == "pic.png")["fileUrl"] + "&thumb=";
+            string pages = admin.Get("getPdfCount?fileName=" + listing.First(m => (string)m["text"] == "doc.pdf")["fileUrl"]);
             HttpResponseMessage got = Send(new HttpRequestMessage(HttpMethod.Get, file + "false"), admin.Token);
             HttpResponseMessage thumb = Send(new HttpRequestMessage(HttpMethod.Get, file + "true"), admin.Token);
 
             Assert.Equal("pic.png", (string)JArray.Parse(uploaded)[0]["text"]);
             Assert.Equal("OK", refreshed);
-            Assert.Equal("pic.png", (string)Assert.Single(listing)["text"]);
+            Assert.Equal(new[] { "doc.pdf", "pic.png" }, listing.Select(m => (string)m["text"]).OrderBy(n => n));
             Assert.Equal(picture, got.Content.ReadAsByteArrayAsync().Result);
             Assert.Equal(HttpStatusCode.OK, thumb.StatusCode);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, thumb.Content.ReadAsByteArrayAsync().Result.Take(2));
+            Assert.Equal("3", pages);
+        }
+
+        // a PDF of three empty pages, its cross-reference table giving each object's offset
+        private static byte[] ThreePagePdf()
+        {
+            string page = "<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 200]>>";
+            string[] objects = { "<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[3 0 R 4 0 R 5 0 R]/Count 3>>", page, page, page };
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var xref = new StringBuilder("xref\n0 6\n0000000000 65535 f \n");
+            for (int i = 0; i < objects.Length; i++)
+            {
+                xref.Append(pdf.Length.ToString("D10") + " 00000 n \n");
+                pdf.Append((i + 1) + " 0 obj\n" + objects[i] + "\nendobj\n");
+            }
+            return Encoding.ASCII.GetBytes(pdf.ToString() + xref + "trailer\n<</Size 6/Root 1 0 R>>\nstartxref\n" + pdf.Length + "\n%%EOF\n");
         }
 
         private HttpResponseMessage Send(HttpRequestMessage request, string token)

@@ -160,6 +160,7 @@ namespace DorvoMex.Controllers
                 string local = "";
                 string fileNameLocal = "";
                 bool found = false;
+                fileName = fileName.Replace("TELREVEXCloud:", "TVTCloud:"); // the listing's spelling of the same cloud
                 
                 if (fileName.StartsWith("TVTCloud:/Medias/", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -498,6 +499,7 @@ namespace DorvoMex.Controllers
                 string filePathtest = "";
 
                 bool logFound = false;
+                fileName = fileName.Replace("TELREVEXCloud:", "TVTCloud:"); // the listing's spelling of the same cloud
 
                 if (fileName.StartsWith("TVTCloud:(", StringComparison.InvariantCultureIgnoreCase))
                 {

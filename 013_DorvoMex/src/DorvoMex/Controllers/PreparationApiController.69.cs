@@ -436,6 +436,7 @@ namespace DorvoMex.Controllers
      
         private string getLocalPath(string MediasDir, string name)
         {
+            name = name.Replace("TVTCloud:", "TELREVEXCloud:"); // one cloud, two spellings
             string filePath = name.Replace("TELREVEXCloud:/Medias/", MediasDir + "\\");
             filePath = filePath.Replace("TELREVEXCloud:Medias", MediasDir + "\\");
             filePath = filePath.Replace("TELREVEXCloud:/medias/", MediasDir + "\\");
