@@ -53,12 +53,16 @@ nohup fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:"$fport"
   > "$run/fastcgi.log" 2>&1 &
 echo $! > "$run/fastcgi.pid"
 
+# The URLs the controller answers under mediasURL (setup.sh: /medias), <mediasURL>/videos/... and <mediasURL>bis/...,
+# are served from the media folder's videos and from the mediasbis folder beside it; the rest goes to the app.
+mediaspath="$(sed -n 's/.*key="mediasURL" value="[a-z]*:\/\/[^/"]*\([^"]*\)".*/\1/p' "$app/machine.config")"
 cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;
 error_log $run/nginx-error.log;
 events {}
 http {
   access_log off;
+  include /etc/nginx/mime.types;
   client_max_body_size 100m;
   client_body_temp_path $run/tmp/body;
   fastcgi_temp_path $run/tmp/fastcgi;
@@ -68,6 +72,8 @@ http {
   server {
     listen 127.0.0.1:$port;
     root $app;
+    location $mediaspath/videos/ { alias $medias/videos/; }
+    location ${mediaspath}bis/ { alias ${medias}bis/; }
     location / {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";

@@ -37,7 +37,7 @@ namespace DorvoMex.Tests
             int file = db.chercheMediaItemFromNameSQL("masterDb.xml", made, 5).compteur;
             string url = JsonConvert.DeserializeObject<string>(admin.Post("ExportDatabaseToExcel?databaseID=" + file, null));
             Assert.NotNull(url);
-            byte[] excel = File.ReadAllBytes(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "mediasbis", url.Substring(url.IndexOf("bis/") + 4)));
+            byte[] excel = host.Client.GetByteArrayAsync(url).Result;
             string imported = admin.Post("ImportDatabaseToExcel", new { databaseID = file, base64 = Convert.ToBase64String(excel), ext = ".xlsx" });
 
             Assert.Equal("\"OK\"", imported);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -11,7 +10,7 @@ using QuaviZo.sources;
 
 namespace DorvoMex.Tests
 {
-    /// <summary>Media library: a picture uploaded to the media folder beside the library ("mediasbis") is stored there under the answered URL's name;
+    /// <summary>Media library: a picture uploaded to the media folder beside the library ("mediasbis") is served at the answered URL;
     /// a folder made in the library takes a picture uploaded in chunks and a PDF, lists them after its refresh, and serves the picture
     /// and its thumbnail and counts the PDF's pages at the listed URLs.</summary>
     [Collection("host")]
@@ -25,7 +24,7 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
-        public void UploadedPictureIsStoredUnderTheAnsweredName()
+        public void UploadedPictureIsServedAtTheAnsweredUrl()
         {
             var admin = new Admin(host);
             byte[] picture = Encoding.ASCII.GetBytes("GIF89a-test-picture");
@@ -41,8 +40,7 @@ namespace DorvoMex.Tests
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.StartsWith(HostFixture.BaseUrl + "mediasbis/", url);
-            string stored = Path.Combine(host.RepoDir, "013_DorvoMex", "data", "mediasbis", url.Substring(url.LastIndexOf('/') + 1));
-            Assert.Equal(picture, File.ReadAllBytes(stored));
+            Assert.Equal(picture, host.Client.GetByteArrayAsync(url).Result);
         }
 
         [Fact]
