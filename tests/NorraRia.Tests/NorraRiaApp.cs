@@ -52,12 +52,22 @@ namespace NorraRia.Tests
         }
 
         /// <summary>
+        /// A new user of company 4 with the given name and password, stored as DorvoMex stores it (the core's
+        /// passwordHash in param3): his e-mail.
+        /// </summary>
+        public string AddUser(string name, string password)
+        {
+            string email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test";
+            Scalar("INSERT INTO users (Name, email, company_ID, param3) VALUES (@name, @email, 4, @pwd)", ("@name", name), ("@email", email), ("@pwd", new QuaviZo.Helper.helper().passwordHash(password)));
+            return email;
+        }
+
+        /// <summary>
         /// A client holding the bearer token of a new user signed in through api/v1/Authentication.
         /// </summary>
         public async Task<HttpClient> SignedInClientAsync()
         {
-            string email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test";
-            Scalar("INSERT INTO users (Name, email, company_ID, param3) VALUES ('Test user', @email, 4, 'secret1')", ("@email", email));
+            string email = AddUser("Test user", "secret1");
             HttpClient client = CreateClient();
             HttpResponseMessage login = await client.PostAsJsonAsync("/api/v1/Authentication/Authenticate", new { Username = email, Password = "secret1" });
             JsonElement tokens = await login.Content.ReadFromJsonAsync<JsonElement>();

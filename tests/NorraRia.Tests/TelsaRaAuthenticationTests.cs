@@ -17,8 +17,7 @@ namespace NorraRia.Tests
         [Fact]
         public async Task TokenOpensAnAuthorizedCallThatIsRefusedWithoutIt()
         {
-            string email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@test";
-            _app.Scalar("INSERT INTO users (Name, email, company_ID, param3) VALUES (@name, @email, 4, @pwd)", ("@name", "Test user"), ("@email", email), ("@pwd", "secret1"));
+            string email = _app.AddUser("Test user", "secret1");
             HttpClient client = _app.CreateClient();
 
             HttpResponseMessage refused = await client.GetAsync("/api/v1/SettingsGlobal/GetWebApiSettings");
@@ -26,6 +25,9 @@ namespace NorraRia.Tests
 
             HttpResponseMessage badLogin = await client.PostAsJsonAsync("/api/v1/Authentication/Authenticate", new { Username = email, Password = "wrong" });
             Assert.Equal(HttpStatusCode.Unauthorized, badLogin.StatusCode);
+            string storedHash = (string)_app.Scalar("SELECT param3 FROM users WHERE email=@email", ("@email", email));
+            HttpResponseMessage hashLogin = await client.PostAsJsonAsync("/api/v1/Authentication/Authenticate", new { Username = email, Password = storedHash });
+            Assert.Equal(HttpStatusCode.Unauthorized, hashLogin.StatusCode);
 
             HttpResponseMessage login = await client.PostAsJsonAsync("/api/v1/Authentication/Authenticate", new { Username = email, Password = "secret1" });
             JsonElement tokens = await login.Content.ReadFromJsonAsync<JsonElement>();
@@ -37,6 +39,24 @@ namespace NorraRia.Tests
             JsonElement basic = await settings.Content.ReadFromJsonAsync<JsonElement>();
             Assert.Equal(email, basic.GetProperty("Email").GetString());
             Assert.Equal(4, basic.GetProperty("CompanyId").GetInt32());
+        }
+
+        [Fact]
+        public async Task UsersSharingANameSignInByNameEachWithHisOwnPassword()
+        {
+            string name = "Dana " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string first = _app.AddUser(name, "secret1"), second = _app.AddUser(name, "secret2");
+            HttpClient client = _app.CreateClient();
+
+            foreach ((string email, string password) in new[] { (first, "secret1"), (second, "secret2") })
+            {
+                HttpResponseMessage login = await client.PostAsJsonAsync("/api/v1/Authentication/Authenticate", new { Username = name, Password = password });
+                JsonElement tokens = await login.Content.ReadFromJsonAsync<JsonElement>();
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, "/api/v1/SettingsGlobal/GetWebApiSettings");
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", tokens.GetProperty("AccessToken").GetString());
+                JsonElement basic = await (await client.SendAsync(request)).Content.ReadFromJsonAsync<JsonElement>();
+                Assert.Equal(email, basic.GetProperty("Email").GetString());
+            }
         }
     }
 }

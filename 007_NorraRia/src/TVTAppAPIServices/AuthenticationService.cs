@@ -13,7 +13,7 @@ using TVTAppAPIServices.Models.Request;
 namespace TVTAppAPIServices
 {
     /// <summary>
-    /// Signs users of the users table in (email or name, password in param3) and answers a JWT
+    /// Signs users of the users table in (email or name, password hashed in param3 by the core's helper) and answers a JWT
     /// access token and a refresh token kept in RefreshTokens.
     /// </summary>
     public class AuthenticationService : IAuthenticationService
@@ -47,7 +47,7 @@ namespace TVTAppAPIServices
             while (await reader.ReadAsync())
             {
                 string stored = reader.IsDBNull(2) ? "" : reader.GetString(2);
-                if (!string.IsNullOrEmpty(password) && stored == password)
+                if (!string.IsNullOrEmpty(password) && new QuaviZo.Helper.helper().verifieHash(password, stored))
                 {
                     int userId = reader.GetInt32(0);
                     string email = reader.IsDBNull(1) ? username : reader.GetString(1);
