@@ -7,8 +7,8 @@ using Microsoft.AspNetCore.Authentication.Cookies;
 namespace SybeVik
 {
     /// <summary>
-    /// Sign-in of the admin pages: NorraRia's users and passwords (IAuthenticationService), kept in
-    /// a cookie.
+    /// Sign-in of the admin pages: NorraRia's users and passwords (IAuthenticationService), the signed-in
+    /// user's e-mail and id (those of his token) kept in a cookie.
     /// </summary>
     public static class AccountEndpoints
     {
@@ -35,7 +35,8 @@ namespace SybeVik
                 {
                     return Results.Redirect("/account/login?error=1");
                 }
-                var identity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, email) }, CookieAuthenticationDefaults.AuthenticationScheme);
+                var token = new Microsoft.IdentityModel.JsonWebTokens.JsonWebToken(user.AccessToken);
+                var identity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, token.GetClaim("nameid").Value), new Claim(ClaimTypes.NameIdentifier, token.GetClaim("userId").Value) }, CookieAuthenticationDefaults.AuthenticationScheme);
                 await context.SignInAsync(CookieAuthenticationDefaults.AuthenticationScheme, new ClaimsPrincipal(identity));
                 return Results.Redirect("/admin/advanced-config");
             });

@@ -67,6 +67,20 @@ namespace SybeVik.Tests
         }
 
         [Fact]
+        public async Task UsersSharingAName_EachSignsInByNameWithHisOwnRights()
+        {
+            string name = app.AddUser(4);
+            app.AddUser(0, name, "secret2");
+            HttpClient plain = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            HttpClient admin = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            Assert.Equal("/admin/advanced-config", (await app.LoginAsync(plain, name, "secret2")).Headers.Location?.OriginalString);
+            await app.LoginAsync(admin, name, "secret1");
+
+            Assert.Contains("/account/login", (await plain.GetAsync("/admin/advanced-config")).Headers.Location?.OriginalString);
+            Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/admin/advanced-config")).StatusCode);
+        }
+
+        [Fact]
         public async Task WrongPassword_NotSignedIn()
         {
             HttpClient client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });

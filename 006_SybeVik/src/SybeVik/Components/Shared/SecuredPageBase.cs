@@ -1,3 +1,4 @@
+using System.Security.Claims;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using NorraRia.Datas.Common.Services.Interfaces;
@@ -9,8 +10,8 @@ using SybeVik.Services;
 namespace SybeVik.Components.Shared
 {
     /// <summary>
-    /// Base of the admin pages: loads the signed-in user (NorraRia's users, by the e-mail or name of
-    /// the sign-in, as IAuthenticationService accepts them), refuses a page that needs a master admin to anyone else, then runs the page's
+    /// Base of the admin pages: loads the signed-in user (NorraRia's users, by the id the sign-in
+    /// keeps in the cookie), refuses a page that needs a master admin to anyone else, then runs the page's
     /// own initialisation.
     /// </summary>
     public abstract class SecuredPageBase : ComponentBase
@@ -36,7 +37,7 @@ namespace SybeVik.Components.Shared
             var email = state.User.Identity?.IsAuthenticated == true ? state.User.Identity.Name : null;
             if (!string.IsNullOrEmpty(email))
             {
-                CurrentUser = await UserRepository.GetUserAsync(email) ?? await UserRepository.GetUserByNameAsync(email);
+                CurrentUser = int.TryParse(state.User.FindFirst(ClaimTypes.NameIdentifier)?.Value, out int id) ? await UserRepository.GetUserByIdAsync(id) : null;
             }
             if (CurrentUser == null || (RequireMasterAdmin && !BitUtils.getBitFromValue(CurrentUser.flag, 2)))
             {
