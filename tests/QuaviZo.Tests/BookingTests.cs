@@ -129,7 +129,7 @@ public class BookingTests : IClassFixture<BookingFixture>
     }
 
     [Fact]
-    public void EwsRoom_TodaysEventsAreWritten_AndAnAddedAndADeletedEventAreFollowed()
+    public void EwsRoom_TodaysEventsAreWritten_ItsFullFileCoversItsDays_AndAnAddedAndADeletedEventAreFollowed()
     {
         var service = new ExchangeService(ExchangeVersion.Exchange2010_SP2);
         var calendar = new FolderId(WellKnownFolderName.Calendar, "ewsroom@tests");
@@ -140,8 +140,10 @@ public class BookingTests : IClassFixture<BookingFixture>
         }
         events[0].Save(calendar, SendInvitationsMode.SendToNone);
         events[1].Save(calendar, SendInvitationsMode.SendToNone);
+        new Appointment(service) { Subject = "Review", Start = DateTime.Today.AddDays(3).AddHours(9), End = DateTime.Today.AddDays(3).AddHours(10) }.Save(calendar, SendInvitationsMode.SendToNone);
         var (t, bat, r) = f.AddRoom(1, "http://127.0.0.1/EWS/Exchange.asmx", "ews room", CalendarFolder.Bind(service, calendar).Id.UniqueId);
         t.password = everyWhereDatabase.CryptorEngine.TELREVEXEncrypt("room password");
+        t.nbreJours1 = 5;   // 2 days for the room's file, 5 for its full file
         var bs = new bookingSystem(f.dir, f.dir, 1);
 
         bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
@@ -156,6 +158,8 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.DoesNotContain("Standup", second);
         Assert.Contains("Planning", second);
         Assert.Contains("Retro", second);
+        Assert.DoesNotContain("Review", second);
+        Assert.Contains("Review", File.ReadAllText(f.BookingFile(r).Replace(".xml", "_full.xml")));
     }
 
     [Fact]

@@ -100,14 +100,15 @@ namespace QuaviZo.booking
 
         /// <summary>
         /// Reads the appointments of the room's calendar folder (fId, or the room's own calendar
-        /// when null) into r.tvtr, from startDate (today for 1 January 1900) for the room's number of days.
+        /// when null) into r.tvtr, from startDate (today for 1 January 1900) for the longer of the room's
+        /// two numbers of days (nbreJour, nbreJour1 for the full file), as the Graph path reads.
         /// </summary>
         public void getAppointments(ExchangeService myService, FolderId fId, Room r, Batiment bat, TVTBookingElt Be, bool publicFolder, List<GeneralParams> gpl, DateTime startDate, bool modeStats, ref string debugMess, ref string error, DateTime dtSpecial, int nbJourSpecial)
         {
             try
             {
                 DateTime start = nbJourSpecial > 0 ? dtSpecial.Date : startDate == new DateTime(1900, 1, 1) ? DateTime.Today : startDate.Date;
-                DateTime end = start.AddDays(nbJourSpecial > 0 ? nbJourSpecial : Math.Max(1, r.nbreJour));
+                DateTime end = start.AddDays(nbJourSpecial > 0 ? nbJourSpecial : Math.Max(1, Math.Max(r.nbreJour, r.nbreJour1)));
                 if (fId == null) fId = new FolderId(WellKnownFolderName.Calendar, r.calendarName != "" ? r.calendarName : r.user);
                 CalendarFolder calendar = CalendarFolder.Bind(myService, fId);
                 FindItemsResults<Appointment> appointments = calendar.FindAppointments(new CalendarView(start, end, 1000));
