@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
+using Microsoft.Exchange.WebServices.Data;
 using QuaviZo.sources;
 
 namespace PeltaRex.Tests;
@@ -54,6 +55,7 @@ public sealed class HubFixture : IDisposable
             "<?xml version=\"1.0\"?><TVTOptions><typeBase>2</typeBase><sqlName>127.0.0.1," + SqlPort +
             "</sqlName><sqlOptions>User Id=sa;Password=x;Encrypt=False</sqlOptions></TVTOptions>");
         Database().updateDatabaseDefinition();
+        Environment.SetEnvironmentVariable("TVT_CALENDAR_DIR", Path.Combine(Dir, "calendars"));   // the EWS stand-in's calendars, here and in the hub
         var start = new ProcessStartInfo("bash", [Path.Combine(appCopy, "start.sh")]);
         start.Environment["PORT"] = Port.ToString();
         start.Environment["DORVOMEX_DATA"] = Path.Combine(Dir, "data");
@@ -74,8 +76,9 @@ public sealed class HubFixture : IDisposable
         return tvt.tvtEVW;
     }
 
-    /// <summary>A Google Calendar room (its calendar in the stand-in's folder) in one building, as the settings pages store it.</summary>
-    public Room AddRoom(string roomName)
+    /// <summary>A Google Calendar room (its calendar in the stand-in's folder) in one building, as the settings pages store it;
+    /// given events, an Exchange room whose calendar in the EWS stand-in holds them today.</summary>
+    public Room AddRoom(string roomName, params string[] ewsEvents)
     {
         Directory.CreateDirectory(Path.Combine(Dir, "calendars", "google", roomName));
         TVToolsLocalDatabase db = Database();
@@ -83,6 +86,19 @@ public sealed class HubFixture : IDisposable
         var be = new TVTBookingElt { filename = file, mode = 0, url = "stored refresh token", nbreJours = 2 };
         var bat = new Batiment { name = "site " + roomName };
         bat.Rooms.Add(new Room { name = roomName, calendarId = "" });
+        if (ewsEvents.Length > 0)
+        {
+            var service = new ExchangeService(ExchangeVersion.Exchange2010_SP2);
+            var calendar = new FolderId(WellKnownFolderName.Calendar, file + "@tests");
+            for (int i = 0; i < ewsEvents.Length; i++)
+            {
+                new Appointment(service) { Subject = ewsEvents[i], Start = DateTime.Today.AddHours(9 + i), End = DateTime.Today.AddHours(10 + i) }.Save(calendar, SendInvitationsMode.SendToNone);
+            }
+            be.mode = 1;
+            be.url = "http://127.0.0.1/EWS/Exchange.asmx";
+            be.password = everyWhereDatabase.CryptorEngine.TELREVEXEncrypt("room password");
+            bat.Rooms[0].calendarId = CalendarFolder.Bind(service, calendar).Id.UniqueId;
+        }
         be.Batiments.Add(bat);
         db.TVTBookingUpdate(be, 0);
         TVTBookingElt t = db.getTVTRoomBookingElts(0, 0).Find(x => x.filename == file)!;

@@ -113,18 +113,21 @@ public class HubTests(HubFixture hub) : IClassFixture<HubFixture>
     [Fact]
     public async Task RoomSyncedOnChannel1_IsBoundOnChannel0_AndCheckedInOnChannel7()
     {
-        Room room = hub.AddRoom("synced room");
+        Room room = hub.AddRoom("synced room", "Standup", "Planning");   // an Exchange room
         using var c = await hub.Open(71);
         await Send(c, "{\"cmd\":0,\"id\":71,\"groupName\":\"g7\"}");
         await Receive(c);
 
         await Send(c, "{\"cmd\":200,\"id\":71,\"msg\":\"1¤" + room.id + "¤x¤1\"}");
         Assert.Equal("0", BookingAnswer(await Receive(c)).Element("var1")!.Value);
+        string booking = File.ReadAllText(Path.Combine(hub.TVToolsDir, "misc", "booking", room.id + ".xml"));
         await Send(c, "{\"cmd\":200,\"id\":71,\"msg\":\"1¤" + room.id + "¤x¤0\"}");
         XElement bound = BookingAnswer(await Receive(c));
         await Send(c, "{\"cmd\":200,\"id\":71,\"msg\":\"1¤" + room.id + "¤x¤7¤meeting-71\"}");
         await Receive(c);
 
+        Assert.Contains("Standup", booking);
+        Assert.Contains("Planning", booking);
         Assert.Equal("0", bound.Element("var1")!.Value);
         Assert.Contains("meeting-71", File.ReadAllText(Path.Combine(hub.TVToolsDir, "misc", "booking", room.id + "_confirmed.xml")));
     }

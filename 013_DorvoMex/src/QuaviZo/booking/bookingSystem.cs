@@ -417,7 +417,7 @@ namespace QuaviZo.booking
                                         List<QuaviZo.sources.GeneralParams> gpl = new List<QuaviZo.sources.GeneralParams>();
                                         gpl.Add(gp);
 
-                                        string res2 = chercheEvenementsRoom(p.TVTBookingElts[i1], batLocal, r, true, 1, gpl, true, false);
+                                        string res2 = chercheEvenementsRoom(p.TVTBookingElts[i1], batLocal, r, true, 1, gpl, false, false);
 
                                         if (res2 != "")
                                         {
