@@ -55,10 +55,10 @@ namespace SybeVik.Tests
         }
 
         [Fact]
-        public async Task SignInByName_OpensThePage()
+        public async Task SignInByName_WithoutEmail_OpensThePage()
         {
             HttpClient client = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            Assert.Equal("/admin/advanced-config", (await app.LoginAsync(client, app.AddUser(4), "secret1")).Headers.Location?.OriginalString);
+            Assert.Equal("/admin/advanced-config", (await app.LoginAsync(client, app.AddUser(4, email: ""), "secret1")).Headers.Location?.OriginalString);
 
             HttpResponseMessage response = await client.GetAsync("/admin/advanced-config");
 

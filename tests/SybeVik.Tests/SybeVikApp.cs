@@ -38,16 +38,16 @@ namespace SybeVik.Tests
 
         /// <summary>
         /// A new user with the given flag and password, stored as DorvoMex stores it (the core's passwordHash in
-        /// param3), named name or else login: login (his e-mail is login@test).
+        /// param3), named name or else login: login (his e-mail is email or else login@test).
         /// </summary>
-        public string AddUser(int flag, string name = null, string password = "secret1")
+        public string AddUser(int flag, string name = null, string password = "secret1", string email = null)
         {
             string login = "admin" + Guid.NewGuid().ToString("N").Substring(0, 8);
             using SqlConnection connection = new SqlConnection(ConnectionString);
             connection.Open();
             using SqlCommand command = new SqlCommand("INSERT INTO users (Name, email, company_ID, param3, flag) VALUES (@name, @email, 1, @pwd, @flag)", connection);
             command.Parameters.AddWithValue("@name", name ?? login);
-            command.Parameters.AddWithValue("@email", login + "@test");
+            command.Parameters.AddWithValue("@email", email ?? login + "@test");
             command.Parameters.AddWithValue("@pwd", new QuaviZo.Helper.helper().passwordHash(password));
             command.Parameters.AddWithValue("@flag", flag);
             command.ExecuteNonQuery();

@@ -50,7 +50,7 @@ namespace TVTAppAPIServices
                 if (!string.IsNullOrEmpty(password) && new QuaviZo.Helper.helper().verifieHash(password, stored))
                 {
                     int userId = reader.GetInt32(0);
-                    string email = reader.IsDBNull(1) ? username : reader.GetString(1);
+                    string email = reader.IsDBNull(1) || reader.GetString(1) == "" ? username : reader.GetString(1);
                     return await IssueTokensAsync(userId, email);
                 }
             }
