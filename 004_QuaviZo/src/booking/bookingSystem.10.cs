@@ -352,8 +352,6 @@ namespace QuaviZo.booking
                                     else
                                     {
                                         if (rev.myRecurBooking.monthlyEveryMonth == 0) rev.myRecurBooking.monthlyEveryMonth = 1;
-                                        if (rev.myRecurBooking.monthlyThe == 0) rev.myRecurBooking.monthlyThe = 1;
-                                        if (rev.myRecurBooking.monthlyTheDay == 0) rev.myRecurBooking.monthlyTheDay = 1;
                                         // monthlyTheDay and monthlyThe are cast straight to the
                                         // EWS enums, so the stored numbers must match those enum
                                         // values.
@@ -467,11 +465,11 @@ namespace QuaviZo.booking
                     rev.eventId = appointment.Id.ToString();
                     AjouteDebug("appointment créé:" + appointment.Id);
                     bool conflitDetected = false;
-                    DateTime dts = rev.StartDate;
+                    DateTime dts = appointment.Start;
                     dts.AddMinutes(1);
-                    DateTime dte = rev.EndDate;
+                    DateTime dte = appointment.End;
                     dte.AddMinutes(-1);
-                    // The clash search uses rev dates, which are in the booking zone. Any item
+                    // The clash search uses the appointment's times, which are in server local time. Any item
                     // overlapping that window counts, up to p.maxEvents items.
                     CalendarView view = new CalendarView(dts, dte, p.maxEvents);
                     if (view == null)
@@ -481,7 +479,7 @@ namespace QuaviZo.booking
                     else
                     {
                         view.PropertySet = new PropertySet(BasePropertySet.IdOnly);
-                        CalendarFolder AK_Calendar = CalendarFolder.Bind(myService, fId);
+                        CalendarFolder AK_Calendar = fId != null ? CalendarFolder.Bind(myService, fId) : CalendarFolder.Bind(myService, WellKnownFolderName.Calendar);
                         if (AK_Calendar != null)
                         {
                             FindItemsResults<Appointment> AK_appointments = AK_Calendar.FindAppointments(view);
