@@ -152,7 +152,7 @@ namespace QuaviZo.booking
 
                 string calendarId = r.calendarName;
                 // Graph addresses the mailbox by its bare address, so a "mail:" prefix on the
-                // stored calendar name is dropped for the URL only.
+                // stored calendar name is dropped for the URL and the resource attendee.
                 if (calendarId.StartsWith("mail:"))
                 {
                     calendarId = calendarId.Substring(5);
@@ -189,7 +189,7 @@ namespace QuaviZo.booking
                         {
                             emailAddress = new
                             {
-                                address = r.calendarName,
+                                address = calendarId,
                                 name = r.name
                             },
                             type = "resource" // Resource attendees
@@ -251,7 +251,6 @@ namespace QuaviZo.booking
         /// </summary>
         public async Task<string> DeleteEventGraphWithTokenAsync(string accessToken, string calendarId, string eventId)
         {
-            accessToken = "test";
 
             try
             {
