@@ -274,14 +274,14 @@ namespace QuaviZo.booking
                                                 bool peutRallonger = false;
                                                 int dureeRallonge = 5;
                                                 // The room can only be extended if the next booking
-                                                // starts no earlier than 5 minutes before now. The
+                                                // starts no earlier than the end of the extension. The
                                                 // last booking in the list can always be extended.
-                                                // For example, at 10:00 a next booking starting at
-                                                // 09:56 allows it, but one at 09:54 does not.
+                                                // For example, for a booking ending at 10:00 a next
+                                                // booking starting at 10:05 allows it, but one at 10:01 does not.
                                                 if (j < r.tvtr.Count - 1)
                                                 {
                                                     dtCheck = dtCheck.AddMinutes(-5);
-                                                    if ((r.tvtr[j + 1].startTime != baseDt) && (r.tvtr[j + 1].startTime >= dtCheck)) peutRallonger = true;
+                                                    if ((r.tvtr[j + 1].startTime != baseDt) && (r.tvtr[j + 1].startTime >= r1.endTime.AddMinutes(dureeRallonge))) peutRallonger = true;
                                                 }
                                                 else peutRallonger = true;
 
@@ -677,7 +677,7 @@ namespace QuaviZo.booking
                 if (b2)
                 {
                     
-                    AjouteDebug("filename= " + filename + " Not same events for room=" + r.name + ". Events count=" + b.TVTRoomEvents.Count.ToString() + " tvt=" + r.tvtr.Count.ToString());
+                    AjouteDebug("filename= " + filename + " Not same events for room=" + r.name + ". Events count=" + b.TVTRoomEvents.Count.ToString() + " tvt=" + (r.tvtr != null ? r.tvtr.Count.ToString() : "null"));
                     
                     Be.metArgument();
                     AjouteDebug("name2=" + Be.filename + " param1=" + Be.Param1);
