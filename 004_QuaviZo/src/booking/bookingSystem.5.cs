@@ -329,11 +329,11 @@ namespace QuaviZo.booking
                                     te.putArgument();
                                     DateTime dts = new DateTime(te.startTime.Year, te.startTime.Month, te.startTime.Day);
                                     DateTime dte = new DateTime(te.endTime.Year, te.endTime.Month, te.endTime.Day);
-                                    // An event ending exactly at midnight is treated as a one-day
-                                    // event, so 09:00 Monday to 00:00 Tuesday gives one stat with
+                                    // An event ending exactly at midnight is counted as ending on
+                                    // the previous day, so 09:00 Monday to 00:00 Tuesday gives one stat with
                                     // hdeb 540 and hfin 1440, not a zero-length second piece.
                                     if (dte == te.endTime)
-                                        dts = dte;
+                                        dte = dte.AddDays(-1);
 
                                     if (dts == dte)
                                     {
@@ -421,7 +421,7 @@ namespace QuaviZo.booking
                                         sta = new QuaviZo.sources.RoomStat();
                                         sta.roomID = r.id;
                                         
-                                        dttm = new DateTime(te.endTime.Year, te.endTime.Month, te.endTime.Day);
+                                        dttm = dte;
 
                                         sta.startDate = dttm;
                                         sta.endDate = te.endTime;
