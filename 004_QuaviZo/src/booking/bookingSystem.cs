@@ -181,8 +181,11 @@ namespace QuaviZo.booking
             {
                 verifieDebugLum();
                 verifieDebugGoogleSync();
-                lf = myTVTHelper.TVToolsOptionsDir + "\\prive\\dotnet\\TVTBooking\\LogSynchro.txt";
-                verifieDebugCustom(lf);
+                if (myTVTHelper != null)
+                {
+                    lf = myTVTHelper.TVToolsOptionsDir + "\\prive\\dotnet\\TVTBooking\\LogSynchro.txt";
+                    verifieDebugCustom(lf);
+                }
             }
 
             try
