@@ -645,13 +645,13 @@ namespace everyWhereDatabase
                         // Dates go into the SQL text as #yyyy-MM-dd HH:mm:ss# literals;
                         // DateTime.ToString with a custom format uses the current culture only for
                         // separators, and ':' and '-' are written as given here.
-                        string sdat = dat.ToString("yyyy-MM-dd HH:mm:ss");
+                        string sdat = dat.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                         myCommand += ",[RightStart]=#" + sdat + "#";
                     }
                     if (computer.RightEnd != null)
                     {
                         DateTime dat = (DateTime)computer.RightEnd;
-                        string sdat = dat.ToString("yyyy-MM-dd HH:mm:ss");
+                        string sdat = dat.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                         myCommand += ",[RightEnd]=#" + sdat + "#";
                     }
 
@@ -915,13 +915,13 @@ namespace everyWhereDatabase
                         // saveCustomer writes to the second; for example 2024-03-05 14:07:59 is
                         // stored as 2024-03-05 14:07 here. The # delimiters form a date literal in
                         // the OleDb SQL dialect.
-                        string sdat = dat.ToString("yyyy-MM-dd HH:mm");
+                        string sdat = dat.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                         myCommand += ",#" + sdat + "#";
                     }
                     if (computer.RightEnd != null)
                     {
                         DateTime dat = (DateTime)computer.RightEnd;
-                        string sdat = dat.ToString("yyyy-MM-dd HH:mm");
+                        string sdat = dat.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                         myCommand += ",#" + sdat + "#";
                     }
 
