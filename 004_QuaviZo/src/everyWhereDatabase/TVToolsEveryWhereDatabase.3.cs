@@ -685,7 +685,7 @@ namespace everyWhereDatabase
                     cmd.Connection = conn;
 
 
-                    OleDbDataReader r = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                    OleDbDataReader r = cmd.ExecuteReader();
                     if (r.Read())
                     {
                         int test = 0;
@@ -693,6 +693,7 @@ namespace everyWhereDatabase
                         // means the row cannot be addressed, so nothing is written and errorT is
                         // set.
                         if (!r.IsDBNull(0)) test = r.GetInt32(0);
+                        r.Close();
                         if (test != 0)
                         {
                             //existing
@@ -711,6 +712,7 @@ namespace everyWhereDatabase
                     }
                     else
                     {
+                        r.Close();
                         //create
                         sql = "INSERT INTO Besat([idMEI],[idSEI],[nbreP],[nbreR]) VALUES (";
                         sql += "'" + idME.ToString() + "',";
@@ -852,7 +854,7 @@ namespace everyWhereDatabase
                     cmd.Connection = conn;
 
 
-                    OleDbDataReader r = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                    OleDbDataReader r = cmd.ExecuteReader();
                     while(r.Read())
                     {
                         besatResult br = new besatResult();
@@ -893,6 +895,7 @@ namespace everyWhereDatabase
 
                         if (ok) l.Add(br);
                     }
+                    r.Close();
 
                     // When idSEI is itself 0, this second query returns the same rows again, and
                     // the idME check above drops them as duplicates.
