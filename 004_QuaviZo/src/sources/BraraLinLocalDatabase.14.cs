@@ -14,9 +14,9 @@ namespace QuaviZo.sources
         {
             // Runs on every call. The two MediaItems clean-ups always execute. The schema pass
             // runs only when the stored version is below QuaviZoVersion, when the version table
-            // is empty, or when force is true. The version row is written before any schema step.
-            // If a later step throws, the stored version already reads 243, so a later call
-            // without force skips the whole pass; pass force to run it again. Nothing is rethrown:
+            // is empty, or when force is true. The version row is set to 243 only after the last
+            // schema step. If a step throws, the stored version stays below 243, so the next call
+            // runs the pass again. Nothing is rethrown:
             // any exception ends the method, is logged, and its message is left in error.
             try
             {
@@ -71,22 +71,14 @@ namespace QuaviZo.sources
                     // recorded as 243 afterwards.
                     if ((databaseVersion < QuaviZoVersion) || force)
                     {
-                        // There is no WHERE clause, so every row of databaseVersion gets the new
-                        // number, although only the first row was read above.
-                        mySQL = "UPDATE databaseVersion SET databaseVersion.[version]=@version;";
-                        myCommand = new SqlCommand(mySQL);
-                        myCommand.Connection = myConnection;
-                        myCommand.Parameters.Add("@version", System.Data.SqlDbType.Int).Value = QuaviZoVersion;
-                        myCommand.ExecuteNonQuery();
-                        myCommand.Dispose();
-
                         updatedDatabaseDefinition = 1;
                     }
                 }
                 else
                 {
-                    // Empty databaseVersion table: the current version is inserted and the full
-                    // pass runs. databaseVersion stays 0, and the log line shows 0.
+                    // Empty databaseVersion table: a row holding 0 is inserted and the full pass
+                    // runs; the current version is written at its end. databaseVersion stays 0,
+                    // and the log line shows 0.
                     reader.Close();
                     reader.Dispose();
                     myCommand.Dispose();
@@ -94,7 +86,7 @@ namespace QuaviZo.sources
                     mySQL = "INSERT INTO databaseVersion([version]) VALUES (@version);";
                     myCommand = new SqlCommand(mySQL);
                     myCommand.Connection = myConnection;
-                    myCommand.Parameters.Add("@version", System.Data.SqlDbType.Int).Value = QuaviZoVersion;
+                    myCommand.Parameters.Add("@version", System.Data.SqlDbType.Int).Value = databaseVersion;
                     myCommand.ExecuteNonQuery();
                     myCommand.Dispose();
 
@@ -899,6 +891,15 @@ namespace QuaviZo.sources
                     // Not unique either, so several rows may carry the same jwt_id.
                     mySQL = "IF NOT EXISTS (SELECT * FROM sys.indexes WHERE name = 'IX_RefreshTokens_JwtId') CREATE INDEX IX_RefreshTokens_JwtId ON RefreshTokens(jwt_id);";
                     myCommand = new SqlCommand(mySQL, myConnection);
+                    myCommand.ExecuteNonQuery();
+                    myCommand.Dispose();
+
+                    // There is no WHERE clause, so every row of databaseVersion gets the new
+                    // number, although only the first row was read above.
+                    mySQL = "UPDATE databaseVersion SET databaseVersion.[version]=@version;";
+                    myCommand = new SqlCommand(mySQL);
+                    myCommand.Connection = myConnection;
+                    myCommand.Parameters.Add("@version", System.Data.SqlDbType.Int).Value = QuaviZoVersion;
                     myCommand.ExecuteNonQuery();
                     myCommand.Dispose();
 
