@@ -437,12 +437,6 @@ namespace QuaviZo.sources
                     if (!myReader.IsDBNull(1)) version = myReader.GetInt32(1);
                     if (version < DB_VERSION)
                     {
-                        // No WHERE clause, so every row of databaseVersion gets the new number.
-                        mySQL = "UPDATE databaseVersion SET databaseVersion.[version]=" + DB_VERSION.ToString() + ";";
-                        myCommand = new OleDbCommand(mySQL);
-                        myCommand.Connection = myConnection;
-                        myCommand.ExecuteNonQuery();
-                        myCommand.Dispose();
                         versionUpdated = 1;
                     }
 
@@ -451,18 +445,14 @@ namespace QuaviZo.sources
                 else
                 {
                     // Only an empty databaseVersion table reaches this point, and it gets its
-                    // first row here.
-                    mySQL = "INSERT INTO databaseVersion([version]) VALUES (";
-                    mySQL += "'" + DB_VERSION.ToString() + "');";
-                    myCommand = new OleDbCommand(mySQL);
-                    myCommand.Connection = myConnection;
-                    myCommand.ExecuteNonQuery();
-                    myCommand.Dispose();
-                    versionUpdated = 1;
+                    // first row after the upgrade steps below.
+                    versionUpdated = 2;
                 }
 
-                if (versionUpdated == 1)
+                if (versionUpdated != 0)
                 {
+                    createField(ref myConnection, "mainOptions", "bufMemo1", "Memo");
+                    createField(ref myConnection, "usersOptions", "bufMemo1", "Memo");
                     // mise a jour des champs memo pour eviter l'erreur "ntext in nvarchar..."
                     mySQL = "UPDATE mainOptions SET mainOptions.[bufMemo1]=?;";
                     // OLE DB binds ? placeholders by position, so the parameter name is not
@@ -841,6 +831,22 @@ namespace QuaviZo.sources
                     // and the error is only logged.
                     createField(ref myConnection, "ScheduleLevels", "masterLevel", "Long");
                     createField(ref myConnection, "users", "bookingConfigurationNum", "Long");
+
+                    // The version is written only after every step above has run.
+                    if (versionUpdated == 1)
+                    {
+                        // No WHERE clause, so every row of databaseVersion gets the new number.
+                        mySQL = "UPDATE databaseVersion SET databaseVersion.[version]=" + DB_VERSION.ToString() + ";";
+                    }
+                    else
+                    {
+                        mySQL = "INSERT INTO databaseVersion([version]) VALUES (";
+                        mySQL += "'" + DB_VERSION.ToString() + "');";
+                    }
+                    myCommand = new OleDbCommand(mySQL);
+                    myCommand.Connection = myConnection;
+                    myCommand.ExecuteNonQuery();
+                    myCommand.Dispose();
 
                 }
 
