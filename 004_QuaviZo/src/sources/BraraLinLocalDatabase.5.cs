@@ -306,11 +306,11 @@ namespace QuaviZo.sources
                     // A row with done = 0 is an edit still open, as written by
                     // signaleChangementPourMediaItemCE. A row with done = 1 is a finished edit
                     // whose unlockDate is compared with dt.
-                    myQuery += "(((JournalModif.[done])=0)) OR ";
+                    myQuery += "((((JournalModif.[done])=0)) OR ";
                     string dts = dt.ToString("yyyy-MM-dd HH:mm:ss");
                     // unlockDate is compared as text. This works only because every writer uses
                     // the same year-first format, which sorts in time order.
-                    myQuery += "(((JournalModif.[unlockDate])>'" + dts + "') AND ((JournalModif.[done])=1) ));";
+                    myQuery += "(((JournalModif.[unlockDate])>'" + dts + "') AND ((JournalModif.[done])=1) )));";
 
                     SqlCeCommand dbComm = new SqlCeCommand(myQuery);
                     dbComm.Connection = myConnection;
@@ -809,6 +809,8 @@ namespace QuaviZo.sources
                         }
                         dbComm.Connection = myConnection;
                         dbComm.ExecuteNonQuery();
+                        dbComm.CommandText = "Select @@Identity";
+                        ret = Convert.ToInt32(dbComm.ExecuteScalar());
                         dbComm.Dispose();
                     }
 
