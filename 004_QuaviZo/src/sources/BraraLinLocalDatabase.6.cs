@@ -841,9 +841,9 @@ public partial class TVToolsLocalDatabase
 					// are left untouched in the row.
 					if (newMode!=0)
 					{
-						comm.Parameters.Add("@canvaId", System.Data.SqlDbType.Text).Value = (mi != null ? mi.canvaId : "");
-						comm.Parameters.Add("@lastModifiedBy", System.Data.SqlDbType.Text).Value = (mi != null ? mi.lastModifiedBy : "");
-						comm.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = (mi != null ? mi.Param6 : "");
+						comm.Parameters.Add("@canvaId", System.Data.SqlDbType.Text).Value = (mi != null ? (mi.canvaId ?? "") : "");
+						comm.Parameters.Add("@lastModifiedBy", System.Data.SqlDbType.Text).Value = (mi != null ? (mi.lastModifiedBy ?? "") : "");
+						comm.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = (mi != null ? (mi.Param6 ?? "") : "");
 					}
 					comm.ExecuteNonQuery();
 					comm.Dispose();
