@@ -51,10 +51,8 @@ namespace QuaviZo.sources
                     // Size -1 maps to nvarchar(max) for fermetures and horaire; the other text
                     // fields are declared with 255.
                     cmd.Parameters.Add("@fermetures", SqlDbType.NVarChar, -1).Value = user.fermetures ?? "";
-                    // jour is sent as an Int parameter, so its text must parse as an integer. If
-                    // it does not, the command throws, nothing is inserted, and the catch only
-                    // logs the message.
-                    cmd.Parameters.Add("@jour", SqlDbType.Int).Value = user.jour;
+                    // jour is text (GCMSites.jour is NVARCHAR(255)), sent as the update sends it.
+                    cmd.Parameters.Add("@jour", SqlDbType.NVarChar, 255).Value = user.jour ?? "";
                     cmd.Parameters.Add("@horaire", SqlDbType.NVarChar, -1).Value = user.horaire ?? "";
                     cmd.Parameters.Add("@specialite", SqlDbType.NVarChar, 255).Value = user.specialite ?? "";
                     cmd.Parameters.Add("@telephone", SqlDbType.NVarChar, 255).Value = user.telephone ?? "";
