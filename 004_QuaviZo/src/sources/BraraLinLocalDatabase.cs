@@ -130,7 +130,7 @@ namespace QuaviZo.sources
                 }
 
                 // to sort
-                for (int i = 0; i <= 20; i++)
+                for (int i = 0; i <= 46; i++)
                 {
                     for( int j = 0; j<lrcTemp.Count; j++ )
                     {
@@ -931,9 +931,9 @@ namespace QuaviZo.sources
                 break;
             case 2:
 
-                // The explicit pattern keeps the date order independent of the regional settings,
-                // but ToString still applies the current culture's time separator.
-                strDate = vl.date.ToString("yyyy-MM-dd HH:mm");
+                // The explicit pattern and the invariant culture keep the date text independent
+                // of the regional settings.
+                strDate = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 
                 strSql = "UPDATE RensDate SET [val]=#" + strDate + "# WHERE (([CompteurRensDate])=" + vl.numIDRensItem.ToString() + ");";
                 TELREVEX.AjouteDebug("update effectueModifsIDDate:" + strSql);
@@ -942,7 +942,7 @@ namespace QuaviZo.sources
                 myCommand.ExecuteNonQuery();
                 break;
             case 3:
-                strDate = vl.date.ToString("yyyy-MM-dd HH:mm");
+                strDate = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 
                 strSql = "INSERT INTO RensDate([val],[numId],[numeroChamp]) VALUES (";
                 strSql = strSql + "#" + strDate + "#,";
