@@ -193,7 +193,7 @@ namespace QuaviZo.sources
                                     // regional settings.
                                     System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo("fr-FR");
 
-                                    DateTime.ParseExact(argTester, "d\\/M\\/yyyy",culture);
+                                    _dt = DateTime.ParseExact(argTester, "d\\/M\\/yyyy",culture);
                                 }
                                 catch (Exception ex) {
 
