@@ -89,6 +89,10 @@ public int findServeur2SQL(string serveurName, string key)
                     myCommand.Parameters.Add("@Company", SqlDbType.NVarChar, -1).Value = serveurName ?? "";
                     myCommand.Parameters.Add("@key1", SqlDbType.NVarChar, -1).Value = key ?? "";
                     myCommand.ExecuteNonQuery();
+
+                    // get identity
+                    myCommand.CommandText = "Select @@Identity";
+                    result = Convert.ToInt32(myCommand.ExecuteScalar());
                 }
             }
         }
@@ -873,7 +877,7 @@ public EveryWhereTechnicien EveryWhereTechnicienUpdateSQL(EveryWhereTechnicien t
                 // (MinValue) fails the update and the method returns null.
                 myCommand.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = technicien.StartDate;
                 myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = technicien.EndDate;
-                myCommand.Parameters.Add("@Extra", SqlDbType.Text).Value = technicien.Extra;
+                myCommand.Parameters.Add("@Extra", SqlDbType.Text).Value = (object)technicien.Extra ?? DBNull.Value;
                 myCommand.Parameters.Add("@compteur", SqlDbType.Int).Value = technicien.compteur;
 
                 myCommand.ExecuteNonQuery();
