@@ -198,7 +198,7 @@ namespace QuaviZo.sources
                     oleDbConnection.Open();
 
                     // The items are sorted by the order column, descending.
-                    string reqSQL = "SELECT * FROM MMessageItems WHERE ((MMessageItems.dashboard)=" + dashboard.ToString() + ") ORDER BY MMessageItems.order DESC;";
+                    string reqSQL = "SELECT * FROM MMessageItems WHERE ((MMessageItems.dashboard)=" + dashboard.ToString() + ") ORDER BY MMessageItems.[order] DESC;";
                     OleDbCommand selectCommand = new OleDbCommand(reqSQL);
 
                     selectCommand.Connection = oleDbConnection;
