@@ -875,6 +875,7 @@ namespace QuaviZo.sources
                             else
                             {
                                 RechercheElementRes res5 = new RechercheElementRes();
+                                res5.columns = new RechercheElementResColumn[myQueryL.Count];
                                 res5.id = res[i];
                                 res3.Add(res5);
                             }
