@@ -443,10 +443,9 @@ namespace QuaviZo.sources
                     myQuery = myQuery + "((JournalModif.[IDMachine])<>" + IDMachine.ToString() + ") AND ";
                     myQuery = myQuery + "((JournalModif.[type])=" + type.ToString() + ") AND ";
                     myQuery = myQuery + "((JournalModif.[numID])=" + numID.ToString() + ") AND ";
-                    // AND binds tighter than OR in Access SQL. The machine, type and numID tests
-                    // therefore apply to the done=0 branch only. The branch after OR matches any
-                    // row unlocked after dt with done 1.
-                    myQuery = myQuery + "(((JournalModif.[done])=0)) OR ";
+                    // AND binds tighter than OR in Access SQL. The two done branches are therefore
+                    // grouped, so the machine, type and numID tests apply to both of them.
+                    myQuery = myQuery + "((((JournalModif.[done])=0)) OR ";
 
                     System.Data.OleDb.OleDbCommand myCommand;
 
@@ -454,7 +453,7 @@ namespace QuaviZo.sources
                     // dt is formatted to the second, to match the precision of lockDate and
                     // unlockDate.
                     String xx1 = dt.ToString("yyyy-MM-dd HH:mm:ss");
-                    myQuery = myQuery + "(((JournalModif.[unlockDate])>#" + xx1 + "#) AND ((JournalModif.[done])=1) ));";
+                    myQuery = myQuery + "(((JournalModif.[unlockDate])>#" + xx1 + "#) AND ((JournalModif.[done])=1) )));";
 
                     myCommand = new System.Data.OleDb.OleDbCommand(myQuery);
                     myCommand.Connection = myConnection;
@@ -1166,6 +1165,10 @@ namespace QuaviZo.sources
 
                         tCommand.Connection = locConnection;
                         tCommand.ExecuteNonQuery();
+
+                        tCommand.Parameters.Clear();
+                        tCommand.CommandText = "Select @@Identity";
+                        ID = myIntParse(tCommand.ExecuteScalar().ToString());
 
                         tCommand.Dispose();
                     }
