@@ -957,8 +957,9 @@ namespace QuaviZo.sources
                                 }
                                 else
                                 {
-                                    // schedule not found
+                                    // schedule not found: one null entry per day
                                     formulaire.Add(null);
+                                    for (int i = 1; i < dayNumber; i++) formulaire.Add(null);
                                 }
                                 break;
                             }
@@ -1124,10 +1125,10 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
 
-                    // date1 is written with DateTime.ToString(), so the text compared with SDay
-                    // follows the current culture's default format.
+                    // date1 is written in a fixed invariant format, so the text compared with SDay
+                    // does not depend on the current culture.
                     String mysql = "SELECT TOP 1 Schedules.* FROM Schedules" +
-                        " WHERE (((Schedules.SDay)='" + date1.ToString()
+                        " WHERE (((Schedules.SDay)='" + date1.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)
                         + "') AND ((Schedules.SLevel)=" + levelID.ToString()
                         + ") );";
                     SqlCeCommand IDCMD = new SqlCeCommand(mysql);
