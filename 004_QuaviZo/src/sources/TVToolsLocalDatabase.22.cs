@@ -728,11 +728,11 @@ namespace QuaviZo.sources
                                 // four integer values before them and dt after them are literal
                                 // text in the statement.
                                 command.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name;
-                                command.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1;
-                                command.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2;
-                                command.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3;
-                                command.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4;
-                                command.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = user.Param5;
+                                command.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
+                                command.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
+                                command.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
+                                command.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
+                                command.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
                                 command.Connection = dataConnection;
                                 command.ExecuteNonQuery();
                                 queryString = "Select @@Identity";
