@@ -723,7 +723,9 @@ namespace QuaviZo.sources
                             {
                                 for (int j = 0; j < finalRes.Count; j++)
                                 {
-                                    finalRes[j] = DoSearchCompleterCE(ref myConnection, finalRes[j], myQueryL[i], i);
+                                    RechercheElementRes rj = finalRes[j];
+                                    if (rj.columns == null) rj.columns = new RechercheElementResColumn[myQueryL.Count];
+                                    finalRes[j] = DoSearchCompleterCE(ref myConnection, rj, myQueryL[i], i);
                                 }
                             }
                         }
