@@ -146,8 +146,8 @@ namespace QuaviZo.sources
                     SqlCeCommand myCommandUpdate = new SqlCeCommand(commandeSql);
                     // The name parameter must be added before logo, in the same order as the ?
                     // markers for name and logo in the statement.
-                    myCommandUpdate.Parameters.Add("@name", SqlDbType.NVarChar, 50).Value = user.name;
-                    myCommandUpdate.Parameters.Add("@logo", SqlDbType.NVarChar, 50).Value = user.logo;
+                    myCommandUpdate.Parameters.Add("@name", SqlDbType.NVarChar, 50).Value = user.name ?? "";
+                    myCommandUpdate.Parameters.Add("@logo", SqlDbType.NVarChar, 50).Value = user.logo ?? "";
                     myCommandUpdate.Connection = myConnection;
                     myCommandUpdate.ExecuteNonQuery();
                     myCommandUpdate.Dispose();
