@@ -18,7 +18,7 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
 
-                    string myInsertQuery = "INSERT INTO users([Name],[Groupe],[email],[info],[company_ID],[flag],[startingLevel],[rightString],[startingLevelDesigns],[startingLevelCommands],[startingLevelVideos],[startingLevelGroups],[startingLevelDashboard],[startingLevelMessage],[startingLevelTemplates],[startingLevelDatabase],[startingLevelMD],[startingLevelTemplates1],[startingLevelTemplates1b],[Admin],[dashboardNum],[referencedUser],[bookingConfigurationNum],[headLevelDesigns],[headLevelVideos],[headLevelTemplates],[headLevelDatabase],[headLevel],[param2],[param3],[param4],[param5],[param6],[param7],[param8],[userType],[var1],[var2],[NameForSearch],[fullName]) VALUES (@Name,@Groupe,@email,@info,@company_ID,@flag,@startingLevel,@rightString,@startingLevelDesigns,@startingLevelCommands,@startingLevelVideos,@startingLevelGroups,@startingLevelDashboard,@startingLevelMessage,@startingLevelTemplates,@startingLevelDatabase,@startingLevelMD,@startingLevelTemplates1,@startingLevelTemplates1b,@Admin,@dashboardNum,@referencedUser,@bookingConfigurationNum,@headLevelDesigns,@headLevelVideos,@headLevelTemplates,@headLevelDatabase,@headLevel,@param2,@param3,@param4,@param5,@param6,@param7,@param8,@userType,@var1,@var2,@NameForSearch,@fullName)";
+                    string myInsertQuery = "INSERT INTO users([Name],[Groupe],[email],[info],[company_ID],[flag],[startingLevel],[rightString],[startingLevelDesigns],[startingLevelCommands],[startingLevelVideos],[startingLevelGroups],[startingLevelDashboard],[startingLevelMessage],[startingLevelTemplates],[startingLevelDatabase],[startingLevelMD],[startingLevelTemplates1],[startingLevelTemplates1b],[Admin],[dashboardNum],[referencedUser],[bookingConfigurationNum],[headLevelDesigns],[headLevelVideos],[headLevelTemplates],[headLevelDatabase],[headLevel],[param1],[param2],[param3],[param4],[param5],[param6],[param7],[param8],[userType],[var1],[var2],[NameForSearch],[fullName]) VALUES (@Name,@Groupe,@email,@info,@company_ID,@flag,@startingLevel,@rightString,@startingLevelDesigns,@startingLevelCommands,@startingLevelVideos,@startingLevelGroups,@startingLevelDashboard,@startingLevelMessage,@startingLevelTemplates,@startingLevelDatabase,@startingLevelMD,@startingLevelTemplates1,@startingLevelTemplates1b,@Admin,@dashboardNum,@referencedUser,@bookingConfigurationNum,@headLevelDesigns,@headLevelVideos,@headLevelTemplates,@headLevelDatabase,@headLevel,@param1,@param2,@param3,@param4,@param5,@param6,@param7,@param8,@userType,@var1,@var2,@NameForSearch,@fullName)";
                     if (user.Name == null) user.Name = "";
                     if (user.Password == null) user.Password = "";
                     SqlCommand myCommand = new SqlCommand(myInsertQuery);
@@ -49,6 +49,7 @@ namespace QuaviZo.sources
                     myCommand.Parameters.Add("@headLevelTemplates", SqlDbType.Int).Value = user.headLevelTemplates;
                     myCommand.Parameters.Add("@headLevelDatabase", SqlDbType.Int).Value = user.headLevelDatabase;
                     myCommand.Parameters.Add("@headLevel", SqlDbType.Int).Value = user.headLevel;
+                    myCommand.Parameters.Add("@param1", SqlDbType.NVarChar, -1).Value = user.param1 ?? "";
                     myCommand.Parameters.Add("@param2", SqlDbType.NVarChar, -1).Value = user.param2 ?? "";
                     myCommand.Parameters.Add("@param3", SqlDbType.NVarChar, -1).Value = user.Password ?? "";
                     myCommand.Parameters.Add("@param4", SqlDbType.NVarChar, -1).Value = user.param4 ?? "";
@@ -486,7 +487,7 @@ namespace QuaviZo.sources
                 myCommand.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 ?? "";
                 myCommand.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 ?? "";
                 myCommand.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 ?? "";
-                myCommand.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                myCommand.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 ?? "";
                 myCommand.Parameters.Add("@maDate", SqlDbType.DateTime).Value = DateTime.Now;
                 myCommand.Parameters.Add("@compteur", SqlDbType.Int).Value = user.id;
 
