@@ -50,7 +50,7 @@ namespace QuaviZo.sources
                 myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, -1).Value = user.Param3 ?? "";
                 myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, -1).Value = user.Param4 ?? "";
                 myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, -1).Value = user.Param5 ?? "";
-                myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6;
+                myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6 ?? "";
                 myCommand.Parameters.Add("@lastStat", System.Data.SqlDbType.DateTime).Value =user.lastStat;
                 // lastModifiedEvent is always stamped with the local clock at insert time; no
                 // value from the Room is used.
@@ -128,7 +128,7 @@ namespace QuaviZo.sources
                         myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, -1).Value = user.Param3 ?? "";
                         myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, -1).Value = user.Param4 ?? "";
                         myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, -1).Value = user.Param5 ?? "";
-                        myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6;
+                        myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6 ?? "";
                         myCommand.Parameters.Add("@lastStat", System.Data.SqlDbType.DateTime).Value = user.lastStat;
                         myCommand.Parameters.Add("@maDate", System.Data.SqlDbType.DateTime).Value = DateTime.Now;
                         myCommand.Connection = myConnection;
