@@ -235,7 +235,7 @@ namespace QuaviZo.sources
                                 cmd.Parameters.Add("@authorId", SqlDbType.Int).Value = rs.authorId;
                                 cmd.Parameters.Add("@batId", SqlDbType.Int).Value = rs.batId;
                                 cmd.Parameters.Add("@solId", SqlDbType.Int).Value = rs.solId;
-                                cmd.Parameters.Add("@evId", SqlDbType.NVarChar, -1).Value = rs.eventId;
+                                cmd.Parameters.Add("@evId", SqlDbType.NVarChar, -1).Value = rs.eventId ?? "";
                                 cmd.Connection = myConnection;
                                 cmd.ExecuteNonQuery();
                                 req = "Select @@Identity";
@@ -264,7 +264,7 @@ namespace QuaviZo.sources
                                 cmd.Parameters.Add("@authorId", SqlDbType.Int).Value = rs.authorId;
                                 cmd.Parameters.Add("@batId", SqlDbType.Int).Value = rs.batId;
                                 cmd.Parameters.Add("@solId", SqlDbType.Int).Value = rs.solId;
-                                cmd.Parameters.Add("@evId", SqlDbType.NVarChar, -1).Value = rs.eventId;
+                                cmd.Parameters.Add("@evId", SqlDbType.NVarChar, -1).Value = rs.eventId ?? "";
                                 cmd.Parameters.Add("@id", SqlDbType.Int).Value = rs.id;
                                 cmd.Connection = myConnection;
                                 cmd.ExecuteNonQuery();
