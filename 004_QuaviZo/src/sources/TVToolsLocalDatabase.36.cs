@@ -729,11 +729,11 @@ namespace QuaviZo.sources
 
                                 Command.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name ?? "";
 
-                                Command.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1 ?? "";
-                                Command.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2 ?? "";
-                                Command.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3 ?? "";
-                                Command.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4 ?? "";
-                                Command.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = user.Param5 ?? "";
+                                Command.Parameters.Add("@Param1", SqlDbType.NVarChar, -1).Value = user.Param1 ?? "";
+                                Command.Parameters.Add("@Param2", SqlDbType.NVarChar, -1).Value = user.Param2 ?? "";
+                                Command.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 ?? "";
+                                Command.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 ?? "";
+                                Command.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 ?? "";
 
                                 Command.Parameters.Add("@maDate", SqlDbType.DateTime).Value = user.dt;
 
@@ -952,11 +952,11 @@ namespace QuaviZo.sources
 
                     Command.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name ?? "";
 
-                    Command.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1 ?? "";
-                    Command.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2 ?? "";
-                    Command.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3 ?? "";
-                    Command.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4 ?? "";
-                    Command.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = user.Param5 ?? "";
+                    Command.Parameters.Add("@Param1", SqlDbType.NVarChar, -1).Value = user.Param1 ?? "";
+                    Command.Parameters.Add("@Param2", SqlDbType.NVarChar, -1).Value = user.Param2 ?? "";
+                    Command.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 ?? "";
+                    Command.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 ?? "";
+                    Command.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 ?? "";
 
                     Command.Parameters.Add("@maDate", SqlDbType.DateTime).Value = user.dt;
                     Command.Connection = conn;
