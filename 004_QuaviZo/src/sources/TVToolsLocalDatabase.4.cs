@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Data.SqlServerCe;
+using System.Globalization;
 namespace QuaviZo.sources
 {
 	/// <summary>
@@ -353,9 +354,9 @@ namespace QuaviZo.sources
             
                     break;
                 case 2:
-                    // The pattern is fixed, so the string does not depend on the user's culture
-                    // settings.
-                    string dateISO=vl.date.ToString("yyyy-MM-dd HH:mm");
+                    // The pattern and culture are fixed, and the ISO 8601 form (with T) is read the
+                    // same under any server language, so the string does not depend on culture.
+                    string dateISO=vl.date.ToString("yyyy-MM-ddTHH:mm:00", CultureInfo.InvariantCulture);
                     sqlQ="UPDATE RensDate SET [val]='" + dateISO + "' WHERE (([CompteurRensDate])="+vl.numIDRensItem.ToString()+");";
                     TELREVEX.AjouteDebug("update effectueModifsIDDate:"+sqlQ);
                     sqlCommandB = new SqlCommand(sqlQ);
@@ -363,7 +364,7 @@ namespace QuaviZo.sources
                     sqlCommandB.ExecuteNonQuery();
                     break;
                 case 3:
-                    dateISO=vl.date.ToString("yyyy-MM-dd HH:mm");
+                    dateISO=vl.date.ToString("yyyy-MM-ddTHH:mm:00", CultureInfo.InvariantCulture);
                     sqlQ = "INSERT INTO RensDate([val],[numId],[numeroChamp]) VALUES (";
                     sqlQ=sqlQ + "'" + dateISO + "',";
                     sqlQ=sqlQ + "'" + vl.numID.ToString() + "',";
@@ -658,7 +659,7 @@ namespace QuaviZo.sources
 
                     break;
                 case 0:
-                    // paramSEI is written on update. The insert below does not set it.
+                    // paramSEI is written on update, as on insert below.
                     sqlQ="UPDATE RensFields SET [nomChamp]=@nomChamp,[paramSEI]=@paramSEI,[typeChamp]='" + vl.typeChamp.ToString() + "'";
                     sqlQ=sqlQ+",[ordreChamp]='" + vl.ordreChamp.ToString() + "',[typeCategorieID]='" + vl.typeCategorieID.ToString() + "'";
                     sqlQ=sqlQ + " WHERE (([CompteurNomsChamps])="+vl.CompteurNomsChamps.ToString()+");";
@@ -698,7 +699,7 @@ namespace QuaviZo.sources
                     
                     break;
                 case 1:
-                    sqlQ = "INSERT INTO RensFields([nomChamp],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (@nomChamp,";
+                    sqlQ = "INSERT INTO RensFields([nomChamp],[paramSEI],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (@nomChamp,@paramSEI,";
                     sqlQ=sqlQ + "'" + vl.typeChamp.ToString() + "',";
                     sqlQ=sqlQ + "'" + vl.ordreChamp.ToString() + "',";
                     sqlQ=sqlQ + "'" + vl.typeCategorieID.ToString() + "');";
@@ -713,6 +714,16 @@ namespace QuaviZo.sources
                         int inputLength = vl.nomsChamp.Length;
                         inputLength++;
                         sqlCommandB.Parameters.Add("@nomChamp", SqlDbType.NVarChar,inputLength*2).Value = vl.nomsChamp;
+                    }
+                    if(vl.paramSEI==null || vl.paramSEI=="")
+                    {
+                        sqlCommandB.Parameters.Add("@paramSEI", SqlDbType.NVarChar, 255).Value = "";
+                    }
+                    else
+                    {
+                        int inputLength = vl.paramSEI.Length;
+                        inputLength++;
+                        sqlCommandB.Parameters.Add("@paramSEI", SqlDbType.NVarChar,inputLength*2).Value = vl.paramSEI;
                     }
                     sqlCommandB.Connection=myConnection;
                     sqlCommandB.ExecuteNonQuery();
