@@ -258,6 +258,7 @@ namespace QuaviZo.sources
                             else
                             {
                                 RechercheElementRes elem = new RechercheElementRes();
+                                elem.columns = new RechercheElementResColumn[myQueryL.Count];
                                 elem.id = result[j];
 
                                 results.Add(elem);
