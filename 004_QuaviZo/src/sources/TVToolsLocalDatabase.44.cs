@@ -440,8 +440,8 @@ namespace QuaviZo.sources
                     myCommand.Parameters.Add("@AuthorId", System.Data.SqlDbType.Int).Value = demande.AuthorId;
                     myCommand.Parameters.Add("@AuthorName", System.Data.SqlDbType.NVarChar, 512).Value = demande.AuthorName ?? "";
                     myCommand.Parameters.Add("@Title", System.Data.SqlDbType.NVarChar, 512).Value = demande.Title ?? "";
-                    myCommand.Parameters.Add("@ContentForFrontEnd", System.Data.SqlDbType.Text).Value = demande.ContentForFrontEnd ?? "";
-                    myCommand.Parameters.Add("@Extra", System.Data.SqlDbType.Text).Value = demande.Extra ?? "";
+                    myCommand.Parameters.Add("@ContentForFrontEnd", System.Data.SqlDbType.NVarChar, -1).Value = demande.ContentForFrontEnd ?? "";
+                    myCommand.Parameters.Add("@Extra", System.Data.SqlDbType.NVarChar, -1).Value = demande.Extra ?? "";
                     myCommand.Parameters.Add("@StoreName", System.Data.SqlDbType.NVarChar, 512).Value = demande.StoreName ?? "";
                     myCommand.Parameters.Add("@CategoryId", System.Data.SqlDbType.Int).Value = demande.CategoryId;
                     myCommand.Parameters.Add("@CategoryName", System.Data.SqlDbType.NVarChar, 512).Value = demande.CategoryName ?? "";
@@ -676,8 +676,8 @@ namespace QuaviZo.sources
                 if (procExists)
                 {
                     currentVersion = GetProcedureVersion(connection, "GetMediaFullPath");
-                    // Vérifier si la version est obsolète (avant 1.0.2)
-                    if (currentVersion != "1.0.2") // Remplace avec la version la plus récente
+                    // Vérifier si la version est obsolète (avant 1.0.3)
+                    if (currentVersion != "1.0.3") // Remplace avec la version la plus récente
                     {
                         // Supprimer l'ancienne version
                         DropProcedure(connection, "GetMediaFullPath");
@@ -688,8 +688,8 @@ namespace QuaviZo.sources
                 if (procMediaIdExists)
                 {
                     currentMediaIdVersion = GetProcedureVersion(connection, "GetMediaIdFromPath");
-                    // Vérifier si la version est obsolète (avant 1.0.1)
-                    if (currentMediaIdVersion != "1.0.1") // Remplace avec la version la plus récente
+                    // Vérifier si la version est obsolète (avant 1.0.2)
+                    if (currentMediaIdVersion != "1.0.2") // Remplace avec la version la plus récente
                     {
                         // Supprimer l'ancienne version
                         DropProcedure(connection, "GetMediaIdFromPath");
