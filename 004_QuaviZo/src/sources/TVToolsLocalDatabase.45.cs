@@ -17,7 +17,7 @@ namespace QuaviZo.sources
                 // item 7 has level 3 and item 3 has level 0, the result is "name3\name7\name40".
                 // Since @includeTitles defaults to 0, names are used unless a caller passes 1.
                 string createProcSQL = @"
--- Version: 1.0.2
+-- Version: 1.0.3
 CREATE PROCEDURE GetMediaFullPath
     @mediaCompteur INT,
     @includeTitles BIT = 0  -- Nouveau paramètre pour inclure les titres au lieu des noms si disponibles
@@ -49,6 +49,7 @@ BEGIN
     WHILE (@RootFound = 0)
     BEGIN
         -- Obtenir le parent (level) du média courant
+        SET @CurrentLevel = NULL;
         SELECT TOP 1 @CurrentLevel = level
         FROM [MediaItems]
         WHERE compteur = @CurrentCompteur
@@ -170,7 +171,7 @@ END";
                 // backslash does not add a level. An unknown type, a wrong root or a missing
                 // segment raises error 16, which reaches the caller as an exception.
                 string createProcSQL = @"
--- Version: 1.0.1
+-- Version: 1.0.2
 CREATE PROCEDURE GetMediaIdFromPath
     @fullPath NVARCHAR(MAX),
     @type INT = 1  -- Paramètre de type avec valeur par défaut 1 (Medias)
@@ -242,7 +243,7 @@ BEGIN
     DECLARE @RootName NVARCHAR(255);
     SELECT @RootName = Name FROM @PathParts WHERE Id = 1;
     
-    IF LOWER(@RootName) <> LOWER(@ExpectedRootName)
+    IF @RootName IS NULL OR LOWER(@RootName) <> LOWER(@ExpectedRootName)
     BEGIN
         -- Le chemin doit commencer par la racine attendue
         RAISERROR('Le chemin doit commencer par ''%s'' pour le type %d', 16, 1, @ExpectedRootName, @type);
@@ -691,9 +692,9 @@ END";
                     currentVersion = GetProcedureVersion(connection, "GetFullScheduleLevelName");
                     
                     // Supprimer si la version est ancienne ou les deux
-                    if (currentVersion != "1.1.1")
+                    if (currentVersion != "1.1.2")
                     {
-                        // Same rule as above: "1.1.1" must match the header in
+                        // Same rule as above: "1.1.2" must match the header in
                         // CreateGetFullScheduleLevelNameProcedure, or the drop and recreate
                         // repeats on every call.
                         DropProcedure(connection, "GetFullScheduleLevelName");
@@ -736,7 +737,7 @@ END";
         // @UserHeadLevel of NULL or 0 disables the masterLevel check. @CompanyId is accepted but
         // not used in the body.
         string createProcSQL = @"
--- Version: 1.1.1
+-- Version: 1.1.2
 CREATE PROCEDURE GetFullScheduleLevelName
     @LevelId INT,
     @CompanyId INT = NULL,
@@ -787,6 +788,7 @@ BEGIN
     WHILE (1=1)
     BEGIN
         -- Obtenir le parent (level) du niveau courant
+        SET @CurrentLevel = NULL;
         SELECT TOP 1 @CurrentLevel = level
         FROM ScheduleLevels
         WHERE compteur = @CurrentId
