@@ -368,7 +368,7 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: sauveOptionsCE(tvto, company_ID); break;
+                case 1: sauveOptionsCE(tvto, company_ID); return;
                 case 2: sauveOptionsSQL(tvto, company_ID); return;
             }
             // ACCESS DATABASE
@@ -400,6 +400,7 @@ namespace QuaviZo.sources
                     {
                         // on ne trouve pas les options... on recrée l'enregistrement
                         TVT.AjouteDebug("cannot find Options in mainOptions Table. ReCreate Options for this company");
+                        myReader.Close();
                         strSQL = "INSERT INTO mainOptions([company_ID]) VALUES (";
 
                         strSQL = strSQL + "'" + company_ID.ToString() + "');";
@@ -863,7 +864,11 @@ namespace QuaviZo.sources
                                 }
 
                             }
-                            else scdSemaine.Add(null);
+                            else
+                            {
+                                scdSemaine.Add(null);
+                                for (int i = 1; i < dayNumber; i++) scdSemaine.Add(null);
+                            }
                             break;
 
                         case 2: // démarre à lundi... termine au jour du jour.
