@@ -92,7 +92,7 @@ namespace QuaviZo.sources
                 cmd.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = user.Param3 ?? "";
                 cmd.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = user.Param4 ?? "";
                 cmd.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = user.Param5 ?? "";
-                cmd.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                cmd.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 ?? "";
                 cmd.Connection = myConnection;
                 cmd.ExecuteNonQuery();
                 // @@Identity is read on the same connection right after the insert. It gives the
