@@ -306,6 +306,10 @@ namespace TVTInstaller
                     {
                         myProcess.Kill();
                     }
+                    else if (myProcess.ExitCode != 0)
+                    {
+                        error = "decompresseZip for " + filename + " error=exit code " + myProcess.ExitCode.ToString();
+                    }
                     myProcess.Close();
                     myProcess.Dispose();
                     myProcess = null;
@@ -321,9 +325,9 @@ namespace TVTInstaller
         }
 
         /// <summary>
-        /// Runs a program from the given folder and waits up to about 20.5 seconds (500 ms, then
-        /// 100 checks of 200 ms). A process still running after that is left to run, and its exit
-        /// code is never checked.
+        /// Runs a program from the given folder and polls for about 20.5 seconds (500 ms, then
+        /// 100 checks of 200 ms). A process still running after that is waited for until it ends,
+        /// and its exit code is never checked.
         /// </summary>
         public void startVCRedist(string name, string path, string param)
         {
@@ -350,6 +354,7 @@ namespace TVTInstaller
                             break;
                         Thread.Sleep(200);	// On le fait patienter un cinquième de seconde
                     }
+                    myProcess.WaitForExit();
                 }
                 if (myProcess != null)
                 {
