@@ -948,15 +948,26 @@ namespace NorraRia.Controllers
                     // Read original size
                     using (BinaryReader reader = new BinaryReader(memory, Encoding.UTF8))
                     {
-                        uint origLen = (uint)reader.ReadInt32();
+                        int origLen = reader.ReadInt32();
+                        if (origLen < 0)
+                            throw new InvalidDataException("Invalid original length");
 
                         // Decompress data
                         using (var uncompressStream = new ICSharpCode.SharpZipLib.BZip2.BZip2InputStream(memory))
                         {
-                            byte[] decompressedBytes = new byte[origLen];
-                            uncompressStream.Read(decompressedBytes, 0, decompressedBytes.Length);
+                            using (MemoryStream output = new MemoryStream())
+                            {
+                                byte[] chunk = new byte[81920];
+                                int total = 0;
+                                int read;
+                                while (total < origLen && (read = uncompressStream.Read(chunk, 0, Math.Min(chunk.Length, origLen - total))) > 0)
+                                {
+                                    output.Write(chunk, 0, read);
+                                    total += read;
+                                }
 
-                            return Encoding.UTF8.GetString(decompressedBytes);
+                                return Encoding.UTF8.GetString(output.GetBuffer(), 0, (int)output.Length);
+                            }
                         }
                     }
                 }
