@@ -1346,7 +1346,8 @@ namespace NorraRia.Datas.Common.Middleware.Medias.Implementations
                                     int userRemoteControlMDStartingLevelDatabase = myTVTUser.R.rights[startRight + n];
                                     if (userRemoteControlMDStartingLevelDatabase != 0)
                                     {
-                                        MediaItems? mf = await _mediaItemRepository.GetByIdAsync(id);
+                                        root = await getFullMediaItemName(userRemoteControlMDStartingLevelDatabase, "");
+                                        MediaItems? mf = await _mediaItemRepository.GetByIdAsync(userRemoteControlMDStartingLevelDatabase);
                                         if (mf == null)
                                         {
                                             break;
@@ -3230,9 +3231,8 @@ namespace NorraRia.Datas.Common.Middleware.Medias.Implementations
                             {
                                 using (System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage(bm))
                                 {
-                                    // The image is drawn at its own size into the target bitmap,
-                                    // so any part beyond the new size is cropped, not scaled.
-                                    var rect = new System.Drawing.Rectangle(0, 0, im.Width, im.Height);
+                                    // The image is scaled to the size of the target bitmap.
+                                    var rect = new System.Drawing.Rectangle(0, 0, bm.Width, bm.Height);
                                     gr.DrawImage(im, rect);
                                 }
 
@@ -3343,7 +3343,7 @@ namespace NorraRia.Datas.Common.Middleware.Medias.Implementations
                         // is moved back.
                         System.IO.File.Move(res, final);
 
-                        var trA = await _thumbnailService.GenerateThumbnailAsync(res1, temp, THUMB_SIZE, THUMB_SIZE);
+                        var trA = await _thumbnailService.GenerateThumbnailAsync(final, res, mi.sizex, mi.sizey);
 
                         if (trA == null)
                         {
