@@ -62,9 +62,14 @@ namespace NorraRia.Datas.Common.Services
                     itemElements = doc.Root.Elements().Where(e => e.Name.LocalName.Equals("item", StringComparison.OrdinalIgnoreCase));
                 }
                 
-                // Si aucun item RSS trouvé, traiter comme XML générique
+                // Si aucun item RSS trouvé, traiter comme XML générique (sauf racine rss/RDF : liste vide)
                 if (itemElements == null || !itemElements.Any())
                 {
+                    if (doc.Root?.Name.LocalName == "rss" ||
+                        doc.Root?.Name.LocalName.Equals("RDF", StringComparison.OrdinalIgnoreCase) == true)
+                    {
+                        return items;
+                    }
                     Console.WriteLine("ParseRssWithNamespaces - Aucun item RSS trouvé, tentative de parsing XML générique");
                     return ParseXml(xmlData, xmlNode);
                 }
