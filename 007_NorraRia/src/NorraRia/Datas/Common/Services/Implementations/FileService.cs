@@ -582,25 +582,25 @@ namespace NorraRia.Datas.Common.Services.Implementations
                     var s = path.Substring(8);
                     if (s.StartsWith("\\trans", StringComparison.OrdinalIgnoreCase))
                     {
-                        normalizedPath = Path.Combine(_configuration.MediasDir, s);
+                        normalizedPath = Path.Combine(_configuration.MediasDir, s.TrimStart('\\', '/'));
                         s = s.Substring(6);
                     }
                     else
                     {
-                        normalizedPath = Path.Combine(_configuration.TVToolsDir, s);
+                        normalizedPath = Path.Combine(_configuration.TVToolsDir, s.TrimStart('\\', '/'));
                     }
                 }
                 else if (path.StartsWith("matruTTT", StringComparison.OrdinalIgnoreCase))
                 {
-                    normalizedPath = Path.Combine(_configuration.MediasDir, "trans", path.Substring(8));
+                    normalizedPath = Path.Combine(_configuration.MediasDir, "trans", path.Substring(8).TrimStart('\\', '/'));
                 }
                 else if (path.StartsWith("matruVTV\\trans", StringComparison.OrdinalIgnoreCase))
                 {
-                    normalizedPath = Path.Combine(_configuration.MediasDir, path.Substring(14));
+                    normalizedPath = Path.Combine(_configuration.MediasDir, path.Substring(14).TrimStart('\\', '/'));
                 }
                 else if (path.StartsWith("matruVTV", StringComparison.OrdinalIgnoreCase))
                 {
-                    normalizedPath = Path.Combine(_configuration.MediasDir, path.Substring(8));
+                    normalizedPath = Path.Combine(_configuration.MediasDir, path.Substring(8).TrimStart('\\', '/'));
                 }
                 else if (path.StartsWith("TVTCloud:", StringComparison.OrdinalIgnoreCase))
                 {
