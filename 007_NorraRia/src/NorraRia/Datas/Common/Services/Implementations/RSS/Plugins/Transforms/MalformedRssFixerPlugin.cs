@@ -19,7 +19,7 @@ public class MalformedRssFixerPlugin : IRssTransformPlugin
 {
     /// <summary>Pattern pour les dates RFC 822 valides</summary>
     private static readonly Regex RFC822_PATTERN = new(
-        @"^(Mon|Tue|Wed|Thu|Fri|Sat|Sun),\s\d{1,2}\s(Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec)\s\d{4}\s\d{2}:\d{2}:\d{2}\s(GMT|[+-]\d{4})$",
+        @"^(Mon|Tue|Wed|Thu|Fri|Sat|Sun),\s\d{1,2}\s(Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec)\s\d{4}\s\d{2}:\d{2}:\d{2}\s(UT|GMT|[ECMP][SD]T|[A-IK-Z]|[+-]\d{4})$",
         RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
     /// <summary>Formats de date alternatifs couramment trouvés</summary>
