@@ -118,7 +118,7 @@ namespace NorraRia.Datas.Common.Services.Implementations.RSS.Plugins.Universal
 
                 return new PluginResult
                 {
-                    Success = enrichedCount > 0,
+                    Success = enrichedCount > 0 || itemsNeedingEnrichment.Count == 0,
                     Message = $"Enriched {enrichedCount} items",
                     ProcessedData = context.Items
                 };
