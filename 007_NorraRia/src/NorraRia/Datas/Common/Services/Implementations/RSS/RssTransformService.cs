@@ -439,10 +439,21 @@ namespace NorraRia.Datas.Common.Services.Implementations.RSS
                     
                     if (!string.IsNullOrWhiteSpace(enclosureUrl))
                     {
-                        // The type is set to image/jpeg whatever the real file is, so a mapped
-                        // enclosure always counts as an image when the output XML is built.
-                        rssItem.Media.Add(new MediaItem { Url = enclosureUrl, Type = "image/jpeg" });
-                        _logger.LogInformation($"[RSS_TRANSFORM] Media ajouté avec URL: {enclosureUrl}");
+                        var mappedEnclosureType = itemElement.Elements("enclosure")
+                            .FirstOrDefault(e => WebUtility.HtmlDecode(e.Attribute("url")?.Value ?? "") == enclosureUrl)?
+                            .Attribute("type")?.Value ?? "";
+                        if (IsAudioVideoMedia(mappedEnclosureType, enclosureUrl))
+                        {
+                            _logger.LogDebug($"[RSS_TRANSFORM] Enclosure audio/vidéo ignorée: {enclosureUrl}");
+                        }
+                        else
+                        {
+                            // Audio and video URLs are skipped. Otherwise the type is set to
+                            // image/jpeg, so a mapped enclosure counts as an image when the output
+                            // XML is built.
+                            rssItem.Media.Add(new MediaItem { Url = enclosureUrl, Type = "image/jpeg" });
+                            _logger.LogInformation($"[RSS_TRANSFORM] Media ajouté avec URL: {enclosureUrl}");
+                        }
                     }
                     else
                     {
@@ -656,12 +667,16 @@ namespace NorraRia.Datas.Common.Services.Implementations.RSS
                     return $"{username} posted a photo: {altText}";
                 }
                 
+                // Texte brut hors balises, pour ne pas remplacer un contenu rédigé par un fragment
+                var plainText = System.Text.RegularExpressions.Regex.Replace(
+                    System.Text.RegularExpressions.Regex.Replace(html, @"<[^>]+>", " "), @"\s+", " ").Trim();
+                
                 // Pattern pour "username: title" 
                 var titlePattern = @"<a[^>]*title=[""']([^""']+)[""'][^>]*>([^<]*)</a>";
                 var titleMatch = System.Text.RegularExpressions.Regex.Match(html, titlePattern, 
                     System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 
-                if (titleMatch.Success)
+                if (titleMatch.Success && (plainText.Length == 0 || plainText == titleMatch.Groups[2].Value.Trim()))
                 {
                     var title = titleMatch.Groups[1].Value.Trim();
                     var displayName = titleMatch.Groups[2].Value.Trim();
@@ -676,7 +691,7 @@ namespace NorraRia.Datas.Common.Services.Implementations.RSS
                 var imgMatch = System.Text.RegularExpressions.Regex.Match(html, imgPattern, 
                     System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 
-                if (imgMatch.Success)
+                if (imgMatch.Success && plainText.Length == 0)
                 {
                     var altText = imgMatch.Groups[1].Value.Trim();
                     if (!string.IsNullOrEmpty(altText))
