@@ -84,9 +84,12 @@ namespace NorraRia.Datas.Common.Services.Implementations
                 // false. The prefix check against MediasDir ignores case.
                 var fullPath = Path.GetFullPath(path);
                 var baseMediasDir = _tvToolsConfig.MediasDir;
+                var baseTrimmed = baseMediasDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                var fullTrimmed = fullPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 
                 // Le chemin doit commencer par MediasDir
-                if (!fullPath.StartsWith(baseMediasDir, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(fullTrimmed, baseTrimmed, StringComparison.OrdinalIgnoreCase)
+                    && !fullPath.StartsWith(baseTrimmed + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     _logger.LogWarning("Tentative d'accès hors de {MediasDir}: {Path}", baseMediasDir, path);
                     return false;
