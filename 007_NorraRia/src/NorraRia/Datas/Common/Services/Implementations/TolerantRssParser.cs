@@ -316,9 +316,9 @@ namespace NorraRia.Datas.Common.Services.Implementations
                             Description = descValue ?? dcDescValue,
                             Link = GetElementValueAnyNs(itemElement, "link") ?? GetElementValueNs(itemElement, DcNs, "link"),
                             PubDate = ParseDate(FirstNonEmpty(dateValue, dcDateValue)),
-                            Guid = GetElementValueAnyNs(itemElement, "guid") ?? GetElementValueNs(itemElement, DcNs, "identifier"),
-                            Category = GetElementValueAnyNs(itemElement, "category") ?? GetElementValueNs(itemElement, DcNs, "subject"),
-                            Author = GetElementValueAnyNs(itemElement, "author") ?? GetElementValueNs(itemElement, DcNs, "creator")
+                            Guid = FirstNonEmpty(GetElementValueAnyNs(itemElement, "guid"), GetElementValueNs(itemElement, DcNs, "identifier")),
+                            Category = FirstNonEmpty(GetElementValueAnyNs(itemElement, "category"), GetElementValueNs(itemElement, DcNs, "subject")),
+                            Author = FirstNonEmpty(GetElementValueAnyNs(itemElement, "author"), GetElementValueNs(itemElement, DcNs, "creator"))
                         };
 
                         // Essayer d'extraire du contenu RSS 2.0 s'il est présent
@@ -385,7 +385,9 @@ namespace NorraRia.Datas.Common.Services.Implementations
             }
 
             // Chercher dans la description pour des balises img
-            var description = GetElementValueAnyNs(item, "description");
+            var descriptionElement = item.Element("description") ?? item.Elements()
+                .FirstOrDefault(e => e.Name.LocalName.Equals("description", StringComparison.OrdinalIgnoreCase));
+            var description = System.Net.WebUtility.HtmlDecode(descriptionElement?.Value?.Trim() ?? "");
             if (!string.IsNullOrEmpty(description))
             {
                 // Takes the src of the first img tag in the description, quoted with either single
@@ -423,7 +425,7 @@ namespace NorraRia.Datas.Common.Services.Implementations
             }
 
             // Chercher dans le contenu
-            var content = GetElementValueNs(entry, AtomNs, "content");
+            var content = System.Net.WebUtility.HtmlDecode(entry.Element(AtomNs + "content")?.Value?.Trim() ?? "");
             if (!string.IsNullOrEmpty(content))
             {
                 var imgMatch = Regex.Match(content, @"<img[^>]+src=[""']([^""']+)[""']", RegexOptions.IgnoreCase);
