@@ -279,6 +279,14 @@ namespace NorraRia.Datas.Common.Services.Scheduling
                 // Restore original CustomParameters (without forceUpdate)
                 // This prevents forceUpdate from sticking for future scheduled executions
                 task.CustomParameters = originalParams;
+                try
+                {
+                    await _repository.UpdateTaskAsync(task);
+                }
+                catch (Exception restoreEx)
+                {
+                    _logger.LogError(restoreEx, "[TASK_SCHEDULER] Failed to save original CustomParameters for task '{TaskName}' (ID: {TaskId})", task.TaskName, taskId);
+                }
 
                 // Liberar el lock
                 await _distributedLock.ReleaseAsync(taskId, _instanceId);
