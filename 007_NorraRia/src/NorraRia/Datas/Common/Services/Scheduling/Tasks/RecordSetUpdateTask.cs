@@ -61,9 +61,8 @@ namespace NorraRia.Datas.Common.Services.Scheduling.Tasks
                 ItemsProcessed = recordSets.Count(),
                 DetailedLog = new List<DetailedLogEntry>()
             };
-            // Due filtering runs after the batch cut in GetRecordSetsToProcess. With BatchSize 10
-            // and 100 active sets, only the first 10 are checked, even if none of them is due and
-            // later ones are.
+            // When BatchSize applies, GetRecordSetsToProcess filters for due sets before the batch
+            // cut, so the batch is filled with due sets; this filter covers the other paths.
             var dueRecordSets = recordSets.Where(rs => ShouldUpdateRecordSet(rs)).ToList();
 
             _logger.LogInformation("[RECORDSET_UPDATE] After filtering: {0} RecordSets due for update", dueRecordSets.Count);
@@ -262,7 +261,7 @@ namespace NorraRia.Datas.Common.Services.Scheduling.Tasks
 
                 // A null or non-positive BatchSize means no limit.
                 if (parameters?.BatchSize > 0)
-                    return allRecordSets.Take(parameters.BatchSize);
+                    return allRecordSets.Where(rs => ShouldUpdateRecordSet(rs)).Take(parameters.BatchSize);
 
                 return allRecordSets;
             }
