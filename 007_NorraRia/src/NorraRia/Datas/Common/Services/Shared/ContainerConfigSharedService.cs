@@ -643,8 +643,8 @@ namespace NorraRia.Datas.Common.Services.Shared
                     Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
                 };
                 var updatedJson = JsonSerializer.Serialize(metadata, jsonOptions);
-                // Writing fails if the per-record folder does not exist; the exception is only
-                // logged and the caller is not told.
+                // The per-record folder is created when missing; write errors reach the caller.
+                Directory.CreateDirectory(cacheFolder);
                 await File.WriteAllTextAsync(metadataPath, updatedJson, Encoding.UTF8);
 
                 _logger.LogInformation($"Configuration du mapping sauvegardée dans {metadataPath}");
@@ -652,9 +652,9 @@ namespace NorraRia.Datas.Common.Services.Shared
             }
             catch (Exception ex)
             {
-                // Every failure is swallowed after logging, so callers cannot tell a saved mapping
-                // from a lost one.
+                // Every failure is logged and then passed on to the caller.
                 _logger.LogError(ex, "Erreur lors de la sauvegarde de la configuration du mapping");
+                throw;
             }
         }
 
