@@ -288,30 +288,8 @@ END";
                     // second run after a partial failure adds only what is still missing.
                     if (doit == 1)
                     {
-                        // A stored version of 0 or NULL looks the same as having no row at all,
-                        // and in that case a new row is inserted rather than the existing one
-                        // updated.
-                        if (numVersion > 0)
-                        {
-                            // The UPDATE has no WHERE clause, so it sets the version on every row
-                            // of databaseVersion.
-                            strSQL = $"UPDATE databaseVersion SET databaseVersion.[version]={masterVersion};";
-                            using (SqlCommand updateCommand = new SqlCommand(strSQL, connection))
-                            {
-                                await updateCommand.ExecuteNonQueryAsync();
-                            }
-                        }
-                        else
-                        {
-                            // The version is written before any structure is created. If a later
-                            // step fails, the next start-up already sees the current version and
-                            // skips the whole block.
-                            strSQL = $"INSERT INTO databaseVersion([version]) VALUES ('{masterVersion}');";
-                            using (SqlCommand updateCommand = new SqlCommand(strSQL, connection))
-                            {
-                                await updateCommand.ExecuteNonQueryAsync();
-                            }
-                        }
+                        string errorBeforeSteps = _error;
+                        bool extraStepFailed = false;
 
                         // Both numbers are logged so the debug output shows which version the
                         // database was upgraded from.
@@ -612,6 +590,34 @@ END";
                         catch (System.Exception loadException)
                         {
                             AjouteDebugSQL("updateDatabaseDefinitionSQL error1=" + loadException.Message);
+                            extraStepFailed = true;
+                        }
+
+                        if (!extraStepFailed && _error == errorBeforeSteps)
+                        {
+                            // A stored version of 0 or NULL looks the same as having no row at all,
+                            // and in that case a new row is inserted rather than the existing one
+                            // updated.
+                            if (numVersion > 0)
+                            {
+                                // The UPDATE has no WHERE clause, so it sets the version on every row
+                                // of databaseVersion.
+                                strSQL = $"UPDATE databaseVersion SET databaseVersion.[version]={masterVersion};";
+                                using (SqlCommand updateCommand = new SqlCommand(strSQL, connection))
+                                {
+                                    await updateCommand.ExecuteNonQueryAsync();
+                                }
+                            }
+                            else
+                            {
+                                // The version is written only after every structure step has
+                                // succeeded, so a failed run is retried on the next start-up.
+                                strSQL = $"INSERT INTO databaseVersion([version]) VALUES ('{masterVersion}');";
+                                using (SqlCommand updateCommand = new SqlCommand(strSQL, connection))
+                                {
+                                    await updateCommand.ExecuteNonQueryAsync();
+                                }
+                            }
                         }
                     }
                 }
