@@ -43,7 +43,7 @@ namespace NorraRia.Datas.Configuration.Implementations
                             WHERE ExpiresAt < GETUTCDATE();
                             
                             -- Essayer d''acquérir le verrou
-                            IF NOT EXISTS (SELECT 1 FROM TaskLocks WHERE TaskId = @TaskId)
+                            IF NOT EXISTS (SELECT 1 FROM TaskLocks WITH (UPDLOCK, HOLDLOCK) WHERE TaskId = @TaskId)
                             BEGIN
                                 INSERT INTO TaskLocks (TaskId, LockedBy, LockedAt, ExpiresAt)
                                 VALUES (@TaskId, @InstanceId, GETUTCDATE(), DATEADD(SECOND, @LockDuration, GETUTCDATE()));
@@ -292,7 +292,7 @@ BEGIN
     
     UPDATE TaskExecutions 
     SET LastHeartbeat = GETUTCDATE()
-    WHERE Id = @ExecutionId AND Status = 2; -- Running
+    WHERE Id = @ExecutionId AND Status = 1; -- Running
     
     RETURN @@ROWCOUNT;
 END";
