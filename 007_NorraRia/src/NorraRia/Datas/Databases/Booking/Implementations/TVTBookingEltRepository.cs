@@ -494,8 +494,8 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 		}
 
 		/// <summary>
-		/// On success, idBElt is set to the new row's identity. On failure, the error is only
-		/// logged, so idBElt keeps its old value.
+		/// On success, idBElt is set to the new row's identity. On failure, the error is logged
+		/// and rethrown, so idBElt keeps its old value.
 		/// </summary>
 		public async Task AddAsync(SqlConnection myConnection, TVTBookingElt user, int companyId)
 		{
@@ -561,6 +561,7 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 			{
 				error = ex.Message;
 				AjouteDebugSQL("TVTBookingEltAddSQL error: " + ex.Message);
+				throw;
 			}
 		}
 	}
