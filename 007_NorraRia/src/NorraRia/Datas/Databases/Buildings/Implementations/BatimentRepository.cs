@@ -179,9 +179,8 @@ public class BatimentRepository : IBatimentRepository
                 {
                     for (int r = 0; r < site.Rooms.Count; r++)
                     {
-                        // Rooms are stamped with the id that was passed in. In modes other than 0
-                        // that value is a site id, not a booking element id.
-                        site.Rooms[r].idBElt = bookingElt;
+                        // Rooms are stamped with the booking element id read from the site row.
+                        site.Rooms[r].idBElt = site.bookingElt;
                     }
                 }
                 site.Floors = await _floorRepository.GetFloorsAsync(site.id, 0);
@@ -579,9 +578,10 @@ public class BatimentRepository : IBatimentRepository
         }
         catch (Exception ex)
         {
-            // A failure deleting the Site row is recorded in error but never logged, unlike in the
-            // other methods.
+            // A failure deleting the Site row is logged and passed on to the caller.
             error = ex.Message;
+            AjouteDebugSQL("BatimentDeleteSQL error:" + error);
+            throw;
         }
     }
 
