@@ -419,6 +419,8 @@ public class ComputerRepository : IComputerRepository
                 }
             }
 
+            reader.Close();
+
             // 2. Compter les écrans avec Brand ou Hardware NULL
             const string orphanSql = @"
                     SELECT COUNT(*) AS OrphanCount
@@ -429,9 +431,8 @@ public class ComputerRepository : IComputerRepository
                       AND (IsOtaEligible = 1 OR IsOtaEligible IS NULL)
                       AND (Brand IS NULL OR Hardware IS NULL)";
 
-            // Runs on the same connection after the first reader is disposed at the end of the
-            // using scope. Without MARS, a second command could not run while that reader was
-            // open.
+            // Runs on the same connection after the first reader is closed above. Without MARS, a
+            // second command could not run while that reader was open.
             using var orphanCommand = new SqlCommand(orphanSql, connection);
             ((Microsoft.Data.SqlClient.SqlParameter)orphanCommand.Parameters.Add("@LevelPath", System.Data.SqlDbType.NVarChar)).Value = scheduleLevelPath;
             ((Microsoft.Data.SqlClient.SqlParameter)orphanCommand.Parameters.Add("@DeviceType", System.Data.SqlDbType.Int)).Value = deviceType;
@@ -555,6 +556,8 @@ public class ComputerRepository : IComputerRepository
                     subFamilies.Add((displayFirmware, deviceCount));
                 }
             }
+
+            reader.Close();
 
             // 2. Compter les écrans avec Brand/Hardware corrects mais DisplayFirmware NULL
             const string firmwareOrphanSql = @"
