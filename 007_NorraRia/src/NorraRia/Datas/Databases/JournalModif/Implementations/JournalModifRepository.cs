@@ -210,15 +210,15 @@ namespace NorraRia.Datas.Databases.JournalModif.Implementations
             {
                 await connection.OpenAsync();
 
-                // The OR binds loosely: the second branch has no machine, type or item filter, so
-                // any row closed after dt by any machine, including this one, matches.
+                // The machine, type and item filters apply to both branches: an open lock, or a
+                // row closed after dt, on this item by another machine matches.
                 var query = @"SELECT JournalModif.[user], JournalModif.[done] FROM JournalModif 
                                 WHERE (
-                                    ((JournalModif.[IDMachine] <> @IDMachine) AND 
+                                    (JournalModif.[IDMachine] <> @IDMachine) AND 
                                     (JournalModif.[type] = @type) AND 
                                     (JournalModif.[numID] = @numID) AND 
-                                    ((JournalModif.[done] = 0))) OR 
-                                    (((JournalModif.[unlockDate] > @maDate) AND (JournalModif.[done] = 1)))
+                                    ((JournalModif.[done] = 0) OR 
+                                    ((JournalModif.[unlockDate] > @maDate) AND (JournalModif.[done] = 1)))
                                 )";
 
                 using var command = new SqlCommand(query, connection);
