@@ -388,7 +388,7 @@ namespace NorraRia.Datas.Databases.Users.Implementations
             {
                 try
                 {
-                    string myInsertQuery = "INSERT INTO users([Name],[Groupe],[email],[info],[company_ID],[flag],[startingLevel],[rightString],[startingLevelDesigns],[startingLevelCommands],[startingLevelVideos],[startingLevelGroups],[startingLevelDashboard],[startingLevelMessage],[startingLevelTemplates],[startingLevelDatabase],[startingLevelMD],[startingLevelTemplates1],[startingLevelTemplates1b],[Admin],[dashboardNum],[referencedUser],[bookingConfigurationNum],[headLevelDesigns],[headLevelVideos],[headLevelTemplates],[headLevelDatabase],[headLevelTemplates1b],[headLevel],[param2],[param3],[param4],[param5],[param6],[param7],[param8],[userType],[var1],[var2],[NameForSearch],[fullName]) VALUES (";
+                    string myInsertQuery = "INSERT INTO users([Name],[Groupe],[email],[info],[company_ID],[flag],[startingLevel],[rightString],[startingLevelDesigns],[startingLevelCommands],[startingLevelVideos],[startingLevelGroups],[startingLevelDashboard],[startingLevelMessage],[startingLevelTemplates],[startingLevelDatabase],[startingLevelMD],[startingLevelTemplates1],[startingLevelTemplates1b],[Admin],[dashboardNum],[referencedUser],[bookingConfigurationNum],[headLevelDesigns],[headLevelVideos],[headLevelTemplates],[headLevelDatabase],[headLevelTemplates1b],[headLevel],[param1],[param2],[param3],[param4],[param5],[param6],[param7],[param8],[userType],[var1],[var2],[NameForSearch],[fullName]) VALUES (";
                     myInsertQuery += "@Name,";
                     myInsertQuery += "'" + user.Groupe.ToString() + "',";
                     myInsertQuery += "@email,";
@@ -418,6 +418,7 @@ namespace NorraRia.Datas.Databases.Users.Implementations
                     myInsertQuery += "'" + user.headLevelDatabase.ToString() + "',";
                     myInsertQuery += "'" + user.headLevelTemplates1b.ToString() + "',";
                     myInsertQuery += "'" + user.headLevel.ToString() + "',";
+                    myInsertQuery += "@param1,";
                     myInsertQuery += "@param2,";
                     myInsertQuery += "@param3,";
                     myInsertQuery += "@param4,";
@@ -438,15 +439,16 @@ namespace NorraRia.Datas.Databases.Users.Implementations
                     using (var myCommand = new SqlCommand(myInsertQuery, connection))
                     {
                         myCommand.Parameters.Add("@Name", SqlDbType.NVarChar, 50).Value = user.Name;
-                        myCommand.Parameters.Add("@email", SqlDbType.NVarChar, 50).Value = user.email;
-                        myCommand.Parameters.Add("@info", SqlDbType.NVarChar, 512).Value = user.info;
-                        myCommand.Parameters.Add("@param2", SqlDbType.NVarChar, 4000).Value = user.param2;
+                        myCommand.Parameters.Add("@email", SqlDbType.NVarChar, 50).Value = user.email ?? string.Empty;
+                        myCommand.Parameters.Add("@info", SqlDbType.NVarChar, 512).Value = user.info ?? string.Empty;
+                        myCommand.Parameters.Add("@param1", SqlDbType.NVarChar, 4000).Value = user.param1 ?? string.Empty;
+                        myCommand.Parameters.Add("@param2", SqlDbType.NVarChar, 4000).Value = user.param2 ?? string.Empty;
                         myCommand.Parameters.Add("@param3", SqlDbType.NVarChar, 4000).Value = user.Password;
-                        myCommand.Parameters.Add("@param4", SqlDbType.NVarChar, 4000).Value = user.param4;
-                        myCommand.Parameters.Add("@param5", SqlDbType.NVarChar, 4000).Value = user.param5;
-                        myCommand.Parameters.Add("@param6", SqlDbType.NVarChar, 4000).Value = user.param6;
-                        myCommand.Parameters.Add("@param7", SqlDbType.NVarChar, 4000).Value = user.param7;
-                        myCommand.Parameters.Add("@param8", SqlDbType.NVarChar, 4000).Value = user.param8;
+                        myCommand.Parameters.Add("@param4", SqlDbType.NVarChar, 4000).Value = user.param4 ?? string.Empty;
+                        myCommand.Parameters.Add("@param5", SqlDbType.NVarChar, 4000).Value = user.param5 ?? string.Empty;
+                        myCommand.Parameters.Add("@param6", SqlDbType.NVarChar, 4000).Value = user.param6 ?? string.Empty;
+                        myCommand.Parameters.Add("@param7", SqlDbType.NVarChar, 4000).Value = user.param7 ?? string.Empty;
+                        myCommand.Parameters.Add("@param8", SqlDbType.NVarChar, 4000).Value = user.param8 ?? string.Empty;
                         // NameForSearch is derived from Name with an empty title, so the "ID"
                         // title rule in GetNameForSearch never applies here.
                         myCommand.Parameters.Add("@NameForSearch", SqlDbType.NVarChar, 255).Value = GetNameForSearch(user.Name, "");
