@@ -388,7 +388,7 @@ namespace TVTools.WebApi.Controllers
                 $"log_{deviceId}_{date.Year:0000}_{date.Month:00}_{date.Day:00}.txt");
 
             await _fileService.EnsureDirectoryExistsAsync(Path.GetDirectoryName(filePath));
-            await _fileService.AppendToFileAsync(filePath, dateStr);
+            await _fileService.AppendToFileAsync(filePath, dateStr + Environment.NewLine);
         }
 
         private async Task SaveDeviceStatsAsync(int deviceId, DateTime date, int mediaId, string dateStr)
@@ -400,7 +400,7 @@ namespace TVTools.WebApi.Controllers
                 $"log_{date.Year:0000}_{date.Month:00}_{date.Day:00}.txt");
 
             await _fileService.EnsureDirectoryExistsAsync(Path.GetDirectoryName(filePath));
-            await _fileService.AppendToFileAsync(filePath, $"{dateStr},{mediaId}");
+            await _fileService.AppendToFileAsync(filePath, $"{dateStr},{mediaId}" + Environment.NewLine);
         }
     }
 
