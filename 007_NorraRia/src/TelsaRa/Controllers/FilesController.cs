@@ -347,6 +347,12 @@ namespace TelsaRa.Controllers
                     // Vérification additionnelle du type MIME
                     if (!FileUtils.CheckMimeTypeValid(mimeType, fileName))
                     {
+                        // Supprimer le fichier si le type MIME n'est pas valide
+                        if (System.IO.File.Exists(fullFilePath))
+                        {
+                            System.IO.File.Delete(fullFilePath);
+                        }
+
                         return BadRequest($"Le type MIME '{mimeType}' n'est pas autorisé pour le fichier '{fileName}'");
                     }
 
