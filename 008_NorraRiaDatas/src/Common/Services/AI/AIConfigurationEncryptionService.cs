@@ -158,6 +158,7 @@ public partial class AIConfigurationEncryptionService
 
 				// Sauvegarder appsettings.json avec cl√©s encrypt√©es
 				File.WriteAllText(appSettingsPath, updatedContent);
+				File.Delete(backupPath);
 				_logger.LogInformation("[AIEncryption] appsettings.json updated with encrypted AI keys");
 			}
 			else
