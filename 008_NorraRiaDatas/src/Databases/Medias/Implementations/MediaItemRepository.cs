@@ -716,7 +716,7 @@ namespace NorraRia.Datas.Databases.Medias.Implementations
                         break;
 
                     case 2: // Only directories
-                        sql = $"SELECT * FROM MediaItems WHERE ((MediaItems.dirType=1) AND ((MediaItems.type)=@type) {textFilter} {dateFilter}) ORDER BY MediaItems.name;";
+                        sql = $"SELECT * FROM MediaItems WHERE ((MediaItems.dirType=1) AND ((MediaItems.company_ID)=@companyId) AND ((MediaItems.type)=@type) {textFilter} {dateFilter}) ORDER BY MediaItems.name;";
                         break;
 
                     default: // Current directory only
@@ -731,6 +731,8 @@ namespace NorraRia.Datas.Databases.Medias.Implementations
                 // still add it, although option 1's SQL does not reference it.
                 if (subDirOption != 2)
                     command.Parameters.AddWithValue("@level", level);
+                else
+                    command.Parameters.AddWithValue("@companyId", _companyId);
 
                 if (!string.IsNullOrEmpty(searchText))
                     command.Parameters.AddWithValue("@searchPattern", "\"" + searchText + "*\"");
