@@ -615,8 +615,8 @@ namespace NorraRia.Datas.Databases.Scheduling.Implementations
         }
 
         /// <summary>
-        /// Reads columns 0 to 5 by position: id, name, start, end, schedule id, parameters. A NULL
-        /// column leaves the property at its default.
+        /// Reads columns 0 to 5 by position: id, name, start, end, schedule id, parameters, and
+        /// SLevel by name. A NULL column leaves the property at its default.
         /// </summary>
         private SElement MapReaderToSElement(SqlDataReader reader)
         {
@@ -633,6 +633,9 @@ namespace NorraRia.Datas.Databases.Scheduling.Implementations
                 element.ScheduleID = reader.GetInt32(4);
             if (!reader.IsDBNull(5))
                 element.paramSE = reader.GetString(5);
+            var sLevelOrdinal = reader.GetOrdinal("SLevel");
+            if (!reader.IsDBNull(sLevelOrdinal))
+                element.scheduleLevel = Convert.ToInt32(reader.GetValue(sLevelOrdinal));
 
             return element;
         }
