@@ -259,7 +259,7 @@ namespace QuaviZo.sources
                                     System.Globalization.CultureInfo provider = new System.Globalization.CultureInfo("fr-FR");
                                     // A date not in d/M/yyyy form is recorded in error, and
                                     // reading goes on with the next field.
-                                    DateTime.ParseExact(arg, "d/M/yyyy", provider);
+                                    _dt = DateTime.ParseExact(arg, "d/M/yyyy", provider);
                                 }
                                 catch (System.Exception ex)
                                 {
