@@ -34,14 +34,6 @@ namespace QuaviZo.sources
                     if (!myReader.IsDBNull(1)) { newVersionBase = myReader.GetInt32(1); }
                     if (newVersionBase < newVersion)
                     {
-                        string myRead;
-                        System.Data.OleDb.OleDbCommand cmd2;
-                        myRead = "UPDATE databaseVersion SET databaseVersion.[version]=" + newVersion.ToString();
-                        myRead = myRead + ";";
-                        cmd2 = new System.Data.OleDb.OleDbCommand(myRead);
-                        cmd2.Connection = myConnection;
-                        cmd2.ExecuteNonQuery();
-                        cmd2.Dispose();
                         change = 1;
                     }
                 }
@@ -60,16 +52,6 @@ namespace QuaviZo.sources
                 if (change == 1)
                 {
                     System.Data.OleDb.OleDbCommand cmd2;
-                    cmd2 = new OleDbCommand("UPDATE mainOptions SET mainOptions.[bufMemo1]=?;");
-                    cmd2.Parameters.Add("@bufMemo1", System.Data.OleDb.OleDbType.Char, 255).Value = "";
-                    cmd2.Connection = myConnection;
-                    cmd2.ExecuteNonQuery();
-                    cmd2.Dispose();
-                    cmd2 = new OleDbCommand("UPDATE usersOptions SET usersOptions.[bufMemo1]=?;");
-                    cmd2.Parameters.Add("@bufMemo1", System.Data.OleDb.OleDbType.Char, 255).Value = "";
-                    cmd2.Connection = myConnection;
-                    cmd2.ExecuteNonQuery();
-                    cmd2.Dispose();
                     createField(ref myConnection, "Companies", "key", "Memo");
                     createField(ref myConnection, "MediaItems", "company_ID", "Long");
                     createField(ref myConnection, "MediaItems", "flag", "Yes/No");
@@ -97,6 +79,16 @@ namespace QuaviZo.sources
                     createField(ref myConnection, "mainOptions", "bufMemo2", "Memo");
                     createField(ref myConnection, "usersOptions", "bufMemo1", "Memo");
                     createField(ref myConnection, "usersOptions", "bufMemo2", "Memo");
+                    cmd2 = new OleDbCommand("UPDATE mainOptions SET mainOptions.[bufMemo1]=?;");
+                    cmd2.Parameters.Add("@bufMemo1", System.Data.OleDb.OleDbType.Char, 255).Value = "";
+                    cmd2.Connection = myConnection;
+                    cmd2.ExecuteNonQuery();
+                    cmd2.Dispose();
+                    cmd2 = new OleDbCommand("UPDATE usersOptions SET usersOptions.[bufMemo1]=?;");
+                    cmd2.Parameters.Add("@bufMemo1", System.Data.OleDb.OleDbType.Char, 255).Value = "";
+                    cmd2.Connection = myConnection;
+                    cmd2.ExecuteNonQuery();
+                    cmd2.Dispose();
                     createField(ref myConnection, "users", "startingLevel", "Long");
                     createField(ref myConnection, "users", "rightString", "Memo");
                     createField(ref myConnection, "ScheduleGroups", "title", "Text(255)");
@@ -340,6 +332,16 @@ namespace QuaviZo.sources
                     createField(ref myConnection, "users", "headLevel", "Long");
                     createField(ref myConnection, "ScheduleLevels", "masterLevel", "Long");
                     createField(ref myConnection, "users", "bookingConfigurationNum", "Long");
+                    if (newVersionBase < newVersion)
+                    {
+                        string myRead;
+                        myRead = "UPDATE databaseVersion SET databaseVersion.[version]=" + newVersion.ToString();
+                        myRead = myRead + ";";
+                        cmd2 = new System.Data.OleDb.OleDbCommand(myRead);
+                        cmd2.Connection = myConnection;
+                        cmd2.ExecuteNonQuery();
+                        cmd2.Dispose();
+                    }
                 }
 
             }
