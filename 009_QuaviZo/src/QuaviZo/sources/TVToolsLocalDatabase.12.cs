@@ -183,7 +183,7 @@ namespace QuaviZo.sources
                     cnx.Open();
                     // Columns are read by ordinal below, so this SELECT * depends on the table's
                     // column order. Rows come back with the highest order value first.
-                    string SQL1 = "SELECT * FROM MMessageItems WHERE ((MMessageItems.dashboard)=" + dashboard.ToString() + ") ORDER BY MMessageItems.order DESC;";
+                    string SQL1 = "SELECT * FROM MMessageItems WHERE ((MMessageItems.dashboard)=" + dashboard.ToString() + ") ORDER BY MMessageItems.[order] DESC;";
                     OleDbCommand myCommand1 = new OleDbCommand(SQL1);
                     myCommand1.Connection = cnx;
 
