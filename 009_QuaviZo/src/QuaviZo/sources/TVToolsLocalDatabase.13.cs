@@ -696,7 +696,7 @@ namespace QuaviZo.sources
                     if (liste.Count == 0)
                         {
                         // таблица пуста: добавить язык по умолчанию
-                        sqlst = "INSERT INTO Languages([name],[extension ],[filename]) VALUES (";
+                        sqlst = "INSERT INTO Languages([name],[extension],[filename]) VALUES (";
                         sqlst += "?,";
                         sqlst += "?,";
                         sqlst += "?);";
