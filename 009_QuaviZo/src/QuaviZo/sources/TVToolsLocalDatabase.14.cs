@@ -935,6 +935,7 @@ namespace QuaviZo.sources {
 							else {
 								// No Information, need to populate the id
 								RechercheElementRes rer = new RechercheElementRes();
+								rer.columns = new RechercheElementResColumn[myQueryL.Count];
 								rer.id=res[i];
 								res2.Add(rer);
 							}
