@@ -654,10 +654,10 @@ namespace QuaviZo.sources
                     myQuery+="((JournalModif.[IDMachine])<>"+IDMachine.ToString() + ") AND " +
                              "((JournalModif.[type])=" + type.ToString() + ") AND " +
                              "((JournalModif.[numID])=" + numID.ToString() + ") AND " +
-							 "(((JournalModif.[done])=0)) OR ";
+							 "((((JournalModif.[done])=0)) OR ";
 
                     string dsn = dt.ToString("yyyy-MM-dd HH:mm:ss");
-                    myQuery += "(((JournalModif.[unlockDate])>#" + dsn + "#) AND ((JournalModif.[done])=1) ));";
+                    myQuery += "(((JournalModif.[unlockDate])>#" + dsn + "#) AND ((JournalModif.[done])=1) )));";
 
                     OleDbCommand myCommand = new OleDbCommand(myQuery);
                     myCommand.Connection = myConnection;
