@@ -741,7 +741,7 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
 
-                    String sp = "SELECT TOP 1 Schedules.* FROM Schedules WHERE (((Schedules.SDay)='" + date1 + "') AND ((Schedules.SLevel)=" +levelID+ ") );";
+                    String sp = "SELECT TOP 1 Schedules.* FROM Schedules WHERE (((Schedules.SDay)='" + date1.ToString("yyyy-MM-dd") + "') AND ((Schedules.SLevel)=" +levelID+ ") );";
                     SqlCeCommand myCmd = new SqlCeCommand(sp) { Connection = myConnection };
                     SqlCeDataReader myreader = myCmd.ExecuteReader();
                     if (myreader.Read())
