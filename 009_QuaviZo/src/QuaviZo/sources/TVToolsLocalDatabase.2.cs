@@ -639,8 +639,8 @@ namespace QuaviZo.sources
                     }
                     break;
                 case 1:
-                    // The insert does not write paramSEI. Only the update path sets it.
-                    cmdStr = "INSERT INTO RensFields([nomChamp],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,";
+                    // The insert writes paramSEI as the second placeholder, after nomChamp.
+                    cmdStr = "INSERT INTO RensFields([nomChamp],[paramSEI],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,?,";
 
                     cmdStr += "'" + vl.typeChamp + "',";
                     cmdStr += "'" + vl.ordreChamp + "',";
@@ -654,6 +654,14 @@ namespace QuaviZo.sources
                         int tailleMot = vl.nomsChamp.Length;
                         tailleMot++;
                         myCommand.Parameters.Add("@nomChamp", OleDbType.Char, tailleMot * 2).Value = vl.nomsChamp;
+                    }
+                    if (vl.paramSEI == null || vl.paramSEI == "")
+                        myCommand.Parameters.Add("@paramSEI", OleDbType.Char, 255).Value = "";
+                    else
+                    {
+                        int tailleMot = vl.paramSEI.Length;
+                        tailleMot++;
+                        myCommand.Parameters.Add("@paramSEI", OleDbType.Char, tailleMot * 2).Value = vl.paramSEI;
                     }
                     myCommand.Connection = myConnection;
                     myCommand.ExecuteNonQuery();
