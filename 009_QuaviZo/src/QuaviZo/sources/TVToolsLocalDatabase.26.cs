@@ -159,12 +159,12 @@ namespace QuaviZo.sources
                     
 
                     SqlCeCommand myCommandUpdate11 = new SqlCeCommand(commandUpdate11);
-                    myCommandUpdate11.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name;
-                    myCommandUpdate11.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
-                    myCommandUpdate11.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
-                    myCommandUpdate11.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
-                    myCommandUpdate11.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
-                    myCommandUpdate11.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
+                    myCommandUpdate11.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = (object)user.name ?? DBNull.Value;
+                    myCommandUpdate11.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = (object)user.Param1 ?? DBNull.Value;
+                    myCommandUpdate11.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = (object)user.Param2 ?? DBNull.Value;
+                    myCommandUpdate11.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = (object)user.Param3 ?? DBNull.Value;
+                    myCommandUpdate11.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = (object)user.Param4 ?? DBNull.Value;
+                    myCommandUpdate11.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = (object)user.Param5 ?? DBNull.Value;
                     myCommandUpdate11.Connection = myConnection;
                     myCommandUpdate11.ExecuteNonQuery();
                     myCommandUpdate11.Dispose();
@@ -294,12 +294,12 @@ namespace QuaviZo.sources
                     TVT.AjouteDebug("ScheduledJobsAdd:" + user.name);
 
                     SqlCeCommand myCommandInsert11 = new SqlCeCommand(commandInsert11);
-                    myCommandInsert11.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name;
-                    myCommandInsert11.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
-                    myCommandInsert11.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
-                    myCommandInsert11.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
-                    myCommandInsert11.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
-                    myCommandInsert11.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
+                    myCommandInsert11.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = (object)user.name ?? DBNull.Value;
+                    myCommandInsert11.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = (object)user.Param1 ?? DBNull.Value;
+                    myCommandInsert11.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = (object)user.Param2 ?? DBNull.Value;
+                    myCommandInsert11.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = (object)user.Param3 ?? DBNull.Value;
+                    myCommandInsert11.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = (object)user.Param4 ?? DBNull.Value;
+                    myCommandInsert11.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = (object)user.Param5 ?? DBNull.Value;
                     myCommandInsert11.Connection = myConnection;
                     myCommandInsert11.ExecuteNonQuery();
 
