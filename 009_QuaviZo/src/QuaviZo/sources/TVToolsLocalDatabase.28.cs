@@ -724,13 +724,13 @@ namespace QuaviZo.sources
                     myQuery = myQuery + "((JournalModif.[IDMachine])<>" + IDMachine.ToString() + ") AND ";
                     myQuery = myQuery + "((JournalModif.[type])=" + type.ToString() + ") AND ";
                     myQuery = myQuery + "((JournalModif.[numID])=" + numID.ToString() + ") AND ";
-                    // AND binds tighter than OR here, so the clause is (other machine AND same
-                    // type AND same numID AND done=0) OR (unlockDate after dt AND done=1). The
+                    // The done tests are grouped, so the clause is other machine AND same
+                    // type AND same numID AND (done=0 OR (unlockDate after dt AND done=1)). The
                     // date string uses the same "yyyy-MM-dd HH:mm:ss" layout the journal rows are
                     // written with.
-                    myQuery = myQuery + "(((JournalModif.[done])=0)) OR ";
+                    myQuery = myQuery + "(((JournalModif.[done])=0) OR ";
                     String localDateTime = dt.ToString("yyyy-MM-dd HH:mm:ss");
-                    myQuery = myQuery + "(((JournalModif.[unlockDate])>'" + localDateTime+ "') AND ((JournalModif.[done])=1) ));";
+                    myQuery = myQuery + "(((JournalModif.[unlockDate])>'" + localDateTime+ "') AND ((JournalModif.[done])=1) )));";
                     SqlCeCommand cmd;
                     cmd = new SqlCeCommand(myQuery);
                     cmd.Connection = sqlConn;
