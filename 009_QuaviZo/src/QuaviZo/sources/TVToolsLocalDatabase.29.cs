@@ -349,6 +349,8 @@ namespace QuaviZo.sources
                         }
                         myCmd1.Connection = myConnection;
                         myCmd1.ExecuteNonQuery();
+                        myCmd1.CommandText = "Select @@Identity";
+                        ID = Convert.ToInt32(myCmd1.ExecuteScalar());
                         myCmd1.Dispose();
                     }
                 }
@@ -583,8 +585,8 @@ namespace QuaviZo.sources
                     SqlCeCommand myCmd = new SqlCeCommand(strSQL);
                     // With ? placeholders the values bind by position, so name must be added
                     // before logo. The parameter names play no part in the binding.
-                    myCmd.Parameters.Add("@name", SqlDbType.NVarChar, 50).Value = user.name;
-                    myCmd.Parameters.Add("@logo", SqlDbType.NVarChar, 50).Value = user.logo;
+                    myCmd.Parameters.Add("@name", SqlDbType.NVarChar, 50).Value = user.name ?? "";
+                    myCmd.Parameters.Add("@logo", SqlDbType.NVarChar, 50).Value = user.logo ?? "";
                     myCmd.Connection = myConnection;
                     myCmd.ExecuteNonQuery();
                     myCmd.Dispose();
