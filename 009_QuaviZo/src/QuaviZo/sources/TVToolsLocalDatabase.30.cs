@@ -485,7 +485,7 @@ namespace QuaviZo.sources
 					{
 						// The result depends only on the network enumeration of SQL Server
 						// instances; connectionString is not read.
-						if (SqlDataSourceEnumerator.Instance.GetDataSources() != null)
+						if (SqlDataSourceEnumerator.Instance.GetDataSources().Rows.Count > 0)
 							mode = true;
 					}
 					catch(Exception)
