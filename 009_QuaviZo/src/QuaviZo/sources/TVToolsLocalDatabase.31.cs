@@ -435,7 +435,7 @@ namespace QuaviZo.sources
                     else
                     {
                         if (company_ID != 0)
-                            mySql = "SELECT * FROM MediaItems WHERE " + "(" + "(MediaItems.company_ID)=" + company_ID.ToString() + ")" + ")" + "ORDER BY MediaItems.compteur;";
+                            mySql = "SELECT * FROM MediaItems WHERE " + "(" + "(MediaItems.company_ID)=" + company_ID.ToString() + ")" + " ORDER BY MediaItems.compteur;";
                         else
                             mySql = "SELECT * FROM MediaItems;";
                     }
