@@ -973,7 +973,8 @@ namespace QuaviZo.sources
 			}
 			catch (Exception e)
 			{
-				// If the query fails, this returns false, the same result as "not used".
+				// If the query fails, this returns true, so the item is treated as used.
+				exit = true;
 				error = e.Message;
 				TVT.AjouteDebug("readAllSEItemOfScheduleGroup: error=" + error);
 			}
