@@ -674,6 +674,7 @@ namespace QuaviZo.sources
 			catch (Exception myError)
 			{
 				this.error = myError.Message;
+				user.modifs = true;
 				this.TVT.AjouteDebug("ressourcesUpdateSQL error:" + this.error);
 			}
 		}
@@ -710,11 +711,10 @@ namespace QuaviZo.sources
 							}
 							else if (item.modifs)
 							{
-								this.ressourcesUpdateSQL(myConnection, item);
-								// The flag is cleared only after the update call returns. Because
-								// the update catches its own errors, the flag is cleared even when
-								// the update failed.
+								// The flag is cleared before the update call. Because the update
+								// catches its own errors, it sets the flag again when it fails.
 								item.modifs = false;
+								this.ressourcesUpdateSQL(myConnection, item);
 							}
 						}
 					}
@@ -753,8 +753,8 @@ namespace QuaviZo.sources
 							}
 							else if (item.modifs)
 							{
-								this.ressourcesUpdateSQL(myConnection, item);
 								item.modifs = false;
+								this.ressourcesUpdateSQL(myConnection, item);
 							}
 						}
 					}
