@@ -280,12 +280,12 @@ namespace QuaviZo.sources
             SqlCommand myCommandInsert = new SqlCommand(mySql);
             myCommandInsert.Parameters.Add("@dt", SqlDbType.DateTime);
             myCommandInsert.Parameters["@dt"].Value = user.dt;
-            // Param1 and Param2 are sent as NVarChar with size 4000. A null value in either is not
+            // Param1 and Param2 are sent as NVarChar with size 4000. A null value in either is
             // converted to DBNull here.
             myCommandInsert.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000);
-            myCommandInsert.Parameters["@Param1"].Value = user.Param1;
+            myCommandInsert.Parameters["@Param1"].Value = (object)user.Param1 ?? DBNull.Value;
             myCommandInsert.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000);
-            myCommandInsert.Parameters["@Param2"].Value = user.Param2;
+            myCommandInsert.Parameters["@Param2"].Value = (object)user.Param2 ?? DBNull.Value;
 
             myCommandInsert.Connection = myConnection;
             myCommandInsert.ExecuteNonQuery();
