@@ -48,7 +48,7 @@ namespace QuaviZo.sources
                                 // The new row is tied to its parent through bookingElt, so the
                                 // building object must carry the parent id as well.
                                 user.bookingElt = b.idBElt;
-                                query = "INSERT INTO Site([bookingElt],[name],[Description],[Flags1],[Flags2],[Param1],[Param2],[Param3],[Param4]) VALUES (";
+                                query = "INSERT INTO Site([bookingElt],[name],[Description],[Flags1],[Flags2],[Param1],[Param2],[Param3],[Param4],[Param5]) VALUES (";
                                 query += "'" + b.idBElt.ToString() + "',";
                                 query += "@name,";
                                 query += "@Description,";
@@ -57,7 +57,8 @@ namespace QuaviZo.sources
                                 query += "@Param1,";
                                 query += "@Param2,";
                                 query += "@Param3,";
-                                query += "@Param4);";
+                                query += "@Param4,";
+                                query += "@Param5);";
                                 myCommand = new SqlCommand(query);
                                 // String values must not be null: a parameter whose Value is null
                                 // counts as not supplied, and the command then fails.
@@ -69,6 +70,7 @@ namespace QuaviZo.sources
                                 myCommand.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
                                 myCommand.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
                                 myCommand.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
+                                myCommand.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
                                 myCommand.Connection = myConnection;
                                 myCommand.ExecuteNonQuery();
                                 // Reuses the same command on the same open connection, so
@@ -610,7 +612,7 @@ namespace QuaviZo.sources
                         // id into every building.
                         TELREVEXBookingEltAddSQL(myConnection, user, company_ID);
                         user.modifs = false;
-                        if (user.Batiments != null && user.Batiments.Count > 0)
+                        if (user.idBElt != 0 && user.Batiments != null && user.Batiments.Count > 0)
                         {
                             BatimentAddAllSQL(myConnection, user);
                         }
