@@ -695,11 +695,11 @@ namespace QuaviZo.sources
                                 sqlcommand.Parameters.AddWithValue("@order", user.order);
                                 sqlcommand.Parameters.Add("@maDate", SqlDbType.DateTime).Value = user.dt;
                                 sqlcommand.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = user.name;
-                                sqlcommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 255).Value = user.Param1;
-                                sqlcommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 255).Value = user.Param2;
-                                sqlcommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 255).Value = user.Param3;
-                                sqlcommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 255).Value = user.Param4;
-                                sqlcommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 255).Value = user.Param5;
+                                sqlcommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param1;
+                                sqlcommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param2;
+                                sqlcommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param3;
+                                sqlcommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param4;
+                                sqlcommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param5;
                                 
                                 sqlcommand.Connection = myConnection;
                                 sqlcommand.ExecuteNonQuery();
@@ -963,11 +963,11 @@ namespace QuaviZo.sources
                     sqlcommand.Parameters.AddWithValue("@order", user.order);
                     sqlcommand.Parameters.Add("@maDate", SqlDbType.DateTime).Value = user.dt;
                     sqlcommand.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = user.name;
-                    sqlcommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 255).Value = user.Param1;
-                    sqlcommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 255).Value = user.Param2;
-                    sqlcommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 255).Value = user.Param3;
-                    sqlcommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 255).Value = user.Param4;
-                    sqlcommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 255).Value = user.Param5;
+                    sqlcommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param1;
+                    sqlcommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param2;
+                    sqlcommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param3;
+                    sqlcommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param4;
+                    sqlcommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param5;
 
                     sqlcommand.Connection = myConnection;
                     sqlcommand.ExecuteNonQuery();
