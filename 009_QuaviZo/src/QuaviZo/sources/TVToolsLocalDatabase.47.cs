@@ -588,7 +588,7 @@ namespace QuaviZo.sources
 
                     if (bEventId)
                     {
-                        sqlcommand.Parameters.Add("@eventId", System.Data.SqlDbType.NVarChar, 4000).Value = eventId;
+                        sqlcommand.Parameters.Add("@eventId", System.Data.SqlDbType.NVarChar, 4000).Value = (object)eventId ?? DBNull.Value;
                     }
 
                     // The RoomEvents columns are read by ordinal, from 0 to 20. The order differs
@@ -819,7 +819,7 @@ namespace QuaviZo.sources
                     SqlCommand updateCommand = new SqlCommand(myCommand);
                     // @eventId is always bound. SQL Server ignores a parameter that the command
                     // text does not reference, so modes 0 and 1 are not affected.
-                    updateCommand.Parameters.Add("@eventId", System.Data.SqlDbType.NVarChar, 4000).Value = eventId;
+                    updateCommand.Parameters.Add("@eventId", System.Data.SqlDbType.NVarChar, 4000).Value = (object)eventId ?? DBNull.Value;
 
                     updateCommand.Connection = myConnection;
                     updateCommand.ExecuteNonQuery();
