@@ -457,8 +457,8 @@ namespace QuaviZo.sources
                         lq = lq + "@Param3,";
                         lq = lq + "@Param4);";
                         myCommand = new SqlCommand(lq);
-                        myCommand.Parameters.Add("@dtStart", System.Data.SqlDbType.NVarChar, 255).Value = user.dtStart;
-                        myCommand.Parameters.Add("@dtEnd", System.Data.SqlDbType.NVarChar, 255).Value = user.dtEnd;
+                        myCommand.Parameters.Add("@dtStart", System.Data.SqlDbType.DateTime).Value = user.dtStart;
+                        myCommand.Parameters.Add("@dtEnd", System.Data.SqlDbType.DateTime).Value = user.dtEnd;
                         myCommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 255).Value = user.Param1;
                         myCommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 255).Value = user.Param2;
                         myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 255).Value = user.Param3;
