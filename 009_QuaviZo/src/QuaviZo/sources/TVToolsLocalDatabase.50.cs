@@ -957,6 +957,7 @@ namespace QuaviZo.sources
                                 else
                                 {
                                     RechercheElementRes rer = new RechercheElementRes();
+                                    rer.columns = new RechercheElementResColumn[myQueryL.Count];
                                     rer.id = res[ll];
                                     listDico.Add(rer);
                                 }
