@@ -854,6 +854,8 @@ namespace QuaviZo.sources
                         }
                         myCommand.Connection = myConnection;
                         myCommand.ExecuteNonQuery();
+                        myCommand.CommandText = "Select @@Identity";
+                        serveurID = Convert.ToInt32(myCommand.ExecuteScalar());
                         myCommand.Dispose();
 
                     }
