@@ -228,6 +228,7 @@ namespace QuaviZo.sources
 					// A missing row is recreated before the UPDATE, because otherwise the UPDATE
 					// would match nothing and the options would be lost silently.
 					if (!myData.Read()) {
+						myData.Close();
 						// Est-ce que le record est présent ???
 						TVT.AjouteDebug("cannot find Options in mainOptions Table. ReCreate Options for this company");
 						commandString = "INSERT INTO mainOptions([company_ID]) VALUES (";
@@ -780,10 +781,9 @@ namespace QuaviZo.sources
 						myConnection = new OleDbConnection(myConnectionStringRead);
 						if (myConnection != null) {
 							myConnection.Open();
-							// This query formats the date with the current culture's ToString,
-							// unlike trouveSchedule, which uses yyyy-MM-dd. The match therefore
-							// depends on how Access parses that text.
-							string query = "SELECT TOP 1 Schedules.* FROM Schedules WHERE (((Schedules.SDay)=#"+date.ToString()+"#) AND ((Schedules.SLevel)="+levelID.ToString()+") );";
+							// This query formats the date as yyyy-MM-dd, like trouveSchedule, so
+							// the match does not depend on the current culture.
+							string query = "SELECT TOP 1 Schedules.* FROM Schedules WHERE (((Schedules.SDay)=#"+date.ToString("yyyy-MM-dd")+"#) AND ((Schedules.SLevel)="+levelID.ToString()+") );";
 							OleDbCommand myCommand = new OleDbCommand(query);
 							myCommand.Connection = myConnection;
 							OleDbDataReader myData = myCommand.ExecuteReader();
