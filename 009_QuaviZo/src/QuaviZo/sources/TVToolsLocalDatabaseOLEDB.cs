@@ -86,7 +86,8 @@ namespace QuaviZo.sources
           else
           {
             // On the insert path, compteur is not read back, so the value returned for the new row
-            // is not its id.
+            // is 0, not its id.
+            myCompanyID = 0;
             myCommand = new OleDbCommand("INSERT INTO Serveurs([Company],[key1]) VALUES (" +
                                          "?," + // @Company
                                          "?" + // @key1
