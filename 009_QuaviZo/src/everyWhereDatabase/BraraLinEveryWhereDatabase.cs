@@ -216,9 +216,11 @@ namespace everyWhereDatabase
             }
         }
 
+        private string createFieldError = "";
+
         /// <summary>
-        /// Any failure is swallowed, including a type Jet rejects. The upgrade therefore keeps
-        /// going, and a column that could not be added stays silently absent.
+        /// A failure, including a type Jet rejects, is logged and kept in createFieldError. The
+        /// upgrade keeps going, then reports it and puts the version back so that it runs again.
         /// </summary>
         public void createField(ref OleDbConnection myConnection, string tableName, string fieldName, string fieldType)
         {
@@ -233,8 +235,10 @@ namespace everyWhereDatabase
                     myCommand.Dispose();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                AjouteDebug("createField error=" + ex.Message);
+                createFieldError = ex.Message;
             }
         }
 
@@ -267,6 +271,7 @@ namespace everyWhereDatabase
                     {
                         curVersion = myReader.GetInt32(1);
                     }
+                    myReader.Close();
                     if (curVersion < thisVersion)
                     {
                         // The UPDATE has no WHERE clause, so it writes every row of
@@ -280,6 +285,7 @@ namespace everyWhereDatabase
                 }
                 else
                 {
+                    myReader.Close();
                     // The value is sent as the text '8' into a Long column, which relies on Jet
                     // converting it.
                     myCommand = new OleDbCommand("INSERT INTO databaseVersion([version]) VALUES (" + "'" + thisVersion.ToString() + "');");
@@ -298,6 +304,7 @@ namespace everyWhereDatabase
 
             if (Dochange == 1)
             {
+                createFieldError = "";
                 // createTable is not wrapped in a try, so a failure there ends the whole upgrade
                 // with an exception that propagates to the caller.
                 createTable(ref myConnection, "Customers", "compteur");
@@ -361,6 +368,15 @@ namespace everyWhereDatabase
                 createField(ref myConnection, "BesatLogs", "dateDiff", "datetime");
 
                 createField(ref myConnection, "BesatLogs", "mode", "Long");
+
+                if (createFieldError != "")
+                {
+                    errorT = createFieldError;
+                    myCommand = new OleDbCommand("UPDATE databaseVersion SET databaseVersion.[version]=" + curVersion.ToString() + ";");
+                    myCommand.Connection = myConnection;
+                    myCommand.ExecuteNonQuery();
+                    myCommand.Dispose();
+                }
             }
         }
         /// <summary>
