@@ -46,6 +46,8 @@ namespace everyWhereDatabase
 
         }
 
+        private string createFieldCEError = "";
+
         public void createFieldCE(ref System.Data.SqlServerCe.SqlCeConnection myConnection, string tableName, string fieldName, string fieldType)
         {
            
@@ -68,9 +70,10 @@ namespace everyWhereDatabase
                 }
 
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-
+                AjouteDebug("createFieldCE error=" + ex.Message);
+                createFieldCEError = ex.Message;
             }
 
         }
@@ -113,6 +116,7 @@ namespace everyWhereDatabase
 
             if (update == 1)
             {
+                createFieldCEError = "";
 
                 createTableCE(ref myConnection, "Customers", "compteur");
 
@@ -182,6 +186,15 @@ namespace everyWhereDatabase
                 createFieldCE(ref myConnection, "BesatLogs", "idSEI", "INT");
                 createFieldCE(ref myConnection, "BesatLogs", "dateDiff", "DATETIME");
                 createFieldCE(ref myConnection, "BesatLogs", "mode", "INT");
+
+                if (createFieldCEError != "")
+                {
+                    errorT = createFieldCEError;
+                    SqlCeCommand cmd3 = new SqlCeCommand("UPDATE databaseVersion SET databaseVersion.[version]=" + curVersion.ToString() + ";");
+                    cmd3.Connection = myConnection;
+                    cmd3.ExecuteNonQuery();
+                    cmd3.Dispose();
+                }
 
 
             }
