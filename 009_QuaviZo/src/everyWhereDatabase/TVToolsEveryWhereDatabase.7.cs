@@ -194,7 +194,7 @@ namespace everyWhereDatabase
                                     myQuery = "UPDATE Computers SET [S1]=@S1";
                                     myQuery += " WHERE (([counterID])=" + id + ");";
                                     dat = new SqlCommand(myQuery);
-                                    dat.Parameters.Add("@S1", SqlDbType.NVarChar, 255).Value = S1;
+                                    dat.Parameters.Add("@S1", SqlDbType.NVarChar, 255).Value = scheduleLevel;
                                     dat.Connection = connection;
                                     dat.ExecuteNonQuery();
                                     dat.Dispose();
@@ -328,7 +328,7 @@ namespace everyWhereDatabase
                                         myQuery = "UPDATE Computers SET [S1]=@S1";
                                         myQuery += " WHERE (([counterID])=" + id + ");";
                                         dat = new SqlCommand(myQuery);
-                                        dat.Parameters.Add("@S1", SqlDbType.NVarChar, 255).Value = S1;
+                                        dat.Parameters.Add("@S1", SqlDbType.NVarChar, 255).Value = scheduleLevel;
                                         dat.Connection = connection;
                                         dat.ExecuteNonQuery();
                                         dat.Dispose();
