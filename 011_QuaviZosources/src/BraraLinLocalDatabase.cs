@@ -345,7 +345,11 @@ namespace QuaviZo.sources
                                 }
 
                             }
-                            else l1.Add(null);
+                            else
+                            {
+                                l1.Add(null);
+                                for (int nn = 1; nn < dayNumber; nn++) { l1.Add(null); }
+                            }
                             break;
                         case 2: // schedule par dates
 
