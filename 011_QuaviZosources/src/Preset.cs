@@ -137,6 +137,13 @@ namespace QuaviZo.sources
             {
               string f = basicParametersClass.getSubArgument(param, co, nbArg);
               co++;
+              // More than ten fields means the text itself contained commas; the last four fields
+              // always follow the text, so everything before them belongs to it.
+              while (nbArg > 10 && co < nbArg - 4)
+              {
+                f = f + "," + basicParametersClass.getSubArgument(param, co, nbArg);
+                co++;
+              }
               // Text is assigned even when empty, unlike the numeric fields before it.
               _textToSearch = f;
             }
