@@ -287,9 +287,8 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate0
     {
-      // Unlike the other groups, the date getters do not check numCols. They require
-      // initialiseDatas to have been called with col greater than the index, or the access throws.
-      get { return mdate[0]; }
+      // Date columns fall back to the same 1900-01-01 placeholder past numCols.
+      get { return (numCols > 0 ? mdate[0] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -297,7 +296,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate1
     {
-      get { return mdate[1]; }
+      get { return (numCols > 1 ? mdate[1] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -305,7 +304,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate2
     {
-      get { return mdate[2]; }
+      get { return (numCols > 2 ? mdate[2] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -313,7 +312,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate3
     {
-      get { return mdate[3]; }
+      get { return (numCols > 3 ? mdate[3] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -321,7 +320,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate4
     {
-      get { return mdate[4]; }
+      get { return (numCols > 4 ? mdate[4] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -329,7 +328,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate5
     {
-      get { return mdate[5]; }
+      get { return (numCols > 5 ? mdate[5] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -337,7 +336,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate6
     {
-      get { return mdate[6]; }
+      get { return (numCols > 6 ? mdate[6] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -345,7 +344,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate7
     {
-      get { return mdate[7]; }
+      get { return (numCols > 7 ? mdate[7] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -353,7 +352,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate8
     {
-      get { return mdate[8]; }
+      get { return (numCols > 8 ? mdate[8] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -361,7 +360,7 @@ namespace QuaviZo.sources
     [System.Xml.Serialization.XmlIgnore]
     public DateTime mdate9
     {
-      get { return mdate[9]; }
+      get { return (numCols > 9 ? mdate[9] : new DateTime(1900, 1, 1)); }
       set
       {
       }
@@ -377,7 +376,7 @@ namespace QuaviZo.sources
 
     /// <summary>
     /// Replaces all four arrays with col entries, so any earlier values are lost. A col of zero
-    /// gives empty arrays and every getter except the dates returns its fallback. A negative col
+    /// gives empty arrays and every getter returns its fallback. A negative col
     /// throws.
     /// </summary>
     public void initialiseDatas(int col)
