@@ -720,6 +720,7 @@ namespace QuaviZo.sources
             {
                 error = ex.Message;
                 AjouteDebugSQL("ressourcesUpdateSQL error:" + error);
+                throw;
             }
         }
 
