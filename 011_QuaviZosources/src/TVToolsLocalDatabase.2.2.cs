@@ -81,7 +81,7 @@ namespace QuaviZo.sources
                             Obligation1 = "SELECT * FROM logs WHERE logs.idUser=" + id.ToString() + " ORDER BY logs.dt DESC;";
                         break;
                     case 1: // Depuis l'elt
-                        Obligation1 = "SELECT * FROM logs WHERE (((logs.id)=" + id.ToString() + ") AND ((logs.type)=" + type.ToString() + "));";
+                        Obligation1 = "SELECT * FROM logs WHERE (((logs.idElt)=" + id.ToString() + ") AND ((logs.type)=" + type.ToString() + "));";
                         break;
                     case 2: //Tous sauf le guest
                         Obligation1 = "SELECT * FROM logs WHERE (logs.idUser<>0);";
@@ -104,7 +104,7 @@ namespace QuaviZo.sources
                         Obligation1 = "SELECT * FROM logs WHERE (((logs.idUser)=" + id.ToString() + ") AND ((logs.dt)>=@maDate));";
                         break;
                     case 11: // Depuis l'elt à une date
-                        Obligation1 = "SELECT * FROM logs WHERE (((logs.id)=" + id.ToString() + ")  AND ((logs.dt)>=@maDate) AND ((logs.type)=" + type.ToString() + "));";
+                        Obligation1 = "SELECT * FROM logs WHERE (((logs.idElt)=" + id.ToString() + ")  AND ((logs.dt)>=@maDate) AND ((logs.type)=" + type.ToString() + "));";
                         break;
                     case 12: //Tous sauf le guest
                         Obligation1 = "SELECT * FROM logs WHERE (logs.idUser<>0  AND ((logs.dt)>=@maDate));";
@@ -226,8 +226,8 @@ namespace QuaviZo.sources
             // The stored timestamp is always the current local time. Any dt set on the entry is
             // ignored.
             cmd.Parameters.Add("@dt", SqlDbType.DateTime).Value = DateTime.Now;
-            cmd.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
-            cmd.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
+            cmd.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = (object)user.Param1 ?? DBNull.Value;
+            cmd.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = (object)user.Param2 ?? DBNull.Value;
             cmd.Connection = myConnection;
             cmd.ExecuteNonQuery();
             // This runs on the same connection right after the insert, so it returns the identity
@@ -281,7 +281,7 @@ namespace QuaviZo.sources
                         Obligation1 = "DELETE FROM logs WHERE (((logs.idUser)=" + id.ToString() + "));";
                         break;
                     case 1:
-                        Obligation1 = "DELETE FROM logs WHERE (((logs.id)=" + id.ToString() + ") AND ((logs.type)=" + type.ToString() + "));";
+                        Obligation1 = "DELETE FROM logs WHERE (((logs.idElt)=" + id.ToString() + ") AND ((logs.type)=" + type.ToString() + "));";
                         break;
                     case 2:
                         // Mode 2 empties the whole logs table, whatever id and type are.
