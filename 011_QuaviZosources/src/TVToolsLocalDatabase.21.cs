@@ -270,15 +270,15 @@ namespace QuaviZo.sources
                                 // whose dt was never set (DateTime.MinValue, year 1) makes this
                                 // insert fail.
                                 sqlCmd.Parameters.Add("@maDate", SqlDbType.DateTime).Value = user.dt;
-                                // SqlParameter.Size caps what is sent: a name or Param longer than
-                                // 255 characters is cut to 255 here, while the update path below
-                                // allows Params up to 4000.
+                                // SqlParameter.Size caps what is sent: a name longer than 255
+                                // characters is cut to 255 here, and Params are allowed up to
+                                // 4000 as on the update path below.
                                 sqlCmd.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name;
-                                sqlCmd.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1;
-                                sqlCmd.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2;
-                                sqlCmd.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3;
-                                sqlCmd.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4;
-                                sqlCmd.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = user.Param5;
+                                sqlCmd.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
+                                sqlCmd.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
+                                sqlCmd.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
+                                sqlCmd.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
+                                sqlCmd.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
                                 sqlCmd.Connection = myConnection;
                                 sqlCmd.ExecuteNonQuery();
                                 sqlstr = "Select @@Identity";
@@ -309,9 +309,8 @@ namespace QuaviZo.sources
                                 var sqlCmd = new SqlCommand(sqlstr);
                                 sqlCmd.Parameters.Add("@maDate", SqlDbType.DateTime).Value = user.dt;
                                 sqlCmd.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name;
-                                // Params may be up to 4000 characters on update, against 255 on
-                                // insert, so text saved through an update can be longer than text
-                                // first inserted.
+                                // Params may be up to 4000 characters on update, as on the insert
+                                // above.
                                 sqlCmd.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
                                 sqlCmd.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
                                 sqlCmd.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
