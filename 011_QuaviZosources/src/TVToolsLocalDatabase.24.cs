@@ -475,7 +475,7 @@ namespace QuaviZo.sources
                     cmd.Parameters.Add("@author", System.Data.SqlDbType.NVarChar, 512).Value = user.author;
                     cmd.Parameters.Add("@StartDate", System.Data.SqlDbType.DateTime).Value = user.StartDate;
                     cmd.Parameters.Add("@EndDate", System.Data.SqlDbType.DateTime).Value = user.EndDate;
-                    cmd.Parameters.Add("@CreatedDate", System.Data.SqlDbType.DateTime).Value = DateTime.Now;
+                    cmd.Parameters.Add("@CreatedDate", System.Data.SqlDbType.DateTime).Value = user.CreatedDate;
                     cmd.Parameters.Add("@lastModifiedDate", System.Data.SqlDbType.DateTime).Value = user.lastModifiedDate;
                     cmd.Parameters.Add("@lastModifiedBy", System.Data.SqlDbType.NVarChar, 512).Value = user.lastModifiedBy;
                     cmd.Parameters.Add("@Param1", System.Data.SqlDbType.Text).Value = user.Param1;
