@@ -100,8 +100,7 @@ namespace QuaviZo.sources
                         AjouteDebugSQL("TVTEmergencyTimesUpdateSQL:" + maRequeteLecture);
 
                         myCommand = new SqlCommand(maRequeteLecture);
-                        // The dates go in as SQL DateTime here, but the INSERT branch sends them
-                        // as NVarChar(255). That leaves the conversion to the server.
+                        // The dates go in as SQL DateTime here, as in the INSERT branch.
                         myCommand.Parameters.Add("@dtStart", SqlDbType.DateTime).Value = user.dtStart;
                         myCommand.Parameters.Add("@dtEnd", SqlDbType.DateTime).Value = user.dtEnd;
                         // The update declares the text parameters as NVarChar(4000), while the
@@ -135,8 +134,8 @@ namespace QuaviZo.sources
 
                         myCommand = new SqlCommand(maRequeteLecture);
 
-                        myCommand.Parameters.Add("@dtStart", SqlDbType.NVarChar, 255).Value = user.dtStart;
-                        myCommand.Parameters.Add("@dtEnd", SqlDbType.NVarChar, 255).Value = user.dtEnd;
+                        myCommand.Parameters.Add("@dtStart", SqlDbType.DateTime).Value = user.dtStart;
+                        myCommand.Parameters.Add("@dtEnd", SqlDbType.DateTime).Value = user.dtEnd;
                         myCommand.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1;
                         myCommand.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2;
                         myCommand.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3;
