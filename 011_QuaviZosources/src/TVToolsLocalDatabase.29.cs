@@ -466,9 +466,10 @@ namespace QuaviZo.sources
                             else
                             {
                                 // Ids that came only from queries without sort get a result with
-                                // no columns array.
+                                // an empty columns array.
                                 tres = new RechercheElementRes();
                                 tres.id = res[j];
+                                tres.columns = new RechercheElementResColumn[myQueryL.Count];
                                 resTot.Add(tres);
                             }
                         }
