@@ -23,9 +23,8 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
 
-                    // In SQL, AND binds tighter than OR. The machine, type and numID filters
-                    // therefore apply only to the done = 0 branch. The unlockDate branch matches
-                    // done = 1 rows for any item or machine.
+                    // The machine, type and numID filters apply to both branches: done = 0, or
+                    // done = 1 with unlockDate after dt.
                     SqlCommand myCom = new SqlCommand("SELECT " +
                         "JournalModif.[user]," +
                         "JournalModif.[done] " +
@@ -35,8 +34,8 @@ namespace QuaviZo.sources
                         "((JournalModif.[IDMachine])<>" + IDMachine.ToString() + ") AND " +
                         "((JournalModif.[type])=" + type.ToString() + ") AND " +
                         "((JournalModif.[numID])=" + numID.ToString() + ") AND " +
-                        "(((JournalModif.[done])=0)) OR " +
-                        "(((JournalModif.[unlockDate])>@maDate) AND ((JournalModif.[done])=1) ));");
+                        "((((JournalModif.[done])=0)) OR " +
+                        "(((JournalModif.[unlockDate])>@maDate) AND ((JournalModif.[done])=1) )));");
                     myCom.Connection = myConnection;
                     myCom.Parameters.Add("@maDate", SqlDbType.DateTime).Value = dt;
                     SqlDataReader myReader = myCom.ExecuteReader();
@@ -515,6 +514,7 @@ namespace QuaviZo.sources
                     }
                     else
                     {
+                        retVal = 0;
                         myCom = new SqlCommand("INSERT INTO Serveurs([Company],[key1]) VALUES ("+ 
                             "@Company," +
                             "@key1);");
