@@ -658,7 +658,7 @@ namespace QuaviZo.sources
                     SqlCommand myCommand3 = new SqlCommand(req);
 
                     myCommand3.Parameters.Add("@maDate", SqlDbType.DateTime).Value = mi.lastModified;
-                    myCommand3.Parameters.Add("@maDate1", SqlDbType.DateTime).Value = mi.lastModified;
+                    myCommand3.Parameters.Add("@maDate1", SqlDbType.DateTime).Value = mi.created;
 
                     myCommand3.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = mi.name;
                     myCommand3.Parameters.Add("@nameForSearch", SqlDbType.NVarChar, 255).Value = getNameForSearch(mi.name, mi.title);
