@@ -507,8 +507,8 @@ namespace QuaviZo.sources
                     myCommand.Parameters.Add("@param6", SqlDbType.NVarChar, 4000).Value = user.param6;
                     myCommand.Parameters.Add("@param7", SqlDbType.NVarChar, 4000).Value = user.param7;
                     myCommand.Parameters.Add("@param8", SqlDbType.NVarChar, 4000).Value = user.param8;
-                    myCommand.Parameters.Add("@email", SqlDbType.NVarChar, 50).Value = user.email;
-                    myCommand.Parameters.Add("@info", SqlDbType.NVarChar, 512).Value = user.info;
+                    myCommand.Parameters.Add("@email", SqlDbType.NVarChar, 50).Value = (object)user.email ?? DBNull.Value;
+                    myCommand.Parameters.Add("@info", SqlDbType.NVarChar, 512).Value = (object)user.info ?? DBNull.Value;
                     string nameForSearch = getNameForSearch(user.Name, "");
                     AjouteDebugSQL("TVTUserUpdate: NameForSearch=" + nameForSearch);
                     myCommand.Parameters.Add("@NameForSearch", SqlDbType.NVarChar, 255).Value = nameForSearch;
