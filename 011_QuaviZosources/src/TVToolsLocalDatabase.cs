@@ -785,12 +785,12 @@ namespace QuaviZo.sources
                     sqldr.Dispose();
                 }
 
-                // Categories are put in display order here. For n = 0..20 the first remaining row
+                // Categories are put in display order here. For n = 0..46 the first remaining row
                 // whose _bufVX[0] equals n is moved into lrc. For example, rows read as (catNum 1,
                 // order 3), (catNum 2, order 1), (catNum 3, order 2) come out as catNum 2, 3, 1.
                 // Only one row is taken per value, so a second row with the same order falls
                 // through to the tail.
-                for (int n = 0; n <= 20; n++)
+                for (int n = 0; n <= 46; n++)
                 {
                     for (int i = 0; i < lrc1.Count; i++)
                     {
@@ -803,7 +803,7 @@ namespace QuaviZo.sources
                     }
                 }
 
-                // Rows whose _bufVX[0] is above 20, and rows that lost a tie for the same value,
+                // Rows that lost a tie for the same value
                 // are appended after the sorted ones. They keep the catNum order of the query.
                 for (int i = 0; i < lrc1.Count; i++)
                 {
