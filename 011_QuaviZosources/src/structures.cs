@@ -188,7 +188,7 @@ namespace QuaviZo.sources
 			try
 			{
 				// Stops at LF; a trailing CR is trimmed below so CRLF and LF files parse alike.
-				while (res[pos] != 0x0A && (pos < len))
+				while ((pos < len) && res[pos] != 0x0A)
 				{
 					pos++;
 				}
@@ -225,7 +225,7 @@ namespace QuaviZo.sources
 			string ret = "";
 			int pos1 = pos;
 
-			while (res[pos] != 0x0A && (pos < len))
+			while ((pos < len) && res[pos] != 0x0A)
 			{
 				pos++;
 			}
@@ -246,7 +246,7 @@ namespace QuaviZo.sources
 
 		static private void sauteCommande(ref string res, ref int pos, int len)
 		{
-			while (res[pos] != 0x0A && (pos < len))
+			while ((pos < len) && res[pos] != 0x0A)
 			{
 				pos++;
 			}
