@@ -17,6 +17,11 @@ namespace TVTUploader.Controllers {
         [ValidateInput(false)]
         public ActionResult SchedulerPartial() {
             TVTClass m = Session["TVTClassObject"] as TVTClass;
+            if (m == null) {
+                m = new TVTClass();
+                Session["TVTClassObject"] = m;
+                m.afficheSchedule();
+            }
             return PartialView("_SchedulerPartial", m.mySchedule.tbl);
         }
 
@@ -24,6 +29,8 @@ namespace TVTUploader.Controllers {
         public ActionResult SchedulerPartialDetail(int ID) {
             ViewData["TBL_ID"] = ID;
             TVTClass m = Session["TVTClassObject"] as TVTClass;
+            if (m == null)
+                return (null);
             for (int i = 0; i < m.mySchedule.tbl.Count; i++) {
                 if (m.mySchedule.tbl[i].id == ID) 
                     return PartialView("_SchedulerPartialDetail", m.mySchedule.tbl[i].eltl);
@@ -35,6 +42,8 @@ namespace TVTUploader.Controllers {
         [HttpGet]
         public ActionResult ExternalEditFormEdit(int tid) {
             TVTClass m = Session["TVTClassObject"] as TVTClass;
+            if (m == null)
+                return (null);
             ASPTVTTimeBlockElt dataItem = m.mySchedule.tbl[0].eltl[0];
             return PartialView("_EditingForm", dataItem);
         }
