@@ -339,6 +339,19 @@ namespace DorvoMex.Controllers
 
 
 						//appliquer la playlist
+						if (playlistIdPlPl == 0)
+						{
+							mil = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromLevelSQL(v.myTVTHelper.TVT.myCompanyID, playlistIdPl,
+								null, "", false, "", false);
+							if (mil != null)
+							{
+								for (id = 0; id < mil.Count; id++)
+								{
+									if (mil[id].name.ToLower() == "playlist")
+										playlistIdPlPl = getmasterDbId(v, mil[id].compteur);
+								}
+							}
+						}
 						TVTAwesomiumParams tvtParams = new TVTAwesomiumParams();
 						tvtParams.var1 = playlistIdPlPl;
 						AjouteDebug("fentavanCreeSalon creeSchedule2 avec " + playlistIdPlPl);
@@ -793,8 +806,9 @@ namespace DorvoMex.Controllers
 				{
 					if (tvtParams.command2 == null || tvtParams.command2=="")
 						tvtParams.command2 = "A renseigner";
+					string tempPassword = v.myTVTHelper.generatePassword();
 					Redmine.NewUser myUser = new Redmine.NewUser(tvtParams.command1, tvtParams.command3, tvtParams.command2, 
-						"CHANGE_ME_TEMP_PASSWORD", tvtParams.command1);
+						tempPassword, tvtParams.command1);
 					ruser = rd.r.createUser(myUser);
 					if (ruser != null)
 					{
@@ -810,7 +824,7 @@ namespace DorvoMex.Controllers
 						string subject = "Création d'un compte pour le système de ticket de TVTools";
 						body = "Bonjour,<br/><br/>Merci de trouver ci-dessous les informations de connexion:<br/>";
 						body += "Compte: " + myUser.login + "<br/>";
-						body += "Mot de passe temporaire:CHANGE_ME_TEMP_PASSWORD<br/>";
+						body += "Mot de passe temporaire:" + tempPassword + "<br/>";
 
 						body += "<br/>";
 						body += "adresse de connexion: https://support.example/login <br/>";
