@@ -210,11 +210,15 @@ namespace DorvoMex.Controllers
                 AjouteDebug("redmineReport A1");
                 var issue = redmineDatas.r.createIssue(ni, "");
                 AjouteDebug("redmineReport A2");
-                // A null issue is only logged. Attachments are still attempted below against that
-                // null issue.
+                // A null issue is logged and reported as an error, and no attachment is attempted.
                 if (issue != null)
                 {
                     AjouteDebug("redmineReport issue is not null " + issue.created_on.ToString());
+                }
+                else
+                {
+                    AjouteDebug("redmineReport cannot create issue");
+                    return "Error: cannot create issue";
                 }
 
                 // command3 format: entries separated by ';', each "displayName,storedName". For
@@ -600,6 +604,7 @@ namespace DorvoMex.Controllers
                                 }
 
                                 var foundDevice = false;
+                                int slotStart = ret.Count;
                                 AjouteDebug("handleCommandSpecialType16 i=" + i + " did=" + did + " fullName=" + fullNameDevice + " computers.Count=" + computers.Count);
                                 for (int j = 0; j < computers.Count; j++)
                                 {
@@ -638,11 +643,11 @@ namespace DorvoMex.Controllers
                                     }
                                 }
                                 // The device must be found both among the connected computers and
-                                // in the SQL state list. Otherwise a null entry is added. If a
-                                // computer matched but had no state, ret gets two entries for this
-                                // slot, which shifts the later indexes.
+                                // in the SQL state list. Otherwise any entry added for this slot is
+                                // replaced by a single null entry, so ret stays index-aligned.
                                 if (!foundDevice)
                                 {
+                                    ret.RemoveRange(slotStart, ret.Count - slotStart);
                                     ret.Add(null);
                                     AjouteDebug("handleCommandSpecialType16 device with id=" + did + " name=" + objr.devices[i].deviceName + "cannot be found for level "+ fullNameDevice);
                                 }
