@@ -304,6 +304,11 @@ namespace DorvoMex.Controllers
                             int newMediaId = newMI.compteur;
                             String Dest = mediasDir + "\\misc\\Databases\\" + rootName + "\\masterdb.xml";
                             AjouteDebug("createZenbetecPied source="+ Dest);
+                            if (!isInsideFolder(mediasDir + "\\misc\\Databases", Dest))
+                            {
+                                AjouteDebug("createZenbetecPied invalid screen name");
+                                continue;
+                            }
                             // mettre l'item du media dans les sources                            
                             MediaItems newMI2 = v.myTELREVEXHelper.TELREVEX.telrevexEVW.createMediaItems(newMediaId, 5, 0, v.myTELREVEXHelper.TELREVEX.myCompanyID, screenName, "masterDb.xml", 0, 0, v.telrevexUser.email);
                             if (newMI2 != null)
@@ -423,7 +428,7 @@ namespace DorvoMex.Controllers
 
                                 scheduleLevel2.faitArgument();
                                 v.myTELREVEXHelper.TELREVEX.telrevexEVW.ScheduleLevelsUpdate(scheduleLevel2, v.telrevexUser.Compteur);
-                                screenHead.screen[i].scheduleLevelId = newMI2.Compteur;
+                                screenHead.screen[i].scheduleLevelId = deviceScheduleLevelId;
                                 AjouteDebug("createZenbetecPied  A3");
                                                                 
                                 TELREVEXAwesomiumParams op = new TELREVEXAwesomiumParams();
@@ -554,6 +559,7 @@ namespace DorvoMex.Controllers
                                     {
                                         myEveryWhereConnection.oserviceEVW.StopSession1(myEveryWhereConnection.myNumID);
                                     }
+                                    myEveryWhereConnection = null;
                                 }
                             }
                         }
