@@ -728,6 +728,7 @@ namespace DorvoMex.Controllers
 						{
 							AjouteDebug("sendCommandEveryWhere idSel should be one for 150 command!"); 
 							res.status = "Error: please select only one device!";
+							everyWhereConn.oserviceEVW.StopSession1(everyWhereConn.myNumID);
 							return res;
 						}
 
@@ -739,6 +740,7 @@ namespace DorvoMex.Controllers
 						{ 
 							AjouteDebug("sendCommandEveryWhere cannot get tvr for 150 command!");
 							res.status = "Error: tvr=null!";
+							everyWhereConn.oserviceEVW.StopSession1(everyWhereConn.myNumID);
 							return res;
 						}
 						tempRes.metArgument();
