@@ -91,7 +91,7 @@ namespace DorvoMex.Controllers
                             tvtRss = new QuaviZo.sources.TVTRSS();
                         }
 
-                        if (tvtRss != null && tvtRss.elts != null && tvtRss.elts.Count > 0)
+                        if (tvtRss != null && tvtRss.elts != null)
                         {
                             //first search first by url
                             TVTRSSElt foundElt = null;
@@ -215,7 +215,7 @@ namespace DorvoMex.Controllers
                         {
                             gpa.command2 = gpa.command2.Substring(1);
                         }
-                        if (tvtRss != null && tvtRss.elts != null && tvtRss.elts.Count > 0)
+                        if (tvtRss != null && tvtRss.elts != null)
                         {
                             //first search first by url
                             AjouteDebug("validateRSSParameters P2a"+ gpa.command2);
@@ -360,7 +360,7 @@ namespace DorvoMex.Controllers
                         {
                             gpa.command2 = gpa.command2.Substring(1);
                         }
-                        if (tvtRss != null && tvtRss.elts != null && tvtRss.elts.Count > 0)
+                        if (tvtRss != null && tvtRss.elts != null)
                         {
                             //first search first by url
                             AjouteDebug("validateRSSParameters P2a" + gpa.command2);
