@@ -86,6 +86,8 @@ namespace DorvoMex.Controllers
                                 sss = sss.Replace(" ", "_");
                                 sss = sss.TrimEnd();
                                 file2 = file2 + sss + ".xml";
+                                if (!isInsideFolder(mediasDir + "\\misc\\meteo\\towns", mediasDir + "\\" + file2))
+                                    return "";
                                 string town = v.myTVTHelper.loadFile(file2);
                                 Town tt = new Town();
                                 if (town != "")
@@ -128,7 +130,7 @@ namespace DorvoMex.Controllers
                                     {
                                         tvtRss = new TVTRSS();
                                     }
-                                    if (tvtRss != null && tvtRss.elts != null && tvtRss.elts.Count > 0)
+                                    if (tvtRss != null && tvtRss.elts != null)
                                     {
                                         TVTRSSElt elt = null;
                                         int pos = -1;
@@ -221,7 +223,7 @@ namespace DorvoMex.Controllers
                                     {
                                         tvtRss = new TVTRSS();
                                     }
-                                    if (tvtRss != null && tvtRss.elts != null && tvtRss.elts.Count > 0)
+                                    if (tvtRss != null && tvtRss.elts != null)
                                     {
                                         TVTRSSElt elt = null;
                                         int pos = -1;
@@ -399,7 +401,7 @@ namespace DorvoMex.Controllers
                         if (System.IO.File.Exists(configFile))
                         {
                             AjouteDebug("P3a");
-                            gp = gp.load(configFile);
+                            gp = new GeneralParams().load(configFile);
                             if (gp != null)
                             {
                                 AjouteDebug("P3");
@@ -556,7 +558,7 @@ namespace DorvoMex.Controllers
                     System.Threading.Thread.Sleep(100);
                     if (System.IO.File.Exists(configFile))
                     {
-                        gp = gp.load(configFile);
+                        gp = new GeneralParams().load(configFile);
                         if (gp != null)
                         {
                             AjouteDebug("P3");
@@ -672,7 +674,7 @@ namespace DorvoMex.Controllers
                     System.Threading.Thread.Sleep(100);
                     if (System.IO.File.Exists(configFile))
                     {
-                        gp = gp.load(configFile);
+                        gp = new GeneralParams().load(configFile);
                         if (gp != null)
                         {
                             AjouteDebug("P3");
