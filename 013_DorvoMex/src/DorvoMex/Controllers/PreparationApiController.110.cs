@@ -753,7 +753,7 @@ namespace DorvoMex.Controllers
                     return false;
                 }
                 List<QuaviZo.sources.SEItem> sei = v.myTVTHelper.TVT.tvtEVW.readAllSEItemOfScheduleGroupSQL(groupId);
-                sei.Sort();
+                sei?.Sort();
                 int n = 0;
                 
                 int ord = int.Parse(e.fields[0].val);
@@ -829,7 +829,7 @@ namespace DorvoMex.Controllers
                     return null;
                 }
                 List<QuaviZo.sources.SEItem> sei = v.myTVTHelper.TVT.tvtEVW.readAllSEItemOfScheduleGroupSQL(groupId);
-                sei.Sort();
+                sei?.Sort();
                 int n = 0;
 
                 int ord = int.Parse(e.fields[0].val);
