@@ -236,7 +236,7 @@ namespace DorvoMex.Controllers
                     int dl = el.employees[j].fields.Count;
                     // Input field i goes into table column i + 1 because column 0 holds the record
                     // id. dl limits how many input fields are copied.
-                    if (resXML.fields.Count < dl)
+                    if (resXML.fields.Count <= dl)
                         dl = resXML.fields.Count - 1;
                     int i = 0;
                     int idx = 1;
