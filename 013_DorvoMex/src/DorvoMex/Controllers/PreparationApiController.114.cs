@@ -330,6 +330,29 @@ namespace DorvoMex.Controllers
 
         }
 
+        /// <summary>
+        /// Returns false when the current user may not delete masterDb row i (tvtby and validate rules).
+        /// </summary>
+        private bool masterDbRowDeletable(myXML res, int i, int dbUserType, int dbLevel)
+        {
+            for (int j = 0; j < res.fields.Count; j++)
+            {
+                string fv = res.fields[j].records[i].val;
+                if (res.fields[j].name == "tvtby")
+                {
+                    if (fv.StartsWith("data:application/xml;base64,"))
+                    {
+                        recordValidation rv2 = new recordValidation();
+                        rv2 = rv2.loadFromString(Encoding.UTF8.GetString(Convert.FromBase64String(fv.Substring(28))));
+                        if ((rv2 == null) || ((dbUserType != 0) && (dbUserType > rv2.tvtbyLevel))) return false;
+                    }
+                    else if (dbUserType != 0) return false;
+                }
+                if ((res.fields[j].name == "validate") && (fv == "true") && (dbLevel == 3)) return false;
+            }
+            return true;
+        }
+
             /// <summary>
             /// delete datas from a database
             /// </summary>
@@ -430,6 +453,11 @@ namespace DorvoMex.Controllers
                             }
                             if (id == val)
                             {
+                                if (doitMasterDB && !masterDbRowDeletable(res, i, dbUserType, dbLevel))
+                                {
+                                    AjouteDebug("deleteDatasFromTable3 databaseUserType=" + dbLevel + " databaseUserLevel =" + dbUserType + " no right to delete id=" + id);
+                                    return "";
+                                }
                                 deletedlist.Add(id);
 
                                 if (doitMasterDB)
@@ -639,7 +667,7 @@ namespace DorvoMex.Controllers
                                                     AjouteDebug("deleteDatasFromTable delete widget found " + res.fields[10].records[i].val);
                                                     bool dodeletewidget = false;
                                                     int dp = 0;
-                                                    for (; dp < res.fields[0].records.Count; dp++)
+                                                    for (; dp < res.fields[10].records.Count; dp++)
                                                     {
 
                                                         if (dp != i)
@@ -1104,6 +1132,7 @@ namespace DorvoMex.Controllers
                 }
 
 
+                    if (res != null)
                     {
                         // Type 16 and 18 displays are rebuilt from the emptied table.
                         if (res.specialType == 16)
