@@ -23,8 +23,8 @@ namespace DorvoMex.Controllers
     {
         /// <summary>
         /// Appends nbre rows to master database name, copying them from the last nbre records of
-        /// source. Returns the first new id, or 0 when the master cannot be loaded or has fewer
-        /// than two fields.
+        /// source. Returns the first new id, or 0 when the master cannot be loaded, has fewer
+        /// than two fields, or no row could be copied.
         /// </summary>
         private int insertDatasFromTableMDB(myViewBag v, string name, QuaviZo.sources.myXML source, string sourceName, int nbre, bool mustValidate, bool mustCheck)
         {
@@ -70,12 +70,14 @@ namespace DorvoMex.Controllers
             // fr-FR fixes the dd/MM/yyyy date text stored in tvtlast and tvtby whatever culture
             // the server runs under.
             CultureInfo culture = new CultureInfo("fr-FR");
+            int rowCount = m.fields[0].records.Count;
             try
             {
                 // Each pass adds one value to every field, so all fields keep the same record
                 // count and a row is read by the same index in each field.
                 for (int i = 0; i < nbre; i++)
                 {
+                    rowCount = m.fields[0].records.Count;
                     QuaviZo.sources.myRecord r = new QuaviZo.sources.myRecord();
                     r.val = idMax.ToString();
                     m.fields[0].records.Add(r);
@@ -161,6 +163,20 @@ namespace DorvoMex.Controllers
             catch (Exception e)
             {
                 AjouteDebug("insertDatasFromTableMDB Exception=" + e.Message);
+                for (int j = 0; j < m.fields.Count; j++)
+                {
+                    if (m.fields[j].records.Count > rowCount)
+                        m.fields[j].records.RemoveRange(rowCount, m.fields[j].records.Count - rowCount);
+                }
+                if (mustValidate)
+                {
+                    try { databaseValidationRemove(v, name, idMax); }
+                    catch { }
+                }
+                if (idMax == firstId)
+                {
+                    return 0;
+                }
             }
             creeTousDirectory(name);
             // Saved in var1 as the next free id, so the next insert starts after the rows added
