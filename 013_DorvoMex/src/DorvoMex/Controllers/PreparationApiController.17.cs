@@ -85,7 +85,7 @@ namespace DorvoMex.Controllers
                 // The base "_Multidiffusion" department always comes first, so index 0 of the
                 // split list is the base and later indexes are the named departments the loop
                 // treats differently.
-                if (rayons == "")
+                if (string.IsNullOrEmpty(rayons))
                 {
                     rayons = "_Multidiffusion";
                 }
