@@ -246,7 +246,7 @@ namespace DorvoMex.Controllers
                                                 {
                                                     byte[] base64EncodedBytes1 = System.Convert.FromBase64String(imageURL);
                                                     imageURL = System.Text.Encoding.UTF8.GetString(base64EncodedBytes1);
-                                                    System.IO.MemoryStream strm = new MemoryStream(System.Text.Encoding.Default.GetBytes(imageURL));
+                                                    System.IO.MemoryStream strm = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(imageURL));
                                                     XmlSerializer serl = new XmlSerializer(typeof(TELREVEXScheduler.sources.TELREVEXAdditionalMedias));
                                                     TELREVEXScheduler.sources.TELREVEXAdditionalMedias media = (TELREVEXScheduler.sources.TELREVEXAdditionalMedias)serl.Deserialize(strm);
                                                     if (media == null)
@@ -371,7 +371,7 @@ namespace DorvoMex.Controllers
                                             {
                                                 byte[] base64EncodedBytes1 = System.Convert.FromBase64String(imageURL);
                                                 imageURL = System.Text.Encoding.UTF8.GetString(base64EncodedBytes1);
-                                                System.IO.MemoryStream strm = new MemoryStream(System.Text.Encoding.Default.GetBytes(imageURL));
+                                                System.IO.MemoryStream strm = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(imageURL));
                                                 XmlSerializer serl = new XmlSerializer(typeof(TELREVEXScheduler.sources.TELREVEXAdditionalMedias));
                                                 TELREVEXScheduler.sources.TELREVEXAdditionalMedias media = (TELREVEXScheduler.sources.TELREVEXAdditionalMedias)serl.Deserialize(strm);
                                                 if (media == null)
@@ -728,7 +728,7 @@ namespace DorvoMex.Controllers
                             tvtxml1 = System.Text.Encoding.UTF8.GetString(base64EncodedBytes1);
                             AjouteDebug("createZenbetecVitrineReglette base641 = " + tvtxml1);
 
-                            System.IO.MemoryStream strm = new MemoryStream(System.Text.Encoding.Default.GetBytes(tvtxml1));
+                            System.IO.MemoryStream strm = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(tvtxml1));
                             XmlSerializer serl = new XmlSerializer(typeof(TELREVEXScheduler.sources.TVTXML));
                             TELREVEXScheduler.sources.TVTXML telrevexXML = (TELREVEXScheduler.sources.TVTXML)serl.Deserialize(strm);
                             if (telrevexXML == null)
