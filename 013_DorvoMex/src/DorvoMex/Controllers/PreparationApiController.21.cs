@@ -282,6 +282,11 @@ namespace DorvoMex.Controllers
                             // create the masterdb for the screen
                             var masterDbSource = mediasDir + "\\misc\\Databases" + "\\"+ screenVitrine + "\\masterdb.xml";
                             AjouteDebug("createZenbetecPied source="+ masterDbSource);
+                            if (!isInsideFolder(mediasDir + "\\misc\\Databases", masterDbSource))
+                            {
+                                AjouteDebug("createZenbetecPied invalid screen name");
+                                continue;
+                            }
                             var mDD1 = v.myTELREVEXHelper.TELREVEX.telrevexEVW.createMediaItems(mD.compteur, 5, 0, v.myTELREVEXHelper.TELREVEX.myCompanyID, name, "masterDb.xml", 0, 0, v.telrevexUser.email);
                             if (mDD1 != null)
                             {
