@@ -151,7 +151,7 @@ namespace DorvoMex.Controllers
                         {
                             bb = true;
                         }
-                        if (bb)
+                        if (bb && lircf.info != null)
                         {
                             // These checks run in sequence and a later match overrides an earlier
                             // one. "background" wins over "should", and both "stopped.emi" and
