@@ -120,7 +120,7 @@ namespace DorvoMex.Controllers
                                     string vignettePath = DorvoMex.Helper.WindowsThumbnailProvider.getVignetteVideoTempName(myPath);
                                     AjouteDebug("loadGroupForAngular thumb=" + vignettePath);
                                     fl = new TELREVEXField();
-                                    fl.val = "TELREVEXCloud:/Medias/videos/" + myPath;
+                                    fl.val = "TELREVEXCloud:/Medias/videos/" + tempRes;
                                     fl.val = fl.val.Replace("\\", "/");
                                     fl.val = fl.val.Replace(" ", "%20");
                                     fl.id = tmed.Compteur.ToString();
