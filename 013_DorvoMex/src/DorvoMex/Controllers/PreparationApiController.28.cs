@@ -479,6 +479,7 @@ namespace DorvoMex.Controllers
                     if (field.error != "")
                     {
                         AjouteDebug("!!!! saveMyXMLP1 for P6 name=" + fileName + " Error=" + field.error);
+                        return "error: cannot save XML " + field.error;
                     }
 
 
