@@ -197,7 +197,7 @@ namespace DorvoMex.Controllers
                                     // straight into val and drop any pending change (mfl, mval,
                                     // mid). Other type 3 users only stage their value in mval with
                                     // mfl set, and val stays unchanged.
-                                    if ((databaseUserType != 3) || (!databaseUserTypeSpecial))
+                                    if ((databaseUserType != 3) || (databaseUserTypeSpecial))
                                     {
                                         if (xml.fields[j].records[i].mfl)
                                         {
