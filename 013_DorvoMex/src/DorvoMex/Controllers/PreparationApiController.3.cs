@@ -450,7 +450,10 @@ namespace DorvoMex.Controllers
                 ug.faitArgument();
                 v.myTVTHelper.TVT.tvtEVW.TVTUserAdd(ug, v.myTVTHelper.TVT.myCompanyID);
 
-                ull.Add(ug);
+                if (ull != null)
+                {
+                    ull.Add(ug);
+                }
                 // The schedule, PDF and mail steps run only when the new level is found. Otherwise
                 // ug is still returned without them.
                 List<QuaviZo.sources.ScheduleLevels> mysll = v.myTVTHelper.TVT.tvtEVW.getScheduleLevelsListSQL(v.myTVTHelper.TVT.myCompanyID,v.tvtUser, ug.startingLevel,0,"");
