@@ -401,6 +401,11 @@ namespace DorvoMex.Controllers
 
 
                         }
+                        else
+                        {
+                            AjouteDebug("getImportCertificate cannot load template=" + path1Source);
+                            return null;
+                        }
                     }
 
                     tvtParams2.command1 = "TVTCloud:/Medias/exportPDFs/" + word + ".pdf";
