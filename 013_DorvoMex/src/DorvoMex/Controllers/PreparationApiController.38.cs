@@ -448,10 +448,10 @@ namespace DorvoMex.Controllers
                     if (File.Exists(configFile))
                     {
                         result = "Login2 PRILALIO  User=" + u.username + " email=" + u.email + "\n";
-                        PrincipalContext domainContext = new PrincipalContext(ContextType.Domain, "intra.prilalio.example");
+                        using (PrincipalContext domainContext = new PrincipalContext(ContextType.Domain, "intra.prilalio.example"))
                         // The account is looked up by its sAMAccountName, taken from the username
                         // in the ticket.
-                        UserPrincipal userPrincipal = UserPrincipal.FindByIdentity(domainContext, IdentityType.SamAccountName, u.username);
+                        using (UserPrincipal userPrincipal = UserPrincipal.FindByIdentity(domainContext, IdentityType.SamAccountName, u.username))
                         if (userPrincipal == null)
                         {
                             result += "cannot get user from PrincipalContext, please contact Dorrera";
@@ -460,14 +460,15 @@ namespace DorvoMex.Controllers
                         {
                             result += "user.DistinguishedName=" + userPrincipal.DistinguishedName + "\n";
                             List<string> groups = new List<string>();
-                            DirectoryEntry directoryEntry = new DirectoryEntry("LDAP://intra.prilalio.example");
-                            DirectorySearcher search = new DirectorySearcher(directoryEntry);
+                            using (DirectoryEntry directoryEntry = new DirectoryEntry("LDAP://intra.prilalio.example"))
+                            using (DirectorySearcher search = new DirectorySearcher(directoryEntry))
+                            {
                             search.Filter = "(&(objectClass=group)(member=" + userPrincipal.DistinguishedName + "))";
                             AjouteDebug("Login2 PRILALIO search.Filter=" + search.Filter);
                             search.PropertiesToLoad.Add("cn");
                             search.PropertiesToLoad.Add("samaccountname");
                             search.PropertiesToLoad.Add("memberOf");
-                            SearchResultCollection searchResults = search.FindAll();
+                            using (SearchResultCollection searchResults = search.FindAll())
                             if (searchResults == null)
                             {
                                 result += "no group";
@@ -509,9 +510,10 @@ namespace DorvoMex.Controllers
                                             {
                                                 // Holds -1 while the account is in the right place,
                                                 // or the index of the last other group that matched.
-                                                // The break only leaves the inner loop, so a later
-                                                // group can still overwrite the value.
+                                                // Once the right group is found the search stops, so a
+                                                // later group cannot overwrite the value.
                                                 int valide = -1;
+                                                bool bonEndroit = false;
                                                 foreach (string s in groups)
                                                 {
                                                     AjouteDebug("group=" + s);
@@ -527,6 +529,7 @@ namespace DorvoMex.Controllers
                                                             {
                                                                 result += "user is as the good place, member of TVTools Groups: " + s + "\n";
                                                                 valide = -1;
+                                                                bonEndroit = true;
                                                                 break;
                                                             }
                                                             else
@@ -536,6 +539,8 @@ namespace DorvoMex.Controllers
                                                             }
                                                         }
                                                     }
+                                                    if (bonEndroit)
+                                                        break;
                                                 }
                                                 if (valide != -1)
                                                 {
@@ -589,6 +594,8 @@ namespace DorvoMex.Controllers
                                             // returned them.
                                             foreach (string s in groups)
                                             {
+                                                if (user != null)
+                                                    break;
                                                 for (int i = 0; i < userL.Count; i++)
                                                 {
                                                     if (String.Compare(s, userL[i].Name, StringComparison.OrdinalIgnoreCase) == 0)
@@ -607,6 +614,7 @@ namespace DorvoMex.Controllers
                                 {
                                     result += "user is not member of a group\n";
                                 }
+                            }
                             }
                         }
                     }
