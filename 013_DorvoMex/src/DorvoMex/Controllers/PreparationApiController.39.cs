@@ -73,7 +73,7 @@ namespace DorvoMex.Controllers
                 {
                     //the user has mdbs, let's clear them
                     AjouteDebug("SetUserRights P2");
-                    for (i = 0; i < 10; i += 2)
+                    for (i = 0; i < count; i += 2)
                     {
                         u.R.rights[startRight + i] = 0;
                     }
