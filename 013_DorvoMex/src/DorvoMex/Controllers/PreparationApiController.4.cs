@@ -67,8 +67,8 @@ namespace DorvoMex.Controllers
                 s1 = System.Text.Encoding.UTF8.GetString(data);
                 AjouteDebug("ADPublishOP OPType=" + str1 + " pids=" + s1);
                 // playListIds decodes to entries separated by ';', each written as "id,name". The
-                // name part is read for the log, so an entry without a comma throws. A non-numeric
-                // id stays 0.
+                // name part is only read for the log, and an entry without a comma logs an empty
+                // name. A non-numeric id stays 0.
                 List<string> files = s1.Split(';').ToList();
 
                 // Split always returns at least one element, so this branch always runs. Apart
@@ -90,7 +90,7 @@ namespace DorvoMex.Controllers
                         }
                         string rootNameHead = getFullMediaItemName1(v, mediaItemId2, "");
                         rootNameHead = rootNameHead.TrimEnd('\\');
-                        AjouteDebug("ADPublishOP files[fi]=" + files[fi] + " id="+ mediaItemId2 + " name=" + f2[1] +" rootNameHead="+ rootNameHead);
+                        AjouteDebug("ADPublishOP files[fi]=" + files[fi] + " id="+ mediaItemId2 + " name=" + (f2.Count > 1 ? f2[1] : "") +" rootNameHead="+ rootNameHead);
 
                         if (rootNameHead == null || rootNameHead == "")
                         {
