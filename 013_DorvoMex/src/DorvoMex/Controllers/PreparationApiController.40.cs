@@ -892,7 +892,7 @@ namespace DorvoMex.Controllers
                     trueFalseOk = viewBag.myTELREVEXHelper.getBitFromValue(u.webAccessRights, 28);
                     bool newVal2 = ur.publicAccess;
                     if (u.R.rights[41] != 0) newVal2 = false;
-                    if (trueFalseOk != newVal2)
+                    if (trueFalseOk != newVal2 && (newVal2 == false || viewBag.telrevexUser.R.rights[41] != 0))
 
                     {
                         bool mayBeOk = false;
