@@ -448,6 +448,7 @@ namespace DorvoMex.Controllers
 						catch(Exception e)
 						{
 							AjouteDebug("getViewBag exception: " + e.Message);
+							if (v1.tvtUser == null) return null;
 						}
 					}
 					else
