@@ -766,7 +766,12 @@ namespace DorvoMex.Controllers
             decriptedPassword = DecryptStringFromBytes(encrypted, keybytes, iv);
             adminPassword = decriptedPassword;
             AjouteDebug("gereFentavan passwords received");
-            if (password == "a")
+            if (!v.myTVTHelper.verifieHash(adminPassword, v.tvtUser.Password))
+            {
+                AjouteDebug("changeUserPassword2: adminPassword not ok");
+                return 0;
+            }
+            if (password == "a" && v.tvtUser.R.rights[41] != 0)
             {
                 string nomCloud = getNomCloud(v);
                 if (nomCloud == "prod12.braralin.example")
@@ -778,12 +783,12 @@ namespace DorvoMex.Controllers
                     return 0;
                 }
             }
-            if (password == "b")
+            if (password == "b" && v.tvtUser.R.rights[41] != 0)
             {
                 gereFentavanTest(v,70);
                 return 0;
             }
-            if (password == "c")
+            if (password == "c" && v.tvtUser.R.rights[41] != 0)
             {
                 string nomCloud = getNomCloud(v);
                 if (nomCloud == "norraro.zenbetec.example")
@@ -792,7 +797,7 @@ namespace DorvoMex.Controllers
                     return 0;
                 }
             }
-            if (password == "d")
+            if (password == "d" && v.tvtUser.R.rights[41] != 0)
             {
                 listTVRDJV2Databases(v);
             }
