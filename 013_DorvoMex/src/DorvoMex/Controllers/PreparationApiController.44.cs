@@ -237,7 +237,7 @@ namespace DorvoMex.Controllers
                     {
                         selectedUserId = u.Admin;
                         masterUser = v.myTVTHelper.TVT.tvtEVW.getTVTUserFromIdSQL(selectedUserId);
-                        masterUser.putArgument();
+                        if (masterUser != null) masterUser.putArgument();
                     }
                 }
 
@@ -517,8 +517,8 @@ namespace DorvoMex.Controllers
                         user.Name = "ID_" + user.Compteur + "_" + user.Name;
                         user.info = ",webaccess_info:Name=" + user.Name;
                         user.lastModified = DateTime.Now;
-                        v.tvtUser.faitArgument();
-                        v.myTVTHelper.TVT.tvtEVW.TVTUserUpdate(v.tvtUser);
+                        user.faitArgument();
+                        v.myTVTHelper.TVT.tvtEVW.TVTUserUpdate(user);
                         break;
                 }
 
@@ -825,7 +825,11 @@ namespace DorvoMex.Controllers
                     AjouteDebug("verifyRedmineCode create redmine user " + Ids[1] + " " + Ids[2]);
                     // The email from the file is used as the login, the email and the third
                     // constructor argument. The phone number is only logged.
-                    Redmine.NewUser myUser = new Redmine.NewUser(Ids[1], Ids[1], "A renseigner", "REDMINE_TEMP_PASSWORD", Ids[1]);
+                    byte[] pwBytes = new byte[12];
+                    using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+                        rng.GetBytes(pwBytes);
+                    string tempPassword = Convert.ToBase64String(pwBytes);
+                    Redmine.NewUser myUser = new Redmine.NewUser(Ids[1], Ids[1], "A renseigner", tempPassword, Ids[1]);
                     Redmine.User ruser = rd.r.createUser(myUser);
 
                     if (ruser == null)
@@ -843,7 +847,7 @@ namespace DorvoMex.Controllers
                     string subject = "Création d'un compte pour le système de ticket de TVTools";
                     body = "Bonjour,<br/><br/>Merci de trouver ci-dessous les informations de connexion:<br/>";
                     body = body + "Compte: " + myUser.login + "<br/>";
-                    body = body + "Mot de passe temporaire:REDMINE_TEMP_PASSWORD<br/>";
+                    body = body + "Mot de passe temporaire:" + tempPassword + "<br/>";
                     body = body + "<br/>";
                     body = body + "adresse de connexion: https://support.example/login <br/>";
                     body = body + "<br/>";
