@@ -118,7 +118,7 @@ namespace DorvoMex.Controllers
                 for (y = 2; y < ml.fields.Count; y++)
                 {
                     ch = car + "1";
-                    cell = worksheet.Cells[ch];
+                    cell = worksheet.Cells[0, y - 2];
                     cell.Value = ml.fields[y].name;
                     car = (char)((int)car + 1);
                 }
@@ -130,7 +130,7 @@ namespace DorvoMex.Controllers
                     for (int z = 2; z < ml.fields.Count; z++)
                     {
                         ch = car + y.ToString();
-                        cell = worksheet.Cells[ch];
+                        cell = worksheet.Cells[y - 1, z - 2];
                         string v1 = ml.fields[z].records[x].val;
                         if (v1 == "False") v1 = "false";
                         if (v1 == "True") v1 = "true";
