@@ -808,7 +808,7 @@ namespace DorvoMex.Controllers
                 {
                     celln = ch.ToString() + "1";
 
-                    var cell = worksheet.Cells[celln];
+                    var cell = worksheet.Cells[0, k - 2];
                     if (cell.Value.ToString() != myxml.fields[k].name)
                     {
                         AjouteDebug("importDatabase not same field in " + celln + " excel=" + cell.Value + " in database:" + myxml.fields[k].name);
@@ -827,7 +827,7 @@ namespace DorvoMex.Controllers
                     for (int k = 2; k < myxml.fields.Count; k++)
                     {
                         celln = ch.ToString() + p.ToString();
-                        var cell1 = worksheet.Cells[celln];
+                        var cell1 = worksheet.Cells[p - 1, k - 2];
                         string val1 = cell1.Value.ToString();
                         if (val1 != null && val1 != "")
                         {
@@ -847,7 +847,7 @@ namespace DorvoMex.Controllers
                     {
                         celln = ch.ToString() + p.ToString();
 
-                        var cell = worksheet.Cells[celln];
+                        var cell = worksheet.Cells[p - 1, k - 2];
                         string val = cell.Value.ToString();
 
                         if (k == 2)
@@ -930,6 +930,7 @@ namespace DorvoMex.Controllers
 
                     el1.name = el.name;
                     el1.type = el.type;
+                    el1.employees.Add(el.employees[0]);
                     int groupID = Int32.Parse(el.name);
 
                     el = new EmployeeList();
