@@ -50,6 +50,7 @@ namespace DorvoMex.Controllers
             el.mustUpdateModel = mustUpdateModel;
             el.employees.Add(e);
             el = UpdateOrder3(el, false, databaseId);
+            if (el == null || el.employees == null || el.employees.Count == 0) return null;
             return el.employees[0];
         }
 
@@ -59,6 +60,7 @@ namespace DorvoMex.Controllers
         {
             AjouteDebug("UpdateOrder7 name=" + el.name + " mustUpdateModel=" + el.mustUpdateModel.ToString() + " databaseId=" + databaseId);
             el = UpdateOrder3(el, false, databaseId);
+            if (el == null || el.employees == null || el.employees.Count == 0) return null;
             return el.employees[0];
         }
 
