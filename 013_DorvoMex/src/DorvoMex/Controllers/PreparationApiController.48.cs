@@ -8,6 +8,7 @@ using QuaviZo.sources;
 using System.Web.Http;
 using System.IO.Compression;
 using System.Net.Mail;
+using System.Security.Cryptography;
 
 namespace DorvoMex.Controllers
 {
@@ -426,7 +427,7 @@ namespace DorvoMex.Controllers
 
         #region google auth
         /// <summary>
-        /// Starts authenticator enrolment. A new 10-character hex key taken from a Guid is stored
+        /// Starts authenticator enrolment. A new 32-character random hex key is stored
         /// only in googleAutenticatorTemp. The active key stays in place until googleAuthenticator3
         /// promotes it.
         /// </summary>
@@ -440,7 +441,9 @@ namespace DorvoMex.Controllers
                     tva.command1 = "error";
                     return tva;
                 }
-                string key = Guid.NewGuid().ToString().Replace("-", "").Substring(0, 10);
+                byte[] keyBytes = new byte[16];
+                using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) rng.GetBytes(keyBytes);
+                string key = BitConverter.ToString(keyBytes).Replace("-", "").ToLowerInvariant();
                 AjouteDebug("googleAuthenticator key generated");
                 // putArgument and faitArgument bracket the change, following the same pattern as
                 // every other user update here.
