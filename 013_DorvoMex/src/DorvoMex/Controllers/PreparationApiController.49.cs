@@ -87,6 +87,7 @@ namespace DorvoMex.Controllers
 			catch (System.Exception ex)
 			{
 				AjouteDebug("scheduleLevelsRenameLevel Exception error:" + ex.Message);
+				return null;
 			}
 			return telrevexParams;
 		}
@@ -382,15 +383,15 @@ namespace DorvoMex.Controllers
 
 		/// <summary>
 		/// Collects names from u upward through each Admin link, so the list runs from the user to
-		/// the top. A null source starts a new list. The walk ends at Admin 0 or an admin id that
-		/// cannot be loaded.
+		/// the top. A null source starts a new list. The walk ends at Admin 0, at a user who is
+		/// their own admin, or at an admin id that cannot be loaded.
 		/// </summary>
 		private List<string> getFullUserName(DorvoMex.Models.myViewBag v, TELREVEXUser u, List<string> source)
 		{
 			if (source == null)
 				source = new List<string>();
 			source.Add(u.Name);
-			if (u.Admin != 0)
+			if (u.Admin != 0 && u.Admin != u.Compteur)
 			{
 				TELREVEXUser u1 = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(u.Admin);
 				if (u1 != null)
