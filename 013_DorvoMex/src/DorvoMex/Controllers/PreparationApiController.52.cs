@@ -622,7 +622,7 @@ namespace DorvoMex.Controllers
 
 				// A clear bit for this weekday takes the branch that creates the timeblock from
 				// the time slot or the given hours, instead of copying the Default schedule.
-				if ((mySl.tvtcond & fl) == 0)
+				if (mySl.tvtcond != 0 && (mySl.tvtcond & fl) == 0)
 				{
                     
                     // Jour non diffusé: créer le schedule avec le timeblock rempli avec Main Volume Control
@@ -833,9 +833,9 @@ namespace DorvoMex.Controllers
 
                     // Supprimer le schedule s'il existe déjà
                     Schedule existingSch = v.myTELREVEXHelper.TELREVEX.telrevexEVW.trouveExactScheduleSQL(dt, -2, child.compteur);
-                    // The existing schedule is deleted before the masterMode test, so a child with
-                    // masterMode 0 also loses its schedule for dt and gets no replacement.
-                    if (existingSch != null)
+                    // The existing schedule is deleted only when masterMode is not 0, so a child
+                    // with masterMode 0 keeps its schedule for dt.
+                    if (existingSch != null && child.masterMode != 0)
                     {
                         AjouteDebug("applyDateScheduleToChildren: DELETE existing schedule " + existingSch.CompteurS + " pour level " + child.compteur);
                         logBuilder.AppendLine("      -> Deleted existing schedule ID=" + existingSch.CompteurS);
