@@ -203,7 +203,7 @@ namespace DorvoMex.Controllers
                     // of the level are deleted first, so tabList starts with that one entry and
                     // six empty days.
                     QuaviZo.sources.Schedule ssType0 = v.myTVTHelper.TVT.tvtEVW.trouveExactScheduleSQL(debDate, -2, mySl.compteur);
-                    bool doitNew = false;
+                    bool doitNew = true;
                     int oldType = 0;
                     List<QuaviZo.sources.Schedule> tabList = new List<QuaviZo.sources.Schedule>();
                     if(ssType0 != null)
