@@ -336,12 +336,11 @@ namespace DorvoMex.Controllers
                 {
                     newOne = true;
 
-                    // Changing device type rebuilds publishMode from scratch. Only bits 1 and 2048
-                    // are carried over, and bits 4096, 8192 and 16384, including any just set
-                    // above, are dropped.
+                    // Changing device type rebuilds publishMode from scratch. Only bits 1, 2048,
+                    // 4096, 8192 and 16384, including any just set above, are carried over.
                     int publishMode = 0;
                     if ((mySl.publishMode & 1) != 0) publishMode = 1;
-                    if ((mySl.publishMode & 2048) != 0) publishMode += 2048;
+                    publishMode += mySl.publishMode & (2048 + 4096 + 8192 + 16384);
                     if (tvtParams.deviceType==0)
                     {
                         publishMode += 2;
@@ -351,7 +350,7 @@ namespace DorvoMex.Controllers
                 }
 
                 // mySl.advancedMode is special!!
-                if (oldDeviceMode==1)
+                if ((mySl.publishMode & 2) == 0)
                 {
                     // newWindowMode==true if at least one of the page has true
                     // and newWindowMode==false if NO page has true
