@@ -37,6 +37,9 @@ namespace DorvoMex.Controllers
                 }
             }
 
+            if (result.AllSchedules == null)
+                return result;
+
             foreach (var schedule in result.AllSchedules)
             {
                 // Skip orphan schedules: masterMode=1 + SDay other than 1900-01-01
