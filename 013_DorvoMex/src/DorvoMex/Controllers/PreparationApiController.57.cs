@@ -655,9 +655,17 @@ namespace DorvoMex.Controllers
                     logBuilder.AppendLine($"    MediaItemIDs: [" + string.Join(",", childContent.Select(x => x.MediaItemID)) + "]");
                 }
 
+                var parentSchedules = v.myTVTHelper.TVT.tvtEVW.getAllSchedulesSQL(parent.compteur);
+                if (parentSchedules == null || parentSchedules.Count == 0)
+                {
+                    logBuilder.AppendLine($"    ERREUR: Parent sans schedules!");
+                    AjouteDebug(logBuilder.ToString());
+                    return "parent sans schedules";
+                }
+
                 // === ÉTAPE 2: Supprimer tous les schedules et SElements de l'enfant ===
                 logBuilder.AppendLine($"  STEP 2: Suppression schedules enfant...");
-                // The child's schedules are deleted before the parent is checked for schedules.
+                // The child's schedules are deleted after the parent is checked for schedules.
                 var childSchedulesToDelete = v.myTVTHelper.TVT.tvtEVW.getAllSchedulesSQL(child.compteur);
                 int deletedCount = 0;
                 if (childSchedulesToDelete != null)
@@ -688,9 +696,9 @@ namespace DorvoMex.Controllers
 
                 // === ÉTAPE 4: Récupérer la structure (schedules) du parent ===
                 logBuilder.AppendLine($"  STEP 4: Récupération structure parent...");
-                var parentSchedules = v.myTVTHelper.TVT.tvtEVW.getAllSchedulesSQL(parent.compteur);
-                // If the parent has no schedules, the method returns with the child's schedules
-                // already deleted and its settings already overwritten from the parent.
+                parentSchedules = v.myTVTHelper.TVT.tvtEVW.getAllSchedulesSQL(parent.compteur);
+                // If the parent has no schedules here, the method returns after the child has
+                // already been changed; the earlier check normally prevents this.
                 if (parentSchedules == null || parentSchedules.Count == 0)
                 {
                     logBuilder.AppendLine($"    ERREUR: Parent sans schedules!");
