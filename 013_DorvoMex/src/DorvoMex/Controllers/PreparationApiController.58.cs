@@ -61,7 +61,15 @@ namespace DorvoMex.Controllers
                 }
 
                 // Test d'intersection
-                if (origStart < newEndMinutes && origEnd > newStartMinutes)
+                bool intersects = false;
+                for (int shift = -1440; shift <= 1440; shift += 1440)
+                {
+                    if (origStart + shift < newEndMinutes && origEnd + shift > newStartMinutes)
+                    {
+                        intersects = true;
+                    }
+                }
+                if (intersects)
                 {
                     // Créer une copie
                     var adjusted = new SElementSnapshot
