@@ -169,7 +169,7 @@ namespace DorvoMex.Controllers
                 }
                 if (!found && fileName.StartsWith("c:\\tvtools\\", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    fileNameLocal = fileName.Replace("c:\\tvtools", mediasDir);
+                    fileNameLocal = mediasDir + fileName.Substring("c:\\tvtools".Length);
                     found = true;
                 }
                 if (!found && fileName.StartsWith("TVTSlide:", StringComparison.InvariantCultureIgnoreCase))
@@ -368,6 +368,9 @@ namespace DorvoMex.Controllers
         public long downloadFileMethod(string Method, string URL, string FilePath, string token)
         {
             long bytesWritten = 0;
+            System.Net.WebResponse objResponse = null;
+            System.IO.BinaryReader readStream = null;
+            System.IO.FileStream fileToWrite = null;
 
             try
             {
@@ -380,7 +383,7 @@ namespace DorvoMex.Controllers
                 request.ContentType = "application/octet-stream";
 
             
-                System.Net.WebResponse objResponse = request.GetResponse();
+                objResponse = request.GetResponse();
                 if (objResponse == null)
                 {
                     AjouteDebug("downloadFileWithGetMethod objResponse is null");
@@ -396,10 +399,10 @@ namespace DorvoMex.Controllers
 
                 AjouteDebug("downloadFileWithGetMethod length=" + objResponse.ContentLength);
 
-                byte[] buffer= new byte[objResponse.ContentLength];
+                byte[] buffer= new byte[objResponse.ContentLength > 0 ? objResponse.ContentLength : 81920];
                 AjouteDebug("downloadFileWithGetMethod P1");
 
-                System.IO.BinaryReader readStream =
+                readStream =
                 new System.IO.BinaryReader(responseStream);
                 AjouteDebug("downloadFileWithGetMethod P2");
 
@@ -410,7 +413,7 @@ namespace DorvoMex.Controllers
                 }
 
                 AjouteDebug("downloadFileWithGetMethod P3");
-                System.IO.FileStream fileToWrite =
+                fileToWrite =
                 new System.IO.FileStream(FilePath, System.IO.FileMode.Create,
                 System.IO.FileAccess.Write);
                 if (fileToWrite == null)
@@ -427,7 +430,7 @@ namespace DorvoMex.Controllers
 
                 while (!res)
                 {
-                    bytesReaded = readStream.Read(buffer, 0, Convert.ToInt32(objResponse.ContentLength));
+                    bytesReaded = readStream.Read(buffer, 0, buffer.Length);
                     if (bytesReaded <= 0)
                         break;
                    
@@ -450,6 +453,9 @@ namespace DorvoMex.Controllers
             }
             finally
             {
+                if (fileToWrite != null) fileToWrite.Close();
+                if (readStream != null) readStream.Close();
+                if (objResponse != null) objResponse.Close();
                 AjouteDebug("downloadFileWithGetMethod bytesWritten=" + bytesWritten);
             }
 
@@ -530,7 +536,7 @@ namespace DorvoMex.Controllers
 
                 if (!logFound && fileName.StartsWith("c:\\tvtools\\", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    filePathtest = fileName.Replace("c:\\tvtools", mediasDir);
+                    filePathtest = mediasDir + fileName.Substring("c:\\tvtools".Length);
                     logFound = true;
                 }
 
