@@ -303,13 +303,6 @@ namespace DorvoMex.Controllers
                                     
                                     image.Save(filename1, System.Drawing.Imaging.ImageFormat.Jpeg);
                                     image.Dispose();
-                                    
-                                    try
-                                    {
-                                        // This deletes the JPEG just saved in filename1, so after
-                                        // a high-resolution upload only the idhigh_ file is left.
-                                        File.Delete(filename1);
-                                    } catch { }
 
                                 } catch (Exception ez) {
                                     AjouteDebug("sendThumbnail  filename=" + filename1 + " exception= " + ez.Message);
