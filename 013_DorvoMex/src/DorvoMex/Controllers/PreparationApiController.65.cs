@@ -304,18 +304,16 @@ namespace DorvoMex.Controllers
                 if (pasteContentMode == false)
                 {
                     AjouteDebug("changeLevelDirectoryTELREVEX copy from " + path2 + " to " + path1 + "\\" + name);
-                    // The row is updated in the table before the folder moves on disk, and the log
-                    // entry is written first of all.
+                    // The folder moves on disk first: "videos\clips\summer" becomes
+                    // "videos\archive\summer". The log entry and the table row follow.
+                    Directory.Move(path2, path1 + "\\" + name);
+
                     mcopy.level = destinationlevel;
                     v.myTELREVEXHelper.TELREVEX.telrevexEVW.addUserLogSQL(v.telrevexUser.Compteur, destDirectory1.compteur, (int)UserActions.MEDIA_CHANGE_DIRECTORY, "change level from " + path2 + " to " + path1 + "\\" + name, "");
 
                     v.myTELREVEXHelper.TELREVEX.telrevexEVW.updateLevelMediaItems(mcopy.compteur, destinationlevel);
 
                     v.myTELREVEXHelper.TELREVEX.telrevexEVW.finChangementPourMediaItem(0, 2, v.myTELREVEXHelper.TELREVEX.IDMachine, mcopy.compteur, (int)ModificationTarget.TARGET_MEDIA_ITEM, v.telrevexUser.email);    // to erase timestamp files, 2=write, 3=read
-
-                    // The disk folder follows the table: "videos\clips\summer" becomes
-                    // "videos\archive\summer".
-                    Directory.Move(path2, path1 + "\\" + name);
 
                     // if videos, update databases names
                     if (type == 0)
@@ -769,13 +767,13 @@ namespace DorvoMex.Controllers
                     fullname = fullname.TrimEnd('\\');
 
                     if(fullname != "")
-                        fullname = mediasDir + "\\misc\\Databases\\" + fullname;
+                        fullname = mediasDir + (type == 0 ? "\\videos\\" : "\\misc\\Databases\\") + fullname;
 
                     fullname1 = getFullMediaItemName1(v, mex.compteur, "");
                     fullname1 = fullname1.TrimEnd('\\');
 
                     if (fullname1 != "")
-                        fullname1 = mediasDir + "\\misc\\Databases\\" + fullname1;
+                        fullname1 = mediasDir + (type == 0 ? "\\videos\\" : "\\misc\\Databases\\") + fullname1;
 
                     AjouteDebug("pasteDirectoryTELREVEX copy from2 " + fullname + " to " + fullname1);
 
