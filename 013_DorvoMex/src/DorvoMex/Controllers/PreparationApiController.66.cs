@@ -656,9 +656,8 @@ namespace DorvoMex.Controllers
                             }
                             rootId = mi.compteur;
                             // Until the first folder has been added, a part is only recorded when
-                            // it equals the user's starting level or when jump entries exist. In
-                            // the second case the part is always recorded, whether or not its id
-                            // is in ljump. Once something has been recorded, every later folder is
+                            // it equals the user's starting level or when its id is in the jump
+                            // entries. Once something has been recorded, every later folder is
                             // appended.
                             if (first)
                             {
@@ -671,14 +670,14 @@ namespace DorvoMex.Controllers
                                         first = false;
                                     }
                                 }
-                                if (ljump.Count != 0)
+                                if (first && ljump.Count != 0)
                                 {
                                     if (ljump.Contains(mi.compteur))
                                     {
+                                        if (res == "") res = mi.compteur.ToString();
+                                        else res = res + ";" + mi.compteur.ToString();
+                                        first = false;
                                     }
-                                    if (res == "") res = mi.compteur.ToString();
-                                    else res = res + ";" + mi.compteur.ToString();
-                                    first = false;
                                     continue;
                                 }
                             }
