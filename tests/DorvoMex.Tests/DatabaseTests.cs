@@ -37,5 +37,32 @@ namespace DorvoMex.Tests
             myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
             Assert.Equal("Welcome", back.fields[2].records[0].val);
         }
+
+        [Fact]
+        public void DatabaseOfThirtyFieldsIsExportedToExcelAndImportedBack()
+        {
+            TVToolsLocalDatabase db = Admin.Db();
+            int root = db.getRootMediaItemIDSQL(0, 5);
+            string folderName = "shop" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int folder = db.createMediaItemsSQL(root, 5, 1, 0, folderName, folderName, 0, 0).compteur;
+            var admin = new Admin(host, u => { u.startingLevelDatabase = folder; u.webAccessRights = 2; u.faitArgument(); });
+            int made = int.Parse(JsonConvert.DeserializeObject<string>(admin.Get("createMasterDb?name=wide&rootLevel=" + folder)));
+            int file = db.chercheMediaItemFromNameSQL("masterDb.xml", made, 5).compteur;
+            string path = Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", folderName, "wide", "masterDb.xml");
+            myXML wide = new myXML().loadMyXML(path);
+            for (int i = wide.fields.Count; i < 30; i++)
+                wide.fields.Add(new myField { name = "f" + i, records = { new myRecord { val = "v" + i } } });
+            wide.saveMyXML(path, false, false);
+
+            string url = JsonConvert.DeserializeObject<string>(admin.Post("ExportDatabaseToExcel?databaseID=" + file, null));
+            Assert.NotNull(url);
+            byte[] excel = host.Client.GetByteArrayAsync(url).Result;
+            string imported = admin.Post("ImportDatabaseToExcel", new { databaseID = file, base64 = Convert.ToBase64String(excel), ext = ".xlsx" });
+
+            Assert.Equal("\"OK\"", imported);
+            myXML back = new myXML().loadMyXML(path);
+            Assert.Equal("f29", back.fields[29].name);
+            Assert.Equal("v29", back.fields[29].records[0].val);
+        }
     }
 }
