@@ -64,5 +64,26 @@ namespace DorvoMex.Tests
             Assert.Equal("f29", back.fields[29].name);
             Assert.Equal("v29", back.fields[29].records[0].val);
         }
+
+        [Fact]
+        public void RecordWithAsManyFieldsAsColumnsIsInserted()
+        {
+            TVToolsLocalDatabase db = Admin.Db();
+            int root = db.getRootMediaItemIDSQL(0, 5);
+            string folderName = "shop" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int folder = db.createMediaItemsSQL(root, 5, 1, 0, folderName, folderName, 0, 0).compteur;
+            var admin = new Admin(host, u => { u.startingLevelDatabase = folder; u.webAccessRights = 2; u.faitArgument(); });
+            int made = int.Parse(JsonConvert.DeserializeObject<string>(admin.Get("createMasterDb?name=prices&rootLevel=" + folder)));
+            int file = db.chercheMediaItemFromNameSQL("masterDb.xml", made, 5).compteur;
+
+            // three values for the template's three columns (id, order, Titre)
+            var record = new { EmpId = "", fields = new[] { new { val = "", id = "" }, new { val = "Hello", id = "" }, new { val = "", id = "" } } };
+            string answer = admin.Post("InsertOrder4?databaseID=" + file, new { name = folderName + "/prices/masterDb", type = 0, employees = new[] { record } });
+
+            Assert.NotEqual("null", answer);
+            myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
+            Assert.Equal(2, back.fields[2].records.Count);
+            Assert.Equal("Hello", back.fields[2].records[1].val);
+        }
     }
 }
