@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using QuaviZo.sources;
 
@@ -45,6 +46,23 @@ namespace DorvoMex.Tests
             Assert.Equal("Weekly review", (string)booking["title"]);
             Assert.Equal(day + " 10:00:00", (string)booking["startDate"]);
             Assert.Equal(user.User.email, (string)booking["author"]);
+        }
+
+        [Fact]
+        public void FirstRssFeedIsRegistered()
+        {
+            // an RSS feed validated for a widget when the app has no feed definitions yet
+            var user = new Admin(host);
+            string name = "news" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string feed = new TVTAwesomiumParams { var1 = 7, command2 = "http://127.0.0.1:9/" + name + ".xml", command4 = name }.saveMyXMLToString();
+
+            string text = user.Post("validateRSSParameters", new { base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(feed)) });
+
+            Assert.NotEqual("null", text);
+            JObject answer = JObject.Parse(text);
+            Assert.Equal("", (string)answer["error"]);
+            TVTAwesomiumParams registered = new TVTAwesomiumParams().loadFromString(Encoding.UTF8.GetString(Convert.FromBase64String((string)answer["base64"])));
+            Assert.Equal("TVTCloud:/Medias/misc/cache/rss/webaccess_" + name + "/recordset.xml", registered.command3);
         }
 
         [Fact]
