@@ -328,8 +328,6 @@ namespace QuaviZo.booking
                                     else
                                     {
                                         if (rev.myRecurBooking.monthlyEveryMonth == 0) rev.myRecurBooking.monthlyEveryMonth = 1;
-                                        if (rev.myRecurBooking.monthlyThe == 0) rev.myRecurBooking.monthlyThe = 1;
-                                        if (rev.myRecurBooking.monthlyTheDay == 0) rev.myRecurBooking.monthlyTheDay = 1;
                                         // The stored ints are cast straight onto the EWS
                                         // DayOfTheWeek and DayOfTheWeekIndex enums, so their
                                         // numbering must match those enums.
@@ -457,9 +455,9 @@ namespace QuaviZo.booking
                     var view = new CalendarView(dts, dte, p.maxEvents);  //should get max 1 appointment (the one just created)
                     view.PropertySet = new PropertySet(BasePropertySet.IdOnly);
 
-                    // The same fId used for Save is used here. With a null fId, Bind throws and
-                    // the outer catch returns "", leaving the saved appointment in place.
-                    CalendarFolder AK_Calendar = CalendarFolder.Bind(myService, fId);
+                    // The same fId used for Save is used here. A null fId, like Save, means the
+                    // default calendar.
+                    CalendarFolder AK_Calendar = fId != null ? CalendarFolder.Bind(myService, fId) : CalendarFolder.Bind(myService, WellKnownFolderName.Calendar);
                     if (AK_Calendar != null)
                     {
                         FindItemsResults<Microsoft.Exchange.WebServices.Data.Appointment> AK_appointments = AK_Calendar.FindAppointments(view);
