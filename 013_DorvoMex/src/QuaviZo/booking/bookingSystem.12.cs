@@ -95,7 +95,7 @@ namespace QuaviZo.booking
                     }
 
                     AjouteDebug("getEventE getrecurrence");
-                    if (appointment.Recurrence != null)
+                    if (recurrenceMode == 1 && appointment.Recurrence != null)
                     {
                         e.myRecurBooking = new recurBooking();
                         AjouteDebug("getEventE getrecurrence1");
