@@ -298,12 +298,12 @@ namespace QuaviZo.booking
                                                     
                                                     // If this is the last event, the extension is always
                                                     // requested. Otherwise the next event needs a real
-                                                    // start (not dt1) no earlier than five minutes
-                                                    // before now.
+                                                    // start (not dt1) no earlier than the end of the
+                                                    // extension.
                                                     if (j < r.tvtr.Count - 1) //nex evenement assez loin?
                                                     {
                                                         now2 = now2.AddMinutes(-5);
-                                                        if (r.tvtr[j + 1].startTime != dt1 && r.tvtr[j + 1].startTime >= now2)
+                                                        if (r.tvtr[j + 1].startTime != dt1 && r.tvtr[j + 1].startTime >= tre.endTime.AddMinutes(newdur))
                                                         {
                                                             faitIt = true;
                                                         }
