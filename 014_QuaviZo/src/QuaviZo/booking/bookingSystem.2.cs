@@ -868,8 +868,8 @@ namespace QuaviZo.booking
 												TimeSpan tsaa = tr.endTime.Subtract(now22);
 												// A sensor-made booking with under 3 minutes left is
 												// extended by 5 minutes, when it is the last event
-												// or the next event starts no earlier than 5 minutes
-												// ago.
+												// or the next event starts no earlier than the end
+												// of the extension.
 												if ((tsaa.TotalMinutes < 3.0))
 												{
 													//regarde qu'il n'y a pasde resa juste après
@@ -879,7 +879,7 @@ namespace QuaviZo.booking
 													{
 														//regarde le temps restant dans la resa qui est juste après
 														now22 = now22.AddMinutes(-nbmin);
-														if (r.tvtr[i2 + 1].startTime != zeroDate && r.tvtr[i2 + 1].startTime >= now22)
+														if (r.tvtr[i2 + 1].startTime != zeroDate && r.tvtr[i2 + 1].startTime >= tr.endTime.AddMinutes(nbmin))
 														{
 															go = true;
 														}
