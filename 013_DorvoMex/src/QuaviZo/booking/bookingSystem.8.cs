@@ -458,12 +458,12 @@ namespace QuaviZo.booking
                                     e.putArgument();
                                     DateTime d1 = new DateTime(e.startTime.Year, e.startTime.Month, e.startTime.Day);
                                     DateTime d2 = new DateTime(e.endTime.Year, e.endTime.Month, e.endTime.Day);
-                                    // An event ending exactly at midnight is kept as one record on
-                                    // its start day, with hfin 0 read as 1440. For example, 22:00
+                                    // An event ending exactly at midnight is counted as ending on
+                                    // the previous day, with hfin 0 read as 1440. For example, 22:00
                                     // to 00:00 the next day gives hdeb 1320 and hfin 1440.
                                     if (d2 == e.endTime)
                                     {
-                                        d1 = d2;
+                                        d2 = d2.AddDays(-1);
                                     }
                                     if (d1 == d2)
                                     {
