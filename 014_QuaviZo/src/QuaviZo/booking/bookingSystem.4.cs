@@ -473,12 +473,12 @@ namespace QuaviZo.booking
                             DateTime startTimeDay = new DateTime(tvtr.startTime.Year, tvtr.startTime.Month, tvtr.startTime.Day); //0000 du jour start
                             DateTime endTimeDay = new DateTime(tvtr.endTime.Year, tvtr.endTime.Month, tvtr.endTime.Day); //0000 du jour end
 
-                            // Ending exactly at midnight moves startTimeDay onto the end day, so
-                            // the event takes the single-row branch. For the example above, that
-                            // gives one row with hdeb 600 and hfin 1440 on the start weekday.
+                            // Ending exactly at midnight counts as ending on the previous day, so
+                            // the example above takes the single-row branch and gives one row with
+                            // hdeb 600 and hfin 1440 on the start weekday.
                             if (endTimeDay == tvtr.endTime) //si on a start=3/1/2019 10:00:00 end 4/1/2019 00:00:00 alors endtimedate = 4/1/2019 00:00:00
                             {
-                                startTimeDay = endTimeDay;
+                                endTimeDay = endTimeDay.AddDays(-1);
                             }
                             if (startTimeDay == endTimeDay) //meme date
                             {
