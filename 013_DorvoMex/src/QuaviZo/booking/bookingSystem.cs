@@ -87,8 +87,11 @@ namespace QuaviZo.booking
 
                 verifieDebugLum();
                 verifieDebugGoogleSync();
-                string verifF = myTVTHelper.TVToolsOptionsDir + "\\prive\\dotnet\\TVTBooking\\LogSynchro.txt";
-                verifieDebugCustom(verifF);
+                if (myTVTHelper != null)
+                {
+                    string verifF = myTVTHelper.TVToolsOptionsDir + "\\prive\\dotnet\\TVTBooking\\LogSynchro.txt";
+                    verifieDebugCustom(verifF);
+                }
             }
 
             try
