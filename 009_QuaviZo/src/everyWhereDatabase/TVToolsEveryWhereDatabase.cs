@@ -422,13 +422,13 @@ namespace everyWhereDatabase {
             // it.
             if(computer.RightStart!=null) {
                DateTime dt=(DateTime)computer.RightStart;
-               String sdt=dt.ToString("yyyy-MM-dd HH:mm:ss");
+               String sdt=dt.ToString("yyyy-MM-dd HH:mm:ss",System.Globalization.CultureInfo.InvariantCulture);
                // Dates are written as #yyyy-MM-dd HH:mm:ss# literals in the statement text.
                strSQL+=",[RightStart]="+"#"+sdt+"#";
                }
             if(computer.RightEnd!=null) {
                DateTime dt=(DateTime)computer.RightEnd;
-               String sdt=dt.ToString("yyyy-MM-dd HH:mm:ss");
+               String sdt=dt.ToString("yyyy-MM-dd HH:mm:ss",System.Globalization.CultureInfo.InvariantCulture);
                strSQL+=",[RightEnd]="+"#"+sdt+"#";
                }
             strSQL+=",[Location]="+"'"+computer.Location.ToString()+"'" // utiliser la location de l'employé
@@ -600,12 +600,12 @@ namespace everyWhereDatabase {
             if(computer.RightStart!=null) {
                DateTime dt=(DateTime)computer.RightStart;
                // Seconds are dropped on insert, while saveCustomer keeps them.
-               String sdt=dt.ToString("yyyy-MM-dd HH:mm");
+               String sdt=dt.ToString("yyyy-MM-dd HH:mm",System.Globalization.CultureInfo.InvariantCulture);
                strSQL+=",#"+sdt+"#";
                }
             if(computer.RightEnd!=null) {
                DateTime dt=(DateTime)computer.RightEnd;
-               String sdt=dt.ToString("yyyy-MM-dd HH:mm");
+               String sdt=dt.ToString("yyyy-MM-dd HH:mm",System.Globalization.CultureInfo.InvariantCulture);
                strSQL+=",#"+sdt+"#";
                }
             strSQL+=");";
