@@ -539,7 +539,7 @@ namespace everyWhereDatabase
 
                         // Minute precision only. Seconds and fractions are dropped, so a value
                         // read back can be earlier than the one passed in.
-                        string statementRtWv = dtKtmg.ToString("yyyy-MM-dd HH:mm");
+                        string statementRtWv = dtKtmg.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                         tkprq = tkprq + ",'" + statementRtWv + "'";
                     }
 
@@ -548,7 +548,7 @@ namespace everyWhereDatabase
                     {
                         DateTime dtlAln = (DateTime)computer.RightEnd;
 
-                        string statementPGhe = dtlAln.ToString("yyyy-MM-dd HH:mm");
+                        string statementPGhe = dtlAln.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                         tkprq = tkprq + ",'" + statementPGhe + "'";
                     }
 
@@ -762,7 +762,7 @@ namespace everyWhereDatabase
                     {
                         DateTime dtKtmg = (DateTime)computer.RightStart;
                         // Stored to the minute. Seconds are dropped.
-                        string statementRtWv = dtKtmg.ToString("yyyy-MM-dd HH:mm");
+                        string statementRtWv = dtKtmg.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                         tkprq = tkprq + ",[RightStart]='" + statementRtWv + "'";
                     }
 
@@ -771,7 +771,7 @@ namespace everyWhereDatabase
                     {
                         DateTime dtlAln = (DateTime)computer.RightEnd;
 
-                        string statementPGhe = dtlAln.ToString("yyyy-MM-dd HH:mm");
+                        string statementPGhe = dtlAln.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                         tkprq = tkprq + ",[RightEnd]='" + statementPGhe + "'";
                     }
 
