@@ -575,12 +575,13 @@ namespace everyWhereDatabase
                     string mySqlString = "SELECT * FROM Besat WHERE (((Besat.idMEI)=" + idME.ToString() + ") AND ((Besat.idSEI)=" + idSEI.ToString() + "));";
                     OleDbCommand myCommand = new OleDbCommand(mySqlString);
                     myCommand.Connection = dbConn;
-                    OleDbDataReader dbReader = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
+                    OleDbDataReader dbReader = myCommand.ExecuteReader();
                     if (dbReader.Read())
                     {
                         _ret = 0;
                         if (!dbReader.IsDBNull(0))
                             _ret= dbReader.GetInt32(0);
+                        dbReader.Close();
                         if (_ret != 0)
                         {
                             mySqlString="UPDATE Besat SET Besat.[nbreP]='" + nbreP.ToString() +
@@ -597,6 +598,7 @@ namespace everyWhereDatabase
                     }
                     else
                     {
+                        dbReader.Close();
                         mySqlString = "INSERT INTO Besat([idMEI],[idSEI],[nbreP],[nbreR]) VALUES (" +
                         "'" + idME.ToString() + "'," +
                         "'" + idSEI.ToString() + "'," +
@@ -712,7 +714,7 @@ namespace everyWhereDatabase
                     string mySqlString = "SELECT * FROM Besat WHERE ((Besat.idSEI)=" + idSEI.ToString() + ");";
                     OleDbCommand myCommand = new OleDbCommand(mySqlString);
                     myCommand.Connection = dbConn;
-                    OleDbDataReader dbReader = myCommand.ExecuteReader(CommandBehavior.CloseConnection);
+                    OleDbDataReader dbReader = myCommand.ExecuteReader();
                     while (dbReader.Read())
                     {
                         besatResult r = new besatResult();
@@ -754,6 +756,7 @@ namespace everyWhereDatabase
                             resp.Add(r);
                         }
                     }
+                    dbReader.Close();
                     //recherche idSEI==0!!!
                     mySqlString = "SELECT * FROM Besat WHERE ((Besat.idSEI)=0);";
                     myCommand = new OleDbCommand(mySqlString);
