@@ -598,13 +598,11 @@ namespace everyWhereDatabase
                         {
                             compteur = dataR.GetInt32(0);
                         }
+                        dataR.Close();
                         // A compteur that is 0 or NULL is treated as not found; the call reports
                         // it in errorT and writes nothing.
                         if (compteur != 0)
                         {
-                            // This UPDATE runs while dataR is still open on the same connection,
-                            // so the connection string must allow multiple active result sets;
-                            // otherwise it throws and only errorT reports it.
                             query = "UPDATE Besat SET Besat.[nbreP]='" + nbreP.ToString() + "', Besat.[nbreR]='" + nbreR.ToString() + "' WHERE ((Besat.compteur)=" + compteur.ToString() + ");";
                             SqlCommand commandU = new SqlCommand(query);
                             commandU.Connection = conn;
@@ -621,6 +619,7 @@ namespace everyWhereDatabase
                     {
                         // No row yet for this pair, so the counters are created instead of
                         // updated.
+                        dataR.Close();
                         query = "INSERT INTO Besat([idMEI],[idSEI],[nbreP],[nbreR]) VALUES (";
                         query += "'" + idME.ToString() + "',";
                         query += "'" + idSEI.ToString() + "',";
@@ -787,14 +786,11 @@ namespace everyWhereDatabase
                             allBes.Add(bresult);
                         }
                     }
+                    datar.Close();
 
                     query = "SELECT * FROM Besat WHERE ((Besat.idSEI)=0);";
                     SqlCommand command2 = new SqlCommand(query);
                     command2.Connection = conn;
-                    // datar is never closed before this second reader opens on the same
-                    // connection, so this also needs multiple active result sets; without them the
-                    // screen-specific rows already read are still returned, but no defaults are
-                    // added.
                     SqlDataReader datar2 = command2.ExecuteReader();
                     while (datar2.Read())
                     {
