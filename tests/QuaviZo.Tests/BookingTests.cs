@@ -200,3 +200,36 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.False(File.Exists(f.BookingFile(r)));
     }
 }
+
+// A database of its own: an iCal event without a location has no id, and traiteStats takes such an
+// event as already counted once the database holds any stat.
+[Collection("booking stand-in")]
+public class BookingStatsTests : IClassFixture<BookingFixture>
+{
+    readonly BookingFixture f;
+
+    public BookingStatsTests(BookingFixture f1)
+    {
+        f = f1;
+    }
+
+    [Fact]
+    public void ICalRoom_EventEndingAtMidnightTwoDaysLater_StoresItsFullMiddleDay()
+    {
+        string ics = Path.Combine(f.dir, Guid.NewGuid().ToString("N") + ".ics");
+        DateTime start = DateTime.Today.AddHours(9);
+        File.WriteAllText(ics, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//tests//EN\r\nBEGIN:VEVENT\r\nUID:seminar@tests\r\n" +
+            "DTSTART:" + start.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") + "\r\nDTEND:" + DateTime.Today.AddDays(2).ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") +
+            "\r\nSUMMARY:Seminar\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+        var (t, bat, r) = f.AddRoom(5, "", "seminar room", new Uri(ics).AbsoluteUri);
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+
+        bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
+        bs.traiteStats(t, bat, r, DateTime.Today);
+
+        List<RoomStat> stored = f.Database().getRoomStatSQL(r.id, DateTime.Today, DateTime.Today.AddDays(2));
+        Assert.Equal(2, stored.Count);
+        Assert.Contains(stored, s => s.hdeb == 9 * 60 && s.hfin == 1440 && s.jour == (int)DateTime.Today.DayOfWeek);
+        Assert.Contains(stored, s => s.hdeb == 0 && s.hfin == 1440 && s.jour == (int)DateTime.Today.AddDays(1).DayOfWeek);
+    }
+}
