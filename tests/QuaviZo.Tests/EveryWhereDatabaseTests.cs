@@ -54,6 +54,28 @@ public class EveryWhereDatabaseTests
     }
 
     [Fact]
+    public void KnownDeviceWithoutScheduleLevel_KeepsTheLevelItConnectsWith()
+    {
+        TVToolsEveryWhereDatabase db = Open();
+        string name = "pc" + Guid.NewGuid().ToString("N").Substring(0, 10);
+        string error = null;
+        bool mustSetIP = false;
+        int level = 0;
+        string scheduleLevel = "";
+        string id = db.findDevice(1, name, "code-" + name, "", "", "", ref scheduleLevel, int.MaxValue, "", ref mustSetIP, ref level, "", "", "", ref error);
+        Assert.Null(error);
+        Assert.NotEqual("0", id);
+
+        scheduleLevel = "hall";
+        db.findDevice(1, name, "code-" + name, "", "", "", ref scheduleLevel, int.MaxValue, "", ref mustSetIP, ref level, "", "", "", ref error);
+        scheduleLevel = "";
+        db.findDevice(1, name, "code-" + name, "", "", "", ref scheduleLevel, int.MaxValue, "", ref mustSetIP, ref level, "", "", "", ref error);
+
+        Assert.Null(error);
+        Assert.Equal("hall", scheduleLevel);
+    }
+
+    [Fact]
     public void DeviceState_IsStored_ThenListedWithItsDelay()
     {
         TVToolsEveryWhereDatabase db = Open();
