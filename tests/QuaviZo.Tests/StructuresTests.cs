@@ -86,4 +86,17 @@ public class StructuresTests
         Assert.Equal("Accueil", d.Alias);
         Assert.Equal(0, d.Duree);
     }
+
+    [Fact]
+    public void ChargeEmission_ReadsLastLineWithoutNewline()
+    {
+        string error = "";
+
+        Design d = Load(Block("EMIS", "$DURE,60\r\n$ALIA,Accueil"), ref error);
+        Design n = Load(Block("EMIS", "$ALIA,Accueil\r\n$DURE,60"), ref error);
+
+        Assert.Equal("", error);
+        Assert.Equal("Accueil", d.Alias);
+        Assert.Equal(60, n.Duree);
+    }
 }
