@@ -375,12 +375,12 @@ namespace QuaviZo.sources
                             TQuery = TQuery + " WHERE ((scheduledJobs.compteur)=" + user.compteur.ToString() + ");";
 
                             OleDbCommand myCommand = new OleDbCommand(TQuery);
-                            myCommand.Parameters.Add("@name", OleDbType.Char, 255).Value = user.name;
-                            myCommand.Parameters.Add("@Param1", OleDbType.Char, 4000).Value = user.Param1;
-                            myCommand.Parameters.Add("@Param2", OleDbType.Char, 4000).Value = user.Param2;
-                            myCommand.Parameters.Add("@Param3", OleDbType.Char, 4000).Value = user.Param3;
-                            myCommand.Parameters.Add("@Param4", OleDbType.Char, 4000).Value = user.Param4;
-                            myCommand.Parameters.Add("@Param5", OleDbType.Char, 4000).Value = user.Param5;
+                            myCommand.Parameters.Add("@name", OleDbType.Char, 255).Value = user.name ?? "";
+                            myCommand.Parameters.Add("@Param1", OleDbType.Char, 4000).Value = user.Param1 ?? "";
+                            myCommand.Parameters.Add("@Param2", OleDbType.Char, 4000).Value = user.Param2 ?? "";
+                            myCommand.Parameters.Add("@Param3", OleDbType.Char, 4000).Value = user.Param3 ?? "";
+                            myCommand.Parameters.Add("@Param4", OleDbType.Char, 4000).Value = user.Param4 ?? "";
+                            myCommand.Parameters.Add("@Param5", OleDbType.Char, 4000).Value = user.Param5 ?? "";
                             myCommand.Connection = myConnection;
                             myCommand.ExecuteNonQuery();
                             myCommand.Dispose();
@@ -528,12 +528,12 @@ namespace QuaviZo.sources
                             TQuery = TQuery + "?);";
                             TELREVEX.AjouteDebug("ScheduledJobsAdd:" + user.name);
                             OleDbCommand myCommand = new OleDbCommand(TQuery);
-                            myCommand.Parameters.Add("@name", OleDbType.Char, 255).Value = user.name;
-                            myCommand.Parameters.Add("@Param1", OleDbType.Char, 4000).Value = user.Param1;
-                            myCommand.Parameters.Add("@Param2", OleDbType.Char, 4000).Value = user.Param2;
-                            myCommand.Parameters.Add("@Param3", OleDbType.Char, 4000).Value = user.Param3;
-                            myCommand.Parameters.Add("@Param4", OleDbType.Char, 4000).Value = user.Param4;
-                            myCommand.Parameters.Add("@Param5", OleDbType.Char, 4000).Value = user.Param5;
+                            myCommand.Parameters.Add("@name", OleDbType.Char, 255).Value = user.name ?? "";
+                            myCommand.Parameters.Add("@Param1", OleDbType.Char, 4000).Value = user.Param1 ?? "";
+                            myCommand.Parameters.Add("@Param2", OleDbType.Char, 4000).Value = user.Param2 ?? "";
+                            myCommand.Parameters.Add("@Param3", OleDbType.Char, 4000).Value = user.Param3 ?? "";
+                            myCommand.Parameters.Add("@Param4", OleDbType.Char, 4000).Value = user.Param4 ?? "";
+                            myCommand.Parameters.Add("@Param5", OleDbType.Char, 4000).Value = user.Param5 ?? "";
                             myCommand.Connection = myConnection;
                             myCommand.ExecuteNonQuery();
                             TQuery = "Select @@Identity";
@@ -615,10 +615,7 @@ namespace QuaviZo.sources
                             if (TELREVEXMessageList.Count == 0)
                             {
 
-                                // The column name written as [extension ] keeps a trailing space
-                                // inside the brackets; Access matches bracketed names literally,
-                                // so changing it changes which column is targeted.
-                                TQuery = "INSERT INTO Languages([name],[extension ],[filename]) VALUES (";
+                                TQuery = "INSERT INTO Languages([name],[extension],[filename]) VALUES (";
                                 TQuery = TQuery + "?,";
                                 TQuery = TQuery + "?,";
                                 TQuery = TQuery + "?);";
