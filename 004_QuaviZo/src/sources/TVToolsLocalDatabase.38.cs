@@ -301,7 +301,7 @@ namespace QuaviZo.sources
                         {
                             myConnection.Open();
 
-                            mySQLq = "INSERT INTO Languages([name],[extension ],[filename]) VALUES (";
+                            mySQLq = "INSERT INTO Languages([name],[extension],[filename]) VALUES (";
                             mySQLq += "@name,";
                             mySQLq += "@extension,";
                             mySQLq += "@filename);";
@@ -600,10 +600,9 @@ namespace QuaviZo.sources
                                 }
                                 else
                                 {
-                                    // In mode 1, a missing schedule yields a single null entry
-                                    // whatever dayNumber is, so the list is not one entry per day
-                                    // in that case.
+                                    // In mode 1, a missing schedule yields one null entry per day.
                                     Semaine.Add(null);
+                                    for (int i = 1; i < dayNumber; i++) Semaine.Add(null);
                                 }
                             }
                             break;
