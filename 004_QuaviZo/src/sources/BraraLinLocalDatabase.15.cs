@@ -55,8 +55,8 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// Enumerates SQL Server instances visible on the network. The result is true as soon as
-        /// the enumeration returns a table, even an empty one, and false if it throws.
+        /// Enumerates SQL Server instances visible on the network. The result is true when the
+        /// enumeration finds at least one instance, and false if it finds none or throws.
         /// </summary>
         public static bool CheckServerExists(string connectionString)
         {
@@ -68,7 +68,7 @@ namespace QuaviZo.sources
 
                 System.Data.DataTable table = instance.GetDataSources();
 
-                if (table != null)
+                if (table.Rows.Count > 0)
                 {
                     serverExist = true;
                 }
