@@ -476,6 +476,7 @@ namespace QuaviZo.sources {
                         myReader2.Dispose();
                     }
                 } catch (Exception exp) {
+                    trouve = true;
                     error = exp.Message;
                 } finally {
                     if (myConnection != null) {
