@@ -825,8 +825,8 @@ namespace QuaviZo.sources
                     SqlCeCommand cmd = new SqlCeCommand(SQL);
                     cmd.Connection = myConnection;
                     SqlCeDataReader dr = cmd.ExecuteReader();
-                    // One matching row is enough for true. The method also returns false when the
-                    // query fails.
+                    // One matching row is enough for true. The method also returns true when the
+                    // query fails, so the item is treated as used.
                     if (dr.Read())
                     {
                         reponse = true;
@@ -838,6 +838,7 @@ namespace QuaviZo.sources
             }
             catch (Exception ex)
             {
+                reponse = true;
                 this.error = ex.Message;
                 TVT.AjouteDebug("readAllSEItemOfScheduleGroup: error=" + this.error);
             }
