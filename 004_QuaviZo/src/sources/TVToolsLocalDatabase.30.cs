@@ -643,6 +643,7 @@ namespace QuaviZo.sources
             }
             catch (Exception e1)
             {
+                retour2 = true;
                 error = e1.Message;
                 AjouteDebugSQL("readAllSEItemOfScheduleGroup: error=" + error);
             }
