@@ -489,6 +489,7 @@ namespace QuaviZo.sources {
             } catch (Exception e) {
                 error = e.Message;
                 AjouteDebugSQL("ressourcesUpdateSQL error:" + error);
+                throw;
             }
         }
         /*update all */
@@ -496,8 +497,9 @@ namespace QuaviZo.sources {
             bool ajout = false;
             try {
                 if (site.ressources != null && site.ressources.Count > 0) {
-                    // An exception from an insert stops the loop, so records after the failing one
-                    // are neither inserted nor updated on this call. The result tells only whether
+                    // An exception from an insert or an update stops the loop, so the failing
+                    // record keeps its modifs flag and the records after it are neither inserted
+                    // nor updated on this call. The result tells only whether
                     // an insert happened before that point. This path does not apply the
                     // empty-Name check of the connection-less ressourcesInsertSQL.
                     for (int i = 0; i < site.ressources.Count; i++) {
@@ -648,9 +650,9 @@ namespace QuaviZo.sources {
                         quer = "SELECT * FROM logs WHERE logs.idUser=@id ORDER BY logs.dt DESC;";
                         break;
                     case 1:
-                        // Modes 1 and 11 match logs.id together with the type column, and modes 10
-                        // and 11 keep only rows at or after dt.
-                        quer = "SELECT * FROM logs WHERE (((logs.id)=@id) AND ((logs.type)=@type));";
+                        // Modes 1 and 11 match logs.idElt together with the type column, and modes
+                        // 10 and 11 keep only rows at or after dt.
+                        quer = "SELECT * FROM logs WHERE (((logs.idElt)=@id) AND ((logs.type)=@type));";
                         break;
                     case 2:
                         // Modes 2 and 12 leave out rows whose idUser is 0.
@@ -679,7 +681,7 @@ namespace QuaviZo.sources {
                         quer = "SELECT * FROM logs WHERE (((logs.idUser)=@id) AND ((logs.dt)>=@maDate));";
                         break;
                     case 11:
-                        quer = "SELECT * FROM logs WHERE (((logs.id)=@id)  AND ((logs.dt)>=@maDate) AND ((logs.type)=@type));";
+                        quer = "SELECT * FROM logs WHERE (((logs.idElt)=@id)  AND ((logs.dt)>=@maDate) AND ((logs.type)=@type));";
                         break;
                     case 12:
                         quer = "SELECT * FROM logs WHERE (logs.idUser<>0  AND ((logs.dt)>=@maDate));";
