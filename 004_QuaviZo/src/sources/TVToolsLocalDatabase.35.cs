@@ -108,9 +108,9 @@ namespace QuaviZo.sources
                             if (bat.id == 0)
                             {
                                 bat.bookingElt = b.idBElt;
-                                // Param5 is not inserted on this path, while BatimentAddSQL and
-                                // BatimentAddAllSQL do insert it.
-                                string requete = "INSERT INTO Site([bookingElt],[name],[Description],[Flags1],[Flags2],[Param1],[Param2],[Param3],[Param4]) VALUES (@bookingElt,@name,@Description,@Flags1,@Flags2,@Param1,@Param2,@Param3,@Param4);";
+                                // Param5 is inserted here too, as BatimentAddSQL and
+                                // BatimentAddAllSQL do.
+                                string requete = "INSERT INTO Site([bookingElt],[name],[Description],[Flags1],[Flags2],[Param1],[Param2],[Param3],[Param4],[Param5]) VALUES (@bookingElt,@name,@Description,@Flags1,@Flags2,@Param1,@Param2,@Param3,@Param4,@Param5);";
                                 SqlCommand myCommand = new SqlCommand(requete);
                                 myCommand.Parameters.Add("@bookingElt", SqlDbType.Int).Value = b.idBElt;
                                 myCommand.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = bat.name != null ? bat.name : "";
@@ -121,6 +121,7 @@ namespace QuaviZo.sources
                                 myCommand.Parameters.Add("@Param2", SqlDbType.NVarChar, -1).Value = bat.Param2 != null ? bat.Param2 : "";
                                 myCommand.Parameters.Add("@Param3", SqlDbType.NVarChar, -1).Value = bat.Param3 != null ? bat.Param3 : "";
                                 myCommand.Parameters.Add("@Param4", SqlDbType.NVarChar, -1).Value = bat.Param4 != null ? bat.Param4 : "";
+                                myCommand.Parameters.Add("@Param5", SqlDbType.NVarChar, -1).Value = bat.Param5 != null ? bat.Param5 : "";
 
 
                                 myCommand.Connection = myConnection;
@@ -593,7 +594,7 @@ namespace QuaviZo.sources
                         user.modifs = false;
 
                         // ajoute les batiments
-                        if (user.Batiments != null && user.Batiments.Count > 0)
+                        if (user.idBElt != 0 && user.Batiments != null && user.Batiments.Count > 0)
                         {
                             BatimentAddAllSQL(myConnection, user);
                         }
