@@ -182,11 +182,11 @@ namespace QuaviZo.sources
                     // added, and the names only label them. Adding, removing or reordering a ?
                     // means doing the same here.
                     myCommand0.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name;
-                    myCommand0.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1;
-                    myCommand0.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2;
-                    myCommand0.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3;
-                    myCommand0.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4;
-                    myCommand0.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = user.Param5;
+                    myCommand0.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
+                    myCommand0.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
+                    myCommand0.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
+                    myCommand0.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
+                    myCommand0.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
 
                     myCommand0.Connection = myConnection;
                     myCommand0.ExecuteNonQuery();
@@ -261,11 +261,11 @@ namespace QuaviZo.sources
                         SqlCeCommand myCommand0 = new SqlCeCommand(myCommandString0);
                         // Positional binding again: this order must follow the ? markers above.
                         myCommand0.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name;
-                        myCommand0.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1;
-                        myCommand0.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2;
-                        myCommand0.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3;
-                        myCommand0.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4;
-                        myCommand0.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = user.Param5;
+                        myCommand0.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
+                        myCommand0.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
+                        myCommand0.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
+                        myCommand0.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
+                        myCommand0.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
 
                         myCommand0.Connection = myConnection;
                         myCommand0.ExecuteNonQuery();
