@@ -38,14 +38,14 @@ namespace QuaviZo.sources
                         myCommand.Parameters.Add("@mid", System.Data.SqlDbType.Int).Value = user.mid;
                         myCommand.Parameters.Add("@order", System.Data.SqlDbType.Int).Value = user.order;
                         // Null strings are stored as empty strings, so reading them back gives ""
-                        // rather than null. With Size 255, SqlClient cuts longer values to 255
-                        // characters.
+                        // rather than null. With Size 255, SqlClient cuts a longer name to 255
+                        // characters; the Params are sent whole, as on the update path.
                         myCommand.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = (user.name == null ? "" : user.name);
-                        myCommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 255).Value = (user.Param1 == null ? "" : user.Param1);
-                        myCommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 255).Value = (user.Param2 == null ? "" : user.Param2);
-                        myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 255).Value = (user.Param3 == null ? "" : user.Param3);
-                        myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 255).Value = (user.Param4 == null ? "" : user.Param4);
-                        myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 255).Value = (user.Param5 == null ? "" : user.Param5);
+                        myCommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, -1).Value = (user.Param1 == null ? "" : user.Param1);
+                        myCommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, -1).Value = (user.Param2 == null ? "" : user.Param2);
+                        myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, -1).Value = (user.Param3 == null ? "" : user.Param3);
+                        myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, -1).Value = (user.Param4 == null ? "" : user.Param4);
+                        myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, -1).Value = (user.Param5 == null ? "" : user.Param5);
                         // SqlDbType.DateTime only holds years 1753 to 9999. A default DateTime
                         // (year 1) makes the execute below throw, which stops the loop.
                         myCommand.Parameters.Add("@maDate", System.Data.SqlDbType.DateTime).Value = user.dt;
