@@ -84,7 +84,7 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// mode 0 deletes every log of user id, mode 1 deletes one row matched by row id and type,
+        /// mode 0 deletes every log of user id, mode 1 deletes the logs of element id and type,
         /// and mode 2 empties the table and ignores id and type. Any other mode leaves the command
         /// text empty; the exception that follows is caught and logged, and nothing is deleted.
         /// </summary>
@@ -99,7 +99,7 @@ namespace QuaviZo.sources
                         mySQL = "DELETE FROM logs WHERE (((logs.idUser)=@id));";
                         break;
                     case 1:
-                        mySQL = "DELETE FROM logs WHERE (((logs.id)=@id) AND ((logs.type)=@type));";
+                        mySQL = "DELETE FROM logs WHERE (((logs.idElt)=@id) AND ((logs.type)=@type));";
                         break;
                     case 2:
                         mySQL = "DELETE FROM logs;";
