@@ -350,9 +350,7 @@ namespace QuaviZo.sources
                     myCommand.Parameters.Add("@authorId", SqlDbType.Int).Value = user.authorId;
                     myCommand.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = user.StartDate;
                     myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = user.EndDate;
-                    // CreatedDate is set to the local clock on every update; user.CreatedDate is
-                    // not used here.
-                    myCommand.Parameters.Add("@CreatedDate", SqlDbType.DateTime).Value = DateTime.Now;
+                    myCommand.Parameters.Add("@CreatedDate", SqlDbType.DateTime).Value = user.CreatedDate;
                     myCommand.Parameters.Add("@lastModifiedDate", SqlDbType.DateTime).Value = user.lastModifiedDate;
                     myCommand.Parameters.Add("@lastModifiedBy", SqlDbType.NVarChar, 512).Value = user.lastModifiedBy != null ? user.lastModifiedBy : "";
                     myCommand.Parameters.Add("@lastModifiedId", SqlDbType.Int).Value = user.lastModifiedId;
