@@ -866,9 +866,7 @@ namespace QuaviZo.sources
           theQuery += "'" + result.sizex.ToString() + "',";
           theQuery += "'" + result.sizey.ToString() + "',";
           theQuery += "'" + lastMoStr + "',";
-          // The created column receives the same lastMoStr as lastModified; result.created is set
-          // to the current time only in the returned object.
-          theQuery += "'" + lastMoStr + "',";
+          theQuery += "'" + result.created.ToString("yyyy-MM-dd HH:mm") + "',";
           theQuery += "'" + result.company_ID.ToString() + "',";
           theQuery += "'" + result.duration.ToString() + "',";
           theQuery += "'" + result.encoded.ToString() + "');";
