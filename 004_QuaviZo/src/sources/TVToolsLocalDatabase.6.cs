@@ -640,9 +640,6 @@ namespace QuaviZo.sources
                             mi.created = DateTime.Now;
                             mi.duration = duration;
                             mi.encoded = encoded;
-                            // Both date columns receive d1. The stored created value therefore
-                            // equals lastModified, including the 1900 value, even though
-                            // mi.created holds the current time.
                             string d1 = mi.lastModified.ToString("yyyy-MM-dd HH:mm");
                             string sql = "INSERT INTO MediaItems([type],[level],[name],[dirType],[title],[subtype],[sizex],[sizey],[lastModified],[created],[company_ID],[Duration],[encoded]) VALUES (";
                             sql += "'" + mi.type + "',";
@@ -654,7 +651,7 @@ namespace QuaviZo.sources
                             sql += "'" + mi.sizex + "',";
                             sql += "'" + mi.sizey + "',";
                             sql += "#" + d1 + "#,";
-                            sql += "#" + d1 + "#,";
+                            sql += "#" + mi.created.ToString("yyyy-MM-dd HH:mm") + "#,";
                             sql += "'" + mi.company_ID + "',";
                             sql += "'" + mi.duration + "',";
                             sql += "'" + mi.encoded + "');";
