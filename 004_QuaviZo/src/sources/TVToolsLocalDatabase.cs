@@ -553,8 +553,8 @@ namespace QuaviZo.sources
 
                     break;
                 case modifIDAction.ADD_ID:
-                    // Unlike the update, the insert sets no paramSEI.
-                    strSQL = "INSERT INTO RensFields([nomChamp],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,";
+                    // As in the update, the placeholders are nomChamp, then paramSEI.
+                    strSQL = "INSERT INTO RensFields([nomChamp],[paramSEI],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,?,";
                     strSQL += "'" + vl.typeChamp.ToString() + "',";
                     strSQL += "'" + vl.ordreChamp.ToString() + "',";
                     strSQL += "'" + vl.typeCategorieID.ToString() + "');";
@@ -565,6 +565,12 @@ namespace QuaviZo.sources
                         int bl = vl.nomsChamp.Length;
                         bl++;
                         myCommand.Parameters.Add("@nomChamp", OleDbType.Char, bl * 2).Value = vl.nomsChamp;
+                    }
+                    if (vl.paramSEI == null || vl.paramSEI == "") myCommand.Parameters.Add("@paramSEI", OleDbType.Char, 255).Value = "";
+                    else {
+                        int bl = vl.paramSEI.Length;
+                        bl++;
+                        myCommand.Parameters.Add("@paramSEI", OleDbType.Char, bl * 2).Value = vl.paramSEI;
                     }
 
                     myCommand.Connection = myConnection;
@@ -740,11 +746,11 @@ namespace QuaviZo.sources
                     myReader.Dispose();
                  
                 }
-                // Only positions 0 to 20 are placed here: for each one, the first remaining
+                // Only positions 0 to 46 are placed here: for each one, the first remaining
                 // category whose _bufVX[0] equals it is moved to the result. Example: rows read
                 // with _bufVX[0] = 0, 0, 2 become 1, 2, 2, so position 1 takes the first row,
                 // position 2 the second, and the third row is appended afterwards.
-                for (int i=0; i<=20; i++)
+                for (int i=0; i<=46; i++)
                 {
                   
                     for (int j = 0; j < lc.Count; j++)
@@ -757,8 +763,8 @@ namespace QuaviZo.sources
                         } 
                     }
                 }
-                // Categories left over (positions 21 to 46, or a second row with the same
-                // position) keep their read order, i.e. catNum order.
+                // Categories left over (a second row with the same position) keep their read
+                // order, i.e. catNum order.
                 for (int j=0; j < lc.Count; j++)
                 {
                     vc.Add(lc[j]);
