@@ -199,6 +199,35 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.Empty(r.tvtr);
         Assert.False(File.Exists(f.BookingFile(r)));
     }
+
+    [Fact]
+    public void ElementLogs_AreReadByTheElementId()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        int element = new Random().Next(100000, 900000);
+        db.logsInsertSQL(new logs { type = 1, idElt = element, idUser = 7, Param1 = "seen" });
+
+        List<logs> read = db.getlogsSQL(element, 1, 1, DateTime.Today, DateTime.Today, "");
+
+        logs l = Assert.Single(read);
+        Assert.Equal(element, l.idElt);
+        Assert.Equal("seen", l.Param1);
+    }
+
+    [Fact]
+    public void MessageItems_AddedTogether_KeepTheirLongText()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        int dashboard = new Random().Next(100000, 900000);
+        string text = new string('m', 300);
+        var m = new TVTMessage();
+        m.ldi.Add(new TVTMessageItem { dashboard = dashboard, name = "news", Param1 = text, dt = DateTime.Now });
+
+        db.TELREVEXMessageItemAddAllSQL(m);
+
+        TVTMessageItem read = Assert.Single(db.getTVTMessageItemListSQL(dashboard));
+        Assert.Equal(text, read.Param1);
+    }
 }
 
 // A database of its own: an iCal event without a location has no id, and traiteStats takes such an
