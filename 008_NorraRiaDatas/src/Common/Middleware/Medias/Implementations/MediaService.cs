@@ -926,7 +926,8 @@ namespace NorraRia.Datas.Common.Middleware.Medias.Implementations
                                     var level7 = myTVTUser.R.rights[startRight + i7];
                                     if (level7 != 0)
                                     {
-                                        mi = await _mediaItemRepository.GetByIdAsync(id);
+                                        root = await getFullMediaItemName(level7, "");
+                                        mi = await _mediaItemRepository.GetByIdAsync(level7);
                                         if (mi == null)
                                         {                                            
                                             break;
@@ -3115,7 +3116,7 @@ namespace NorraRia.Datas.Common.Middleware.Medias.Implementations
                         // service returns null, the original is moved back under res and keeps its
                         // timestamp.
                         File.Move(res, final);
-                        var tr1 = await _thumbnailService.GenerateThumbnailAsync(res1, temp, THUMB_SIZE, THUMB_SIZE);
+                        var tr1 = await _thumbnailService.GenerateThumbnailAsync(final, res, mi.sizex, mi.sizey);
                         if (tr1 == null)
                         {
                             AjouteDebug("updateThumbnail cannot reduce " + res1);
