@@ -29,7 +29,7 @@ namespace NorraRia.Datas.Common.Services.Scheduling
             using var command = new SqlCommand(
                 "DELETE FROM TaskLocks WHERE ExpiresAt < GETUTCDATE(); " +
                 "INSERT INTO TaskLocks (TaskId, LockedBy, LockedAt, ExpiresAt) SELECT @TaskId, @InstanceId, GETUTCDATE(), DATEADD(SECOND, @LockDuration, GETUTCDATE()) " +
-                "WHERE NOT EXISTS (SELECT 1 FROM TaskLocks WHERE TaskId = @TaskId); SELECT @@ROWCOUNT;", connection);
+                "WHERE NOT EXISTS (SELECT 1 FROM TaskLocks WITH (UPDLOCK, HOLDLOCK) WHERE TaskId = @TaskId); SELECT @@ROWCOUNT;", connection);
             command.Parameters.AddWithValue("@TaskId", taskId);
             command.Parameters.AddWithValue("@InstanceId", instanceId);
             command.Parameters.AddWithValue("@LockDuration", (int)duration.TotalSeconds);
