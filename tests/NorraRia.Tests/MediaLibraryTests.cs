@@ -41,6 +41,38 @@ namespace NorraRia.Tests
         }
 
         [Fact]
+        public async Task DirectorySearchListsOnlyTheDirectoriesOfItsCompany()
+        {
+            using IServiceScope scope = _app.Services.CreateScope();
+            IMediaItemRepository repository = scope.ServiceProvider.GetRequiredService<IMediaItemRepository>();
+            string suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+            MediaItems own = await repository.CreateAsync(new MediaItems { type = 1, dirType = 1, level = 0, name = "own" + suffix }, "tester");
+            _app.Scalar("INSERT INTO MediaItems (type, dirType, level, name, company_ID) VALUES (1, 1, 0, @name, 2)", ("@name", "other" + suffix));
+
+            List<MediaItems> found = await repository.SearchByTextAsync("", 1, 0, 2, "", null, 0);
+            Assert.Contains(found, d => d.compteur == own.compteur);
+            Assert.DoesNotContain(found, d => d.name == "other" + suffix);
+        }
+
+        [Fact]
+        public async Task TimeBlockReadAndSavedAgainKeepsItsLevel()
+        {
+            using IServiceScope scope = _app.Services.CreateScope();
+            IScheduleRepository schedules = scope.ServiceProvider.GetRequiredService<IScheduleRepository>();
+            IScheduleElementRepository elements = scope.ServiceProvider.GetRequiredService<IScheduleElementRepository>();
+            int level = Random.Shared.Next(100000, 900000);
+            DateTime day = new DateTime(2026, 3, 3);
+            Schedule schedule = await schedules.CreateAsync(new Schedule { SName = "tuesday", SDay = day, SDValid = day, SType = 0, SLevel = level }, 1);
+            SElement block = await elements.CreateAsync(new SElement { SEName = "morning", _StartTime = day.AddHours(8), _EndTime = day.AddHours(12), ScheduleID = schedule.CompteurS, scheduleLevel = level }, 1);
+
+            SElement read = await elements.GetByIdAsync(block.CompteurSE);
+            read.SEName = "afternoon";
+            await elements.UpdateAsync(read, 1);
+
+            Assert.Equal(level, Convert.ToInt32(_app.Scalar("SELECT SLevel FROM ScheduleElements WHERE CompteurSE = @id", ("@id", block.CompteurSE))));
+        }
+
+        [Fact]
         public async Task ScheduleWithATimeBlockAndItsMediaIsReadBack()
         {
             using IServiceScope scope = _app.Services.CreateScope();
