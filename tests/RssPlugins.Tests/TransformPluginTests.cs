@@ -28,6 +28,12 @@ namespace RssPlugins.Tests
 <pubDate>Sat, 12 Dec 2026 10:00:00 GMT</pubDate></item>
 </channel></rss>";
 
+        private const string NamedZone = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<rss version=""2.0""><channel><title>News</title><link>http://127.0.0.1/</link><description>d</description>
+<item><title>Morning</title><link>http://127.0.0.1/m</link><description>Morning news</description>
+<pubDate>Sat, 12 Dec 2026 10:00:00 EST</pubDate></item>
+</channel></rss>";
+
         private static ServiceProvider Services(string mediasDir)
         {
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -69,6 +75,25 @@ namespace RssPlugins.Tests
                 var item = await RunAsync(scope.ServiceProvider, url, 77, mediasDir);
                 // MalformedRssFixerPlugin ran on the source feed: the RecordSet item has a title
                 Assert.Equal("Weekly news about the new tools", (string)item.Element("Title"));
+            }
+            finally
+            {
+                Directory.Delete(mediasDir, true);
+            }
+        }
+
+        [Fact]
+        public async Task PubDateWithANamedTimeZone_KeepsItsDate()
+        {
+            var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;
+            var (server, url) = LocalServer.Serve(NamedZone);
+            using var _ = server;
+            try
+            {
+                using var provider = Services(mediasDir);
+                using var scope = provider.CreateScope();
+                var item = await RunAsync(scope.ServiceProvider, url, 79, mediasDir);
+                Assert.Equal("Sat, 12 Dec 2026 15:00:00 GMT", (string)item.Element("PubDate"));
             }
             finally
             {
