@@ -11,8 +11,8 @@ namespace QuaviZo.sources
     {
         /// <summary>
         /// Brings the embedded database schema up to version 110. It reads the first row of
-        /// databaseVersion. If that row is missing or holds a lower version, it stores 110 and then
-        /// runs the table and column creation steps below.
+        /// databaseVersion. If that row is missing or holds a lower version, it runs the table and
+        /// column creation steps below and then stores 110.
         /// </summary>
         public void updateDatabaseDefinitionCE(ref SqlCeConnection myConnection)
         {
@@ -35,34 +35,22 @@ namespace QuaviZo.sources
                 if (!myReader.IsDBNull(1)) databaseVersion = myReader.GetInt32(1);
                 if (databaseVersion < currentDatabaseVersion)
                 {
-                    query = "UPDATE databaseVersion SET databaseVersion.[version]=" + currentDatabaseVersion.ToString() + ";";
-                    myCommand = new SqlCeCommand(query);
-                    myCommand.Connection = myConnection;
-                    myCommand.ExecuteNonQuery();
-                    myCommand.Dispose();
                     okMAJ = 1;
                 }
 
             }
             else
             {
-                // need to add the first record
-                query = "INSERT INTO databaseVersion([version]) VALUES (";
-                // The version is inserted as a quoted text literal, while the update path writes
-                // it as a bare number.
-                query = query + "'" + currentDatabaseVersion.ToString() + "');";
-                myCommand = new SqlCeCommand(query);
-                myCommand.Connection = myConnection;
-                myCommand.ExecuteNonQuery();
-                myCommand.Dispose();
-                okMAJ = 1;
+                // need to add the first record, after the steps below
+                okMAJ = 2;
             }
 
-            // This block runs only on the pass that raises or inserts the version. After the row
-            // holds 110, later calls skip it entirely. Any table or column added to this list
+            // This block runs only while the version is missing or lower; the version is written
+            // at its end, so a step that throws leaves it for the next call. After the row holds
+            // 110, later calls skip it entirely. Any table or column added to this list
             // therefore needs a higher currentDatabaseVersion, or databases already at 110 never
             // receive it.
-            if (okMAJ == 1)
+            if (okMAJ != 0)
             {
                 // There is no WHERE clause, so bufMemo1 is emptied on every row of mainOptions.
                 // The same applies to usersOptions below.
@@ -263,6 +251,17 @@ namespace QuaviZo.sources
                 createFieldCE(ref myConnection, "users", "headLevel", "INT");
                 createFieldCE(ref myConnection, "ScheduleLevels", "masterLevel", "INT");
                 createFieldCE(ref myConnection, "users", "bookingConfigurationNum", "INT");
+
+                if (okMAJ == 1)
+                    query = "UPDATE databaseVersion SET databaseVersion.[version]=" + currentDatabaseVersion.ToString() + ";";
+                else
+                    // The version is inserted as a quoted text literal, while the update path
+                    // writes it as a bare number.
+                    query = "INSERT INTO databaseVersion([version]) VALUES ('" + currentDatabaseVersion.ToString() + "');";
+                myCommand = new SqlCeCommand(query);
+                myCommand.Connection = myConnection;
+                myCommand.ExecuteNonQuery();
+                myCommand.Dispose();
             }
 
         }
