@@ -528,10 +528,10 @@ namespace QuaviZo.sources {
                     myData.Dispose();
  
                 }
-                // Moves at most one category per position value 0 to 20, taking the first match in
+                // Moves at most one category per position value 0 to 46, taking the first match in
                 // read order. Example: rows A (bufVX0 = 2), B (0, so it became 2 as the second row
                 // read) and C (1) come out as C, A, B, after the leading entry.
-                for (int k = 0; k <= 20; k++)
+                for (int k = 0; k <= 46; k++)
                 {
                     for (int l = 0; l < rc1.Count; l++)
                     {
@@ -544,8 +544,8 @@ namespace QuaviZo.sources {
 
                     }
                 }
-                // Categories left over (a repeated position value, or one above 20) keep their
-                // read order, which is catNum order, and go after the sorted ones.
+                // Categories left over (a repeated position value) keep their read order, which
+                // is catNum order, and go after the sorted ones.
                 for(int k=0;k< rc1.Count;k++)
                 {
                     r.Add(rc1[k]);
