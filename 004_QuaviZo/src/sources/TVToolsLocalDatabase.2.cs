@@ -728,7 +728,7 @@ namespace QuaviZo.sources
                         
                         // Seconds and smaller parts are dropped: a time of 14:05:59 is stored as
                         // 14:05.
-                        str = vl.date.ToString("yyyy-MM-dd HH:mm");
+                        str = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                         sqlcom = "UPDATE RensDate SET [val]='" + str + "' WHERE (([CompteurRensDate])=" + vl.numIDRensItem.ToString() + ");";
                         TELREVEX.AjouteDebug("update effectueModifsIDDate:" + sqlcom);
                         command = new SqlCeCommand(sqlcom);
@@ -739,7 +739,7 @@ namespace QuaviZo.sources
                 case 3: // add
                     {
                         
-                        str = vl.date.ToString("yyyy-MM-dd HH:mm");
+                        str = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                         sqlcom = "INSERT INTO RensDate([val],[numId],[numeroChamp]) VALUES (";
                         sqlcom = sqlcom + "'" + str + "',";
                         sqlcom = sqlcom + "'" + vl.numID.ToString() + "',";
