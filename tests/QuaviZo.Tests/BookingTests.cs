@@ -228,6 +228,39 @@ public class BookingTests : IClassFixture<BookingFixture>
         TVTMessageItem read = Assert.Single(db.getTVTMessageItemListSQL(dashboard));
         Assert.Equal(text, read.Param1);
     }
+
+    // the same core database (tables made by updateDatabaseDefinition): sites added with their day left empty, as a
+    // new GCMSite has it, or written out (GCMSites.jour is text)
+    [Theory]
+    [InlineData("")]
+    [InlineData("lundi")]
+    public void GcmSite_Added_IsStoredWithItsDay(string jour)
+    {
+        TVToolsLocalDatabase db = f.Database();
+        var site = new GCMSite { Name = "site " + Guid.NewGuid().ToString("N"), jour = jour };
+
+        db.GCMSiteAddSQL(site);
+
+        Assert.True(site.compteur > 0);
+        GCMSite stored = Assert.Single(db.getGCMSitesSQL(site.compteur));
+        Assert.Equal(site.Name, stored.Name);
+        Assert.Equal(jour, stored.jour);
+    }
+
+    // an emergency window saved for the first time (as DorvoMex saves it) keeps a text longer than 255 characters
+    [Fact]
+    public void EmergencyWindow_FirstSave_KeepsItsLongText()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        int databaseID = new Random().Next(1000000, int.MaxValue);
+        string text = new string('a', 300);
+        var em = new EmergencyTimes { databaseID = databaseID, recordID = 1, dtStart = DateTime.Today, dtEnd = DateTime.Today.AddHours(1), Param1 = text };
+
+        db.TVTEmergencyTimesUpdateSQL(em);
+
+        EmergencyTimes stored = Assert.Single(db.getEmergencyTimesListSQL(databaseID));
+        Assert.Equal(text, stored.Param1);
+    }
 }
 
 // A database of its own: an iCal event without a location has no id, and traiteStats takes such an
