@@ -261,6 +261,20 @@ public class BookingTests : IClassFixture<BookingFixture>
         EmergencyTimes stored = Assert.Single(db.getEmergencyTimesListSQL(databaseID));
         Assert.Equal(text, stored.Param1);
     }
+
+    // the full path of a media item whose parent folder is gone: the stored procedure ends
+    [Fact]
+    public void MediaFullPath_ParentGone_Ends()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        MediaItems mi = db.createMediaItems(987654, 1, 0, 0, "orphan.png", "orphan.png", 0, 0);
+        db.error = null;
+
+        string path = db.GetMediaFullPathSQL(mi.compteur);
+
+        Assert.Null(db.error);
+        Assert.EndsWith("orphan.png", path);
+    }
 }
 
 // A database of its own: an iCal event without a location has no id, and traiteStats takes such an
