@@ -697,7 +697,7 @@ namespace QuaviZo.sources
                     {
                         // Minute precision only: seconds and fractions are dropped on write, so a
                         // date read back can differ from the one held in memory.
-                        String myDate = vl.date.ToString("yyyy-MM-dd HH:mm");
+                        String myDate = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 
                         s = "UPDATE RensDate SET [val]='" + myDate + "' WHERE (([CompteurRensDate])=" + vl.numIDRensItem.ToString() + ");";
                         TVT.AjouteDebug("update effectueModifsIDDate:" + s);
@@ -710,7 +710,7 @@ namespace QuaviZo.sources
                     {
                         // Same minute-precision format as the update, so inserted and updated
                         // dates are stored alike.
-                        String myDate = vl.date.ToString("yyyy-MM-dd HH:mm");
+                        String myDate = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 
                         s = "INSERT INTO RensDate([val],[numId],[numeroChamp]) VALUES (";
                         s += "'" + myDate + "',";
