@@ -459,7 +459,7 @@ namespace QuaviZo.sources
                         // pas d'update sur l'id lui même !!!
                         
 
-                        string s = vl.date.ToString("yyyy-MM-dd HH:mm");
+                        string s = vl.date.ToString("yyyy-MM-ddTHH:mm:00", System.Globalization.CultureInfo.InvariantCulture);
                         sq_itm = "UPDATE RensDate SET [val]='" + s + "' WHERE (([CompteurRensDate])=" + vl.numIDRensItem.ToString() + ");";
                         TVT.AjouteDebug("update effectueModifsIDDate:" + sq_itm);
                         SqlCommand updateCommand = new SqlCommand(sq_itm);
@@ -470,7 +470,7 @@ namespace QuaviZo.sources
                     }
                 case 3: // Insert
                     {
-                        string s = vl.date.ToString("yyyy-MM-dd HH:mm");
+                        string s = vl.date.ToString("yyyy-MM-ddTHH:mm:00", System.Globalization.CultureInfo.InvariantCulture);
 
                         sq_itm = "INSERT INTO RensDate([val],[numId],[numeroChamp]) VALUES (";
                         sq_itm += "'" + s + "',";
