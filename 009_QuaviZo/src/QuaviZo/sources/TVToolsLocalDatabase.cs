@@ -780,9 +780,8 @@ namespace QuaviZo.sources
           break;
         case 2:
           // The value is written as an Access # date literal with minutes precision, so seconds
-          // and fractions are dropped. ':' in a custom format is the culture's time separator, so
-          // the text follows the current culture.
-          string str1 = vl.date.ToString("yyyy-MM-dd HH:mm");
+          // and fractions are dropped. The invariant culture keeps ':' as the time separator.
+          string str1 = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
           string str2 = "UPDATE RensDate SET [val]=#" + str1 + "# WHERE (([CompteurRensDate])=" + vl.numIDRensItem.ToString() + ");";
           this.TVT.AjouteDebug("update effectueModifsIDDate:" + str2);
           new OleDbCommand(str2)
@@ -791,7 +790,7 @@ namespace QuaviZo.sources
           }.ExecuteNonQuery();
           break;
         case 3:
-          string str3 = vl.date.ToString("yyyy-MM-dd HH:mm");
+          string str3 = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
           string str4 = "INSERT INTO RensDate([val],[numId],[numeroChamp]) VALUES (";
           string str5 = str4 + "#" + str3 + "#,";
           string str6 = str5 + "'" + vl.numID.ToString() + "',";
