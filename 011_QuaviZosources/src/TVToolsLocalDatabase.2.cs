@@ -577,7 +577,7 @@ namespace QuaviZo.sources
 					break;
 				case 2:
 					// The format keeps minutes only, so 14:05:59 is stored as 14:05.
-					string date = vl.date.ToString("yyyy-MM-dd HH:mm");
+					string date = vl.date.ToString("yyyy-MM-ddTHH:mm:00", System.Globalization.CultureInfo.InvariantCulture);
 					Commande = "UPDATE RensDate SET [val]='" + date + "'";
 					Commande += " WHERE (([CompteurRensDate])=" + vl.numIDRensItem.ToString() + ");";
 					TVT.AjouteDebug("update effectueModifsIDDate:" + Commande);
@@ -586,7 +586,7 @@ namespace QuaviZo.sources
 					int upd = myCommand.ExecuteNonQuery();
 					break;
 				case 3:
-					date = vl.date.ToString("yyyy-MM-dd HH:mm");
+					date = vl.date.ToString("yyyy-MM-ddTHH:mm:00", System.Globalization.CultureInfo.InvariantCulture);
 					Commande = "INSERT INTO RensDate([val],[numId],[numeroChamp]) VALUES (";
 					Commande += "'" + date +"',";
 					Commande += "'" + vl.numID.ToString() + "',";
