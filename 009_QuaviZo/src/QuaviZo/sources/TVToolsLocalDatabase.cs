@@ -127,11 +127,11 @@ namespace QuaviZo.sources
               oleDbDataReader.Close();
               oleDbDataReader.Dispose();
             }
-            // Only positions 0 to 20 are placed here, in ascending order, and only the first
-            // category holding each position is taken. Duplicates and positions 21 to 46 fall
-            // through to the tail in catNum order. For example, positions [3, 1, 1] for A, B, C
+            // Positions 0 to 46 are placed here, in ascending order, and only the first
+            // category holding each position is taken. Duplicates fall through to the tail in
+            // catNum order. For example, positions [3, 1, 1] for A, B, C
             // give [header, B, A, C].
-            for (int index1 = 0; index1 <= 20; ++index1)
+            for (int index1 = 0; index1 <= 46; ++index1)
             {
               for (int index2 = 0; index2 < rensCategoryList2.Count; ++index2)
               {
