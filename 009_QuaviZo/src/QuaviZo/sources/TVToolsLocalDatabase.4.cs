@@ -454,11 +454,11 @@ namespace QuaviZo.sources {
                     myReader.Dispose(); // fermeture du reader faire des que possible pour liberer des ressources 
                 }
 
-                // Fills positions 0 to 20 in order, taking only the first category whose bufVX[0]
-                // equals each position. Duplicates, positions above 20 and negative positions are
-                // appended afterwards in read order. Example: positions 3,1,1,25 read as A,B,C,D
-                // give [pseudo, B, A, C, D].
-                for (int i = 0; i <= 20; i++) {
+                // Fills positions 0 to 46 in order, taking only the first category whose bufVX[0]
+                // equals each position. Duplicates and negative positions are appended afterwards
+                // in read order. Example: positions 3,1,1,25 read as A,B,C,D give
+                // [pseudo, B, A, D, C].
+                for (int i = 0; i <= 46; i++) {
                     for (int j = 0; j < arlw.Count; j++) {
                         if (arlw[j]._bufVX[0] == i) {
                             arl.Add(arlw[j]);
