@@ -79,16 +79,8 @@ namespace QuaviZo.sources
                     // whatever is stored, and a stored value above 186 is overwritten with 186.
                     if (iVer1 < iVer || force)
                     {
-                        // The new version is written before any table or column is added, and
-                        // nothing here runs in a transaction. If a later step throws, the catch
-                        // ends the method with 186 already stored, so a normal call will not retry
-                        // the remaining schema work; only a call with force set runs it again. The
-                        // UPDATE has no WHERE clause, so every row of databaseVersion gets the new
-                        // value.
-                        SqlCommand updateCommand2 = new SqlCommand("UPDATE databaseVersion SET databaseVersion.[version]=" + iVer.ToString() + ";");
-                        updateCommand2.Connection = myConnection;
-                        updateCommand2.ExecuteNonQuery();
-                        updateCommand2.Dispose();
+                        // The new version is written only after the schema work below, so a step
+                        // that throws leaves it for the next call.
 
                         // iTrue gates the schema work below. It is set on the upgrade path and
                         // when the version row is first inserted.
@@ -102,19 +94,12 @@ namespace QuaviZo.sources
                     myReader.Close();
                     myReader.Dispose();
 
-                    // This is reached only when databaseVersion is empty. The value is sent as a
-                    // quoted string and SQL Server converts it to the column's type. Only
-                    // [version] is set, so other columns take their defaults. iVer1 stays 0 and is
-                    // logged as 0.
-                    SqlCommand addCommand = new SqlCommand("INSERT INTO databaseVersion([version]) VALUES (" + "'" + iVer.ToString() + "');");
-                    addCommand.Connection = myConnection;
-                    addCommand.ExecuteNonQuery();
-                    addCommand.Dispose();
-
-                    iTrue = 1;
+                    // This is reached only when databaseVersion is empty; its row is inserted after
+                    // the schema work below. iVer1 stays 0 and is logged as 0.
+                    iTrue = 2;
                 }
 
-                if (iTrue == 1)
+                if (iTrue != 0)
                 {
                   
 
@@ -663,7 +648,14 @@ namespace QuaviZo.sources
                     createFieldSQL(ref myConnection, "RoomEvents", "siteName", "NVARCHAR(512)");
                     createFieldSQL(ref myConnection, "RoomEvents", "roomName", "NVARCHAR(512)");
 
-                    
+                    // The UPDATE has no WHERE clause, so every row of databaseVersion gets the new
+                    // value. The inserted value is sent as a quoted string and SQL Server converts it.
+                    SqlCommand versionCommand = new SqlCommand(iTrue == 1
+                        ? "UPDATE databaseVersion SET databaseVersion.[version]=" + iVer.ToString() + ";"
+                        : "INSERT INTO databaseVersion([version]) VALUES (" + "'" + iVer.ToString() + "');");
+                    versionCommand.Connection = myConnection;
+                    versionCommand.ExecuteNonQuery();
+                    versionCommand.Dispose();
 
                 }
 
