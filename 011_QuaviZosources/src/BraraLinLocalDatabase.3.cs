@@ -80,14 +80,8 @@ namespace QuaviZo.sources
                     // database that stored 205 is rewritten to 202.
                     if (version < TVTSchedulerVersion || force == true)
                     {
-
-                        SqlCommand versionCommand
-                            = new SqlCommand("UPDATE databaseVersion SET databaseVersion.[version]=" + TVTSchedulerVersion.ToString() + ";");
-                        versionCommand.Connection = myConnection;
-                        versionCommand.ExecuteNonQuery();
-                        versionCommand.Dispose();
-                        // forceUpdate is set to 1 on both paths that write the version. The pass
-                        // below depends only on this flag, not on force directly.
+                        // forceUpdate is set on both paths that write the version, after the pass
+                        // below. The pass depends only on this flag, not on force directly.
                         forceUpdate = 1;
                     }
 
@@ -96,16 +90,11 @@ namespace QuaviZo.sources
                 {
                     MyReader2.Close();
                     MyReader2.Dispose();
-                    // When databaseVersion is empty, one row is inserted with the current number
-                    // and the pass runs as on a first install.
-                    SqlCommand versionCommand
-                        = new SqlCommand("INSERT INTO databaseVersion([version]) VALUES (" + "'" + TVTSchedulerVersion.ToString() + "');");
-                    versionCommand.Connection = myConnection;
-                    versionCommand.ExecuteNonQuery();
-                    versionCommand.Dispose();
-                    forceUpdate = 1;
+                    // When databaseVersion is empty, the pass runs as on a first install and one row
+                    // is inserted with the current number after it.
+                    forceUpdate = 2;
                 }
-                if (forceUpdate == 1)
+                if (forceUpdate != 0)
                 {
                     // version still holds the value read before the update. On the insert path it
                     // was never read, so the log shows 0.
@@ -731,6 +720,15 @@ namespace QuaviZo.sources
                     createFieldSQL(ref myConnection, "SendState3", "scheduleName", "NVARCHAR(512)");
                     createFieldSQL(ref myConnection, "SendState3", "eltName", "NVARCHAR(512)");
                     createFieldSQL(ref myConnection, "SendState3", "eltSince", "INT");
+
+                    // The version is written only after the pass, so a step that throws leaves it
+                    // for the next call.
+                    SqlCommand versionCommand = new SqlCommand(forceUpdate == 1
+                        ? "UPDATE databaseVersion SET databaseVersion.[version]=" + TVTSchedulerVersion.ToString() + ";"
+                        : "INSERT INTO databaseVersion([version]) VALUES (" + "'" + TVTSchedulerVersion.ToString() + "');");
+                    versionCommand.Connection = myConnection;
+                    versionCommand.ExecuteNonQuery();
+                    versionCommand.Dispose();
                 }
             }
             catch (Exception e)
