@@ -48,7 +48,7 @@ namespace QuaviZo.sources
             {
                 // Créer une procédure stockée SQL pour récupérer le chemin complet d'un média avec plus d'options de recherche
                 string createProcedureQuery = @"
--- Version: 1.0.2
+-- Version: 1.0.3
 CREATE PROCEDURE GetMediaFullPath
     @mediaCompteur INT,
     @includeTitles BIT = 0  -- Nouveau paramètre pour inclure les titres au lieu des noms si disponibles
@@ -80,6 +80,7 @@ BEGIN
     WHILE (@RootFound = 0)
     BEGIN
         -- Obtenir le parent (level) du média courant
+        SET @CurrentLevel = NULL;
         SELECT TOP 1 @CurrentLevel = level
         FROM [MediaItems]
         WHERE compteur = @CurrentCompteur
@@ -204,7 +205,7 @@ END";
             {
                 // Créer une procédure stockée SQL pour récupérer l'ID (compteur) à partir d'un chemin complet
                 string createProcedureQuery = @"
--- Version: 1.0.1
+-- Version: 1.0.2
 CREATE PROCEDURE GetMediaIdFromPath
     @fullPath NVARCHAR(MAX),
     @type INT = 1  -- Paramètre de type avec valeur par défaut 1 (Medias)
@@ -276,7 +277,7 @@ BEGIN
     DECLARE @RootName NVARCHAR(255);
     SELECT @RootName = Name FROM @PathParts WHERE Id = 1;
     
-    IF LOWER(@RootName) <> LOWER(@ExpectedRootName)
+    IF @RootName IS NULL OR LOWER(@RootName) <> LOWER(@ExpectedRootName)
     BEGIN
         -- Le chemin doit commencer par la racine attendue
         RAISERROR('Le chemin doit commencer par ''%s'' pour le type %d', 16, 1, @ExpectedRootName, @type);
@@ -719,7 +720,7 @@ END";
         }
 
         /// <summary>
-        /// Makes sure GetFullScheduleLevelName exists at version 1.1.1, creating it or replacing
+        /// Makes sure GetFullScheduleLevelName exists at version 1.1.2, creating it or replacing
         /// any other version. Every error is caught and logged, never thrown.
         /// </summary>
         public void EnsureGetFullScheduleLevelNameProcedureExists()
@@ -743,7 +744,7 @@ END";
                     currentVersion = GetProcedureVersion(connection, "GetFullScheduleLevelName");
 
                     // Si la version est différente, supprimer la procédure existante
-                    if (currentVersion != "1.1.1")
+                    if (currentVersion != "1.1.2")
                     {
                         // A failed drop is only logged, so the create that follows will then fail
                         // on an object that already exists. That failure is logged too, and the
@@ -777,7 +778,7 @@ END";
         }
 
         /// <summary>
-        /// Installs version 1.1.1 of GetFullScheduleLevelName. The "-- Version" line inside the
+        /// Installs version 1.1.2 of GetFullScheduleLevelName. The "-- Version" line inside the
         /// text is what GetProcedureVersion is compared against, so it has to change whenever the
         /// body changes. Failures are only logged.
         /// </summary>
@@ -787,7 +788,7 @@ END";
             {
                 // Créer une procédure stockée SQL qui reproduit la logique de GetFullName
                 string createProcedureQuery = @"
--- Version: 1.1.1
+-- Version: 1.1.2
 CREATE PROCEDURE GetFullScheduleLevelName
     @LevelId INT,
     @CompanyId INT = NULL,
@@ -838,6 +839,7 @@ BEGIN
     WHILE (1=1)
     BEGIN
         -- Obtenir le parent (level) du niveau courant
+        SET @CurrentLevel = NULL;
         SELECT TOP 1 @CurrentLevel = level
         FROM ScheduleLevels
         WHERE compteur = @CurrentId
