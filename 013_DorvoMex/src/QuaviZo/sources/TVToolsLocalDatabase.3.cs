@@ -635,7 +635,7 @@ namespace QuaviZo.sources{
                 if (getMediaProcedureExists)
                 {
                     currentVersion = GetProcedureVersion(myConnection, "GetMediaFullPath");
-                    if (currentVersion != "1.0.2") // Version actuelle de la procédure
+                    if (currentVersion != "1.0.3") // Version actuelle de la procédure
                     {
                         DropProcedure(myConnection, "GetMediaFullPath");
                         getMediaProcedureExists = false;
@@ -645,7 +645,7 @@ namespace QuaviZo.sources{
                 if (getMediaIdProcedureExists)
                 {
                     currentGetMediaIdVersion = GetProcedureVersion(myConnection, "GetMediaIdFromPath");
-                    if (currentGetMediaIdVersion != "1.0.1") // Version actuelle de la procédure
+                    if (currentGetMediaIdVersion != "1.0.2") // Version actuelle de la procédure
                     {
                         DropProcedure(myConnection, "GetMediaIdFromPath");
                         getMediaIdProcedureExists = false;
