@@ -407,8 +407,8 @@ namespace QuaviZo.sources{
                     myCommand.Parameters.Add("@AuthorId", SqlDbType.Int).Value = demande.AuthorId;
                     myCommand.Parameters.Add("@AuthorName", SqlDbType.NVarChar, 512).Value = demande.AuthorName ?? "";
                     myCommand.Parameters.Add("@Title", SqlDbType.NVarChar, 512).Value = demande.Title ?? "";
-                    myCommand.Parameters.Add("@ContentForFrontEnd", SqlDbType.Text).Value = demande.ContentForFrontEnd ?? "";
-                    myCommand.Parameters.Add("@Extra", SqlDbType.Text).Value = demande.Extra ?? "";
+                    myCommand.Parameters.Add("@ContentForFrontEnd", SqlDbType.NVarChar, -1).Value = demande.ContentForFrontEnd ?? "";
+                    myCommand.Parameters.Add("@Extra", SqlDbType.NVarChar, -1).Value = demande.Extra ?? "";
                     myCommand.Parameters.Add("@StoreName", SqlDbType.NVarChar, 512).Value = demande.StoreName ?? "";
                     myCommand.Parameters.Add("@CategoryId", SqlDbType.Int).Value = demande.CategoryId;
                     myCommand.Parameters.Add("@CategoryName", SqlDbType.NVarChar, 512).Value = demande.CategoryName ?? "";
