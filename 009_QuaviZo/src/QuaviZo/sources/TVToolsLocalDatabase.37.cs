@@ -68,7 +68,7 @@ namespace QuaviZo.sources
                 myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param5;
                 // Param6 is sent as Text, not NVarChar(4000), so its length is not capped at 4000
                 // like Param1 to Param5.
-                myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6;
+                myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6 ?? "";
                 // lastStat is sent as SQL datetime, which only takes dates from the year 1753 on.
                 // An earlier value makes the INSERT fail and the room is not stored.
                 myCommand.Parameters.Add("@lastStat", System.Data.SqlDbType.DateTime).Value = user.lastStat;
@@ -150,7 +150,7 @@ namespace QuaviZo.sources
                     myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param3;
                     myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param4;
                     myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param5;
-                    myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6;
+                    myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6 ?? "";
                     myCommand.Parameters.Add("@lastStat", System.Data.SqlDbType.DateTime).Value = user.lastStat;
 
                     myCommand.Connection = myConnection;
