@@ -678,7 +678,7 @@ namespace QuaviZo.sources
                 myCommand.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
                 // Param6 is bound as the legacy Text type with no size, unlike Param1..Param5,
                 // which are limited to 4000 characters.
-                myCommand.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                myCommand.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 ?? "";
 
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
