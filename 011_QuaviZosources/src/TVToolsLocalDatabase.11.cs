@@ -82,7 +82,7 @@ namespace QuaviZo.sources
                         myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param5;
                         // Param6 is sent as the legacy Text type. The other Param fields are
                         // NVarChar capped at 4000.
-                        myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6;
+                        myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6 ?? "";
 
                         myCommand.Parameters.Add("@lastStat", System.Data.SqlDbType.DateTime).Value = user.lastStat;
 
