@@ -591,7 +591,7 @@ namespace QuaviZo.sources
                     myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param5;
                      // Param6 is sent as Text, unlike Param1 to Param5, which are sent as NVarChar
                      // of 4000.
-                     myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6;
+                     myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6 ?? "";
                     myCommand.Parameters.Add("@maDate", SqlDbType.DateTime).Value = DateTime.Now;
 
                     myCommand.Connection = myConnection;
@@ -812,7 +812,7 @@ namespace QuaviZo.sources
                     myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param3;
                     myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param4;
                     myCommand.Parameters.Add("@Param5",SqlDbType.NVarChar, 4000).Value = user.Param5;
-                     myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6;
+                     myCommand.Parameters.Add("@Param6", System.Data.SqlDbType.Text).Value = user.Param6 ?? "";
                     myCommand.Parameters.Add("@lastStat", SqlDbType.DateTime).Value = user.lastStat;
                     // lastModifiedEvent starts at the local time of the insert. lastStat is taken
                     // from the caller.
