@@ -226,7 +226,7 @@ namespace QuaviZo.sources
                                 myCommand1.Parameters.Add("@endDate", SqlDbType.DateTime).Value = rs.endDate;
                                 myCommand1.Parameters.Add("@title", SqlDbType.NVarChar, 255).Value = rs.title;
                                 myCommand1.Parameters.Add("@author", SqlDbType.NVarChar, 255).Value = rs.author;
-                                myCommand1.Parameters.Add("@evId", SqlDbType.NVarChar, 4000).Value = rs.eventId;
+                                myCommand1.Parameters.Add("@evId", SqlDbType.NVarChar, 4000).Value = rs.eventId ?? "";
 
                                 myCommand1.Connection = myConnec;
                                 myCommand1.ExecuteNonQuery();
@@ -271,7 +271,7 @@ namespace QuaviZo.sources
                                 myCommand1.Parameters.Add("@endDate", SqlDbType.DateTime).Value = rs.endDate;
                                 myCommand1.Parameters.Add("@title", SqlDbType.NVarChar, 255).Value = rs.title;
                                 myCommand1.Parameters.Add("@author", SqlDbType.NVarChar, 255).Value = rs.author;
-                                myCommand1.Parameters.Add("@evId", SqlDbType.NVarChar, 4000).Value = rs.eventId;
+                                myCommand1.Parameters.Add("@evId", SqlDbType.NVarChar, 4000).Value = rs.eventId ?? "";
 
                                 myCommand1.Connection = myConnec;
                                 myCommand1.ExecuteNonQuery();
