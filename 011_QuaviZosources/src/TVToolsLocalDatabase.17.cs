@@ -195,7 +195,7 @@ namespace QuaviZo.sources
                                 // value.
                                 myExecuteQuery.Parameters.Add("@title", System.Data.SqlDbType.NVarChar, 255).Value = rs.title;
                                 myExecuteQuery.Parameters.Add("@author", System.Data.SqlDbType.NVarChar, 255).Value = rs.author;
-                                myExecuteQuery.Parameters.Add("@evId",System.Data.SqlDbType.NVarChar,4000).Value = rs.eventId;
+                                myExecuteQuery.Parameters.Add("@evId",System.Data.SqlDbType.NVarChar,4000).Value = rs.eventId ?? "";
                                 myExecuteQuery.Connection = myConnection;
                                 myExecuteQuery.ExecuteNonQuery();
                                 
@@ -242,7 +242,7 @@ namespace QuaviZo.sources
                                 myExecuteQuery.Parameters.Add("@endDate", System.Data.SqlDbType.DateTime).Value = rs.endDate;
                                 myExecuteQuery.Parameters.Add("@title", System.Data.SqlDbType.NVarChar, 255).Value = rs.title;
                                 myExecuteQuery.Parameters.Add("@author", System.Data.SqlDbType.NVarChar, 255).Value = rs.author;
-                                myExecuteQuery.Parameters.Add("@evId", System.Data.SqlDbType.NVarChar, 4000).Value = rs.eventId;
+                                myExecuteQuery.Parameters.Add("@evId", System.Data.SqlDbType.NVarChar, 4000).Value = rs.eventId ?? "";
                                 myExecuteQuery.Connection = myConnection;
                                 myExecuteQuery.ExecuteNonQuery();
                                 myExecuteQuery.Dispose();
