@@ -66,11 +66,11 @@ namespace QuaviZo.sources
                                         // "?" order in the statement above: name, then Param1 to
                                         // Param5.
                                         command.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = it.name;
-                                        command.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = it.Param1;
-                                        command.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = it.Param2;
-                                        command.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = it.Param3;
-                                        command.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = it.Param4;
-                                        command.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = it.Param5;
+                                        command.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = it.Param1;
+                                        command.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = it.Param2;
+                                        command.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = it.Param3;
+                                        command.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = it.Param4;
+                                        command.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = it.Param5;
                                         command.Connection = conn;
                                         command.ExecuteNonQuery();
 
@@ -356,11 +356,11 @@ namespace QuaviZo.sources
 
                     SqlCeCommand command = new SqlCeCommand(sqlstatement);
                     command.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = user.name;
-                    command.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1;
-                    command.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2;
-                    command.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3;
-                    command.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4;
-                    command.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = user.Param5;
+                    command.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
+                    command.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
+                    command.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
+                    command.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
+                    command.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
                     command.Connection = conn;
                     command.ExecuteNonQuery();
 
@@ -439,11 +439,11 @@ namespace QuaviZo.sources
 
                         SqlCeCommand command = new SqlCeCommand(sqlstatement);
                         command.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = it.name;
-                        command.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = it.Param1;
-                        command.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = it.Param2;
-                        command.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = it.Param3;
-                        command.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = it.Param4;
-                        command.Parameters.Add("@Param5", SqlDbType.NVarChar, 255).Value = it.Param5;
+                        command.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = it.Param1;
+                        command.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = it.Param2;
+                        command.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = it.Param3;
+                        command.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = it.Param4;
+                        command.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = it.Param5;
                         command.Connection = conn;
                         command.ExecuteNonQuery();
 
