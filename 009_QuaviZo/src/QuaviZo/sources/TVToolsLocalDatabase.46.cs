@@ -47,11 +47,11 @@ namespace QuaviZo.sources
 
                             myCommand.Parameters.Add("@maDate", System.Data.SqlDbType.DateTime).Value = item.dt;
                             myCommand.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = item.name;
-                            myCommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 255).Value = item.Param1;
-                            myCommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 255).Value = item.Param2;
-                            myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 255).Value = item.Param3;
-                            myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 255).Value = item.Param4;
-                            myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 255).Value = item.Param5;
+                            myCommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 4000).Value = item.Param1;
+                            myCommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 4000).Value = item.Param2;
+                            myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = item.Param3;
+                            myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = item.Param4;
+                            myCommand.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000).Value = item.Param5;
                             myCommand.Connection = myConnection;
 
                             int result = myCommand.ExecuteNonQuery();
