@@ -292,8 +292,7 @@ namespace QuaviZo.sources {
                     break;
 
                 case (int)TVTdefs.VAL_ID.AJOUT:
-                    // Only nomChamp is bound on insert; paramSEI is not written by this statement.
-                    sql = "INSERT INTO RensFields([nomChamp],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,";
+                    sql = "INSERT INTO RensFields([nomChamp],[paramSEI],[typeChamp],[ordreChamp],[typeCategorieID]) VALUES (?,?,";
 
                     sql = sql + "'" + vl.typeChamp.ToString() + "',";
                     sql = sql + "'" + vl.ordreChamp.ToString() + "',";
@@ -309,6 +308,16 @@ namespace QuaviZo.sources {
                         int l = vl.nomsChamp.Length;
                         l++;
                         myCommand.Parameters.Add("@nomChamp", SqlDbType.NVarChar, l * 2).Value = vl.nomsChamp;
+                    }
+                    if (vl.paramSEI == null || vl.paramSEI == "")
+                    {
+                        myCommand.Parameters.Add("@paramSEI", SqlDbType.NVarChar, 255).Value = "";
+                    }
+                    else
+                    {
+                        int l = vl.paramSEI.Length;
+                        l++;
+                        myCommand.Parameters.Add("@paramSEI", SqlDbType.NVarChar, l * 2).Value = vl.paramSEI;
                     }
 
                     myCommand.Connection = myConnection;
