@@ -459,10 +459,10 @@ namespace QuaviZo.sources
                         myCommand = new SqlCommand(lq);
                         myCommand.Parameters.Add("@dtStart", System.Data.SqlDbType.DateTime).Value = user.dtStart;
                         myCommand.Parameters.Add("@dtEnd", System.Data.SqlDbType.DateTime).Value = user.dtEnd;
-                        myCommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 255).Value = user.Param1;
-                        myCommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 255).Value = user.Param2;
-                        myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 255).Value = user.Param3;
-                        myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 255).Value = user.Param4;
+                        myCommand.Parameters.Add("@Param1", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param1;
+                        myCommand.Parameters.Add("@Param2", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param2;
+                        myCommand.Parameters.Add("@Param3", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param3;
+                        myCommand.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000).Value = user.Param4;
                         myCommand.Connection = myConnection;
                         myCommand.ExecuteNonQuery();
                         //get insert id
