@@ -103,8 +103,6 @@ namespace QuaviZo.sources
                         // The dates go in as SQL DateTime here, as in the INSERT branch.
                         myCommand.Parameters.Add("@dtStart", SqlDbType.DateTime).Value = user.dtStart;
                         myCommand.Parameters.Add("@dtEnd", SqlDbType.DateTime).Value = user.dtEnd;
-                        // The update declares the text parameters as NVarChar(4000), while the
-                        // insert below declares them as NVarChar(255).
                         myCommand.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
                         myCommand.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
                         myCommand.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
@@ -136,10 +134,10 @@ namespace QuaviZo.sources
 
                         myCommand.Parameters.Add("@dtStart", SqlDbType.DateTime).Value = user.dtStart;
                         myCommand.Parameters.Add("@dtEnd", SqlDbType.DateTime).Value = user.dtEnd;
-                        myCommand.Parameters.Add("@Param1", SqlDbType.NVarChar, 255).Value = user.Param1;
-                        myCommand.Parameters.Add("@Param2", SqlDbType.NVarChar, 255).Value = user.Param2;
-                        myCommand.Parameters.Add("@Param3", SqlDbType.NVarChar, 255).Value = user.Param3;
-                        myCommand.Parameters.Add("@Param4", SqlDbType.NVarChar, 255).Value = user.Param4;
+                        myCommand.Parameters.Add("@Param1", SqlDbType.NVarChar, 4000).Value = user.Param1;
+                        myCommand.Parameters.Add("@Param2", SqlDbType.NVarChar, 4000).Value = user.Param2;
+                        myCommand.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
+                        myCommand.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
 
                         myCommand.Connection = myConnection;
                         myCommand.ExecuteNonQuery();
