@@ -924,12 +924,12 @@ namespace QuaviZo.sources
                     myReader.Dispose();
                 }
 
-                // Slots 0 to 20 are filled in order, each with the first remaining category
-                // holding that slot. A second category with the same slot, and any slot from 21 to
-                // 46, is appended after this in catNum order. Example: A (0, so slot 1), B (slot
-                // 3), C (slot 3), D (slot 25) gives A, B, C, D. Slot 0 itself never matches
-                // because zeros were replaced above.
-                for (int i = 0; i <= 20; i++)
+                // Slots 0 to 46 are filled in order, each with the first remaining category
+                // holding that slot. A second category with the same slot is appended after this
+                // in catNum order. Example: A (0, so slot 1), B (slot 3), C (slot 3), D (slot
+                // 25) gives A, B, D, C. Slot 0 itself never matches because zeros were replaced
+                // above.
+                for (int i = 0; i <= 46; i++)
                 {
                     for (int j = 0; j < rdata1.Count; j++)
                     {
