@@ -147,31 +147,18 @@ namespace QuaviZo.sources
 				if (myReader.IsDBNull(1) == false) {version=myReader.GetInt32(1);}
 				if (version < rev)
 				{
-				    // The version is raised before any table or field is added. An exception in a
-				    // later step therefore reaches the caller with the stored version already at
-				    // rev.
-				    SqlCeCommand myCommand1= new SqlCeCommand("UPDATE databaseVersion SET databaseVersion.[version]="+rev.ToString()+";");
-					myCommand1.Connection = myConnection;
-					myCommand1.ExecuteNonQuery();
-					myCommand1.Dispose();
 					bufVX=1;	
 				}
 			}
 			else
 			{
 
-				SqlCeCommand myCommand1= new SqlCeCommand("INSERT INTO databaseVersion([version]) VALUES ("
-				+"'"+rev.ToString()
-				+"');");
-				myCommand1.Connection = myConnection;
-				myCommand1.ExecuteNonQuery();
-				myCommand1.Dispose();
-				bufVX=1;	
+				bufVX=2;	
 			}
 
 			// Runs once per upgrade: bufMemo1 is cleared in every mainOptions and usersOptions row
 			// before tables and fields are added.
-			if (bufVX == 1)
+			if (bufVX != 0)
 			{
 			    SqlCeCommand myCommand3= new SqlCeCommand("UPDATE mainOptions SET mainOptions.[bufMemo1]=?;");
 				myCommand3.Parameters.Add("@bufMemo1", SqlDbType.NVarChar, 255).Value = ""; 
@@ -365,6 +352,12 @@ namespace QuaviZo.sources
 				createFieldCE(ref myConnection,"users","headLevel","INT");
 				createFieldCE(ref myConnection,"ScheduleLevels","masterLevel","INT");
 				createFieldCE(ref myConnection,"users","bookingConfigurationNum","INT");
+				// The version is written last, so a step that throws leaves it for the next call.
+				SqlCeCommand myCommand1= new SqlCeCommand("UPDATE databaseVersion SET databaseVersion.[version]="+rev.ToString()+";");
+				if (bufVX == 2) {myCommand1.CommandText = "INSERT INTO databaseVersion([version]) VALUES ('"+rev.ToString()+"');";}
+				myCommand1.Connection = myConnection;
+				myCommand1.ExecuteNonQuery();
+				myCommand1.Dispose();
 
 			}
 		}
