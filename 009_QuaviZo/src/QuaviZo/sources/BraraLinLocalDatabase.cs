@@ -41,8 +41,9 @@ namespace QuaviZo.sources
                 {
                     string mySQL;
                     System.Data.OleDb.OleDbCommand myCommand;
+                    // A row holding 0: the UPDATE after the steps below sets the version.
                     mySQL = "INSERT INTO databaseVersion([version]) VALUES (";
-                    mySQL = mySQL + "'" + newVersion.ToString() + "');";
+                    mySQL = mySQL + "'" + newVersionBase.ToString() + "');";
                     myCommand = new System.Data.OleDb.OleDbCommand(mySQL);
                     myCommand.Connection = myConnection;
                     myCommand.ExecuteNonQuery();
