@@ -165,8 +165,7 @@ namespace QuaviZo.sources
                         for (int j = 0; j < listeRes.Count; j++)
                         {
                             // Ids that came from a query with sort 0 have no stored entry. They
-                            // get a bare result holding only the id, with no columns array
-                            // assigned here.
+                            // get a bare result holding only the id and an empty columns array.
                             if (tableVal.ContainsKey(listeRes[j]))
                             {
                                 resL.Add(tableVal[listeRes[j]]);
@@ -174,6 +173,7 @@ namespace QuaviZo.sources
                             else
                             {
                                 RechercheElementRes localNewItem = new RechercheElementRes();
+                                localNewItem.columns = new RechercheElementResColumn[myQueryL.Count];
                                 localNewItem.id = listeRes[j];
                                 resL.Add(localNewItem);
                             }
