@@ -1143,8 +1143,8 @@ namespace QuaviZo.sources
                     // The full query text is logged on each call.
                     TVT.AjouteDebug("TVTIPTVChannelUpdate:" + myQuery);
                     SqlCommand myCommand = new SqlCommand(myQuery);
-                    myCommand.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 50).Value = user.name;
-                    myCommand.Parameters.Add("@logo", System.Data.SqlDbType.NVarChar, 50).Value = user.logo;
+                    myCommand.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 50).Value = user.name ?? "";
+                    myCommand.Parameters.Add("@logo", System.Data.SqlDbType.NVarChar, 50).Value = user.logo ?? "";
 
                     myCommand.Connection = myConnection;
                     myCommand.ExecuteNonQuery();
