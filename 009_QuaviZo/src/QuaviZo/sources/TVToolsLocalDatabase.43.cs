@@ -927,7 +927,7 @@ namespace QuaviZo.sources
                 myCommand.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
                 // Param6 is sent as Text, not NVarChar with a size like the other Param fields;
                 // the INSERT below does the same.
-                myCommand.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                myCommand.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 ?? "";
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 myCommand.Dispose();
@@ -995,7 +995,7 @@ namespace QuaviZo.sources
                 myCommand.Parameters.Add("@Param3", SqlDbType.NVarChar, 4000).Value = user.Param3;
                 myCommand.Parameters.Add("@Param4", SqlDbType.NVarChar, 4000).Value = user.Param4;
                 myCommand.Parameters.Add("@Param5", SqlDbType.NVarChar, 4000).Value = user.Param5;
-                myCommand.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6;
+                myCommand.Parameters.Add("@Param6", SqlDbType.Text).Value = user.Param6 ?? "";
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
                 // Same connection, straight after the insert, so the identity belongs to this
