@@ -199,4 +199,113 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.Empty(r.tvtr);
         Assert.False(File.Exists(f.BookingFile(r)));
     }
+
+    [Fact]
+    public void ElementLogs_AreReadByTheElementId()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        int element = new Random().Next(100000, 900000);
+        db.logsInsertSQL(new logs { type = 1, idElt = element, idUser = 7, Param1 = "seen" });
+
+        List<logs> read = db.getlogsSQL(element, 1, 1, DateTime.Today, DateTime.Today, "");
+
+        logs l = Assert.Single(read);
+        Assert.Equal(element, l.idElt);
+        Assert.Equal("seen", l.Param1);
+    }
+
+    [Fact]
+    public void MessageItems_AddedTogether_KeepTheirLongText()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        int dashboard = new Random().Next(100000, 900000);
+        string text = new string('m', 300);
+        var m = new TVTMessage();
+        m.ldi.Add(new TVTMessageItem { dashboard = dashboard, name = "news", Param1 = text, dt = DateTime.Now });
+
+        db.TELREVEXMessageItemAddAllSQL(m);
+
+        TVTMessageItem read = Assert.Single(db.getTVTMessageItemListSQL(dashboard));
+        Assert.Equal(text, read.Param1);
+    }
+
+    // the same core database (tables made by updateDatabaseDefinition): sites added with their day left empty, as a
+    // new GCMSite has it, or written out (GCMSites.jour is text)
+    [Theory]
+    [InlineData("")]
+    [InlineData("lundi")]
+    public void GcmSite_Added_IsStoredWithItsDay(string jour)
+    {
+        TVToolsLocalDatabase db = f.Database();
+        var site = new GCMSite { Name = "site " + Guid.NewGuid().ToString("N"), jour = jour };
+
+        db.GCMSiteAddSQL(site);
+
+        Assert.True(site.compteur > 0);
+        GCMSite stored = Assert.Single(db.getGCMSitesSQL(site.compteur));
+        Assert.Equal(site.Name, stored.Name);
+        Assert.Equal(jour, stored.jour);
+    }
+
+    // an emergency window saved for the first time (as DorvoMex saves it) keeps a text longer than 255 characters
+    [Fact]
+    public void EmergencyWindow_FirstSave_KeepsItsLongText()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        int databaseID = new Random().Next(1000000, int.MaxValue);
+        string text = new string('a', 300);
+        var em = new EmergencyTimes { databaseID = databaseID, recordID = 1, dtStart = DateTime.Today, dtEnd = DateTime.Today.AddHours(1), Param1 = text };
+
+        db.TVTEmergencyTimesUpdateSQL(em);
+
+        EmergencyTimes stored = Assert.Single(db.getEmergencyTimesListSQL(databaseID));
+        Assert.Equal(text, stored.Param1);
+    }
+
+    // the full path of a media item whose parent folder is gone: the stored procedure ends
+    [Fact]
+    public void MediaFullPath_ParentGone_Ends()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        MediaItems mi = db.createMediaItems(987654, 1, 0, 0, "orphan.png", "orphan.png", 0, 0);
+        db.error = null;
+
+        string path = db.GetMediaFullPathSQL(mi.compteur);
+
+        Assert.Null(db.error);
+        Assert.EndsWith("orphan.png", path);
+    }
+}
+
+// A database of its own: an iCal event without a location has no id, and traiteStats takes such an
+// event as already counted once the database holds any stat.
+[Collection("booking stand-in")]
+public class BookingStatsTests : IClassFixture<BookingFixture>
+{
+    readonly BookingFixture f;
+
+    public BookingStatsTests(BookingFixture f1)
+    {
+        f = f1;
+    }
+
+    [Fact]
+    public void ICalRoom_EventEndingAtMidnightTwoDaysLater_StoresItsFullMiddleDay()
+    {
+        string ics = Path.Combine(f.dir, Guid.NewGuid().ToString("N") + ".ics");
+        DateTime start = DateTime.Today.AddHours(9);
+        File.WriteAllText(ics, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//tests//EN\r\nBEGIN:VEVENT\r\nUID:seminar@tests\r\n" +
+            "DTSTART:" + start.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") + "\r\nDTEND:" + DateTime.Today.AddDays(2).ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") +
+            "\r\nSUMMARY:Seminar\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+        var (t, bat, r) = f.AddRoom(5, "", "seminar room", new Uri(ics).AbsoluteUri);
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+
+        bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
+        bs.traiteStats(t, bat, r, DateTime.Today);
+
+        List<RoomStat> stored = f.Database().getRoomStatSQL(r.id, DateTime.Today, DateTime.Today.AddDays(2));
+        Assert.Equal(2, stored.Count);
+        Assert.Contains(stored, s => s.hdeb == 9 * 60 && s.hfin == 1440 && s.jour == (int)DateTime.Today.DayOfWeek);
+        Assert.Contains(stored, s => s.hdeb == 0 && s.hfin == 1440 && s.jour == (int)DateTime.Today.AddDays(1).DayOfWeek);
+    }
 }

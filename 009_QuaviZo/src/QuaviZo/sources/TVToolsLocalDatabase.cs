@@ -127,11 +127,11 @@ namespace QuaviZo.sources
               oleDbDataReader.Close();
               oleDbDataReader.Dispose();
             }
-            // Only positions 0 to 20 are placed here, in ascending order, and only the first
-            // category holding each position is taken. Duplicates and positions 21 to 46 fall
-            // through to the tail in catNum order. For example, positions [3, 1, 1] for A, B, C
+            // Positions 0 to 46 are placed here, in ascending order, and only the first
+            // category holding each position is taken. Duplicates fall through to the tail in
+            // catNum order. For example, positions [3, 1, 1] for A, B, C
             // give [header, B, A, C].
-            for (int index1 = 0; index1 <= 20; ++index1)
+            for (int index1 = 0; index1 <= 46; ++index1)
             {
               for (int index2 = 0; index2 < rensCategoryList2.Count; ++index2)
               {
@@ -780,9 +780,8 @@ namespace QuaviZo.sources
           break;
         case 2:
           // The value is written as an Access # date literal with minutes precision, so seconds
-          // and fractions are dropped. ':' in a custom format is the culture's time separator, so
-          // the text follows the current culture.
-          string str1 = vl.date.ToString("yyyy-MM-dd HH:mm");
+          // and fractions are dropped. The invariant culture keeps ':' as the time separator.
+          string str1 = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
           string str2 = "UPDATE RensDate SET [val]=#" + str1 + "# WHERE (([CompteurRensDate])=" + vl.numIDRensItem.ToString() + ");";
           this.TVT.AjouteDebug("update effectueModifsIDDate:" + str2);
           new OleDbCommand(str2)
@@ -791,7 +790,7 @@ namespace QuaviZo.sources
           }.ExecuteNonQuery();
           break;
         case 3:
-          string str3 = vl.date.ToString("yyyy-MM-dd HH:mm");
+          string str3 = vl.date.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
           string str4 = "INSERT INTO RensDate([val],[numId],[numeroChamp]) VALUES (";
           string str5 = str4 + "#" + str3 + "#,";
           string str6 = str5 + "'" + vl.numID.ToString() + "',";
