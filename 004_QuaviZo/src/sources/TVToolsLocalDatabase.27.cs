@@ -41,8 +41,16 @@ namespace QuaviZo.sources
             }
             else
             {
-                // need to add the first record, after the steps below
-                okMAJ = 2;
+                // need to add the first record; it holds 0 until the steps below have run
+                query = "INSERT INTO databaseVersion([version]) VALUES (";
+                // The version is inserted as a quoted text literal, while the update path writes
+                // it as a bare number.
+                query = query + "'0');";
+                myCommand = new SqlCeCommand(query);
+                myCommand.Connection = myConnection;
+                myCommand.ExecuteNonQuery();
+                myCommand.Dispose();
+                okMAJ = 1;
             }
 
             // This block runs only while the version is missing or lower; the version is written
@@ -50,7 +58,7 @@ namespace QuaviZo.sources
             // 110, later calls skip it entirely. Any table or column added to this list
             // therefore needs a higher currentDatabaseVersion, or databases already at 110 never
             // receive it.
-            if (okMAJ != 0)
+            if (okMAJ == 1)
             {
                 // There is no WHERE clause, so bufMemo1 is emptied on every row of mainOptions.
                 // The same applies to usersOptions below.
@@ -252,12 +260,7 @@ namespace QuaviZo.sources
                 createFieldCE(ref myConnection, "ScheduleLevels", "masterLevel", "INT");
                 createFieldCE(ref myConnection, "users", "bookingConfigurationNum", "INT");
 
-                if (okMAJ == 1)
-                    query = "UPDATE databaseVersion SET databaseVersion.[version]=" + currentDatabaseVersion.ToString() + ";";
-                else
-                    // The version is inserted as a quoted text literal, while the update path
-                    // writes it as a bare number.
-                    query = "INSERT INTO databaseVersion([version]) VALUES ('" + currentDatabaseVersion.ToString() + "');";
+                query = "UPDATE databaseVersion SET databaseVersion.[version]=" + currentDatabaseVersion.ToString() + ";";
                 myCommand = new SqlCeCommand(query);
                 myCommand.Connection = myConnection;
                 myCommand.ExecuteNonQuery();
