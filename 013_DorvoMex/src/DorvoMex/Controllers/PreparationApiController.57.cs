@@ -695,16 +695,8 @@ namespace DorvoMex.Controllers
                 logBuilder.AppendLine($"    Child APRÈS: masterMode={child.masterMode} tvtcond=0x{child.tvtcond:X2} tvtcond2=0x{child.tvtcond2:X2} timeSlot={child.timeSlot} advancedMode={child.advancedMode}");
 
                 // === ÉTAPE 4: Récupérer la structure (schedules) du parent ===
+                // parentSchedules was read and checked before step 2; steps 2 and 3 change only the child.
                 logBuilder.AppendLine($"  STEP 4: Récupération structure parent...");
-                parentSchedules = v.myTVTHelper.TVT.tvtEVW.getAllSchedulesSQL(parent.compteur);
-                // If the parent has no schedules here, the method returns after the child has
-                // already been changed; the earlier check normally prevents this.
-                if (parentSchedules == null || parentSchedules.Count == 0)
-                {
-                    logBuilder.AppendLine($"    ERREUR: Parent sans schedules!");
-                    AjouteDebug(logBuilder.ToString());
-                    return "parent sans schedules";
-                }
                 logBuilder.AppendLine($"    Parent a {parentSchedules.Count} schedule(s)");
 
                 // Récupérer MainVolumeControlId
