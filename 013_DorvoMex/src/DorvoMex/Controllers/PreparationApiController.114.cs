@@ -331,7 +331,10 @@ namespace DorvoMex.Controllers
         }
 
         /// <summary>
-        /// Returns false when the current user may not delete masterDb row i (tvtby and validate rules).
+        /// Returns false when the current user may not delete masterDb row i. User type 0 skips the
+        /// tvtby check; any other type must not exceed the row's tvtbyLevel (for example, type 2
+        /// against tvtbyLevel 1 is refused) and, without a Base64 validation payload, may not delete
+        /// the row. Level 3 (contributor) may not delete a validated row.
         /// </summary>
         private bool masterDbRowDeletable(myXML res, int i, int dbUserType, int dbLevel)
         {
@@ -340,15 +343,30 @@ namespace DorvoMex.Controllers
                 string fv = res.fields[j].records[i].val;
                 if (res.fields[j].name == "tvtby")
                 {
+                    // 28 is the length of "data:application/xml;base64,", so only the Base64
+                    // payload is decoded.
                     if (fv.StartsWith("data:application/xml;base64,"))
                     {
                         recordValidation rv2 = new recordValidation();
                         rv2 = rv2.loadFromString(Encoding.UTF8.GetString(Convert.FromBase64String(fv.Substring(28))));
-                        if ((rv2 == null) || ((dbUserType != 0) && (dbUserType > rv2.tvtbyLevel))) return false;
+                        if (rv2 == null) return false;
+                        if ((dbUserType != 0) && (dbUserType > rv2.tvtbyLevel))
+                        {
+                            AjouteDebug("deleteDatasFromTable3 databaseUserType=" + dbLevel + " databaseUserLevel =" + dbUserType + " rv.tvtbyLevel=" + rv2.tvtbyLevel + " no right to delete");
+                            return false;
+                        }
                     }
-                    else if (dbUserType != 0) return false;
+                    else if (dbUserType != 0)
+                    {
+                        AjouteDebug("deleteDatasFromTable3 databaseUserType=" + dbLevel + " databaseUserLevel =" + dbUserType + " no right to delete");
+                        return false;
+                    }
                 }
-                if ((res.fields[j].name == "validate") && (fv == "true") && (dbLevel == 3)) return false;
+                if ((res.fields[j].name == "validate") && (fv == "true") && (dbLevel == 3)) // contributor
+                {
+                    AjouteDebug("deleteDatasFromTable3 databaseUserType=" + dbLevel + " databaseUserLevel =" + dbUserType + " record is validated, contributor cannot delete it");
+                    return false;
+                }
             }
             return true;
         }
@@ -453,11 +471,10 @@ namespace DorvoMex.Controllers
                             }
                             if (id == val)
                             {
+                                // A refusal returns "" from the whole call before anything of this
+                                // row is removed, so nothing is saved and no audit entry is written.
                                 if (doitMasterDB && !masterDbRowDeletable(res, i, dbUserType, dbLevel))
-                                {
-                                    AjouteDebug("deleteDatasFromTable3 databaseUserType=" + dbLevel + " databaseUserLevel =" + dbUserType + " no right to delete id=" + id);
                                     return "";
-                                }
                                 deletedlist.Add(id);
 
                                 if (doitMasterDB)
@@ -519,79 +536,13 @@ namespace DorvoMex.Controllers
                                             }
                                         }
 
-                                        if (res.fields[j].name == "tvtby")
+                                        // A validated row reaches here only for a level other than 3
+                                        // (masterDbRowDeletable refused the contributor above), so
+                                        // validation is done later and the master counters are
+                                        // refreshed after saving.
+                                        if ((res.fields[j].name == "validate") && (res.fields[j].records[i].val == "true"))
                                         {
-
-                                            // 28 is the length of "data:application/xml;base64,",
-                                            // so only the Base64 payload is decoded.
-                                            if (res.fields[j].records[i].val.StartsWith("data:application/xml;base64,"))
-                                            {
-
-                                                string validstr = res.fields[j].records[i].val.Substring(28);
-                                                AjouteDebug("updateDatasFromTableMDB1 tvtby base64=" + validstr);
-                                                byte[] data2 = Convert.FromBase64String(validstr);
-                                                string decodedString2 = Encoding.UTF8.GetString(data2);
-
-                                                recordValidation rv2 = new recordValidation();
-                                                rv2 = rv2.loadFromString(decodedString2);
-
-                                                if (rv2 != null)
-                                                {
-
-                                                    // User type 0 skips this check. Any other type must
-                                                    // not exceed the row's tvtbyLevel; for example, type
-                                                    // 2 against tvtbyLevel 1 is refused. A refusal
-                                                    // returns "" from the whole call, so nothing is
-                                                    // saved, including rows already removed in memory
-                                                    // for earlier ids of the list, and no audit entry is
-                                                    // written.
-                                                    if ((dbUserType != 0) && (dbUserType > rv2.tvtbyLevel))
-                                                    {
-                                                        AjouteDebug("deleteDatasFromTable3 databaseUserType=" + dbLevel + " databaseUserLevel =" + dbUserType + " rv.tvtbyLevel=" + rv2.tvtbyLevel + " no right to delete");
-                                                        return "";
-                                                    }
-
-                                                }
-                                                else
-                                                {
-                                                    return "";
-                                                }
-
-                                            }
-                                            else
-                                            {
-
-                                                // Without a Base64 validation payload, only user
-                                                // type 0 may delete the row.
-                                                if (dbUserType != 0)
-                                                {
-                                                    AjouteDebug("deleteDatasFromTable3 databaseUserType=" + dbLevel + " databaseUserLevel =" + dbUserType + " no right to delete");
-                                                    return "";
-                                                }
-                                            }
-                                        }
-
-                                        if (res.fields[j].name == "validate")
-                                        {
-
-                                            if (res.fields[j].records[i].val == "true")
-                                            {
-                                                // Level 3 (contributor) may not delete a validated
-                                                // row. Any other level goes on and sets validation,
-                                                // so the master counters are refreshed after saving.
-                                                if (dbLevel == 3) // contributor
-                                                {
-                                                    AjouteDebug("deleteDatasFromTable3 databaseUserType=" + dbLevel + " databaseUserLevel =" + dbUserType + " record is validated, contributor cannot delete it");
-                                                    return "";
-                                                }
-                                                else
-                                                {
-                                                    // validation will be done later
-                                                    validation = true;
-                                                }
-                                            }
-
-
+                                            validation = true;
                                         }
 
 
