@@ -90,11 +90,16 @@ namespace QuaviZo.sources
                 {
                     MyReader2.Close();
                     MyReader2.Dispose();
-                    // When databaseVersion is empty, the pass runs as on a first install and one row
-                    // is inserted with the current number after it.
-                    forceUpdate = 2;
+                    // When databaseVersion is empty, one row holding 0 is inserted and the pass runs
+                    // as on a first install; the current number is written after it.
+                    SqlCommand versionCommand
+                        = new SqlCommand("INSERT INTO databaseVersion([version]) VALUES (" + "'0');");
+                    versionCommand.Connection = myConnection;
+                    versionCommand.ExecuteNonQuery();
+                    versionCommand.Dispose();
+                    forceUpdate = 1;
                 }
-                if (forceUpdate != 0)
+                if (forceUpdate == 1)
                 {
                     // version still holds the value read before the update. On the insert path it
                     // was never read, so the log shows 0.
@@ -723,9 +728,7 @@ namespace QuaviZo.sources
 
                     // The version is written only after the pass, so a step that throws leaves it
                     // for the next call.
-                    SqlCommand versionCommand = new SqlCommand(forceUpdate == 1
-                        ? "UPDATE databaseVersion SET databaseVersion.[version]=" + TVTSchedulerVersion.ToString() + ";"
-                        : "INSERT INTO databaseVersion([version]) VALUES (" + "'" + TVTSchedulerVersion.ToString() + "');");
+                    SqlCommand versionCommand = new SqlCommand("UPDATE databaseVersion SET databaseVersion.[version]=" + TVTSchedulerVersion.ToString() + ";");
                     versionCommand.Connection = myConnection;
                     versionCommand.ExecuteNonQuery();
                     versionCommand.Dispose();

@@ -445,11 +445,17 @@ namespace QuaviZo.sources
                 else
                 {
                     // Only an empty databaseVersion table reaches this point, and it gets its
-                    // first row after the upgrade steps below.
-                    versionUpdated = 2;
+                    // first row here, holding 0 until the upgrade steps below have run.
+                    mySQL = "INSERT INTO databaseVersion([version]) VALUES (";
+                    mySQL += "'0');";
+                    myCommand = new OleDbCommand(mySQL);
+                    myCommand.Connection = myConnection;
+                    myCommand.ExecuteNonQuery();
+                    myCommand.Dispose();
+                    versionUpdated = 1;
                 }
 
-                if (versionUpdated != 0)
+                if (versionUpdated == 1)
                 {
                     createField(ref myConnection, "mainOptions", "bufMemo1", "Memo");
                     createField(ref myConnection, "usersOptions", "bufMemo1", "Memo");
@@ -832,17 +838,9 @@ namespace QuaviZo.sources
                     createField(ref myConnection, "ScheduleLevels", "masterLevel", "Long");
                     createField(ref myConnection, "users", "bookingConfigurationNum", "Long");
 
-                    // The version is written only after every step above has run.
-                    if (versionUpdated == 1)
-                    {
-                        // No WHERE clause, so every row of databaseVersion gets the new number.
-                        mySQL = "UPDATE databaseVersion SET databaseVersion.[version]=" + DB_VERSION.ToString() + ";";
-                    }
-                    else
-                    {
-                        mySQL = "INSERT INTO databaseVersion([version]) VALUES (";
-                        mySQL += "'" + DB_VERSION.ToString() + "');";
-                    }
+                    // The version is written only after every step above has run. No WHERE
+                    // clause, so every row of databaseVersion gets the new number.
+                    mySQL = "UPDATE databaseVersion SET databaseVersion.[version]=" + DB_VERSION.ToString() + ";";
                     myCommand = new OleDbCommand(mySQL);
                     myCommand.Connection = myConnection;
                     myCommand.ExecuteNonQuery();

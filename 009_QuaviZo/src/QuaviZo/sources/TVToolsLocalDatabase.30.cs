@@ -153,12 +153,18 @@ namespace QuaviZo.sources
 			else
 			{
 
-				bufVX=2;	
+				// The first row holds 0 until the steps below have run.
+				SqlCeCommand myCommand1= new SqlCeCommand("INSERT INTO databaseVersion([version]) VALUES ("
+				+"'0');");
+				myCommand1.Connection = myConnection;
+				myCommand1.ExecuteNonQuery();
+				myCommand1.Dispose();
+				bufVX=1;	
 			}
 
 			// Runs once per upgrade: bufMemo1 is cleared in every mainOptions and usersOptions row
 			// before tables and fields are added.
-			if (bufVX != 0)
+			if (bufVX == 1)
 			{
 			    SqlCeCommand myCommand3= new SqlCeCommand("UPDATE mainOptions SET mainOptions.[bufMemo1]=?;");
 				myCommand3.Parameters.Add("@bufMemo1", SqlDbType.NVarChar, 255).Value = ""; 
@@ -354,7 +360,6 @@ namespace QuaviZo.sources
 				createFieldCE(ref myConnection,"users","bookingConfigurationNum","INT");
 				// The version is written last, so a step that throws leaves it for the next call.
 				SqlCeCommand myCommand1= new SqlCeCommand("UPDATE databaseVersion SET databaseVersion.[version]="+rev.ToString()+";");
-				if (bufVX == 2) {myCommand1.CommandText = "INSERT INTO databaseVersion([version]) VALUES ('"+rev.ToString()+"');";}
 				myCommand1.Connection = myConnection;
 				myCommand1.ExecuteNonQuery();
 				myCommand1.Dispose();

@@ -94,12 +94,18 @@ namespace QuaviZo.sources
                     myReader.Close();
                     myReader.Dispose();
 
-                    // This is reached only when databaseVersion is empty; its row is inserted after
-                    // the schema work below. iVer1 stays 0 and is logged as 0.
-                    iTrue = 2;
+                    // This is reached only when databaseVersion is empty. Its row holds 0 until the
+                    // schema work below has run. The value is sent as a quoted string and SQL Server
+                    // converts it to the column's type. iVer1 stays 0 and is logged as 0.
+                    SqlCommand addCommand = new SqlCommand("INSERT INTO databaseVersion([version]) VALUES (" + "'0');");
+                    addCommand.Connection = myConnection;
+                    addCommand.ExecuteNonQuery();
+                    addCommand.Dispose();
+
+                    iTrue = 1;
                 }
 
-                if (iTrue != 0)
+                if (iTrue == 1)
                 {
                   
 
@@ -649,10 +655,8 @@ namespace QuaviZo.sources
                     createFieldSQL(ref myConnection, "RoomEvents", "roomName", "NVARCHAR(512)");
 
                     // The UPDATE has no WHERE clause, so every row of databaseVersion gets the new
-                    // value. The inserted value is sent as a quoted string and SQL Server converts it.
-                    SqlCommand versionCommand = new SqlCommand(iTrue == 1
-                        ? "UPDATE databaseVersion SET databaseVersion.[version]=" + iVer.ToString() + ";"
-                        : "INSERT INTO databaseVersion([version]) VALUES (" + "'" + iVer.ToString() + "');");
+                    // value.
+                    SqlCommand versionCommand = new SqlCommand("UPDATE databaseVersion SET databaseVersion.[version]=" + iVer.ToString() + ";");
                     versionCommand.Connection = myConnection;
                     versionCommand.ExecuteNonQuery();
                     versionCommand.Dispose();
