@@ -106,6 +106,14 @@ namespace DorvoMex.Controllers
                         }
                         if (name.StartsWith("_users\\", StringComparison.OrdinalIgnoreCase))
                         {
+                            if (modeWrite && !(name + "\\").StartsWith(@"_users\" + v.telrevexUser.Compteur + @"\", StringComparison.OrdinalIgnoreCase))
+                            {
+                                niveau = getIDFromName(v, @"videos\_users");
+                                if (v.telrevexUser.startingLevelVideos != niveau)
+                                {
+                                    return null;
+                                }
+                            }
                             return a;//maintenant en lecture seule
                         }
                         if (name.StartsWith(@"EVAL\", StringComparison.OrdinalIgnoreCase))
