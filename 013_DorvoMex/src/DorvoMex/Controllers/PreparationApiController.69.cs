@@ -651,11 +651,11 @@ namespace DorvoMex.Controllers
                          string subject1 = "";
                         if (!modifEvent)
                         {
-                            subject1 = r.name + ": Demande de Réservation";
+                            subject1 = (r != null ? r.name : "") + ": Demande de Réservation";
                         }
                         else
                         {
-                            subject1 = r.name + "Mise à jour de demande de Réservation";
+                            subject1 = (r != null ? r.name : "") + "Mise à jour de demande de Réservation";
                         }
                         string body1 = "Bonjour,<br/>";
                         string name1 = "";
@@ -733,11 +733,11 @@ namespace DorvoMex.Controllers
                         subject1 = "";
                         if (!modifEvent)
                         {
-                            subject1 = r.name + ": Demande de Réservation";
+                            subject1 = (r != null ? r.name : "") + ": Demande de Réservation";
                         }
                         else
                         {
-                            subject1 = r.name + "Mise à jour de demande de Réservation";
+                            subject1 = (r != null ? r.name : "") + "Mise à jour de demande de Réservation";
                         }
                         string name2 = "";
                         if (r != null)
