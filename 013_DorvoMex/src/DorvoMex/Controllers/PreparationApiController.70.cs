@@ -281,7 +281,7 @@ namespace DorvoMex.Controllers
                     for (int i1 = 0; i1 < ll.Count; i1++)
                     {
                         QuaviZo.sources.TVTRoomEvent tte = getTVTRoomEvent(v, r, ll[i1], fullTitle, fullAuthor, zone, localZone);
-                        r.tvtr.Add(tte);
+                        if (tte != null) r.tvtr.Add(tte);
                     }
                 }
                 b.rlu = t.rlu;
@@ -457,6 +457,7 @@ namespace DorvoMex.Controllers
 
                         AjouteDebug("createRfc5545Events rev.myRecurBooking.dailyEveryMode=" + rev.myRecurBooking.dailyEveryMode);
 
+                        if (rev.myRecurBooking.dailyEveryMode == 0) rev.myRecurBooking.dailyEveryMode = 1;
                         recurrencePatternEvent.Frequency = Ical.Net.FrequencyType.Daily;
                         recurrencePatternEvent.Interval = rev.myRecurBooking.dailyEveryMode;
                         break;
