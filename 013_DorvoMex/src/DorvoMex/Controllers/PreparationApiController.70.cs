@@ -831,8 +831,9 @@ namespace DorvoMex.Controllers
                         QuaviZo.sources.TVTRoomTVToolsEventBDD le = ll[i];
                         // Overlap is half-open, so intervals that only touch do not clash. For
                         // example, 10:00–11:00 and 11:00–12:00 pass. The row whose counter equals
-                        // evId is skipped so an edited booking does not clash with itself.
-                        if (startTime < le.EndDate && endTime > le.StartDate && le.compteur!=evId)
+                        // evId, and the stored occurrences of series evId, are skipped so an edited
+                        // booking does not clash with itself.
+                        if (startTime < le.EndDate && endTime > le.StartDate && le.compteur!=evId && (evId == 0 || le.recurringEventId != evId))
                         {
                             AjouteDebug("verifieSiPeutCreerEventDansSolutionTVTools conflit avec name=" + le.title + " startTime=" + le.StartDate.ToShortDateString() + " " + le.StartDate.ToShortTimeString() + " endTime= " + le.EndDate.ToShortDateString() + " " + le.EndDate.ToShortTimeString());
                             return false;
@@ -859,9 +860,9 @@ namespace DorvoMex.Controllers
                 {
                     for (int i=0;i<recurEvents.Count;i++)
                     {
-                        // Occurrences are checked with evId 0, so none of them is excused against
-                        // an existing row. The first clash stops the check.
-                        mustKeep = verifieSiPeutCreerEventDansSolutionTVTools2(v, rid, recurEvents[i].StartDate, recurEvents[i].EndDate, 0);
+                        // Occurrences are checked with evId, so an edited series is excused only
+                        // against its own rows. The first clash stops the check.
+                        mustKeep = verifieSiPeutCreerEventDansSolutionTVTools2(v, rid, recurEvents[i].StartDate, recurEvents[i].EndDate, evId);
                         if (!mustKeep) return false;
                     }
                 }

@@ -269,7 +269,7 @@ namespace DorvoMex.Controllers
                   int type = rev.recurrenceType;
                   rev.myRecurBooking = resa.RecurBooking;
                   rev.recurrenceType = 1;
-                  createRfc5545Events(v, rev, false);
+                  recurEvents = createRfc5545Events(v, rev, false);
                   rev.myRecurBooking = rec;
                   rev.recurrenceType = type;
                 }
