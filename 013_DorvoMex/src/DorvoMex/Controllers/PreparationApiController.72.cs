@@ -90,7 +90,7 @@ namespace DorvoMex.Controllers
                         thisroom = bat.Rooms[n];
                         AjouteDebug("refaitEvenementsFloor room trouvé " + thisroom.name);
                     }
-                    if (thisroom != null) if ((bat.Rooms[n].floorIDrf != null) && (bat.Rooms[n].floorIDrf.Count > 0))
+                    if (thisroom == null) if ((bat.Rooms[n].floorIDrf != null) && (bat.Rooms[n].floorIDrf.Count > 0))
                         {
                             for (int i = 0; i < bat.Rooms[n].floorIDrf.Count; i++)
                             {
