@@ -137,7 +137,7 @@ namespace DorvoMex.Controllers
                         {
                             if (author != "")
                             {
-                                if (ev2.author == author)
+                                if (re.author == author)
                                 {
                                     ev2.author = re.author;
                                 }
