@@ -32,10 +32,10 @@ namespace DorvoMex.Controllers
                 DateTime startDateTime = new DateTime(dt1.Year, dt1.Month, dt1.Day, 00, 00, 00);
                 DateTime endDateTime = startDateTime.AddDays(nbreJours);
 
-                // No offset or Z is written, so the service reads these bounds in its own time
-                // zone rather than this server's local zone.
-                string formattedStartDateTime = startDateTime.ToString("yyyy-MM-ddTHH:mm:ss");
-                string formattedEndDateTime = endDateTime.ToString("yyyy-MM-ddTHH:mm:ss");
+                // The bounds are converted to UTC and written with a Z, so the service reads
+                // them as this server's local midnights.
+                string formattedStartDateTime = startDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss'Z'");
+                string formattedEndDateTime = endDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss'Z'");
 
                 command += "Get appointments from " + startDateTime.ToLongDateString() + " to " + endDateTime.ToLongDateString();
                 command += "\r\n";
