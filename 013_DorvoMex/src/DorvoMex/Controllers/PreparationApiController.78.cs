@@ -172,6 +172,7 @@ namespace DorvoMex.Controllers
                             myService = new ExchangeService(ExchangeVersion.Exchange2010_SP2);
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         }
+                        myService.Url = new Uri(url);
 
                         // "webToken," is nine characters long, so Substring(9) hands the rest of
                         // Param6 to the refresh helper. Whatever that helper returns is used
@@ -267,7 +268,7 @@ namespace DorvoMex.Controllers
                 if (r.calendarId != "")
                 {
                     fId = r.calendarId;
-                    command += getAppointments(v, myService, null, r, r.nbreJour, true);
+                    command += getAppointments(v, myService, fId, r, r.nbreJour, true);
                 }
                 else
                 {
