@@ -539,7 +539,7 @@ namespace DorvoMex.Controllers
                 // folder tree disagree.
                 masterLvl = 7823;
                 // Lowercased so the path test below does not depend on case.
-                String fullMediaName = getFullMediaItemName1(v, v.tvtUser.startingLevelVideos, "");
+                String fullMediaName = getFullMediaItemName1(v, v.tvtUser.startingLevelVideos, "") ?? "";
                 if (fullMediaName != null)
                     fullMediaName = fullMediaName.ToLower();
                 if (fullMediaName.Contains("norvanix-danemark"))
@@ -2709,14 +2709,14 @@ namespace DorvoMex.Controllers
                                 
                                 int nextlevel = founddir.compteur;
                                 string subname = founddir.name.ToLower();
-                                // Cleared before the descent, so founddir holds a folder only when
-                                // a deeper name matched.
-                                founddir = null;
 
                                 bool found = false;
                                 int i2 = 0;
                                 if (namel.Count > 1)
                                 {
+                                    // Cleared before the descent, so founddir holds a folder only
+                                    // when a deeper name matched.
+                                    founddir = null;
                                     i2 = namel.Count - 2;
                                     for (; i2 >= 0; i2--)
                                     {
