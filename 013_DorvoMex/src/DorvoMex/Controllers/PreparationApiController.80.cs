@@ -572,6 +572,8 @@ namespace DorvoMex.Controllers
                                 AjouteDebug("deleteMulticastRecordsNotSelectedAnymore cannot get id=" + ourDir0);
                             }
                         }
+                        tvtParams.command1 = "OK";
+                        return tvtParams;
                     }
                 }
             }
