@@ -10,7 +10,7 @@ namespace DorvoMex.Controllers
     public partial class PreparationApiController : ApiController
     {
         /// <summary>
-        /// Returns "Offline", the first relay's ison value as text ("True" or "False" for a
+        /// Returns "Offline", the channel's relay ison value as text ("True" or "False" for a
         /// boolean), or "error" when data or relays are absent.
         /// </summary>
         private async Task<string> getStatus(string id, string auth_key, string endpoint, HttpClient options)
@@ -63,8 +63,8 @@ namespace DorvoMex.Controllers
                         // An empty relays array throws rather than returning "error".
                         if (device_status["relays"] != null)
                         {
-                            // Return state of the first relay
-                            return device_status["relays"][0]["ison"].ToString();
+                            // Return state of the relay for the requested channel
+                            return device_status["relays"][int.Parse(Channel)]["ison"].ToString();
                         }
                     }
                 }
