@@ -293,9 +293,10 @@ namespace DorvoMex.Controllers
                 }
 
                 // Column 2 holds the checkout name, which is sent as the first argument of
-                // ConfigCheckoutV3. Commas inside that value would shift the arguments that
-                // follow.
+                // ConfigCheckoutV3. Commas, semicolons and line breaks inside that value are
+                // replaced by spaces so the arguments that follow keep their places.
                 string nomCaisse = t.fields[2].records[iTempo].val;
+                nomCaisse = nomCaisse.Replace(",", " ").Replace(";", " ").Replace("\r", " ").Replace("\n", " ");
 
                 AjouteDebug("configureDeviceFromDatabase nom Caisse=" + nomCaisse);
 
