@@ -832,6 +832,7 @@ namespace DorvoMex.Controllers
                     // loaded item passed in.
                     if (verifyIfUserCanAccessMedia(v, temp1, 0, false, mediaItemByName, false) == null)
                         return "error: cannot access this id (1)";
+                    return temp1;
                 }
                 else
                 {
@@ -844,7 +845,7 @@ namespace DorvoMex.Controllers
                 AjouteDebug("getMediaNameFromId1 Exception error:" + e.Message.ToString());
             }
 
-            // Even after both checks pass, this method only ever returns an error string.
+            // Reached only when an exception is caught.
             return "error: unknown error";
         }
         private int convertiColorToVal(string color)
