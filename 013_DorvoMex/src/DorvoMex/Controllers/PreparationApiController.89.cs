@@ -873,7 +873,7 @@ namespace DorvoMex.Controllers
                                 QuaviZo.sources.MediaItems mi1 = v.myTVTHelper.TVT.tvtEVW.createMediaItems(certif.compteur, 1, 0, v.myTVTHelper.TVT.myCompanyID, "", pdfServerName, 0, 0, "");
                                 if (mi1 != null)
                                 {
-                                    v.myTVTHelper.updateThumbnail(mi, pdfServerFileName, v.tvtUser.Compteur);
+                                    v.myTVTHelper.updateThumbnail(mi1, pdfServerFileName, v.tvtUser.Compteur);
                                 }
 
 
