@@ -221,10 +221,12 @@ namespace DorvoMex.Controllers
                 TELREVEXAwesomiumParams gp1 = gp.load(mediaName);
                 if (gp1 != null)
                 {
+                    string ftpPassword = gp1.command3; ;
+                    gp1.command3 = "";
                     AjouteDebug("chercheMediasPourCacheServeurFTP gp1=" + SerializeObject(gp1));
+                    gp1.command3 = ftpPassword;
                     string ftpSite = gp1.command1;
                     string ftpUser = gp1.command2;
-                    string ftpPassword = gp1.command3; ;
                     bool ftpAuthTls = false;
                     bool ftpSsl = false;
                     string ftpRemoteDir = gp1.command4;
