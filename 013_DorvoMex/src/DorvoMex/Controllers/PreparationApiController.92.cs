@@ -353,7 +353,7 @@ namespace DorvoMex.Controllers
 
                     List<QuaviZo.sources.MediaItems> mil = null;
 
-                    if (id <= 0)
+                    if (id <= 0 && !(type == 7 && id <= -2))
                     {
                         string rootA = "";
                         int groupID = 0;
@@ -413,10 +413,8 @@ namespace DorvoMex.Controllers
                                 }
                             }
 
-                            // For type 15 the id is already the start level chosen in the switch.
-                            // This loop only confirms that one of slots 525/527/529 is set, then
-                            // adds that same item again, which can give a duplicate when the first
-                            // add succeeded.
+                            // For type 15 the first non-zero slot of 525/527/529 is added as a
+                            // second root, after the start level.
                             if (type == 15)
                             {
                                 for (int j = 525, i = 0; i < 5; i += 2)
@@ -424,7 +422,8 @@ namespace DorvoMex.Controllers
                                     int startLevel = v.tvtUser.R.rights[j + i];
                                     if (startLevel != 0)
                                     {
-                                        QuaviZo.sources.MediaItems mi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, id);
+                                        rootA = getFullMediaItemName1(v, startLevel, "");
+                                        QuaviZo.sources.MediaItems mi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, startLevel);
                                         if (mi != null)
                                         {
                                             groupID = mi.compteur;
