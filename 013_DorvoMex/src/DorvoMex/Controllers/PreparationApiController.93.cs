@@ -874,6 +874,7 @@
                                             }
                                         }
                                     }
+                                    if (!go && iFound == i) iFound = -1;
                                     if (go)
                                     {
                                         // The local name is the lower-cased user name plus "_"
@@ -896,8 +897,8 @@
                                 }
                             }
                         }
-                        // A template without a group suffix is used here even if its securityGroup
-                        // matched none of the caller's groups.
+                        // A template without a group suffix is used here only if it passed its
+                        // securityGroup check.
                         if (iFound != -1)
                         {
                             AjouteDebug("validateUserADFS found != -1");
