@@ -661,8 +661,8 @@ namespace DorvoMex.Controllers
                         if (trouve == -1) continue;
                         changed = true;
                         AjouteDebug("updateRubriquesInPlaylist trouvé");
-                        // The database record is deleted only when no databaseID was supplied.
-                        if (databaseID == 0)
+                        // The database record is deleted only when a databaseID was supplied.
+                        if (databaseID != 0)
                         {
                             v.myTVTHelper.TVT.tvtEVW.TVTMediasDatabaseDeleteSQL(idToLook, 2, databaseID);
                         }
