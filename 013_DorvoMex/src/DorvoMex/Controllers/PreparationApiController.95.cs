@@ -368,6 +368,7 @@ namespace DorvoMex.Controllers
                 // efface
                 if (eraseId.Count > 0)
                 {
+                    eraseId = eraseId.Distinct().OrderBy(x => x).ToList();
                     for (i = eraseId.Count - 1; i >= 0; i--)
                     {
                         for(j=0;j<res.fields.Count; j++)
@@ -458,6 +459,7 @@ namespace DorvoMex.Controllers
                 // efface
                 if (eraseId.Count > 0)
                 {
+                    eraseId = eraseId.Distinct().OrderBy(x => x).ToList();
                     for (i = eraseId.Count - 1; i >= 0; i--)
                     {
                         for (j = 0; j < res.fields.Count; j++)
