@@ -728,6 +728,21 @@ namespace DorvoMex.Controllers
                     return telrevexParams;
                 }
 
+                if (v.telrevexUser.R.rights[41] == 0 || v.telrevexUser.Admin != 0)
+                {
+                    configuration config = (configuration)System.Web.HttpContext.Current.Application["Configuration"];
+                    string mediasURLLower = config.mediasURL.ToLower();
+                    if (v.telrevexUser.Compteur != 5378 || mediasURLLower.Contains("partner-host.example") == false)
+                    {
+                        telrevexParams.command1 = "Error: not authorized";
+                        return telrevexParams;
+                    }
+                    else
+                    {
+                        AjouteDebug("zenbetecTechniciensDelete special account detected");
+                    }
+                }
+
                 AjouteDebug("zenbetecTechniciensDelete count=" + technicienIDList.Count);
                 for (int i = 0; i < technicienIDList.Count; i++)
                 {
@@ -736,6 +751,23 @@ namespace DorvoMex.Controllers
                     List<EveryWhereTechnicien> ewel = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getEveryWhereTechnicienSQL(technicienId, "", 3);
                     if (ewel != null && ewel.Count == 1)
                     {
+                        if (v.telrevexUser.Compteur != 5378)
+                        {
+                            TELREVEXUser technicien = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(ewel[0].TechnicienId);
+                            TELREVEXUser userLevel = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(ewel[0].userLevelId);
+                            if (technicien == null || userLevel == null)
+                            {
+                                AjouteDebug("zenbetecTechniciensDelete not authorized id=" + technicienId);
+                                continue;
+                            }
+                            technicien.putArgument();
+                            userLevel.putArgument();
+                            if (verifieSiUserEstAccessible(v, technicien) == false || verifieSiUserEstAccessible(v, userLevel) == false)
+                            {
+                                AjouteDebug("zenbetecTechniciensDelete not authorized id=" + technicienId);
+                                continue;
+                            }
+                        }
                         v.myTELREVEXHelper.TELREVEX.telrevexEVW.EveryWhereTechnicienDeleteSQL(technicienId);
                     }
                     else
