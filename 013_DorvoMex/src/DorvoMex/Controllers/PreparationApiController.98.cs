@@ -529,6 +529,10 @@ namespace DorvoMex.Controllers
                 AjouteDebug("zenbetecGetList3\r\n" + res);
                 res += zenbetecGetList1(v, 497273);
                 AjouteDebug("zenbetecGetList4\r\n" + res);
+
+                telrevexParams.command1 = "OK";
+                var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(res);
+                telrevexParams.command2 = System.Convert.ToBase64String(plainTextBytes);
             }
             catch (Exception ex)
             {
