@@ -919,7 +919,7 @@ namespace DorvoMex.Controllers
 
             List<Employee> le = loadDatasFromTable(v, fullpathname, empId);
 
-            if (le != null)
+            if ((le != null) && (le.Count > 0))
             {
                 // Only the first matching row is returned, even if several rows share the id.
                 return Ok(le[0]);
