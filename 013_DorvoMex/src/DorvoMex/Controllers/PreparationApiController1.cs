@@ -34,6 +34,11 @@ namespace DorvoMex.Controllers
             {
                 return "error:no ViewBag";
             }
+            if (v.tvtUser.webAccessval3 == TVTConst.logs.specialUserType.specialUserTypeReadOnly)
+            {
+                AjouteDebug("renameMediaItemTVT not authorized for user with specialUserType=19");
+                return "error: not authorized";
+            }
             if (type != 5)
             {
                 return "error:only supported for Models";
@@ -151,8 +156,8 @@ namespace DorvoMex.Controllers
                 }
                 AjouteDebug("renameMediaItemTVT must move source=" + source + " to " + destination);
                 // File.Move throws when the destination exists, so any file already there is
-                // removed first. Failures are ignored and the database record is renamed
-                // regardless.
+                // removed first. A failed delete is ignored, but a failed move returns an error
+                // before the database record is renamed.
                 try
                 {
                     File.Delete(destination);
@@ -162,8 +167,9 @@ namespace DorvoMex.Controllers
                 {
                     File.Move(source, destination);
                 }
-                catch
+                catch (System.Exception ex)
                 {
+                    return ("error: cannot move " + source + " to " + destination + ":" + ex.Message.ToString());
                 }
                 string ssrc = "";
                 string sdst = "";
@@ -198,8 +204,7 @@ namespace DorvoMex.Controllers
                 {
                 }
                 mi.name = dest;
-                // This happens after the disk move is attempted and is logged even if the move
-                // failed.
+                // This happens only after the disk move succeeded.
                 v.myTVTHelper.TVT.tvtEVW.addUserLogSQL(v.tvtUser.Compteur, (int)mi.compteur, 18, "from " + source + " to " + destination, "");
                 v.myTVTHelper.TVT.tvtEVW.updateModifsMediaItems(mi, v.tvtUser.Compteur);
                 v.myTVTHelper.TVT.tvtEVW.finChangementPourMediaItem(0, 2, v.myTVTHelper.TVT.IDMachine, id, 4, v.tvtUser.email);
@@ -363,24 +368,31 @@ namespace DorvoMex.Controllers
                     destination = mediasDir + "\\misc\\databases\\" + dst;
                 }
                 AjouteDebug("renameDirectoryTVT must move source=" + source + " to " + destination);
+                // title arrives as base64 of UTF-8 text. Invalid base64 throws into the outer
+                // catch before the disk move.
+                string newTitle = null;
+                if (!string.IsNullOrEmpty(title))
+                {
+                    byte[] bytes = Convert.FromBase64String(title);
+                    newTitle = Encoding.UTF8.GetString(bytes);
+                }
                 try
                 {
-                    // A failed disk move is ignored. The database name, log and title are still
-                    // updated.
+                    // A failed disk move returns an error before the database name, log and title
+                    // are updated.
                     Directory.Move(source, destination);
                 }
-                catch
+                catch (System.Exception ex)
                 {
+                    return ("error: cannot move " + source + " to " + destination + ":" + ex.Message.ToString());
                 }
                 mi.name = dest;
                 v.myTVTHelper.TVT.tvtEVW.addUserLogSQL(v.tvtUser.Compteur, (int)mi.compteur, 18, "from " + source + " to " + destination, "");
-                // title arrives as base64 of UTF-8 text. An empty string keeps the current title.
-                // Invalid base64 throws into the outer catch after the disk move and the log entry
-                // have already happened.
-                if (title != "")
+                // The title was decoded before the disk move. An empty or missing title keeps the current
+                // title.
+                if (newTitle != null)
                 {
-                    byte[] bytes = Convert.FromBase64String(title);
-                    mi.title = Encoding.UTF8.GetString(bytes);
+                    mi.title = newTitle;
                     AjouteDebug("renameDirectoryTVT get title=" + mi.title);
                 }
                 v.myTVTHelper.TVT.tvtEVW.updateModifsMediaItems(mi, v.tvtUser.Compteur);
@@ -527,14 +539,15 @@ namespace DorvoMex.Controllers
                                 }
                             }
                         }
-                        // In directory mode any value starting with source gets its prefix
-                        // replaced, so everything under a renamed folder follows it. In file mode
+                        // In directory mode any value equal to source or starting with source and
+                        // a slash gets its prefix replaced, so everything under a renamed folder
+                        // follows it. In file mode
                         // only an exact case-insensitive match is replaced.
                         if (modeFile == false)
                         {
                             // This check runs on the value as it is at this point, which may
                             // already have been rewritten by the tvtparam1 step above.
-                            if (myxml.fields[j].records[i].val.StartsWith(source, StringComparison.OrdinalIgnoreCase))
+                            if (myxml.fields[j].records[i].val.StartsWith(source + "/", StringComparison.OrdinalIgnoreCase) || string.Compare(myxml.fields[j].records[i].val, source, StringComparison.OrdinalIgnoreCase) == 0)
                             {
                                 changeMade = true;
                                 int len = source.Length;
@@ -770,6 +783,11 @@ namespace DorvoMex.Controllers
                 }
                 src = getFullMediaItemName1(v, id, "");
                 src = src.TrimEnd('\\');
+                if (verifyIfUserCanAccessMedia(v, src, type, true, null, true) == null)
+                {
+                    AjouteDebug("deleteDirectoryTVT not authorized for ID=" + id + " name=" + src);
+                    return ("error: not authorized");
+                }
                 mi.putArgument();
                 // The same "veldania" rule as in renameDirectoryTVT applies: with rights[41] equal
                 // to 0, a folder with var1 bit 32768 cannot be deleted.
