@@ -145,6 +145,7 @@ namespace DorvoMex.Helper
                 AjouteDebug("!!!! token validation InternalServerError:" + ex.Message);
             }
             if (HttpContext.Current != null && HttpContext.Current.Session != null) HttpContext.Current.Session["myViewBag"] = null;
+            configuration corsConfig = HttpContext.Current?.Application["Configuration"] as configuration;
             return Task<HttpResponseMessage>.Factory.StartNew(() =>
             {
                 var response = new HttpResponseMessage(statusCode);
@@ -154,7 +155,7 @@ namespace DorvoMex.Helper
                     string origin = request.Headers.GetValues("Origin").FirstOrDefault();
                     if (!string.IsNullOrEmpty(origin))
                     {
-                        configuration c = HttpContext.Current?.Application["Configuration"] as configuration;
+                        configuration c = corsConfig;
                         string corsOrigin = c?.corsOrigin ?? "";
                         var allowedOrigins = corsOrigin.Split(',').Select(o => o.Trim()).ToList();
                         if (allowedOrigins.Contains(origin, StringComparer.OrdinalIgnoreCase))
