@@ -243,8 +243,8 @@ namespace QuaviZo.booking
                                     {
                                         AjouteDebug("chercheEvenementsRoomMultiple no event in " + filenames);
                                     }
-                                    if (r.lastModified < result.lastModified)
-                                        r.lastModified = result.lastModified;
+                                    if (r.lastModified < result2.lastModified)
+                                        r.lastModified = result2.lastModified;
                                 }
                                 else
                                 {
