@@ -691,10 +691,10 @@ namespace QuaviZo.booking
                         {
                             // regarde si la date du battery n'est pas trop vieille! on prend tout le day
                             TimeSpan ts1 = new TimeSpan(2, 0, 0);
-                            // Each pass moves dtnow back two hours. An active sensor whose batDate
+                            // Each pass sets dtnow to two hours before Now. An active sensor whose batDate
                             // is not after it is ignored for the decision. dtnow is reset to Now
                             // before the idle time is measured.
-                            dtnow = dtnow.Subtract(ts1);
+                            dtnow = DateTime.Now.Subtract(ts1);
                             if (c.batDate > dtnow)
                             {
 
@@ -899,9 +899,9 @@ namespace QuaviZo.booking
                         {
                             // regarde si la date du battery n'est pas trop vieille! on prend tout le day
                             TimeSpan ts1 = new TimeSpan(2, 0, 0);
-                            // dtnow moves back two more hours on each pass and is reset to Now
+                            // dtnow is set to two hours before Now on each pass and is reset to Now
                             // before the occupied time is computed.
-                            dtnow = dtnow.Subtract(ts1);
+                            dtnow = DateTime.Now.Subtract(ts1);
                             if (c.batDate > dtnow)
                             {
                                 r.batteryTooOldMessage = false;
