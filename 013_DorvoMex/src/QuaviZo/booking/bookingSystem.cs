@@ -484,7 +484,7 @@ namespace QuaviZo.booking
             List<string> filesToDelete = null;
             try
             {
-                string currentDir = "jobsV2"; 
+                string currentDir = TVToolsDir + "\\prive\\dotnet\\TVTBooking\\jobsV2"; 
 
                 string[] filenames = Directory.GetFiles(currentDir);
 
