@@ -55,7 +55,7 @@ namespace QuaviZo.booking
                         myApp1.End = new DateTime(fin.Year, fin.Month, fin.Day, fin.Hour, fin.Minute, 0);
 
                         myApp1.Location = r.name;
-                        myApp1.Save(fId, SendInvitationsMode.SendToNone);
+                        myApp1.Save(AK_Calendar.Id, SendInvitationsMode.SendToNone);
                         AjouteDebugCleode(bat.id, "Room:" + r.name + " OK pour créer booking from " + myApp1.Start.ToShortTimeString() + " to " + myApp1.End.ToShortTimeString());
                         // The request is cleared after both success and failure, so a failing
                         // booking is not retried on every poll.
@@ -230,7 +230,7 @@ namespace QuaviZo.booking
                                                         myApp2.Start = new DateTime(n1.Year, n1.Month, n1.Day, n1.Hour, n1.Minute, 0);
                                                         myApp2.End = new DateTime(next.Year, next.Month, next.Day, next.Hour, next.Minute, 0);
                                                         myApp2.Location = serviceLieu;
-                                                        myApp2.Save(fId, SendInvitationsMode.SendToNone);
+                                                        myApp2.Save(AK_Calendar.Id, SendInvitationsMode.SendToNone);
 
                                                         break;
                                                     case 2: /* change date end event */
@@ -555,7 +555,7 @@ namespace QuaviZo.booking
 
 
                                                         myApp5.Location = salle5;
-                                                        myApp5.Save(fId, SendInvitationsMode.SendToNone);
+                                                        myApp5.Save(AK_Calendar.Id, SendInvitationsMode.SendToNone);
                                                         debugMess = debugMess + "room:" + r.name + " must create a full event: startDate=" + gp.command4 + " enddate=" + gp.command5 + " name=" + eventSubject5 + "\r\n";
                                                         AjouteDebug("room:" + r.name + " must create a full event: startDate=" + gp.command4 + " enddate=" + gp.command5 + " name=" + eventSubject5);
 
@@ -1299,6 +1299,8 @@ namespace QuaviZo.booking
                 if ((rev.endTime != d2000) && (rev.startTime != d2000))
                 {
                     DateTime dn = DateTime.Now;
+                    if ((roomTimeZone != null) && (localTimeZone != null))
+                        dn = TimeZoneInfo.ConvertTimeFromUtc(TimeZoneInfo.ConvertTimeToUtc(dn, localTimeZone), roomTimeZone);
                     if ((dn >= rev.startTime) && (dn <= rev.endTime))
                     {
                         bool doitrefresh = false;
