@@ -130,6 +130,7 @@ namespace QuaviZo.sources
                 };
 
                 // Ajouter tous les attachments au message
+                message.Attachments = new MessageAttachmentsCollectionPage();
                 foreach (var attachment in attachments)
                 {
                     message.Attachments.Add(attachment);
