@@ -155,6 +155,7 @@ namespace QuaviZo.sources
             script.AppendLine("-- ATTENTION: Sauvegardez votre base de données avant d'exécuter ce script");
             // The whole script runs as one transaction, so either every repoint and delete is
             // applied or, on failure before COMMIT, none are meant to persist.
+            script.AppendLine("SET XACT_ABORT ON;");
             script.AppendLine("BEGIN TRANSACTION;");
             script.AppendLine();
 
