@@ -22,7 +22,7 @@ namespace QuaviZo.sources
                 // EnsureGetScheduleLevelIdFromPathProcedureExists. Change both together, or the
                 // procedure will not be replaced or will be rebuilt on every call.
                 string sql = @"
--- Version: 1.0.0
+-- Version: 1.0.1
 CREATE PROCEDURE GetScheduleLevelIdFromPath
     @fullPath NVARCHAR(MAX),
     @companyId INT,
@@ -111,7 +111,7 @@ BEGIN
     -- Parcourir chaque segment du chemin
     WHILE @PartIndex <= @TotalParts
     BEGIN
-        SELECT @NextName = Name FROM @PathParts WHERE Id = @PartIndex;
+        SELECT @NextName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS rn FROM @PathParts) p WHERE rn = @PartIndex;
         
         -- Vérifier si le nom n'est pas vide
         IF LEN(ISNULL(@NextName, '')) > 0
@@ -143,7 +143,7 @@ BEGIN
             IF @NextId IS NULL
             BEGIN
                 -- Aucune correspondance trouvée, afficher les options disponibles
-                DECLARE @AvailableOptions NVARCHAR(MAX) = '';
+                DECLARE @AvailableOptions NVARCHAR(4000) = '';
                 SELECT TOP 10 @AvailableOptions = @AvailableOptions + name + ', '
                 FROM ScheduleLevels
                 WHERE level = @CurrentId
@@ -202,7 +202,7 @@ END";
                     currentVersion = GetProcedureVersion(connection, "GetScheduleLevelIdFromPath");
                     
                     // Si la version est différente, supprimer l'ancienne procédure
-                    if (currentVersion != "1.0.0")
+                    if (currentVersion != "1.0.1")
                     {
                         DropProcedure(connection, "GetScheduleLevelIdFromPath");
                         procedureExists = false;
@@ -482,7 +482,7 @@ END";
                     cmd.Parameters.AddWithValue("@deviceInfo",token.DeviceInfo ?? (object)DBNull.Value);
                     cmd.Parameters.AddWithValue("@ipAddress",token.IpAddress ?? (object)DBNull.Value);
                     cmd.Parameters.AddWithValue("@jwtId",token.JwtId);
-                    cmd.Parameters.AddWithValue("@logasEmail",token.LogasEmail);
+                    cmd.Parameters.AddWithValue("@logasEmail",token.LogasEmail ?? (object)DBNull.Value);
                     cmd.ExecuteNonQuery();
                 }
                 catch (Exception ex)
