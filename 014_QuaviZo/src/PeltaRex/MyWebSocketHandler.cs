@@ -221,8 +221,8 @@ namespace PeltaRex
                                 AjouteDebug(1, "OnMessage bytes filename outside mediasDir: " + filename);
                                 return;
                             }
-                            String tempFileName = filename.Replace(".png", "_temp.png");
-                            String oldFileName = filename.Replace(".png", "_old.png");
+                            String tempFileName = filename.Contains(".png") ? filename.Replace(".png", "_temp.png") : filename + "_temp";
+                            String oldFileName = filename.Contains(".png") ? filename.Replace(".png", "_old.png") : filename + "_old";
 
                             using (var stream = System.IO.File.OpenWrite(tempFileName))
                             {
