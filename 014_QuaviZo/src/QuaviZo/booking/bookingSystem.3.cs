@@ -108,7 +108,7 @@ namespace QuaviZo.booking
 
                 if (saveAlways == true)
                 {
-                    AjouteDebug("filename= " + shortfilenametosave + " Not same events for room=" + r.name + ". Events count=" + b.TELREVEXRoomEvents.Count.ToString() + " telrevex=" + r.tvtr.Count.ToString());
+                    AjouteDebug("filename= " + shortfilenametosave + " Not same events for room=" + r.name + ". Events count=" + b.TELREVEXRoomEvents.Count.ToString() + " telrevex=" + (r.tvtr == null ? "0" : r.tvtr.Count.ToString()));
                     //on sauvegarde le nouveau
                     b.write(toutletempsfilename);
 
