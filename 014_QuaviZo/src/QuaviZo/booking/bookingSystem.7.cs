@@ -190,15 +190,15 @@ namespace QuaviZo.booking
 
                         DateTime utc = DateTime.ParseExact(reader.GetString(1), "yyyy-MM-dd HH:mm:ss", ic);
                         AjouteDebug("dt1=" + utc.ToString("yyyy-MM-dd HH:mm"));
-                        // The database value is marked UTC and then shifted by a fixed one hour;
-                        // this offset does not follow daylight saving time.
+                        // The database value is marked UTC and then converted to local time,
+                        // which follows daylight saving time.
                         newEvent.startTime = new DateTime(utc.Ticks, DateTimeKind.Utc);
-                        newEvent.startTime = newEvent.startTime.AddHours(1);
+                        newEvent.startTime = newEvent.startTime.ToLocalTime();
                         AjouteDebug("g.startTime=" + newEvent.startTime.ToString("yyyy-MM-dd HH:mm"));
 
                         utc = DateTime.ParseExact(reader.GetString(2), "yyyy-MM-dd HH:mm:ss", ic);
                         newEvent.endTime = new DateTime(utc.Ticks, DateTimeKind.Utc);
-                        newEvent.endTime = newEvent.endTime.AddHours(1);
+                        newEvent.endTime = newEvent.endTime.ToLocalTime();
 
                         newEvent.name = reader.GetString(3);
                         newEvent.description = reader.GetString(4);
@@ -404,9 +404,9 @@ namespace QuaviZo.booking
                     DateTime n = DateTime.Now;
 
                     DateTime startDate1 = new DateTime(n.Year, n.Month, n.Day, 0, 0, 0);
-                    // Occurrences are fetched for 2 days only, whatever nbreJours says, so the
-                    // long booking only ever holds those 2 days of events.
-                    DateTime endTime1 = startDate1.AddDays(2);
+                    // The short booking spans nbreJours days and occurrences are fetched over
+                    // the long range of nbreJours1 days.
+                    DateTime endTime1 = startDate1.AddDays(nbreJours);
 
                     TVTBooking tvtb = new TVTBooking();
                     TVTBooking tvtb1 = null;
@@ -422,9 +422,9 @@ namespace QuaviZo.booking
                         tvtb1 = new TVTBooking();
                         tvtb1.startDate = tvtb.startDate;
                         tvtb1.endDate = tvtb.endDate;
-                        // The long booking end uses Be.nbreJours1 as it stands; when that is 0 it
-                        // ends on the start day.
-                        tvtb1.endDate = tvtb.startDate.AddDays(Be.nbreJours1);
+                        // The long booking end uses the computed long range, which is at least
+                        // the short range.
+                        tvtb1.endDate = tvtb.startDate.AddDays(nbreJours1);
                     }
                     else
                         tvtb1 = null;
@@ -433,7 +433,7 @@ namespace QuaviZo.booking
                     tvtb.TVTRoomInfos.Add(tvtr0);
                     if (tvtb1 != null)
                         tvtb1.TVTRoomInfos.Add(tvtr0);
-                    IList<Occurrence> occurrences = calendars.GetOccurrences(startDate1, endTime1);
+                    IList<Occurrence> occurrences = calendars.GetOccurrences(startDate1, startDate1.AddDays(nbreJours1));
                     if (occurrences == null)
                     {
                         AjouteDebug("chercheEvenementsRoomICal: occurrence is null!");
@@ -454,8 +454,7 @@ namespace QuaviZo.booking
                             newEvent.name = newEvent.name.TrimEnd(' ');
                             newEvent.name = newEvent.name.TrimEnd('\n');
                             newEvent.name = newEvent.name.TrimEnd('\r');
-                            // Times are taken in local time, unlike the database path, which
-                            // applies a fixed one-hour shift.
+                            // Times are taken in local time, like the database path.
                             newEvent.startTime = occurrence.Period.StartTime.Local;
                             newEvent.endTime = occurrence.Period.EndTime.Local;
                             newEvent.start_time = occurrence.Period.StartTime.Local.ToString("yyyy-MM-dd HH:mm:ss", ic);
