@@ -15,7 +15,7 @@ namespace QuaviZo.sources
                 // procedure whose stored version already equals expectedVersion is kept, and the
                 // new script never runs.
                 string sql = @"
--- Version: 1.0.0
+-- Version: 1.0.1
 CREATE PROCEDURE GetScheduleLevelIdFromPath
     @fullPath NVARCHAR(MAX),
     @companyId INT,
@@ -104,7 +104,7 @@ BEGIN
     -- Parcourir chaque segment du chemin
     WHILE @PartIndex <= @TotalParts
     BEGIN
-        SELECT @NextName = Name FROM @PathParts WHERE Id = @PartIndex;
+        SELECT @NextName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS rn FROM @PathParts) p WHERE rn = @PartIndex;
         
         -- Vérifier si le nom n'est pas vide
         IF LEN(ISNULL(@NextName, '')) > 0
@@ -136,7 +136,7 @@ BEGIN
             IF @NextId IS NULL
             BEGIN
                 -- Aucune correspondance trouvée, afficher les options disponibles
-                DECLARE @AvailableOptions NVARCHAR(MAX) = '';
+                DECLARE @AvailableOptions NVARCHAR(4000) = '';
                 SELECT TOP 10 @AvailableOptions = @AvailableOptions + name + ', '
                 FROM ScheduleLevels
                 WHERE level = @CurrentId
@@ -183,7 +183,7 @@ END";
                 myConnection = new SqlConnection(myConnectionStringRead);
                 myConnection.Open();
 
-                const string expectedVersion = "1.0.0";
+                const string expectedVersion = "1.0.1";
                 const string procedureName = "GetScheduleLevelIdFromPath";
                 bool procedureExists = DoesProcedureExist(myConnection, procedureName);
                 string existingVersion = string.Empty;
@@ -469,13 +469,13 @@ END";
                     cmd.Parameters.AddWithValue("@expiresAt", token.ExpiresAt);
                     cmd.Parameters.AddWithValue("@isRevoked", token.IsRevoked);
                     cmd.Parameters.AddWithValue("@isTrustedDevice", token.IsTrustedDevice);
-                    // Only DeviceInfo and IpAddress are turned into DBNull. Token, Username, JwtId
-                    // and LogasEmail must be non-null: SqlClient treats a null parameter value as
+                    // Only DeviceInfo, IpAddress and LogasEmail are turned into DBNull. Token, Username
+                    // and JwtId must be non-null: SqlClient treats a null parameter value as
                     // not supplied, the insert fails and false is returned.
                     cmd.Parameters.AddWithValue("@deviceInfo", (object)token.DeviceInfo ?? System.DBNull.Value);
                     cmd.Parameters.AddWithValue("@ipAddress", (object)token.IpAddress ?? System.DBNull.Value);
                     cmd.Parameters.AddWithValue("@jwtId", token.JwtId);
-                    cmd.Parameters.AddWithValue("@logasEmail", token.LogasEmail);
+                    cmd.Parameters.AddWithValue("@logasEmail", (object)token.LogasEmail ?? System.DBNull.Value);
 
                     cmd.ExecuteNonQuery();
                 }
