@@ -688,8 +688,8 @@ namespace QuaviZo.sources
                 if (procMediaIdExists)
                 {
                     currentMediaIdVersion = GetProcedureVersion(connection, "GetMediaIdFromPath");
-                    // Vérifier si la version est obsolète (avant 1.0.2)
-                    if (currentMediaIdVersion != "1.0.2") // Remplace avec la version la plus récente
+                    // Vérifier si la version est obsolète (avant 1.0.3)
+                    if (currentMediaIdVersion != "1.0.3") // Remplace avec la version la plus récente
                     {
                         // Supprimer l'ancienne version
                         DropProcedure(connection, "GetMediaIdFromPath");

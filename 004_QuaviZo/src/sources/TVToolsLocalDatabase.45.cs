@@ -171,7 +171,7 @@ END";
                 // backslash does not add a level. An unknown type, a wrong root or a missing
                 // segment raises error 16, which reaches the caller as an exception.
                 string createProcSQL = @"
--- Version: 1.0.2
+-- Version: 1.0.3
 CREATE PROCEDURE GetMediaIdFromPath
     @fullPath NVARCHAR(MAX),
     @type INT = 1  -- Paramètre de type avec valeur par défaut 1 (Medias)
@@ -241,7 +241,7 @@ BEGIN
     
     -- Vérifier si le chemin commence par la racine attendue
     DECLARE @RootName NVARCHAR(255);
-    SELECT @RootName = Name FROM @PathParts WHERE Id = 1;
+    SELECT @RootName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS rn FROM @PathParts) p WHERE rn = 1;
     
     IF @RootName IS NULL OR LOWER(@RootName) <> LOWER(@ExpectedRootName)
     BEGIN
@@ -277,7 +277,7 @@ BEGIN
     -- Parcourir chaque segment du chemin
     WHILE @PartIndex <= @TotalParts
     BEGIN
-        SELECT @NextName = Name FROM @PathParts WHERE Id = @PartIndex;
+        SELECT @NextName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS rn FROM @PathParts) p WHERE rn = @PartIndex;
         
         -- Vérifier si le nom n'est pas vide
         IF LEN(ISNULL(@NextName, '')) > 0
@@ -294,7 +294,7 @@ BEGIN
             IF @NextId IS NULL
             BEGIN
                 -- Aucune correspondance trouvée, afficher les options disponibles
-                DECLARE @AvailableOptions NVARCHAR(MAX) = '';
+                DECLARE @AvailableOptions NVARCHAR(4000) = '';
                 SELECT TOP 10 @AvailableOptions = @AvailableOptions + name + ', '
                 FROM MediaItems
                 WHERE level = @CurrentId;
