@@ -645,7 +645,7 @@ namespace QuaviZo.sources{
                 if (getMediaIdProcedureExists)
                 {
                     currentGetMediaIdVersion = GetProcedureVersion(myConnection, "GetMediaIdFromPath");
-                    if (currentGetMediaIdVersion != "1.0.2") // Version actuelle de la procédure
+                    if (currentGetMediaIdVersion != "1.0.3") // Version actuelle de la procédure
                     {
                         DropProcedure(myConnection, "GetMediaIdFromPath");
                         getMediaIdProcedureExists = false;

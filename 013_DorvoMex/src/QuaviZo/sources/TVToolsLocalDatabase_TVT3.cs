@@ -205,7 +205,7 @@ END";
             {
                 // Créer une procédure stockée SQL pour récupérer l'ID (compteur) à partir d'un chemin complet
                 string createProcedureQuery = @"
--- Version: 1.0.2
+-- Version: 1.0.3
 CREATE PROCEDURE GetMediaIdFromPath
     @fullPath NVARCHAR(MAX),
     @type INT = 1  -- Paramètre de type avec valeur par défaut 1 (Medias)
@@ -275,7 +275,7 @@ BEGIN
     
     -- Vérifier si le chemin commence par la racine attendue
     DECLARE @RootName NVARCHAR(255);
-    SELECT @RootName = Name FROM @PathParts WHERE Id = 1;
+    SELECT @RootName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS rn FROM @PathParts) p WHERE rn = 1;
     
     IF @RootName IS NULL OR LOWER(@RootName) <> LOWER(@ExpectedRootName)
     BEGIN
@@ -311,7 +311,7 @@ BEGIN
     -- Parcourir chaque segment du chemin
     WHILE @PartIndex <= @TotalParts
     BEGIN
-        SELECT @NextName = Name FROM @PathParts WHERE Id = @PartIndex;
+        SELECT @NextName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS rn FROM @PathParts) p WHERE rn = @PartIndex;
         
         -- Vérifier si le nom n'est pas vide
         IF LEN(ISNULL(@NextName, '')) > 0
@@ -328,7 +328,7 @@ BEGIN
             IF @NextId IS NULL
             BEGIN
                 -- Aucune correspondance trouvée, afficher les options disponibles
-                DECLARE @AvailableOptions NVARCHAR(MAX) = '';
+                DECLARE @AvailableOptions NVARCHAR(4000) = '';
                 SELECT TOP 10 @AvailableOptions = @AvailableOptions + name + ', '
                 FROM MediaItems
                 WHERE level = @CurrentId;
