@@ -275,6 +275,18 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.Null(db.error);
         Assert.EndsWith("orphan.png", path);
     }
+
+    // a media folder asked by a path with a leading backslash: the empty first segment is dropped
+    [Fact]
+    public void MediaId_PathWithLeadingBackslash_IsTheFolder()
+    {
+        TVToolsLocalDatabase db = f.Database();
+        if (db.GetIDFromNameSQL("Medias") == -1) db.createMediaItems(0, 1, 1, 0, "Medias", "Medias", 0, 0);
+        string name = "f" + Guid.NewGuid().ToString("N");
+        MediaItems folder = db.createMediaItems(db.GetIDFromNameSQL("Medias"), 1, 1, 0, name, name, 0, 0);
+
+        Assert.Equal(folder.compteur, db.GetIDFromNameSQL("\\Medias\\" + name));
+    }
 }
 
 // A database of its own: an iCal event without a location has no id, and traiteStats takes such an
