@@ -143,6 +143,19 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
+        public void TechnicianAssignmentIsNotDeletedByAUserWithoutUserAdministration()
+        {
+            var user = new Admin(host, u => u.R.rights[41] = 0);
+            EveryWhereTechnicien made = Admin.Db().EveryWhereTechnicienAddSQL(new EveryWhereTechnicien { TechnicienId = user.User.Compteur, userLevelId = user.User.Compteur,
+                Created = DateTime.UtcNow, LastUpdated = DateTime.UtcNow, StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(1) });
+
+            string answer = user.Post("genericCommand", new { com = 115, var1 = 2, var4 = made.compteur });
+
+            Assert.Equal("Error: not authorized", (string)JObject.Parse(answer)["command1"]);
+            Assert.Single(Admin.Db().getEveryWhereTechnicienSQL(made.compteur, "", 3));
+        }
+
+        [Fact]
         public void MemoryDiagnosticsAreAnsweredAndLogged()
         {
             var user = new Admin(host);
