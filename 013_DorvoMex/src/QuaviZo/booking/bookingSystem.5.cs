@@ -559,6 +559,7 @@ namespace QuaviZo.booking
                                 // same way as at start-up.
                                 closeConnections(bat);
                                 bat = batl[0];
+                                t.Batiments[j] = bat;
                                 AjouteDebug("chercheEvenementsBatiment must reload " + bat.name);
 
                                 bat.metArgument();
