@@ -537,7 +537,7 @@ namespace QuaviZo.booking
                                         }
                                         rs = new RoomStat();
                                         rs.roomID = r.id;
-                                        d11 = new DateTime(e.startTime.Year, e.startTime.Month, e.startTime.Day);
+                                        d11 = d2;
                                         rs.startDate = d11;
                                         rs.endDate = e.endTime; // dernier jour en
                                         rs.hdeb = 0;
