@@ -486,9 +486,9 @@ namespace QuaviZo.booking
 						if (getBitFromValue(t.Flags, 1))
 						{
 							TimeSpan ts = new TimeSpan(2, 0, 0);
-							// now is moved back 2 hours on every sensor, not once, so with three
-							// sensors the third compares batDate with now minus 6 hours.
-							now =now.Subtract(ts);
+							// now is set to 2 hours before the current time for each sensor, so
+							// every sensor compares batDate with the same cutoff.
+							now = DateTime.Now.Subtract(ts);
 							// Sensors whose battery report is older than this are ignored, and the
 							// too-old message is logged once until a fresh report arrives.
 							if (t.batDate > now)
@@ -678,7 +678,7 @@ namespace QuaviZo.booking
 						if (getBitFromValue(t.Flags, 1))
 						{
 							TimeSpan ts = new TimeSpan(2, 0, 0);
-							now = now.Subtract(ts);
+							now = DateTime.Now.Subtract(ts);
 							if (t.batDate > now)
 							{
 								r.batteryTooOldMessage = false;
