@@ -507,6 +507,7 @@ namespace QuaviZo.booking
                                 closeConnections(bat);
 
                                 bat = l[0];
+                                Be.Batiments[j] = bat;
 
                                 AjouteDebug("chercheEvenementsBatiment must reload " + bat.name);
                                 bat.metArgument();
