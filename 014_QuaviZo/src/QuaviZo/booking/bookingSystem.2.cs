@@ -1063,6 +1063,7 @@ namespace QuaviZo.booking
 								// replaced, since the new object has its own rooms.
 								closeConnections(b);
 								b = lb3[0];
+								t.Batiments[j] = b;
 								AjouteDebug("chercheEvenementsBatiment must reload " + b.name);
 								b.metArgument();
 								b.mustCleode = chercheSiDoitTraiterCapteurs(b);
