@@ -794,7 +794,7 @@ namespace QuaviZo.booking
             List<string> jobFiles = null;
             try
             {
-                string path = "jobsV2";
+                string path = TVToolsDir + "\\prive\\dotnet\\TVTBooking\\jobsV2";
                 int count = 0;
 
                 string prefixe = "config_" + id.ToString() + "_";
