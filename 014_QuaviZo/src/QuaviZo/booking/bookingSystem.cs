@@ -419,7 +419,7 @@ namespace QuaviZo.booking
             List<string> toDelete = null;
             try
             {                
-                string directory = "jobsV2";
+                string directory = TVToolsDir + @"\prive\dotnet\TELREVEXBooking\jobsV2";
                 int count = 0;                
                 string f1 = "config_" + id.ToString() + "_";
                 foreach (var file in Directory.GetFiles(directory))
