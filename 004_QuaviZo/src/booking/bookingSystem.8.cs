@@ -62,7 +62,7 @@ namespace QuaviZo.booking
                         appointment.Start = new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, 0);
                         appointment.End = new DateTime(dt2.Year, dt2.Month, dt2.Day, dt2.Hour, dt2.Minute, 0);
                         appointment.Location = r.name;
-                        appointment.Save(fId, Microsoft.Exchange.WebServices.Data.SendInvitationsMode.SendToNone);
+                        appointment.Save(AK_Calendar.Id, Microsoft.Exchange.WebServices.Data.SendInvitationsMode.SendToNone);
                         AjouteDebugCleode(bat.id, "Room:" + r.name + " OK pour créer booking from " + appointment.Start.ToShortTimeString() + " to " + appointment.End.ToShortTimeString());
 
                         r.addEv = null;
@@ -258,7 +258,7 @@ namespace QuaviZo.booking
                                                 appointment.Location = rName;
                                                 // SendToNone writes the booking to the room calendar
                                                 // without sending invitations.
-                                                appointment.Save(fId, Microsoft.Exchange.WebServices.Data.SendInvitationsMode.SendToNone);
+                                                appointment.Save(AK_Calendar.Id, Microsoft.Exchange.WebServices.Data.SendInvitationsMode.SendToNone);
 
                                                 break;
 
@@ -624,7 +624,7 @@ namespace QuaviZo.booking
                                                     }
                                                 }
                                                 appointment1.Location = rName1;
-                                                appointment1.Save(fId, Microsoft.Exchange.WebServices.Data.SendInvitationsMode.SendToNone);
+                                                appointment1.Save(AK_Calendar.Id, Microsoft.Exchange.WebServices.Data.SendInvitationsMode.SendToNone);
                                                 debugMess += "room:" + r.name + " must create a full event: startDate=" + gp.command4 + " enddate=" + gp.command5 + " name=" + subject + "\r\n";
                                                 AjouteDebug("room:" + r.name + " must create a full event: startDate=" + gp.command4 + " enddate=" + gp.command5 + " name=" + subject);
 
@@ -1426,6 +1426,8 @@ namespace QuaviZo.booking
                 if (ev.endTime != st && ev.startTime != st)
                 {
                     DateTime dtnow = System.DateTime.Now;
+                    if (outlookTimeZone != null && localTimeZone != null)
+                        dtnow = TimeZoneInfo.ConvertTimeFromUtc(TimeZoneInfo.ConvertTimeToUtc(dtnow, localTimeZone), outlookTimeZone);
                     if (dtnow >= ev.startTime && dtnow <= ev.endTime)
                     {
                         //on doit vérifier si la salle a eu de l'activité depuis un certain temps...
