@@ -79,7 +79,7 @@ namespace QuaviZo.booking
 
                     Microsoft.Exchange.WebServices.Data.FolderId fId = null;
                     // When calendarId or the calendar name is empty, fId stays null and the
-                    // appointment is saved with a null folder id.
+                    // appointment is saved in the default calendar.
                     if (r.calendarId != "")
                     {
                     }
@@ -433,7 +433,7 @@ namespace QuaviZo.booking
                     }
                     else
                     {
-                        appointment.Save(fId, SendInvitationsMode.SendToNone);
+                        appointment.Save(fId ?? new FolderId(WellKnownFolderName.Calendar), SendInvitationsMode.SendToNone);
                     }
 
                     // The id exists only after Save. It is also what the conflict scan uses to
