@@ -460,7 +460,7 @@ namespace QuaviZo.booking
                     }
                     else
                     {
-                        appointment.Save(fId, SendInvitationsMode.SendToNone);
+                        appointment.Save(fId ?? new FolderId(WellKnownFolderName.Calendar), SendInvitationsMode.SendToNone);
                     }
                     rev.eventId = appointment.Id.ToString();
                     AjouteDebug("appointment créé:" + appointment.Id);
