@@ -117,15 +117,15 @@ namespace QuaviZo.booking
                         // skipped.
                         DateTime t1 = DateTime.ParseExact(reader.GetString(1), "yyyy-MM-dd HH:mm:ss", culture);
                         AjouteDebug("dt1=" + t1.ToString("yyyy-MM-dd HH:mm"));
-                        // The ticks are kept and only the kind is set to Utc. A fixed hour is then
-                        // added with no daylight-saving rule, so a row read as 09:00 is stored as
-                        // 10:00. The end time below gets the same shift.
+                        // The ticks are kept and only the kind is set to Utc. It is then converted
+                        // to local time, daylight saving included. The end time below gets the same
+                        // conversion.
                         g.startTime = new DateTime(t1.Ticks, DateTimeKind.Utc);
-                        g.startTime = g.startTime.AddHours(1);
+                        g.startTime = g.startTime.ToLocalTime();
                         AjouteDebug("g.startTime=" + g.startTime.ToString("yyyy-MM-dd HH:mm"));
                         t1 = DateTime.ParseExact(reader.GetString(2), "yyyy-MM-dd HH:mm:ss", culture);
                         g.endTime = new DateTime(t1.Ticks, DateTimeKind.Utc);
-                        g.endTime = g.endTime.AddHours(1);
+                        g.endTime = g.endTime.ToLocalTime();
 
                         g.name = reader.GetString(3);
                         // GetString throws on a database NULL, so a row with any empty column
@@ -358,8 +358,8 @@ namespace QuaviZo.booking
                 {
                     DateTime dt = DateTime.Now;
                     DateTime startDate = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0);
-                    // The fetch window is fixed at two days here, whatever nbreJours says.
-                    DateTime endDate = startDate.AddDays(2);
+                    // The short window is nbreJour days.
+                    DateTime endDate = startDate.AddDays(nbreJour);
                     QuaviZo.sources.TVTBooking book = new QuaviZo.sources.TVTBooking();
                     QuaviZo.sources.TVTBooking book1 = null;
                     dt = DateTime.Now;
@@ -373,7 +373,7 @@ namespace QuaviZo.booking
                         book1.startDate = book.startDate;
                         book1.endDate = book.endDate;
 
-                        book1.endDate = book.startDate.AddDays(Be.nbreJours1);
+                        book1.endDate = book.startDate.AddDays(nbreJour1);
                     }
                     else
                         book1 = null;
@@ -384,10 +384,9 @@ namespace QuaviZo.booking
                         book1.TELREVEXRoomInfos.Add(ri);
 
 
-                    // Only occurrences inside the two-day window are expanded, so book1 receives
-                    // no events beyond it either.
+                    // Occurrences are expanded over the long window of nbreJour1 days.
                     IList<DDay.iCal.Occurrence> occurrences =
-                   iCalendars.GetOccurrences(startDate, endDate);
+                   iCalendars.GetOccurrences(startDate, startDate.AddDays(nbreJour1));
 
                     if (occurrences == null)
                     {
