@@ -112,6 +112,23 @@ public class BookingTests : IClassFixture<BookingFixture>
     }
 
     [Fact]
+    public void ICalRoom_EventBeyondTwoDays_IsInItsFullFile()
+    {
+        string ics = Path.Combine(f.dir, Guid.NewGuid().ToString("N") + ".ics");
+        DateTime start = DateTime.Today.AddDays(4).AddHours(10);
+        File.WriteAllText(ics, "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//tests//EN\r\nBEGIN:VEVENT\r\nUID:board@tests\r\n" +
+            "DTSTART:" + start.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") + "\r\nDTEND:" + start.AddHours(1).ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'") +
+            "\r\nSUMMARY:Board meeting\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+        var (t, bat, r) = f.AddRoom(5, "", "ical week room", new Uri(ics).AbsoluteUri);
+        t.nbreJours1 = 7;   // 2 days for the room's file, 7 for its full file
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+
+        bs.chercheEvenementsRoom(t, bat, r, true, 0, new List<GeneralParams>(), false, true);
+
+        Assert.Contains("Board meeting", File.ReadAllText(f.BookingFile(r).Replace(".xml", "_full.xml")));
+    }
+
+    [Fact]
     public void GoogleRoom_MeetingCreated_IsFoundAgain()
     {
         Directory.CreateDirectory(Path.Combine(f.dir, "calendars", "google", "google room"));
