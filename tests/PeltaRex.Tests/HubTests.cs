@@ -83,6 +83,18 @@ public class HubTests(HubFixture hub) : IClassFixture<HubFixture>
         Assert.False(File.Exists(Path.Combine(hub.MediasDir, "..", "out.png")));
     }
 
+    [Fact]
+    public async Task JpgUploadLandsInMediasDir()
+    {
+        byte[] jpg = [0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3];
+        using var c = await hub.Open(52);
+        await c.SendAsync(Upload("photo.jpg", jpg), WebSocketMessageType.Binary, true, default);
+        await Send(c, "{\"cmd\":2}");
+        await Receive(c);
+
+        Assert.Equal(jpg, File.ReadAllBytes(Path.Combine(hub.MediasDir, "photo.jpg")));
+    }
+
     /// <summary>The answer to a booking command: "FromNV:" + commandWS whose s1 is the GeneralParams.</summary>
     private static XElement BookingAnswer(string message)
     {
