@@ -490,7 +490,7 @@ namespace DorvoMex.Controllers
                                                 // For example, source "TVTCloud:/Medias/videos/A"
                                                 // inside "TVTCloud:/Medias/videos/a/x.mp4" becomes
                                                 // dest + "/x.mp4".
-                                                idx = paramP.IndexOf(source, StringComparison.OrdinalIgnoreCase);
+                                                idx = paramP.IndexOf(modeFile ? source : source + "/", StringComparison.OrdinalIgnoreCase);
                                                 if (idx != -1)
                                                 {
                                                     string before = paramP.Substring(0, idx);
