@@ -104,6 +104,23 @@ namespace DorvoMex.Tests
             Assert.Equal(homeId, db.getMediaItemFromIdSQL(0, outer).level);
         }
 
+        [Fact]
+        public void FolderRenamedWithAnEmptyTitleKeepsItsNewName()
+        {
+            TVToolsLocalDatabase db = Admin.Db();
+            int root = db.getRootMediaItemIDSQL(0, 1);
+            if (root == 0) root = db.createMediaItems(0, 1, 1, 0, "Medias", "", 0, 0).compteur;
+            string home = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int homeId = db.createMediaItems(root, 1, 1, 0, home, home, 0, 0).compteur;
+            var admin = new Admin(host, u => { u.startingLevelVideos = homeId; u.webAccessRights = 1 << 20; u.faitArgument(); });
+            int folder = int.Parse(JsonConvert.DeserializeObject<string>(admin.Get("createMediaDirectory?type=0&name=Old&rootLevel=" + homeId)));
+
+            string renamed = JsonConvert.DeserializeObject<string>(admin.Get("renameDirectory?name=New&id=" + folder + "&type=0&title="));
+
+            Assert.StartsWith("OK", renamed);
+            Assert.Equal("New", db.getMediaItemFromIdSQL(0, folder).name);
+        }
+
         // a PDF of three empty pages, its cross-reference table giving each object's offset
         private static byte[] ThreePagePdf()
         {
