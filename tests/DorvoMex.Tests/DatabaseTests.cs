@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using QuaviZo.sources;
 
@@ -84,6 +87,21 @@ namespace DorvoMex.Tests
             myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
             Assert.Equal(2, back.fields[2].records.Count);
             Assert.Equal("Hello", back.fields[2].records[1].val);
+        }
+
+        [Fact]
+        public void RecordAskedByAnIdNoRowHasIsNotFound()
+        {
+            TVToolsLocalDatabase db = Admin.Db();
+            int root = db.getRootMediaItemIDSQL(0, 5);
+            string folderName = "shop" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int folder = db.createMediaItemsSQL(root, 5, 1, 0, folderName, folderName, 0, 0).compteur;
+            var admin = new Admin(host, u => { u.startingLevelDatabase = folder; u.webAccessRights = 2; u.faitArgument(); });
+            admin.Get("createMasterDb?name=prices&rootLevel=" + folder);
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/PreparationApi/OrderById?name=" + folderName + "/prices/masterDb&employeeId=2");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", admin.Token);
+
+            Assert.Equal(HttpStatusCode.NotFound, host.Client.SendAsync(request).Result.StatusCode);
         }
     }
 }
