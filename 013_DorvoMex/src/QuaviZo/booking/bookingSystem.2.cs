@@ -773,7 +773,7 @@ namespace QuaviZo.booking
                         for (int robe = 0; robe < RoomTVToolsEventsBDD.Count; robe++)
                         {
                             TVTRoomEvent tre = getTVTRoomEvent(r, RoomTVToolsEventsBDD[robe], sEvent, sEvent2, serverTI, localTI);
-                            r.tvtr.Add(tre);
+                            if (tre != null) r.tvtr.Add(tre);
                         }
                     }
                     else
