@@ -139,7 +139,7 @@ namespace DorvoMex.Controllers
                             for (int n3 = 0; n3 < l.Count; n3++)
                             {
                                 TVTRoomEvent r4 = getTVTRoomEvent(v, thisroom, l[n3], b1, b2, timeZone1, timeZone2);
-                                res.TVTRoomEvents.Add(r4);
+                                if (r4 != null) res.TVTRoomEvents.Add(r4);
                             }
                         }
                         else
