@@ -152,7 +152,7 @@ namespace QuaviZo.booking
             string token = await GetExchangeServiceToken(Be);
             string mail = r.calendarId != "" ? r.calendarId : r.user;
             string url = bookingSettings.GraphBaseUrl + "/v1.0/users/" + Uri.EscapeDataString(mail) + "/calendarView?startDateTime="
-                + start.ToString("yyyy-MM-ddTHH:mm:ss") + "&endDateTime=" + end.ToString("yyyy-MM-ddTHH:mm:ss");
+                + start.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss'Z'") + "&endDateTime=" + end.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss'Z'");
             using (HttpClient client = new HttpClient())
             {
                 if (!string.IsNullOrEmpty(token)) client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
