@@ -99,10 +99,19 @@ namespace NorraRia.Datas.Common.Middleware.Medias.Implementations
                             return res;
                         }
 
-                        // Anything under _users is accepted for both read and write with no
-                        // further check.
+                        // Anything under _users is readable. Writing needs the user's own folder
+                        // or a starting video level equal to the _users id.
                         if (name.StartsWith("_users\\", StringComparison.OrdinalIgnoreCase))
                         {
+                            if (modeWrite && !(name + "\\").StartsWith("_users\\" + myTVTUser.Compteur + "\\", StringComparison.OrdinalIgnoreCase))
+                            {
+                                int id = await getIDFromName("videos\\_users");
+                                if (myTVTUser.startingLevelVideos != id)
+                                {
+                                    return null;
+                                }
+                            }
+
                             return res;
                         }
 
