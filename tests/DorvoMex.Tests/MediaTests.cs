@@ -121,6 +121,26 @@ namespace DorvoMex.Tests
             Assert.Equal("New", db.getMediaItemFromIdSQL(0, folder).name);
         }
 
+        [Fact]
+        public void FileIsSavedIntoTheUsersOwnUsersFolderButNotIntoAnotherUsers()
+        {
+            // the user's _users folder and another user's (genericCommand 112), each given a file (genericCommand 114)
+            TVToolsLocalDatabase db = Admin.Db();
+            int root = db.getRootMediaItemIDSQL(0, 1);
+            if (root == 0) root = db.createMediaItems(0, 1, 1, 0, "Medias", "", 0, 0).compteur;
+            string home = "u" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int homeId = db.createMediaItems(root, 1, 1, 0, home, home, 0, 0).compteur;
+            var other = new Admin(host);
+            var admin = new Admin(host, u => { u.startingLevelVideos = homeId; u.webAccessRights = 1 << 20; u.faitArgument(); });
+            string content = Convert.ToBase64String(Encoding.ASCII.GetBytes("note"));
+
+            int own = (int)JObject.Parse(admin.Post("genericCommand", new { com = 112, var2 = admin.User.Compteur }))["var1"];
+            int others = (int)JObject.Parse(admin.Post("genericCommand", new { com = 112, var2 = other.User.Compteur }))["var1"];
+
+            Assert.Equal("OK", (string)JObject.Parse(admin.Post("genericCommand", new { com = 114, command1 = "note.txt", command2 = content, var2 = own }))["command1"]);
+            Assert.StartsWith("Error", (string)JObject.Parse(admin.Post("genericCommand", new { com = 114, command1 = "note.txt", command2 = content, var2 = others }))["command1"]);
+        }
+
         // a PDF of three empty pages, its cross-reference table giving each object's offset
         private static byte[] ThreePagePdf()
         {
