@@ -49,6 +49,32 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
+        public void EditedSeriesIsRefusedOnlyWhereItMeetsAnotherBooking()
+        {
+            // a daily series from tomorrow 10:00, edited once as it is and once stretched onto a day that another booking holds
+            TVToolsLocalDatabase db = Admin.Db();
+            string file = "be" + Guid.NewGuid().ToString("N") + ".xml";
+            var be = new TVTBookingElt { filename = file, mode = 6, url = "", nbreJours = 2 };
+            var site = new Batiment { name = "site" };
+            site.Rooms.Add(new Room { name = "room", calendarId = "" });
+            be.Batiments.Add(site);
+            db.TVTBookingUpdate(be, 0);
+            TVTBookingElt stored = db.getTVTRoomBookingElts(0, 0).Find(x => x.filename == file);
+            int room = db.getBatimentSQL(stored.idBElt, 0)[0].Rooms[0].id;
+            var user = new Admin(host, u => u.bookingConfigurationNum = stored.idBElt);
+            Func<int, string> day = d => DateTime.Today.AddDays(d).ToString("dd/MM/yyyy");
+            Func<string, int, int, string> book = (eventId, d, count) => JToken.Parse(user.Post("bookingCreateEvent", new { roomId = room, startDate = day(d) + " 10:00:00",
+                endDate = day(d) + " 11:00:00", title = "Stand-up", description = "", eventId, attachment1 = "", attachment2 = "", attachment3 = "",
+                RecurBooking = count == 0 ? null : new { recurrenceType = 0, dailyEveryMode = 1, endMode = 1, endAfter = count } })).ToString();
+
+            string id = book("", 1, 3).Substring(3);
+            Assert.StartsWith("ID:", book("", 5, 0));
+
+            Assert.StartsWith("ID:", book(id, 1, 3));
+            Assert.StartsWith("Error", book(id, 1, 6));
+        }
+
+        [Fact]
         public void FirstRssFeedIsRegistered()
         {
             // an RSS feed validated for a widget when the app has no feed definitions yet
