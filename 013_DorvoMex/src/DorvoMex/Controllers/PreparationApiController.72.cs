@@ -90,7 +90,7 @@ namespace DorvoMex.Controllers
                         thisroom = bat.Rooms[n];
                         AjouteDebug("refaitEvenementsFloor room trouvé " + thisroom.name);
                     }
-                    if (thisroom != null) if ((bat.Rooms[n].floorIDrf != null) && (bat.Rooms[n].floorIDrf.Count > 0))
+                    if (thisroom == null) if ((bat.Rooms[n].floorIDrf != null) && (bat.Rooms[n].floorIDrf.Count > 0))
                         {
                             for (int i = 0; i < bat.Rooms[n].floorIDrf.Count; i++)
                             {
@@ -139,7 +139,7 @@ namespace DorvoMex.Controllers
                             for (int n3 = 0; n3 < l.Count; n3++)
                             {
                                 TVTRoomEvent r4 = getTVTRoomEvent(v, thisroom, l[n3], b1, b2, timeZone1, timeZone2);
-                                res.TVTRoomEvents.Add(r4);
+                                if (r4 != null) res.TVTRoomEvents.Add(r4);
                             }
                         }
                         else
