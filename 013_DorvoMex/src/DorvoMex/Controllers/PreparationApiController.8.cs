@@ -539,9 +539,7 @@ namespace DorvoMex.Controllers
                 // folder tree disagree.
                 masterLvl = 7823;
                 // Lowercased so the path test below does not depend on case.
-                String fullMediaName = getFullMediaItemName1(v, v.tvtUser.startingLevelVideos, "") ?? "";
-                if (fullMediaName != null)
-                    fullMediaName = fullMediaName.ToLower();
+                String fullMediaName = (getFullMediaItemName1(v, v.tvtUser.startingLevelVideos, "") ?? "").ToLower();
                 if (fullMediaName.Contains("norvanix-danemark"))
                     masterLvl = 12438;
                 // When the parent is itself the stop level, the loop does not run and namel holds

@@ -155,8 +155,7 @@ namespace DorvoMex.Helper
                     string origin = request.Headers.GetValues("Origin").FirstOrDefault();
                     if (!string.IsNullOrEmpty(origin))
                     {
-                        configuration c = corsConfig;
-                        string corsOrigin = c?.corsOrigin ?? "";
+                        string corsOrigin = corsConfig?.corsOrigin ?? "";
                         var allowedOrigins = corsOrigin.Split(',').Select(o => o.Trim()).ToList();
                         if (allowedOrigins.Contains(origin, StringComparer.OrdinalIgnoreCase))
                         {
