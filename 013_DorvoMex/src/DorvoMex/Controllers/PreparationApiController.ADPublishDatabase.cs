@@ -32,7 +32,7 @@ namespace DorvoMex.Controllers
 			try
 			{
 				string res = "";
-				System.Globalization.CultureInfo enUS = new System.Globalization.CultureInfo("fr-FR");
+				System.Globalization.CultureInfo frFR = new System.Globalization.CultureInfo("fr-FR");
 
 				AjouteDebug("ADPublish databaseId=" + databaseId);
 				string rootName = getFullMediaItemName1(v, databaseId, "");
@@ -303,7 +303,7 @@ namespace DorvoMex.Controllers
                                                             try
                                                             {
 
-                                                                std = System.DateTime.ParseExact(op.xml.startDate, "yyyy/MM/dd", enUS);
+                                                                std = System.DateTime.ParseExact(op.xml.startDate, "yyyy/MM/dd", frFR);
                                                             }
                                                             catch (Exception e)
                                                             {
@@ -318,7 +318,7 @@ namespace DorvoMex.Controllers
                                                             try
                                                             {
 
-                                                                std = System.DateTime.ParseExact(op.xml.endDate, "yyyy/MM/dd", enUS);
+                                                                std = System.DateTime.ParseExact(op.xml.endDate, "yyyy/MM/dd", frFR);
                                                             }
                                                             catch (Exception e)
                                                             {
@@ -378,7 +378,7 @@ namespace DorvoMex.Controllers
                                             subxml.var1 = subxml.fields[0].records.Count.ToString();
 											subxml.saveMyXML(dr, true);
 										}
-                                        xml.publishedDate = System.DateTime.Now.ToString("dd/MM/yyyy HH:mm", enUS);
+                                        xml.publishedDate = System.DateTime.Now.ToString("dd/MM/yyyy HH:mm", frFR);
                                         xml.faitArgument();
                                         xml.saveMyXML(origName,false);
                                         AjouteDebug("ADPublish res=" + res);

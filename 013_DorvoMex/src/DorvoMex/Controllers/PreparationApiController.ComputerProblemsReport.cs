@@ -434,26 +434,26 @@ namespace DorvoMex.Controllers
                                     DateTime dt = new DateTime(1900, 1, 1);
                                     if (myList[j].computer.S3 != "")
                                     {
-                                        string aaa = myList[j].computer.S3;
+                                        string dateText = myList[j].computer.S3;
                                         // The ", Stop" suffix sets stop and is cut before parsing,
                                         // so "dd-MM-yyyy HH:mm, Stop" parses as "dd-MM-yyyy
                                         // HH:mm". Only the local copy is shortened; since still
                                         // receives the full S3 text. stop is only ever set to true
                                         // here, never reset.
-                                        if (aaa.Contains(", Stop"))
+                                        if (dateText.Contains(", Stop"))
                                         {
                                             tvtcl[i].stop = true;
-                                            int ij = aaa.IndexOf(", Stop");
+                                            int ij = dateText.IndexOf(", Stop");
                                             if (ij != -1)
                                             {
-                                                aaa = aaa.Substring(0, ij);
+                                                dateText = dateText.Substring(0, ij);
                                             }
                                         }
                                         // A parse failure is swallowed on purpose, so one
                                         // malformed S3 value never aborts the whole listing.
                                         try
                                         {
-                                            dt = DateTime.ParseExact(aaa, "dd-MM-yyyy HH:mm", MyCultureInfo);
+                                            dt = DateTime.ParseExact(dateText, "dd-MM-yyyy HH:mm", MyCultureInfo);
                                         }
                                         catch
                                         {

@@ -282,15 +282,15 @@ namespace DorvoMex.Controllers
                 max1++;
                 max2++;
 
-                int vvv = 0;
-                try { vvv = Int32.Parse(mMDB.var1); } catch { };
+                int savedNextId = 0;
+                try { savedNextId = Int32.Parse(mMDB.var1); } catch { };
 
                 // var1 stores the next free ID as saved at the end of this method. Taking the
                 // larger value keeps new IDs from going below it even after the highest-numbered
                 // rows are removed.
-                if (vvv > max1)
+                if (savedNextId > max1)
                 {
-                    max1 = vvv;
+                    max1 = savedNextId;
                 }
 
                 CultureInfo frFR1 = new CultureInfo("fr-FR");
@@ -527,13 +527,13 @@ namespace DorvoMex.Controllers
                                 // chercherPropertyParent returns true. An empty condition gets a
                                 // fresh timeConditions with only that flag set.
                                 tc.stats = 1;
-                                String xxxxx = metConditions(v, tc);
-                                if (xxxxx != mMDB.fields[5].records[i].val)
+                                String newConditions = metConditions(v, tc);
+                                if (newConditions != mMDB.fields[5].records[i].val)
                                 {
                                     // save pour voir comment cela a changé
-                                    saveLogForCondition(v, mMDB.fields[5].records[i].val, xxxxx);
+                                    saveLogForCondition(v, mMDB.fields[5].records[i].val, newConditions);
                                 }
-                                mMDB.fields[5].records[ref1].val = xxxxx;
+                                mMDB.fields[5].records[ref1].val = newConditions;
 
 
                             }

@@ -294,10 +294,10 @@ namespace DorvoMex.Controllers
 
                 if (adminfollow != 0)
                 {
-                    int boubou = 0;
-                    while (adminfollow != 0 && boubou < 20)
+                    int ancestorCount = 0;
+                    while (adminfollow != 0 && ancestorCount < 20)
                     {
-                        boubou++;
+                        ancestorCount++;
                         TELREVEXUser theUserAdmin = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getTELREVEXUserFromIdSQL(adminfollow);
                         if (theUserAdmin != null)
                         {
