@@ -205,7 +205,7 @@ namespace DorvoMex.Controllers
                 }
                 mi.name = dest;
                 // This happens only after the disk move succeeded.
-                v.myTVTHelper.TVT.tvtEVW.addUserLogSQL(v.tvtUser.Compteur, (int)mi.compteur, 18, "from " + source + " to " + destination, "");
+                v.myTVTHelper.TVT.tvtEVW.addUserLogSQL(v.tvtUser.Compteur, mi.compteur, 18, "from " + source + " to " + destination, "");
                 v.myTVTHelper.TVT.tvtEVW.updateModifsMediaItems(mi, v.tvtUser.Compteur);
                 v.myTVTHelper.TVT.tvtEVW.finChangementPourMediaItem(0, 2, v.myTVTHelper.TVT.IDMachine, id, 4, v.tvtUser.email);
                 return ("OK: rename " + source + " in " + destination);
@@ -387,7 +387,7 @@ namespace DorvoMex.Controllers
                     return ("error: cannot move " + source + " to " + destination + ":" + ex.Message.ToString());
                 }
                 mi.name = dest;
-                v.myTVTHelper.TVT.tvtEVW.addUserLogSQL(v.tvtUser.Compteur, (int)mi.compteur, 18, "from " + source + " to " + destination, "");
+                v.myTVTHelper.TVT.tvtEVW.addUserLogSQL(v.tvtUser.Compteur, mi.compteur, 18, "from " + source + " to " + destination, "");
                 // The title was decoded before the disk move. An empty or missing title keeps the current
                 // title.
                 if (newTitle != null)
@@ -595,7 +595,7 @@ namespace DorvoMex.Controllers
         {
             // A head of 0 means there is nothing to scan. The count passes through unchanged.
             if (head == 0) return count;
-            List<QuaviZo.sources.MediaItems> lmi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromLevelSQL(v.myTVTHelper.TVT.myCompanyID, (int)head, null, "");
+            List<QuaviZo.sources.MediaItems> lmi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromLevelSQL(v.myTVTHelper.TVT.myCompanyID, head, null, "");
             if (lmi != null && lmi.Count > 0)
             {
                 for (int i = 0; i < lmi.Count; i++)
@@ -684,7 +684,7 @@ namespace DorvoMex.Controllers
         List<string> deleteDatabasesMediaNames1(myViewBag v, int head, string root, string source, List<string> l)
         {
             if (head == 0) return l;
-            List<QuaviZo.sources.MediaItems> lmi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromLevelSQL(v.myTVTHelper.TVT.myCompanyID, (int)head, null, "");
+            List<QuaviZo.sources.MediaItems> lmi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromLevelSQL(v.myTVTHelper.TVT.myCompanyID, head, null, "");
             if (lmi != null && lmi.Count > 0)
             {
                 for (int i = 0; i < lmi.Count; i++)
@@ -816,7 +816,7 @@ namespace DorvoMex.Controllers
                 bool idsDifferent = true;
                 // This looks for siblings with the same name, ignoring case. Two records like that
                 // resolve to the same folder on disk, so the folder is kept for the other record.
-                List<QuaviZo.sources.MediaItems> lmi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromLevelSQL(v.myTVTHelper.TVT.myCompanyID, (int)mi.level, null, "");
+                List<QuaviZo.sources.MediaItems> lmi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromLevelSQL(v.myTVTHelper.TVT.myCompanyID, mi.level, null, "");
                 if (lmi != null && lmi.Count > 0)
                 {
                     AjouteDebug("deleteDirectoryTVT: count=" + lmi.Count);
