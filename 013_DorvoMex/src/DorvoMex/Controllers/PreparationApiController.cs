@@ -835,9 +835,7 @@ namespace DorvoMex.Controllers
                 if (type == 1)
                 {
                     int group = int.Parse(name);
-                    List<Employee> lete = loadGroupForAngular(v, group, 0, true);
-
-                    return lete;
+                    return loadGroupForAngular(v, group, 0, true);
                 }
                 if (type == 2)
                 {
@@ -856,9 +854,7 @@ namespace DorvoMex.Controllers
                         schedule = int.Parse(name);
                     }
 
-                    List<Employee> lete = loadScheduleForAngular(v, schedule, true);
-                   
-                    return lete;
+                    return loadScheduleForAngular(v, schedule, true);
                 }
                 
                 name = transString(name, false);
