@@ -17,10 +17,10 @@ namespace QuaviZo.sources
             // through to the OLE DB code below.
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     createNewJobCE(numID, filename, mustVLC, serverFileName, dirPictures);
                     return;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     createNewJobSQL(numID, filename, mustVLC, serverFileName, dirPictures, typeJob);
                     return;
             }
@@ -114,9 +114,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return chercheEncodeJobsCE();
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return chercheEncodeJobsSQL();
             }
             System.Collections.Generic.List<encodeJob> locs = null;
@@ -210,9 +210,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return signaleChangementPourMediaItemCE(IDMachine, numID, type, user);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return signaleChangementPourMediaItemSQL(IDMachine, numID, type, user);
             }
             int compteur = 0;
@@ -286,10 +286,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     cleanJournalModifCE(numID, type);
                     return;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     cleanJournalModifSQL(numID, type);
                     return;
             }
@@ -342,10 +342,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     finChangementPourMediaItemCE(compteurJournalModif, done, IDMachine, numID, type, user);
                     return;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     finChangementPourMediaItemSQL(compteurJournalModif, done, IDMachine, numID, type, user);
                     return;
             }
@@ -422,9 +422,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return verifieChangementPourMediaItemCE(IDMachine, numID, type, dt);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return verifieChangementPourMediaItemSQL(IDMachine, numID, type, dt);
             }
             string locDone = ""; 
@@ -499,9 +499,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return chercheChangementsBoolCE(IDMachine, dt);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return chercheChangementsBoolSQL(IDMachine, dt);
             }
             bool go = false;
@@ -558,9 +558,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return chercheChangementsCE(IDMachine, dt);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return chercheChangementsSQL(IDMachine, dt);
             }
             System.Collections.Generic.List<changementsBase> locs = null;
@@ -635,10 +635,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     resetJournalModifCE();
                     return;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     resetJournalModifSQL();
                     return;
             }
@@ -698,10 +698,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     clearJobsCE();
                     return;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     clearJobsSQL();
                     return;
             }
@@ -751,10 +751,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     clearInfosIDCE(id);
                     return;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     clearInfosIDSQL(id);
                     return;
             }
@@ -828,9 +828,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return findServeurCE(key, company, myDatas, url, ref dts, ref problem, ref message);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return findServeurSQL(key, company, myDatas, url, ref dts, ref problem, ref message);
             }
             int ID = 0;
@@ -1018,9 +1018,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return findServeur1CE(ID, dts, ref dtsBase, ref name);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return findServeur1SQL(ID, dts, ref dtsBase, ref name);
             }
             bool id2 = false;
@@ -1073,9 +1073,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return findServeur2CE(serveurName, key);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return findServeur2SQL(serveurName, key);
             }
             int ID = 0;

@@ -869,12 +869,12 @@ namespace QuaviZo.sources
 
 				switch(TELREVEX.typeDB)
 				{
-					case 1:
+					case TVTACCESS.CE:
 				myConnectionString="Data Source="+dataSource+";Persist Security Info=false;password="+pass+";";
 				myConnectionStringRead=myConnectionString;
 				
 						break;
-					case 2:
+					case TVTACCESS.SQLSERVER:
 				myConnectionString = "Data Source = "+dataSource;
 						// With no sqlOptions, Windows authentication is used. When sqlOptions is
 						// set, it replaces Trusted_Connection entirely, so it must carry its own
@@ -931,10 +931,10 @@ namespace QuaviZo.sources
         public string repairDatabase(bool mode) {
             switch(TELREVEX.typeDB)
 				{
-					case 1:
+					case TVTACCESS.CE:
 						return repairDatabaseCE(mode);
 						
-					case 2:
+					case TVTACCESS.SQLSERVER:
 						return repairDatabaseSQL(mode);
 						
 				}
@@ -947,10 +947,10 @@ namespace QuaviZo.sources
         {
             switch(TELREVEX.typeDB)
 				{
-					case 1:
+					case TVTACCESS.CE:
 						return updateDatabaseDefinitionCE();
 						
-					case 2:
+					case TVTACCESS.SQLSERVER:
 						return updateDatabaseDefinitionSQL();
 						
 				}

@@ -19,8 +19,8 @@ namespace QuaviZo.sources
 
             // typeDB 1 and 2 are routed to the CE and SQL handlers. Any other value falls through
             // to the OleDb (Access) path below.
-            if (TELREVEX.typeDB == 1) return TVTDashboardItemsUpdateAllCE(dashboard);
-            if (TELREVEX.typeDB == 2) return TELREVEXDashboardItemsUpdateAllSQL(dashboard);
+            if (TELREVEX.typeDB == TVTACCESS.CE) return TVTDashboardItemsUpdateAllCE(dashboard);
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) return TELREVEXDashboardItemsUpdateAllSQL(dashboard);
 
             // This stays false when every item already has a key, so the result reports whether at
             // least one insert happened, not whether the save succeeded.
@@ -194,8 +194,8 @@ namespace QuaviZo.sources
         {
             TELREVEX.AjouteDebug("TELREVEXDashboardDelete id=" + id.ToString());
 
-            if (TELREVEX.typeDB == 1) { this.TVTDashboardItemDeleteCE(id); return; }
-            if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardItemDeleteSQL(id); return; }
+            if (TELREVEX.typeDB == TVTACCESS.CE) { this.TVTDashboardItemDeleteCE(id); return; }
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) { this.TELREVEXDashboardItemDeleteSQL(id); return; }
 
             OleDbConnection myConnection = null;
 
@@ -247,8 +247,8 @@ namespace QuaviZo.sources
         /////////////////////////////////////////////
         public void TELREVEXDashboardItemDeleteAll(TELREVEXDashboard dashboard)
         {
-            if (TELREVEX.typeDB == 1) { this.TVTDashboardItemDeleteAllCE(dashboard); return; }
-            if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardItemDeleteAllSQL(dashboard); return; }
+            if (TELREVEX.typeDB == TVTACCESS.CE) { this.TVTDashboardItemDeleteAllCE(dashboard); return; }
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) { this.TELREVEXDashboardItemDeleteAllSQL(dashboard); return; }
 
             OleDbConnection myConnection = null;
 
@@ -299,8 +299,8 @@ namespace QuaviZo.sources
         //////////////////////////////////////////
         public void TELREVEXDashboardItemAdd(TELREVEXDashboardItem user)
         {
-            if (TELREVEX.typeDB == 1) { this.TVTDashboardItemAddCE(user); return; }
-            if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardItemAddSQL(user); return; }
+            if (TELREVEX.typeDB == TVTACCESS.CE) { this.TVTDashboardItemAddCE(user); return; }
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) { this.TELREVEXDashboardItemAddSQL(user); return; }
 
             OleDbConnection myConnection = null;
 
@@ -379,8 +379,8 @@ namespace QuaviZo.sources
         //////////////////////////////////////////
         public void TELREVEXDashboardItemAddAll(TELREVEXDashboard dashboard)
         {
-            if (TELREVEX.typeDB == 1) { this.TELREVEXDashboardItemAddAllCE(dashboard); return; }
-            if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardItemAddAllSQL(dashboard); return; }
+            if (TELREVEX.typeDB == TVTACCESS.CE) { this.TELREVEXDashboardItemAddAllCE(dashboard); return; }
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) { this.TELREVEXDashboardItemAddAllSQL(dashboard); return; }
 
             OleDbConnection myConnection = null;
 
@@ -467,8 +467,8 @@ namespace QuaviZo.sources
         ////////////////////////////////////////
         public List<TELREVEXDashboard> getTELREVEXDashboardList(int company_ID)
         {
-            if (TELREVEX.typeDB == 1) return (this.getTELREVEXDashboardListCE(company_ID));
-            if (TELREVEX.typeDB == 2) return (this.getTELREVEXDashboardListSQL(company_ID));
+            if (TELREVEX.typeDB == TVTACCESS.CE) return (this.getTELREVEXDashboardListCE(company_ID));
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) return (this.getTELREVEXDashboardListSQL(company_ID));
 
             List <TELREVEXDashboard> ludb = new List<TELREVEXDashboard>();
 
@@ -598,8 +598,8 @@ namespace QuaviZo.sources
         /////////////////////////////////////////////
         public void TELREVEXDashboardUpdate(TELREVEXDashboard user)
         {
-            if (TELREVEX.typeDB == 1) { this.TELREVEXDashboardUpdateCE(user); return; }
-            if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardUpdateSQL(user); return; }
+            if (TELREVEX.typeDB == TVTACCESS.CE) { this.TELREVEXDashboardUpdateCE(user); return; }
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) { this.TELREVEXDashboardUpdateSQL(user); return; }
 
             OleDbConnection myConnection = null;
 
@@ -728,8 +728,8 @@ namespace QuaviZo.sources
         {
             TELREVEX.AjouteDebug("TELREVEXDashboardDelete id=" + id.ToString());
 
-            if (TELREVEX.typeDB == 1) { this.TELREVEXDashboardDeleteCE(id, dirType); return; }
-            if (TELREVEX.typeDB == 2) { this.TELREVEXDashboardDeleteSQL(id, dirType); return; }
+            if (TELREVEX.typeDB == TVTACCESS.CE) { this.TELREVEXDashboardDeleteCE(id, dirType); return; }
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) { this.TELREVEXDashboardDeleteSQL(id, dirType); return; }
 
             OleDbConnection myConnection = null;
 
@@ -775,8 +775,8 @@ namespace QuaviZo.sources
         //////////////////////////////////////////
         public void TELREVEXDashboardAdd(TELREVEXDashboard user,int company_ID)
         {
-            if (TELREVEX.typeDB == 1) { this.TELREVEXDashboardAddCE(user,company_ID); return; }
-            if (TELREVEX.typeDB == 2) { this.TVTDashboardAddSQL(user, company_ID); return; }
+            if (TELREVEX.typeDB == TVTACCESS.CE) { this.TELREVEXDashboardAddCE(user,company_ID); return; }
+            if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) { this.TVTDashboardAddSQL(user, company_ID); return; }
 
             OleDbConnection myConnection = null;
 

@@ -585,10 +585,10 @@ namespace QuaviZo.sources
         public void sauveIDRensFieldWindow(valiseAModifIDRensDef va) {
             // typeDB 1 and 2 go to their own paths; any other value uses OLE DB here.
             switch(TELREVEX.typeDB) {
-                case 1:
+                case TVTACCESS.CE:
                     sauveIDRensFieldWindowCE(va);
                     return;
-                    case 2:
+                    case TVTACCESS.SQLSERVER:
                     sauveIDRensFieldWindowSQL(va);
                     return;
             }
@@ -630,10 +630,10 @@ namespace QuaviZo.sources
         public void sauveIDListesWindow(valiseAModifIDListeDef va) {
 
             switch (TELREVEX.typeDB) {
-                case 1:
+                case TVTACCESS.CE:
                     sauveIDListesWindowCE(va);
                     return;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     sauveIDListesWindowSQL(va);
                     return;
             }

@@ -51,9 +51,9 @@ namespace QuaviZo.sources
             // to the OLE DB path below.
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return getMediaItemsListCE(company_ID, user);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return getMediaItemsListSQL(company_ID, user, 0, "");
                 default:
                     List<MediaItems> mList = new List<MediaItems>();
@@ -116,9 +116,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return getMediaItemCE(numID);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return getMediaItemSQL(numID);
                 default:
                     OleDbConnection myConnection = null;
@@ -168,10 +168,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     updateLevelMediaItemsCE(compteur, level);
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     updateLevelMediaItemsSQL(compteur, level);
                     break;
                 default:
@@ -244,9 +244,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     sauveLogsSQL(log, idUser);
                     break;
                 default:
@@ -262,10 +262,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     updateModifsMediaItemsCE(mi);
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     updateModifsMediaItemsSQL(mi, idUser, 0);
                     break;
                 default:
@@ -473,10 +473,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     MediaItemsDeleteCE(id, dirType);
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     MediaItemsDeleteSQL(id, dirType,idUser,name);
                     break;
                 default:
@@ -520,9 +520,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                    return createRootDirectoryCE(dirName, name, company_ID);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return createRootDirectorySQL(dirName, name, company_ID);
                 default:
                     MediaItems mi = new MediaItems();
@@ -607,9 +607,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return createMediaItemsCE(level, type, dirType, company_ID, name, filename, duration, encoded);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return createMediaItemsSQL(level, type, dirType, company_ID, name, filename, duration, encoded, user);
                 default:
                     MediaItems mi = new MediaItems();
@@ -701,10 +701,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     setMediaItemsDurationCE(numID, duration);
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     setMediaItemsDurationSQL(numID, duration);
                     break;
                 default:
@@ -837,9 +837,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return getTELREVEXUserProfilePersonaliseListCE();
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return getTELREVEXUserProfilePersonaliseListSQL();
                 default:
                     List<TVTUserProfilePersonalise> slList = new List<TVTUserProfilePersonalise>();
@@ -900,10 +900,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     TELREVEXUserProfilePersonaliseUpdateProfileCE(sl);
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     TELREVEXUserProfilePersonaliseUpdateProfileSQL(sl);
                     break;
                 default:
@@ -968,9 +968,9 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return TELREVEXUserProfilePersonaliseAddProfileCE(profile, profileName);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return TELREVEXUserProfilePersonaliseAddProfileSQL(profile, profileName);
                 default:
                     int id = 0;

@@ -180,8 +180,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return getTELREVEXMessageItemListCE(dashboard);
-                case 2: return getTVTMessageItemListSQL(dashboard);
+                case TVTACCESS.CE: return getTELREVEXMessageItemListCE(dashboard);
+                case TVTACCESS.SQLSERVER: return getTVTMessageItemListSQL(dashboard);
             }
             List<TVTMessageItem> tvtMessageItemList = new List<TVTMessageItem>();
 
@@ -268,8 +268,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: TELREVEXMessageItemsUpdateCE(user); break;
-                case 2: TVTMessageItemsUpdateSQL(user); break;
+                case TVTACCESS.CE: TELREVEXMessageItemsUpdateCE(user); break;
+                case TVTACCESS.SQLSERVER: TVTMessageItemsUpdateSQL(user); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -353,8 +353,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return TELREVEXMessageItemsUpdateAllCE(dashboard);
-                case 2: return TVTMessageItemsUpdateAllSQL(dashboard);
+                case TVTACCESS.CE: return TELREVEXMessageItemsUpdateAllCE(dashboard);
+                case TVTACCESS.SQLSERVER: return TVTMessageItemsUpdateAllSQL(dashboard);
             }
             Boolean addN = false;
 
@@ -510,8 +510,8 @@ namespace QuaviZo.sources
             TVT.AjouteDebug("TVTMessageDelete id=" + id.ToString());
             switch (TVT.typeDB)
             {
-                case 1: TVTMessageItemDeleteCE(id); break;
-                case 2: TVTMessageItemDeleteSQL(id); break;
+                case TVTACCESS.CE: TVTMessageItemDeleteCE(id); break;
+                case TVTACCESS.SQLSERVER: TVTMessageItemDeleteSQL(id); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -572,8 +572,8 @@ namespace QuaviZo.sources
             TVT.AjouteDebug("TVTMessageClear");
             switch (TVT.typeDB)
             {
-                case 1: TVTMessageItemClearCE(); break;
-                case 2: TVTMessageItemClearSQL(); break;
+                case TVTACCESS.CE: TVTMessageItemClearCE(); break;
+                case TVTACCESS.SQLSERVER: TVTMessageItemClearSQL(); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -633,8 +633,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: TVTMessageItemDeleteAllCE(dashboard); break;
-                case 2: TVTMessageItemDeleteAllSQL(dashboard); break;
+                case TVTACCESS.CE: TVTMessageItemDeleteAllCE(dashboard); break;
+                case TVTACCESS.SQLSERVER: TVTMessageItemDeleteAllSQL(dashboard); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -695,8 +695,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: TVTMessageItemAddCE(user); break;
-                case 2: TVTMessageItemAddSQL(user); break;
+                case TVTACCESS.CE: TVTMessageItemAddCE(user); break;
+                case TVTACCESS.SQLSERVER: TVTMessageItemAddSQL(user); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -783,8 +783,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: TVTMessageItemAddAllCE(dashboard); break;
-                case 2: TELREVEXMessageItemAddAllSQL(dashboard); break;
+                case TVTACCESS.CE: TVTMessageItemAddAllCE(dashboard); break;
+                case TVTACCESS.SQLSERVER: TELREVEXMessageItemAddAllSQL(dashboard); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -877,8 +877,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return getTVTMessageListCE(company_ID);
-                case 2: return getTELREVEXMessageListSQL(company_ID);
+                case TVTACCESS.CE: return getTVTMessageListCE(company_ID);
+                case TVTACCESS.SQLSERVER: return getTELREVEXMessageListSQL(company_ID);
             }
             List<TVTMessage> tvtList = new List<TVTMessage>();
 
@@ -998,8 +998,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: TVTMessageUpdateCE(user); break;
-                case 2: TELREVEXMessageUpdateSQL(user); break;
+                case TVTACCESS.CE: TVTMessageUpdateCE(user); break;
+                case TVTACCESS.SQLSERVER: TELREVEXMessageUpdateSQL(user); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 

@@ -44,7 +44,7 @@ namespace QuaviZo.sources
                 // or copied, despite the overwrite flag on File.Copy.
                 if (TVT.isFileExist(newFileName) == false)
                 {
-                    if (TVT.typeDB == 1)
+                    if (TVT.typeDB == TVTACCESS.CE)
                     {
                         // verify database and  compact 
                         try

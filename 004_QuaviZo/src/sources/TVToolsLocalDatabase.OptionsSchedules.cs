@@ -17,8 +17,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return ConnectCE(myPassword, myCompany, ref BDDID, user, ref codeServer, ref prot);
-                case 2: return ConnectSQL(myPassword, myCompany, ref BDDID, user, ref codeServer, ref prot, false);
+                case TVTACCESS.CE: return ConnectCE(myPassword, myCompany, ref BDDID, user, ref codeServer, ref prot);
+                case TVTACCESS.SQLSERVER: return ConnectSQL(myPassword, myCompany, ref BDDID, user, ref codeServer, ref prot, false);
             }            
             // ACCESS DATABASE
             prot = 0;
@@ -135,8 +135,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return CreateOptionsCE(company_ID, masterCompany_ID);
-                case 2: return CreateOptionsSQL(company_ID, masterCompany_ID);
+                case TVTACCESS.CE: return CreateOptionsCE(company_ID, masterCompany_ID);
+                case TVTACCESS.SQLSERVER: return CreateOptionsSQL(company_ID, masterCompany_ID);
             }
             // ACCESS DATABASE
             TVTOptionsEVW tvto = null;
@@ -217,8 +217,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return chargeOptionsCE(company_ID);
-                case 2: return chargeOptionsSQL(company_ID, special);
+                case TVTACCESS.CE: return chargeOptionsCE(company_ID);
+                case TVTACCESS.SQLSERVER: return chargeOptionsSQL(company_ID, special);
             }
             // ACCESS DATABASE
             TVTOptionsEVW tvto = null;
@@ -354,7 +354,7 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 2: sauveAdminCredentialsSQL(user, password, company_ID); return;
+                case TVTACCESS.SQLSERVER: sauveAdminCredentialsSQL(user, password, company_ID); return;
                 default:
                     break;
             }
@@ -368,8 +368,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: sauveOptionsCE(tvto, company_ID); return;
-                case 2: sauveOptionsSQL(tvto, company_ID); return;
+                case TVTACCESS.CE: sauveOptionsCE(tvto, company_ID); return;
+                case TVTACCESS.SQLSERVER: sauveOptionsSQL(tvto, company_ID); return;
             }
             // ACCESS DATABASE
             error = null;
@@ -510,8 +510,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return chargeUserOptionsCE(userNum);
-                case 2: return chargeUserOptionsSQL(userNum);
+                case TVTACCESS.CE: return chargeUserOptionsCE(userNum);
+                case TVTACCESS.SQLSERVER: return chargeUserOptionsSQL(userNum);
             }
             // ACCESS DATABASE
             TVTUserOptions tvto = null;
@@ -624,8 +624,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: sauveUserOptionsCE(tvto, userNum, BDDID); break;
-                case 2: sauveUserOptionsSQL(tvto, userNum, BDDID); break;
+                case TVTACCESS.CE: sauveUserOptionsCE(tvto, userNum, BDDID); break;
+                case TVTACCESS.SQLSERVER: sauveUserOptionsSQL(tvto, userNum, BDDID); break;
                 default:
                     // ACCESS DATABASE
                     error = null;
@@ -767,8 +767,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: return chercheSemaineCE(debutJournee, levelID, dayNumber, mode);
-                case 2: return chercheSemaineSQL(debutJournee, levelID, dayNumber, mode);
+                case TVTACCESS.CE: return chercheSemaineCE(debutJournee, levelID, dayNumber, mode);
+                case TVTACCESS.SQLSERVER: return chercheSemaineSQL(debutJournee, levelID, dayNumber, mode);
             }
             List<Schedule> scdSemaine = new List<Schedule>(); // scd semaine
 
@@ -964,8 +964,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: modifieScheduleDemoCE(id); break;
-                case 2: modifieScheduleDemoSQL(id); break;
+                case TVTACCESS.CE: modifieScheduleDemoCE(id); break;
+                case TVTACCESS.SQLSERVER: modifieScheduleDemoSQL(id); break;
                 default:            // ACCESS DATABASE
 
                     System.Data.OleDb.OleDbConnection myConnection = null;
@@ -1058,8 +1058,8 @@ namespace QuaviZo.sources
 
             switch (TVT.typeDB)
             {
-                case 1: return trouveSiScheduleExisteCE(d,levelID, mustDelete);
-                case 2: return trouveSiScheduleExisteSQL(d,levelID, mustDelete);
+                case TVTACCESS.CE: return trouveSiScheduleExisteCE(d,levelID, mustDelete);
+                case TVTACCESS.SQLSERVER: return trouveSiScheduleExisteSQL(d,levelID, mustDelete);
                 default:
                     break;
             }
@@ -1263,8 +1263,8 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1: updateMediaItemsEncodedCE(compteur, level); break;
-                case 2: updateMediaItemsEncodedSQL(compteur, level); break;
+                case TVTACCESS.CE: updateMediaItemsEncodedCE(compteur, level); break;
+                case TVTACCESS.SQLSERVER: updateMediaItemsEncodedSQL(compteur, level); break;
                 default:
                     // ACCESS DATABASE
                     System.Data.OleDb.OleDbConnection myConnection = null;

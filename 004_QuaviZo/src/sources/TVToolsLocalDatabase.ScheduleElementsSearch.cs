@@ -247,8 +247,8 @@ namespace QuaviZo.sources
 
             switch (TELREVEX.typeDB)
             {
-                case 1: return this.readAllSEItemOfSElementCE(compteur);
-                case 2: return this.readAllSEItemOfSElementSQL(compteur);
+                case TVTACCESS.CE: return this.readAllSEItemOfSElementCE(compteur);
+                case TVTACCESS.SQLSERVER: return this.readAllSEItemOfSElementSQL(compteur);
             }
 
             if (compteur == 0) return null;
@@ -429,8 +429,8 @@ namespace QuaviZo.sources
 
             switch (TELREVEX.typeDB)
             {
-                case 1: effectueModifsCE(vAM); break;
-                case 2: effectueModifsSQL(vAM, idUser); break;
+                case TVTACCESS.CE: effectueModifsCE(vAM); break;
+                case TVTACCESS.SQLSERVER: effectueModifsSQL(vAM, idUser); break;
                 default:
 
                     TELREVEX.AjouteDebug("effectueModifs");
@@ -597,8 +597,8 @@ namespace QuaviZo.sources
 
             switch (TELREVEX.typeDB)
             {
-                case 1: return deleteDatabaseCE(myCompanyID);
-                case 2: return deleteDatabaseSQL(myCompanyID);
+                case TVTACCESS.CE: return deleteDatabaseCE(myCompanyID);
+                case TVTACCESS.SQLSERVER: return deleteDatabaseSQL(myCompanyID);
             }
 
             OleDbConnection myConnection = null;
@@ -723,8 +723,8 @@ namespace QuaviZo.sources
 
             switch (TELREVEX.typeDB)
             {
-                case 1: return this.DoSearchCE(myQueryL);
-                case 2: return this.DoSearchSQL(myQueryL);
+                case TVTACCESS.CE: return this.DoSearchCE(myQueryL);
+                case TVTACCESS.SQLSERVER: return this.DoSearchSQL(myQueryL);
             }
 
             string myQuery = "";
@@ -927,8 +927,8 @@ namespace QuaviZo.sources
 
             switch (TELREVEX.typeDB)
             {
-                case 1: return this.DoSearchQueryCE(myQuery);
-                case 2: return this.DoSearchQuerySQL(myQuery);
+                case TVTACCESS.CE: return this.DoSearchQueryCE(myQuery);
+                case TVTACCESS.SQLSERVER: return this.DoSearchQuerySQL(myQuery);
             }
 
             System.Collections.Generic.List<int> res = null;

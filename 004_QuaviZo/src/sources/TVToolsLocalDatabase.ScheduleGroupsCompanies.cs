@@ -16,10 +16,10 @@ namespace QuaviZo.sources {
 
         public void updateModifsScheduleGroups(ScheduleGroups mi, int idUser)
         {
-            if ( TELREVEX.typeDB == 1 ) {
+            if ( TELREVEX.typeDB == TVTACCESS.CE ) {
                 updateModifsScheduleGroupsCE(mi);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 updateModifsScheduleGroupsSQL(mi,idUser);
             }
             else {
@@ -151,10 +151,10 @@ namespace QuaviZo.sources {
 
         public void ScheduleGroupsDelete(int id, int dirType)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 ScheduleGroupsDeleteCE(id, dirType);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 ScheduleGroupsDeleteSQL(id, dirType);
             }
             else {
@@ -187,10 +187,10 @@ namespace QuaviZo.sources {
 
         public ScheduleGroups ScheduleGroupsAddSubLevel(int company_ID, int master, int type, string name)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 return ScheduleGroupsAddSubLevelCE(company_ID,master, type, name);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 return ScheduleGroupsAddSubLevelSQL(company_ID, master, type, name);
             }
             else {
@@ -253,10 +253,10 @@ namespace QuaviZo.sources {
 
         // same thing, no id (use default ID of an entry)
         public ScheduleGroups creeScheduleGroup(string name, int level, int type, int company_ID) {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 return creeScheduleGroupCE(name, level, type, company_ID);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 return creeScheduleGroupSQL(name, level, type, company_ID);
             }
             else {
@@ -320,10 +320,10 @@ namespace QuaviZo.sources {
         // ScheduleGroupsCreateGroup
         public int ScheduleGroupsCreateGroup(ScheduleGroups sg)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 return ScheduleGroupsCreateGroupCE(sg);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 return ScheduleGroupsCreateGroupSQL(sg);
             }
             else {
@@ -386,10 +386,10 @@ namespace QuaviZo.sources {
 
         public List<SEItem> readAllSEItemOfScheduleGroup(int compteur)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 return readAllSEItemOfScheduleGroupCE(compteur);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 return readAllSEItemOfScheduleGroupSQL(compteur);
             }
             else {
@@ -443,10 +443,10 @@ namespace QuaviZo.sources {
 
         public bool testeSiMediaItemUtilise(int compteur)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 return testeSiMediaItemUtiliseCE(compteur);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 return testeSiMediaItemUtiliseSQL(compteur);
             }
             else {
@@ -498,10 +498,10 @@ namespace QuaviZo.sources {
 
         public void saveScheduleGroup(ScheduleGroups sg)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 saveScheduleGroupCE(sg);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 saveScheduleGroupSQL(sg);
             }
             else {
@@ -536,10 +536,10 @@ namespace QuaviZo.sources {
 
         public List<CompaniesLevels> getCompaniesLevelsList(int company_ID)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 return getCompaniesLevelsListCE(company_ID);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 return getCompaniesLevelsListSQL(company_ID);
             }
             else {
@@ -599,10 +599,10 @@ namespace QuaviZo.sources {
 
         public void matru(int id, string name)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 matruCE(id,name);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 matruSQL(id, name);
             }
             else {
@@ -649,10 +649,10 @@ namespace QuaviZo.sources {
 
         public void CompaniesRename(CompaniesLevels cl)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 CompaniesRenameCE(cl);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 CompaniesRenameSQL(cl);
             }
             else {
@@ -698,10 +698,10 @@ namespace QuaviZo.sources {
 
         public void CompaniesLevelsRename(int id, string name)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 CompaniesLevelsRenameCE(id, name);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 CompaniesLevelsRenameSQL(id, name);
             }
             else {
@@ -886,10 +886,10 @@ namespace QuaviZo.sources {
         // Delete a full component
         public bool CompaniesLevelsDelete(int id)
         {
-            if ( TELREVEX.typeDB == 1 ) {
+            if ( TELREVEX.typeDB == TVTACCESS.CE ) {
                 return CompaniesLevelsDeleteCE(id);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 return CompaniesLevelsDeleteSQL(id);
             }
 
@@ -961,10 +961,10 @@ namespace QuaviZo.sources {
         // Delete a full component
         public void CompaniesLevelsClear(int id,int mode)
         {
-            if (TELREVEX.typeDB == 1) {
+            if (TELREVEX.typeDB == TVTACCESS.CE) {
                 CompaniesLevelsClearCE(id, mode);
             }
-            else if (TELREVEX.typeDB == 2) {
+            else if (TELREVEX.typeDB == TVTACCESS.SQLSERVER) {
                 CompaniesLevelsClearSQL(id, mode);
             }
             else {

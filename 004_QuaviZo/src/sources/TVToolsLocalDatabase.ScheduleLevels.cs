@@ -13,8 +13,8 @@ namespace QuaviZo.sources
 		    // typeDB 1 goes to Compact and 2 goes to SQL Server. Any other value falls through to
 		    // the OLE DB code below.
 		    switch (TELREVEX.typeDB) {
-		    case 1: TELREVEXUserProfilePersonaliseDeleteCE(id);return;
-		    case 2: TELREVEXUserProfilePersonaliseDeleteSQL(id);return;
+		    case TVTACCESS.CE: TELREVEXUserProfilePersonaliseDeleteCE(id);return;
+		    case TVTACCESS.SQLSERVER: TELREVEXUserProfilePersonaliseDeleteSQL(id);return;
 		    }
 		    System.Data.OleDb.OleDbConnection myConnection=null;
             // The tick count is masked to non-negative values. The difference taken at the end is
@@ -53,8 +53,8 @@ namespace QuaviZo.sources
         public List<SLicense> getSLicenseList()
         {
 		    switch (TELREVEX.typeDB) {
-		    case 1: return getSLicenseListCE();
-		    case 2: return getSLicenseListSQL();
+		    case TVTACCESS.CE: return getSLicenseListCE();
+		    case TVTACCESS.SQLSERVER: return getSLicenseListSQL();
 		    }
 		    List<SLicense> myList=new List<SLicense>();
 		    System.Data.OleDb.OleDbConnection myConnection=null;
@@ -101,8 +101,8 @@ namespace QuaviZo.sources
 
         public void SLicenseUpdateProfile(SLicense sl) {
 		    switch (TELREVEX.typeDB) {
-		    case 1: SLicenseUpdateProfileCE(sl);return;
-		    case 2: SLicenseUpdateProfileSQL(sl);return;
+		    case TVTACCESS.CE: SLicenseUpdateProfileCE(sl);return;
+		    case TVTACCESS.SQLSERVER: SLicenseUpdateProfileSQL(sl);return;
 		    }
 		    // The Problem value is written as quoted text and compteur is built directly into the
 		    // SQL, while the string fields go through parameters.
@@ -160,8 +160,8 @@ namespace QuaviZo.sources
         public int SLicenseAddProfile(String company, String key1)
         {
 		    switch (TELREVEX.typeDB) {
-		    case 1: return SLicenseAddProfileCE(company, key1);
-		    case 2: return	SLicenseAddProfileSQL(company, key1);
+		    case TVTACCESS.CE: return SLicenseAddProfileCE(company, key1);
+		    case TVTACCESS.SQLSERVER: return	SLicenseAddProfileSQL(company, key1);
 		    }
 		    int res = 0;
 		    System.Data.OleDb.OleDbConnection myConnection=null;
@@ -213,8 +213,8 @@ namespace QuaviZo.sources
         /// </summary>
         public void SLicenseDelete(int id) {
 		    switch (TELREVEX.typeDB) {
-		    case 1: SLicenseDeleteCE(id);return;
-		    case 2: SLicenseDeleteSQL(id);return;
+		    case TVTACCESS.CE: SLicenseDeleteCE(id);return;
+		    case TVTACCESS.SQLSERVER: SLicenseDeleteSQL(id);return;
 		    }
 		    System.Data.OleDb.OleDbConnection myConnection=null;
             int tc = Environment.TickCount & Int32.MaxValue;
@@ -254,8 +254,8 @@ namespace QuaviZo.sources
         public List<ScheduleLevels> getScheduleLevelsList(int company_ID, TELREVEXUser user)
         {
 		    switch (TELREVEX.typeDB) {
-		    case 1: return getScheduleLevelsListCE(company_ID, user);
-		    case 2: return getScheduleLevelsListSQL(company_ID, user, 0, 0, "");
+		    case TVTACCESS.CE: return getScheduleLevelsListCE(company_ID, user);
+		    case TVTACCESS.SQLSERVER: return getScheduleLevelsListSQL(company_ID, user, 0, 0, "");
 		    }
 		    List<ScheduleLevels> myList=new List<ScheduleLevels>();
 		    System.Data.OleDb.OleDbConnection myConnection=null;
@@ -332,8 +332,8 @@ namespace QuaviZo.sources
         public void ScheduleLevelsRename(int id, String name)
         {
 		    switch (TELREVEX.typeDB) {
-		    case 1: ScheduleLevelsRenameCE(id, name);return;
-		    case 2: ScheduleLevelsRenameSQL(id, name);return;
+		    case TVTACCESS.CE: ScheduleLevelsRenameCE(id, name);return;
+		    case TVTACCESS.SQLSERVER: ScheduleLevelsRenameSQL(id, name);return;
 		    }
 		    System.Data.OleDb.OleDbConnection myConnection=null;
             int tc = Environment.TickCount & Int32.MaxValue;
@@ -372,8 +372,8 @@ namespace QuaviZo.sources
         /// </summary>
         public void ScheduleLevelsUpdate(ScheduleLevels sl, int idUser) {
 		    switch (TELREVEX.typeDB) {
-		    case 1: ScheduleLevelsUpdateCE(sl); return;
-		    case 2: ScheduleLevelsUpdateSQL(sl, idUser); return;
+		    case TVTACCESS.CE: ScheduleLevelsUpdateCE(sl); return;
+		    case TVTACCESS.SQLSERVER: ScheduleLevelsUpdateSQL(sl, idUser); return;
 		    }
 		    System.Data.OleDb.OleDbConnection myConnection=null;
             int tc = Environment.TickCount & Int32.MaxValue;
@@ -490,8 +490,8 @@ namespace QuaviZo.sources
         /// </summary>
         public void ScheduleLevelsDelete(int id) {
 		    switch (TELREVEX.typeDB) {
-		    case 1: ScheduleLevelsDeleteCE(id);return;
-		    case 2: ScheduleLevelsDeleteSQL(id);return;
+		    case TVTACCESS.CE: ScheduleLevelsDeleteCE(id);return;
+		    case TVTACCESS.SQLSERVER: ScheduleLevelsDeleteSQL(id);return;
 		    }
 		    System.Data.OleDb.OleDbConnection myConnection=null;
             int tc = Environment.TickCount & Int32.MaxValue;
@@ -524,8 +524,8 @@ namespace QuaviZo.sources
         public int ScheduleLevelsAddSubLevel(int company_ID, int master, String name, String paramSL, int masterLevel)
         {
 		    switch (TELREVEX.typeDB) {
-		    case 1: return ScheduleLevelsAddSubLevelCE(company_ID, master, name, paramSL, masterLevel);
-		    case 2: return ScheduleLevelsAddSubLevelSQL(company_ID, master, name, paramSL, masterLevel);
+		    case TVTACCESS.CE: return ScheduleLevelsAddSubLevelCE(company_ID, master, name, paramSL, masterLevel);
+		    case TVTACCESS.SQLSERVER: return ScheduleLevelsAddSubLevelSQL(company_ID, master, name, paramSL, masterLevel);
 		    }
 		    int res = 0;
 		    System.Data.OleDb.OleDbConnection myConnection=null;
@@ -585,8 +585,8 @@ namespace QuaviZo.sources
         public ScheduleGroups getScheduleGroups(int ID)
         {
 		    switch (TELREVEX.typeDB) {
-		    case 1: return getScheduleGroupsCE(ID);
-		    case 2: return getScheduleGroupsSQL(ID);
+		    case TVTACCESS.CE: return getScheduleGroupsCE(ID);
+		    case TVTACCESS.SQLSERVER: return getScheduleGroupsSQL(ID);
 		    }
 		    ScheduleGroups res = null;
 		    System.Data.OleDb.OleDbConnection myConnection=null;
@@ -641,8 +641,8 @@ namespace QuaviZo.sources
         public List<ScheduleGroups> getScheduleGroupsList(int company_ID)
         {
 		    switch (TELREVEX.typeDB) {
-		    case 1: return getScheduleGroupsListCE(company_ID);
-		    case 2: return getScheduleGroupsListSQL(company_ID);
+		    case TVTACCESS.CE: return getScheduleGroupsListCE(company_ID);
+		    case TVTACCESS.SQLSERVER: return getScheduleGroupsListSQL(company_ID);
 		    }
 		    List<ScheduleGroups> myList=new List<ScheduleGroups>();
 		    System.Data.OleDb.OleDbConnection myConnection=null;
@@ -718,8 +718,8 @@ namespace QuaviZo.sources
         public void ScheduleGroupsRename(int id, String name)
         {
 		    switch (TELREVEX.typeDB) {
-		    case 1: ScheduleGroupsRenameCE(id, name);return;
-		    case 2: ScheduleGroupsRenameSQL(id, name);return;
+		    case TVTACCESS.CE: ScheduleGroupsRenameCE(id, name);return;
+		    case TVTACCESS.SQLSERVER: ScheduleGroupsRenameSQL(id, name);return;
 		    }
 		    System.Data.OleDb.OleDbConnection myConnection=null;
             int tc = Environment.TickCount & Int32.MaxValue;

@@ -89,9 +89,9 @@ namespace QuaviZo.sources
             TELREVEX.AjouteDebug("TELREVEXMessageDelete id="+id.ToString());
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     TVTMessageDeleteCE(id, dirType);break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     TELREVEXMessageDeleteSQL(id,dirType);break;
                 default:
                     OleDbConnection myConnection = null;
@@ -144,10 +144,10 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
 
                     TVTMessageAddCE(user, company_ID);break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     TELREVEXMessageAddSQL(user, company_ID);break;
                 default:
 
@@ -234,9 +234,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return getScheduledJobsListCE(company_ID);
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return getScheduledJobsListSQL(company_ID);
                 default:
                     List<ScheduledJobs> TELREVEXMessageList = new List<ScheduledJobs>();
@@ -318,9 +318,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     ScheduledJobsUpdateCE(user); break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     ScheduledJobsUpdateSQL(user); break;
                 default:
                     OleDbConnection myConnection = null;
@@ -434,9 +434,9 @@ namespace QuaviZo.sources
             TELREVEX.AjouteDebug("ScheduledJobsDelete id=" + id.ToString());
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     ScheduledJobsDeleteCE(id); break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     ScheduledJobsDeleteSQL(id); break;
                 default:
                     OleDbConnection myConnection = null;
@@ -480,9 +480,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     ScheduledJobsAddCE(user, company_ID);break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     ScheduledJobsAddSQL(user, company_ID);break;
                 default:
                     OleDbConnection myConnection = null;
@@ -574,9 +574,9 @@ namespace QuaviZo.sources
 
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return getTVTLangueCE();
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return getTELREVEXLangueSQL();
                 default:
                     List<TELREVEXLangue> TELREVEXMessageList = new List<TELREVEXLangue>();
@@ -669,10 +669,10 @@ namespace QuaviZo.sources
             switch (TELREVEX.typeDB)
             {
 
-                case 1:
+                case TVTACCESS.CE:
                     return TVTLangueUpdateAllCE(dashboard);
 
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return TELREVEXLangueUpdateAllSQL(dashboard);
                 default:
 
@@ -787,9 +787,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return getTVTUserGroupListCE();
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return getTELREVEXUserGroupListSQL();
                 default:
                     List<TELREVEXUserGroup> TELREVEXUserGroupList = new List<TELREVEXUserGroup>();
