@@ -45,14 +45,14 @@ namespace QuaviZo.sources
                         // order under SELECT *: 0 compteur, 1 Name, 2 dt, 3 unite, 4 Objet, 5
                         // Color, 6 styleText, 7 myorder. A NULL column leaves the field at its
                         // CCFUniteNotable default.
-                        if (!reader.IsDBNull(0)) user.compteur = (int)reader.GetInt32(0);
-                        if (!reader.IsDBNull(1)) user.Name = (string)reader.GetString(1);
-                        if (!reader.IsDBNull(2)) user.dt = (DateTime)reader.GetDateTime(2);
-                        if (!reader.IsDBNull(3)) user.unite = (string)reader.GetString(3);
-                        if (!reader.IsDBNull(4)) user.Objet = (string)reader.GetString(4);
-                        if (!reader.IsDBNull(5)) user.Color = (int)reader.GetInt32(5);
-                        if (!reader.IsDBNull(6)) user.styleText = (int)reader.GetInt32(6);
-                        if (!reader.IsDBNull(7)) user.order = (int)reader.GetInt32(7);
+                        if (!reader.IsDBNull(0)) user.compteur = reader.GetInt32(0);
+                        if (!reader.IsDBNull(1)) user.Name = reader.GetString(1);
+                        if (!reader.IsDBNull(2)) user.dt = reader.GetDateTime(2);
+                        if (!reader.IsDBNull(3)) user.unite = reader.GetString(3);
+                        if (!reader.IsDBNull(4)) user.Objet = reader.GetString(4);
+                        if (!reader.IsDBNull(5)) user.Color = reader.GetInt32(5);
+                        if (!reader.IsDBNull(6)) user.styleText = reader.GetInt32(6);
+                        if (!reader.IsDBNull(7)) user.order = reader.GetInt32(7);
                         temp.Add(user);
                     }
                     reader.Close();
@@ -288,14 +288,14 @@ namespace QuaviZo.sources
                     while (reader.Read())
                     {
                         CCFUniteNotable user = new CCFUniteNotable();
-                        if (!reader.IsDBNull(0)) user.compteur = (int)reader.GetInt32(0);
-                        if (!reader.IsDBNull(1)) user.Name = (string)reader.GetString(1);
-                        if (!reader.IsDBNull(2)) user.dt = (DateTime)reader.GetDateTime(2);
-                        if (!reader.IsDBNull(3)) user.unite = (string)reader.GetString(3);
-                        if (!reader.IsDBNull(4)) user.Objet = (string)reader.GetString(4);
-                        if (!reader.IsDBNull(5)) user.Color = (int)reader.GetInt32(5);
-                        if (!reader.IsDBNull(6)) user.styleText = (int)reader.GetInt32(6);
-                        if (!reader.IsDBNull(7)) user.order = (int)reader.GetInt32(7);
+                        if (!reader.IsDBNull(0)) user.compteur = reader.GetInt32(0);
+                        if (!reader.IsDBNull(1)) user.Name = reader.GetString(1);
+                        if (!reader.IsDBNull(2)) user.dt = reader.GetDateTime(2);
+                        if (!reader.IsDBNull(3)) user.unite = reader.GetString(3);
+                        if (!reader.IsDBNull(4)) user.Objet = reader.GetString(4);
+                        if (!reader.IsDBNull(5)) user.Color = reader.GetInt32(5);
+                        if (!reader.IsDBNull(6)) user.styleText = reader.GetInt32(6);
+                        if (!reader.IsDBNull(7)) user.order = reader.GetInt32(7);
                         temp.Add(user);
                     }
                     reader.Close();
@@ -508,7 +508,7 @@ namespace QuaviZo.sources
                         // Column 1 is taken as dt, while column 0 holds compteur, as
                         // CCFsetModifiedTimeSQL reads it. Only the first row is needed because of
                         // ORDER BY dt DESC.
-                        temp = (DateTime)reader.GetDateTime(1);
+                        temp = reader.GetDateTime(1);
                     }
                     reader.Close();
                     reader.Dispose();
@@ -558,7 +558,7 @@ namespace QuaviZo.sources
                         first = false;
                         // compteur stays 0 if the newest row has a NULL compteur, and the UPDATE
                         // then targets compteur 0.
-                        if (!reader.IsDBNull(0)) compteur = (int)reader.GetInt32(0);
+                        if (!reader.IsDBNull(0)) compteur = reader.GetInt32(0);
                     }
                     // The reader must be closed before the INSERT or UPDATE runs on the same
                     // connection.
@@ -642,16 +642,16 @@ namespace QuaviZo.sources
                         GCMSite user = new GCMSite();
                         // Same positional mapping as getGCMSitesOnlyOneSQL; both depend on the
                         // GCMSites column order.
-                        if (!reader.IsDBNull(0)) user.compteur = (int)reader.GetInt32(0);
-                        if (!reader.IsDBNull(1)) user.Name = (string)reader.GetString(1);
-                        if (!reader.IsDBNull(2)) user.Centre = (string)reader.GetString(2);
-                        if (!reader.IsDBNull(3)) user.Designation = (string)reader.GetString(3);
-                        if (!reader.IsDBNull(4)) user.Centre1 = (string)reader.GetString(4);
-                        if (!reader.IsDBNull(5)) user.fermetures = (string)reader.GetString(5);
-                        if (!reader.IsDBNull(6)) user.jour = (string)reader.GetString(6);
-                        if (!reader.IsDBNull(7)) user.specialite = (string)reader.GetString(7);
-                        if (!reader.IsDBNull(8)) user.horaire = (string)reader.GetString(8);
-                        if (!reader.IsDBNull(9)) user.telephone = (string)reader.GetString(9);
+                        if (!reader.IsDBNull(0)) user.compteur = reader.GetInt32(0);
+                        if (!reader.IsDBNull(1)) user.Name = reader.GetString(1);
+                        if (!reader.IsDBNull(2)) user.Centre = reader.GetString(2);
+                        if (!reader.IsDBNull(3)) user.Designation = reader.GetString(3);
+                        if (!reader.IsDBNull(4)) user.Centre1 = reader.GetString(4);
+                        if (!reader.IsDBNull(5)) user.fermetures = reader.GetString(5);
+                        if (!reader.IsDBNull(6)) user.jour = reader.GetString(6);
+                        if (!reader.IsDBNull(7)) user.specialite = reader.GetString(7);
+                        if (!reader.IsDBNull(8)) user.horaire = reader.GetString(8);
+                        if (!reader.IsDBNull(9)) user.telephone = reader.GetString(9);
                         temp.Add(user);
                     }
                     reader.Close();
@@ -697,16 +697,16 @@ namespace QuaviZo.sources
                 while (reader.Read())
                 {
                     user = new GCMSite();
-                    if (!reader.IsDBNull(0)) user.compteur = (int)reader.GetInt32(0);
-                    if (!reader.IsDBNull(1)) user.Name = (string)reader.GetString(1);
-                    if (!reader.IsDBNull(2)) user.Centre = (string)reader.GetString(2);
-                    if (!reader.IsDBNull(3)) user.Designation = (string)reader.GetString(3);
-                    if (!reader.IsDBNull(4)) user.Centre1 = (string)reader.GetString(4);
-                    if (!reader.IsDBNull(5)) user.fermetures = (string)reader.GetString(5);
-                    if (!reader.IsDBNull(6)) user.jour = (string)reader.GetString(6);
-                    if (!reader.IsDBNull(7)) user.specialite = (string)reader.GetString(7);
-                    if (!reader.IsDBNull(8)) user.horaire = (string)reader.GetString(8);
-                    if (!reader.IsDBNull(9)) user.telephone = (string)reader.GetString(9);
+                    if (!reader.IsDBNull(0)) user.compteur = reader.GetInt32(0);
+                    if (!reader.IsDBNull(1)) user.Name = reader.GetString(1);
+                    if (!reader.IsDBNull(2)) user.Centre = reader.GetString(2);
+                    if (!reader.IsDBNull(3)) user.Designation = reader.GetString(3);
+                    if (!reader.IsDBNull(4)) user.Centre1 = reader.GetString(4);
+                    if (!reader.IsDBNull(5)) user.fermetures = reader.GetString(5);
+                    if (!reader.IsDBNull(6)) user.jour = reader.GetString(6);
+                    if (!reader.IsDBNull(7)) user.specialite = reader.GetString(7);
+                    if (!reader.IsDBNull(8)) user.horaire = reader.GetString(8);
+                    if (!reader.IsDBNull(9)) user.telephone = reader.GetString(9);
                 }
                 reader.Close();
                 reader.Dispose();
@@ -751,7 +751,7 @@ namespace QuaviZo.sources
                     {
                         if (!reader.IsDBNull(1))
                         {
-                            int sitecompteur = (int)reader.GetInt32(1);
+                            int sitecompteur = reader.GetInt32(1);
                             userTemp.Add(sitecompteur);
                         }
                     }

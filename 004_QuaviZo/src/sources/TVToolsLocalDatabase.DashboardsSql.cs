@@ -258,7 +258,7 @@ namespace QuaviZo.sources
                     {
                         for (int i = 0; i < dashboard.ldi.Count; i++)
                         {
-                            TELREVEXDashboardItem user = (TELREVEXDashboardItem)dashboard.ldi[i];
+                            TELREVEXDashboardItem user = dashboard.ldi[i];
                             // compteur 0 marks an item not yet stored. The id is written back
                             // after the insert, so saving the same list again updates the item
                             // instead of adding it twice.
@@ -351,7 +351,7 @@ namespace QuaviZo.sources
                         for (int i = 0; i < dashboard.ldiD.Count; i++)
                         {
                             // Only compteur is used. An item with compteur 0 matches no row.
-                            TELREVEXDashboardItem user = (TELREVEXDashboardItem)dashboard.ldiD[i];
+                            TELREVEXDashboardItem user = dashboard.ldiD[i];
                             //Supprimer 
                             String querry = "DELETE FROM ApplicationItems WHERE (((ApplicationItems.compteur)=@compteur));";
                             SqlCommand cmd = new SqlCommand(querry);
@@ -541,7 +541,7 @@ namespace QuaviZo.sources
                     // stored and those after it are not.
                     for (int i = 0; i < dashboard.ldi.Count; i++)
                     {
-                        TELREVEXDashboardItem user = (TELREVEXDashboardItem)dashboard.ldi[i];
+                        TELREVEXDashboardItem user = dashboard.ldi[i];
                         String querry = "INSERT INTO ApplicationItems ( " +
                         "[dashboard]," +
                         "[type1]," +

@@ -192,7 +192,7 @@ namespace QuaviZo.sources
                 // id. Their ids are collected into a list first and the reader is closed before
                 // recursing, because a SqlConnection without multiple active result sets allows
                 // only one open reader at a time.
-                SqlDataReader rdr = (SqlDataReader)sql.ExecuteReader();
+                SqlDataReader rdr = sql.ExecuteReader();
                 while (rdr.Read())
                 {
                     int i1, i2;
@@ -707,7 +707,7 @@ namespace QuaviZo.sources
                     string s = "SELECT * FROM Companies;";
                     SqlCommand cmd = new SqlCommand(s);
                     cmd.Connection = myConnection;
-                    SqlDataReader rdr = (SqlDataReader)cmd.ExecuteReader();
+                    SqlDataReader rdr = cmd.ExecuteReader();
                     while (rdr.Read())
                     {
                         CompaniesLevels cl = new CompaniesLevels();
@@ -871,7 +871,7 @@ namespace QuaviZo.sources
             sql = new SqlCommand(s);
             sql.Connection = myConnection;
             sql.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = id;
-            SqlDataReader rdr = (SqlDataReader)sql.ExecuteReader();
+            SqlDataReader rdr = sql.ExecuteReader();
             while (rdr.Read())
             {
                 int i1 = 0;
@@ -893,7 +893,7 @@ namespace QuaviZo.sources
             sql = new SqlCommand(s);
             sql.Connection = myConnection;
             sql.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = id;
-            rdr = (SqlDataReader)sql.ExecuteReader();
+            rdr = sql.ExecuteReader();
             while (rdr.Read())
             {
                 int i1 = 0;
@@ -914,7 +914,7 @@ namespace QuaviZo.sources
             sql = new SqlCommand(s);
             sql.Connection = myConnection;
             sql.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = id;
-            rdr = (SqlDataReader)sql.ExecuteReader();
+            rdr = sql.ExecuteReader();
             while (rdr.Read())
             {
                 int i1 = 0;

@@ -359,7 +359,7 @@ namespace QuaviZo.sources
                         {
                             for (int i = 0; i < dashboard.ldi.Count; i++)
                             {
-                                TELREVEXLangue ldi = (TELREVEXLangue)dashboard.ldi[i];
+                                TELREVEXLangue ldi = dashboard.ldi[i];
                                 // A compteur of 0 marks an item not yet stored: it is inserted and
                                 // gets its new key written back. Any other value updates the row
                                 // with that key.
@@ -408,7 +408,7 @@ namespace QuaviZo.sources
                         {
                             for (int i = 0; i < dashboard.ldiD.Count; i++)
                             {
-                                TELREVEXLangue ldi = (TELREVEXLangue)dashboard.ldiD[i];
+                                TELREVEXLangue ldi = dashboard.ldiD[i];
                                 string mySQL = "DELETE FROM Languages WHERE (((Languages.compteur)=@compteur));";
                                 SqlCommand myCmd = new SqlCommand(mySQL);
                                 myCmd.Connection = myConnection;
