@@ -872,7 +872,7 @@ namespace QuaviZo.sources
                                     Int64 d1 = debutJournee.Ticks;
 
                                     // add 24h*i  in ticks (time interval unit) 
-                                    d1 += i * 24L * 3600L * 10000000L;
+                                    d1 += i * TimeSpan.TicksPerDay;
                                     // Each day is the start plus i whole days of 864,000,000,000
                                     // ticks (24 × 3600 × 10,000,000); for i = 2 that adds
                                     // 1,728,000,000,000 ticks. The new DateTime has Kind

@@ -788,7 +788,7 @@ namespace QuaviZo.sources
                                     long t = debutJournee.Ticks;
                                     // One day is 86400 × 10,000,000 ticks. For example, cpt = 2
                                     // adds 1,728,000,000,000 ticks, which is two days.
-                                    t += cpt * 86400L * 10000000L;
+                                    t += cpt * TimeSpan.TicksPerDay;
 
                                     DateTime curDate = new DateTime(t);
 

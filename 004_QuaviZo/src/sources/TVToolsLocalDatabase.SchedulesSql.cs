@@ -530,7 +530,7 @@ namespace QuaviZo.sources
                                 // Days are stepped by a fixed 864,000,000,000 ticks (24 h). For
                                 // example, i = 2 adds 1,728,000,000,000 ticks, which is two days
                                 // after debutJournee at the same time of day.
-                                ticks = ticks + ((long)i) * 24 * 60 * 60 * 10000000L;
+                                ticks = ticks + i * TimeSpan.TicksPerDay;
                                 DateTime dt = new DateTime(ticks);
                                 int dayOfWeek = (int)dt.DayOfWeek;
                                 // This remaps .NET DayOfWeek (Sunday = 0) to a Monday-first index:
