@@ -685,8 +685,8 @@ namespace QuaviZo.sources
         /// <summary>
         /// Message Items Update All ***CE***
         /// </summary>
-        /// <param name="dashboard">Messages à mettre à jour</param>
-        public bool TELREVEXMessageItemsUpdateAllCE(TELREVEXMessage dashboard)
+        /// <param name="message">Messages à mettre à jour</param>
+        public bool TELREVEXMessageItemsUpdateAllCE(TELREVEXMessage message)
         {
             SqlCeConnection dataConnection = null;
             int time_start = Environment.TickCount & Int32.MaxValue;
@@ -697,11 +697,11 @@ namespace QuaviZo.sources
                 if (dataConnection != null)
                 {
                     dataConnection.Open();
-                    if (dashboard.ldi != null && dashboard.ldi.Count > 0)
+                    if (message.ldi != null && message.ldi.Count > 0)
                     {
-                        for (int i = 0; i < dashboard.ldi.Count; i++)
+                        for (int i = 0; i < message.ldi.Count; i++)
                         {
-                            TELREVEXMessageItem user = dashboard.ldi[i];
+                            TELREVEXMessageItem user = message.ldi[i];
                             string queryString;
                             SqlCeCommand command;
                             // dt is formatted once per item and used by both the insert and the
@@ -772,11 +772,11 @@ namespace QuaviZo.sources
                     }
                     // Deletes run after all inserts and updates. An item present in both ldi and
                     // ldiD is first saved, then removed.
-                    if (dashboard.ldiD != null && dashboard.ldiD.Count > 0)
+                    if (message.ldiD != null && message.ldiD.Count > 0)
                     {
-                        for (int j = 0; j < dashboard.ldiD.Count; j++)
+                        for (int j = 0; j < message.ldiD.Count; j++)
                         {
-                            TELREVEXMessageItem user = dashboard.ldiD[j];
+                            TELREVEXMessageItem user = message.ldiD[j];
                             string queryString;
                             queryString = "DELETE FROM MMessageItems WHERE (((MMessageItems.compteur)=" + user.compteur.ToString() + "));";
                             SqlCeCommand command = new SqlCeCommand(queryString);

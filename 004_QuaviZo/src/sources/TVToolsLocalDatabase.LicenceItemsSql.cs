@@ -689,7 +689,7 @@ namespace QuaviZo.sources
 
         //----------------------------------------------------------------------
         public bool TVTMessageItemsUpdateAllSQL(
-                                     QuaviZo.sources.TVTMessage dashboard)
+                                     QuaviZo.sources.TVTMessage message)
         {
             SqlConnection conn = null;
             // ret becomes true only once a message has been inserted; a call that only updates or
@@ -703,13 +703,13 @@ namespace QuaviZo.sources
                     conn.Open();
                     String SQL;
 
-                    if (dashboard.ldi != null &&
-                        dashboard.ldi.Count > 0)
+                    if (message.ldi != null &&
+                        message.ldi.Count > 0)
                     {
 
-                        for (int i = 0; i < dashboard.ldi.Count; i++)
+                        for (int i = 0; i < message.ldi.Count; i++)
                         {
-                            TVTMessageItem user = dashboard.ldi[i];
+                            TVTMessageItem user = message.ldi[i];
                             // si compteur==0 => nouvel utilisateur
                             if (user.compteur == 0)
                             {
@@ -782,12 +782,12 @@ namespace QuaviZo.sources
                     }
                     // Deletions run only after every insert and update in ldi has succeeded, on
                     // the same connection.
-                    if (dashboard.ldiD != null &&
-                        dashboard.ldiD.Count > 0)
+                    if (message.ldiD != null &&
+                        message.ldiD.Count > 0)
                     {
-                        for (int i = 0; i < dashboard.ldiD.Count; i++)
+                        for (int i = 0; i < message.ldiD.Count; i++)
                         {
-                            TVTMessageItem user = dashboard.ldiD[i];
+                            TVTMessageItem user = message.ldiD[i];
                             SQL = "DELETE FROM MMessageItems WHERE (((MMessageItems.compteur)=@compteur));";
 
                             SqlCommand Command = new SqlCommand(SQL);
@@ -891,7 +891,7 @@ namespace QuaviZo.sources
 
         //----------------------------------------------------------------------
         public void TVTMessageItemDeleteAllSQL(
-                                    QuaviZo.sources.TVTMessage dashboard)
+                                    QuaviZo.sources.TVTMessage message)
         {
             SqlConnection conn = null;
             try
@@ -900,13 +900,13 @@ namespace QuaviZo.sources
                 if (conn != null)
                 {
                     conn.Open();
-                    // Matches the dashboard column against dashboard.compteur, whatever the
+                    // Matches the dashboard column against message.compteur, whatever the
                     // parameter is named. ldi and ldiD are not looked at.
                     String SQL = "DELETE FROM MMessageItems WHERE (((MMessageItems.dashboard)=@compteur));";
 
                     SqlCommand Command = new SqlCommand(SQL);
                     Command.Connection = conn;
-                    Command.Parameters.Add("@compteur", SqlDbType.Int).Value = dashboard.compteur;
+                    Command.Parameters.Add("@compteur", SqlDbType.Int).Value = message.compteur;
                     Command.ExecuteNonQuery();
                     Command.Dispose();
                 }

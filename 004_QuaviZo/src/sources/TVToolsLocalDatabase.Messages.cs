@@ -349,12 +349,12 @@ namespace QuaviZo.sources
         /// or updated first, then items in ldiD are deleted, all in one connection. It returns true
         /// if anything was inserted.
         /// </summary>
-        public Boolean TVTMessageItemsUpdateAll(TVTMessage dashboard)
+        public Boolean TVTMessageItemsUpdateAll(TVTMessage message)
         {
             switch (TVT.typeDB)
             {
-                case TVTACCESS.CE: return TELREVEXMessageItemsUpdateAllCE(dashboard);
-                case TVTACCESS.SQLSERVER: return TVTMessageItemsUpdateAllSQL(dashboard);
+                case TVTACCESS.CE: return TELREVEXMessageItemsUpdateAllCE(message);
+                case TVTACCESS.SQLSERVER: return TVTMessageItemsUpdateAllSQL(message);
             }
             Boolean addN = false;
 
@@ -371,11 +371,11 @@ namespace QuaviZo.sources
                     oleDbConnection.Open();
 
                     //---INSERTION DES ELEMENTS DES MESSAGES -----------------
-                    if (dashboard.ldi != null && dashboard.ldi.Count > 0)
+                    if (message.ldi != null && message.ldi.Count > 0)
                     {
-                        for (Int32 i = 0; i < dashboard.ldi.Count; i++)
+                        for (Int32 i = 0; i < message.ldi.Count; i++)
                         {
-                            TVTMessageItem Item = dashboard.ldi[i];
+                            TVTMessageItem Item = message.ldi[i];
                             // The date is formatted once per item, because both branches use it in
                             // a #...# literal.
                             string dstr = Item.dt.ToString("yyyy-MM-dd HH:mm");
@@ -454,11 +454,11 @@ namespace QuaviZo.sources
                         }
                     }
                     //---SUPPRIMER LES ELEMENTS DES MESSAGES -----------------
-                    if (dashboard.ldiD != null && dashboard.ldiD.Count > 0)
+                    if (message.ldiD != null && message.ldiD.Count > 0)
                     {
-                        for (Int32 i = 0; i < dashboard.ldiD.Count; i++)
+                        for (Int32 i = 0; i < message.ldiD.Count; i++)
                         {
-                            TVTMessageItem user = dashboard.ldiD[i];
+                            TVTMessageItem user = message.ldiD[i];
 
                             OleDbCommand update2Command;
 
@@ -629,12 +629,12 @@ namespace QuaviZo.sources
         /// Removes all items that belong to one message. The message's compteur is matched against
         /// the items' dashboard column.
         /// </summary>
-        public void TVTMessageItemDeleteAll(TVTMessage dashboard)
+        public void TVTMessageItemDeleteAll(TVTMessage message)
         {
             switch (TVT.typeDB)
             {
-                case TVTACCESS.CE: TVTMessageItemDeleteAllCE(dashboard); break;
-                case TVTACCESS.SQLSERVER: TVTMessageItemDeleteAllSQL(dashboard); break;
+                case TVTACCESS.CE: TVTMessageItemDeleteAllCE(message); break;
+                case TVTACCESS.SQLSERVER: TVTMessageItemDeleteAllSQL(message); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -650,9 +650,9 @@ namespace QuaviZo.sources
 
                             OleDbCommand update2Command;
 
-                            // dashboard.compteur must already be set. A value of 0 matches only
+                            // message.compteur must already be set. A value of 0 matches only
                             // items stored with dashboard 0.
-                            string reqDELSQL = "DELETE * FROM MMessageItems WHERE (((MMessageItems.dashboard)=" + dashboard.compteur.ToString() + "));";
+                            string reqDELSQL = "DELETE * FROM MMessageItems WHERE (((MMessageItems.dashboard)=" + message.compteur.ToString() + "));";
                             update2Command = new OleDbCommand(reqDELSQL);
                             update2Command.Connection = oleDbConnection;
                             update2Command.ExecuteNonQuery();
@@ -779,12 +779,12 @@ namespace QuaviZo.sources
         /// gets a fresh key. ldi must not be null; a null list throws inside the try and the
         /// message is stored in error.
         /// </summary>
-        public void TVTMessageItemAddAll(TVTMessage dashboard)
+        public void TVTMessageItemAddAll(TVTMessage message)
         {
             switch (TVT.typeDB)
             {
-                case TVTACCESS.CE: TVTMessageItemAddAllCE(dashboard); break;
-                case TVTACCESS.SQLSERVER: TELREVEXMessageItemAddAllSQL(dashboard); break;
+                case TVTACCESS.CE: TVTMessageItemAddAllCE(message); break;
+                case TVTACCESS.SQLSERVER: TELREVEXMessageItemAddAllSQL(message); break;
                 default:
                     OleDbConnection oleDbConnection = null;
 
@@ -800,9 +800,9 @@ namespace QuaviZo.sources
 
                             // All the inserts share one open connection. The first failure stops
                             // the loop, and the items inserted before it keep their new keys.
-                            for (Int32 i = 0; i < dashboard.ldi.Count; i++)
+                            for (Int32 i = 0; i < message.ldi.Count; i++)
                             {
-                                TVTMessageItem user = dashboard.ldi[i];
+                                TVTMessageItem user = message.ldi[i];
 
                                 string dstr = user.dt.ToString("yyyy-MM-dd HH:mm");
 

@@ -105,10 +105,10 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// Removes only the items whose dashboard column equals dashboard.compteur; the dashboard
+        /// Removes only the items whose dashboard column equals message.compteur; the dashboard
         /// row itself and any nested dashboards stay.
         /// </summary>
-        public void TVTMessageItemDeleteAllCE(TVTMessage dashboard)
+        public void TVTMessageItemDeleteAllCE(TVTMessage message)
         {
             SqlCeConnection myConnection = null;
             int t1 = Environment.TickCount & Int32.MaxValue;
@@ -119,7 +119,7 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
                     //--------
-                    String myCommandString0 = "DELETE FROM MMessageItems WHERE (((MMessageItems.dashboard)=" + dashboard.compteur.ToString() + "));";
+                    String myCommandString0 = "DELETE FROM MMessageItems WHERE (((MMessageItems.dashboard)=" + message.compteur.ToString() + "));";
                     SqlCeCommand myCommand0 = new SqlCeCommand(myCommandString0);
                     myCommand0.Connection = myConnection;
                     myCommand0.ExecuteNonQuery();
@@ -222,11 +222,11 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// Inserts every item of dashboard.ldi over one shared connection, in list order, each item
+        /// Inserts every item of message.ldi over one shared connection, in list order, each item
         /// getting its own compteur. An empty list inserts nothing. A failure stops the loop:
         /// earlier items stay inserted with their ids set, later ones keep their old compteur.
         /// </summary>
-        public void TVTMessageItemAddAllCE(TVTMessage dashboard)
+        public void TVTMessageItemAddAllCE(TVTMessage message)
         {
             SqlCeConnection myConnection = null;
             int t1 = Environment.TickCount & Int32.MaxValue;
@@ -238,14 +238,14 @@ namespace QuaviZo.sources
                     myConnection.Open();
                     int i;
                     //--------
-                    for (i = 0; i < dashboard.ldi.Count; i++)
+                    for (i = 0; i < message.ldi.Count; i++)
                     {
-                        TVTMessageItem user = dashboard.ldi[i];
+                        TVTMessageItem user = message.ldi[i];
                         String myDate = user.dt.ToString("yyyy-MM-dd HH:mm");
 
                         String myCommandString0 = "INSERT INTO MMessageItems([dashboard],[type1],[mid],[order1],[name],[Param1],[Param2],[Param3],[Param4],[Param5],[dt]) VALUES (";
                         // Each item is stored under its own dashboard value, not under
-                        // dashboard.compteur, so items must already carry the right owner.
+                        // message.compteur, so items must already carry the right owner.
                         myCommandString0 += "'" + user.dashboard.ToString() + "',";
                         myCommandString0 += "'" + user.type.ToString() + "',";
                         myCommandString0 += "'" + user.mid.ToString() + "',";

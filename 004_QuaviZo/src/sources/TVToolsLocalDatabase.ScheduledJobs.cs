@@ -664,16 +664,16 @@ namespace QuaviZo.sources
         /// Returns true only when at least one new language was inserted; updates and deletes alone
         /// return false. On error the flag reflects inserts done before the failure.
         /// </summary>
-        public bool TELREVEXLangueUpdateAll(HeadTELREVEXLangue dashboard)
+        public bool TELREVEXLangueUpdateAll(HeadTELREVEXLangue langues)
         {
             switch (TELREVEX.typeDB)
             {
 
                 case TVTACCESS.CE:
-                    return TVTLangueUpdateAllCE(dashboard);
+                    return TVTLangueUpdateAllCE(langues);
 
                 case TVTACCESS.SQLSERVER:
-                    return TELREVEXLangueUpdateAllSQL(dashboard);
+                    return TELREVEXLangueUpdateAllSQL(langues);
                 default:
 
                     bool oneTELREVEXMessageIsUpdated = false;
@@ -686,11 +686,11 @@ namespace QuaviZo.sources
                         {
                             myConnection.Open();
 
-                            if (dashboard.ldi != null && dashboard.ldi.Count > 0)
+                            if (langues.ldi != null && langues.ldi.Count > 0)
                             {
-                                for (int i = 0; i < dashboard.ldi.Count; i++)
+                                for (int i = 0; i < langues.ldi.Count; i++)
                                 {
-                                    TELREVEXLangue user = dashboard.ldi[i];
+                                    TELREVEXLangue user = langues.ldi[i];
                                     // A compteur of 0 marks a new language to insert; any other
                                     // value updates the row with that id.
                                     if (user.compteur == 0)
@@ -736,11 +736,11 @@ namespace QuaviZo.sources
 
                             // Deletes run after inserts and updates, with no transaction, so an
                             // earlier failure skips all of them.
-                            if (dashboard.ldiD != null && dashboard.ldiD.Count > 0)
+                            if (langues.ldiD != null && langues.ldiD.Count > 0)
                             {
-                                for (int i = 0; i < dashboard.ldiD.Count; i++)
+                                for (int i = 0; i < langues.ldiD.Count; i++)
                                 {
-                                    TELREVEXLangue user = dashboard.ldiD[i];
+                                    TELREVEXLangue user = langues.ldiD[i];
                                     //on le délete
                                     OleDbCommand myCommand;
                                     string TQuery = "DELETE * FROM Languages WHERE (((Languages.compteur)=" + user.compteur.ToString() + "));";

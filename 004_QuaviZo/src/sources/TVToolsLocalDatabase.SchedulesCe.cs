@@ -360,7 +360,7 @@ namespace QuaviZo.sources
         /// still returns the current newLangue value. Returns true when at least one language was
         /// inserted.
         /// </summary>
-        public bool TVTLangueUpdateAllCE(HeadTVTLangue dashboard)
+        public bool TVTLangueUpdateAllCE(HeadTVTLangue langues)
         {
             SqlCeConnection myConnection = null;
             int duration = Environment.TickCount & Int32.MaxValue;
@@ -372,11 +372,11 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
                     // create or update
-                    if (dashboard.ldi != null && dashboard.ldi.Count > 0)
+                    if (langues.ldi != null && langues.ldi.Count > 0)
                     {
-                        for (int i = 0; i < dashboard.ldi.Count; i++)
+                        for (int i = 0; i < langues.ldi.Count; i++)
                         {
-                            TVTLangue user = dashboard.ldi[i];
+                            TVTLangue user = langues.ldi[i];
                             string sqlString;
                             SqlCeCommand myCommand;
                             // A compteur of 0 marks a language not yet stored. After the insert it
@@ -430,11 +430,11 @@ namespace QuaviZo.sources
                     } // update
 
                     // delete
-                    if (dashboard.ldiD != null && dashboard.ldiD.Count > 0)
+                    if (langues.ldiD != null && langues.ldiD.Count > 0)
                     {
-                        for (int i = 0; i < dashboard.ldiD.Count; i++)
+                        for (int i = 0; i < langues.ldiD.Count; i++)
                         {
-                            TVTLangue user = dashboard.ldiD[i];
+                            TVTLangue user = langues.ldiD[i];
                             string sqlString = "DELETE FROM Languages WHERE (((Languages.compteur)=" + user.compteur.ToString() + "));";
 
                             SqlCeCommand myCommand = new SqlCeCommand(sqlString);

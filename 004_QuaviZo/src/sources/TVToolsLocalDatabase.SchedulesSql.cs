@@ -343,7 +343,7 @@ namespace QuaviZo.sources
             return ldi;
         }
 
-        public bool TELREVEXLangueUpdateAllSQL(HeadTELREVEXLangue dashboard)
+        public bool TELREVEXLangueUpdateAllSQL(HeadTELREVEXLangue langues)
         {
             bool Nouveau = false;
             SqlConnection myConnection = null;
@@ -354,29 +354,29 @@ namespace QuaviZo.sources
                 {
                     myConnection.Open();
 
-                    if (dashboard.ldi != null)
-                        if (dashboard.ldi.Count > 0)
+                    if (langues.ldi != null)
+                        if (langues.ldi.Count > 0)
                         {
-                            for (int i = 0; i < dashboard.ldi.Count; i++)
+                            for (int i = 0; i < langues.ldi.Count; i++)
                             {
-                                TELREVEXLangue ldi = dashboard.ldi[i];
+                                TELREVEXLangue langue = langues.ldi[i];
                                 // A compteur of 0 marks an item not yet stored: it is inserted and
                                 // gets its new key written back. Any other value updates the row
                                 // with that key.
-                                if (ldi.compteur == 0)
+                                if (langue.compteur == 0)
                                 {
                                     string mySQL = "INSERT INTO Languages([Default],[order1],[name],[extension],[filename]) VALUES (@default,@order,@name,@extension,@filename);";
                                     SqlCommand myCmd = new SqlCommand(mySQL);
-                                    myCmd.Parameters.Add("@default", SqlDbType.Int).Value = ldi.Default;
-                                    myCmd.Parameters.Add("@order", SqlDbType.Int).Value = ldi.order;
-                                    myCmd.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = ldi.name ?? "";
-                                    myCmd.Parameters.Add("@extension", SqlDbType.NVarChar, 255).Value = ldi.extension ?? "";
-                                    myCmd.Parameters.Add("@filename", SqlDbType.NVarChar, 255).Value = ldi.filename ?? "";
+                                    myCmd.Parameters.Add("@default", SqlDbType.Int).Value = langue.Default;
+                                    myCmd.Parameters.Add("@order", SqlDbType.Int).Value = langue.order;
+                                    myCmd.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = langue.name ?? "";
+                                    myCmd.Parameters.Add("@extension", SqlDbType.NVarChar, 255).Value = langue.extension ?? "";
+                                    myCmd.Parameters.Add("@filename", SqlDbType.NVarChar, 255).Value = langue.filename ?? "";
                                     myCmd.Connection = myConnection;
                                     myCmd.ExecuteNonQuery();
                                     mySQL = "Select @@Identity";
                                     myCmd.CommandText = mySQL;
-                                    ldi.compteur = Convert.ToInt32(myCmd.ExecuteScalar());
+                                    langue.compteur = Convert.ToInt32(myCmd.ExecuteScalar());
                                     myCmd.Dispose();
                                     // The method returns true if at least one language was
                                     // inserted, even if a later step fails.
@@ -386,13 +386,13 @@ namespace QuaviZo.sources
                                 {
                                     string mySQL = "UPDATE Languages SET Languages.[name]=@name,Languages.[Default]=@Default,Languages.[order1]=@order1,Languages.[extension]=@extension,Languages.[filename]=@filename WHERE ((Languages.Compteur)=@Compteur);";
                                     SqlCommand myCmd = new SqlCommand(mySQL);
-                                    myCmd.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = ldi.name ?? "";
-                                    myCmd.Parameters.Add("@Default", SqlDbType.Int).Value = ldi.Default;
-                                    myCmd.Parameters.Add("@order1", SqlDbType.Int).Value = ldi.order;
-                                    myCmd.Parameters.Add("@extension", SqlDbType.NVarChar, -1).Value = ldi.extension ?? "";
-                                    myCmd.Parameters.Add("@filename", SqlDbType.NVarChar, -1).Value = ldi.filename ?? "";
+                                    myCmd.Parameters.Add("@name", SqlDbType.NVarChar, 255).Value = langue.name ?? "";
+                                    myCmd.Parameters.Add("@Default", SqlDbType.Int).Value = langue.Default;
+                                    myCmd.Parameters.Add("@order1", SqlDbType.Int).Value = langue.order;
+                                    myCmd.Parameters.Add("@extension", SqlDbType.NVarChar, -1).Value = langue.extension ?? "";
+                                    myCmd.Parameters.Add("@filename", SqlDbType.NVarChar, -1).Value = langue.filename ?? "";
 
-                                    myCmd.Parameters.Add("@Compteur", SqlDbType.Int).Value = ldi.compteur;
+                                    myCmd.Parameters.Add("@Compteur", SqlDbType.Int).Value = langue.compteur;
                                     myCmd.Connection = myConnection;
                                     myCmd.ExecuteNonQuery();
                                     myCmd.Dispose();
@@ -403,16 +403,16 @@ namespace QuaviZo.sources
                     // Deletions run after all inserts and updates. No transaction wraps these
                     // statements, so an error stops the loop and keeps whatever was already
                     // written.
-                    if (dashboard.ldiD != null)
-                        if (dashboard.ldiD.Count > 0)
+                    if (langues.ldiD != null)
+                        if (langues.ldiD.Count > 0)
                         {
-                            for (int i = 0; i < dashboard.ldiD.Count; i++)
+                            for (int i = 0; i < langues.ldiD.Count; i++)
                             {
-                                TELREVEXLangue ldi = dashboard.ldiD[i];
+                                TELREVEXLangue langue = langues.ldiD[i];
                                 string mySQL = "DELETE FROM Languages WHERE (((Languages.compteur)=@compteur));";
                                 SqlCommand myCmd = new SqlCommand(mySQL);
                                 myCmd.Connection = myConnection;
-                                myCmd.Parameters.Add("@compteur", SqlDbType.Int).Value = ldi.compteur;
+                                myCmd.Parameters.Add("@compteur", SqlDbType.Int).Value = langue.compteur;
                                 myCmd.ExecuteNonQuery();
                                 myCmd.Dispose();
                             }
