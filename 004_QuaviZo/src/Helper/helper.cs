@@ -67,11 +67,11 @@ namespace QuaviZo.Helper
                 return;
             }
             TVTOptions o = mySingletonForTVT.myTVTOptions;
-            TVT.typeDB = o.typeBase == 1 || o.typeBase == 2 ? o.typeBase : 0;
-            TVT.extDB = TVT.typeDB == 1 ? "sdf" : (TVT.typeDB == 2 ? "mdf" : "mdb");
+            TVT.typeDB = o.typeBase == TVTACCESS.CE || o.typeBase == TVTACCESS.SQLSERVER ? o.typeBase : TVTACCESS.ACCESS;
+            TVT.extDB = TVT.typeDB == TVTACCESS.CE ? "sdf" : (TVT.typeDB == TVTACCESS.SQLSERVER ? "mdf" : "mdb");
             TVT.sqlOptions = o.sqlOptions ?? "";
             TVT.sqlPrefix = o.sqlPrefix ?? "";
-            string dataSource = TVT.typeDB == 2 ? o.sqlName : Path.Combine(localDir, "prive", "TVTScheduler." + TVT.extDB);
+            string dataSource = TVT.typeDB == TVTACCESS.SQLSERVER ? o.sqlName : Path.Combine(localDir, "prive", "TVTScheduler." + TVT.extDB);
             TVT.tvtEVW = new TVToolsLocalDatabase(TVT, dataSource, logName);
             if (string.IsNullOrEmpty(o.serverCompany)) return;
             int IDMachine = 0;

@@ -20,10 +20,10 @@ namespace QuaviZo.sources
         {
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     resetDatabaseCE(myCompanyID);
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     resetDatabaseSQL(myCompanyID);
                     break;
                 default: // access
@@ -303,10 +303,10 @@ namespace QuaviZo.sources
             // logged and stored in error, not thrown.
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     updateMILEltCE(compteur, level);
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     updateMILEltSQL(compteur, level);
                     break;
                 default: // access
@@ -356,10 +356,10 @@ namespace QuaviZo.sources
             // Same as updateMILElt, but for the ScheduleLevels row whose compteur matches.
             switch (TVT.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     updateSLLEltCE(compteur, level);
                     break;
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     updateSLLEltSQL(compteur, level);
                     break;
                 default: // access

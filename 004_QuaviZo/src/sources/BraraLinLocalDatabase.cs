@@ -40,9 +40,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-            case 1:
+            case TVTACCESS.CE:
                     return chercheCategoryCE(maxC);
-            case 2:
+            case TVTACCESS.SQLSERVER:
                     return chercheCategorySQL(maxC);
             }
 
@@ -229,10 +229,10 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-            case 1:
+            case TVTACCESS.CE:
                 saveModifRensCategoryCE(rcl);
                 break;
-            case 2:
+            case TVTACCESS.SQLSERVER:
                 saveModifRensCategorySQL(rcl);
                 break;
             default:
@@ -282,9 +282,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return chercheChampsCE();
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return chercheChampsSQL();
             }
 
@@ -360,9 +360,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-                case 1:
+                case TVTACCESS.CE:
                     return chercheListesCE();
-                case 2:
+                case TVTACCESS.SQLSERVER:
                     return chercheListesSQL();
             }
 
@@ -483,9 +483,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-            case 1:
+            case TVTACCESS.CE:
                     return reloadListeCE(compteurLRD, type, classement);
-            case 2:
+            case TVTACCESS.SQLSERVER:
                     return reloadListeSQL(compteurLRD, type, classement);
             }
 
@@ -580,9 +580,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-            case 1:
+            case TVTACCESS.CE:
                     return chargeIDCE(numIDRens, realName);
-            case 2:
+            case TVTACCESS.SQLSERVER:
                     return chargeIDSQL(numIDRens, realName);
             }
 
@@ -976,9 +976,9 @@ namespace QuaviZo.sources
         {
             switch (TELREVEX.typeDB)
             {
-            case 1:
+            case TVTACCESS.CE:
                     return effectueModifsIDCE(vAM);
-            case 2:
+            case TVTACCESS.SQLSERVER:
                     return effectueModifsIDSQL(vAM);
             }
 
