@@ -222,13 +222,13 @@ public partial class TVToolsLocalDatabase
 					comm.Connection = conn;
 					if ((filtreType) && (company_ID != 0))
 					{
-						comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = (int)company_ID;
+						comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = company_ID;
 						comm.Parameters.Add("@type", System.Data.SqlDbType.Int).Value = type;
 					}
 					else if (filtreType)
 						comm.Parameters.Add("@type", System.Data.SqlDbType.Int).Value = type;
 					else if (company_ID != 0)
-						comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = (int)company_ID;
+						comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = company_ID;
 					System.Data.SqlClient.SqlDataReader dataReader = comm.ExecuteReader();
 					while (dataReader.Read())
 					{
@@ -314,7 +314,7 @@ public partial class TVToolsLocalDatabase
 					string sqlQuery = "SELECT * FROM MediaItems WHERE (((MediaItems.company_ID)=@company_ID) AND((MediaItems.type)= @type) AND ((MediaItems.level)=@dirID) ) ;";
 					System.Data.SqlClient.SqlCommand comm = new System.Data.SqlClient.SqlCommand(sqlQuery);
 					comm.Connection = conn;
-					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = (int)company_ID;
+					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = company_ID;
 					comm.Parameters.Add("@type", System.Data.SqlDbType.Int).Value = type;   
 					comm.Parameters.Add("@dirID", System.Data.SqlDbType.Int).Value =dirID;
 					System.Data.SqlClient.SqlDataReader dataReader = comm.ExecuteReader();
@@ -370,7 +370,7 @@ public partial class TVToolsLocalDatabase
 					string sqlQuery = "SELECT * FROM MediaItems WHERE (((MediaItems.company_ID)=@company_ID) AND((MediaItems.type)= @type) AND ((MediaItems.level)=0) ) ;";
 					System.Data.SqlClient.SqlCommand comm = new System.Data.SqlClient.SqlCommand(sqlQuery);
 					comm.Connection = conn;
-					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = (int)company_ID;
+					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = company_ID;
 					comm.Parameters.Add("@type", System.Data.SqlDbType.Int).Value = type;
 					System.Data.SqlClient.SqlDataReader dataReader = comm.ExecuteReader();
 					while (dataReader.Read())
@@ -418,7 +418,7 @@ public partial class TVToolsLocalDatabase
 					string sqlQuery = "SELECT * FROM MediaItems WHERE (((MediaItems.company_ID)=@company_ID) AND ((MediaItems.compteur)=@id) ) ;";
 					System.Data.SqlClient.SqlCommand comm = new System.Data.SqlClient.SqlCommand(sqlQuery);
 					comm.Connection = conn;
-					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = (int)company_ID;
+					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = company_ID;
 					comm.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = id;
 					System.Data.SqlClient.SqlDataReader dataReader = comm.ExecuteReader();
 					// If several rows matched, the last one read would be kept; compteur normally
@@ -475,7 +475,7 @@ public partial class TVToolsLocalDatabase
 					string sqlQuery = "SELECT * FROM MediaItems WHERE (((MediaItems.company_ID)=@company_ID) AND ((MediaItems.level)=@id) ) ;";
 					System.Data.SqlClient.SqlCommand comm = new System.Data.SqlClient.SqlCommand(sqlQuery);
 					comm.Connection = conn;
-					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = (int)company_ID;
+					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = company_ID;
 					comm.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = id;
 					System.Data.SqlClient.SqlDataReader dataReader = comm.ExecuteReader();
 					while (dataReader.Read())
@@ -527,7 +527,7 @@ public partial class TVToolsLocalDatabase
 					string sqlQuery = "SELECT * FROM MediaItems WHERE (((MediaItems.company_ID)=@company_ID) AND ((MediaItems.level)=@id) AND ((MediaItems.dirType)=@dirType) ) ;";
 					System.Data.SqlClient.SqlCommand comm = new System.Data.SqlClient.SqlCommand(sqlQuery);
 					comm.Connection = conn;
-					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = (int)company_ID;
+					comm.Parameters.Add("@company_ID", System.Data.SqlDbType.Int).Value = company_ID;
 					comm.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = id;
 					comm.Parameters.Add("@dirType", System.Data.SqlDbType.Int).Value = (int)MediaItemsDirType.Directory;
 					System.Data.SqlClient.SqlDataReader dataReader = comm.ExecuteReader();
@@ -704,7 +704,7 @@ public partial class TVToolsLocalDatabase
 					string sqlQuery = "UPDATE MediaItems SET MediaItems.[level]=@level WHERE ((MediaItems.[compteur])=@compteur);";
 					System.Data.SqlClient.SqlCommand comm = new System.Data.SqlClient.SqlCommand(sqlQuery);
 					comm.Connection = conn;
-					comm.Parameters.Add("@level", System.Data.SqlDbType.Int).Value = (int)level;
+					comm.Parameters.Add("@level", System.Data.SqlDbType.Int).Value = level;
 					comm.Parameters.Add("@compteur", System.Data.SqlDbType.Int).Value = compteur;
 					comm.ExecuteNonQuery();
 					comm.Dispose();
@@ -831,11 +831,11 @@ public partial class TVToolsLocalDatabase
                     comm.Parameters.Add("@condSEI", System.Data.SqlDbType.NVarChar, -1).Value = (mi.condSEI ?? "");
                     comm.Parameters.Add("@descriptionRTF", System.Data.SqlDbType.NVarChar, -1).Value = (mi.descriptionRTF ?? "");
 					comm.Parameters.Add("@realName", System.Data.SqlDbType.NVarChar, 255).Value = (mi.realName ?? "");
-					comm.Parameters.Add("@Duration", System.Data.SqlDbType.Int).Value = (int)mi.duration;
-					comm.Parameters.Add("@sizex", System.Data.SqlDbType.Int).Value = (int)mi.sizex;
-					comm.Parameters.Add("@sizey", System.Data.SqlDbType.Int).Value = (int)mi.sizey;
-					comm.Parameters.Add("@typeIDRens", System.Data.SqlDbType.Int).Value = (int)mi._typeIDRens;
-                    comm.Parameters.Add("@compteur", System.Data.SqlDbType.Int).Value = (int)mi.compteur;		
+					comm.Parameters.Add("@Duration", System.Data.SqlDbType.Int).Value = mi.duration;
+					comm.Parameters.Add("@sizex", System.Data.SqlDbType.Int).Value = mi.sizex;
+					comm.Parameters.Add("@sizey", System.Data.SqlDbType.Int).Value = mi.sizey;
+					comm.Parameters.Add("@typeIDRens", System.Data.SqlDbType.Int).Value = mi._typeIDRens;
+                    comm.Parameters.Add("@compteur", System.Data.SqlDbType.Int).Value = mi.compteur;		
 						
 					// These three columns are written only in the extended mode; in mode 0 they
 					// are left untouched in the row.
@@ -922,7 +922,7 @@ public partial class TVToolsLocalDatabase
 					System.Data.SqlClient.SqlCommand comm = new System.Data.SqlClient.SqlCommand(sqlQuery);
 					comm.Connection = conn;
                     if (userID!=0)
-						comm.Parameters.Add("@userID", System.Data.SqlDbType.Int).Value = (int)userID;
+						comm.Parameters.Add("@userID", System.Data.SqlDbType.Int).Value = userID;
 					comm.ExecuteNonQuery();
 					comm.Dispose();
 				}

@@ -58,7 +58,7 @@ namespace QuaviZo.sources
                     // leaves databaseVersion at 0, which is below QuaviZoVersion and so triggers
                     // the full pass.
                     if (!reader.IsDBNull(1))
-                        databaseVersion = (int)reader.GetInt32(1);
+                        databaseVersion = reader.GetInt32(1);
                     // The reader has to be closed before another command runs on this connection.
                     // SqlConnection allows only one open reader at a time unless MARS is enabled,
                     // so the UPDATE below would fail while it is still open.

@@ -409,7 +409,7 @@ namespace QuaviZo.sources
         /// </summary>
         public bool getBitFromValue(int val, int numByte)
         {
-            int v = (int)1 << numByte;
+            int v = 1 << numByte;
             if ((val & v) != 0) return true; else return false;
         }
         /// <summary>
