@@ -44,8 +44,7 @@ namespace QuaviZo.sources
         _checked = false;
         try
         {
-          Boolean v = value;
-          _checked = v;
+          _checked = value;
         }
         catch
         {
@@ -62,8 +61,7 @@ namespace QuaviZo.sources
         _canSave = false;
         try
         {
-          Boolean v = value;
-          _canSave = v;
+          _canSave = value;
         }
         catch
         {

@@ -258,8 +258,7 @@ namespace QuaviZo.sources
 		/// </summary>
 		static int prendTemps1(string chaine)
 		{
-			int t = 0;
-			return t;
+			return 0;
 		}
 
 		//*****************************************************

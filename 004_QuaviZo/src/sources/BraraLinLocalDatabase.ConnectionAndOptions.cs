@@ -88,8 +88,7 @@ namespace QuaviZo.sources
 
         public string repairDatabaseSQL(bool mode)
         {
-            string er = "repairDatabaseSQL: Database is OK";  
-            return er;
+            return "repairDatabaseSQL: Database is OK";
         }
 
 

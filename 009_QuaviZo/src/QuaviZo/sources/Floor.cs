@@ -81,9 +81,7 @@ namespace QuaviZo.sources
     {
       // The id is offset by 100000 on the display copy, so floor 7 becomes 100007; the plan IDs,
       // planID2, planID3 and Param fields are not copied.
-      TELREVEXFloor floor = new TELREVEXFloor { id = id + 100000, idBat = idBat, name = name, description = description, order = order, planName = planName, planName2 = planName2, planMask = planMask };
-      
-      return floor;
+      return new TELREVEXFloor { id = id + 100000, idBat = idBat, name = name, description = description, order = order, planName = planName, planName2 = planName2, planMask = planMask };
     }
   }
 }
