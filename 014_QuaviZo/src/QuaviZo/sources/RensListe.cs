@@ -119,14 +119,14 @@ namespace QuaviZo.sources
                 // Sorts ascending by champs.ordreChamp, so a lower display order comes first;
                 // items with equal order compare as 0, and List.Sort does not keep their input
                 // order.
-                int oijbis = x.champs.ordreChamp;
+                int ordreChamps = x.champs.ordreChamp;
                 int ordreChampsbis = y.champs.ordreChamp;
 
-                if (ordreChampsbis > oijbis)
+                if (ordreChampsbis > ordreChamps)
                 {
                     return -1;
                 }
-                else if (ordreChampsbis < oijbis)
+                else if (ordreChampsbis < ordreChamps)
                 {
                     return 1;
                 }
