@@ -18,7 +18,7 @@ namespace QuaviZo.sources
             // Masking clears the sign bit, so each reading is in the range 0 to Int32.MaxValue
             // even after TickCount turns negative. The duration below is the plain difference of
             // two readings in milliseconds.
-            int dontuse = Environment.TickCount & Int32.MaxValue;
+            int startTime = Environment.TickCount & Int32.MaxValue;
             try
             {
                 TELREVEX.AjouteDebug("chercheEncodeJobsCE");
@@ -92,8 +92,8 @@ namespace QuaviZo.sources
             }
             if (TELREVEX.traceDuration)
             {
-                int idx2 = (Environment.TickCount & Int32.MaxValue) - dontuse;
-                TELREVEX.AjouteDebug("chercheEncodeJobs: duration of SQL: " + idx2.ToString() + "ms");
+                int duration = (Environment.TickCount & Int32.MaxValue) - startTime;
+                TELREVEX.AjouteDebug("chercheEncodeJobs: duration of SQL: " + duration.ToString() + "ms");
             }
             return l;
         }
@@ -108,7 +108,7 @@ namespace QuaviZo.sources
         {
             int lastinsertedid = 0;
             SqlCeConnection myConnection = null;
-            int dontuse = Environment.TickCount & Int32.MaxValue;
+            int startTime = Environment.TickCount & Int32.MaxValue;
             try
             {
                 myConnection = new SqlCeConnection(myConnectionString);
@@ -164,8 +164,8 @@ namespace QuaviZo.sources
             }
             if (TELREVEX.traceDuration)
             {
-                int idx2 = (Environment.TickCount & Int32.MaxValue) - dontuse;
-                TELREVEX.AjouteDebug("signaleChangementPourMediaItem: duration of SQL: " + idx2.ToString() + "ms");
+                int duration = (Environment.TickCount & Int32.MaxValue) - startTime;
+                TELREVEX.AjouteDebug("signaleChangementPourMediaItem: duration of SQL: " + duration.ToString() + "ms");
             }
             return lastinsertedid;
         }
@@ -179,7 +179,7 @@ namespace QuaviZo.sources
         public void cleanJournalModifCE(int numID, int type)
         {
             SqlCeConnection myConnection = null;
-            int dontuse = Environment.TickCount & Int32.MaxValue;
+            int startTime = Environment.TickCount & Int32.MaxValue;
             try
             {
                 myConnection = new SqlCeConnection(myConnectionString);
@@ -210,8 +210,8 @@ namespace QuaviZo.sources
             }
             if (TELREVEX.traceDuration)
             {
-                int idx2 = (Environment.TickCount & Int32.MaxValue) - dontuse;
-                TELREVEX.AjouteDebug("cleanJournalModif: duration of SQL: " + idx2.ToString() + "ms");
+                int duration = (Environment.TickCount & Int32.MaxValue) - startTime;
+                TELREVEX.AjouteDebug("cleanJournalModif: duration of SQL: " + duration.ToString() + "ms");
             }
         }
 
@@ -225,7 +225,7 @@ namespace QuaviZo.sources
         public void finChangementPourMediaItemCE(int compteurJournalModif, int done, int IDMachine, int numID, int type, string user)
         {
             SqlCeConnection myConnection = null;
-            int dontuse = Environment.TickCount & Int32.MaxValue;
+            int startTime = Environment.TickCount & Int32.MaxValue;
             string myQuery = "";
             try
             {
@@ -276,8 +276,8 @@ namespace QuaviZo.sources
             }
             if (TELREVEX.traceDuration)
             {
-                int idx2 = (Environment.TickCount & Int32.MaxValue) - dontuse;
-                TELREVEX.AjouteDebug("finChangementPourMediaItem: duration of SQL: " + idx2.ToString() + "ms");
+                int duration = (Environment.TickCount & Int32.MaxValue) - startTime;
+                TELREVEX.AjouteDebug("finChangementPourMediaItem: duration of SQL: " + duration.ToString() + "ms");
             }
         }
 
@@ -291,7 +291,7 @@ namespace QuaviZo.sources
         {
             string s = "";
             SqlCeConnection myConnection = null;
-            int dontuse = Environment.TickCount & Int32.MaxValue;
+            int startTime = Environment.TickCount & Int32.MaxValue;
             try
             {
                 myConnection = new SqlCeConnection(myConnectionStringRead);
@@ -341,8 +341,8 @@ namespace QuaviZo.sources
             }
             if (TELREVEX.traceDuration)
             {
-                int idx2 = (Environment.TickCount & Int32.MaxValue) - dontuse;
-                TELREVEX.AjouteDebug("verifieChangementPourMediaItem: duration of SQL: " + idx2.ToString() + "ms");
+                int duration = (Environment.TickCount & Int32.MaxValue) - startTime;
+                TELREVEX.AjouteDebug("verifieChangementPourMediaItem: duration of SQL: " + duration.ToString() + "ms");
             }
             return s;
         }
@@ -407,7 +407,7 @@ namespace QuaviZo.sources
         {
             System.Collections.Generic.List<changementsBase> l = null;
             SqlCeConnection myConnection = null;
-            int dontuse = Environment.TickCount & Int32.MaxValue;
+            int startTime = Environment.TickCount & Int32.MaxValue;
             try
             {
                 myConnection = new SqlCeConnection(myConnectionStringRead);
@@ -460,8 +460,8 @@ namespace QuaviZo.sources
             }
             if (TELREVEX.traceDuration)
             {
-                int idx2 = (Environment.TickCount & Int32.MaxValue) - dontuse;
-                TELREVEX.AjouteDebug("verifieChangementPourMediaItem: duration of SQL: " + idx2.ToString() + "ms");
+                int duration = (Environment.TickCount & Int32.MaxValue) - startTime;
+                TELREVEX.AjouteDebug("verifieChangementPourMediaItem: duration of SQL: " + duration.ToString() + "ms");
             }
             return l;
         }
@@ -837,7 +837,7 @@ namespace QuaviZo.sources
         public void resetJournalModifCE()
         {
             SqlCeConnection myConnection = null;
-            int dontuse = Environment.TickCount & Int32.MaxValue;
+            int startTime = Environment.TickCount & Int32.MaxValue;
             try
             {
                 myConnection = new SqlCeConnection(myConnectionString);
@@ -878,8 +878,8 @@ namespace QuaviZo.sources
             }
             if (TELREVEX.traceDuration)
             {
-                int idx2 = (Environment.TickCount & Int32.MaxValue) - dontuse;
-                TELREVEX.AjouteDebug("resetJournalModif: duration of SQL: " + idx2.ToString() + "ms");
+                int duration = (Environment.TickCount & Int32.MaxValue) - startTime;
+                TELREVEX.AjouteDebug("resetJournalModif: duration of SQL: " + duration.ToString() + "ms");
             }
         }
 
@@ -890,7 +890,7 @@ namespace QuaviZo.sources
         public void clearJobsCE()
         {
             SqlCeConnection myConnection = null;
-            int dontuse = Environment.TickCount & Int32.MaxValue;
+            int startTime = Environment.TickCount & Int32.MaxValue;
             try
             {
                 myConnection = new SqlCeConnection(myConnectionString);
@@ -922,8 +922,8 @@ namespace QuaviZo.sources
             }
             if (TELREVEX.traceDuration)
             {
-                int idx2 = (Environment.TickCount & Int32.MaxValue) - dontuse;
-                TELREVEX.AjouteDebug("clearJobs: duration of SQL: " + idx2.ToString() + "ms");
+                int duration = (Environment.TickCount & Int32.MaxValue) - startTime;
+                TELREVEX.AjouteDebug("clearJobs: duration of SQL: " + duration.ToString() + "ms");
             }
         }
     }
