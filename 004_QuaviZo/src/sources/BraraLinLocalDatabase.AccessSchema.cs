@@ -231,9 +231,9 @@ namespace QuaviZo.sources
 
             // DataColumnCollection.IndexOf ignores case, so "order" finds a column named "Order".
             // A column that differs only in case counts as present and is not added again.
-            int myFieldCount = schemaTable.Columns.IndexOf(fldName);
+            int fieldIndex = schemaTable.Columns.IndexOf(fldName);
 
-            if (myFieldCount == -1)
+            if (fieldIndex == -1)
             {
                 ret = false;
             }

@@ -109,15 +109,15 @@ public partial class TVToolsLocalDatabase
                             case (int)CreateDateModeEnumere.CetteSemaine:
                                 enC1 = DateTime.Now;
                                 // DayOfWeek numbers Sunday as 0, so this remaps it to days elapsed
-                                // since Monday: Monday gives 0, Sunday gives 6. On a Wednesday aaa
+                                // since Monday: Monday gives 0, Sunday gives 6. On a Wednesday daysSinceMonday
                                 // becomes 2 and the range starts two days back.
-                                int aaa = (int)enC1.DayOfWeek;
-                                if (aaa == 0)
-                                    aaa = 6;
+                                int daysSinceMonday = (int)enC1.DayOfWeek;
+                                if (daysSinceMonday == 0)
+                                    daysSinceMonday = 6;
                                 else
-                                    aaa--;
-                                if (aaa!=0)
-                                    enC1 = enC1.AddDays(-aaa);
+                                    daysSinceMonday--;
+                                if (daysSinceMonday!=0)
+                                    enC1 = enC1.AddDays(-daysSinceMonday);
                                 enC = new DateTime(enC1.Year, enC1.Month, enC1.Day);
                                 // The upper bound is Monday plus 8 days, so with the inclusive <=
                                 // filter the range covers the Monday through the following Tuesday
