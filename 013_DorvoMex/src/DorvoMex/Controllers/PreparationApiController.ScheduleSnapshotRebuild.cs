@@ -226,7 +226,7 @@ namespace DorvoMex.Controllers
                     }
                 }
 
-                // BUG FIX #25: Ensure Default day is not in tvtcond2
+                // Ensure Default day is not in tvtcond2
                 // The Default day MUST be an active day, so it shouldn't be in tvtcond2
                 if (newDefaultDayIndex >= 0 && (newTvtcond2 & dayBits[newDefaultDayIndex]) != 0)
                 {
@@ -292,7 +292,7 @@ namespace DorvoMex.Controllers
                         var dayItemCount = snapshots[dayIndex].Timeblocks.Sum(tb => tb.Items.Count);
                         var dayHasOnlyCommands = snapshots[dayIndex].HasOnlyCommands();
 
-                        // BUG FIX #27 + #29: Decide whether to use day snapshot or default snapshot
+                        // Decide whether to use day snapshot or default snapshot
                         // Use day snapshot if it has non-command items
                         // Use default snapshot if day snapshot has no items OR only commands
                         if (dayItemCount > 0 && !dayHasOnlyCommands)
@@ -404,7 +404,7 @@ namespace DorvoMex.Controllers
                 }
             }
 
-            // BUG FIX #31: For inactive days (not in tvtcond), create thin schedule with Main Volume Control only
+            // For inactive days (not in tvtcond), create thin schedule with Main Volume Control only
             var dayNamesWeek = new[] { "Lun", "Mar", "Mer", "Jeu", "Ven", "Sam", "Dim" };
             var fallbackCount = 0;
             // This computes the same range as the timeSlot step below. It is needed here, before
