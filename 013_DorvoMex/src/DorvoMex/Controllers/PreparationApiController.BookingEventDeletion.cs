@@ -106,7 +106,7 @@ namespace DorvoMex.Controllers
 
                             for (int i = 0; i < items.Count; i++)
                             {
-                                CalendarListEntry item = (CalendarListEntry)items[i];
+                                CalendarListEntry item = items[i];
                                 if (r.name == item.Summary)
                                 {
                                     EventsResource.ListRequest request = service.Events.List(item.Id); ;

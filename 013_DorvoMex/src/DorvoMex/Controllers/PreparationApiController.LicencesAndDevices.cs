@@ -332,7 +332,7 @@ namespace DorvoMex.Controllers
             {
                 // Bit 2 of webAccessRights must be set, and everywhereUserType must be 0 or 1,
                 // before any device is touched.
-                bool bAllowed = v.myTVTHelper.getBitFromValue((int)v.tvtUser.webAccessRights, 2);
+                bool bAllowed = v.myTVTHelper.getBitFromValue(v.tvtUser.webAccessRights, 2);
                 if (!bAllowed)
                 {
                     tvtParams.command1 = "Error: everyWhereCommand no right!";

@@ -68,7 +68,7 @@ namespace DorvoMex.Controllers
                     return;
                 }
                 int begHour, endHour;
-                int timeSlotCompacted = (int)mySl.timeSlot;
+                int timeSlotCompacted = mySl.timeSlot;
 
                 // A zero slot means no hours were set, so it becomes 03:00 to 03:00. The
                 // end-before-or-equal rule below turns that into a full 24 hours ending the next
@@ -174,18 +174,18 @@ namespace DorvoMex.Controllers
                         ssType0.SLevel = mySl.compteur;
                         v.myTVTHelper.TVT.tvtEVW.updateScheduleOuCreeSQL(ref ssType0, v.tvtUser.Compteur);
                         mySE = new QuaviZo.sources.SElement();
-                        mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
+                        mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
                         // When the end hour is not after the start hour, the element ends on 2 Jan
                         // 1900, so it crosses midnight. For example, 20 to 4 runs 20:00 to 04:00
                         // the next day, and 3 to 3 runs a full day. Every element built in this
                         // method uses the same rule.
                         if(endHour <= begHour)
                         {
-                            mySE._EndTime = new DateTime(1900, 1, 2, (int)endHour, 0, 0);
+                            mySE._EndTime = new DateTime(1900, 1, 2, endHour, 0, 0);
                         }
                         else
                         {
-                            mySE._EndTime = new DateTime(1900, 1, 1, (int)endHour, 0, 0);
+                            mySE._EndTime = new DateTime(1900, 1, 1, endHour, 0, 0);
                         }
                         mySE.ScheduleID = ssType0.CompteurS;
                         v.myTVTHelper.TVT.tvtEVW.creeSElementSQL(ref mySE);
@@ -304,14 +304,14 @@ namespace DorvoMex.Controllers
                                 ss.SLevel = mySl.compteur;
                                 v.myTVTHelper.TVT.tvtEVW.updateScheduleOuCreeSQL(ref ss, v.tvtUser.Compteur);
                                 mySE = new QuaviZo.sources.SElement();
-                                mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
+                                mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
                                 if (endHour <= begHour)
                                 {
-                                    mySE._EndTime = new DateTime(1900, 1, 2, (int)endHour, 0, 0);
+                                    mySE._EndTime = new DateTime(1900, 1, 2, endHour, 0, 0);
                                 }
                                 else
                                 {
-                                    mySE._EndTime = new DateTime(1900, 1, 1, (int)endHour, 0, 0);
+                                    mySE._EndTime = new DateTime(1900, 1, 1, endHour, 0, 0);
                                 }
                                 mySE.ScheduleID = ss.CompteurS;
                                 v.myTVTHelper.TVT.tvtEVW.creeSElementSQL(ref mySE);
@@ -333,14 +333,14 @@ namespace DorvoMex.Controllers
                                     ss.SLevel = mySl.compteur;
                                     v.myTVTHelper.TVT.tvtEVW.updateScheduleOuCreeSQL(ref ss, v.tvtUser.Compteur);
                                     mySE = new QuaviZo.sources.SElement();
-                                    mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
+                                    mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
                                     if (endHour <= begHour)
                                     {
-                                        mySE._EndTime = new DateTime(1900, 1, 2, (int)endHour, 0, 0);
+                                        mySE._EndTime = new DateTime(1900, 1, 2, endHour, 0, 0);
                                     }
                                     else
                                     {
-                                        mySE._EndTime = new DateTime(1900, 1, 1, (int)endHour, 0, 0);
+                                        mySE._EndTime = new DateTime(1900, 1, 1, endHour, 0, 0);
                                     }
                                     mySE.ScheduleID = ss.CompteurS;
                                     v.myTVTHelper.TVT.tvtEVW.creeSElementSQL(ref mySE);
@@ -365,15 +365,15 @@ namespace DorvoMex.Controllers
                                         ss.SType = 1;
                                         v.myTVTHelper.TVT.tvtEVW.updateScheduleOuCreeSQL(ref ss, v.tvtUser.Compteur);
                                         mySE = new QuaviZo.sources.SElement();
-                                        mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
-                                        mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
+                                        mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
+                                        mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
                                         if (endHour <= begHour)
                                         {
-                                            mySE._EndTime = new DateTime(1900, 1, 2, (int)endHour, 0, 0);
+                                            mySE._EndTime = new DateTime(1900, 1, 2, endHour, 0, 0);
                                         }
                                         else
                                         {
-                                            mySE._EndTime = new DateTime(1900, 1, 1, (int)endHour, 0, 0);
+                                            mySE._EndTime = new DateTime(1900, 1, 1, endHour, 0, 0);
                                         }
                                         mySE.ScheduleID = ss.CompteurS;
                                         v.myTVTHelper.TVT.tvtEVW.creeSElementSQL(ref mySE);
@@ -455,15 +455,15 @@ namespace DorvoMex.Controllers
                                 ss1.SLevel = mySl.compteur;
                                 v.myTVTHelper.TVT.tvtEVW.updateScheduleOuCreeSQL(ref ss1, v.tvtUser.Compteur);
                                 mySE = new QuaviZo.sources.SElement();
-                                mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
-                                mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
+                                mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
+                                mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
                                 if (endHour <= begHour)
                                 {
-                                    mySE._EndTime = new DateTime(1900, 1, 2, (int)endHour, 0, 0);
+                                    mySE._EndTime = new DateTime(1900, 1, 2, endHour, 0, 0);
                                 }
                                 else
                                 {
-                                    mySE._EndTime = new DateTime(1900, 1, 1, (int)endHour, 0, 0);
+                                    mySE._EndTime = new DateTime(1900, 1, 1, endHour, 0, 0);
                                 }
                                 mySE.ScheduleID = ss1.CompteurS;
                                 v.myTVTHelper.TVT.tvtEVW.creeSElementSQL(ref mySE);
@@ -511,14 +511,14 @@ namespace DorvoMex.Controllers
                                         ss1.SLevel = mySl.compteur;
                                         v.myTVTHelper.TVT.tvtEVW.updateScheduleOuCreeSQL(ref ss1, v.tvtUser.Compteur);
                                         mySE = new QuaviZo.sources.SElement();
-                                        mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
+                                        mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
                                         if (endHour <= begHour)
                                         {
-                                            mySE._EndTime = new DateTime(1900, 1, 2, (int)endHour, 0, 0);
+                                            mySE._EndTime = new DateTime(1900, 1, 2, endHour, 0, 0);
                                         }
                                         else
                                         {
-                                            mySE._EndTime = new DateTime(1900, 1, 1, (int)endHour, 0, 0);
+                                            mySE._EndTime = new DateTime(1900, 1, 1, endHour, 0, 0);
                                         }
                                         mySE.ScheduleID = ss1.CompteurS;
                                         v.myTVTHelper.TVT.tvtEVW.creeSElementSQL(ref mySE);
@@ -589,14 +589,14 @@ namespace DorvoMex.Controllers
                                                 ss1.SLevel = mySl.compteur;
                                                 v.myTVTHelper.TVT.tvtEVW.updateScheduleOuCreeSQL(ref ss1, v.tvtUser.Compteur);
                                                 mySE = new QuaviZo.sources.SElement();
-                                                mySE._StartTime = new DateTime(1900, 1, 1, (int)begHour, 0, 0);
+                                                mySE._StartTime = new DateTime(1900, 1, 1, begHour, 0, 0);
                                                 if (endHour <= begHour)
                                                 {
-                                                    mySE._EndTime = new DateTime(1900, 1, 2, (int)endHour, 0, 0);
+                                                    mySE._EndTime = new DateTime(1900, 1, 2, endHour, 0, 0);
                                                 }
                                                 else
                                                 {
-                                                    mySE._EndTime = new DateTime(1900, 1, 1, (int)endHour, 0, 0);
+                                                    mySE._EndTime = new DateTime(1900, 1, 1, endHour, 0, 0);
                                                 }
                                                 mySE.ScheduleID = ss1.CompteurS;
                                                 v.myTVTHelper.TVT.tvtEVW.creeSElementSQL(ref mySE);

@@ -489,11 +489,11 @@ namespace DorvoMex.Controllers
                                 {
                                     if (tempFf.media != null)
                                     {
-                                        FaceBookMedia fm = tempFf.media as FaceBookMedia;
+                                        FaceBookMedia fm = tempFf.media;
                                         if (fm.image != null)
                                         {
                                             // on va chercher l'image (Ã©ventuellement dans le cache)
-                                            FaceBookImage fi = fm.image as FaceBookImage;
+                                            FaceBookImage fi = fm.image;
                                             AjouteDebug("size:" + fi.width + "x" + fi.height + " url=" + fi.src);
                                             imageLink = fi.src;
 
