@@ -262,9 +262,8 @@ namespace DorvoMex.Controllers
                             QuaviZo.sources.TVTRoomTVToolsEventBDD rte = lk[0].copie();
                             rte.StartDate = recurl[i].StartDate;
                             rte.EndDate = recurl[i].EndDate;
-                            int ccc = -recurl[i].compteur;
 
-                            rte.compteur = ccc;
+                            rte.compteur = -recurl[i].compteur;
                             rte.recurrenceType = 2;
                             rte.recurringEventId = recurl[i].eventId;
                                 ll.Add(rte);
@@ -814,8 +813,7 @@ namespace DorvoMex.Controllers
                             QuaviZo.sources.TVTRoomTVToolsEventBDD rte = lk[0].copie();
                             rte.StartDate = recurl[i].StartDate;
                             rte.EndDate = recurl[i].EndDate;
-                            int ccc = -recurl[i].compteur;
-                            rte.compteur = ccc;
+                            rte.compteur = -recurl[i].compteur;
                             rte.recurrenceType = 2;
                             rte.recurringEventId = recurl[i].eventId;
                             ll.Add(rte);

@@ -29,8 +29,7 @@ namespace DorvoMex.Controllers
                 if (verifyIfUserCanAccessMedia(v, name + ".xml", 5, true, null, false) == null) return null;
                 string source = mediasDir + "\\misc\\Databases\\" + name + ".xml";
                 source = sanitizeFilename(source);
-                List<DorvoMex.Models.Employee> returnResult = masterDbPasteTVT(el, source);
-                return returnResult;
+                return masterDbPasteTVT(el, source);
             }
             catch (Exception Exc)
             {

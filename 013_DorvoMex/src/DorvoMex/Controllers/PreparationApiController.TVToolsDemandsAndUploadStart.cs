@@ -124,11 +124,9 @@ namespace DorvoMex.Controllers
                     case 2:
                         // Cases 2 and 3 reuse var1 as a record id rather than as the "all" flag,
                         // and they ignore paging, sorting and filters.
-                        List<QuaviZo.sources.TVToolsDemande> ldemand2 = tmp.myTVTHelper.TVT.tvtEVW.getTVToolsDemandeSQL(tvtParams.var1, out totalCount, "", 1, bAll, 0, 0, false, "", "", "");
-                        return ldemand2;
+                        return tmp.myTVTHelper.TVT.tvtEVW.getTVToolsDemandeSQL(tvtParams.var1, out totalCount, "", 1, bAll, 0, 0, false, "", "", "");
                     case 3:
-                        List<QuaviZo.sources.TVToolsDemande> ldemand3 = tmp.myTVTHelper.TVT.tvtEVW.getTVToolsDemandeSQL(tvtParams.var1, out totalCount, "", 3, bAll, 0, 0, false, "", "", ""); // on ramene les informations sur une demande
-                        return ldemand3;
+                        return tmp.myTVTHelper.TVT.tvtEVW.getTVToolsDemandeSQL(tvtParams.var1, out totalCount, "", 3, bAll, 0, 0, false, "", "", ""); // on ramene les informations sur une demande
                    
                 }
             }

@@ -375,8 +375,7 @@ namespace DorvoMex.Controllers
             DateTime dt = DateTime.Now;
             // Fixed month-first pattern "MM-dd-yyyy HH:mm" in server local time, e.g. "03-07-2024
             // 14:05"; the culture does not change these numeric fields.
-            string s = dt.ToString("MM-dd-yyyy HH:mm", uiCulture);
-            return s;
+            return dt.ToString("MM-dd-yyyy HH:mm", uiCulture);
         }
 
         [HttpGet]

@@ -660,8 +660,7 @@ namespace DorvoMex.Controllers
 
             try
             {
-                IEnumerable<userRights> tttt = await addNewUser0(telrevexParams);
-                return tttt;
+                return await addNewUser0(telrevexParams);
             }
             catch (Exception ex) { AjouteDebug("addNewUserS Exception error:" + ex.Message.ToString()); }
 
