@@ -794,8 +794,8 @@ namespace DorvoMex.Controllers
                     return true;
                 }
                 configuration conf = System.Web.HttpContext.Current.Application["Configuration"] as configuration;
-                string sss = conf.mediasURL.ToLower();
-                if (sss.Contains("norraro.zenbetec.fr"))
+                string mediasUrl = conf.mediasURL.ToLower();
+                if (mediasUrl.Contains("norraro.zenbetec.fr"))
                 {
                     AjouteDebug("testIfUserIsZenbeTecAdmin return true même pour un utilisateur normal");
                     return true;

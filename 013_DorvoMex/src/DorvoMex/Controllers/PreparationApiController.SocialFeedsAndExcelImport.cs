@@ -460,16 +460,16 @@ namespace DorvoMex.Controllers
                             request.Method = "GET";
                             putProxySettings(v, request);
 
-                            using (WebResponse asd = request.GetResponse())
+                            using (WebResponse attachmentsResponse = request.GetResponse())
                             {
-                                if (asd.Headers.Count > 0)
+                                if (attachmentsResponse.Headers.Count > 0)
                                 {
-                                    for (int i = 0; i < asd.Headers.Count; i++)
+                                    for (int i = 0; i < attachmentsResponse.Headers.Count; i++)
                                     {
 
-                                        string name = asd.Headers.GetKey(i);
+                                        string name = attachmentsResponse.Headers.GetKey(i);
                                         // Get the values if they are expected to be distinctive
-                                        string[] values1 = asd.Headers.GetValues(i);
+                                        string[] values1 = attachmentsResponse.Headers.GetValues(i);
                                         foreach (string value in values1)
                                         {
                                             AjouteDebug("facebook header=" + name + " value=" + value);
@@ -477,7 +477,7 @@ namespace DorvoMex.Controllers
 
                                     }
                                 }
-                                res = new StreamReader(asd.GetResponseStream()).ReadToEnd();
+                                res = new StreamReader(attachmentsResponse.GetResponseStream()).ReadToEnd();
                             }
 
                             AjouteDebug("Facebook datas=" + SerializeObject(res));

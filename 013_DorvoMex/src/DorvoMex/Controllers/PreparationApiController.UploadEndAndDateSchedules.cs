@@ -69,7 +69,7 @@ namespace DorvoMex.Controllers
                 };
 
             // An empty extension gives "", which StartsWith matches on every entry; the exact
-            // compare on sss[0] then rejects them all.
+            // compare on extAndMime[0] then rejects them all.
             string ext2 = Path.GetExtension(fileName);
             ext2 = ext2.ToLower();
 
@@ -81,20 +81,20 @@ namespace DorvoMex.Controllers
                 // is compared again on the split parts below.
                 if (extValid[i].StartsWith(ext2))
                 {
-                    List<string> sss = extValid[i].Split(';').ToList();
-                    if (sss != null && sss.Count > 0)
+                    List<string> extAndMime = extValid[i].Split(';').ToList();
+                    if (extAndMime != null && extAndMime.Count > 0)
                     {
-                        AjouteDebug("CheckMimeTypeValid compare " + ext2 + " avec " + sss[0] + " mimeType =" + sss[1]);
+                        AjouteDebug("CheckMimeTypeValid compare " + ext2 + " avec " + extAndMime[0] + " mimeType =" + extAndMime[1]);
 
-                        if (sss[0] == ext2)
+                        if (extAndMime[0] == ext2)
                         {
-                            if (sss[1] == mimeType)
+                            if (extAndMime[1] == mimeType)
                             {
                                 AjouteDebug("CheckMimeTypeValid trouve");
                                 // A .jpg sniffed as application/octet-stream is refused even
                                 // though it sits in the table; the debug text treats it as a
                                 // progressive jpeg or a renamed .webp.
-                                if (sss[0] == ".jpg" && sss[1] == "application/octet-stream")
+                                if (extAndMime[0] == ".jpg" && extAndMime[1] == "application/octet-stream")
                                 {
                                     AjouteDebug("Progressive jpeg détecté: ne le gère pas (sans doute .webp)");
                                     return false;
