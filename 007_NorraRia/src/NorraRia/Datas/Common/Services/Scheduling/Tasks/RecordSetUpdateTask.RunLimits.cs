@@ -1,7 +1,7 @@
 namespace NorraRia.Datas.Common.Services.Scheduling.Tasks
 {
     /// <summary>
-    /// The run settings RecordSetUpdateTask.ExecuteAsync reads besides those of .3: a cap on the
+    /// The run settings RecordSetUpdateTask.ExecuteAsync reads besides those of RecordSetUpdateTask.Parameters.cs: a cap on the
     /// RecordSets updated per run (none when null) and a pause after each one.
     /// </summary>
     internal partial class TaskUpdateParameters
