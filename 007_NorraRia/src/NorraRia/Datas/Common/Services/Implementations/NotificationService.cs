@@ -245,7 +245,7 @@ namespace NorraRia.Datas.Common.Services.Implementations
                     var session = sessions[sessionId];
 
                     // Check if session is at the specified level
-                    if (session.level == level && session.averti == 1)
+                    if (session.level == level && session.averti == (int)WarningState.warned)
                     {
                         _logger.LogInformation("Session {SessionId} marked for level {Level} notification",
                             sessionId, level);

@@ -426,9 +426,9 @@ namespace NorraRia.Datas.Common.Services.Implementations
                 {
                     // Setting averti to 2 before flagging means a session with averti 1 is flagged
                     // through this path only once.
-                    if (state.averti == 1)
+                    if (state.averti == (int)WarningState.warned)
                     {
-                        await _sessionService.UpdateSessionNotificationStatusAsync(sessionId, 2);
+                        await _sessionService.UpdateSessionNotificationStatusAsync(sessionId, (int)WarningState.asked);
                         doitSynchro = true;
                         _logger.LogInformation("Session {SessionId} will be notified for pull mode", sessionId);
                     }
