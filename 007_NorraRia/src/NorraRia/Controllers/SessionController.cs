@@ -604,8 +604,7 @@ namespace NorraRia.Controllers
                 string sgMaster = syncInfo.Substring(commaIndex + 1);
 
                 // Store synchronization group
-                string syncType = await _synchronizationService.RegisterSyncGroupAsync(sgname, sgMaster, sessionId);
-                return syncType;
+                return await _synchronizationService.RegisterSyncGroupAsync(sgname, sgMaster, sessionId);
             }
             catch (Exception ex)
             {

@@ -367,12 +367,10 @@ public class ArchivedFilesService : IArchivedFilesService
 			var json = await System.IO.File.ReadAllTextAsync(configPath);
 			// Deserialize returns null for the JSON literal null, which callers treat the same as
 			// disabled.
-			var config = JsonSerializer.Deserialize<MediaCleanupConfig>(json, new JsonSerializerOptions
+			return JsonSerializer.Deserialize<MediaCleanupConfig>(json, new JsonSerializerOptions
 			{
 				PropertyNameCaseInsensitive = true
 			});
-
-			return config;
 		}
 		catch (Exception ex)
 		{

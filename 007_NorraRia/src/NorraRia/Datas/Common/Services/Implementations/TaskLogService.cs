@@ -178,15 +178,13 @@ namespace NorraRia.Datas.Common.Services.Implementations
 
             try
             {
-                var entry = new TaskLogEntry
+                return new TaskLogEntry
                 {
                     Timestamp = DateTime.Parse(match.Groups["timestamp"].Value),
                     Level = match.Groups["level"].Value,
                     Message = match.Groups["message"].Value,
                     Category = ExtractCategory(match.Groups["message"].Value)
                 };
-
-                return entry;
             }
             catch
             {

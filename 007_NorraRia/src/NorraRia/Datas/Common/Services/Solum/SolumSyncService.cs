@@ -334,7 +334,7 @@ public class SolumSyncService : ISolumSyncService
         // Extraire les informations de résolution du type de modèle
         var (width, height, isColor, colorDepth) = ParseModelType(apiLabel.Type);
 
-        var label = new SolumLabelModel
+        return new SolumLabelModel
         {
             LabelCode = apiLabel.LabelCode,
             CompanyCompteur = companyCompteur,
@@ -373,8 +373,6 @@ public class SolumSyncService : ISolumSyncService
             CreatedAt = DateTime.UtcNow,
             LastSyncAt = DateTime.UtcNow
         };
-
-        return label;
     }
 
     /// <summary>

@@ -1052,7 +1052,7 @@ namespace NorraRia.Datas.Databases.Recordset.Implementations
         /// </summary>
         private RecordSetCacheModel MapReaderToRecordSetCache(SqlDataReader reader)
         {
-            var model = new RecordSetCacheModel
+            return new RecordSetCacheModel
             {
                 Id = reader.GetInt32(reader.GetOrdinal("Id")),
                 SourceUrl = reader.GetString(reader.GetOrdinal("SourceUrl")),
@@ -1083,8 +1083,6 @@ namespace NorraRia.Datas.Databases.Recordset.Implementations
                 FeaturedDate = GetSafeNullableDateTime(reader, "FeaturedDate"),
                 FeaturedByUserId = GetSafeNullableInt(reader, "FeaturedByUserId"),
             };
-
-            return model;
         }
 
         /// <summary>
