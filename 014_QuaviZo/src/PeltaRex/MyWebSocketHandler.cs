@@ -948,15 +948,13 @@ namespace PeltaRex
         {
 
             UTF8Encoding encoding = new UTF8Encoding();
-            String constructedString = encoding.GetString(characters, 0, characters.Length);
-            return (constructedString);
+            return encoding.GetString(characters, 0, characters.Length);
         }
 
         public byte[] StringToUTF8ByteArray(String pXmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            Byte[] byteArray = encoding.GetBytes(pXmlString);
-            return byteArray;
+            return encoding.GetBytes(pXmlString);
         }
 
         /// <summary>
