@@ -165,8 +165,7 @@ namespace ZenbeTra
         public static string UTF8ByteArrayToString(Byte[] characters)
         {
             var encoding = new UTF8Encoding();
-            var constructedString = encoding.GetString(characters, 0, characters.Length);
-            return (constructedString);
+            return encoding.GetString(characters, 0, characters.Length);
         }
         public static string SerializeObject(object pObject)
         {
