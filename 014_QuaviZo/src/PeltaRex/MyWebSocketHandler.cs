@@ -280,7 +280,7 @@ namespace PeltaRex
             if (diff != null)
             {
                 AjouteDebug(0,"Client #" + diff.ID+ " has quit. sessions="+ sessionNumber);
-                threadworker.RemoveClient2(this);
+                threadworker.RemoveClient(this);
             }
             else
             {
@@ -698,7 +698,7 @@ namespace PeltaRex
                             break;
                         case MyWebSocketHandler.CMD_AskRemove:
                             AjouteDebug(1, "Ask Remove diff:" + cmd.id);
-                            threadworker.RemoveClient3(wsh);
+                            threadworker.LeaveGroup(wsh);
                             break;
                     }
                 }

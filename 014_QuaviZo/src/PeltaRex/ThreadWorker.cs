@@ -182,7 +182,7 @@ namespace PeltaRex
         /// <summary>
         /// The connection is closed: the player is forgotten.
         /// </summary>
-        public void RemoveClient2(MyWebSocketHandler wsh)
+        public void RemoveClient(MyWebSocketHandler wsh)
         {
             lock (_syncLock)
             {
@@ -198,7 +198,7 @@ namespace PeltaRex
         /// <summary>
         /// The player asked to leave its group; it stays known by its ID.
         /// </summary>
-        public void RemoveClient3(MyWebSocketHandler wsh)
+        public void LeaveGroup(MyWebSocketHandler wsh)
         {
             lock (_syncLock)
             {
