@@ -1,6 +1,7 @@
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Logging;
 using NorraRia.Datas.Configuration.Interfaces;
+using NorraRia.Models.Scheduling;
 
 namespace NorraRia.Datas.Configuration.Implementations
 {
@@ -190,10 +191,10 @@ namespace NorraRia.Datas.Configuration.Implementations
                     // to BIT, TimeSpan to TIME, DateTime to DATETIME.
                     using var insertCommand = new SqlCommand(insertQuery, connection);
                     insertCommand.Parameters.AddWithValue("@TaskName", "RecordSet Update");
-                    insertCommand.Parameters.AddWithValue("@TaskType", 1);
+                    insertCommand.Parameters.AddWithValue("@TaskType", (int)TaskType.RecordSetUpdate);
                     insertCommand.Parameters.AddWithValue("@Description", "Updates all active RecordSets (RSS, JSON, etc.)");
                     insertCommand.Parameters.AddWithValue("@IsEnabled", true);
-                    insertCommand.Parameters.AddWithValue("@RecurrenceType", 1); // Daily
+                    insertCommand.Parameters.AddWithValue("@RecurrenceType", (int)RecurrenceType.Daily);
                     // The window from 08:00 to 21:00 spans 780 minutes, so a 10-minute interval
                     // gives about 78 runs a day if the scheduler keeps to the window.
                     insertCommand.Parameters.AddWithValue("@StartTime", new TimeSpan(8, 0, 0));   // 8:00 AM
@@ -243,10 +244,10 @@ namespace NorraRia.Datas.Configuration.Implementations
 
                     using var insertDeviceEnrichmentCommand = new SqlCommand(insertDeviceEnrichmentQuery, connection);
                     insertDeviceEnrichmentCommand.Parameters.AddWithValue("@TaskName", "Device Enrichment");
-                    insertDeviceEnrichmentCommand.Parameters.AddWithValue("@TaskType", 5);
+                    insertDeviceEnrichmentCommand.Parameters.AddWithValue("@TaskType", (int)TaskType.DeviceEnrichment);
                     insertDeviceEnrichmentCommand.Parameters.AddWithValue("@Description", "Enriches device data with manufacturer information from DataHub");
                     insertDeviceEnrichmentCommand.Parameters.AddWithValue("@IsEnabled", true);
-                    insertDeviceEnrichmentCommand.Parameters.AddWithValue("@RecurrenceType", 1); // Daily
+                    insertDeviceEnrichmentCommand.Parameters.AddWithValue("@RecurrenceType", (int)RecurrenceType.Daily);
                     insertDeviceEnrichmentCommand.Parameters.AddWithValue("@StartTime", new TimeSpan(0, 0, 0));    // 00:00 AM
                     insertDeviceEnrichmentCommand.Parameters.AddWithValue("@EndTime", new TimeSpan(23, 59, 0));    // 11:59 PM
                     // Over the window from 00:00 to 23:59 (1,439 minutes), a 2-minute interval
