@@ -406,8 +406,7 @@ namespace NorraRia.Controllers
                 // Process synchronization info
                 if (!string.IsNullOrEmpty(source.s6))
                 {
-                    string syncType = await HandleSynchronizationInfo(source.s6, sessionId);
-                    dest.s6 = syncType;
+                    dest.s6 = await HandleSynchronizationInfo(source.s6, sessionId);
                 }
 
                 // Process BLF files if needed
