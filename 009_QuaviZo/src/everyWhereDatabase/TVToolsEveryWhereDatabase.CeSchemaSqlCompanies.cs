@@ -340,7 +340,7 @@ namespace everyWhereDatabase
 
         }
 
-#if EVW_OTHER_COPY // 013's TVToolsEveryWhereDatabase.cs holds the built updateDatabaseDefinitionSQL(ref string), searchKeySQL, changeCompanySQL
+#if EVW_OTHER_COPY // 013's TVToolsEveryWhereDatabase.SqlDeviceStates.cs holds the built updateDatabaseDefinitionSQL(ref string), searchKeySQL, changeCompanySQL
         public string updateDatabaseDefinitionSQL( ref string errorT)
         {
 
