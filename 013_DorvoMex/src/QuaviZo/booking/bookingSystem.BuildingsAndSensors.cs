@@ -158,15 +158,13 @@ namespace QuaviZo.booking
                                         // here, and command 12 below carries the lit state.
                                         string param = cc.ipx800ID + "," + cc.ipx800Port + ",1";
                                         envoieCommandeLumWebSocket(bat.domoticServerID, "", 14, param);
-                                        String rapport1 = "RoomIPX:" + r.name + ". Clign: démarre Clignottement param=" + param;
-                                        AjouteDebugLum(rapport1);
+                                        AjouteDebugLum("RoomIPX:" + r.name + ". Clign: démarre Clignottement param=" + param);
                                     }
                                     else
                                     {
                                         string param = cc.ipx800ID + "," + cc.ipx800Port + ",0";
                                         envoieCommandeLumWebSocket(bat.domoticServerID, "", 14, param);
-                                        String rapport1 = "RoomIPX:" + r.name + ". Clign: état normal param=" + param;
-                                        AjouteDebugLum(rapport1);
+                                        AjouteDebugLum("RoomIPX:" + r.name + ". Clign: état normal param=" + param);
                                     }
                                 }
                             }
@@ -192,15 +190,13 @@ namespace QuaviZo.booking
                                     {
                                         string param = cc.ipx800ID + "," + cc.ipx800Port + ",1";
                                         envoieCommandeLumWebSocket(bat.domoticServerID, "", 12, param);
-                                        String rapport1 = "RoomIPX:" + r.name + ". Démarrée-Démarée param=" + param;
-                                        AjouteDebugLum(rapport1);
+                                        AjouteDebugLum("RoomIPX:" + r.name + ". Démarrée-Démarée param=" + param);
                                     }
                                     else
                                     {
                                         string param = cc.ipx800ID + "," + cc.ipx800Port + ",0";
                                         envoieCommandeLumWebSocket(bat.domoticServerID, "", 12, param);
-                                        String rapport1 = "RoomIPX:" + r.name + ". Démarrée-éteinte param=" + param;
-                                        AjouteDebugLum(rapport1);
+                                        AjouteDebugLum("RoomIPX:" + r.name + ". Démarrée-éteinte param=" + param);
                                     }
                                 }
                             }
@@ -315,8 +311,7 @@ namespace QuaviZo.booking
                                                     if (faitIt == true)
                                                     {
                                                         AjouteDebug("on peut rallonger1");
-                                                        String m = "Room:" + r.name + ". Etend l'événement en cours de " + newdur + " mn.";
-                                                        AjouteDebugCleode(bat.id, m);
+                                                        AjouteDebugCleode(bat.id, "Room:" + r.name + ". Etend l'événement en cours de " + newdur + " mn.");
 
                                                         // The request goes out through addEv1 with the
                                                         // running event's id, and change = 1 marks the room.
@@ -370,8 +365,7 @@ namespace QuaviZo.booking
                                             {
                                                 faut1 = false;
                                                 AjouteDebug("regardeSiDoitLiberer (bat): pas de place pour réserver");
-                                                String m = "Room:" + r.name + ". Pas de plage disponible pour créer un événement de "+bat.cleodeEventDuration1+" mn.";
-                                                AjouteDebugCleode(bat.id, m);
+                                                AjouteDebugCleode(bat.id, "Room:" + r.name + ". Pas de plage disponible pour créer un événement de "+bat.cleodeEventDuration1+" mn.");
                                             }
                                             else
                                             {
@@ -380,8 +374,7 @@ namespace QuaviZo.booking
                                                 {
                                                     dureeReserv = (int)ts1.TotalMinutes;
                                                 }
-                                                String m = "Room:" + r.name + ". Plage disponible pour créer un événement de " + dureeReserv + " mn.";
-                                                AjouteDebugCleode(bat.id, m);
+                                                AjouteDebugCleode(bat.id, "Room:" + r.name + ". Plage disponible pour créer un événement de " + dureeReserv + " mn.");
                                             }
                                             break;
                                         }

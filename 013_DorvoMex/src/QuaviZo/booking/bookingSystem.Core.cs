@@ -519,8 +519,7 @@ namespace QuaviZo.booking
                         {
                             if (ex.Message != null)
                             {
-                                string s1 = "getJobFilesListV2 error1=" + ex.Message;
-                                AjouteDebug(s1);
+                                AjouteDebug("getJobFilesListV2 error1=" + ex.Message);
                             }
                         }
 
@@ -538,8 +537,7 @@ namespace QuaviZo.booking
             {
                 if (ex.Message != null)
                 {
-                    string s1 = "getJobFilesListV2 error=" + ex.Message;
-                    AjouteDebug(s1);
+                    AjouteDebug("getJobFilesListV2 error=" + ex.Message);
                 }
             }
 
@@ -651,8 +649,7 @@ namespace QuaviZo.booking
                     {
                         if (ex.Message != null)
                         {
-                            string s1 = "cannot delete " + jobFiles[j] + " error=:" + ex.Message;
-                            AjouteDebug(s1);
+                            AjouteDebug("cannot delete " + jobFiles[j] + " error=:" + ex.Message);
                         }
                     }
                 }

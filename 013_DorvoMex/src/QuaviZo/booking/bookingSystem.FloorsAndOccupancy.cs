@@ -840,8 +840,7 @@ namespace QuaviZo.booking
                 if (tps == 0)
                 {
                     AjouteDebug("regardeSiDoitLibererSalle for room=" + r.name + " doit libérer la salle immédiatement!");
-                    string mes = "Room:" + r.name + ". Doit libérer la salle immédiatement suite à une détection d'inactivité!";
-                    AjouteDebugCleode(bat.id, mes);
+                    AjouteDebugCleode(bat.id, "Room:" + r.name + ". Doit libérer la salle immédiatement suite à une détection d'inactivité!");
 
                     doit = true;
                 }
@@ -851,8 +850,7 @@ namespace QuaviZo.booking
                     if (ts2.TotalMinutes > tps)
                     {
                         AjouteDebug("regardeSiDoitLibererSalle for room=" + r.name + " doit libérer la salle!");
-                        string mes = "Room:" + r.name + ". Doit libérer la salle après une inactivé de " + ts2.TotalMinutes + " mn.";
-                        AjouteDebugCleode(bat.id, mes);
+                        AjouteDebugCleode(bat.id, "Room:" + r.name + ". Doit libérer la salle après une inactivé de " + ts2.TotalMinutes + " mn.");
                         doit = true;
                     }
 
@@ -1040,8 +1038,7 @@ namespace QuaviZo.booking
                     {
                         AjouteDebugCleode(bat.id, "regardeSiDoitReserverSalle for room=" + r.name + " doit réserver la salle immédiatement!");
                     }
-                    string mes = "Room:" + r.name + ". Doit réserver la salle immédiatement suite à une détection d'activité";
-                    AjouteDebugCleode(bat.id, mes);
+                    AjouteDebugCleode(bat.id, "Room:" + r.name + ". Doit réserver la salle immédiatement suite à une détection d'activité");
 
                     doit = true;
                 }

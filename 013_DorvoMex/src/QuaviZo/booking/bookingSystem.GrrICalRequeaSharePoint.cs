@@ -144,8 +144,7 @@ namespace QuaviZo.booking
                         if (p.modeDebug)
                         {
                             nbre++;
-                            string line1 = "number= " + nbre + " from "+ g.startTime.ToString("yyyy-MM-dd HH:mm") + " to " + g.endTime.ToString("HH:mm") + " name=" + g.name+ " room=" + g.room_name;
-                            AjouteDebug(line1);
+                            AjouteDebug("number= " + nbre + " from "+ g.startTime.ToString("yyyy-MM-dd HH:mm") + " to " + g.endTime.ToString("HH:mm") + " name=" + g.name+ " room=" + g.room_name);
 
                         }
 
@@ -508,8 +507,7 @@ namespace QuaviZo.booking
         public string UTF8ByteArrayToString(Byte[] characters)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            string constructedString = encoding.GetString(characters,0,characters.Length);
-            return (constructedString);
+            return encoding.GetString(characters,0,characters.Length);
         }
 
         public string SerializeObject(object pObject) // converti un objet en string
@@ -812,8 +810,7 @@ namespace QuaviZo.booking
             
             // Only spaces become underscores. The result later names an XML element, and any other
             // character not allowed in an XML name makes CreateElement throw.
-            string file = field.Replace(' ', '_');
-            return file;
+            return field.Replace(' ', '_');
         }
 
         /// <summary>

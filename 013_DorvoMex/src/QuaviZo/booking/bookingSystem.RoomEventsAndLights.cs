@@ -510,15 +510,13 @@ namespace QuaviZo.booking
                                     {
                                         envoieCommandeLumWebSocket(bat.domoticServerID, cc.IEEE+idieee2, 10, "12");
 
-                                        String jj = "Room:" + r.name + ". Allume en VERT";
-                                        AjouteDebugCleode(bat.id, jj);
+                                        AjouteDebugCleode(bat.id, "Room:" + r.name + ". Allume en VERT");
                                     }
                                     else
                                     {
                                         envoieCommandeLumWebSocket(bat.domoticServerID, cc.IEEE+ idieee2, 10, "11");
 
-                                        String jj = "Room:" + r.name + ". Allume en ROUGE";
-                                        AjouteDebugCleode(bat.id, jj);
+                                        AjouteDebugCleode(bat.id, "Room:" + r.name + ". Allume en ROUGE");
                                     }
                                 }
                             }
@@ -560,8 +558,7 @@ namespace QuaviZo.booking
                                             
                                             envoieCommandeLumWebSocket(bat.domoticServerID, "", 12, param);
 
-                                            String jj = "RoomIPX:" + r.name + ". Allume en VERT param="+param;
-                                            AjouteDebugCleode(bat.id, jj);
+                                            AjouteDebugCleode(bat.id, "RoomIPX:" + r.name + ". Allume en VERT param="+param);
                                         }
                                         else
                                         {
@@ -569,8 +566,7 @@ namespace QuaviZo.booking
                                             
                                             envoieCommandeLumWebSocket(bat.domoticServerID, "", 12, param);
 
-                                            String jj = "RoomIPX:" + r.name + ". Allume en ROUGE param="+param;
-                                            AjouteDebugCleode(bat.id, jj);
+                                            AjouteDebugCleode(bat.id, "RoomIPX:" + r.name + ". Allume en ROUGE param="+param);
                                         }
                                     }
                                 }
