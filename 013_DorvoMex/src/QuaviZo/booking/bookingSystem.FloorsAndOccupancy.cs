@@ -834,7 +834,7 @@ namespace QuaviZo.booking
                 TimeSpan ts2 = dtnow.Subtract(occupancyChangeDateMin);
 
                 // si le temps est nul, on doit liberer immédiatement!
-                int tps = (int)bat.cleodeLiberation;
+                int tps = bat.cleodeLiberation;
                 // A cleodeLiberation of 0 releases as soon as the sensors agree the room is free,
                 // however short the idle time.
                 if (tps == 0)
@@ -1031,7 +1031,7 @@ namespace QuaviZo.booking
                 }
 
                 // si le temps est nul, on doit réserver immédiatement!
-                int tps = (int)bat.cleodeReservation;
+                int tps = bat.cleodeReservation;
                 if (tps == 0)
                 {
                     if (r.id == idDebug)
