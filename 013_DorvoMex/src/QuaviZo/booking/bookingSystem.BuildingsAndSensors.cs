@@ -138,7 +138,7 @@ namespace QuaviZo.booking
                             {
                                 r.clign = doitClignotter;
                                 myTELREVEXHelper.TELREVEX.telrevexEVW.RoomUpdateClignSQL(r.id, r.clign);
-                                List<QuaviZo.sources.capteur> cs = findCapteurFromRoom(bat, r, 22); //recherche des capteurs de luminosité pour la salle en cours
+                                List<QuaviZo.sources.capteur> cs = findCapteurFromRoom(bat, r, (int)CAPTEUR_TYPE.IPX_800); //recherche des capteurs de luminosité pour la salle en cours
                                 QuaviZo.sources.capteur cc = null;
                                 // findCapteurFromRoom returns either null or a non-empty list, so
                                 // cs[0] exists here. Only the first matching sensor receives the
@@ -176,7 +176,7 @@ namespace QuaviZo.booking
                             {
                                 r.clign1 = doitAllumer;
                                 myTELREVEXHelper.TELREVEX.telrevexEVW.RoomUpdateClign1SQL(r.id, r.clign1);
-                                List<QuaviZo.sources.capteur> cs = findCapteurFromRoom(bat, r, 22); //recherche des capteurs de luminosité pour la salle en cours
+                                List<QuaviZo.sources.capteur> cs = findCapteurFromRoom(bat, r, (int)CAPTEUR_TYPE.IPX_800); //recherche des capteurs de luminosité pour la salle en cours
                                 QuaviZo.sources.capteur cc = null;
                                 if (cs != null)
                                     cc = cs[0];
@@ -515,7 +515,7 @@ namespace QuaviZo.booking
 
             try
             {
-                taskStates[delay] = 1;
+                taskStates[delay] = (int)BOOKINGSYSTEMTASK.IS_RUNNING;
                 AjouteDebug("chercheEvenementsBatiment " + i + " " + j + " " + delay);
                 QuaviZo.sources.TVTBookingElt t = p.TELREVEXBookingElts[i];
                 t.metArgument();
@@ -531,7 +531,7 @@ namespace QuaviZo.booking
 
                 int iter = 0;
                 //loop until we must stop
-                while (taskStates[delay] == 1)
+                while (taskStates[delay] == (int)BOOKINGSYSTEMTASK.IS_RUNNING)
                 {
                     iter++;
                     // Statistics and the reload check run about once a minute: 61 passes of a
@@ -580,7 +580,7 @@ namespace QuaviZo.booking
             }
             // This sits outside the try, so the slot reaches 2 even when the loop ends by an
             // exception.
-            taskStates[delay] = 2;
+            taskStates[delay] = (int)BOOKINGSYSTEMTASK.IS_FINISHED;
         }
 
         /// <summary>
@@ -1174,7 +1174,7 @@ namespace QuaviZo.booking
                         }
                     }
 
-                    if (c.ctype == 1 || c.ctype == 22)
+                    if (c.ctype == 1 || c.ctype == (int)CAPTEUR_TYPE.IPX_800)
                     {
                         for (int j = 0; j < bat.Rooms.Count; j++)
                         {

@@ -345,7 +345,7 @@ namespace QuaviZo.booking
             {
 
                 cap = null;
-                cap = findCapteurIPX800(batId, ipxId, numInput, 22);
+                cap = findCapteurIPX800(batId, ipxId, numInput, (int)CAPTEUR_TYPE.IPX_800);
 
                 if (cap == null) return false;
                 // An output bit is stored shifted by one: inactive becomes 1 and active becomes 2.

@@ -524,7 +524,7 @@ namespace QuaviZo.booking
                             {
                                 // When the room has no type 1 light, a type 22 relay output is
                                 // tried. Here port value 0 means green and 1 means red.
-                                lc = findCapteurFromRoom(bat, r, 22);
+                                lc = findCapteurFromRoom(bat, r, (int)CAPTEUR_TYPE.IPX_800);
                                 cc = null;
                                 if (lc != null) cc = lc[0];
 
@@ -895,7 +895,7 @@ namespace QuaviZo.booking
                                                                 // A value other than 1 means the task was stopped.
                                                                 // Returning here also skips the lights, the floor
                                                                 // rebuild and the avertiNV report for this building.
-                                                                if (taskStates[delay] != 1) return; //le process a été arrêté
+                                                                if (taskStates[delay] != (int)BOOKINGSYSTEMTASK.IS_RUNNING) return; //le process a été arrêté
 
                                                                 chercheEvenementsRoom(t, bat, bat.Rooms[i], false, 0, jobsFileV2, false);
                                                                 refaitFloors = true;

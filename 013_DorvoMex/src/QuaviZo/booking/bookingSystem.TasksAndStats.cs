@@ -632,7 +632,7 @@ namespace QuaviZo.booking
                 {
                     // State 1 means running. taskStates must hold at least tasks.Count entries,
                     // which startTask ensures by adding both together.
-                    if (taskStates[i] == 1) done = true;
+                    if (taskStates[i] == (int)BOOKINGSYSTEMTASK.IS_RUNNING) done = true;
                 }
 
             }
@@ -699,7 +699,7 @@ namespace QuaviZo.booking
                     int tasksToStop = 0;
                     for (int i = 0; i < tasks.Count; i++)
                     {
-                        if (taskStates[i] == 1)
+                        if (taskStates[i] == (int)BOOKINGSYSTEMTASK.IS_RUNNING)
                         {
                             // -1 asks a running building task to stop. The loop below waits for
                             // the task to change it.
@@ -734,7 +734,7 @@ namespace QuaviZo.booking
                     {
                         tasks[i].Dispose();
                         tasks[i] = null;
-                        taskStates[i] = 0;
+                        taskStates[i] = (int)BOOKINGSYSTEMTASK.IS_STOPPED;
                     }
                     AjouteDebug("arreteTasks2");
                 }
