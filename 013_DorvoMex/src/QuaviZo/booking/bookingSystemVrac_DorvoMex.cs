@@ -430,10 +430,8 @@ namespace QuaviZo.booking
                                                                             DateTime startTime95 = new DateTime(1900, 1, 1); ;
                                                                             DateTime endTime95 = new DateTime(1900, 1, 1);
                                                                             var debuttime95 = a4.Start;
-                                                                            DateTime revstartTime95 = Convert.ToDateTime(a4.Start);
-                                                                            startTime95 = revstartTime95;
-                                                                            DateTime revendTime95 = Convert.ToDateTime(a4.End);
-                                                                            endTime95 = revendTime95;
+                                                                            startTime95 = Convert.ToDateTime(a4.Start);
+                                                                            endTime95 = Convert.ToDateTime(a4.End);
                                                                             AjouteDebug("room:" + r.name + " organizerEMail=" + orgEmail95 + " subject=" + subject95 + " startt = " + startTime95.ToShortDateString() + " endt=" + endTime95.ToShortDateString());
                                                                             if (orgEmail95 != "")
                                                                             {
@@ -449,8 +447,7 @@ namespace QuaviZo.booking
                                                                                 // The mail job file name uses the last group of a
                                                                                 // new GUID, so parallel jobs do not overwrite each
                                                                                 // other.
-                                                                                Guid g55 = Guid.NewGuid();
-                                                                                string guids55 = g55.ToString();
+                                                                                string guids55 = Guid.NewGuid().ToString();
                                                                                 int ii556 = guids55.LastIndexOf('-');
                                                                                 if (ii556 != -1)
                                                                                 {
