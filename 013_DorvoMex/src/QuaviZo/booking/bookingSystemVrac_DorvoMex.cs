@@ -560,18 +560,18 @@ namespace QuaviZo.booking
                                                         break;
                                                     case 6: /* change date end event with arrondi*/
                                                         debugMess = debugMess + "room:" + r.name + " must add " + gp.command5 + " minutes for appointment ID=" + gp.command4 + " arrondi=" + gp.command6 + "\r\n";
-                                                        int duree116 = 0;
-                                                        int arrondi116 = 0;
+                                                        int extraMinutes = 0;
+                                                        int roundTo = 0;
                                                         try
                                                         {
-                                                            duree116 = int.Parse(gp.command5);
+                                                            extraMinutes = int.Parse(gp.command5);
                                                         }
                                                         catch
                                                         {
                                                         }
                                                         try
                                                         {
-                                                            arrondi116 = int.Parse(gp.command6);
+                                                            roundTo = int.Parse(gp.command6);
                                                         }
                                                         catch
                                                         {
@@ -580,15 +580,15 @@ namespace QuaviZo.booking
                                                         if (a26 != null)
                                                         {
                                                             DateTime ddd = a26.End;
-                                                            ddd = ddd.AddMinutes(duree116);
+                                                            ddd = ddd.AddMinutes(extraMinutes);
                                                             DateTime rrr116 = ddd;
-                                                            // arrondi116 = 0, which is also the value when
+                                                            // roundTo = 0, which is also the value when
                                                             // command6 is not a number, keeps the extended end
                                                             // exactly. 15 uses the quarter-hour table; any other
                                                             // value uses the general rounding below.
-                                                            if (arrondi116 != 0)
+                                                            if (roundTo != 0)
                                                             {
-                                                                if (arrondi116 == 15)
+                                                                if (roundTo == 15)
                                                                 {
                                                                     if (ddd.Minute == 0)
                                                                     {
@@ -620,21 +620,21 @@ namespace QuaviZo.booking
                                                                 {
                                                                     int mi = ddd.Minute;
                                                                     // Rounds the minute up to the next multiple of
-                                                                    // arrondi116. Example: arrondi116 = 10 and minute 37
+                                                                    // roundTo. Example: roundTo = 10 and minute 37
                                                                     // gives (37 + 9) / 10 * 10 = 40. A minute already on
                                                                     // a multiple stays put. If the result reaches 60, it
                                                                     // rolls into the next hour: minute 55 gives 60, so
                                                                     // the hour goes up by one and the minute becomes 0.
-                                                                    int arrondi117 = (mi + arrondi116 - 1) / arrondi116 * arrondi116;
-                                                                    if (arrondi117 >= 60)
+                                                                    int roundedMinute = (mi + roundTo - 1) / roundTo * roundTo;
+                                                                    if (roundedMinute >= 60)
                                                                     {
                                                                         ddd = ddd.AddHours(1);
-                                                                        arrondi117 = arrondi117 - 60;
+                                                                        roundedMinute = roundedMinute - 60;
                                                                     }
                                                                     // Seconds are always set to zero here. Any other
-                                                                    // arrondi116 value also replaces the minute, so the
+                                                                    // roundTo value also replaces the minute, so the
                                                                     // seconds of a.End are dropped.
-                                                                    rrr116 = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, arrondi117, 0);
+                                                                    rrr116 = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, roundedMinute, 0);
                                                                 }
                                                             }
                                                             if (p.modeDebug) AjouteDebug("Set end Time to " + rrr116.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -1044,9 +1044,9 @@ namespace QuaviZo.booking
                             int compteurt = 0;
                             // Only the first three attachments are examined, not the first three
                             // accepted. A skipped attachment uses up one of those positions.
-                            for (int ttt115 = 0; (ttt115 < attCol.Count) && (ttt115 < 3); ttt115++)
+                            for (int attIndex = 0; (attIndex < attCol.Count) && (attIndex < 3); attIndex++)
                             {
-                                var eachItem = attCol[ttt115] as FileAttachment;
+                                var eachItem = attCol[attIndex] as FileAttachment;
                                 bool okZ = true;
                                 if (hasLogo1)
                                 {
@@ -1061,22 +1061,22 @@ namespace QuaviZo.booking
                                 }
                                 if (okZ)
                                 {
-                                    string resp115 = downloadFileExchange(eachItem);
-                                    if (resp115 != "")
+                                    string attachmentPath = downloadFileExchange(eachItem);
+                                    if (attachmentPath != "")
                                     {
                                         switch (compteurt)
                                         {
                                             case 0:
                                                 rev.attName1 = eachItem.Name;
-                                                rev.attachment1 = resp115;
+                                                rev.attachment1 = attachmentPath;
                                                 break;
                                             case 1:
                                                 rev.attName2 = eachItem.Name;
-                                                rev.attachment2 = resp115;
+                                                rev.attachment2 = attachmentPath;
                                                 break;
                                             case 2:
                                                 rev.attName3 = eachItem.Name;
-                                                rev.attachment3 = resp115;
+                                                rev.attachment3 = attachmentPath;
                                                 break;
                                         }
                                     }
