@@ -760,9 +760,9 @@ namespace QuaviZo.booking
             {
                 List<string> filesToDelete = new List<string>();
 
-                string zambDir = myTVTHelper.TVT.TVToolsLocalDirectory + "\\prive\\dotnet\\TVTBooking\\Cleode\\files";
+                string cleodeFilesDir = myTVTHelper.TVT.TVToolsLocalDirectory + "\\prive\\dotnet\\TVTBooking\\Cleode\\files";
 
-                foreach (string pathfile in System.IO.Directory.GetFiles(zambDir, "F_*.txt"))
+                foreach (string pathfile in System.IO.Directory.GetFiles(cleodeFilesDir, "F_*.txt"))
                 {
                     System.IO.StreamReader myStreamReader = new System.IO.StreamReader(pathfile);
                     string messageText = myStreamReader.ReadToEnd();
@@ -800,9 +800,9 @@ namespace QuaviZo.booking
             {
                 List<string> filesToDelete = new List<string>();
 
-                string zambDir = myTVTHelper.TVT.TVToolsLocalDirectory + "\\prive\\dotnet\\TVTBooking\\IPX800\\files";
+                string ipxFilesDir = myTVTHelper.TVT.TVToolsLocalDirectory + "\\prive\\dotnet\\TVTBooking\\IPX800\\files";
 
-                foreach (string pathfile in System.IO.Directory.GetFiles(zambDir, "F_ID_*.xml"))
+                foreach (string pathfile in System.IO.Directory.GetFiles(ipxFilesDir, "F_ID_*.xml"))
                 {
                     try
                     {

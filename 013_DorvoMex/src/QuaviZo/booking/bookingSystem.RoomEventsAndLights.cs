@@ -191,8 +191,8 @@ namespace QuaviZo.booking
                         // While a file named after the room id exists in misc\booking, this room
                         // is not fetched. Unlike the error path above, change and lastEWSDate are
                         // left as they are.
-                        string ccc = myTVTHelper.TVT.TVToolsDir + "\\misc\\booking\\" + r.id + ".txt";
-                        if (System.IO.File.Exists(ccc))
+                        string roomJobFile = myTVTHelper.TVT.TVToolsDir + "\\misc\\booking\\" + r.id + ".txt";
+                        if (System.IO.File.Exists(roomJobFile))
                         {
                             AjouteDebug("cannot work on room name=" + r.name + " , due to WebSocket job");
                             return "";
@@ -262,8 +262,8 @@ namespace QuaviZo.booking
                             return "";
                         }
 
-                        string ccc = myTVTHelper.TVT.TVToolsDir + "\\misc\\booking\\" + r.id + ".txt";
-                        if (System.IO.File.Exists(ccc))
+                        string roomJobFile = myTVTHelper.TVT.TVToolsDir + "\\misc\\booking\\" + r.id + ".txt";
+                        if (System.IO.File.Exists(roomJobFile))
                         {
                             AjouteDebug("cannot work on room name=" + r.name + " , due to WebSocket job");
                             return "";
@@ -600,10 +600,10 @@ namespace QuaviZo.booking
                 // else branch is not reached.
                 guid = guid.Substring(index + 1);
 
-                string ccc = myTVTHelper.TVToolsOptionsDir + "\\wsNew\\jobs\\lum_" + id + "_" + guid + ".xml";
+                string lumJobFile = myTVTHelper.TVToolsOptionsDir + "\\wsNew\\jobs\\lum_" + id + "_" + guid + ".xml";
                 AjouteDebugLum("envoieCommandeWebSocket to " + id+"_"+guid+" com="+com+" for "+param);
 
-                myTVTHelper.creeTousDirectory(ccc);
+                myTVTHelper.creeTousDirectory(lumJobFile);
 
                 try
                 {
@@ -617,7 +617,7 @@ namespace QuaviZo.booking
                     gp.command2 = DateTime.Now.Ticks.ToString();
                     gp.command3 = IEEE;
 
-                    gp.write(ccc);
+                    gp.write(lumJobFile);
                 }
                 catch { }
             }
@@ -967,12 +967,12 @@ namespace QuaviZo.booking
         {
             if (t.avertirID == null)
             {
-                string ccc2 = myTVTHelper.TVToolsOptionsDir + "\\wsNew\\jobs\\job_" + id + ".txt";
-                AjouteDebug("avertirRoom WS file=" + ccc2);
-                myTVTHelper.creeTousDirectory(ccc2);
+                string wsJobFile = myTVTHelper.TVToolsOptionsDir + "\\wsNew\\jobs\\job_" + id + ".txt";
+                AjouteDebug("avertirRoom WS file=" + wsJobFile);
+                myTVTHelper.creeTousDirectory(wsJobFile);
                 try
                 {
-                    StreamWriter w = System.IO.File.CreateText(ccc2);
+                    StreamWriter w = System.IO.File.CreateText(wsJobFile);
                     w.Close();
                     w.Dispose();
                 }
