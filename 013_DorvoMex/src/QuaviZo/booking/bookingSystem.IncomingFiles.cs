@@ -858,7 +858,7 @@ namespace QuaviZo.booking
             try
             {
                 AjouteDebugGoogleSync("geregoogleSynchroTask");
-                googleSynchroTaskState = 1;
+                googleSynchroTaskState = (int)BOOKINGSYSTEMTASK.IS_RUNNING;
                 googleSynchroTaskMustUpdate = 0;
                 googleSynchroTaskDirectoryIDs = new List<string>();
 
@@ -867,7 +867,7 @@ namespace QuaviZo.booking
                 // googleSynchroTaskMustUpdate is 1.
                 int lastI = 600;
                 TVTBookingAllGoogleSync gs = new TVTBookingAllGoogleSync();
-                while (googleSynchroTaskState == 1)
+                while (googleSynchroTaskState == (int)BOOKINGSYSTEMTASK.IS_RUNNING)
                 {
                     lastI++;
                     if (lastI > 600 || googleSynchroTaskMustUpdate == 1)
@@ -903,7 +903,7 @@ namespace QuaviZo.booking
                 AjouteDebugGoogleSync("geregoogleSynchroTask Exception: " + e.Message);
 
             }
-            googleSynchroTaskState = 2;
+            googleSynchroTaskState = (int)BOOKINGSYSTEMTASK.IS_FINISHED;
         }
 
         /// <summary>

@@ -195,11 +195,11 @@ namespace QuaviZo.booking
                 // Starting three minutes back makes the first booking synchro run about two
                 // minutes after start, once more than five minutes count as elapsed.
                 lastSynchro = lastSynchro.AddMinutes(-3);
-                this.capteurTaskState = 1;
+                this.capteurTaskState = (int)BOOKINGSYSTEMTASK.IS_RUNNING;
                 int fois = 0;
                 // arreteTasks sets capteurTaskState to 0 to end this loop, then waits for it to
                 // become 2.
-                while (this.capteurTaskState == 1)
+                while (this.capteurTaskState == (int)BOOKINGSYSTEMTASK.IS_RUNNING)
                 {
                     fois++;
                     // With the 100 ms sleep, the message handlers run about every 2.1 s (21
@@ -231,7 +231,7 @@ namespace QuaviZo.booking
             }
             // This is set after the catch as well, so the wait in arreteTasks also ends when the
             // loop failed.
-            this.capteurTaskState = 2;
+            this.capteurTaskState = (int)BOOKINGSYSTEMTASK.IS_FINISHED;
             return "";
         }
         /// <summary>
@@ -646,7 +646,7 @@ namespace QuaviZo.booking
         {
             try
             {
-                if (this.googleSynchroTaskState == 1)
+                if (this.googleSynchroTaskState == (int)BOOKINGSYSTEMTASK.IS_RUNNING)
                 {
                     this.AjouteDebug("arrete googleSynchroTask");
                     this.googleSynchroTaskState = 0;
@@ -669,7 +669,7 @@ namespace QuaviZo.booking
 
             try
             {
-                if (this.capteurTaskState == 1) // capteurtask
+                if (this.capteurTaskState == (int)BOOKINGSYSTEMTASK.IS_RUNNING) // capteurtask
                 {
                     this.AjouteDebug("arrete CapteurTask");
                     this.capteurTaskState = 0;
