@@ -81,11 +81,11 @@ namespace DorvoMex.Controllers
                                 gp.var1 = type;
                                 gp.var2 = 3;
                                 string file2 = "misc\\meteo\\towns\\";
-                                string sss = tap.command2;
-                                sss = sss.Replace(",", "_");
-                                sss = sss.Replace(" ", "_");
-                                sss = sss.TrimEnd();
-                                file2 = file2 + sss + ".xml";
+                                string townName = tap.command2;
+                                townName = townName.Replace(",", "_");
+                                townName = townName.Replace(" ", "_");
+                                townName = townName.TrimEnd();
+                                file2 = file2 + townName + ".xml";
                                 if (!isInsideFolder(mediasDir + "\\misc\\meteo\\towns", mediasDir + "\\" + file2))
                                     return "";
                                 string town = v.myTVTHelper.loadFile(file2);

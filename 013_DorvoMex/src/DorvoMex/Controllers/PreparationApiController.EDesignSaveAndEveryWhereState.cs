@@ -857,17 +857,17 @@ namespace DorvoMex.Controllers
                                             if (br == false)
                                             {
                                                 br = true;
-                                                foreach (int iii in sll.Keys)
+                                                foreach (int levelId in sll.Keys)
                                                 {
-                                                    string fullName = sll[iii].name;
-                                                    if (sll[iii].level == 0)
+                                                    string fullName = sll[levelId].name;
+                                                    if (sll[levelId].level == 0)
                                                     {
-                                                        sll[iii].fullName = fullName; // == 0 => on est tout en haut
+                                                        sll[levelId].fullName = fullName; // == 0 => on est tout en haut
                                                     }
                                                     else
                                                     {
 
-                                                        sll[iii].fullName = v.myTVTHelper.getFullScheduleLevelName1(sll, iii, fullName);
+                                                        sll[levelId].fullName = v.myTVTHelper.getFullScheduleLevelName1(sll, levelId, fullName);
                                                     }
                                                 }
 
@@ -879,15 +879,15 @@ namespace DorvoMex.Controllers
                                             // backslashes. If several levels share that name, each
                                             // match is saved and the last key enumerated wins.
                                             string s1 = l[i].S1.Replace('/', '\\');
-                                            foreach (int iii in sll.Keys)
+                                            foreach (int levelId in sll.Keys)
                                             {
-                                                if (sll[iii].fullName == s1)
+                                                if (sll[levelId].fullName == s1)
                                                 {
-                                                    l[i].level = iii;
+                                                    l[i].level = levelId;
                                                     trouve = true;
                                                     string s3 = "";
-                                                    v.myTVTHelper.saveComputerScheduleLevel(l[i].counterID, l[i].level, sll[iii].fullName, ref s3);
-                                                    AjouteDebug("getPlayerPCList2  !!! found level=" + iii);
+                                                    v.myTVTHelper.saveComputerScheduleLevel(l[i].counterID, l[i].level, sll[levelId].fullName, ref s3);
+                                                    AjouteDebug("getPlayerPCList2  !!! found level=" + levelId);
                                                 }
                                             }
 
@@ -905,7 +905,7 @@ namespace DorvoMex.Controllers
 
                                 }
 
-                                bool bbb = false;
+                                bool playerAllowed = false;
                                 if (doitMatru)
                                 {
                                     // Operator precedence groups this as "first account, or second
@@ -914,16 +914,16 @@ namespace DorvoMex.Controllers
                                     // level checks.
                                     if (v.tvtUser.email == "superadmin@company.example" || v.tvtUser.email== "webaccess@company.example" && v.tvtUser.Admin==0)
                                     {
-                                        bbb = true;
+                                        playerAllowed = true;
                                     }
                                 }
 
-                                if (!bbb)
+                                if (!playerAllowed)
                                 {
 
                                     if (sll.ContainsKey(l[i].level))
                                     {
-                                        bbb = v.myTVTHelper.verifieSiLevelDansStartingLevel(sll, v.tvtUser, l[i].level, level);
+                                        playerAllowed = v.myTVTHelper.verifieSiLevelDansStartingLevel(sll, v.tvtUser, l[i].level, level);
                                     }
                                     else
                                     {
@@ -935,7 +935,7 @@ namespace DorvoMex.Controllers
                                         }
                                         if (siteServer.Contains("n6.host-one.example") || siteServer.Contains("portal.host-two.example") || siteServer.Contains("store.host-three.example"))
                                         {
-                                            bbb = false;
+                                            playerAllowed = false;
                                         }
                                         
                                     }
@@ -943,7 +943,7 @@ namespace DorvoMex.Controllers
                                     // The user's rights slots 460, 462, 464, 466 and 468 are tried
                                     // in turn. Each nonzero value is used as another starting
                                     // level, and the first one that admits the player wins.
-                                    if (!bbb)
+                                    if (!playerAllowed)
                                     {
                                         //level trouvé plus haut. On verifie si nos fathers sont present dans le parcours
                                         for (int j = 460; j < 470; j += 2)
@@ -951,14 +951,14 @@ namespace DorvoMex.Controllers
                                             if (v.tvtUser.R.rights[j] != 0)
                                             {
                                                 int levelf = v.tvtUser.R.rights[j];
-                                                bbb = v.myTVTHelper.verifieSiLevelDansStartingLevel(sll, v.tvtUser, l[i].level, levelf);
-                                                if (bbb) break;
+                                                playerAllowed = v.myTVTHelper.verifieSiLevelDansStartingLevel(sll, v.tvtUser, l[i].level, levelf);
+                                                if (playerAllowed) break;
                                             }
                                         }
                                     }
                                 }
 
-                                if (bbb)
+                                if (playerAllowed)
                                 {
                                     // Players whose name starts with "_" are still listed but
                                     // marked not present.
@@ -1038,18 +1038,18 @@ namespace DorvoMex.Controllers
             {
                 // Entries are keyed by email and guid. An empty guid stores nothing.
                 if (guid == "") return;
-                singletonForTVT ttt = singletonForTVT.Instance;
-                if (ttt.wauhs.waus.Count > 0)
+                singletonForTVT singleton = singletonForTVT.Instance;
+                if (singleton.wauhs.waus.Count > 0)
                 {
-                    for (int i = 0; i < ttt.wauhs.waus.Count; i++)
+                    for (int i = 0; i < singleton.wauhs.waus.Count; i++)
                     {
                         // An existing entry has its id list replaced. Otherwise a new session
                         // entry is appended, so each key holds one entry.
-                        if (ttt.wauhs.waus[i].email == email && ttt.wauhs.waus[i].guid == guid)
+                        if (singleton.wauhs.waus[i].email == email && singleton.wauhs.waus[i].guid == guid)
                         {
-                            lock (ttt.wauhs.waus)
+                            lock (singleton.wauhs.waus)
                             {
-                                ttt.wauhs.waus[i].everyWhereId = Ids;
+                                singleton.wauhs.waus[i].everyWhereId = Ids;
                             }
                             return;
                         }
@@ -1060,9 +1060,9 @@ namespace DorvoMex.Controllers
                 ww.email = email;
                 ww.guid = guid;
                 ww.everyWhereId = Ids;
-                lock (ttt.wauhs.waus)
+                lock (singleton.wauhs.waus)
                 {
-                    ttt.wauhs.waus.Add(ww);
+                    singleton.wauhs.waus.Add(ww);
                 }
 
             }
@@ -1080,18 +1080,18 @@ namespace DorvoMex.Controllers
             try
             {
                 if (guid == "") return;
-                singletonForTVT ttt = singletonForTVT.Instance;
-                if (ttt.wauhs.waus.Count > 0)
+                singletonForTVT singleton = singletonForTVT.Instance;
+                if (singleton.wauhs.waus.Count > 0)
                 {
-                    for (int i = 0; i < ttt.wauhs.waus.Count; i++)
+                    for (int i = 0; i < singleton.wauhs.waus.Count; i++)
                     {
-                        if (ttt.wauhs.waus[i].email == email && ttt.wauhs.waus[i].guid == guid)
+                        if (singleton.wauhs.waus[i].email == email && singleton.wauhs.waus[i].guid == guid)
                         {
-                            lock (ttt.wauhs.waus)
+                            lock (singleton.wauhs.waus)
                             {
                                 // Only the first matching entry is removed; the add path never
                                 // creates a second one.
-                                ttt.wauhs.waus.RemoveAt(i);
+                                singleton.wauhs.waus.RemoveAt(i);
                             }
                             return;
                         }
@@ -1112,20 +1112,20 @@ namespace DorvoMex.Controllers
             try
             {
                 if (guid == "") return null;
-                singletonForTVT ttt = singletonForTVT.Instance;
-                if (ttt.wauhs.waus.Count > 0)
+                singletonForTVT singleton = singletonForTVT.Instance;
+                if (singleton.wauhs.waus.Count > 0)
                 {
-                    for (int i = 0; i < ttt.wauhs.waus.Count; i++)
+                    for (int i = 0; i < singleton.wauhs.waus.Count; i++)
                     {
-                        if (ttt.wauhs.waus[i].email == email && ttt.wauhs.waus[i].guid == guid)
+                        if (singleton.wauhs.waus[i].email == email && singleton.wauhs.waus[i].guid == guid)
                         {
                             // The stored list itself is returned, not a copy. Null means an empty
                             // guid or no entry.
-                            return ttt.wauhs.waus[i].everyWhereId;
+                            return singleton.wauhs.waus[i].everyWhereId;
                         }
                     }
                 }
-                AjouteDebug("everyWhereIdsListGet cannot find email=" + email+ " guid="+ guid+" count=" + ttt.wauhs.waus.Count);
+                AjouteDebug("everyWhereIdsListGet cannot find email=" + email+ " guid="+ guid+" count=" + singleton.wauhs.waus.Count);
             }
             catch (Exception e)
             {

@@ -492,37 +492,37 @@ namespace DorvoMex.Controllers
                                         for (int ia = 0; ia < mxml.fields[0].records.Count; ia++)
                                         {
 
-                                            int iizzz2 = (int)ColonneIndexes.INT_DURATION;
-                                            string ssss3 = mxml.fields[iizzz2].records[ia].val;
-                                            if (ssss3 != "" && !ssss3.Contains(';'))
+                                            int column = (int)ColonneIndexes.INT_DURATION;
+                                            string mediaUrl = mxml.fields[column].records[ia].val;
+                                            if (mediaUrl != "" && !mediaUrl.Contains(';'))
                                             {
-                                                int id2 = mxml.fields[iizzz2].records[ia].id;
+                                                int id2 = mxml.fields[column].records[ia].id;
                                                 if (id2 == telrevexParams.var1)
                                                 {
                                                     flag11 = true;
-                                                    mxml.fields[iizzz2].records[ia].id = telrevexParams.var2;
-                                                    ssss3 = "TELREVEXCloud:/Medias/videos/" + name2;
-                                                    ssss3 = ssss3.Replace("\\", "/");
-                                                    mxml.fields[iizzz2].records[ia].val = ssss3.Replace(" ", "%20");
-                                                    iizzz2 = (int)ColonneIndexes.INT_DATES;
+                                                    mxml.fields[column].records[ia].id = telrevexParams.var2;
+                                                    mediaUrl = "TELREVEXCloud:/Medias/videos/" + name2;
+                                                    mediaUrl = mediaUrl.Replace("\\", "/");
+                                                    mxml.fields[column].records[ia].val = mediaUrl.Replace(" ", "%20");
+                                                    column = (int)ColonneIndexes.INT_DATES;
                                                     if (mi.dirType == (int)MediaDirTypes.PRIVE_WEATHER && mi.type == (int)MediaTypes.MOUCHARD_OPENFILE_VIDEO && mi.condSEI != "")
                                                     {
-                                                        mxml.fields[iizzz2].records[ia].val = mi.condSEI;
+                                                        mxml.fields[column].records[ia].val = mi.condSEI;
                                                     }
                                                     if (mi.duration != 0)
                                                     {
-                                                        iizzz2 = (int)ColonneIndexes.INT_DUREE;
+                                                        column = (int)ColonneIndexes.INT_DUREE;
                                                         int duration2 = mi.duration / 1000;
                                                         AjouteDebug("mi.duration=" + duration2);
-                                                        mxml.fields[iizzz2].records[ia].val = duration2.ToString();
+                                                        mxml.fields[column].records[ia].val = duration2.ToString();
 
-                                                        iizzz2 = (int)ColonneIndexes.INT_DATES;
-                                                        if (mxml.fields[iizzz2].records[ia].val != "")
+                                                        column = (int)ColonneIndexes.INT_DATES;
+                                                        if (mxml.fields[column].records[ia].val != "")
                                                         {
-                                                            timeConditions temp2 = prendConditions(v, mxml.fields[iizzz2].records[ia].val.TrimEnd(','));
+                                                            timeConditions temp2 = prendConditions(v, mxml.fields[column].records[ia].val.TrimEnd(','));
                                                             temp2.dur = duration2;
                                                             string sss2 = metConditions(v, temp2);
-                                                            mxml.fields[iizzz2].records[ia].val = sss2;
+                                                            mxml.fields[column].records[ia].val = sss2;
                                                             AjouteDebug("temp==" + sss2);
                                                         }
 
@@ -533,11 +533,11 @@ namespace DorvoMex.Controllers
                                                     }
 
 
-                                                    iizzz2 = (int)ColonneIndexes.INT_NAME;
+                                                    column = (int)ColonneIndexes.INT_NAME;
                                                     if (mi.title != "")
-                                                        mxml.fields[iizzz2].records[ia].val = ("Media : " + mi.title);
+                                                        mxml.fields[column].records[ia].val = ("Media : " + mi.title);
                                                     else
-                                                        mxml.fields[iizzz2].records[ia].val = ("Media : " + mi.name);
+                                                        mxml.fields[column].records[ia].val = ("Media : " + mi.name);
 
                                                     v.myTELREVEXHelper.TELREVEX.telrevexEVW.createTELREVEXMediasDatabasesSQL(telrevexParams.var2, databases1[j].dataBaseId);
                                                     v.myTELREVEXHelper.TELREVEX.telrevexEVW.TELREVEXMediasDatabaseDeleteSQL(telrevexParams.var1, (int)OperationDataBase.REPLACE, databases1[j].dataBaseId);
