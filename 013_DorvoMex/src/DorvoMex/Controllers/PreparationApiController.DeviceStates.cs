@@ -72,9 +72,7 @@ namespace DorvoMex.Controllers
                         // the unfiltered list.
                         if (dl != null && dl.Count > 0 && Ids != null && Ids.Count > 0)
                         {
-                            // state.id is cast to int to compare it with the allowed Ids, so ids
-                            // outside the int range would not match.
-                            dcl = dl.Where(state => Ids.Contains((int)state.id)).ToList();
+                            dcl = dl.Where(state => Ids.Contains(state.id)).ToList();
                         }
                         if (dcl == null) dcl = new List<QuaviZo.sources.PlayerPCState>();
                         return dcl;
@@ -139,7 +137,7 @@ namespace DorvoMex.Controllers
                 AjouteDebug("changeScheduleLevelForWall paramCom=" + paramCom + " levelS=" + levelS + " levelName=" + levelName);
                 if (ids == null || ids.Count == 0) return;
                 // Sublevels of levelS are read once per call and reused for every screen in ids.
-                List<QuaviZo.sources.ScheduleLevels> mysll = v.myTVTHelper.TVT.tvtEVW.getScheduleLevelsListSQL(v.myTVTHelper.TVT.myCompanyID, v.tvtUser, (int)levelS, 1, "");
+                List<QuaviZo.sources.ScheduleLevels> mysll = v.myTVTHelper.TVT.tvtEVW.getScheduleLevelsListSQL(v.myTVTHelper.TVT.myCompanyID, v.tvtUser, levelS, 1, "");
                 // With no sublevels nothing can match, so no screen is touched.
                 if (mysll == null || mysll.Count == 0) return;
                 AjouteDebug("changeScheduleLevelForWall mysll.Count" + mysll.Count);

@@ -110,7 +110,7 @@ namespace DorvoMex.Controllers
                     {
                         AjouteDebug("getUserMediaDirectoryID must create head user Directory");
                         int rootId = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getRootMediaItemIDSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, 1);
-                        headDirId = v.myTELREVEXHelper.createMediaItemsDirectory(rootId, (int)MediaItemType.Folder, "_users", false);
+                        headDirId = v.myTELREVEXHelper.createMediaItemsDirectory(rootId, MediaItemType.Folder, "_users", false);
                     }
 
                     // The distinct error texts show which step produced an id of 0: the head
@@ -121,7 +121,7 @@ namespace DorvoMex.Controllers
                         return telrevexParams;
                     }
 
-                    userDirID = v.myTELREVEXHelper.createMediaItemsDirectory(headDirId, (int)MediaItemType.Folder, userid.ToString(), false);
+                    userDirID = v.myTELREVEXHelper.createMediaItemsDirectory(headDirId, MediaItemType.Folder, userid.ToString(), false);
                 }
 
                 if (userDirID == 0)
