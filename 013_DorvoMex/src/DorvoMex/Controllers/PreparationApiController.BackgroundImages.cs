@@ -737,8 +737,7 @@ namespace DorvoMex.Controllers
                     {
                         if (res.fields[i].name == "media")
                         {
-                            string val = res.fields[i].records[0].val;
-                            return val;
+                            return res.fields[i].records[0].val;
                         }
                     }
                     return "";

@@ -422,8 +422,7 @@ namespace DorvoMex.Controllers
                                 c1.oserviceEVW.StopSession1(c1.myNumID);
                                 // The path is relative with forward slashes so the caller can use
                                 // it as a web path. Every failure path returns "" instead.
-                                string s3 = ".Publish/IFD/" + Path.GetFileName(file);
-                                return s3;
+                                return ".Publish/IFD/" + Path.GetFileName(file);
                             }
                             AjouteDebug("testEveryWhere file doesn't exist");
                         }

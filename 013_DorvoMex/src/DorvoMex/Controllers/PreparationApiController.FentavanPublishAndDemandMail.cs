@@ -654,8 +654,7 @@ namespace DorvoMex.Controllers
                     AjouteDebug("ExtractHtmlContentFromBase64: objr décodé");
                     // Decode the inner Base64 content
                     byte[] innerBytes = Convert.FromBase64String(objr.command4);
-                    string htmlContent = Encoding.UTF8.GetString(innerBytes);
-                    return htmlContent;
+                    return Encoding.UTF8.GetString(innerBytes);
                 } else
                 {
                     AjouteDebug("ExtractHtmlContentFromBase64: objr null! base64="+ outerJson);

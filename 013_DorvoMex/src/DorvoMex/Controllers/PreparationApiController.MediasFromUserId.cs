@@ -1025,8 +1025,7 @@ namespace DorvoMex.Controllers
         [System.Web.Http.HttpGet]
         public string getPlayerBKImageForDatabase(string name, int record)
         {
-            string result = getPlayerBKImageForDatabase1(name, record);
-            return result;
+            return getPlayerBKImageForDatabase1(name, record);
         }
 
         [System.Web.Http.Authorize]

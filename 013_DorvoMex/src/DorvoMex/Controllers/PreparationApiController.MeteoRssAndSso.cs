@@ -72,8 +72,7 @@
                 // the request.
                 String json = System.IO.File.ReadAllText(filePath);
                 System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-                FacebookData data = serializer.Deserialize<FacebookData>(json);
-                return data;
+                return serializer.Deserialize<FacebookData>(json);
             }
 
             [System.Web.Http.Authorize]

@@ -98,8 +98,7 @@ namespace DorvoMex.Controllers
             {
                 UTF8Encoding encoding = new UTF8Encoding();
 
-                Byte[] byteArray = encoding.GetBytes(pXmlString);
-                return byteArray;
+                return encoding.GetBytes(pXmlString);
             }
 
             public string saveMyXMLToString()

@@ -287,8 +287,7 @@ namespace DorvoMex.Controllers
 
             // The recursive walk and the optional Excel build run on a worker thread to avoid
             // blocking the request thread; the view bag is captured and used from that thread.
-            var result = await Task.Run(() => getPlaylistsUsedByPlaylistLongTime(v, level, mode));
-            return result;
+            return await Task.Run(() => getPlaylistsUsedByPlaylistLongTime(v, level, mode));
         }
 
         /// <summary>
