@@ -293,7 +293,7 @@ namespace DorvoMex.Controllers
 				// this exact name.
 				if (playlistIdHM == 0)
 				{
-					playlistIdHM = v.myTVTHelper.createMediaItemsDirectory(headMediaId, 1, pe.playlistName,true);
+					playlistIdHM = v.myTVTHelper.createMediaItemsDirectory(headMediaId, MediaItemType.Folder, pe.playlistName,true);
 				}
 
 				int scheduleLevelPlayHMId = 0;
