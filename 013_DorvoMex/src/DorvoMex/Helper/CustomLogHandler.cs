@@ -58,8 +58,8 @@ namespace DorvoMex.Helper
             await Task.CompletedTask;
 
             String uri = logMetadata.RequestUri;
-            int toto = uri.IndexOf("PreparationApi");
-            if (toto != -1) uri = uri.Substring(toto + 15);
+            int apiPos = uri.IndexOf("PreparationApi");
+            if (apiPos != -1) uri = uri.Substring(apiPos + 15);
             AjouteDebug("ip=" + logMetadata.ip + " type=" + logMetadata.RequestContentType + " uri=" + uri + " method=" + logMetadata.RequestMethod);
             return true;
         }

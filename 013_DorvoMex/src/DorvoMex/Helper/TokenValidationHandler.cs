@@ -97,8 +97,8 @@ namespace DorvoMex.Helper
                 }
 
                 string uri = request.RequestUri.ToString();
-                int toto = uri.IndexOf("PreparationApi");
-                if (toto != -1) uri = uri.Substring(toto + 15);
+                int apiPos = uri.IndexOf("PreparationApi");
+                if (apiPos != -1) uri = uri.Substring(apiPos + 15);
 
                 // Log détaillé de l'erreur
                 AjouteDebug("==== TOKEN VALIDATION FAILED ====");
