@@ -774,9 +774,7 @@ namespace DorvoMex.Controllers
         {
 
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-            string constructedString = encoding.GetString(characters, 0, characters.Length);
-
-            return constructedString;
+            return encoding.GetString(characters, 0, characters.Length);
         }
         private static string SerializeObject(Object pObject)
         {

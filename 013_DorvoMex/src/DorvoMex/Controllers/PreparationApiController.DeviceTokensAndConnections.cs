@@ -298,8 +298,7 @@ namespace DorvoMex.Controllers
                 }
                 if (tvtr.res != null)
                 {
-                    string uncompress = result.TVT.unzipString(tvtr.res);
-                    return (uncompress);
+                    return result.TVT.unzipString(tvtr.res);
                 }
                 return ("error=res is null");
             }

@@ -90,8 +90,7 @@ namespace DorvoMex.Controllers
             {
                 UTF8Encoding encoding = new UTF8Encoding();
 
-                string constructedString = encoding.GetString(characters);
-                return (constructedString);
+                return encoding.GetString(characters);
             }
 
             public static Byte[] StringToUTF8ByteArray(string pXmlString)

@@ -35,14 +35,13 @@ namespace DorvoMex.Helper
                 }
             }
 
-            var logMetadata = new LogMetadata
+            return new LogMetadata
             {
                 ip = clientIP,
                 RequestMethod = request.Method.Method,
                 RequestTimestamp = DateTime.Now,
                 RequestUri = request.RequestUri.ToString()
             };
-            return logMetadata;
         }
 
         private LogMetadata BuildResponseMetadata(LogMetadata logMetadata, HttpResponseMessage response)
