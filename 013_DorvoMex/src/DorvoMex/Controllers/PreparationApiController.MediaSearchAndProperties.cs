@@ -233,14 +233,14 @@ namespace DorvoMex.Controllers
             // Masking with Int32.MaxValue clears the sign bit, so the value is never negative and
             // the check below never fires. After about 24.8 days of uptime the count wraps back to
             // 0, so a measured duration can come out negative.
-            int oo = Environment.TickCount & Int32.MaxValue;
+            int ticks = Environment.TickCount & Int32.MaxValue;
 
-            if (oo < 0)
+            if (ticks < 0)
             {
                 AjouteDebug("getTickCount negative value");
             }
 
-            return oo;
+            return ticks;
         }
         private IEnumerable<TvtAngMediaItem> searchMedias2(int type, int level, string search, bool includeSubdir = false, int notBase64 = 0, int createDateMode = 0,
                         QuaviZo.sources.ArchivedFilter archivedFilter = QuaviZo.sources.ArchivedFilter.ExcludeArchived)
