@@ -1,6 +1,6 @@
 // Stand-in for the Windows Script Host COM library (IWshRuntimeLibrary), which no registry
 // serves and which exists only on Windows. It holds only the members the installer
-// (005_TVTInstaller) calls: WshShell.SpecialFolders.Item, WshShell.CreateShortcut and
+// (TVTInstaller) calls: WshShell.SpecialFolders.Item, WshShell.CreateShortcut and
 // IWshShortcut's Description/TargetPath/WorkingDirectory/Save.
 // A real .lnk (Shell Link binary) is not made: Save writes a plain text file at the path asked
 // for, holding the target, working directory and description as "Name=value" lines.

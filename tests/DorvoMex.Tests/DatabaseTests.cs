@@ -36,8 +36,8 @@ namespace DorvoMex.Tests
             string imported = admin.Post("ImportDatabaseToExcel", new { databaseID = file, base64 = Convert.ToBase64String(excel), ext = ".xlsx" });
 
             Assert.Equal("\"OK\"", imported);
-            // the record of the template that start.sh put in place (013_DorvoMex/masterdb.xml)
-            myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
+            // the record of the template that start.sh put in place (DorvoMex/masterdb.xml)
+            myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
             Assert.Equal("Welcome", back.fields[2].records[0].val);
         }
 
@@ -51,7 +51,7 @@ namespace DorvoMex.Tests
             var admin = new Admin(host, u => { u.startingLevelDatabase = folder; u.webAccessRights = 2; u.faitArgument(); });
             int made = int.Parse(JsonConvert.DeserializeObject<string>(admin.Get("createMasterDb?name=wide&rootLevel=" + folder)));
             int file = db.chercheMediaItemFromNameSQL("masterDb.xml", made, 5).compteur;
-            string path = Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", folderName, "wide", "masterDb.xml");
+            string path = Path.Combine(host.RepoDir, "DorvoMex", "data", "medias", "misc", "Databases", folderName, "wide", "masterDb.xml");
             myXML wide = new myXML().loadMyXML(path);
             for (int i = wide.fields.Count; i < 30; i++)
                 wide.fields.Add(new myField { name = "f" + i, records = { new myRecord { val = "v" + i } } });
@@ -84,7 +84,7 @@ namespace DorvoMex.Tests
             string answer = admin.Post("InsertOrder4?databaseID=" + file, new { name = folderName + "/prices/masterDb", type = 0, employees = new[] { record } });
 
             Assert.NotEqual("null", answer);
-            myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
+            myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
             Assert.Equal(2, back.fields[2].records.Count);
             Assert.Equal("Hello", back.fields[2].records[1].val);
         }

@@ -6,7 +6,7 @@ using System.Net.Http;
 namespace DorvoMex.Tests
 {
     /// <summary>
-    /// Starts DorvoMex the way the README says (013_DorvoMex/start.sh, which also starts the SQL
+    /// Starts DorvoMex the way the README says (DorvoMex/start.sh, which also starts the SQL
     /// Server stand-in), stores the databases' root folder, and stops it when the tests are done.
     /// </summary>
     public class HostFixture : IDisposable
@@ -22,7 +22,7 @@ namespace DorvoMex.Tests
             while (dir != null && !File.Exists(Path.Combine(dir, "Backend.sln")))
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             RepoDir = dir ?? throw new InvalidOperationException("Backend.sln not found above the tests");
-            AppDataDir = Path.Combine(RepoDir, "013_DorvoMex", "data", "BraraLin", "webaccessAPI");
+            AppDataDir = Path.Combine(RepoDir, "DorvoMex", "data", "BraraLin", "webaccessAPI");
             Run("start");
             // the root folder of the databases, as the desktop side makes it
             QuaviZo.sources.TVToolsLocalDatabase db = Admin.Db();
@@ -32,7 +32,7 @@ namespace DorvoMex.Tests
 
         private void Run(string arg)
         {
-            var psi = new ProcessStartInfo("bash", Path.Combine(RepoDir, "013_DorvoMex", "start.sh") + " " + arg)
+            var psi = new ProcessStartInfo("bash", Path.Combine(RepoDir, "DorvoMex", "start.sh") + " " + arg)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,

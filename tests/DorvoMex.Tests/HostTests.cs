@@ -21,7 +21,7 @@ namespace DorvoMex.Tests
         {
             host.Client.GetAsync("api/PreparationApi/ping").Wait();
 
-            string appDir = Path.Combine(host.RepoDir, "013_DorvoMex", "src", "DorvoMex");
+            string appDir = Path.Combine(host.RepoDir, "DorvoMex", "src", "DorvoMex");
             XElement config = XElement.Load(Path.Combine(appDir, "config.xml"));
             XElement machine = XElement.Load(Path.Combine(appDir, "machine.config"));
             string applicationDir = machine.Elements("add").First(e => (string)e.Attribute("key") == "applicationDir").Attribute("value").Value;
@@ -35,7 +35,7 @@ namespace DorvoMex.Tests
         {
             host.Client.GetAsync("api/PreparationApi/ping").Wait();
 
-            XElement machine = XElement.Load(Path.Combine(host.RepoDir, "013_DorvoMex", "src", "DorvoMex", "machine.config"));
+            XElement machine = XElement.Load(Path.Combine(host.RepoDir, "DorvoMex", "src", "DorvoMex", "machine.config"));
             string applicationDir = machine.Elements("add").First(e => (string)e.Attribute("key") == "applicationDir").Attribute("value").Value;
             Assert.Contains("uri=ping method=GET", File.ReadAllText(Path.Combine(applicationDir, "logAuth.txt")));
         }

@@ -35,8 +35,8 @@ namespace DorvoMex.Tests
             Assert.Equal("OK", (string)answer["command1"]);
             Assert.Equal("masterDb.xml", db.getMediaItemSQL((int)answer["var3"]).name);
             Assert.Equal((int)answer["var4"], db.getTVTUserSQL(email).startingLevel);
-            // the template start.sh put in place (013_DorvoMex/masterdb.xml), copied
-            Assert.Contains("Welcome", File.ReadAllText(Path.Combine(host.RepoDir, "013_DorvoMex", "data", "medias", "misc", "Databases", email, "PlayList", "masterDb.xml")));
+            // the template start.sh put in place (DorvoMex/masterdb.xml), copied
+            Assert.Contains("Welcome", File.ReadAllText(Path.Combine(host.RepoDir, "DorvoMex", "data", "medias", "misc", "Databases", email, "PlayList", "masterDb.xml")));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace NorraRia.Tests
 {
     /// <summary>
     /// NorraRia as its Program wires it, on the SQL Server stand-in named by TDS_STANDIN
-    /// (.ci/run starts it with 007_NorraRia/schema.sql) and a data folder of its own.
+    /// (.ci/run starts it with NorraRia/schema.sql) and a data folder of its own.
     /// </summary>
     public class NorraRiaApp : WebApplicationFactory<Program>
     {
@@ -24,7 +24,7 @@ namespace NorraRia.Tests
             string server = Environment.GetEnvironmentVariable("TDS_STANDIN");
             if (string.IsNullOrEmpty(server))
             {
-                throw new InvalidOperationException("TDS_STANDIN is not set: start the SQL Server stand-in (stubs/SqlServer/start.sh, as .ci/run does) with 007_NorraRia/schema.sql");
+                throw new InvalidOperationException("TDS_STANDIN is not set: start the SQL Server stand-in (stubs/SqlServer/start.sh, as .ci/run does) with NorraRia/schema.sql");
             }
             ConnectionString = $"Server={server};Database=NorraRia;User ID=sa;Password=x;Encrypt=False";
             Directory.CreateDirectory(DataDir);

@@ -26,7 +26,7 @@ public sealed class HubFixture : IDisposable
     {
         string app = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(app, "Backend.sln"))) app = Path.GetDirectoryName(app)!;
-        app = Path.Combine(app, "014_QuaviZo");
+        app = Path.Combine(app, "PeltaRex");
         string appCopy = Path.Combine(Dir, "app");
         Directory.CreateDirectory(appCopy);
         File.Copy(Path.Combine(app, "Web.config"), Path.Combine(appCopy, "Web.config"));
@@ -42,7 +42,7 @@ public sealed class HubFixture : IDisposable
         Port = LocalServer.FreePort();
         SqlPort = LocalServer.FreePort();
         var sql = new ProcessStartInfo("bash", [Path.Combine(app, "..", "stubs", "SqlServer", "start.sh"), SqlPort.ToString(),
-            Path.Combine(Dir, "standin.db"), Path.Combine(app, "..", "004_QuaviZo", "schemaTVTools.sql")]) { RedirectStandardOutput = true };
+            Path.Combine(Dir, "standin.db"), Path.Combine(app, "..", "QuaviZo", "schemaTVTools.sql")]) { RedirectStandardOutput = true };
         using (Process p = Process.Start(sql)!)
         {
             string pid = p.StandardOutput.ReadToEnd().Trim();

@@ -10,7 +10,7 @@ namespace QuaviZo.Tests;
 
 /// <summary>
 /// The core database of the booking engine (catalog TVTools) on its own SQL Server stand-in
-/// (stubs/SqlServer/start.sh with 004_QuaviZo/schemaTVTools.sql), the Google Calendar stand-in's folder
+/// (stubs/SqlServer/start.sh with QuaviZo/schemaTVTools.sql), the Google Calendar stand-in's folder
 /// (TVT_CALENDAR_DIR) and a data folder holding the options file that bookingSystem's helper reads.
 /// </summary>
 public class BookingFixture : IDisposable
@@ -26,7 +26,7 @@ public class BookingFixture : IDisposable
         port = LocalServer.FreePort();
         dir = Path.Combine(Path.GetTempPath(), "booking-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "prive"));
-        var psi = new ProcessStartInfo("bash", "stubs/SqlServer/start.sh " + port + " \"" + dir + "/standin.db\" 004_QuaviZo/schemaTVTools.sql")
+        var psi = new ProcessStartInfo("bash", "stubs/SqlServer/start.sh " + port + " \"" + dir + "/standin.db\" QuaviZo/schemaTVTools.sql")
         {
             WorkingDirectory = root,
             RedirectStandardOutput = true,

@@ -7,7 +7,7 @@ namespace QuaviZo.Tests;
 
 /// <summary>
 /// The everyWhere registry on the SQL Server stand-in named by TDS_STANDIN (.ci/run starts it with
-/// 004_QuaviZo/schema.sql), built as DorvoMex builds it: five arguments (server, typeDB 2, sqlOptions,
+/// QuaviZo/schema.sql), built as DorvoMex builds it: five arguments (server, typeDB 2, sqlOptions,
 /// sqlPrefix, ref error), then ok = 1.
 /// </summary>
 public class EveryWhereDatabaseTests
@@ -16,7 +16,7 @@ public class EveryWhereDatabaseTests
     {
         string server = Environment.GetEnvironmentVariable("TDS_STANDIN");
         if (string.IsNullOrEmpty(server))
-            throw new InvalidOperationException("TDS_STANDIN is not set: start the SQL Server stand-in (stubs/SqlServer/start.sh, as .ci/run does) with 004_QuaviZo/schema.sql");
+            throw new InvalidOperationException("TDS_STANDIN is not set: start the SQL Server stand-in (stubs/SqlServer/start.sh, as .ci/run does) with QuaviZo/schema.sql");
         string error = null;
         var db = new TVToolsEveryWhereDatabase(server, 2, "User Id=sa;Password=x;Encrypt=False", "", ref error);
         db.ok = 1;

@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Http;
 
 namespace TVTUploader.Tests {
-    // Serves the app as the README starts it (012_TVTUploader/start.sh), on test ports and a
+    // Serves the app as the README starts it (TVTUploader/start.sh), on test ports and a
     // temporary data folder; stops it afterwards.
     public class UploaderHost : IDisposable {
         public const string Url = "http://127.0.0.1:18012";
@@ -14,9 +14,9 @@ namespace TVTUploader.Tests {
 
         public UploaderHost() {
             DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(d.FullName, "012_TVTUploader", "start.sh")))
+            while (!File.Exists(Path.Combine(d.FullName, "TVTUploader", "start.sh")))
                 d = d.Parent;
-            script = Path.Combine(d.FullName, "012_TVTUploader", "start.sh");
+            script = Path.Combine(d.FullName, "TVTUploader", "start.sh");
             Run("");
         }
 
