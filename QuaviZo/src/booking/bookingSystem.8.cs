@@ -1393,10 +1393,10 @@ namespace QuaviZo.booking
                     }
                 }
                 debugMess += "r.parfs=" + r.parfs.ToString() + " r.parfsNot=" + r.parfsNot.ToString() + " doit=" + doitAjouter.ToString() + "\r\n";
-                // With r.parfsMonCul, a leading token up to the first space that parses as a
+                // With r.hasParfs, a leading token up to the first space that parses as a
                 // non-zero integer is removed along with the space. Example: "12 Review" gives
                 // "Review", while "0 Review" and "A1 Review" stay unchanged.
-                if (r.parfsMonCul)
+                if (r.hasParfs)
                 {
                     string t = ev.name;
                     int iPos = t.IndexOf(' ');

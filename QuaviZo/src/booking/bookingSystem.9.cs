@@ -297,7 +297,7 @@ namespace QuaviZo.booking
                     bp = true;
                 }
                 if (bp) {
-                    r.parfsMonCul = true;
+                    r.hasParfs = true;
                 }
 
                 r.bookinPolicy = bkp1;

@@ -366,7 +366,7 @@ namespace QuaviZo.booking
                 }
                 else result1 = null;
                 
-                bool parfsMonCul = false;
+                bool hasParfs = false;
                 
                 // A 2007 URL takes precedence and switches the room to 2007 mode. Otherwise the
                 // 2010 URL is used, even if it is empty.
@@ -398,12 +398,12 @@ namespace QuaviZo.booking
                 if (r.nbreJour < 2) r.nbreJour = 2;
                 if (r.parfs || r.parfsNot)
                 {
-                    parfsMonCul = true;
+                    hasParfs = true;
                 }
 
-                if (parfsMonCul)
+                if (hasParfs)
                 {
-                    r.parfsMonCul = true;
+                    r.hasParfs = true;
                 }
                 r.bookinPolicy = b;
                 r.tvtr = new List<TVTRoomEvent>();

@@ -657,7 +657,7 @@ namespace QuaviZo.booking
                 t2.IPX800Password = encryptStringAndroid(bat.IPX800Password);
             }
 
-                bool hasParFsMonCul = false;
+                bool hasParfs = false;
                 // An Exchange 2007 URL takes precedence over the 2010 one and also switches the
                 // room to 2007 mode.
                 if (t.exchange2007URL != null && t.exchange2007URL != "")
@@ -693,12 +693,12 @@ namespace QuaviZo.booking
                 
                 if (r.parfs || r.parfsNot)
                 {
-                    hasParFsMonCul = true;
+                    hasParfs = true;
                 }
-                // parfsMonCul is only ever set to true here and never cleared.
-                if (hasParFsMonCul)
+                // hasParfs is only ever set to true here and never cleared.
+                if (hasParfs)
                 {
-                    r.parfsMonCul = true;
+                    r.hasParfs = true;
                 }
 
 

@@ -1264,10 +1264,10 @@ namespace QuaviZo.booking
 
                 }
                 debugMess = debugMess + "r.parfs=" + r.parfs.ToString() + " r.parfsNot=" + r.parfsNot.ToString() + " doit=" + addev.ToString() + "\r\n";
-                // With parfsMonCul, a leading number followed by a space is removed from the name:
+                // With hasParfs, a leading number followed by a space is removed from the name:
                 // "12 Réunion" becomes "Réunion". A leading "0" or a word that is not a number
                 // stays in place.
-                if (r.parfsMonCul)
+                if (r.hasParfs)
                 {
                     string n = rev.name;
                     int ii = n.IndexOf(' ');

@@ -73,7 +73,7 @@ namespace QuaviZo.booking
                 }
                 if (useParfs)
                 {
-					r.parfsMonCul = true;
+					r.hasParfs = true;
                 }
 				r.tvtr = new List<TVTRoomEvent>();
 				r.bp = null;

@@ -492,7 +492,7 @@ namespace QuaviZo.sources
 
         [XmlIgnore] public roomBookinPolicy bp = null;          // for booking policy
         [XmlIgnore] public bool bookinPolicy = false;          // need to use booking policy
-        [XmlIgnore] public bool parfsMonCul = false;          // detection via carrÃ© culotte
+        [XmlIgnore] public bool hasParfs = false;          // detection via carrÃ© culotte
         [XmlIgnore] public DateTime lastModified = new DateTime(1900, 1, 1);   // last modification                                                                                 
 
         public string calendarName = "";

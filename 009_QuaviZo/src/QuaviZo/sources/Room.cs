@@ -200,7 +200,7 @@ namespace QuaviZo.sources
         public bool bookinPolicy = false;
 
         [XmlIgnore]
-        public bool parfsMonCul = false;
+        public bool hasParfs = false;
 
         [XmlIgnore]
         public int nbreJour1;

@@ -207,7 +207,7 @@ namespace DorvoMex.Controllers
 
                 if(useOffice365ApiMail)
                 {
-                    r.parfsMonCul = true;
+                    r.hasParfs = true;
                 }
                 r.bookinPolicy = policy;
 
