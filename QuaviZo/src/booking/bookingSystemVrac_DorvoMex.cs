@@ -80,11 +80,11 @@ namespace QuaviZo.booking
                         Appointment a2 = Appointment.Bind(myService, r.addEv1.ID, new PropertySet(ItemSchema.Subject, AppointmentSchema.Start, AppointmentSchema.End, AppointmentSchema.IsMeeting));
                         if (a2 != null)
                         {
-                            DateTime ddd = a2.End;
-                            ddd = ddd.AddMinutes(r.addEv1.duree);
-                            DateTime rrr = ddd;
-                            debugMess = debugMess + "Set end Time to " + rrr.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n";
-                            a2.End = rrr;
+                            DateTime extendedEnd = a2.End;
+                            extendedEnd = extendedEnd.AddMinutes(r.addEv1.duree);
+                            DateTime newEnd = extendedEnd;
+                            debugMess = debugMess + "Set end Time to " + newEnd.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n";
+                            a2.End = newEnd;
                             // Updates and cancellations go to attendees only for meetings. Plain
                             // appointments are saved silently.
                             SendInvitationsOrCancellationsMode em = a2.IsMeeting ? SendInvitationsOrCancellationsMode.SendToAllAndSaveCopy : SendInvitationsOrCancellationsMode.SendToNone;
@@ -246,46 +246,46 @@ namespace QuaviZo.booking
                                                         Appointment a2 = Appointment.Bind(myService, gp.command4, new PropertySet(ItemSchema.Subject, AppointmentSchema.Start, AppointmentSchema.End, AppointmentSchema.IsMeeting));
                                                         if (a2 != null)
                                                         {
-                                                            DateTime ddd = a2.End;
-                                                            ddd = ddd.AddMinutes(duree1);
-                                                            DateTime minuted = ddd;
+                                                            DateTime extendedEnd = a2.End;
+                                                            extendedEnd = extendedEnd.AddMinutes(duree1);
+                                                            DateTime minuted = extendedEnd;
                                                             // The extended end is always rounded up to the next
                                                             // quarter hour. Seconds are dropped, and a minute
                                                             // already on :00 stays as it is. Example: end 10:50
                                                             // + 5 min = 10:55, which becomes 11:00.
-                                                            if (ddd.Minute == 0)
+                                                            if (extendedEnd.Minute == 0)
                                                             {
-                                                                minuted = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 0, 0);
+                                                                minuted = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 0, 0);
                                                             }
-                                                            if ((ddd.Minute > 0) && (ddd.Minute <= 15))
+                                                            if ((extendedEnd.Minute > 0) && (extendedEnd.Minute <= 15))
                                                             {
-                                                                minuted = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 15, 0);
+                                                                minuted = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 15, 0);
                                                             }
-                                                            if ((ddd.Minute > 15) && (ddd.Minute <= 30))
+                                                            if ((extendedEnd.Minute > 15) && (extendedEnd.Minute <= 30))
                                                             {
-                                                                minuted = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 30, 0);
+                                                                minuted = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 30, 0);
                                                             }
-                                                            if ((ddd.Minute > 30) && (ddd.Minute <= 45))
+                                                            if ((extendedEnd.Minute > 30) && (extendedEnd.Minute <= 45))
                                                             {
-                                                                minuted = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 45, 0);
+                                                                minuted = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 45, 0);
                                                             }
-                                                            if (ddd.Minute > 45)
+                                                            if (extendedEnd.Minute > 45)
                                                             {
                                                                 // The hour is added to the DateTime before it is
                                                                 // rebuilt, so 23:50 rolls over to 00:00 of the next
                                                                 // day instead of an invalid hour 24.
-                                                                ddd = ddd.AddHours(1);
-                                                                minuted = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 0, 0);
+                                                                extendedEnd = extendedEnd.AddHours(1);
+                                                                minuted = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 0, 0);
                                                             }
                                                             debugMess = debugMess + "Set end Time to " + minuted.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n";
                                                             a2.End = minuted;
                                                             SendInvitationsOrCancellationsMode em = a2.IsMeeting ? SendInvitationsOrCancellationsMode.SendToAllAndSaveCopy : SendInvitationsOrCancellationsMode.SendToNone;
                                                             if (p.modeSpecialPost)
                                                             {
-                                                                DateTime ddd2 = a2.End;
+                                                                DateTime appointmentEnd = a2.End;
                                                                 minuted = a2.Start;
-                                                                TimeSpan ddd3 = ddd2.Subtract(minuted);
-                                                                int seconds = (int)ddd3.TotalSeconds;
+                                                                TimeSpan duration = appointmentEnd.Subtract(minuted);
+                                                                int seconds = (int)duration.TotalSeconds;
 
                                                                 // The absolute value makes an end before the start
                                                                 // count as a short duration, so such an appointment
@@ -327,8 +327,8 @@ namespace QuaviZo.booking
                                                         Appointment a3 = Appointment.Bind(myService, gp.command4, new PropertySet(ItemSchema.Subject, AppointmentSchema.Start, AppointmentSchema.End, AppointmentSchema.IsMeeting));
                                                         if (a3 != null)
                                                         {
-                                                            DateTime ddd = DateTime.Now;
-                                                            DateTime minuted = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, ddd.Minute, 0);
+                                                            DateTime now = DateTime.Now;
+                                                            DateTime minuted = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0);
                                                             // The end is set to the current minute. For a
                                                             // meeting that has not started yet, it becomes the
                                                             // start plus one minute, so the end never falls
@@ -341,10 +341,10 @@ namespace QuaviZo.booking
                                                             SendInvitationsOrCancellationsMode em = a3.IsMeeting ? SendInvitationsOrCancellationsMode.SendToAllAndSaveCopy : SendInvitationsOrCancellationsMode.SendToNone;
                                                             if (p.modeSpecialPost)
                                                             {
-                                                                DateTime ddd2 = a3.End;
-                                                                DateTime ddd3 = a3.Start;
-                                                                TimeSpan ddd4 = ddd2.Subtract(ddd3);
-                                                                int seconds = (int)ddd4.TotalSeconds;
+                                                                DateTime appointmentEnd = a3.End;
+                                                                DateTime appointmentStart = a3.Start;
+                                                                TimeSpan duration = appointmentEnd.Subtract(appointmentStart);
+                                                                int seconds = (int)duration.TotalSeconds;
                                                                 if (seconds < 0) seconds = -seconds;
                                                                 if (seconds <= 300) // 5mn
                                                                 {
@@ -579,9 +579,9 @@ namespace QuaviZo.booking
                                                         Appointment a26 = Appointment.Bind(myService, gp.command4, new PropertySet(ItemSchema.Subject, AppointmentSchema.Start, AppointmentSchema.End, AppointmentSchema.IsMeeting));
                                                         if (a26 != null)
                                                         {
-                                                            DateTime ddd = a26.End;
-                                                            ddd = ddd.AddMinutes(extraMinutes);
-                                                            DateTime rrr116 = ddd;
+                                                            DateTime extendedEnd = a26.End;
+                                                            extendedEnd = extendedEnd.AddMinutes(extraMinutes);
+                                                            DateTime rrr116 = extendedEnd;
                                                             // roundTo = 0, which is also the value when
                                                             // command6 is not a number, keeps the extended end
                                                             // exactly. 15 uses the quarter-hour table; any other
@@ -590,35 +590,35 @@ namespace QuaviZo.booking
                                                             {
                                                                 if (roundTo == 15)
                                                                 {
-                                                                    if (ddd.Minute == 0)
+                                                                    if (extendedEnd.Minute == 0)
                                                                     {
-                                                                        rrr116 = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 0, 0);
+                                                                        rrr116 = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 0, 0);
                                                                     }
                                                                     else
-                                                                    if ((ddd.Minute > 0) && (ddd.Minute <= 15))
+                                                                    if ((extendedEnd.Minute > 0) && (extendedEnd.Minute <= 15))
                                                                     {
-                                                                        rrr116 = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 15, 0);
+                                                                        rrr116 = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 15, 0);
                                                                     }
                                                                     else
-                                                                    if ((ddd.Minute > 15) && (ddd.Minute <= 30))
+                                                                    if ((extendedEnd.Minute > 15) && (extendedEnd.Minute <= 30))
                                                                     {
-                                                                        rrr116 = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 30, 0);
+                                                                        rrr116 = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 30, 0);
                                                                     }
                                                                     else
-                                                                    if ((ddd.Minute > 30) && (ddd.Minute <= 45))
+                                                                    if ((extendedEnd.Minute > 30) && (extendedEnd.Minute <= 45))
                                                                     {
-                                                                        rrr116 = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 45, 0);
+                                                                        rrr116 = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 45, 0);
                                                                     }
                                                                     else
-                                                                    if (ddd.Minute > 45)
+                                                                    if (extendedEnd.Minute > 45)
                                                                     {
-                                                                        ddd = ddd.AddHours(1);
-                                                                        rrr116 = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, 0, 0);
+                                                                        extendedEnd = extendedEnd.AddHours(1);
+                                                                        rrr116 = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, 0, 0);
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    int mi = ddd.Minute;
+                                                                    int mi = extendedEnd.Minute;
                                                                     // Rounds the minute up to the next multiple of
                                                                     // roundTo. Example: roundTo = 10 and minute 37
                                                                     // gives (37 + 9) / 10 * 10 = 40. A minute already on
@@ -628,13 +628,13 @@ namespace QuaviZo.booking
                                                                     int roundedMinute = (mi + roundTo - 1) / roundTo * roundTo;
                                                                     if (roundedMinute >= 60)
                                                                     {
-                                                                        ddd = ddd.AddHours(1);
+                                                                        extendedEnd = extendedEnd.AddHours(1);
                                                                         roundedMinute = roundedMinute - 60;
                                                                     }
                                                                     // Seconds are always set to zero here. Any other
                                                                     // roundTo value also replaces the minute, so the
                                                                     // seconds of a.End are dropped.
-                                                                    rrr116 = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, roundedMinute, 0);
+                                                                    rrr116 = new DateTime(extendedEnd.Year, extendedEnd.Month, extendedEnd.Day, extendedEnd.Hour, roundedMinute, 0);
                                                                 }
                                                             }
                                                             if (p.modeDebug) AjouteDebug("Set end Time to " + rrr116.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -642,10 +642,10 @@ namespace QuaviZo.booking
                                                             SendInvitationsOrCancellationsMode em = a26.IsMeeting ? SendInvitationsOrCancellationsMode.SendToAllAndSaveCopy : SendInvitationsOrCancellationsMode.SendToNone;
                                                             if (p.modeSpecialPost)
                                                             {
-                                                                DateTime ddd2 = a26.End;
+                                                                DateTime appointmentEnd = a26.End;
                                                                 rrr116 = a26.Start;
-                                                                TimeSpan ddd3 = ddd2.Subtract(rrr116);
-                                                                int seconds = (int)ddd3.TotalSeconds;
+                                                                TimeSpan duration = appointmentEnd.Subtract(rrr116);
+                                                                int seconds = (int)duration.TotalSeconds;
 
                                                                 if (seconds < 0) seconds = -seconds;
                                                                 if (seconds <= 300) // 5mn
@@ -981,14 +981,14 @@ namespace QuaviZo.booking
                             // up to "</body". If no "<div" is found, the whole body is kept. The
                             // result is sent as a base64 data URI so the markup passes through as
                             // a single value.
-                            int iii = ss.IndexOf("<div");
-                            if (iii != -1)
+                            int tagIndex = ss.IndexOf("<div");
+                            if (tagIndex != -1)
                             {
-                                ss = ss.Substring(iii);
-                                iii = ss.IndexOf("</body");
-                                if (iii != -1)
+                                ss = ss.Substring(tagIndex);
+                                tagIndex = ss.IndexOf("</body");
+                                if (tagIndex != -1)
                                 {
-                                    ss = ss.Substring(0, iii);
+                                    ss = ss.Substring(0, tagIndex);
                                 }
                             }
                             byte[] labelBytes1 = System.Text.Encoding.UTF8.GetBytes(ss);
@@ -1309,22 +1309,22 @@ namespace QuaviZo.booking
                         {
                             AjouteDebug("must end appointment " + rev.name + " sur inactivité\r\n");
                             debugMess = debugMess + "must end appointment " + rev.name + " sur inactivité\r\n";
-                            DateTime ddd = DateTime.Now;
+                            DateTime newEnd = DateTime.Now;
                             // The new end is the current minute with seconds dropped. If the start
                             // has seconds, the truncated minute can fall before it, which is why
                             // the start check follows. Example: start 10:00:30, now 10:00:45 gives
                             // 10:00:00, which is before the start, so the end becomes 10:01:30.
-                            ddd = new DateTime(ddd.Year, ddd.Month, ddd.Day, ddd.Hour, ddd.Minute, 0);
-                            if (app.Start > ddd)
+                            newEnd = new DateTime(newEnd.Year, newEnd.Month, newEnd.Day, newEnd.Hour, newEnd.Minute, 0);
+                            if (app.Start > newEnd)
                             {
-                                ddd = app.Start.AddMinutes(1);
+                                newEnd = app.Start.AddMinutes(1);
                             }
                             // The room is released by moving the end of the running meeting to
                             // now, not by deleting it. With modeSpecialPost, a result of five
                             // minutes or less is hard-deleted instead.
-                            app.End = ddd;
-                            rev.end_time = ddd.ToString("yyyy-MM-dd HH:mm:ss");
-                            rev.endTime = ddd;
+                            app.End = newEnd;
+                            rev.end_time = newEnd.ToString("yyyy-MM-dd HH:mm:ss");
+                            rev.endTime = newEnd;
                             // The occupied flag is written to the database only when it actually
                             // changes.
                             if (r.occupied)
@@ -1335,10 +1335,10 @@ namespace QuaviZo.booking
                             SendInvitationsOrCancellationsMode em = app.IsMeeting ? SendInvitationsOrCancellationsMode.SendToAllAndSaveCopy : SendInvitationsOrCancellationsMode.SendToNone;
                             if (p.modeSpecialPost)
                             {
-                                DateTime ddd2 = app.End;
-                                DateTime ddd3 = app.Start;
-                                TimeSpan ddd4 = ddd2.Subtract(ddd3);
-                                int seconds = (int)ddd4.TotalSeconds;
+                                DateTime appointmentEnd = app.End;
+                                DateTime appointmentStart = app.Start;
+                                TimeSpan duration = appointmentEnd.Subtract(appointmentStart);
+                                int seconds = (int)duration.TotalSeconds;
                                 if (seconds < 0) seconds = -seconds;
                                 if (seconds <= 300) // 5mn
                                 {
@@ -1411,12 +1411,12 @@ namespace QuaviZo.booking
                         AjouteDebug("!!!Auditorium Tentative");
                         if (app.OptionalAttendees != null)
                         {
-                            for (int iii = 0; iii < app.OptionalAttendees.Count; iii++)
+                            for (int attendeeIndex = 0; attendeeIndex < app.OptionalAttendees.Count; attendeeIndex++)
                             {
-                                AjouteDebug("Optional attendee - " + app.OptionalAttendees[iii].Address + ": " + app.OptionalAttendees[iii].ResponseType.Value.ToString());
-                                if ((app.OptionalAttendees[iii].Address == "roombooking@first-site.example") || (app.OptionalAttendees[iii].Address == "roombooking@second-site.example"))
+                                AjouteDebug("Optional attendee - " + app.OptionalAttendees[attendeeIndex].Address + ": " + app.OptionalAttendees[attendeeIndex].ResponseType.Value.ToString());
+                                if ((app.OptionalAttendees[attendeeIndex].Address == "roombooking@first-site.example") || (app.OptionalAttendees[attendeeIndex].Address == "roombooking@second-site.example"))
                                 {
-                                    if (app.OptionalAttendees[iii].ResponseType.Value.ToString() == "Decline")
+                                    if (app.OptionalAttendees[attendeeIndex].ResponseType.Value.ToString() == "Decline")
                                     {
                                         AjouteDebug("!!!Auditorium Decline detected!!");
                                         try
