@@ -89,11 +89,11 @@ namespace DorvoMex.Controllers
                 // The marker is searched in a lower-case copy, but the substrings come from the
                 // original name so case is kept. The offset 10 is the length of "databases\", so
                 // mediaItemName is the path after that folder.
-                int iii = name2.IndexOf("databases\\");
-                if (iii != -1)
+                int databasesIndex = name2.IndexOf("databases\\");
+                if (databasesIndex != -1)
                 {
-                    int idmdb = getIDFromName(v, name.Substring(iii));
-                    mediaItemName = name.Substring(iii + 10);
+                    int idmdb = getIDFromName(v, name.Substring(databasesIndex));
+                    mediaItemName = name.Substring(databasesIndex + 10);
                     AjouteDebug("databaseValidationInsert idmdb=" + idmdb + " dbname=" + mediaItemName);
                     if (idmdb != 0)
                     {
@@ -161,11 +161,11 @@ namespace DorvoMex.Controllers
             {
                 string mediaItemName = name;
                 string name2 = name.ToLower();
-                int iii = name2.IndexOf("databases\\");
-                if (iii != -1)
+                int databasesIndex = name2.IndexOf("databases\\");
+                if (databasesIndex != -1)
                 {
-                    int idmdb = getIDFromName(v, name.Substring(iii));
-                    mediaItemName = name.Substring(iii + 10);
+                    int idmdb = getIDFromName(v, name.Substring(databasesIndex));
+                    mediaItemName = name.Substring(databasesIndex + 10);
                     if (idmdb != 0)
                     {
                         // The delete must run before the recount below. Otherwise the row just
@@ -746,20 +746,20 @@ namespace DorvoMex.Controllers
                                 // '?', starting at their first '.'. For example,
                                 // "…/abc123.jpg?x=1" gives "3.jpg" and then ".jpg".
                                 string end = "";
-                                int iii = element.media_url.IndexOf('?');
-                                if (iii != -1)
+                                int charIndex = element.media_url.IndexOf('?');
+                                if (charIndex != -1)
                                 {
-                                    end = element.media_url.Substring(iii - 5, 5);
+                                    end = element.media_url.Substring(charIndex - 5, 5);
                                     AjouteDebug("ext1" + end);
-                                    iii = end.IndexOf('.');
-                                    if (iii != -1)
+                                    charIndex = end.IndexOf('.');
+                                    if (charIndex != -1)
                                     {
-                                        end = end.Substring(iii);
+                                        end = end.Substring(charIndex);
                                         AjouteDebug("ext2" + end);
-                                        iii = end.IndexOf('?');
-                                        if (iii != -1)
+                                        charIndex = end.IndexOf('?');
+                                        if (charIndex != -1)
                                         {
-                                            end = end.Substring(0, iii);
+                                            end = end.Substring(0, charIndex);
                                             AjouteDebug("ext3" + end);
                                         }
                                     }
@@ -781,14 +781,14 @@ namespace DorvoMex.Controllers
                                     downloadFile(v, element.media_url, toDownload, false);
                                     if (System.IO.File.Exists(toDownload))
                                     {
-                                        slFieldP ooo = new slFieldP();
-                                        ooo.num = pl.max;
-                                        ooo.original = element.media_url;
-                                        ooo.fbId = element.id;
-                                        ooo.width = 1920;
-                                        ooo.height = 1080;
-                                        ooo.url = url1;
-                                        pl.slFieldps.Add(ooo);
+                                        slFieldP newPicture = new slFieldP();
+                                        newPicture.num = pl.max;
+                                        newPicture.original = element.media_url;
+                                        newPicture.fbId = element.id;
+                                        newPicture.width = 1920;
+                                        newPicture.height = 1080;
+                                        newPicture.url = url1;
+                                        pl.slFieldps.Add(newPicture);
                                     }
 
                                 }

@@ -666,11 +666,11 @@ namespace DorvoMex.Controllers
                                 nP.userName = userl[i].Name;
                                 nP.userEmail = userl[i].email;
 
-                                List<QuaviZo.sources.logs> llll = v.myTVTHelper.TVT.tvtEVW.getlogsSQL(userl[i].Compteur, 0, 0, d, d, "");
-                                if (llll != null && llll.Count > 0)
+                                List<QuaviZo.sources.logs> userLogs = v.myTVTHelper.TVT.tvtEVW.getlogsSQL(userl[i].Compteur, 0, 0, d, d, "");
+                                if (userLogs != null && userLogs.Count > 0)
                                 {
-                                    nP.lastConnexion = llll[0].dt.ToString("dd/MM/yyyy HH:mm:ss", new_culture);
-                                    nP.lastDate = llll[0].dt;
+                                    nP.lastConnexion = userLogs[0].dt.ToString("dd/MM/yyyy HH:mm:ss", new_culture);
+                                    nP.lastDate = userLogs[0].dt;
                                 }
                                 p.notPresent.Add(nP);
 

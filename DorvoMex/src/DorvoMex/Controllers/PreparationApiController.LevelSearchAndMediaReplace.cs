@@ -521,9 +521,9 @@ namespace DorvoMex.Controllers
                                                         {
                                                             timeConditions temp2 = prendConditions(v, mxml.fields[column].records[ia].val.TrimEnd(','));
                                                             temp2.dur = duration2;
-                                                            string sss2 = metConditions(v, temp2);
-                                                            mxml.fields[column].records[ia].val = sss2;
-                                                            AjouteDebug("temp==" + sss2);
+                                                            string conditionsText = metConditions(v, temp2);
+                                                            mxml.fields[column].records[ia].val = conditionsText;
+                                                            AjouteDebug("temp==" + conditionsText);
                                                         }
 
                                                     }

@@ -392,9 +392,9 @@ namespace DorvoMex.Controllers
                                     }
 
                                     string deviceParameterPath = "prive\\devicesParameters\\"+sl.compteur+".xml";
-                                    TELREVEXDevicesParameters ddd = new TELREVEXDevicesParameters();
-                                    ddd.parameters.Add(tdp);
-                                    string txt = v.myTELREVEXHelper.TELREVEX.SerializeObject(ddd);
+                                    TELREVEXDevicesParameters devicesParameters = new TELREVEXDevicesParameters();
+                                    devicesParameters.parameters.Add(tdp);
+                                    string txt = v.myTELREVEXHelper.TELREVEX.SerializeObject(devicesParameters);
                                     creeTousDirectory(deviceParameterPath);
                                     v.myTELREVEXHelper.saveFile(deviceParameterPath, 0, txt, 1);
                                 }
