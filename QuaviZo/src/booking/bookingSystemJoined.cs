@@ -1,7 +1,8 @@
 // Members of bookingSystem that only 014_QuaviZo/src/QuaviZo/booking or QuaviZo/src/booking hold,
 // copied here unchanged from those files (which stay out of the build) so that the class is whole.
-// From 014: bookingSystem.cs (fields, the 3-argument constructor, creeEvent/12), bookingSystem.5.cs,
-// bookingSystem.7.cs; from 004: bookingSystem.cs (oservice, tvtoolsDir, the RENMEVIA visitor members).
+// From 014: bookingSystem.CoreAndRoomEvents.cs (fields, the 3-argument constructor, creeEvent/12),
+// bookingSystem.GoogleCalendar.cs, bookingSystem.GrrICalRequeaSharePoint.cs; from 004: bookingSystem.CoreEarlier.cs
+// (oservice, tvtoolsDir, the RENMEVIA visitor members).
 using System;
 using System.Collections.Generic;
 using System.IO;

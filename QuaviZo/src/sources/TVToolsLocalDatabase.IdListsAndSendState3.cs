@@ -4,8 +4,8 @@ using System.Data;
 using System.Data.SqlClient;
 
 // Members of the database layer that only 009 and 011 hold, copied here (their files stay out of the
-// build): sanitizeIdList (009 TVToolsLocalDatabase.ResourcesSql.cs), SafeIdList (011 TVToolsLocalDatabase.2.2.cs),
-// insertSendState3SQL (011 TVToolsLocalDatabase.23.cs).
+// build): sanitizeIdList (009 TVToolsLocalDatabase.ResourcesSql.cs), SafeIdList (011 TVToolsLocalDatabase.LogsSql.cs),
+// insertSendState3SQL (011 TVToolsLocalDatabase.UniqueIdsAndComputersSql.cs).
 namespace QuaviZo.sources
 {
     public partial class TVToolsLocalDatabase
