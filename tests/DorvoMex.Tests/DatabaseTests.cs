@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -102,6 +103,33 @@ namespace DorvoMex.Tests
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", admin.Token);
 
             Assert.Equal(HttpStatusCode.NotFound, host.Client.SendAsync(request).Result.StatusCode);
+        }
+
+        [Fact]
+        public void ClearingOneCompanyKeepsTheDetailsAndLinksOfAnothersMedia()
+        {
+            TVToolsLocalDatabase db = Admin.Db();
+            int gone = new Random().Next(1000000, int.MaxValue), kept = gone - 1;
+            int mediaGone = db.createMediaItemsSQL(0, 1, 1, gone, "gone", "gone.jpg", 0, 0).compteur;
+            int mediaKept = db.createMediaItemsSQL(0, 1, 1, kept, "kept", "kept.jpg", 0, 0).compteur;
+            int baseKept = db.createMediaItemsSQL(0, 5, 1, kept, "prices", "prices", 0, 0).compteur;
+            var c = new SqlConnection(db.myConnectionString);
+            c.Open();
+            foreach (string t in new[] { "RensDate", "RensNum", "RensString", "RensMemo" })
+            {
+                db.createTableSQL(ref c, t, "compteur");
+                db.createFieldSQL(ref c, t, "numId", "INT");
+                new SqlCommand("INSERT INTO " + t + "([numId]) VALUES (" + mediaGone + "),(" + mediaKept + ");", c).ExecuteNonQuery();
+            }
+            db.masterDBKeywordsInsertSQL(new masterDBKeywords { databaseID = baseKept, dbKeyword = "k" + kept });
+            db.createTELREVEXMediasDatabasesSQL(mediaKept, baseKept, false);
+
+            db.CompaniesLevelsClear(gone, 1);
+
+            Assert.Equal(1, (int)new SqlCommand("SELECT COUNT(*) FROM RensMemo WHERE numId IN (" + mediaGone + "," + mediaKept + ");", c).ExecuteScalar());
+            c.Close();
+            Assert.Single(db.getmasterDBKeywordsSQL("k" + kept));
+            Assert.Single(db.getTELREVEXMediasDatabasesSQL(mediaKept, baseKept, 2));
         }
     }
 }

@@ -955,37 +955,37 @@ namespace QuaviZo.sources
                 sql.ExecuteNonQuery();
                 sql.Dispose();
 
-                s = "DELETE FROM RensDate;";
+                s = "DELETE FROM RensDate WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
                 sql = new SqlCommand(s);
                 sql.Connection = myConnection;
                 sql.ExecuteNonQuery();
                 sql.Dispose();
 
-                s = "DELETE FROM RensNum;";
+                s = "DELETE FROM RensNum WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
                 sql = new SqlCommand(s);
                 sql.Connection = myConnection;
                 sql.ExecuteNonQuery();
                 sql.Dispose();
 
-                s = "DELETE FROM RensString;";
+                s = "DELETE FROM RensString WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
                 sql = new SqlCommand(s);
                 sql.Connection = myConnection;
                 sql.ExecuteNonQuery();
                 sql.Dispose();
 
-                s = "DELETE FROM RensMemo;";
+                s = "DELETE FROM RensMemo WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
                 sql = new SqlCommand(s);
                 sql.Connection = myConnection;
                 sql.ExecuteNonQuery();
                 sql.Dispose();
 
-                s = "DELETE FROM masterDBKeywords;";
+                s = "DELETE FROM masterDBKeywords WHERE databaseID NOT IN (SELECT compteur FROM MediaItems);";
                 sql = new SqlCommand(s);
                 sql.Connection = myConnection;
                 sql.ExecuteNonQuery();
                 sql.Dispose();
 
-                s = "DELETE FROM MediasDatabases;";
+                s = "DELETE FROM MediasDatabases WHERE dataBaseId NOT IN (SELECT compteur FROM MediaItems) OR mediaId NOT IN (SELECT compteur FROM MediaItems);";
                 sql = new SqlCommand(s);
                 sql.Connection = myConnection;
                 sql.ExecuteNonQuery();
