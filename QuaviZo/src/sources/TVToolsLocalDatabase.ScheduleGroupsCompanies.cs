@@ -830,28 +830,28 @@ namespace QuaviZo.sources {
                 comm.ExecuteNonQuery();
                 comm.Dispose();
 
-                query = "DELETE * FROM RensDate;";
+                query = "DELETE * FROM RensDate WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
 
                 comm = new OleDbCommand(query);
                 comm.Connection = myConnection;
                 comm.ExecuteNonQuery();
                 comm.Dispose();
 
-                query = "DELETE * FROM RensNum;";
+                query = "DELETE * FROM RensNum WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
 
                 comm = new OleDbCommand(query);
                 comm.Connection = myConnection;
                 comm.ExecuteNonQuery();
                 comm.Dispose();
 
-                query = "DELETE * FROM RensString;";
+                query = "DELETE * FROM RensString WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
 
                 comm = new OleDbCommand(query);
                 comm.Connection = myConnection;
                 comm.ExecuteNonQuery();
                 comm.Dispose();
 
-                query = "DELETE * FROM RensMemo;";
+                query = "DELETE * FROM RensMemo WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
 
                 comm = new OleDbCommand(query);
                 comm.Connection = myConnection;
