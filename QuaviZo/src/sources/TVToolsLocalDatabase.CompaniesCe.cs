@@ -300,25 +300,25 @@ namespace QuaviZo.sources
                 myReq.ExecuteNonQuery();
                 myReq.Dispose();
 
-                myInsert = "DELETE FROM RensDate;";
+                myInsert = "DELETE FROM RensDate WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
                 myReq = new SqlCeCommand(myInsert);
                 myReq.Connection = myConnection;
                 myReq.ExecuteNonQuery();
                 myReq.Dispose();
 
-                myInsert = "DELETE FROM RensNum;";
+                myInsert = "DELETE FROM RensNum WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
                 myReq = new SqlCeCommand(myInsert);
                 myReq.Connection = myConnection;
                 myReq.ExecuteNonQuery();
                 myReq.Dispose();
 
-                myInsert = "DELETE FROM RensString;";
+                myInsert = "DELETE FROM RensString WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
                 myReq = new SqlCeCommand(myInsert);
                 myReq.Connection = myConnection;
                 myReq.ExecuteNonQuery();
                 myReq.Dispose();
 
-                myInsert = "DELETE FROM RensMemo;";
+                myInsert = "DELETE FROM RensMemo WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
                 myReq = new SqlCeCommand(myInsert);
                 myReq.Connection = myConnection;
                 myReq.ExecuteNonQuery();
