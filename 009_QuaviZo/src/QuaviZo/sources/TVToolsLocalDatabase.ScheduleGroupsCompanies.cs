@@ -927,18 +927,18 @@ namespace QuaviZo.sources
 				cmd.ExecuteNonQuery();
 				cmd.Dispose();
 
-				// These four statements have no WHERE clause and empty the whole tables, not only
-				// the rows of this company.
-				cmd = new OleDbCommand("DELETE * FROM RensDate;", myConnection);
+				// These four statements remove the rows whose media item no longer exists, this
+				// company's among them.
+				cmd = new OleDbCommand("DELETE * FROM RensDate WHERE numId NOT IN (SELECT compteur FROM MediaItems);", myConnection);
 				cmd.ExecuteNonQuery();
 				cmd.Dispose();
-				cmd = new OleDbCommand("DELETE * FROM RensNum;", myConnection);
+				cmd = new OleDbCommand("DELETE * FROM RensNum WHERE numId NOT IN (SELECT compteur FROM MediaItems);", myConnection);
 				cmd.ExecuteNonQuery();
 				cmd.Dispose();
-				cmd = new OleDbCommand("DELETE * FROM RensString;", myConnection);
+				cmd = new OleDbCommand("DELETE * FROM RensString WHERE numId NOT IN (SELECT compteur FROM MediaItems);", myConnection);
 				cmd.ExecuteNonQuery();
 				cmd.Dispose();
-				cmd = new OleDbCommand("DELETE * FROM RensMemo;", myConnection);
+				cmd = new OleDbCommand("DELETE * FROM RensMemo WHERE numId NOT IN (SELECT compteur FROM MediaItems);", myConnection);
 				cmd.ExecuteNonQuery();
 				cmd.Dispose();
 			}
