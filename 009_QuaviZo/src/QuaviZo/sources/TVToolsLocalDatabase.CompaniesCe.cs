@@ -203,16 +203,16 @@ namespace QuaviZo.sources
                 SqlCeCommand cmd2 = new SqlCeCommand("DELETE FROM MediaItems WHERE (((MediaItems.company_ID)=" + id + "));", myConnection);
                 cmd2.ExecuteNonQuery();
                 cmd2.Dispose();
-                SqlCeCommand cmd3 = new SqlCeCommand("DELETE FROM RensDate;", myConnection);
+                SqlCeCommand cmd3 = new SqlCeCommand("DELETE FROM RensDate WHERE numId NOT IN (SELECT compteur FROM MediaItems);", myConnection);
                 cmd3.ExecuteNonQuery();
                 cmd3.Dispose();
-                SqlCeCommand cmd4 = new SqlCeCommand("DELETE FROM RensNum;", myConnection);
+                SqlCeCommand cmd4 = new SqlCeCommand("DELETE FROM RensNum WHERE numId NOT IN (SELECT compteur FROM MediaItems);", myConnection);
                 cmd4.ExecuteNonQuery();
                 cmd4.Dispose();
-                SqlCeCommand cmd5 = new SqlCeCommand("DELETE FROM RensString;", myConnection);
+                SqlCeCommand cmd5 = new SqlCeCommand("DELETE FROM RensString WHERE numId NOT IN (SELECT compteur FROM MediaItems);", myConnection);
                 cmd5.ExecuteNonQuery();
                 cmd5.Dispose();
-                SqlCeCommand cmd6 = new SqlCeCommand("DELETE FROM RensMemo;", myConnection);
+                SqlCeCommand cmd6 = new SqlCeCommand("DELETE FROM RensMemo WHERE numId NOT IN (SELECT compteur FROM MediaItems);", myConnection);
                 cmd6.ExecuteNonQuery();
                 cmd6.Dispose();
             }
