@@ -587,8 +587,8 @@ public partial class TVToolsLocalDatabase
        mySQLCommand.ExecuteNonQuery();
        mySQLCommand.Dispose();
 
-       // Mode 0 or 1 only. The Rens*, masterDBKeywords and MediasDatabases tables are emptied in
-       // full, not filtered by company. Only MediaItems is limited to this id.
+       // Mode 0 or 1 only. After this id's MediaItems, the Rens*, masterDBKeywords and MediasDatabases
+       // rows whose media item is gone are removed.
        if (mode < 2)
            {myQuery = "DELETE FROM MediaItems WHERE (((MediaItems.company_ID)=" + id.ToString() + "));";
             mySQLCommand = new SqlCommand(myQuery);
@@ -596,37 +596,37 @@ public partial class TVToolsLocalDatabase
             mySQLCommand.ExecuteNonQuery();
             mySQLCommand.Dispose();
 
-            myQuery = "DELETE FROM RensDate;";
+            myQuery = "DELETE FROM RensDate WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
             mySQLCommand = new SqlCommand(myQuery);
             mySQLCommand.Connection = myConnection;
             mySQLCommand.ExecuteNonQuery();
             mySQLCommand.Dispose();
 
-            myQuery = "DELETE FROM RensNum;";
+            myQuery = "DELETE FROM RensNum WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
             mySQLCommand = new SqlCommand(myQuery);
             mySQLCommand.Connection = myConnection;
             mySQLCommand.ExecuteNonQuery();
             mySQLCommand.Dispose();
 
-            myQuery = "DELETE FROM RensString;";
+            myQuery = "DELETE FROM RensString WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
             mySQLCommand = new SqlCommand(myQuery);
             mySQLCommand.Connection = myConnection;
             mySQLCommand.ExecuteNonQuery();
             mySQLCommand.Dispose();
 
-            myQuery = "DELETE FROM RensMemo;";
+            myQuery = "DELETE FROM RensMemo WHERE numId NOT IN (SELECT compteur FROM MediaItems);";
             mySQLCommand = new SqlCommand(myQuery);
             mySQLCommand.Connection = myConnection;
             mySQLCommand.ExecuteNonQuery();
             mySQLCommand.Dispose();
 
-            myQuery = "DELETE FROM masterDBKeywords;";
+            myQuery = "DELETE FROM masterDBKeywords WHERE databaseID NOT IN (SELECT compteur FROM MediaItems);";
             mySQLCommand = new SqlCommand(myQuery);
             mySQLCommand.Connection = myConnection;
             mySQLCommand.ExecuteNonQuery();
             mySQLCommand.Dispose();
 
-            myQuery = "DELETE FROM MediasDatabases;";
+            myQuery = "DELETE FROM MediasDatabases WHERE dataBaseId NOT IN (SELECT compteur FROM MediaItems) OR mediaId NOT IN (SELECT compteur FROM MediaItems);";
             mySQLCommand = new SqlCommand(myQuery);
             mySQLCommand.Connection = myConnection;
             mySQLCommand.ExecuteNonQuery();
