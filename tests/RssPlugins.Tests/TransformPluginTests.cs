@@ -34,6 +34,12 @@ namespace RssPlugins.Tests
 <pubDate>Sat, 12 Dec 2026 10:00:00 EST</pubDate></item>
 </channel></rss>";
 
+        private const string EscapedTagAsText = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<rss version=""2.0""><channel><title>Tips</title><link>http://127.0.0.1/</link><description>d</description>
+<item><title>Line breaks</title><link>http://127.0.0.1/t</link><description>&lt;p&gt;Write &amp;lt;br&amp;gt; for a line break&lt;/p&gt;</description>
+<pubDate>Sat, 12 Dec 2026 10:00:00 GMT</pubDate></item>
+</channel></rss>";
+
         private static ServiceProvider Services(string mediasDir)
         {
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -94,6 +100,26 @@ namespace RssPlugins.Tests
                 using var scope = provider.CreateScope();
                 var item = await RunAsync(scope.ServiceProvider, url, 79, mediasDir);
                 Assert.Equal("Sat, 12 Dec 2026 15:00:00 GMT", (string)item.Element("PubDate"));
+            }
+            finally
+            {
+                Directory.Delete(mediasDir, true);
+            }
+        }
+
+        [Fact]
+        public async Task DescriptionShowingATagAsText_KeepsItAsTextInTheFixedSource()
+        {
+            var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;
+            var (server, url) = LocalServer.Serve(EscapedTagAsText);
+            using var _ = server;
+            try
+            {
+                using var provider = Services(mediasDir);
+                using var scope = provider.CreateScope();
+                await RunAsync(scope.ServiceProvider, url, 80, mediasDir);
+                var source = XDocument.Load(Path.Combine(mediasDir, "misc", "cache", "rss", "80", "source.xml"));
+                Assert.Equal("<p>Write &lt;br&gt; for a line break</p>", (string)source.Descendants("description").Last());
             }
             finally
             {

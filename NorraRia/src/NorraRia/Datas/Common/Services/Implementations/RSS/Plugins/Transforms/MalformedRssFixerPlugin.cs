@@ -235,9 +235,11 @@ public class MalformedRssFixerPlugin : IRssTransformPlugin
     {
         int fixes = 0;
         // Only leaf elements are considered, so text mixed in beside child elements is never
-        // decoded. The list is materialised first because the loop replaces child nodes.
+        // decoded. A value that already holds markup is HTML encoded once, and its entities are
+        // its own text, so it is left as it is. The list is materialised first because the loop
+        // replaces child nodes.
         var elementsToFix = document.Descendants()
-            .Where(e => !e.HasElements && !string.IsNullOrWhiteSpace(e.Value))
+            .Where(e => !e.HasElements && !string.IsNullOrWhiteSpace(e.Value) && !e.Value.Contains('<'))
             .ToList();
 
         foreach (var element in elementsToFix)
