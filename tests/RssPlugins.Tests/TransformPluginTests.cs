@@ -128,6 +128,28 @@ namespace RssPlugins.Tests
         }
 
         [Fact]
+        public async Task PreviewOfARecordSet_ListsItsItems()
+        {
+            var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;
+            var (server, url) = LocalServer.Serve(WithSummary);
+            using var _ = server;
+            try
+            {
+                using var provider = Services(mediasDir);
+                using var scope = provider.CreateScope();
+                await RunAsync(scope.ServiceProvider, url, 81, mediasDir);
+                var preview = await scope.ServiceProvider.GetRequiredService<IRssOrchestrator>().GeneratePreviewAsync(81);
+                Assert.True(preview.Success, preview.ErrorMessage);
+                Assert.Equal(1, preview.TotalItems);
+                Assert.Equal("First", preview.Items[0].Title);
+            }
+            finally
+            {
+                Directory.Delete(mediasDir, true);
+            }
+        }
+
+        [Fact]
         public async Task MappingOfTheContainerConfiguration_IsTheOneThePipelineUses()
         {
             var mediasDir = Directory.CreateTempSubdirectory("rssplugins").FullName;

@@ -197,10 +197,11 @@ namespace NorraRia.Datas.Common.Services.Implementations.RSS
                     result.Success = true;
                     result.RecordSetId = context.RecordSetId;
                     result.Message = BuildSuccessMessage(context);
-                    // Items is always replaced by an empty list on success, and the failure paths
-                    // never assign it. GeneratePreviewAsync therefore gets its items and
-                    // TotalItems from whatever RssProcessingResult initializes Items to.
-                    result.Items = new List<Models.Shared.PreviewItem>(); // Toujours vide
+                    // Items holds the items of the run as the plug-in step left them (its JSON of
+                    // their fields); the failure paths never assign it. GeneratePreviewAsync takes
+                    // its items and TotalItems from here.
+                    result.Items = System.Text.Json.JsonSerializer.Deserialize<List<Dictionary<string, object>>>(context.TransformResult?.TransformedJson ?? "[]")
+                        .Select(fields => new Models.Shared.PreviewItem { Fields = fields }).ToList();
                     
                     _logger.LogWarning(
                         $"[DEBUG RSS V2] Stats après succès - Context.ItemsProcessed: {context.Statistics.ItemsProcessed}, " +
