@@ -179,6 +179,25 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.Contains("Review", File.ReadAllText(f.BookingFile(r).Replace(".xml", "_full.xml")));
     }
 
+    // an auditorium room (id 92, 93, 94 or 100) whose calendar is one mailbox: the meeting is saved there with invitations
+    [Fact]
+    public void EwsAuditorium_MeetingCreated_IsInItsMailbox()
+    {
+        var (t, bat, r) = f.AddRoom(1, "http://127.0.0.1/EWS/Exchange.asmx", "Auditorium east", "");
+        t.password = everyWhereDatabase.CryptorEngine.TELREVEXEncrypt("room password");
+        r.id = 92;
+        r.calendarName = "mail:auditorium" + Guid.NewGuid().ToString("N") + "@tests";
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+        var rev = new TVTRoomEventBDD { title = "Open day", StartDate = DateTime.Today.AddHours(14), EndDate = DateTime.Today.AddHours(15) };
+
+        string id = bs.creeEvent(t, bat, r, rev).Result;
+
+        Assert.NotEqual("", id);
+        var calendar = CalendarFolder.Bind(new ExchangeService(ExchangeVersion.Exchange2010_SP2), new FolderId(WellKnownFolderName.Calendar, r.calendarName.Substring(5)));
+        Appointment a = Assert.Single(calendar.FindAppointments(new CalendarView(DateTime.Today, DateTime.Today.AddDays(1), 10)).Items);
+        Assert.Equal("Open day", a.Subject);
+    }
+
     [Fact]
     public void FindRoom_AsTheWebSocketHubCallsIt_ReadsTheRoomsEvents()
     {

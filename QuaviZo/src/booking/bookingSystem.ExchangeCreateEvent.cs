@@ -47,10 +47,9 @@ namespace QuaviZo.booking
                 bool doitG = false;
 
 
-                // rg is never assigned anything but null here. The doitG save path dereferences
-                // rg.calendarName, so reaching that path throws, and the outer catch turns that
-                // into an empty return.
-                QuaviZo.sources.Room rg = null;
+                // rg is the room whose mailbox the doitG save path books and invites: the room
+                // itself.
+                QuaviZo.sources.Room rg = r;
                 if (r.id == 100 && r.name.ToLower().StartsWith("auditorium"))
                 {
                     doitG = true;
