@@ -220,9 +220,9 @@ namespace QuaviZo.booking
 
                             ev.categories = grrl[i].type;
 
-                            // The short booking is filtered on the row's timestamp column, not on
-                            // its start time. book1 receives every event of this room.
-                            if (grrl[i].timestamp < dt1)
+                            // The short booking takes the events starting before its end. book1
+                            // receives every event of this room.
+                            if (grrl[i].startTime < dt1)
                                 book.TELREVEXRoomEvents.Add(ev);
 
                             if (book1 != null)
