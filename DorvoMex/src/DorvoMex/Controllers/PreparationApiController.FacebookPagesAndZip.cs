@@ -443,7 +443,7 @@ namespace DorvoMex.Controllers
                 {
                     AjouteDebug("getFacebookDatas P1");
                     send =
-    "https://server.sample.example/webaccessapi/api/PreparationApi/LoginS?username=service@sample.example&password=<password>";
+    "https://server.sample.example/webaccessapi/api/PreparationApi/LoginS";
 
 
                     req = WebRequest.Create(send);
