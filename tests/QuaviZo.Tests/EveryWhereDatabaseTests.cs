@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
 using everyWhereDatabase;
 using QuaviZo.sources;
 
@@ -100,5 +102,30 @@ public class EveryWhereDatabaseTests
         Assert.Equal("playing", p.state);
         Assert.Equal("100%", p.stateD);
         Assert.InRange(p.delay, 110, 600);
+    }
+
+    [Fact]
+    public void CompanyOptions_OnSqlServer_AreSaved_ThenLoadedBack()
+    {
+        var tvt = new masterTVTClass { typeDB = 2, sqlOptions = "User Id=sa;Password=x;Encrypt=False" };
+        var db = new TVToolsLocalDatabase(tvt, Environment.GetEnvironmentVariable("TDS_STANDIN"), "tests");
+        tvt.tvtEVW = db;
+        // the core's mainOptions (catalog TVTools) with the registry's columns (QuaviZo/schema.sql)
+        using (var c = new SqlConnection(db.myConnectionString))
+        {
+            c.Open();
+            new SqlCommand("IF NOT EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME='mainOptions') CREATE TABLE mainOptions (company_ID INT, tvtoolsLocalDir NVARCHAR(50), bufMemo1 NVARCHAR(255), bufMemo2 NVARCHAR(255)"
+                + string.Concat(Enumerable.Range(1, 30).Select(i => ", bufSX" + i + " NVARCHAR(255), bufVX" + i + " INT")) + ");", c).ExecuteNonQuery();
+        }
+        int company = new Random().Next(1000000, int.MaxValue);
+        var o = new TVTOptionsEVW { tvtoolsLocalDir = "tvtools" };
+        o.bufSX[10] = "http://127.0.0.1/medias";
+        db.sauveOptions(o, company);
+        Assert.Null(db.error);
+
+        TVTOptionsEVW read = db.chargeOptions(company, false);
+        Assert.Null(db.error);
+        Assert.Equal("tvtools", read.tvtoolsLocalDir);
+        Assert.Equal("http://127.0.0.1/medias", read.bufSX[10]);
     }
 }

@@ -371,7 +371,7 @@ namespace QuaviZo.sources
 
                         // A NULL column reads as DBNull rather than null, and its ToString gives
                         // "". The emptiness tests below therefore also cover NULL columns.
-                        if (reader["braralinLocalDir"] != null)
+                        if (reader["tvtoolsLocalDir"] != null)
                         {
                             tvto.tvtoolsLocalDir = reader["tvtoolsLocalDir"].ToString();
                         }
@@ -649,7 +649,7 @@ namespace QuaviZo.sources
 
 
                     myQuery = "UPDATE mainOptions SET ";
-                    myQuery += "braralinLocalDir=@braralinLocalDir,";
+                    myQuery += "tvtoolsLocalDir=@tvtoolsLocalDir,";
 
                     // The placeholder loops here and the parameter loops below must cover the same
                     // index ranges, or the command has an unbound name. With optionsNumber 3 the
