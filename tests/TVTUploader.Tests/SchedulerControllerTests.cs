@@ -31,6 +31,7 @@ namespace TVTUploader.Tests {
             Assert.Contains("value=\"11:00\"", edited);
             Assert.DoesNotContain("value=\"10:00\"", edited);
             Assert.Contains("Time block 1", await c.GetStringAsync("/Scheduler/SchedulerPartialDetail?ID=1"));
+            Assert.True((await c.GetAsync("/Scheduler/ExternalEditFormEdit?tid=1")).IsSuccessStatusCode);
 
             string deleted = await Post(c, "cmd", "delete", "id", "1");
             Assert.DoesNotContain("name=\"Scheduler_id\" value=\"1\"", deleted);

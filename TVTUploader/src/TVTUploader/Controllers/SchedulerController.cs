@@ -44,8 +44,12 @@ namespace TVTUploader.Controllers {
             TVTClass m = Session["TVTClassObject"] as TVTClass;
             if (m == null)
                 return (null);
-            ASPTVTTimeBlockElt dataItem = m.mySchedule.tbl[0].eltl[0];
-            return PartialView("_EditingForm", dataItem);
+            for (int i = 0; i < m.mySchedule.tbl.Count; i++) {
+                ASPTVTTimeBlockElt dataItem = m.mySchedule.tbl[i].eltl?.Find(e => e.tid == tid);
+                if (dataItem != null)
+                    return PartialView("_EditingForm", dataItem);
+            }
+            return (null);
         }
         [HttpPost, ValidateInput(false)]
         public ActionResult ExternalEditFormEdit(ASPTVTTimeBlockElt product) {
