@@ -1,3 +1,6 @@
+using Microsoft.Extensions.DependencyInjection;
+using NorraRia.Datas.Common.Services.Interfaces;
+
 namespace NorraRia.Tests
 {
     public class SessionTests : IClassFixture<NorraRiaApp>
@@ -26,6 +29,20 @@ namespace NorraRia.Tests
             HttpResponseMessage stop = await client.PostAsync($"/StopSession?sessionID={id}", null);
             Assert.True(stop.IsSuccessStatusCode);
             Assert.Equal(0L, Convert.ToInt64(_app.Scalar("SELECT COUNT(*) FROM DeviceStates WHERE DeviceId = @id", ("@id", id))));
+        }
+
+        [Fact]
+        public async Task StatisticsCleanupKeepsTheDaysAskedFor()
+        {
+            using IServiceScope scope = _app.Services.CreateScope();
+            IStatisticsService statistics = scope.ServiceProvider.GetRequiredService<IStatisticsService>();
+            int id = Random.Shared.Next(100000, 900000);
+            _app.Scalar("INSERT INTO statsDiffs (diffId, mdbId, mdbType, lastModified) VALUES (@id, 1, 0, @d)", ("@id", id), ("@d", DateTime.Now.AddDays(-10)));
+            _app.Scalar("INSERT INTO statsDiffs (diffId, mdbId, mdbType, lastModified) VALUES (@id, 2, 0, @d)", ("@id", id), ("@d", DateTime.Now.AddDays(-2)));
+
+            Assert.True(await statistics.CleanupOldStatisticsAsync(5));
+
+            Assert.Equal(2L, Convert.ToInt64(_app.Scalar("SELECT SUM(mdbId) FROM statsDiffs WHERE diffId = @id", ("@id", id))));
         }
 
         [Fact]

@@ -100,12 +100,12 @@ namespace NorraRia.Datas.DatabasesDevices.Implementations
             return await command.ExecuteNonQueryAsync() == 1;
         }
 
-        public async Task<bool> CleanupOldStatsDiffsAsync()
+        public async Task<bool> CleanupOldStatsDiffsAsync(int daysToKeep = 94)
         {
             using SqlConnection connection = new SqlConnection(_connectionString);
             await connection.OpenAsync();
             using SqlCommand command = new SqlCommand("DELETE FROM statsDiffs WHERE lastModified < @limit", connection);
-            command.Parameters.AddWithValue("@limit", DateTime.Now.AddDays(-94));
+            command.Parameters.AddWithValue("@limit", DateTime.Now.AddDays(-daysToKeep));
             await command.ExecuteNonQueryAsync();
             return true;
         }

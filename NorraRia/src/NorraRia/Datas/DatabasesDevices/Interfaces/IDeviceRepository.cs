@@ -19,6 +19,6 @@ namespace NorraRia.Datas.DatabasesDevices.Interfaces
 
     public interface IStatsMdbRepository
     {
-        Task<bool> CleanupOldStatsDiffsAsync();
+        Task<bool> CleanupOldStatsDiffsAsync(int daysToKeep = 94);
     }
 }

@@ -189,8 +189,7 @@ public class StatisticsService : IStatisticsService
     {
         try
         {
-            // daysToKeep is not passed on, so the retention period is decided by the repository.
-            return await _statsMdbRepository.CleanupOldStatsDiffsAsync();
+            return await _statsMdbRepository.CleanupOldStatsDiffsAsync(daysToKeep);
         }
         catch (Exception ex)
         {
