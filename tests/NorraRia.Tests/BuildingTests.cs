@@ -1,6 +1,10 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.DependencyInjection;
+using NorraRia.Datas.Databases.Resources.Interfaces;
+using QuaviZo.sources;
 
 namespace NorraRia.Tests
 {
@@ -53,6 +57,35 @@ namespace NorraRia.Tests
             Assert.Equal("projector", floorRes.GetProperty("Items")[0].GetProperty("Name").GetString());
             JsonElement buildingRes = await client.GetFromJsonAsync<JsonElement>($"/api/v1/Resource/Building?buildingId={site}");
             Assert.Equal("parking", buildingRes.GetProperty("Items")[0].GetProperty("Name").GetString());
+        }
+
+        [Fact]
+        public async Task ResourceWhoseUpdateFailedStaysModifiedAndIsSavedNextTime()
+        {
+            (int site, int floor, int room) = AddBuilding(Random.Shared.Next(100000, 900000));
+            int id = Convert.ToInt32(_app.Scalar("INSERT INTO ressourcesTVT (ownerId, ownerType, [Type], Name) VALUES (@s, 2, 4, 'parking'); SELECT SCOPE_IDENTITY();", ("@s", site)));
+            using IServiceScope scope = _app.Services.CreateScope();
+            IRessourceRepository repository = scope.ServiceProvider.GetRequiredService<IRessourceRepository>();
+            ressource parking = new ressource { id = id, ownerId = site, ownerType = 2, Type = 4, Name = "garage", modifs = true };
+            Batiment bat = new Batiment { id = site, ressources = new List<ressource> { parking } };
+
+            // the connection is lost when the update runs
+            using (SqlConnection lost = new SqlConnection(_app.ConnectionString))
+            {
+                await lost.OpenAsync();
+                await lost.CloseAsync();
+                await repository.UpdateAllForBatimentAsync(lost, bat);
+            }
+            Assert.True(parking.modifs);
+            Assert.Equal("parking", _app.Scalar("SELECT Name FROM ressourcesTVT WHERE compteur = @id", ("@id", id)));
+
+            using (SqlConnection connection = new SqlConnection(_app.ConnectionString))
+            {
+                await connection.OpenAsync();
+                await repository.UpdateAllForBatimentAsync(connection, bat);
+            }
+            Assert.False(parking.modifs);
+            Assert.Equal("garage", _app.Scalar("SELECT Name FROM ressourcesTVT WHERE compteur = @id", ("@id", id)));
         }
     }
 }

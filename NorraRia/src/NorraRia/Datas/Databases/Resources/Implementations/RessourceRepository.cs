@@ -197,6 +197,7 @@ public class RessourceRepository : IRessourceRepository
         {
             error = e.Message;
             AjouteDebugSQL("ressourcesUpdateSQL error:" + error);
+            throw;
         }
     }
 
@@ -227,7 +228,7 @@ public class RessourceRepository : IRessourceRepository
     /// <summary>
     /// Unlike the other methods this overload does not catch: an insert failure propagates to the
     /// caller, which is what lets UpdateAllForRoomAsync and UpdateAllForBatimentAsync stop at the
-    /// first failing insert.
+    /// first failing insert (as they stop at the first failing update).
     /// </summary>
     public async Task<int> InsertAsync(SqlConnection myConnection, ressource user)
     {
@@ -287,9 +288,9 @@ public class RessourceRepository : IRessourceRepository
                     }
                     else
                     {
-                        // Only resources flagged as changed are written; the flag is cleared
-                        // afterwards even though UpdateAsync logs rather than throws on failure,
-                        // so a failed update is not retried.
+                        // Only resources flagged as changed are written; UpdateAsync rethrows a
+                        // failure, so the flag is cleared only once the update succeeded and a
+                        // failed update is retried on the next save.
                         if (mil.modifs)
                         {
                             await UpdateAsync(myConnection, mil);
@@ -304,8 +305,8 @@ public class RessourceRepository : IRessourceRepository
             error = e.Message;
             AjouteDebugSQL("FloorUpdateAllSQL error:" + error);
         }
-        // True when at least one resource was inserted, including when a later insert failed and
-        // the loop was left early.
+        // True when at least one resource was inserted, including when a later insert or update
+        // failed and the loop was left early.
         return isNew;
     }
 
