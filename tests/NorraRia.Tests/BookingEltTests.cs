@@ -1,5 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using NorraRia.Datas.Configuration.Implementations;
+using NorraRia.Datas.Databases.Booking.Implementations;
 using NorraRia.Datas.Databases.Booking.Interfaces;
+using NorraRia.Datas.Databases.Sensors.Implementations;
 using QuaviZo.sources;
 
 namespace NorraRia.Tests
@@ -42,6 +46,33 @@ namespace NorraRia.Tests
             bat.deletedRooms = new List<int> { room };
             await repository.UpdateCompleteAsync(elt, 4);
             Assert.Equal(0L, Convert.ToInt64(_app.Scalar("SELECT COUNT(*) FROM Room WHERE site = @s", ("@s", site))));
+        }
+
+        [Fact]
+        public async Task SaveWhoseSensorUpdateFailsReportsItAndKeepsTheSensorModified()
+        {
+            using IServiceScope scope = _app.Services.CreateScope();
+            ITVTBookingEltRepository repository = scope.ServiceProvider.GetRequiredService<ITVTBookingEltRepository>();
+            TVTBookingElt elt = new TVTBookingElt { filename = "booking" + Guid.NewGuid().ToString("N"), Description = "calendars" };
+            elt.Batiments = new List<Batiment> { new Batiment { name = "HQ" } };
+            await repository.UpdateCompleteAsync(elt, 4);
+            Batiment bat = elt.Batiments[0];
+            bat.id = Convert.ToInt32(_app.Scalar("SELECT compteur FROM Site WHERE bookingElt = @b", ("@b", elt.idBElt)));
+            capteur pir = new capteur { name = "pir", IEEE = "00:22" };
+            bat.capteurs = new List<capteur> { pir };
+            await repository.UpdateCompleteAsync(elt, 4);
+
+            // the sensors' database cannot be reached while the renamed sensor is saved
+            TVToolsConfiguration unreachable = new TVToolsConfiguration { ConnectionString = $"Server=127.0.0.1,{LocalServer.FreePort()};Database=NorraRia;User ID=sa;Password=x;Encrypt=False;Connect Timeout=2" };
+            ITVTBookingEltRepository cut = ActivatorUtilities.CreateInstance<TVTBookingEltRepository>(scope.ServiceProvider, new CapteurRepository(unreachable, NullLogger<CapteurRepository>.Instance));
+            pir.name = "pir hall";
+            pir.modifs = true;
+            await Assert.ThrowsAnyAsync<Exception>(() => cut.UpdateCompleteAsync(elt, 4));
+            Assert.True(pir.modifs);
+
+            await repository.UpdateCompleteAsync(elt, 4);
+            Assert.False(pir.modifs);
+            Assert.Equal("pir hall", _app.Scalar("SELECT name FROM capteurs WHERE compteur = @c", ("@c", pir.id)));
         }
     }
 }

@@ -183,8 +183,9 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 
 
 		/// <summary>
-		/// This saves the whole tree of a booking on one connection. Errors are logged and not
-		/// rethrown, so a caller cannot tell that the save failed.
+		/// This saves the whole tree of a booking on one connection. Errors are logged and
+		/// rethrown, so a caller sees that the save failed; the items not saved keep their
+		/// modifs flag (or their id 0) for the next save.
 		/// </summary>
 		public async Task UpdateCompleteAsync(TVTBookingElt user, int companyId)
 		{
@@ -246,9 +247,9 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 									for (int j = 0; j < bat.Rooms.Count; j++)
 									{
 										Room room = bat.Rooms[j];
-										// The modifs flag is cleared before the add or update is
-										// awaited. If the repository call throws, the catch below
-										// only logs the error, so the item stays marked as saved.
+										// An update clears the modifs flag only once it is done: if
+										// the repository call throws, the catch below logs and
+										// rethrows, and the item stays marked for the next save.
 										if (room.id == 0)
 										{
 											room.modifs = false;
@@ -257,8 +258,8 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 										}
 										else if (room.modifs)
 										{
-											room.modifs = false;
 											await this._roomRepository.UpdateAsync(myConnection, room);
+											room.modifs = false;
 										}
 									}
 								}
@@ -297,8 +298,8 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 										}
 										else if (floor.modifs)
 										{
-											floor.modifs = false;
 											await this._floorRepository.UpdateAsync(myConnection, floor);
+											floor.modifs = false;
 										}
 									}
 								}
@@ -333,8 +334,8 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 										}
 										else if (capteur.modifs)
 										{
-											capteur.modifs = false;
 											await this._capteurRepository.UpdateAsync(capteur);
+											capteur.modifs = false;
 											capteursModifies = true;
 										}
 									}
@@ -365,8 +366,8 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 										}
 										else if (iPX800.modifs)
 										{
-											iPX800.modifs = false;
 											await this._ipx800Repository.UpdateAsync(iPX800);
+											iPX800.modifs = false;
 										}
 
 									}
@@ -398,6 +399,7 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 				{
 					error = ex.Message;
 					AjouteDebugSQL("TVTBookingUpdateSQL: error:" + error);
+					throw;
 				}
 			}
 		}
@@ -490,6 +492,7 @@ namespace NorraRia.Datas.Databases.Booking.Implementations
 			{
 				error = ex.Message;
 				AjouteDebugSQL("TVTBookingEltUpdate: error:" + error);
+				throw;
 			}
 		}
 

@@ -14,8 +14,8 @@ namespace NorraRia.Datas.Databases.Buildings.Implementations;
 
 /// <summary>
 /// Repository for Site rows and the floors, rooms, resources, sensors and IPX800 boards hung off
-/// them. Every public method catches its own exceptions, logs them and returns a default, so
-/// callers never see a database failure.
+/// them. Every public method catches its own exceptions, logs them and returns a default, except
+/// the update and delete of a site on the caller's connection, which pass the failure on.
 /// </summary>
 public class BatimentRepository : IBatimentRepository
 {
@@ -410,13 +410,14 @@ public class BatimentRepository : IBatimentRepository
             myCommand.Parameters.Add("@id", SqlDbType.Int).Value = user.id;
             await myCommand.ExecuteNonQueryAsync();
             // Resources are updated only if the Site update succeeded. A throw from either one is
-            // caught below, so the site row can be changed while its resources are not.
+            // logged below and passed on, so the site row can be changed while its resources are not.
             await _ressourceRepository.UpdateAllForBatimentAsync(myConnection, user);
         }
         catch (Exception ex)
         {
             error = ex.Message;
             AjouteDebugSQL("BatimentUpdateSQL error:" + error);
+            throw;
         }
     }
 

@@ -132,7 +132,7 @@ namespace NorraRia.Datas.Databases.Buildings.Implementations
         public async Task UpdateAsync(Floor user)
         {
             // A connection is opened per call and disposed after the overload runs. That overload
-            // catches its own errors, so this catch only sees failures to open.
+            // logs its own errors and rethrows them, so this catch sees them too.
             using (SqlConnection myConnection = new SqlConnection(_connectionString))
             {
                 try
@@ -180,8 +180,8 @@ namespace NorraRia.Datas.Databases.Buildings.Implementations
                 using (SqlCommand myCommand = new SqlCommand(strSQL, myConnection))
                 {
                     // The string properties must be non-null. A null Value leaves the parameter
-                    // unsupplied, SQL Server rejects the statement, and the failure only reaches
-                    // the log. The declared sizes, 255, 512 and 4000, are the lengths sent for
+                    // unsupplied, SQL Server rejects the statement, and the failure is logged and
+                    // passed on. The declared sizes, 255, 512 and 4000, are the lengths sent for
                     // each value.
                     myCommand.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255).Value = user.name;
                     myCommand.Parameters.Add("@description", System.Data.SqlDbType.NVarChar, 4000).Value = user.description;
@@ -204,6 +204,7 @@ namespace NorraRia.Datas.Databases.Buildings.Implementations
             {
                 error = E.Message;
                 AjouteDebugSQL("FloorsUpdateSQL error:" + error);
+                throw;
             }
         }
 
