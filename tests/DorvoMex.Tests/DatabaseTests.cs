@@ -91,6 +91,27 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
+        public void UpdateStoppedBeforeItsSaveIsNotAnsweredAsDone()
+        {
+            TVToolsLocalDatabase db = Admin.Db();
+            int root = db.getRootMediaItemIDSQL(0, 5);
+            string folderName = "shop" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int folder = db.createMediaItemsSQL(root, 5, 1, 0, folderName, folderName, 0, 0).compteur;
+            var admin = new Admin(host, u => { u.startingLevelDatabase = folder; u.webAccessRights = 2; u.faitArgument(); });
+            int made = int.Parse(JsonConvert.DeserializeObject<string>(admin.Get("createMasterDb?name=prices&rootLevel=" + folder)));
+            int file = db.chercheMediaItemFromNameSQL("masterDb.xml", made, 5).compteur;
+
+            // the title of the template's record with a media picked for it: the template has no column 3 (the
+            // media's date a master database keeps), so applying the row throws before the table is saved
+            var record = new { EmpId = "1", fields = new[] { new { val = "1", id = "" }, new { val = "Hello", id = file.ToString() } } };
+            string answer = admin.Post("UpdateOrder4?databaseID=" + file, new { name = folderName + "/prices/masterDb", type = 0, employees = new[] { record } });
+
+            Assert.Equal("null", answer);
+            myXML back = new myXML().loadMyXML(Path.Combine(host.RepoDir, "DorvoMex", "data", "medias", "misc", "Databases", folderName, "prices", "masterDb.xml"));
+            Assert.Equal("Welcome", back.fields[2].records[0].val);
+        }
+
+        [Fact]
         public void RecordAskedByAnIdNoRowHasIsNotFound()
         {
             TVToolsLocalDatabase db = Admin.Db();

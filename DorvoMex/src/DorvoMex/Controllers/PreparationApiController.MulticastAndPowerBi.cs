@@ -601,7 +601,7 @@ namespace DorvoMex.Controllers
                 if (mis == null) return null;
                 String source = mediasDir + "\\misc\\Databases\\" + name + ".xml";
                 source = sanitizeFilename(source);
-                updateDatasFromTable3(v, source, el, name, databaseId);
+                if (!updateDatasFromTable3(v, source, el, name, databaseId)) return null;
                 updateLastModifiedDate(v, databaseId);
                 AjouteDebug("End UpdateOrder name=" + name);
                 return el;

@@ -13,16 +13,17 @@ namespace DorvoMex.Controllers
     {
         /// <summary>
         /// Applies the edited rows in el to the table file name and saves it once after all rows.
-        /// It returns false only when the table cannot be loaded, the user is a reader, or a rights
-        /// check fails. Those returns happen before the save, so no row from the request is written
-        /// to the table. It returns true in every other case, including after an exception that the
-        /// main try block logs and swallows.
+        /// It returns false only when the table cannot be loaded, the user is a reader, a rights check
+        /// fails, or an exception that the main try block logs and swallows stops it before the save.
+        /// In those cases no row from the request is written to the table. It returns true once the
+        /// table is saved, even when a later step throws.
         /// </summary>
         private bool updateDatasFromTable3(myViewBag v, string name, EmployeeList el, string origName, int databaseID = 0)
         {
             // Declared outside the try block so the log at the end can still read it after an
             // exception.
             string titre = "";
+            bool saved = false;
             try
             {
                 int mediaID = 0, index = 0;
@@ -1032,6 +1033,7 @@ namespace DorvoMex.Controllers
                 // The directory chain must exist before the single save of all rows.
                 creeTousDirectory(name);
                 xml.saveMyXML(name, false);
+                saved = true;
                 saveLogForMDB(v, xml, name, origName, "updateDatasFromTable3 count=" + xml.fields[0].records.Count + " id=" + idForObtarex, v.telrevexUser);
                 // The change log is written before the save error is checked, so it is logged even
                 // when saving failed.
@@ -1238,7 +1240,7 @@ namespace DorvoMex.Controllers
             {
                 AjouteDebug("updateDatasFromTable Exception1=" + e.Message);
             }
-            return true;
+            return saved;
         }
 
         /// <summary>

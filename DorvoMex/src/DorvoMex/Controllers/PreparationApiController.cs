@@ -1011,7 +1011,8 @@ namespace DorvoMex.Controllers
                 string fullpathname = mediasDir + "\\misc\\Databases\\" + name + ".xml";
                 fullpathname = sanitizeFilename(fullpathname);
 
-                updateDatasFromTable3(v, fullpathname, el, name, databaseID);
+                if (!updateDatasFromTable3(v, fullpathname, el, name, databaseID))
+                    return null;
 
                 updateLastModifiedDate(v, databaseID);
 
