@@ -75,6 +75,32 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
+        public void YearlySeriesOnAWeekdayWithoutItsOrdinalTakesTheFirstOne()
+        {
+            // a yearly series on a Monday of tomorrow's month, the ordinal left at 0 as a monthly series may leave it
+            TVToolsLocalDatabase db = Admin.Db();
+            string file = "be" + Guid.NewGuid().ToString("N") + ".xml";
+            var be = new TVTBookingElt { filename = file, mode = 6, url = "", nbreJours = 2 };
+            var site = new Batiment { name = "site" };
+            site.Rooms.Add(new Room { name = "room", calendarId = "" });
+            be.Batiments.Add(site);
+            db.TVTBookingUpdate(be, 0);
+            TVTBookingElt stored = db.getTVTRoomBookingElts(0, 0).Find(x => x.filename == file);
+            int room = db.getBatimentSQL(stored.idBElt, 0)[0].Rooms[0].id;
+            var user = new Admin(host, u => u.bookingConfigurationNum = stored.idBElt);
+            DateTime day = DateTime.Today.AddDays(1);
+
+            string id = JToken.Parse(user.Post("bookingCreateEvent", new { roomId = room, startDate = day.ToString("dd/MM/yyyy") + " 10:00:00",
+                endDate = day.ToString("dd/MM/yyyy") + " 11:00:00", title = "Yearly review", description = "", eventId = "", attachment1 = "", attachment2 = "", attachment3 = "",
+                RecurBooking = new { recurrenceType = 3, yearlyMode = 1, yearlyMonth = day.Month, yearlyWeekDay = 1, monthlyThe = 0, endMode = 2 } })).ToString();
+
+            Assert.StartsWith("ID:", id);
+            var occurrences = db.getTVTRoomTVToolsEventsRecurSQL(int.Parse(id.Substring(3)), 2, DateTime.Now);
+            Assert.NotEmpty(occurrences);
+            Assert.All(occurrences, o => Assert.True(o.StartDate.DayOfWeek == DayOfWeek.Monday && o.StartDate.Day <= 7, o.StartDate.ToString("dd/MM/yyyy")));
+        }
+
+        [Fact]
         public void FirstRssFeedIsRegistered()
         {
             // an RSS feed validated for a widget when the app has no feed definitions yet

@@ -569,7 +569,8 @@ namespace DorvoMex.Controllers
                         recurrencePatternEvent.ByMonth = new System.Collections.Generic.List<int>();
                         recurrencePatternEvent.ByMonth.Add(rev.myRecurBooking.yearlyMonth);
                         // Mode 0 is a fixed date, so month 3 with day 15 gives every 15 March.
-                        // Zero values of the interval, month and day default to 1.
+                        // Otherwise monthlyThe is the ordinal, as for a monthly rule. Zero values of
+                        // the interval, month, day and ordinal default to 1.
                         if (rev.myRecurBooking.yearlyMode == 0)
                         {
                             if (rev.myRecurBooking.yearlyDay == 0) rev.myRecurBooking.yearlyDay = 1;
@@ -578,6 +579,7 @@ namespace DorvoMex.Controllers
                         }
                         else
                         {
+                            if (rev.myRecurBooking.monthlyThe == 0) rev.myRecurBooking.monthlyThe = 1;
                             recurrencePatternEvent.ByDay = new System.Collections.Generic.List<Ical.Net.DataTypes.WeekDay>();
                             DayOfWeek ncs = DayOfWeek.Sunday;
                             switch (rev.myRecurBooking.yearlyWeekDay)
