@@ -27,7 +27,8 @@ namespace DorvoMex.Controllers
                     Final_id = Array_id[0];
                     Channel = Array_id[1];
                 }
-                string url = $"https://shelly-65-eu.shelly.cloud/device/status";
+                // The endpoint is asked on the server of the caller's client (its BaseAddress).
+                string url = new Uri(options.BaseAddress, endpoint).ToString();
                 var formData = new Dictionary<string, string>
                 {
                     { "id", Final_id },
