@@ -516,7 +516,7 @@ namespace DorvoMex.Controllers
                                             }
                                             lp.masterDbName = trueFilename;
                                             lp.masterDb = mx;
-                                            lp.regletteDbId = list1[j].compteur;
+                                            lp.masterDbId = list1[j].compteur;
                                         }
                                     }
                                     if (list1[j].name.ToLower() == "etiquettes 2880x158.xml")

@@ -8,6 +8,7 @@ namespace DorvoMex.Models
     {
         public myXML masterDb { get; set; }
         public string masterDbName { get; set; }
+        public int masterDbId { get; set; }
         public myXML regletteDb { get; set; }
         public int regletteDbId { get; set; }
         public string regletteDbName { get; set; }
