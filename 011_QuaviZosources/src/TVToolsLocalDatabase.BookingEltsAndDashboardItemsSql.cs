@@ -29,10 +29,10 @@ namespace QuaviZo.sources
                     {
                         TVTBookingEltAddSQL(myConnection, user, company_ID);
                         // The flag is cleared even when the insert failed, because
-                        // TVTBookingEltAddSQL swallows its own errors. In that case idBElt stays 0
-                        // and the buildings are still handed to BatimentAddAllSQL.
+                        // TVTBookingEltAddSQL swallows its own errors. In that case idBElt stays 0,
+                        // so the next save inserts it again, and the buildings wait for it.
                         user.modifs = false;
-                        if (user.Batiments != null && user.Batiments.Count > 0)
+                        if (user.idBElt != 0 && user.Batiments != null && user.Batiments.Count > 0)
                         {
                             BatimentAddAllSQL(myConnection, user);
                         }
