@@ -44,10 +44,11 @@ namespace QuaviZo.sources
                         {
                             // TVTBookingEltUpdateSQL catches its own exceptions and returns
                             // normally. A failed booking update therefore does not stop the
-                            // buildings below from being saved, and modifs is still cleared. The
-                            // failure shows only in error and in the debug log.
-                            TVTBookingEltUpdateSQL(myConnection, user);
+                            // buildings below from being saved. The flag is cleared before the
+                            // call, and the update sets it again when it fails, so the next save
+                            // retries it. The failure shows in error and in the debug log.
                             user.modifs = false;
+                            TVTBookingEltUpdateSQL(myConnection, user);
                         }
                         // ajouter ou mettre a jour les batiments
                         if (user.Batiments != null && user.Batiments.Count>0)
@@ -282,7 +283,7 @@ namespace QuaviZo.sources
     /// Numeric fields are written as quoted literals built with ToString, and SQL Server converts
     /// them to the column types. Text fields go through parameters. The row is picked by Compteur
     /// equal to idBElt, and company_ID is never changed here. Exceptions are caught here and stored
-    /// in error, so callers carry on after a failure.
+    /// in error, so callers carry on after a failure; modifs is set again, so the row is retried.
     /// </summary>
     public void TVTBookingEltUpdateSQL(SqlConnection myConnection, TVTBookingElt user)
      {
@@ -355,6 +356,7 @@ namespace QuaviZo.sources
             catch (Exception e)
             {
                 error = e.Message;
+                user.modifs = true;
                 AjouteDebugSQL("TVTBookingEltUpdate: error:" + error);
             }
         }

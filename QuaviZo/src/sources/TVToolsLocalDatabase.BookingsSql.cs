@@ -605,8 +605,10 @@ namespace QuaviZo.sources
                     {
                         if (user.modifs)
                         {
-                            TELREVEXBookingEltUpdateSQL(myConnection, user);
+                            // The flag is cleared before the write, and the update sets it again
+                            // when it fails, so the next save retries it.
                             user.modifs = false;
+                            TELREVEXBookingEltUpdateSQL(myConnection, user);
                         }
                         // Modifie les batiments
                         if (user.Batiments != null && user.Batiments.Count > 0)
@@ -912,8 +914,8 @@ namespace QuaviZo.sources
 
         /// <summary>
         /// The connection must already be open. company_ID is not part of the SET, so a setup never
-        /// changes company here. A failure is logged and swallowed, so callers go on as if the row
-        /// were written.
+        /// changes company here. A failure is logged and not thrown, so callers go on; it sets
+        /// modifs again, so the next save retries the row.
         /// </summary>
         public void TELREVEXBookingEltUpdateSQL(SqlConnection myConnection, TELREVEXBookingElt user)
         {
@@ -957,6 +959,7 @@ namespace QuaviZo.sources
             catch (Exception e)
             {
                 error = e.Message;
+                user.modifs = true;
                 AjouteDebugSQL("TELREVEXBookingEltUpdate: error:" + error);
             }
         }

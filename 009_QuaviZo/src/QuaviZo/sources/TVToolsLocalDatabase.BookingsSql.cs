@@ -623,8 +623,10 @@ namespace QuaviZo.sources
                         // are written, and it is cleared once they are written.
                         if (user.modifs)
                         {
-                            TELREVEXBookingEltUpdateSQL(myConnection, user);
+                            // Cleared before the write: the update sets it again when it fails,
+                            // so the next save retries it.
                             user.modifs = false;
+                            TELREVEXBookingEltUpdateSQL(myConnection, user);
                         }
                         // The deleted* lists below are read without a null check, so each building
                         // is expected to hold non-null lists.
@@ -935,6 +937,7 @@ namespace QuaviZo.sources
             catch (Exception e)
             {
                 error = e.Message;
+                user.modifs = true;
                 TELREVEX.AjouteDebug("TELREVEXBookingEltUpdate: error:" + error);
             }
 
