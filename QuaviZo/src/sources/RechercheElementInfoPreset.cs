@@ -66,7 +66,8 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// Reads fields back in the order faitArgument writes them, one position per field. Fields
+        /// Reads fields back in the order faitArgument writes them, one position per field except the
+        /// text, which takes every position before the last four when it held commas. Fields
         /// beyond n keep their current values, so shorter strings from older presets still load.
         /// </summary>
         public void metArgument(string param)
@@ -168,6 +169,14 @@ namespace QuaviZo.sources
                             string argTester = getSubArgument(param, j, n);
 
                             j++;
+
+                            // More than ten fields means the text itself held commas; the last
+                            // four fields always follow the text, so everything before them is text.
+                            while (n > 10 && j < n - 4)
+                            {
+                                argTester = argTester + "," + getSubArgument(param, j, n);
+                                j++;
+                            }
 
                             _textToSearch = argTester;
 

@@ -244,6 +244,13 @@ namespace QuaviZo.sources
                         {
                             string arg = getSubArgument(param, count, num);
                             count++;
+                            // More than ten fields means the text itself held commas; the last
+                            // four fields always follow the text, so everything before them is text.
+                            while (num > 10 && count < num - 4)
+                            {
+                                arg = arg + "," + getSubArgument(param, count, num);
+                                count++;
+                            }
                             // This is assigned even when empty, unlike the numeric fields, so an
                             // empty slot clears the search text.
                             _textToSearch = arg;
