@@ -278,7 +278,7 @@ namespace QuaviZo.sources
                                     // its row is written.
                                     user.bookingElt = b.idBElt;
                                     string mySQL3;
-                                    mySQL3 = "INSERT INTO Site([bookingElt],[name],[Description],[Flags1],[Flags2],[Param1],[Param2],[Param3],[Param4]) VALUES (";
+                                    mySQL3 = "INSERT INTO Site([bookingElt],[name],[Description],[Flags1],[Flags2],[Param1],[Param2],[Param3],[Param4],[Param5]) VALUES (";
                                     mySQL3 = mySQL3 + "'" + b.idBElt.ToString() + "',";
                                     mySQL3 = mySQL3 + "@name,";
                                     mySQL3 = mySQL3 + "@Description,";
@@ -287,7 +287,8 @@ namespace QuaviZo.sources
                                     mySQL3 = mySQL3 + "@Param1,";
                                     mySQL3 = mySQL3 + "@Param2,";
                                     mySQL3 = mySQL3 + "@Param3,";
-                                    mySQL3 = mySQL3 + "@Param4);";
+                                    mySQL3 = mySQL3 + "@Param4,";
+                                    mySQL3 = mySQL3 + "@Param5);";
                                     var cmd3 = new SqlCommand(mySQL3);
 
                                     var t = cmd3.Parameters.Add("@name", System.Data.SqlDbType.NVarChar, 255);
@@ -306,6 +307,8 @@ namespace QuaviZo.sources
 
                                     var g = cmd3.Parameters.Add("@Param4", System.Data.SqlDbType.NVarChar, 4000);
                                     g.Value = user.Param4;
+                                    var h = cmd3.Parameters.Add("@Param5", System.Data.SqlDbType.NVarChar, 4000);
+                                    h.Value = user.Param5;
                                     cmd3.Connection = myConnection;
                                     cmd3.ExecuteNonQuery();
 
