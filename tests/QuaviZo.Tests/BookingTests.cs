@@ -198,6 +198,24 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.Equal("Open day", a.Subject);
     }
 
+    // two rooms on the same mail server: one room closing its connection leaves the server's connection limit to the other
+    [Fact]
+    public void EwsRooms_OneClosesItsConnection_TheOtherKeepsTheServersConnections()
+    {
+        var url = new Uri("http://127.0.0.1/" + Guid.NewGuid().ToString("N") + "/EWS/Exchange.asmx");
+        var closing = new Room { name = "closing room", myService = new ExchangeService(ExchangeVersion.Exchange2010_SP2) { Url = url } };
+        var other = new Room { name = "other room", myService = new ExchangeService(ExchangeVersion.Exchange2010_SP2) { Url = url } };
+#pragma warning disable SYSLIB0014
+        System.Net.ServicePoint shared = System.Net.ServicePointManager.FindServicePoint(other.myService.Url);
+        int limit = shared.ConnectionLimit;
+
+        closing.closeConnection();
+
+        Assert.Equal(limit, System.Net.ServicePointManager.FindServicePoint(other.myService.Url).ConnectionLimit);
+#pragma warning restore SYSLIB0014
+        Assert.Null(closing.myService);
+    }
+
     [Fact]
     public void FindRoom_AsTheWebSocketHubCallsIt_ReadsTheRoomsEvents()
     {

@@ -128,10 +128,11 @@ namespace QuaviZo.sources
                 {
                     try
                     {
-                        // Limits the service point to one connection with a 1 ms idle time, so
-                        // pooled HTTP connections to the service URL are released soon after.
+                        // Gives the service point a 1 ms idle time, so pooled HTTP connections to
+                        // the service URL are released soon after. The service point is shared by
+                        // every room on the same server, so it keeps the default connection limit.
                         var sp = ServicePointManager.FindServicePoint(myService.Url);
-                        sp.ConnectionLimit = 1;
+                        sp.ConnectionLimit = ServicePointManager.DefaultConnectionLimit;
                         sp.MaxIdleTime = 1;
                         sp.CloseConnectionGroup(Guid.NewGuid().ToString());
                     }
