@@ -216,6 +216,39 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.Null(closing.myService);
     }
 
+    // a room-1 meeting copied into an EWS room 2 whose own mailbox holds a clashing booking: the clash is kept for
+    // the meeting's author, not for the room mailbox
+    [Fact]
+    public void SynchroPair_ClashInRoom2WithARoomMailboxBooking_IsKeptForTheRoom1Author()
+    {
+        string mailbox2 = "room2" + Guid.NewGuid().ToString("N") + "@tests";
+        var owner = new ExchangeService(ExchangeVersion.Exchange2010_SP2) { Credentials = new WebCredentials(mailbox2, "x", "") };
+        new Appointment(owner) { Subject = "Maintenance", Start = DateTime.Today.AddDays(1).AddHours(14), End = DateTime.Today.AddDays(1).AddHours(15) }
+            .Save(new FolderId(WellKnownFolderName.Calendar, mailbox2), SendInvitationsMode.SendToNone);
+        var (t1, bat1, r1) = f.AddRoom(5, "", "synchro room 1", "");
+        var (t2, bat2, r2) = f.AddRoom(1, "http://127.0.0.1/EWS/Exchange.asmx", "synchro room 2", "");
+        t2.password = everyWhereDatabase.CryptorEngine.TELREVEXEncrypt("room password");
+        t1.Batiments = new List<Batiment> { bat1 };
+        t2.Batiments = new List<Batiment> { bat2 };
+        r1.calendarName = "mail:room1@tests";
+        r2.calendarName = "mail:" + mailbox2;
+        r1.tvtr = new List<TVTRoomEvent> { new TVTRoomEvent { idEvent = "ev1", name = "Sales review", startTime = DateTime.Today.AddDays(1).AddHours(14), endTime = DateTime.Today.AddDays(1).AddHours(15), author = "Alice", authorMail = "alice@tests" } };
+        r1.count = r2.count = 1;
+        r1.ready = r2.ready = true;
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+        bs.p = new TVTBookingParam { TELREVEXBookingElts = new List<TVTBookingElt> { t1, t2 } };
+        var synchro = new TVTBookingSynchro();
+        synchro.tse.canSendMail = true;
+        var pair = new TVTBookingSynchroElt { id = "pair", bookingID1 = t1.idBElt, bookingID2 = t2.idBElt, roomID1 = r1.id, roomID2 = r2.id };
+
+        Assert.True(bs.testSynchroBookingElt(synchro, pair, f.dir, null).Result);
+
+        TVTBookingSynchroErrorsElt clash = Assert.Single(synchro.tse.BElts);
+        Assert.Equal("alice@tests", clash.mail2);
+        Assert.Equal("", clash.mail1);
+        Assert.StartsWith("message devant être envoyé à alice@tests<br />", clash.messageForMail);
+    }
+
     [Fact]
     public void FindRoom_AsTheWebSocketHubCallsIt_ReadsTheRoomsEvents()
     {

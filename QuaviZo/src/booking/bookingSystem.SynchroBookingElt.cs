@@ -584,11 +584,11 @@ namespace QuaviZo.booking
                                                     string evmailVALMEZA = "";
                                                     if (rev.authorEmail.ToLower() != mail1.ToLower() && rev.authorEmail.ToLower() != mail2.ToLower())
                                                     {
-                                                        evmailVALMEZA = VALMEZAEventAuthorMail;
+                                                        evmailOBRELIA = rev.authorEmail;
                                                     }
                                                     if (VALMEZAEventAuthorMail.ToLower() != mail1.ToLower() && VALMEZAEventAuthorMail.ToLower() != mail2.ToLower())
                                                     {
-                                                        evmailOBRELIA = rev.authorEmail;
+                                                        evmailVALMEZA = VALMEZAEventAuthorMail;
                                                     }
                                                     // In this direction the new copy belongs to room 2.
                                                     // The record's "2" fields take the copy's title and

@@ -617,19 +617,17 @@ namespace QuaviZo.booking
                                                     string evmailVALMEZA = "";
                                                     // In this direction the roles are swapped: the
                                                     // created event belongs to room 2 and the parsed
-                                                    // conflict to room 1. The kept addresses are also
-                                                    // swapped, so a person who authored rev is stored in
-                                                    // evmailOBRELIA only when the other author is a
-                                                    // person too, and the reverse. Any change here must
-                                                    // keep this pairing with the mail1 and mail2 fields
-                                                    // below.
+                                                    // conflict to room 1. As in the first direction, an
+                                                    // author who is a person is kept (rev's in
+                                                    // evmailOBRELIA, the conflict's in evmailVALMEZA);
+                                                    // the mail1 and mail2 fields below take them swapped.
                                                     if (rev.authorEmail.ToLower() != mail1.ToLower() && rev.authorEmail.ToLower() != mail2.ToLower())
                                                     {
-                                                        evmailVALMEZA = VALMEZAEventAuthorMail;
+                                                        evmailOBRELIA = rev.authorEmail;
                                                     }
                                                     if (VALMEZAEventAuthorMail.ToLower() != mail1.ToLower() && VALMEZAEventAuthorMail.ToLower() != mail2.ToLower())
                                                     {
-                                                        evmailOBRELIA = rev.authorEmail;
+                                                        evmailVALMEZA = VALMEZAEventAuthorMail;
                                                     }
                                                     // This record sets no newItem, unlike the one in the
                                                     // first phase.
