@@ -216,6 +216,38 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.Null(closing.myService);
     }
 
+    // a Requea element: the date window is posted as JSON that a strict server reads, and the bookings come back
+    [Fact]
+    public void RequeaElement_BookingsAreFetched_FromAStrictJsonServer()
+    {
+        var (listener, address) = LocalServer.Start(async ctx =>
+        {
+            string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+            byte[] answer;
+            try
+            {
+                using var posted = System.Text.Json.JsonDocument.Parse(body);
+                answer = System.Text.Encoding.UTF8.GetBytes("[{\"rqTitle\":\"Conseil\",\"rqStartTime\":\"" + posted.RootElement.GetProperty("rqFromDate").GetString() + "\"}]");
+            }
+            catch (System.Text.Json.JsonException)
+            {
+                ctx.Response.StatusCode = 400;
+                answer = System.Text.Encoding.UTF8.GetBytes("invalid JSON");
+            }
+            ctx.Response.ContentType = "application/json";
+            await ctx.Response.OutputStream.WriteAsync(answer);
+        });
+        using (listener)
+        {
+            var (t, bat, r) = f.AddRoom(2, address + "/bookings", "requea room", "");
+            var bs = new bookingSystem(f.dir, f.dir, 1);
+
+            bs.chercheEvenementsRoomRequea(t, bat, r, true);
+
+            Assert.Contains("Conseil", File.ReadAllText(f.dir + "\\misc\\booking\\" + t.filename));
+        }
+    }
+
     // a room-1 meeting copied into an EWS room 2 whose own mailbox holds a clashing booking: the clash is kept for
     // the meeting's author, not for the room mailbox
     [Fact]

@@ -576,7 +576,7 @@ namespace QuaviZo.booking
                 var start = dt1.ToString("yyyy-MM-ddTHH:mm:ss.000Z", culture);
                 var end = dt2.ToString("yyyy-MM-ddTHH:mm:ss.000Z", culture);
                 string param = "{\"rqFromDate\": \"" + start + "\"," +
-                                 "\"rqToDate\": \"" + end + "\"," +
+                                 "\"rqToDate\": \"" + end + "\"" +
                                     "}";
                 AjouteDebug("posted datas= "+param);
 

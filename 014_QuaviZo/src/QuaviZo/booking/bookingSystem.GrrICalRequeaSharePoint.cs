@@ -623,10 +623,10 @@ namespace QuaviZo.booking
                 string start_date = dtt1.ToString("yyyy-MM-ddTHH:mm:ss.000Z",ic);
                 string end_date = dtt2.ToString("yyyy-MM-ddTHH:mm:ss.000Z",ic);
 
-                // The JSON is built by hand and keeps a trailing comma before the closing brace.
+                // The JSON is built by hand.
                 string json =
                     "{\"rqFromDate\": \"" + start_date +
-                    "\",\"rqToDate\": \"" + end_date + "\",}";
+                    "\",\"rqToDate\": \"" + end_date + "\"}";
                 AjouteDebug("posted datas= " + json);
 
 
