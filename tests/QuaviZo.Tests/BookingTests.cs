@@ -216,6 +216,25 @@ public class BookingTests : IClassFixture<BookingFixture>
         Assert.Null(closing.myService);
     }
 
+    // a recurring meeting whose series start the calendar cannot read (a US date): the booking fails, nothing is saved
+    [Fact]
+    public void EwsRoom_RecurringMeetingWithUnreadableStart_IsNotSavedAsASingleMeeting()
+    {
+        string mailbox = "weekly" + Guid.NewGuid().ToString("N") + "@tests";
+        var (t, bat, r) = f.AddRoom(1, "http://127.0.0.1/EWS/Exchange.asmx", "ews weekly room", "");
+        t.password = everyWhereDatabase.CryptorEngine.TELREVEXEncrypt("room password");
+        r.calendarName = "mail:" + mailbox;
+        var bs = new bookingSystem(f.dir, f.dir, 1);
+        var rev = new TVTRoomEventBDD { title = "Daily standup", StartDate = DateTime.Today.AddHours(9), EndDate = DateTime.Today.AddHours(10) };
+        rev.myRecurBooking = new recurBooking { recurrenceType = 0, dailyEveryMode = 1, startDate = "12/31/2026", endMode = 1, endAfter = 5 };
+
+        string id = bs.creeEvent(t, bat, r, rev).Result;
+
+        Assert.Equal("", id);
+        var calendar = CalendarFolder.Bind(new ExchangeService(ExchangeVersion.Exchange2010_SP2), new FolderId(WellKnownFolderName.Calendar, mailbox));
+        Assert.Empty(calendar.FindAppointments(new CalendarView(DateTime.Today, DateTime.Today.AddDays(7), 10)).Items);
+    }
+
     // a Requea element: the date window is posted as JSON that a strict server reads, and the bookings come back
     [Fact]
     public void RequeaElement_BookingsAreFetched_FromAStrictJsonServer()

@@ -238,9 +238,8 @@ namespace QuaviZo.booking
                     //https://stackoverflow.com/questions/8682819/creating-recurring-appointments-with-ews-managed-api
                     try
                     {
-                        // Any failure while building the recurrence is caught here. The
-                        // appointment is then saved as a single occurrence rather than aborting
-                        // the booking.
+                        // Any failure while building the recurrence is logged here and thrown
+                        // on, so the appointment is not saved and the outer catch returns "".
                         if (rev.myRecurBooking != null)
                         {
                             // Recurrence start and end strings are parsed as French-format dates,
@@ -407,6 +406,7 @@ namespace QuaviZo.booking
                     {
                         AjouteDebug("getAppointmentsForRoom recurrence Exceptionap: " + ex.Message);
                         debugMess += "getAppointmentsForRoom recurrence Exception: " + ex.Message + "\r\n";
+                        throw;
                     }
 
 

@@ -250,9 +250,8 @@ namespace QuaviZo.booking
                         appointment.SetExtendedProperty(_extendedPropEventId, rev.Param1);
                     }
                     AjouteDebug("attachmentP1a");
-                    // Errors while building the recurrence are caught here. The appointment is
-                    // then still saved, either without a recurrence or with whatever part was set
-                    // before the failure.
+                    // Errors while building the recurrence are logged here and thrown on, so the
+                    // appointment is not saved and the outer catch returns "".
                     try
                     {
                         if (rev.myRecurBooking != null)
@@ -438,6 +437,7 @@ namespace QuaviZo.booking
                         Exception ex = afs;
                         AjouteDebug("getAppointmentsForRoom recurrence Exceptionap: " + ex.Message);
                         debugMess += "getAppointmentsForRoom recurrence Exception: " + ex.Message + "\r\n";
+                        throw;
                     }
                     AjouteDebug("attachmentP1b r.id=" + r.id + " r.name=" + r.name);
                     AjouteDebug("attachmentP1b fid avant");
